@@ -1,0 +1,80 @@
+namespace SolviZa
+{
+	public class BasicFill : FillStyle
+	{
+		
+
+		/// <summary>
+		/// Types of patterns currently supported with basic fills
+		/// </summary>
+		public enum BasicFillType
+		{
+			None = 0,
+			Hollow,
+			Solid,
+			HorizontalHatch,
+			VerticalHatch,
+			ForwardDiagonalHatch,
+			BackwardDiagonalHatch,
+			Crosshatch,
+			DiagonalCrosshatch,
+			LightStipple,
+			MediumStipple,
+			HeavyStipple
+		}
+
+		
+
+		/// <summary>
+		/// Two basic fills compare equal when both are null or their fill types match; the native
+		/// objects themselves are never compared.
+		/// </summary>
+		public static bool operator ==(BasicFill first, BasicFill second)
+		{
+			bool retVal = false;
+
+			// The casts to object force reference null checks, since calling this operator
+			// recursively would loop forever.
+			if (((object)first == null && (object)second != null) || ((object)first != null && (object)second == null))
+				return false;
+			else if ((object)first == null && (object)second == null)
+				return true;
+
+			if (first._basicFillType == second._basicFillType)
+				return true;
+
+			return retVal;
+		}
+
+		public static bool operator !=(BasicFill first, BasicFill second)
+		{
+			return !(first == second);
+		}
+
+		/// <summary>
+		/// Information about the fill type
+		/// </summary>
+		public BasicFill.BasicFillType FillType
+		{
+			get
+			{
+				return _basicFillType;
+			}
+		}
+
+		/// <summary>
+		/// Nothing in this class assigns this field, so it must be set before equality or FillType
+		/// reads are meaningful.
+		/// </summary>
+		internal BasicFillType _basicFillType;
+
+		#region External methods
+		
+
+		unsafe public new InterMAPhics.BasicFill* getNativeObject()
+		{
+			return (InterMAPhics.BasicFill*)base.getNativeObject();
+		}
+		#endregion
+	}
+}

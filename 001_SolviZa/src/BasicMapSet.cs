@@ -1,0 +1,19 @@
+using System.Runtime;
+using System.Runtime.CompilerServices;
+
+
+namespace SolviZa
+{
+	public class BasicMapSet : MapSet
+	{
+		/// <summary>
+		/// Reinterprets the base native pointer as a basic map set.
+		/// </summary>
+		new unsafe public NorraRia.BasicMapSet* getNativeObject()
+		{
+			return (NorraRia.BasicMapSet*)((BaseObject)this).getNativeObject();
+		}
+
+
+	}
+}

@@ -1,0 +1,363 @@
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+
+namespace SolviZa
+{
+	/// <summary>
+	/// Managed wrapper over a native expression. Each nested class reinterprets the same native
+	/// pointer as its own native expression type.
+	/// </summary>
+	public class Expression : BaseObject
+	{
+		public class Text : Expression
+		{
+			public enum Kind
+			{
+				Constant,
+				Attrib,
+				Id
+			}
+
+			/// Return Type: IL_SDK::Expressions::Text::Kind
+			public new unsafe Text.Kind getKind()
+			{
+				NorraRia.Expression.Text.Kind nativeRetVal = this.getNativeObject()->getKind();
+				Kind retVal;
+				// Native kinds other than Attrib and Id fall into default and come back as
+				// Constant, including any value the managed enum does not list.
+				switch (nativeRetVal)
+				{
+					case NorraRia.Expression.Text.Kind.Attrib:
+						retVal = Kind.Attrib;
+						break;
+
+					case NorraRia.Expression.Text.Kind.Id:
+						retVal = Kind.Id;
+						break;
+
+					default:
+						retVal = Kind.Constant;
+						break;
+				}
+				return retVal;
+			}
+        
+			/// Return Type: wchar_t*
+			public unsafe string getConstantString()
+			{
+				string retVal = new string(this.getNativeObject()->getConstantString());
+				// Keeps this wrapper reachable until the native call has returned and its text is
+				// copied, so a finalizer cannot release the native object during the call.
+				GC.KeepAlive(this);
+				return retVal;
+			}
+        
+			/// Return Type: wchar_t*
+			public unsafe string getAttribName()
+			{
+				string retVal = new string(this.getNativeObject()->getAttribName());
+				GC.KeepAlive(this);
+				return retVal;
+			}
+        
+			/// Return Type: IL_SDK::Expressions::Text::Identifier
+			public unsafe TextIdentifier getIdentifier()
+			{
+				// The native result is read but not used. TextIdentifier has Title as its only
+				// member, so Title is always returned.
+				this.getNativeObject()->getIdentifier();
+				return TextIdentifier.Title;
+			}
+
+			/// <summary>
+			/// Only a plain pointer cast with no check. Callers must only use it when the native
+			/// object really is a Text expression.
+			/// </summary>
+			internal new unsafe NorraRia.Expression.Text* getNativeObject()
+			{
+				return (NorraRia.Expression.Text*)((BaseObject)this).getNativeObject();
+			}
+		}
+    
+		public class Boolean : Expression
+		{
+			public enum Kind
+			{
+				And,
+				Or,
+				Not
+			}
+        
+
+			/// Return Type: IL_SDK::Expressions::Boolean::Kind
+			public new unsafe Boolean.Kind getKind()
+			{
+				NorraRia.Expression.Boolean.Kind nativeRetVal = this.getNativeObject()->getKind();
+				Kind retVal;
+				// Any native kind other than Or or Not falls back to And.
+				switch (nativeRetVal)
+				{
+					case NorraRia.Expression.Boolean.Kind.Or:
+						retVal = Kind.Or;
+						break;
+
+					case NorraRia.Expression.Boolean.Kind.Not:
+						retVal = Kind.Not;
+						break;
+
+					default:
+						retVal = Kind.And;
+						break;
+				}
+				return retVal;
+			}
+			internal new unsafe NorraRia.Expression.Boolean* getNativeObject()
+			{
+				return (NorraRia.Expression.Boolean*)((BaseObject)this).getNativeObject();
+			}
+		}
+    
+		public class Numeric : Expression
+		{
+			public enum Kind
+			{
+				Constant,
+				Attrib,
+				Id,
+				Add,
+				Sub,
+				Mul,
+				Div,
+				IntDiv,
+				Mod
+			}
+        
+        
+			/// Return Type: IL_SDK::Expressions::Numeric::Kind
+			public new unsafe Numeric.Kind getKind()
+			{
+				NorraRia.Expression.Numeric.Kind nativeRetVal = this.getNativeObject()->getKind();
+            
+				Kind retVal;
+				// Any native kind not listed below falls back to Constant.
+				switch (nativeRetVal)
+				{
+					case NorraRia.Expression.Numeric.Kind.Attrib:
+						retVal = Kind.Attrib;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.Id:
+						retVal = Kind.Id;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.Add:
+						retVal = Kind.Add;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.Sub:
+						retVal = Kind.Sub;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.Mul:
+						retVal = Kind.Mul;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.Div:
+						retVal = Kind.Div;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.IntDiv:
+						retVal = Kind.IntDiv;
+						break;
+
+					case NorraRia.Expression.Numeric.Kind.Mod:
+						retVal = Kind.Mod;
+						break;
+
+					default:
+						retVal = Kind.Constant;
+						break;
+				}
+				return retVal;
+			}
+
+            /// Return Type: int
+            public unsafe int getConstantInt()
+            {
+	            System.Int32 retVal = this.getNativeObject()->getConstantInt();
+	            GC.KeepAlive(this);
+	            return retVal;
+            }
+
+            /// Return Type: double
+			public unsafe double getConstantDouble()
+			{
+				System.Double retVal = this.getNativeObject()->getConstantDouble();
+				GC.KeepAlive(this);
+				return retVal;
+			}
+        
+			/// Return Type: wchar_t*
+			public unsafe string getAttribName()
+			{
+				string retVal = new string(this.getNativeObject()->getAttribName());
+				GC.KeepAlive(this);
+				return retVal;
+			}
+        
+			/// Return Type: IL_SDK::Expressions::Numeric::Identifier
+			public unsafe NumericIdentifier getIdentifier()
+			{
+				NumericIdentifier retVal;
+				// Native values not listed here, including Range itself, come back as Range.
+				switch (this.getNativeObject()->getIdentifier())
+				{
+					case NorraRia.Expression.NumericIdentifier.SourceType:
+						retVal = NumericIdentifier.SourceType;
+						break;
+
+					case NorraRia.Expression.NumericIdentifier.DataType:
+						retVal = NumericIdentifier.DataType;
+						break;
+
+					case NorraRia.Expression.NumericIdentifier.Scale:
+						retVal = NumericIdentifier.Scale;
+						break;
+
+					case NorraRia.Expression.NumericIdentifier.ScaleMM:
+						retVal = NumericIdentifier.ScaleMM;
+						break;
+
+					case NorraRia.Expression.NumericIdentifier.RecordID:
+						retVal = NumericIdentifier.RecordID;
+						break;
+
+					default:
+						retVal = NumericIdentifier.Range;
+						break;
+				}
+				return retVal;
+			}
+        
+
+			internal new unsafe NorraRia.Expression.Numeric* getNativeObject()
+			{
+				return (NorraRia.Expression.Numeric*)((BaseObject)this).getNativeObject();
+			}
+		}
+    
+    
+    
+		public enum NumericIdentifier
+		{
+			Range,
+			SourceType,
+			DataType,
+			Scale,
+			ScaleMM,
+			RecordID
+		}
+    
+		public enum NumericComparison
+		{
+			Equal,
+			NotEqual,
+			LessThan,
+			GreaterThan,
+			LessThanEqual,
+			GreaterThanEqual
+		}
+    
+		public enum TextIdentifier
+		{
+			Title
+		}
+    
+		public enum TextComparison
+		{
+			Exact,
+			Contains,
+			StartsWith,
+			EndsWith
+		}
+
+		public enum Type
+		{
+			TypeNull,
+			TypeDynamic,
+			TypeBool,
+			TypeText,
+			TypeNumeric
+		}
+    
+		public unsafe Type getType()
+		{
+			Type retVal;
+			// An unknown native type reports TypeNull, the same as an explicit null type.
+			switch (this.getNativeObject()->getType())
+			{
+				case NorraRia.Expression.Type.TypeBool:
+					retVal = Type.TypeBool;
+					break;
+
+				case NorraRia.Expression.Type.TypeDynamic:
+					retVal = Type.TypeDynamic;
+					break;
+
+				case NorraRia.Expression.Type.TypeNull:
+					retVal = Type.TypeNull;
+					break;
+
+				case NorraRia.Expression.Type.TypeNumeric:
+					retVal = Type.TypeNumeric;
+					break;
+
+				case NorraRia.Expression.Type.TypeText:
+					retVal = Type.TypeText;
+					break;
+
+                default:
+                    retVal = Type.TypeNull;
+                    break;
+			}
+			return (retVal);
+		}
+
+		/// <summary>
+		/// Returns null when source is null, its native object is null or the native text is null,
+		/// so none of these cases throws.
+		/// </summary>
+		public static string toString(Expression source)
+		{
+            string retVal;
+            
+			unsafe
+			{
+				NorraRia.Expression* sourceNativeObject = null;
+				if (source != null)
+					sourceNativeObject = source.getNativeObject();
+
+				if (sourceNativeObject != null)
+				{
+					// The native text is read as a null-terminated 8-bit string and copied into a
+					// managed string.
+					sbyte* nativeString = sourceNativeObject->toString();
+					if (nativeString != null)
+						retVal = new string(nativeString);
+					else
+						retVal = null;
+				}
+				else
+					retVal = null;
+			}
+			return retVal;
+		}
+
+		internal new unsafe NorraRia.Expression* getNativeObject()
+		{
+	        return (NorraRia.Expression*)base.getNativeObject();
+		}
+    
+	}
+}

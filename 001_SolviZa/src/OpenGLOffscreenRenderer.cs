@@ -1,0 +1,15 @@
+using InterMAPhicsSharp;
+
+namespace SolviZa
+{
+    public class OpenGLOffscreenRenderer : OpenGLRenderer
+    {
+        /// <summary>
+        /// Valid only when the native object is an offscreen renderer.
+        /// </summary>
+        internal unsafe InterMAPhics.OpenGLOffscreenRenderer* getNativeObject()
+        {
+            return (InterMAPhics.OpenGLOffscreenRenderer*)base.getNativeObject();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SolviZa{
+    /// <summary>
+    /// Exposes the native object typed as a PanningCamera3D.
+    /// </summary>
+    public class PanningCamera3D : Camera3D
+    {
+        public unsafe NorraRia.PanningCamera3D* getNativeObject(){
+            return (NorraRia.PanningCamera3D*) ((BaseObject)this).getNativeObject();
+        }
+    }
+}

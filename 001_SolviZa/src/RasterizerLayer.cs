@@ -1,0 +1,16 @@
+using LogMessage;
+
+namespace SolviZa
+{
+    /// <summary>
+    /// Typed view of a native tiled raster layer; the pointer comes from the base object and is
+    /// only reinterpreted here.
+    /// </summary>
+    public class RasterizerLayer : WMTSLayer
+    {
+        public unsafe MidaRohics.RasterizerLayer* getNativeObject()
+        {
+            return (MidaRohics.RasterizerLayer*)((BaseObject)this).getNativeObject();
+        }
+    }
+}

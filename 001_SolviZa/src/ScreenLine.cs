@@ -1,0 +1,13 @@
+namespace SolviZa{
+	/// <summary>
+	/// Base for on-screen line primitives; exposes the typed native pointer.
+	/// </summary>
+	public abstract class ScreenLine : ScreenPrimitive
+	{
+		private LineStyle _lineStyle;
+
+		public unsafe NorraRia.ScreenLine* getNativeObject() {
+			return (NorraRia.ScreenLine*) ((DisplayObject)this).getNativeObject();
+		}
+	}
+} // SolviZa

@@ -1,0 +1,206 @@
+using System;
+
+namespace SolviZa {
+	/// <summary>
+	/// Text primitive whose settings live on the native object; each accessor reads or writes it
+	/// directly.
+	/// </summary>
+	public class ScreenString : ScreenPrimitive
+	{
+		public enum HorizontalAlignment { Left, Center, Right };
+		public enum VerticalAlignment { Top, Middle, Bottom };
+
+		public unsafe string Text
+		{
+			get {
+				// The native text is copied into a new managed string; a null native pointer
+				// yields null.
+				char* text = getNativeObject()->text();
+				if( text != null){
+					GC.KeepAlive(this);
+					return new string( text);
+				}
+				return null;
+			}
+		}
+
+		public unsafe uint Length
+		{
+			get {
+				uint ret = getNativeObject()->length();
+				GC.KeepAlive(this);
+				return ret;
+			}
+			set {
+				getNativeObject()->setLength( value);
+				GC.KeepAlive(this);
+			}
+		}
+
+		public unsafe FontStyle Font
+		{
+			set {
+				// A null font is ignored, leaving the current native font in place.
+				if( value != null){
+					_fontStyle = value;
+					getNativeObject()->setFontStyle( value.getNativeObject());
+				}
+				GC.KeepAlive(this);
+			}
+			get {
+				NorraRia.FontStyle* nativeFontStyle = getNativeObject()->fontStyle();
+				// The cached _fontStyle is refreshed from the native object on every read, so the
+				// cache follows changes made natively.
+				if( nativeFontStyle != null)
+					_fontStyle = FontStyle.getFontStyle( nativeFontStyle);
+				else
+					_fontStyle = null;
+				return _fontStyle;
+			}
+		}
+
+		public unsafe uint FontSize
+		{
+			get {
+				uint ret = getNativeObject()->fontSize();
+				GC.KeepAlive(this);
+				return ret;
+			}
+			set {
+				getNativeObject()->setFontSize( value);
+				GC.KeepAlive(this);
+			}
+		}
+
+		public unsafe HorizontalAlignment HAlignment
+		{
+			get {
+				// Left is the fallback if the native value matches none of the cases.
+				HorizontalAlignment alignment = HorizontalAlignment.Left;
+				switch( getNativeObject()->horizontalAlignment()){
+					case NorraRia.ScreenString.HorizontalAlignment.Left:
+						alignment = HorizontalAlignment.Left;
+						break;
+					case NorraRia.ScreenString.HorizontalAlignment.Center:
+						alignment = HorizontalAlignment.Center;
+						break;
+					case NorraRia.ScreenString.HorizontalAlignment.Right:
+						alignment = HorizontalAlignment.Right;
+						break;
+				}
+				GC.KeepAlive(this);
+				return alignment;
+			}
+			set {
+				// Each managed member is mapped explicitly rather than cast, so the two enums need
+				// not share numeric values.
+				switch( value){
+					case HorizontalAlignment.Left:
+						getNativeObject()->setHorizontalAlignment( NorraRia.ScreenString.HorizontalAlignment.Left);
+						break;
+					case HorizontalAlignment.Center:
+						getNativeObject()->setHorizontalAlignment( NorraRia.ScreenString.HorizontalAlignment.Center);
+						break;
+					case HorizontalAlignment.Right:
+						getNativeObject()->setHorizontalAlignment( NorraRia.ScreenString.HorizontalAlignment.Right);
+						break;
+				}
+				GC.KeepAlive(this);
+			}
+		}
+
+		public unsafe VerticalAlignment VAlignment
+		{
+			get {
+				// Top is the fallback for unmatched native values.
+				VerticalAlignment alignment = VerticalAlignment.Top;
+				switch( getNativeObject()->verticalAlignment()){
+					case NorraRia.ScreenString.VerticalAlignment.Top:
+						alignment = VerticalAlignment.Top;
+						break;
+					case NorraRia.ScreenString.VerticalAlignment.Middle:
+						alignment = VerticalAlignment.Middle;
+						break;
+					case NorraRia.ScreenString.VerticalAlignment.Bottom:
+						alignment = VerticalAlignment.Bottom;
+						break;
+				}
+				GC.KeepAlive(this);
+				return alignment;
+			}
+			set {
+				switch( value){
+					case VerticalAlignment.Top:
+						getNativeObject()->setVerticalAlignment( NorraRia.ScreenString.VerticalAlignment.Top);
+						break;
+					case VerticalAlignment.Middle:
+						getNativeObject()->setVerticalAlignment( NorraRia.ScreenString.VerticalAlignment.Middle);
+						break;
+					case VerticalAlignment.Bottom:
+						getNativeObject()->setVerticalAlignment( NorraRia.ScreenString.VerticalAlignment.Bottom);
+						break;
+				}
+				GC.KeepAlive(this);
+			}
+		}
+
+		public unsafe bool AlwaysUpright
+		{
+			get {
+				bool ret = getNativeObject()->alwaysUpright();
+				GC.KeepAlive(this);
+				return ret;
+			}
+			set {
+				getNativeObject()->setAlwaysUpright( value);
+				GC.KeepAlive(this);
+			}
+		}
+
+		/// <summary>
+		/// Method forms duplicate the AlwaysUpright property and act on the same native flag.
+		/// </summary>
+		public unsafe void setAlwaysUpright( bool alwaysUpright){
+			getNativeObject()->setAlwaysUpright( alwaysUpright);
+			GC.KeepAlive(this);
+		}
+
+		public unsafe bool getAlwaysUpright(){
+			bool ret = getNativeObject()->alwaysUpright();
+			GC.KeepAlive(this);
+			return ret;
+		}
+
+		public unsafe bool isUnicodeString(){
+			bool ret = getNativeObject()->isUnicodeString();
+			GC.KeepAlive(this);
+			return ret;
+		}
+
+		public unsafe Color BackgroundColor
+		{
+			get {
+				// A dynamic color takes precedence; a missing native background color returns
+				// null.
+				if( _dynamicColor != null){
+					GC.KeepAlive(this);
+					return _dynamicColor;
+				}
+
+				NorraRia.Color* nativeColor = getNativeObject()->backgroundColor();
+				if( nativeColor != null){
+					uint color = nativeColor->getValue( NorraRia.Color.ColorFormat.Format_RGBA8888);
+					GC.KeepAlive(this);
+					return new Color( color);
+				}
+				return null;
+			}
+		}
+
+		public unsafe NorraRia.ScreenString* getNativeObject(){
+			return (NorraRia.ScreenString*) ((DisplayObject)this).getNativeObject();
+		}
+
+		private FontStyle _fontStyle;
+	}
+} // SolviZa

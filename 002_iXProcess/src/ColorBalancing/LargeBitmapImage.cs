@@ -1,0 +1,81 @@
+using P1.ImageSdk;
+
+namespace iXProcess.ColorBalancing;
+
+/// <summary>
+/// P1.ImageSDK IBitmapImage has performance issues when getting values even if it is just one value, see the Jira tickets NOR-2117, NOR-2217. Also it's not supporting 48-bit images.
+/// </summary>
+internal class LargeBitmapImage {
+    /// <summary>
+    /// Interleaved RGB with one ushort per channel, whether the source is 8 or 16 bit.
+    /// </summary>
+    public ushort[] Data { get; set; }
+    public int Width { get; set; }
+    public int Height { get; set; }
+    public int Stride { get; }
+    public BitmapFormat BitmapFormat;
+    public int SaturationLimit;
+
+    public LargeBitmapImage(IBitmapImage bitmapImageInterface)
+    {
+        Height = bitmapImageInterface.Height;
+        Width = bitmapImageInterface.Width;
+        BitmapFormat = bitmapImageInterface.Format;
+        //Stride is the length of a row of pixels, calculate by width * bbp
+        if (BitmapFormat == BitmapFormat.RGB48)
+        {
+            // The SDK stride is in bytes; RGB48 uses two bytes per channel, so halving it gives
+            // ushort elements.
+            Stride = bitmapImageInterface.Stride/2;
+            // Thresholds for ignoring bright pixels, in the format's own range: 60000 of 65535 or
+            // 230 of 255.
+            SaturationLimit = 60000;
+        }
+        else
+        {
+            Stride = bitmapImageInterface.Stride;
+            SaturationLimit = 230;
+        }
+        
+        // Data is sized tightly at Width*3 per row, but readers index it with Stride, so the two
+        // must match for pixels past the first row to line up.
+        Data = new ushort[Width * Height * 3];
+
+        using var ixPtr = bitmapImageInterface.GetIntPtr();
+        unsafe
+        {
+            // Converting the Bitmap image to a ushort array for performance
+            var ptr = ixPtr.Ptr;
+            var index = 0;
+            for (var y = 0; y < Height; y++)
+            {
+                for (var x = 0; x < Width; x++)
+                {
+                    for (var c = 0; c < 3; c++)
+                    {
+                        
+                        if (BitmapFormat == BitmapFormat.RGB48)
+                        {
+                            ushort* pixel = (ushort*)ptr;
+                            if (pixel != null)
+                            {
+                                // Reads the source at the running index, so any row padding in the
+                                // source stride is not skipped.
+                                Data[index] = *(pixel + index);
+                            }
+                        }
+                        else
+                        {
+                            byte* pixel = (byte*)ptr;
+                            if (pixel != null)
+                            {
+                                Data[index] = *(pixel + index);
+                            }
+                        }
+                        index += 1;
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
+{
+  public partial class TabChartsView : UserControl
+  {
+    public TabChartsView()
+    {
+      InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace iXProcess.UiInfo.UiImageAdjustments.ImageAdjustment
+{
+    public partial class Icons : UserControl
+    {
+        /// <summary>
+        /// Code-behind stays minimal; InitializeComponent loads the XAML tree, so named elements
+        /// exist only after it returns.
+        /// </summary>
+        public Icons()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using iXProcess.EventGroups;
+using iXProcess.Helper;
+using iXProcess.Helper.Utils;
+using iXProcess.Project;
+using iXProcess.UiLineList;
+using iXProcess.UiOverview;
+using System.Windows;
+using System.Windows.Controls;
+using CLI_IAC;
+using CheckBox = System.Windows.Controls.CheckBox;
+using System.Windows.Forms;
+using DalveRix.Logup;
+using MessageBox = System.Windows.MessageBox;
+using Point = System.Windows.Point;
+using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
+
+
+namespace iXProcess.UiMainWindow;
+
+/// <summary>
+/// Interaction logic for MainMenuView.xaml
+/// </summary>
+public partial class MainMenuView
+{
+    /// <summary>
+    /// Code-behind only loads the XAML. The menu items carry x:Name values and no handlers here, so
+    /// their actions are bound elsewhere by name.
+    /// </summary>
+    public MainMenuView()
+    {
+        InitializeComponent();
+
+    }
+}

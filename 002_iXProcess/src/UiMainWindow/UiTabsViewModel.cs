@@ -1,0 +1,21 @@
+using Caliburn.Micro;
+
+using P1WindowsFoundation;
+using P1WindowsFoundation.Window;
+using P1License;
+
+using iXProcess.UiInfo;
+using iXProcess.UiTimeZoneTab;
+
+namespace iXProcess.UiMainWindow
+{
+	/// <summary>
+	/// Conducts the tab view models; the view's ActiveItem control shows the active one.
+	/// </summary>
+	internal class UiTabsViewModel : ConductorEx<PropertyChangedBase>
+	{
+		public UiTabsViewModel()
+		{
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace iXProcess.UiSettings.DataObjectSettings
+{
+    /// <summary>
+    /// Interaction logic for SettingsButtonView.xaml
+    /// </summary>
+    public partial class SettingsButtonView : UserControl
+    {
+        public SettingsButtonView()
+        {
+        }
+    }
+}

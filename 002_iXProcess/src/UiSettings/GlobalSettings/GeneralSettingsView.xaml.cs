@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace iXProcess.UiSettings.GlobalSettings
+{
+    /// <summary>
+    /// Interaction logic for GeneralSettingsView.xaml
+    /// </summary>
+    public partial class GeneralSettingsView : UserControl
+    {
+        public GeneralSettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

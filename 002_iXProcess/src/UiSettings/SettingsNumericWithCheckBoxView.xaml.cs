@@ -1,0 +1,13 @@
+namespace iXProcess.UiSettings;
+
+/// <summary>
+/// Interaction logic for SettingsNumericWithCheckBoxView.xaml
+/// </summary>
+public partial class SettingsNumericWithCheckBoxView : UserControl
+{
+  public SettingsNumericWithCheckBoxView()
+  {
+    // Loads the XAML; controls are bound by name convention.
+    InitializeComponent();
+  }
+}

@@ -1,0 +1,13 @@
+namespace iXProcess.UiSettings;
+
+/// <summary>
+/// Interaction logic for SettingsView.xaml
+/// </summary>
+public partial class SettingsView : UserControl
+{
+  public SettingsView()
+  {
+    // Loads the XAML; the Sections list scrolls vertically only.
+    InitializeComponent();
+  }
+}
