@@ -21,6 +21,10 @@ namespace DalveRix.DataEvents
             _priority = priority;
         }
 
+        public DataEventDispatcher(IDataEventHandler owner) : this(owner, Dispatcher.CurrentDispatcher)
+        {
+        }
+
         public DataEventDispatcher(IDataEventHandler owner, DispatcherObject dispatcherOwner, DispatcherPriority priority = DispatcherPriority.Normal)
         {
             _owner = owner;

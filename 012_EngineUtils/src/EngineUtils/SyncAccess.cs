@@ -4,17 +4,6 @@ using System.Threading.Tasks.Dataflow;
 
 namespace EngineUtils
 {
-    /// <summary>
-    /// Serializes access to one object: posted work runs one item at a time, in posting order.
-    /// </summary>
-    public interface ISyncAccess<T>
-    {
-        Task PerformInContext(Action<T> action, TaskScheduler context = null);
-        Task<TResult> PerformInContext<TResult>(Func<T, TResult> function, TaskScheduler context = null);
-        Task PerformAsync(Action<T> action);
-        Task<TResult> PerformAsync<TResult>(Func<T, TResult> function);
-    }
-
     public static class SyncAccess
     {
         public static ISyncAccess<T> For<T>(T objectToSync)
