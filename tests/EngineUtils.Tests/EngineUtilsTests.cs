@@ -49,8 +49,7 @@ public class SyncAccessTests
     [Fact]
     public async Task ActionsRunOneAtATimeInPostingOrder()
     {
-        using var access = (IDisposable)SyncAccess.For(new List<int>());
-        var sync = (ISyncAccess<List<int>>)access;
+        var sync = SyncAccess.For(new List<int>());
         int running = 0, overlaps = 0;
 
         var tasks = Enumerable.Range(0, 50).Select(i => sync.PerformAsync(list =>
