@@ -36,6 +36,14 @@ public class Image<TColor, TDepth> : IInputOutputArray, IDisposable
         _mat = new Mat(Mat.FromDoubles(h, w, Channels, typeof(TDepth), ConvertColor(v, w * h, "Bgra", ColorName)));
     }
 
+    /// <summary>Copies the pixels of a buffer with the given row stride in bytes.</summary>
+    public Image(int width, int height, int stride, IntPtr scan0) : this(width, height)
+    {
+        int row = width * Channels * System.Runtime.InteropServices.Marshal.SizeOf<TDepth>();
+        for (int y = 0; y < height; y++)
+            unsafe { Buffer.MemoryCopy((void*)(scan0 + y * stride), (void*)(_mat.DataPointer + y * row), row, row); }
+    }
+
     private Image(Mat mat) { _mat = mat; }
 
     internal static Image<TColor, TDepth> FromMat(Mat m)
@@ -71,6 +79,16 @@ public class Image<TColor, TDepth> : IInputOutputArray, IDisposable
             var c = Color(value);
             for (int k = 0; k < Channels; k++) Data[row, col, k] = FromDouble(c[k]);
         }
+    }
+
+    /// <summary>One channel as a gray image.</summary>
+    public Image<Gray, TDepth> this[int channel] => Split()[channel];
+
+    public static Image<TColor, TDepth> operator +(Image<TColor, TDepth> a, Image<TColor, TDepth> b)
+    {
+        var v = a.Get(); var w = b.Get();
+        for (int i = 0; i < v.Length; i++) v[i] += w[i];
+        return a.New(v);
     }
 
     private static TDepth FromDouble(double d) =>
