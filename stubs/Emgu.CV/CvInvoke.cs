@@ -72,11 +72,4 @@ public class DenseHistogram : Mat
     }
 
     public void Clear() => Array.Clear(Data3);
-
-    public float[] GetBinValues()
-    {
-        var r = new float[_binSize];
-        CopyTo(r);
-        return r;
-    }
 }

@@ -19,14 +19,6 @@ public class Image<TColor, TDepth> : IInputOutputArray, IDisposable
 
     public Image(Size size) : this(size.Width, size.Height) { }
 
-    public Image(int width, int height, TColor value) : this(width, height)
-    {
-        var c = Color(value);
-        var v = new double[width * height * Channels];
-        for (int i = 0; i < v.Length; i++) v[i] = c[i % Channels];
-        Set(v);
-    }
-
     /// <summary>Reads an image file, converted to this colour and depth.</summary>
     public Image(string fileName)
     {
@@ -135,7 +127,6 @@ public class Image<TColor, TDepth> : IInputOutputArray, IDisposable
         => Image<TOtherColor, TOtherDepth>.Create(Width, Height, ConvertColor(Get(), Width * Height, ColorName, typeof(TOtherColor).Name));
 
     public Image<TColor, TDepth> Clone() => New(Get());
-    public Image<TColor, TDepth> Copy() => Clone();
     public Image<TColor, TDepth> CopyBlank() => new(Width, Height);
 
     public Image<Gray, TDepth>[] Split()

@@ -23,8 +23,6 @@ public class Mat : IInputOutputArray, IDisposable
     public int Cols => _data.GetLength(1);
     public int NumberOfChannels => _data.GetLength(2);
     public DepthType Depth => DepthOf(_data.GetType().GetElementType()!);
-    public System.Drawing.Size Size => new(Cols, Rows);
-    public bool IsEmpty => _data.Length == 0;
     public IntPtr DataPointer => _handle.IsAllocated ? _handle.AddrOfPinnedObject() : IntPtr.Zero;
 
     internal void SetData(Array data)

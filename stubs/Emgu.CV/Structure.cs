@@ -12,8 +12,6 @@ public struct MCvScalar
 {
     public double V0, V1, V2, V3;
     public MCvScalar(double v0, double v1 = 0, double v2 = 0, double v3 = 0) { V0 = v0; V1 = v1; V2 = v2; V3 = v3; }
-    public double[] ToArray() => new[] { V0, V1, V2, V3 };
-    internal double this[int i] => i switch { 0 => V0, 1 => V1, 2 => V2, _ => V3 };
     internal static MCvScalar From(double[] v) => new(v.Length > 0 ? v[0] : 0, v.Length > 1 ? v[1] : 0, v.Length > 2 ? v[2] : 0, v.Length > 3 ? v[3] : 0);
 }
 
@@ -34,13 +32,11 @@ public struct Rgb : IColor
 {
     private MCvScalar _s;
     public Rgb(double red, double green, double blue) { _s = new MCvScalar(red, green, blue); }
-    public Rgb(System.Drawing.Color color) : this(color.R, color.G, color.B) { }
     public double Red { get => _s.V0; set => _s.V0 = value; }
     public double Green { get => _s.V1; set => _s.V1 = value; }
     public double Blue { get => _s.V2; set => _s.V2 = value; }
     public int Dimension => 3;
     public MCvScalar MCvScalar { get => _s; set => _s = value; }
-    public override string ToString() => $"[{Red},{Green},{Blue}]";
 }
 
 public struct Gray : IColor
@@ -50,7 +46,6 @@ public struct Gray : IColor
     public double Intensity { get => _s.V0; set => _s.V0 = value; }
     public int Dimension => 1;
     public MCvScalar MCvScalar { get => _s; set => _s = value; }
-    public override string ToString() => $"[{Intensity}]";
 }
 
 public struct RangeF

@@ -14,7 +14,6 @@ namespace LiveCharts.Wpf
 
     public class Axis
     {
-        public string? Title { get; set; }
         public double MinValue { get; set; } = double.NaN;
         public double MaxValue { get; set; } = double.NaN;
         public Func<double, string>? LabelFormatter { get; set; }
