@@ -1,0 +1,9 @@
+// Stands in for Caliburn.Micro's AssemblySource (WPF platform part): the assemblies searched for views.
+using System.Reflection;
+
+namespace Caliburn.Micro;
+
+public static class AssemblySource
+{
+    public static readonly IObservableCollection<Assembly> Instance = new BindableCollection<Assembly>();
+}
