@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using Caliburn.Micro.Xaml;
 
 namespace Caliburn.Micro;
 

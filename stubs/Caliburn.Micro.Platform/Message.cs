@@ -8,8 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-namespace Caliburn.Micro;
-
+namespace Caliburn.Micro
+{
 public class ActionExecutionContext
 {
     public FrameworkElement Source { get; set; }
@@ -19,6 +19,12 @@ public class ActionExecutionContext
     public DependencyObject View { get; set; }
 }
 
+}
+
+// The attached properties live in their own namespace (mapped to the same XAML URIs), so that C#
+// files importing Caliburn.Micro keep System.Action unambiguous.
+namespace Caliburn.Micro.Xaml
+{
 public static class Action
 {
     public static readonly DependencyProperty TargetWithoutContextProperty = DependencyProperty.RegisterAttached(
@@ -109,4 +115,5 @@ public static class Message
             return Convert.ChangeType(literal, Nullable.GetUnderlyingType(type) ?? type, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
+}
 }

@@ -3,7 +3,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Caliburn.Micro;
+namespace Caliburn.Micro.Xaml;
 
 public static class View
 {

@@ -1,6 +1,7 @@
 // Stands in for Caliburn.Micro's ViewLocator (WPF platform part): "...ViewModel" type names map to "...View".
 using System.Windows;
 using System.Windows.Controls;
+using Caliburn.Micro.Xaml;
 
 namespace Caliburn.Micro;
 

@@ -3,6 +3,7 @@
 // method attaches that action to the element's default event; a name that matches a property binds it).
 using System.Reflection;
 using System.Windows;
+using Caliburn.Micro.Xaml;
 
 namespace Caliburn.Micro;
 

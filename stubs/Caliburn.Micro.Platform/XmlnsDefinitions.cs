@@ -3,3 +3,5 @@ using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://www.caliburnproject.org", "Caliburn.Micro")]
 [assembly: XmlnsDefinition("http://caliburnmicro.com", "Caliburn.Micro")]
+[assembly: XmlnsDefinition("http://www.caliburnproject.org", "Caliburn.Micro.Xaml")]
+[assembly: XmlnsDefinition("http://caliburnmicro.com", "Caliburn.Micro.Xaml")]
