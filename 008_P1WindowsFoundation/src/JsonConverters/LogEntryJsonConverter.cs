@@ -1,4 +1,5 @@
 using DalveRix.Logging;
+using iXProcess.JsonConverters;
 using P1WindowsFoundation.ProjectLog;
 using System;
 using System.Text.Json;

@@ -9,6 +9,7 @@ using static P1WindowsFoundation.UiCommon.NativeMethods.DisplayDevicesMethods;
 
 namespace P1WindowsFoundation.UiCommon
 {
+    using Window = System.Windows.Window;
     /// <summary>
     /// Static cache shared by all callers. GetScreenByHandle and GetScreenFromPoint read the list
     /// from the last GetScreens call, so GetScreens must run first or Screens is still null.

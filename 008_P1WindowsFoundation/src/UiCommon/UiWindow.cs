@@ -14,6 +14,7 @@ using System.Windows.Interop;
 
 namespace P1WindowsFoundation.UiCommon
 {
+    using Window = System.Windows.Window;
     /// <summary>
     /// Screen here is the Caliburn.Micro screen base type, not DisplayMonitors.Screen.
     /// </summary>

@@ -5,6 +5,7 @@ using System.Windows;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// Every Show variant returns a task that completes with the button the user chose, and the
 	/// optional actions are callbacks for those buttons.

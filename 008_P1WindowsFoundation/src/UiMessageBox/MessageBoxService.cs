@@ -10,6 +10,7 @@ using DalveRix.Logging;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// Serialises every dialog through one dataflow queue so that only one message box is open at a
 	/// time; each caller gets the task of its own dialog.

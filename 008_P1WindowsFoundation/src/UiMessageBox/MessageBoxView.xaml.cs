@@ -2,6 +2,7 @@ using System.Windows;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// Interaction logic for MessageBoxView.xaml
 	/// </summary>

@@ -11,6 +11,7 @@ using MessageBox = System.Windows.MessageBox;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// View model for one dialog; it stores the pressed button and runs the matching action before
 	/// the dialog is closed.

@@ -6,6 +6,7 @@ using System.Windows;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// Static entry point that holds popups back until the service is set and the application is
 	/// ready.

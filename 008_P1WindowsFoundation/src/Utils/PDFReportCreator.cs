@@ -3,11 +3,11 @@ namespace P1WindowsFoundation.Utils {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using MigraDoc.Rendering;
-    using MigraDoc.DocumentObjectModel;
-    using MigraDoc.DocumentObjectModel.Shapes;
-    using MigraDoc.DocumentObjectModel.Tables;
-    using MigraDoc.DocumentObjectModel.Shapes.Charts;
+    using MigraDocCore.Rendering;
+    using MigraDocCore.DocumentObjectModel;
+    using MigraDocCore.DocumentObjectModel.Shapes;
+    using MigraDocCore.DocumentObjectModel.Tables;
+    using MigraDocCore.DocumentObjectModel.Shapes.Charts;
     using DalveRix.Logging;
 
     /// <summary>

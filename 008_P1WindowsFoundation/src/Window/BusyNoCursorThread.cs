@@ -4,7 +4,7 @@ using DalveRix.DataEvents;
 using DalveRix.Logging;
 using DalveRix.Localization;
 using System.Windows;
-using DalveRix.WPF.Text;
+
 using System.Windows.Threading;
 
 namespace P1WindowsFoundation.Window

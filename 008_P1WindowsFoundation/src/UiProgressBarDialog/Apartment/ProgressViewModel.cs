@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace P1WindowsFoundation.UiProgressBarDialog.Apartment
 {
+    using Window = System.Windows.Window;
     /// <summary>
     /// View model for the progress window. The window and all its state live on the
     /// ProgressThread's dispatcher, while key forwarding and ShowProgress callbacks go back to
