@@ -9,6 +9,9 @@ namespace P1WindowsFoundation.Utils {
     using MigraDocCore.DocumentObjectModel.Tables;
     using MigraDocCore.DocumentObjectModel.Shapes.Charts;
     using DalveRix.Logging;
+    using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+    using PdfSharpCore.Utils;
+    using SixLabors.ImageSharp.PixelFormats;
 
     /// <summary>
     /// Builds one PDF report at a time. CreateDocument must run first, since every Add method
@@ -35,6 +38,9 @@ namespace P1WindowsFoundation.Utils {
             // in the same second into the same folder gets the same path.
             var timestamp = DateTime.Now.ToString("dd-MM_HH-mm-ss");
             _filename = folder + "\\Review Report " + timestamp + ".pdf";
+
+            // MigraDocCore reads image files through ImageSharp.
+            ImageSource.ImageSourceImpl ??= new ImageSharpImageSource<Rgba32>();
 
             // Create a Document object.
             _document = new Document();
@@ -89,7 +95,7 @@ namespace P1WindowsFoundation.Utils {
             link.AddText(title + "\t");
             link.AddPageRefField(title);
 
-            var image = _document.LastSection.AddImage(path);
+            var image = _document.LastSection.AddImage(ImageSource.FromFile(path));
             image.LockAspectRatio = true;
             // Because the aspect ratio is locked, setting only the width scales the height to
             // match.
@@ -121,7 +127,7 @@ namespace P1WindowsFoundation.Utils {
             link.AddPageRefField(title);
 
 
-            var image = _document.LastSection.AddImage(path);
+            var image = _document.LastSection.AddImage(ImageSource.FromFile(path));
             image.LockAspectRatio = true;
             image.Width = "10cm";
 
@@ -185,10 +191,10 @@ namespace P1WindowsFoundation.Utils {
                 // Setup right Y line
                 series = chart.SeriesCollection.AddSeries();
                 series.ChartType = ChartType.Line;
-                series.LineFormat.Color = Color.FromRgb(255, 255, 255);
+                series.LineFormat.Color = new Color(255, 255, 255);
                 series.MarkerStyle = MarkerStyle.Circle;
-                series.MarkerForegroundColor = Color.FromRgb(255, 0, 255);
-                series.MarkerBackgroundColor = Color.FromRgb(255, 0, 255);
+                series.MarkerForegroundColor = new Color(255, 0, 255);
+                series.MarkerBackgroundColor = new Color(255, 0, 255);
                 series.MarkerSize = 5;
                 series.LineFormat.Width = Unit.FromMillimeter(0.1);
 
@@ -260,7 +266,7 @@ namespace P1WindowsFoundation.Utils {
 
             series.MarkerStyle = MarkerStyle.None;
             series.LineFormat.Width = 1;
-            series.LineFormat.Color = Color.FromRgb(255, 0, 255);
+            series.LineFormat.Color = new Color(255, 0, 255);
 
             //
             //              Angles line
@@ -270,7 +276,7 @@ namespace P1WindowsFoundation.Utils {
             series = chart.SeriesCollection.AddSeries();
             series.ChartType = ChartType.Line;
             series.Add(dataLine);
-            series.LineFormat.Color = Color.FromRgb(0, 0, 255);
+            series.LineFormat.Color = new Color(0, 0, 255);
             series.MarkerStyle = MarkerStyle.None;
             series.LineFormat.Width = 1;
 
@@ -349,7 +355,7 @@ namespace P1WindowsFoundation.Utils {
 
             series.MarkerStyle = MarkerStyle.None;
             series.LineFormat.Width = 1;
-            series.LineFormat.Color = Color.FromRgb(255, 0, 255);
+            series.LineFormat.Color = new Color(255, 0, 255);
 
             //
             //              Angles line
@@ -359,7 +365,7 @@ namespace P1WindowsFoundation.Utils {
             series = chart.SeriesCollection.AddSeries();
             series.ChartType = ChartType.Line;
             series.Add(dataLine);
-            series.LineFormat.Color = Color.FromRgb(0, 0, 255);
+            series.LineFormat.Color = new Color(0, 0, 255);
             // Small markers show each capture because every slot has a label.
             series.MarkerStyle = MarkerStyle.Circle;
             series.MarkerSize = 2;
@@ -473,7 +479,7 @@ namespace P1WindowsFoundation.Utils {
             for (int c = 0; c < colCount; ++c) {
                 var cell = colRow.Cells[c];
                 cell.AddParagraph(colTitles[c]);
-                cell.Shading.Color = Color.FromRgb(185, 185, 185);
+                cell.Shading.Color = new Color(185, 185, 185);
             }
             for (int r = 0; r < rowscCount; ++r) {
                 var row = table.AddRow();
@@ -607,7 +613,7 @@ namespace P1WindowsFoundation.Utils {
 
                 // If the image cannot be loaded, the cover is still built with text only.
                 try {
-                    var image = section.LastParagraph.AddImage(imagePath);
+                    var image = section.LastParagraph.AddImage(ImageSource.FromFile(imagePath));
                     image.LockAspectRatio = true;
                     image.Left = ShapePosition.Center;
                     image.Top = ShapePosition.Center;
