@@ -31,6 +31,14 @@ namespace P1WindowsFoundation.UiMessageBox
 		/// </summary>
 		private readonly HashSet<string> _messageIdSet = new HashSet<string>();
 
+		/// <summary>
+		/// Looks titles and messages up in the localisation groups "MessageBox.Title" and "MessageBox.Message".
+		/// </summary>
+		public MessageBoxService(IWindowManager windowManager)
+			: this(windowManager, "MessageBox.Title", "MessageBox.Message")
+		{
+		}
+
 		public MessageBoxService(IWindowManager windowManager,
 		                         string         localizationGroupTitle,
 		                         string         localizationGroupMessage)

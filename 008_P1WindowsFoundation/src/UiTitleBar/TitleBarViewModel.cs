@@ -23,8 +23,17 @@ public class TitleBarViewModel : PropertyChangedBase
     private string _project;
 
     
-    public TitleBarViewModel(UiWindow uiWindow, Action closeButtonDelegate, bool showMaximize, string iconName = "")
+    /// <summary>
+    /// The callers also name centerItem, IsCancelVisible, CancelTooltip and hasEditButton; the title
+    /// bar view shows no centre item, cancel or edit button, so those have no effect here.
+    /// showMinimize false collapses the minimise button.
+    /// </summary>
+    public TitleBarViewModel(UiWindow uiWindow, Action closeButtonDelegate, bool showMaximize = true, string iconName = "",
+                             string centerItem = "", bool IsCancelVisible = false, string CancelTooltip = "",
+                             bool showMinimize = true, bool hasEditButton = false)
     {
+        if (!showMinimize)
+            _minimizeButtonVisibility = Visibility.Collapsed;
         _uiWindow = uiWindow;
         _closeButtonDelegate = closeButtonDelegate;
         _showMaximize = showMaximize;
