@@ -11,7 +11,7 @@ namespace P1WindowsFoundation.UiMessageBox
 	/// Static entry point that holds popups back until the service is set and the application is
 	/// ready.
 	/// </summary>
-	public sealed class PopupMessage
+	public sealed partial class PopupMessage
 	{
 		private static IMessageBoxService? _service;
 		/// <summary>
