@@ -1,0 +1,24 @@
+using P1WindowsFoundation.Utils;
+
+namespace P1WindowsFoundation.Tests;
+
+public class PdfReportTests
+{
+    [Fact]
+    public void ReportIsWrittenAsPdfWithItsHeadingInTheOutline()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var report = new PDFReportCreator();
+        report.CreateDocument(folder, MissionDebriefTypes.PostFlight, "Plan North", new DateTime(2024, 5, 17));
+        report.AddParagraphTitle("Coverage");
+
+        var path = report.CloseDocument();
+        var text = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(path));
+        File.Delete(path);
+        Directory.Delete(folder);
+
+        Assert.StartsWith("%PDF", text);
+        // Outline titles are written as UTF-16BE hex strings.
+        Assert.Contains("<FEFF" + string.Concat("Coverage".Select(c => ((int)c).ToString("X4"))) + ">", text);
+    }
+}
