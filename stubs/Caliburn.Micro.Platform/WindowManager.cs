@@ -28,8 +28,9 @@ public class WindowManager : IWindowManager
     protected virtual async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
     {
         var view = ViewLocator.LocateForModel(rootModel, null, context);
-        ViewModelBinder.Bind(rootModel, view, context);
-        var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight, DataContext = rootModel };
+        var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
+        // The window is what the view model sees as its view (OnViewAttached gets the Window).
+        ViewModelBinder.Bind(rootModel, window, context);
         if (window.Title == string.Empty && rootModel is IHaveDisplayName named)
             window.Title = named.DisplayName;
         var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
@@ -44,17 +45,18 @@ public class WindowManager : IWindowManager
         if (rootModel is IDeactivate deactivate)
             window.Closed += async (_, _) => await deactivate.DeactivateAsync(true);
         if (rootModel is IGuardClose guard)
-            window.Closing += (_, e) =>
+        {
+            // The close is held back until the view model's guard agrees, then done again.
+            var approved = false;
+            window.Closing += async (_, e) =>
             {
-                if (window.Tag is "closing-approved") return;
+                if (approved) return;
                 e.Cancel = true;
-                guard.CanCloseAsync().ContinueWith(t =>
-                {
-                    if (!t.Result) return;
-                    window.Tag = "closing-approved";
-                    window.Close();
-                }, TaskScheduler.FromCurrentSynchronizationContext());
+                if (!await guard.CanCloseAsync()) return;
+                approved = true;
+                window.Close();
             };
+        }
         return window;
     }
 }
