@@ -12,7 +12,7 @@ namespace Microsoft.Xaml.Behaviors
         void Detach();
     }
 
-    public abstract class Behavior : IAttachedObject
+    public abstract class Behavior : DependencyObject, IAttachedObject
     {
         public DependencyObject AssociatedObject { get; private set; }
 
@@ -37,7 +37,7 @@ namespace Microsoft.Xaml.Behaviors
         public abstract void Invoke(object parameter);
     }
 
-    public abstract class EventTriggerBase<T> : IAttachedObject where T : DependencyObject
+    public abstract class EventTriggerBase<T> : DependencyObject, IAttachedObject where T : DependencyObject
     {
         public Collection<TriggerAction> Actions { get; } = new();
 
