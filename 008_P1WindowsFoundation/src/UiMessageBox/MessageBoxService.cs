@@ -10,6 +10,7 @@ using DalveRix.Logging;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// Serialises every dialog through one dataflow queue so that only one message box is open at a
 	/// time; each caller gets the task of its own dialog.
@@ -29,6 +30,14 @@ namespace P1WindowsFoundation.UiMessageBox
 		/// locking the set itself.
 		/// </summary>
 		private readonly HashSet<string> _messageIdSet = new HashSet<string>();
+
+		/// <summary>
+		/// Looks titles and messages up in the localisation groups "MessageBox.Title" and "MessageBox.Message".
+		/// </summary>
+		public MessageBoxService(IWindowManager windowManager)
+			: this(windowManager, "MessageBox.Title", "MessageBox.Message")
+		{
+		}
 
 		public MessageBoxService(IWindowManager windowManager,
 		                         string         localizationGroupTitle,
