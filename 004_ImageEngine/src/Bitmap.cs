@@ -46,6 +46,7 @@ namespace ImageEngine
     public int Height => _bitmapImage.Height;
     public P1.ImageSdk.Rect SourceCrop { get; }
     public int Stride => _bitmapImage.Stride;
+    public ReadOnlySpan<byte> Data => _bitmapMemory.Span;
 
     #endregion
 

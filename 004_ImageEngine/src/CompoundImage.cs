@@ -279,7 +279,7 @@ namespace ImageEngine
     /// <param name="point2D">Coordinates of point on compound image.</param>
     /// <param name="radius">Search radius of the white point.</param>
     /// <returns>White balance tuple of R, G, B multipliers</returns>
-    (float r, float g, float b) IRawImage.PickWhiteBalanceGain(IConvertConfigurator configurator, Point2D point2D, int radius)
+    (float red, float green, float blue) IRawImage.PickWhiteBalanceGain(IConvertConfigurator configurator, Point2D point2D, int radius)
     {
       if (_master == null || _slave == null) {
         throw new NullReferenceException($"{((_master == null) ?  "Master" : "Slave")} image can't be null");

@@ -82,7 +82,7 @@ namespace ImageEngine
             return (result.Red, result.Green, result.Blue);
         }
 
-        (int, int) IRawImage.GetCanvasDimensions(IConvertConfigurator convertConfigurator)
+        (int Width, int Height) IRawImage.GetCanvasDimensions(IConvertConfigurator convertConfigurator)
         {
             return _nativeImage.GetCanvasDimensions(convertConfigurator.Configuration);
         }

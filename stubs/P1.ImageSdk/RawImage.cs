@@ -1,0 +1,74 @@
+// Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): a raw camera file. It opens the file
+// (a missing or unreadable file throws, as the SDK does) and knows only what the file system tells:
+// its name and time. The sensor size is unknown, so the canvas is empty and conversions give blank
+// bitmaps of the output size asked for.
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace P1.ImageSdk
+{
+    public class RawImage : IDisposable
+    {
+        private readonly FileInfo _file;
+
+        public RawImage(string path)
+        {
+            // Opening for read fails on a missing, locked or unreadable file.
+            using (File.OpenRead(path)) { }
+            _file = new FileInfo(path);
+        }
+
+        public ImageTag GetTag(TagId id) => id switch
+        {
+            TagId.ImageUniqueId => new ImageTag(Path.GetFileNameWithoutExtension(_file.Name)),
+            TagId.DateTimeOriginal => new ImageTag(_file.LastWriteTime.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture)),
+            _ => throw new ArgumentOutOfRangeException(nameof(id))
+        };
+
+        public IBitmapImage GetPreview() => new BitmapImage(0, 0, BitmapFormat.Bgr24, new Rect());
+
+        public void RequestHistogram(HistogramStage stage, int bins)
+        {
+        }
+
+        /// <summary>No histogram is computed by the stand-in, so none is ever available.</summary>
+        public bool GetHistogramStage(out Histogram histogram, HistogramStage stage, bool wait)
+        {
+            histogram = null;
+            return false;
+        }
+
+        public (int, int) GetCanvasDimensions(ConvertConfig config) => (0, 0);
+
+        public IBitmapImage Convert(ConvertConfig config, Action<float> progress, bool useNativeMemory)
+        {
+            var (width, height) = config.GetOutputSize();
+            return useNativeMemory
+                ? new HugeBitmapImage(width, height, BitmapFormat.Bgr24, config.Crop)
+                : new BitmapImage(width, height, BitmapFormat.Bgr24, config.Crop);
+        }
+
+        /// <summary>A blank image needs no correction: the correction value stays as given.</summary>
+        public IBitmapImage Convert(ConvertConfig config, ref double correction, Action<float> progress, bool useNativeMemory) =>
+            Convert(config, progress, useNativeMemory);
+
+        /// <summary>A blank image has no colour cast, so the gains are neutral.</summary>
+        public WhiteBalanceGain PickWhiteBalanceGain(ConvertConfig config, Point2D point, int radius) =>
+            new WhiteBalanceGain { Red = 1f, Green = 1f, Blue = 1f };
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class Stitching : IDisposable
+    {
+        /// <summary>The blank image of the stand-in has luma 0 everywhere.</summary>
+        public int CalculateAverageLumaForOverlap(RawImage image) => 0;
+
+        public void Dispose()
+        {
+        }
+    }
+}

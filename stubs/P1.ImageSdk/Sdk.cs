@@ -1,0 +1,76 @@
+// Stand-in for the vendor raw camera-image SDK (P1.ImageSdk, also imported as GARTARO.ImageSdk):
+// SDK information and the folder of sensor profiles.
+using System;
+
+namespace P1.ImageSdk
+{
+    public static class Sdk
+    {
+        public static string SensorProfilesLocation { get; private set; }
+
+        public static Version GetVersion() => typeof(Sdk).Assembly.GetName().Version;
+
+        public static string GetBuildHash() => string.Empty;
+
+        public static void SetSensorProfilesLocation(string path) => SensorProfilesLocation = path;
+    }
+
+    public class InvalidParameterException : Exception
+    {
+        public InvalidParameterException(string message) : base(message) { }
+    }
+
+    public struct Rect
+    {
+        public int X { get; set; }
+        public int Y { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+    }
+
+    public struct Point2D
+    {
+        public double x;
+        public double y;
+
+        public Point2D(double x, double y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+
+    public enum BitmapFormat { Bgr24, Grey16 }
+
+    public enum TagId { ImageUniqueId, DateTimeOriginal }
+
+    public enum HistogramStage { HISTOGRAM_AFTER_CONVERT_WITH_WHITEBALANCE }
+
+    public enum OrientationMode { Identity, None, Normal, Rotate90, Rotate180, Rotate270, Flip, Exif }
+
+    /// <summary>Sensor rotation in degrees; the RotationN names are the same values.</summary>
+    public enum RawRotationAngle
+    {
+        Zero = 0, CW90 = 90, CW180 = 180, CW270 = 270,
+        Rotation0 = Zero, Rotation90 = CW90, Rotation180 = CW180, Rotation270 = CW270
+    }
+
+    /// <summary>A histogram of a converted image; the stand-in computes none.</summary>
+    public class Histogram
+    {
+    }
+
+    public class ImageTag
+    {
+        public ImageTag(string value) => StringValue = value;
+
+        public string StringValue { get; }
+    }
+
+    public struct WhiteBalanceGain
+    {
+        public float Red;
+        public float Green;
+        public float Blue;
+    }
+}
