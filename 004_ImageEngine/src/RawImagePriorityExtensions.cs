@@ -41,7 +41,7 @@ namespace ImageEngine
                 // tasks with equal priority are not treated as duplicates by the set.
                 var priorityDiff = (int) x.priority - (int) y.priority;
                 if (priorityDiff == 0) {
-                    return x.GetHashCode() - y.GetHashCode();
+                    return x.GetHashCode().CompareTo(y.GetHashCode());
                 }
 
                 return priorityDiff;
