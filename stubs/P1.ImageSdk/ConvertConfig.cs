@@ -1,17 +1,43 @@
-// Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): the settings of one raw conversion.
+// Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): the settings of one raw conversion,
+// kept as set and serialised as JSON.
+using System.Text.Json;
+
 namespace P1.ImageSdk
 {
     public class ConvertConfig
     {
         public Rect Crop { get; set; }
         public float Gain { get; set; } = 1f;
-        public double? OutputScaleFactor { get; private set; }
-        public int? OutputWidth { get; private set; }
-        public int? OutputHeight { get; private set; }
-        public OrientationMode Orientation { get; private set; } = OrientationMode.Identity;
+        public double? OutputScaleFactor { get; set; }
+        public int? OutputWidth { get; set; }
+        public int? OutputHeight { get; set; }
+        public OrientationMode Orientation { get; set; } = OrientationMode.Identity;
 
-        /// <summary>Light fall-off polynomial over x / width of the image, lowest power first; null for none.</summary>
-        public double[] PolynomialCoefficients { get; set; }
+        public Color BlackLevel { get; set; }
+        public Color MidtoneLevel { get; set; }
+        public Color WhiteLevel { get; set; } = new Color(1f, 1f, 1f);
+        public Color WhiteBalanceGain { get; set; } = new Color(1f, 1f, 1f);
+        public float Exposure { get; set; }
+        public float Contrast { get; set; }
+        public float Brightness { get; set; }
+        public float Saturation { get; set; }
+        public float HighlightRecovery { get; set; }
+        public float ShadowRecovery { get; set; }
+        public float SharpeningAmount { get; set; }
+        public bool LightFalloffCorrectionEnabled { get; set; }
+        public string FilmCurveFileName { get; set; }
+        public string IccProfileFileName { get; set; }
+
+        /// <summary>Gain polynomials c0 + c1 * u + c2 * u^2 over the normalised x, then y, position: x0, x1, x2, y0, y1, y2.</summary>
+        public float[] PolynomialTransformNormalized { get; set; }
+        public float[] PolynomialTransform { get; set; }
+        public PolynomialTransformStage PolynomialTransformStage { get; set; }
+
+        public void SetPolynomialTransformationNormalized_EndPipeline(float x0, float x1, float x2, float y0, float y1, float y2)
+        {
+            PolynomialTransformNormalized = new[] { x0, x1, x2, y0, y1, y2 };
+            PolynomialTransformStage = PolynomialTransformStage.EndPipeline;
+        }
 
         public void SetCrop(int x, int y, int width, int height) =>
             Crop = new Rect { X = x, Y = y, Width = width, Height = height };
@@ -26,9 +52,14 @@ namespace P1.ImageSdk
         public ConvertConfig Clone()
         {
             var clone = (ConvertConfig)MemberwiseClone();
-            clone.PolynomialCoefficients = (double[])PolynomialCoefficients?.Clone();
+            clone.PolynomialTransformNormalized = (float[])PolynomialTransformNormalized?.Clone();
+            clone.PolynomialTransform = (float[])PolynomialTransform?.Clone();
             return clone;
         }
+
+        public string Serialize() => JsonSerializer.Serialize(this);
+
+        public static ConvertConfig Deserialize(string serialized) => JsonSerializer.Deserialize<ConvertConfig>(serialized);
 
         /// <summary>Output size: the crop scaled by the output rule (the crop itself when none is set).</summary>
         public (int Width, int Height) GetOutputSize()

@@ -23,6 +23,8 @@ namespace P1.ImageSdk
         {
             TagId.ImageUniqueId => new ImageTag(Path.GetFileNameWithoutExtension(_file.Name)),
             TagId.DateTimeOriginal => new ImageTag(_file.LastWriteTime.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture)),
+            // The file system does not tell the camera serial.
+            TagId.SerialNumber => new ImageTag(string.Empty),
             _ => throw new ArgumentOutOfRangeException(nameof(id))
         };
 
@@ -54,8 +56,7 @@ namespace P1.ImageSdk
             Convert(config, progress, useNativeMemory);
 
         /// <summary>A blank image has no colour cast, so the gains are neutral.</summary>
-        public WhiteBalanceGain PickWhiteBalanceGain(ConvertConfig config, Point2D point, int radius) =>
-            new WhiteBalanceGain { Red = 1f, Green = 1f, Blue = 1f };
+        public Color PickWhiteBalanceGain(ConvertConfig config, Point2D point, int radius) => new Color(1f, 1f, 1f);
 
         public void Dispose()
         {

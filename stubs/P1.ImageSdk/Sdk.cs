@@ -42,7 +42,7 @@ namespace P1.ImageSdk
 
     public enum BitmapFormat { Bgr24, Grey16 }
 
-    public enum TagId { ImageUniqueId, DateTimeOriginal }
+    public enum TagId { ImageUniqueId, DateTimeOriginal, SerialNumber }
 
     public enum HistogramStage { HISTOGRAM_AFTER_CONVERT_WITH_WHITEBALANCE }
 
@@ -67,10 +67,20 @@ namespace P1.ImageSdk
         public string StringValue { get; }
     }
 
-    public struct WhiteBalanceGain
+    /// <summary>A colour or per-channel value (levels, gains).</summary>
+    public struct Color
     {
-        public float Red;
-        public float Green;
-        public float Blue;
+        public Color(float red, float green, float blue)
+        {
+            Red = red;
+            Green = green;
+            Blue = blue;
+        }
+
+        public float Red { get; set; }
+        public float Green { get; set; }
+        public float Blue { get; set; }
     }
+
+    public enum PolynomialTransformStage { None, EndPipeline }
 }

@@ -18,35 +18,31 @@ namespace ImageEngine.Contract
         }
 
         /// <summary>
-        /// Splits the compound light fall-off polynomial (over x / width of the compound) into one
-        /// polynomial per half, each over x / width of its half. The halves are equally wide and
-        /// share the overlap: the left starts at 0, the right ends at the compound width.
+        /// Splits the compound gain polynomial (over the normalised x of the compound) into one
+        /// polynomial per half, each over the normalised x of its half; the y polynomial stays. The
+        /// halves are equally wide and share the overlap: the left starts at 0, the right ends at
+        /// the compound width.
         /// </summary>
         public static void SplitPolynomial(ConvertConfig compound, ref ConvertConfig left, ref ConvertConfig right,
                                            float overlap, float width)
         {
-            var coefficients = compound.PolynomialCoefficients;
+            var coefficients = compound.PolynomialTransformNormalized;
             if (coefficients == null || width <= 0) return;
 
             var halfShare = (width + overlap) / 2 / width;
-            if (left != null) left.PolynomialCoefficients = Substitute(coefficients, 0, halfShare);
-            if (right != null) right.PolynomialCoefficients = Substitute(coefficients, 1 - halfShare, halfShare);
+            if (left != null) SetHalf(left, compound, 0, halfShare);
+            if (right != null) SetHalf(right, compound, 1 - halfShare, halfShare);
         }
 
-        // Coefficients of p(offset + scale * t) in t.
-        private static double[] Substitute(double[] coefficients, double offset, double scale)
+        // x0..x2 become the coefficients of p(offset + scale * t) in t.
+        private static void SetHalf(ConvertConfig half, ConvertConfig compound, double offset, double scale)
         {
-            var result = new double[coefficients.Length];
-            for (var k = 0; k < coefficients.Length; k++)
-            {
-                double binomial = 1;
-                for (var j = 0; j <= k; j++)
-                {
-                    result[j] += coefficients[k] * binomial * Math.Pow(offset, k - j) * Math.Pow(scale, j);
-                    binomial = binomial * (k - j) / (j + 1);
-                }
-            }
-            return result;
+            var c = compound.PolynomialTransformNormalized;
+            half.SetPolynomialTransformationNormalized_EndPipeline(
+                (float)(c[0] + c[1] * offset + c[2] * offset * offset),
+                (float)((c[1] + 2 * c[2] * offset) * scale),
+                (float)(c[2] * scale * scale),
+                c[3], c[4], c[5]);
         }
     }
 }
