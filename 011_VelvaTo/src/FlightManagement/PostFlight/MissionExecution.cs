@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Time = VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.Time;
 using LoggedImage = VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImage;
+using LoggedImageState = VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImageState;
 
 namespace VelvaTo.FlightManagement.PostFlight
 {

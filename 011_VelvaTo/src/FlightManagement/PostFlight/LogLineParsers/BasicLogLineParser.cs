@@ -8,7 +8,7 @@ using System.Text.Json.Serialization;
 using CameraSystem;
 using FlightManagement.Helpers;
 using JsonConverters;
-using DalveRix.Utils;
+using EngineUtils;
 
 /// <summary>
 /// basic log line parser
@@ -405,7 +405,7 @@ public abstract class BasicLogLineParser : IDisposable
         public DateTime ToDateTimeFormWeeksSeconds()
         {
             // Uses only the week and week-seconds fields, ignoring the calendar fields.
-            return DalveRix.Utils.DateTimeExtensions.FromUtcWeeksAndSeconds(this.GpsWeeks, this.GPSWeekSeconds);
+            return EngineUtils.DateTimeExtensions.FromUtcWeeksAndSeconds(this.GpsWeeks, this.GPSWeekSeconds);
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ public abstract class BasicLogLineParser : IDisposable
         {
             // Goes through ToDateTime, so a Time without calendar fields formats from
             // DateTime.MinValue.
-            return this.ToDateTime().FormattedGpsTime();
+            return this.ToDateTime().FormattedGpsTime(DateTimeExtensions.GpsTimeFormat.WeeksAndSeconds);
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ public abstract class BasicLogLineParser : IDisposable
         /// <returns></returns>
         public string ToWeeksSecondsForExif()
         {
-            return this.ToDateTime().FormattedGpsTime(DalveRix.Utils.DateTimeExtensions.GpsTimeFormat.Exif);
+            return this.ToDateTime().FormattedGpsTime(DateTimeExtensions.GpsTimeFormat.WeeksAndSecondsForExif);
         }
 
         /// <summary>

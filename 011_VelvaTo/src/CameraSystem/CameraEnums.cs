@@ -1,0 +1,57 @@
+using System.Text.Json.Serialization;
+using VelvaTo.JsonConverters;
+
+namespace VelvaTo.CameraSystem
+{
+    /// <summary>
+    /// Mounting position of a camera in the system. The names are the ones the JSON converter
+    /// reads and writes.
+    /// </summary>
+    [JsonConverter(typeof(CameraPositionJsonConverter))]
+    public enum CameraPosition
+    {
+        Front,
+        Left,
+        Center,
+        Right,
+        Back,
+    }
+
+    /// <summary>
+    /// Spectral type of a camera.
+    /// </summary>
+    [JsonConverter(typeof(CameraColorJsonConverter))]
+    public enum CameraColor
+    {
+        RGB,
+        NIR,
+    }
+
+    /// <summary>
+    /// Rotation of the sensor in the image.
+    /// </summary>
+    [JsonConverter(typeof(CameraOrientationJsonConverter))]
+    public enum CameraOrientation
+    {
+        None,
+        Rotate0,
+        Rotate90,
+        Rotate180,
+        Rotate270,
+    }
+
+    /// <summary>
+    /// Installed orientation of the camera that took an image, as old image logs stored it.
+    /// </summary>
+    [JsonConverter(typeof(CameraOrientationTypeJsonConverter))]
+    public enum CameraOrientationType
+    {
+        Center,
+        Front,
+        Left,
+        Right,
+        Back,
+        NIR,
+        Undefined,
+    }
+}
