@@ -1,5 +1,4 @@
 using System;
-using static SolviZa.Point;
 
 namespace SolviZa
 {

@@ -61,6 +61,15 @@ namespace SolviZa {
 
 	public class Kilometer : WorldDistance
 	{
+		public Kilometer()
+		{
+		}
+
+		public Kilometer(double kilometerValue)
+		{
+			KilometerValue = kilometerValue;
+		}
+
 		public double KilometerValue
 		{
 			get
