@@ -28,7 +28,7 @@ namespace SolviZa{
 			SourceUser = 0x00200000
 		}
 
-		public class Message
+		public partial class Message
 		{
 			public uint mask;
 			public string text;

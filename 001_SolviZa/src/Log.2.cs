@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+
+namespace SolviZa{
+	/// <summary>
+	/// The outputs registered with the engine's log, and the delivery of its messages to them.
+	/// </summary>
+	public partial class Log
+	{
+		private static readonly List<Log.Output> outputs = new List<Log.Output>();
+
+		public partial class Message
+		{
+			public string toString(){
+				return text + Environment.NewLine;
+			}
+		}
+
+		public static void add( Log.Output output){
+			lock( outputs)
+				outputs.Add( output);
+		}
+
+		public static void add( LogOutput logOutput){
+			if( logOutput != null)
+				add( logOutput.Output);
+		}
+
+		public static void remove( Log.Output output){
+			lock( outputs)
+				outputs.Remove( output);
+		}
+	}
+} // SolviZa
