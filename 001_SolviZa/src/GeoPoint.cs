@@ -254,6 +254,26 @@ namespace SolviZa
         }
   
         /// <summary>
+        /// Range and bearing along the great circle to the destination, on the same sphere of
+        /// radius 6378145 m as move, so moving this point by the result gives the destination.
+        /// </summary>
+        public WorldPoint getRangeAndBearing(GeoPoint destination)
+        {
+            Double lat1 = _latitude.Radians;
+            Double lat2 = destination.Latitude.Radians;
+            Double dLon = destination.Longitude.Radians - _longitude.Radians;
+            Double sinHalfLat = System.Math.Sin((lat2 - lat1) / 2.0);
+            Double sinHalfLon = System.Math.Sin(dLon / 2.0);
+            Double h = sinHalfLat * sinHalfLat + System.Math.Cos(lat1) * System.Math.Cos(lat2) * sinHalfLon * sinHalfLon;
+            Double range = 2.0 * System.Math.Asin(System.Math.Sqrt(System.Math.Min(1.0, h))) * 6378145.0;
+            Double azimuth = System.Math.Atan2(System.Math.Sin(dLon) * System.Math.Cos(lat2),
+                System.Math.Cos(lat1) * System.Math.Sin(lat2) - System.Math.Sin(lat1) * System.Math.Cos(lat2) * System.Math.Cos(dLon));
+
+            GC.KeepAlive(this);
+            return new PolarPoint(new Angle(azimuth), new WorldDistance(range));
+        }
+
+        /// <summary>
         /// Two null points are equal, and a null point never equals a non-null one; otherwise
         /// latitude and longitude must both match.
         /// </summary>

@@ -11,4 +11,19 @@ internal partial class Module1
     {
         InterMAPhics.Object.setPeerReference(obj, peer, kind);
     }
+
+    internal static unsafe double dut(InterMAPhics.Angle* angle)
+    {
+        return angle->Radians;
+    }
+
+    internal static unsafe double duu(InterMAPhics.GeoPoint* point)
+    {
+        return point->latitude.Radians;
+    }
+
+    internal static unsafe double duv(InterMAPhics.GeoPoint* point)
+    {
+        return point->longitude.Radians;
+    }
 }

@@ -59,11 +59,11 @@ namespace SolviZa
         /// The cast relies on both enums listing Clockwise and Counterclockwise in the same order.
         /// </summary>
         public static void setYawRotationDirection( RotationDirection direction){
-            NorraRia.Orientation3D.setYawRotationDirection((NorraRia.Orientation3D.RotationDirection )direction);
+            InterMAPhics.Orientation3D.setYawRotationDirection((InterMAPhics.Orientation3D.RotationDirection )direction);
         }
 
         public static RotationDirection getYawRotationDirection( ){
-            return ( RotationDirection) NorraRia.Orientation3D.getYawRotationDirection();
+            return ( RotationDirection) InterMAPhics.Orientation3D.getYawRotationDirection();
         }
 
         /// <summary>

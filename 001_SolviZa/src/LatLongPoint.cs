@@ -1,0 +1,369 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+
+#nullable disable
+namespace SolviZa
+{
+    /// <summary>
+    /// A latitude/longitude point that can be read from and written as text in the form
+    /// DDMMSSH/DDDMMSSH, for example "451230N/0753015W".
+    /// </summary>
+    public class LatLongPoint : GeoPoint
+    {
+        internal string _latLongString;
+        internal unsafe LatLongPoint(InterMAPhics.LatLongPoint* point)
+        {
+            this._latitude = new Angle(Module1.duu((InterMAPhics.GeoPoint*)point));
+            this._longitude = new Angle(Module1.duv((InterMAPhics.GeoPoint*)point));
+            GC.KeepAlive(this);
+        }
+        public LatLongPoint(GeoPoint3D source)
+        {
+            this._latitude = source.Latitude;
+            this._longitude = source.Longitude;
+            GC.KeepAlive(this);
+        }
+        public LatLongPoint(GeoPoint source)
+        {
+            this._latitude = source.Latitude;
+            this._longitude = source.Longitude;
+            GC.KeepAlive(this);
+        }
+        public LatLongPoint(Angle latitude, Angle longitude)
+        {
+            this._latitude = latitude;
+            this._longitude = longitude;
+        }
+        public LatLongPoint()
+        {
+            this._latitude = new Angle(0.0);
+            this._longitude = new Angle(0.0);
+        }
+        /// <summary>
+        /// Setting a latitude past a pole folds it back onto the globe and moves the longitude to
+        /// the opposite side. For example, 100° becomes 180° − 100° = 80°, and the longitude gains
+        /// 180°. The same rule applies past the south pole: −100° becomes −80°.
+        /// </summary>
+        public new Angle Latitude
+        {
+            set
+            {
+                this._latitude = value;
+                normalize(value);
+                if (this._latitude.Radians < -1.5707963267948966)
+                {
+                    Angle latitude = this._latitude;
+                    Angle longitude = new Angle(-3.141592653589793);
+                    this._latitude = longitude - latitude;
+                    Angle value2 = new Angle(3.141592653589793);
+                    longitude = this._longitude + value2;
+                    this._longitude = longitude;
+                    normalize(longitude);
+                }
+                else if (this._latitude.Radians > 1.5707963267948966)
+                {
+                    Angle latitude = this._latitude;
+                    Angle longitude = new Angle(3.141592653589793);
+                    this._latitude = longitude - latitude;
+                    Angle value2 = new Angle(3.141592653589793);
+                    longitude = this._longitude + value2;
+                    this._longitude = longitude;
+                    normalize(longitude);
+                }
+                GC.KeepAlive(this);
+            }
+            get
+            {
+                return this._latitude;
+            }
+        }
+        public new Angle Longitude
+        {
+            get
+            {
+                return this._longitude;
+            }
+            set
+            {
+                this._longitude = value;
+                normalize(value);
+                GC.KeepAlive(this);
+            }
+        }
+        /// <summary>
+        /// Parses text such as "451230N/0753015W". Spaces are removed first. A missing '/', a
+        /// missing hemisphere letter, or an empty part leaves the point unchanged. Latitude and
+        /// longitude are stored together only after both parts have been read.
+        /// </summary>
+        public string StringValue
+        {
+            set
+            {
+                value = value.Replace(" ", "");
+                int num = value.IndexOf("/");
+                if (num != -1)
+                {
+                    string text = value.Substring(0, num);
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        bool isNorth;
+                        if (text.EndsWith("N") || text.EndsWith("n"))
+                        {
+                            isNorth = true;
+                        }
+                        else if (text.EndsWith("S") || text.EndsWith("s"))
+                        {
+                            isNorth = false;
+                        }
+                        else
+                        {
+                            GC.KeepAlive(this);
+                            return;
+                        }
+                        // The index of '/' is the length of the latitude text, so this drops only
+                        // the hemisphere letter.
+                        text = text.Substring(0, num - 1);
+                        if (!string.IsNullOrEmpty(text))
+                        {
+                            if (text.Length == 1)
+                            {
+                                text = text.PadLeft(6, '0');
+                            }
+                            // Short latitude text is padded on the right with zeros, so "45" reads
+                            // as 450000, which is 45°00'00".
+                            text = text.PadRight(6, '0');
+                            double num2 = LatLongPoint.convertStrFormatToRadians(text);
+                            // The latitude is clamped to ±90° in radians before the hemisphere
+                            // sign is applied.
+                            if (num2 > 1.5707963267948966)
+                            {
+                                num2 = 1.5707963267948966;
+                            }
+                            else if (num2 < -1.5707963267948966)
+                            {
+                                num2 = -1.5707963267948966;
+                            }
+                            if (!isNorth)
+                            {
+                                num2 *= -1.0;
+                            }
+                            text = value.Substring(num + 1);
+                            bool isWest;
+                            if (text.EndsWith("W") || text.EndsWith("w"))
+                            {
+                                isWest = true;
+                            }
+                            else if (text.EndsWith("E") || text.EndsWith("e"))
+                            {
+                                isWest = false;
+                            }
+                            else
+                            {
+                                GC.KeepAlive(this);
+                                return;
+                            }
+                            text = text.Substring(0, text.Length - 1);
+                            if (!string.IsNullOrEmpty(text))
+                            {
+                                // Longitude degrees take three digits. "75" becomes "075" and then
+                                // "0750000", which is read as 75°00'00".
+                                if (text.Length < 3)
+                                {
+                                    text = text.PadLeft(3, '0');
+                                    text = text.PadRight(7, '0');
+                                }
+                                else
+                                {
+                                    text = text.PadRight(6, '0');
+                                }
+                                double num3 = LatLongPoint.convertStrFormatToRadians(text);
+                                // The longitude is clamped to ±180° before the sign is applied.
+                                // West is negative.
+                                if (num3 > 3.141592653589793)
+                                {
+                                    num3 = 3.141592653589793;
+                                }
+                                else if (num3 < -3.141592653589793)
+                                {
+                                    num3 = -3.141592653589793;
+                                }
+                                if (isWest)
+                                {
+                                    num3 *= -1.0;
+                                }
+                                this._longitude = new Angle(num3);
+                                this._latitude = new Angle(num2);
+                                normalize(this._longitude);
+                                normalize(this._latitude);
+                            }
+                        }
+                    }
+                }
+                GC.KeepAlive(this);
+            }
+            // Formats the point as DDMMSSH/DDDMMSSH. Seconds are rounded to the nearest whole
+            // second, and any overflow carries upward. For example, 45.99999° gives 59.96"
+            // seconds, which rounds to 60. That becomes 46°00'00"N.
+            get
+            {
+                double degrees = this._latitude.Degrees;
+                double longitudeDegrees = this._longitude.Degrees;
+                string latitudeHemisphere;
+                string longitudeHemisphere;
+                if (degrees < 0.0)
+                {
+                    latitudeHemisphere = "S";
+                    degrees = -degrees;
+                }
+                else
+                {
+                    latitudeHemisphere = "N";
+                }
+                if (longitudeDegrees < 0.0)
+                {
+                    longitudeHemisphere = "W";
+                    longitudeDegrees = -longitudeDegrees;
+                }
+                else
+                {
+                    longitudeHemisphere = "E";
+                }
+                int num = (int)System.Math.Floor(degrees);
+                // Fractional degrees are converted to minutes, and the remaining fraction is
+                // converted to seconds. The intermediate values are held at float precision.
+                degrees = (float)((degrees - num) * 60.0);
+                int num2 = (int)System.Math.Floor(degrees);
+                degrees = (float)((degrees - num2) * 60.0);
+                // Adds half a second so that the integer cast rounds to the nearest value instead
+                // of truncating.
+                if (degrees < 0.0)
+                {
+                    degrees -= 0.5;
+                }
+                else
+                {
+                    degrees += 0.5;
+                }
+                int num3 = (int)degrees;
+                // A rounded value of 60 seconds becomes 0 and adds one minute. A value of 60
+                // minutes then adds one degree in the same way.
+                if (num3 > 59)
+                {
+                    num3 = 0;
+                    num2++;
+                }
+                if (num2 > 59)
+                {
+                    num2 = 0;
+                    num++;
+                }
+                // The carry can push the degrees one past the limit, so they are capped at 90 here
+                // and at 180 for longitude.
+                num = ((num > 90) ? 90 : num);
+                int num4 = (int)System.Math.Floor(longitudeDegrees);
+                longitudeDegrees = (float)((longitudeDegrees - num4) * 60.0);
+                int num5 = (int)System.Math.Floor(longitudeDegrees);
+                longitudeDegrees = (float)((longitudeDegrees - num5) * 60.0);
+                if (longitudeDegrees < 0.0)
+                {
+                    longitudeDegrees -= 0.5;
+                }
+                else
+                {
+                    longitudeDegrees += 0.5;
+                }
+                int num6 = (int)longitudeDegrees;
+                if (num6 > 59)
+                {
+                    num6 = 0;
+                    num5++;
+                }
+                if (num5 > 59)
+                {
+                    num5 = 0;
+                    num4++;
+                }
+                num4 = ((num4 > 180) ? 180 : num4);
+                string text2 = String.Format("{0:G}", num2);
+                text2 = text2.PadLeft(2, '0');
+                string text3 = String.Format("{0:G}", num3);
+                text3 = text3.PadLeft(2, '0');
+                string text4 = String.Format("{0:G}", num);
+                text4 = text4.PadLeft(2, '0');
+                string text5 = String.Format("{0:G}", num5);
+                text5 = text5.PadLeft(2, '0');
+                string text6 = String.Format("{0:G}", num6);
+                text6 = text6.PadLeft(2, '0');
+                string text7 = String.Format("{0:G}", num4);
+                // Longitude degrees are padded to three digits and latitude degrees to two, which
+                // matches the width the parser expects.
+                text7 = text7.PadLeft(3, '0');
+                this._latLongString = string.Format("{0,2:G}{1:2}{2:2}{3:1}/{4:3}{5:2}{6:2}{7:1}", new object[]
+                {
+            text4,
+            text2,
+            text3,
+            latitudeHemisphere,
+            text7,
+            text5,
+            text6,
+            longitudeHemisphere
+                });
+                GC.KeepAlive(this);
+                return this._latLongString;
+            }
+        }
+        public override string ToString()
+        {
+            return this.StringValue;
+        }
+        /// <summary>
+        /// Brings an angle into the range −π to π. The % operator keeps the sign of its input, so
+        /// either end can need wrapping. For example, 4 rad becomes 4 − 2π ≈ −2.283 rad. Values
+        /// that lie within rounding error of ±π are clamped to ±π instead of being wrapped.
+        /// </summary>
+        internal static void normalize(Angle angleValue)
+        {
+            double num = angleValue.Radians % 6.283185307179586;
+            if (num < -3.141592653589794)
+            {
+                num += 6.283185307179586;
+            }
+            else if (num > 3.141592653589794)
+            {
+                num -= 6.283185307179586;
+            }
+            else if (num < -3.141592653589793)
+            {
+                num = -3.141592653589793;
+            }
+            else if (num > 3.141592653589793)
+            {
+                num = 3.141592653589793;
+            }
+            angleValue.Radians = num;
+        }
+        /// <summary>
+        /// Converts an integer in DDDMMSS form to radians. For example, "451230" gives 45 + 12/60 +
+        /// 30/3600 = 45.2083°, which is about 0.7890 rad. A null string gives 0. Non-digit text
+        /// makes int.Parse throw.
+        /// </summary>
+        internal static double convertStrFormatToRadians(string @string)
+        {
+            double result = 0.0;
+            if (@string != null)
+            {
+                int num = int.Parse(@string);
+                // The last two digits are the seconds, the next two are the minutes, and the
+                // remaining digits are the degrees.
+                int num2 = num - num / 100 * 100;
+                num = (num - num2) / 100;
+                int num3 = num - num / 100 * 100;
+                result = ((num - num3) / 100 + num3 / 60.0 + num2 / 3600.0) * 3.141592653589793 / 180.0;
+            }
+            return result;
+        }
+    }
+}
