@@ -14,7 +14,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.ADRGMapSource* NativeObject = (InterMAPhics.ADRGMapSource*)this.getNativeObject();
-                    InterMAPhics.ColorMode mode = SolviZa.NativeMethods.ADRGMapSource_getColorMode((InterMAPhics.ADRGMapSource*)NativeObject);
+                    InterMAPhics.ColorMode mode = InterMAPhics.NativeMethods.ADRGMapSource_getColorMode((InterMAPhics.ADRGMapSource*)NativeObject);
                     ColorMode retValue;
                     if (mode == InterMAPhics.ColorMode.Day)
                     {
@@ -45,7 +45,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.ADRGMapSource* NativeObject = (InterMAPhics.ADRGMapSource*)this.getNativeObject();
-                    string retValue = new string(SolviZa.NativeMethods.ADRGMapSource_getCategory((InterMAPhics.ADRGMapSource*)NativeObject));
+                    string retValue = new string(InterMAPhics.NativeMethods.ADRGMapSource_getCategory((InterMAPhics.ADRGMapSource*)NativeObject));
                     GC.KeepAlive(this);
                     return retValue;
                 }
@@ -70,7 +70,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.ADRGMapSource* NativeObject = (InterMAPhics.ADRGMapSource*)this.getNativeObject();
-                    int intensity = SolviZa.NativeMethods.ADRGMapSource_getIntensity((InterMAPhics.ADRGMapSource*)NativeObject);
+                    int intensity = InterMAPhics.NativeMethods.ADRGMapSource_getIntensity((InterMAPhics.ADRGMapSource*)NativeObject);
                     GC.KeepAlive(this);
                     return intensity;
                 }

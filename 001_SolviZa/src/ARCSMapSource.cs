@@ -19,7 +19,7 @@ namespace SolviZa
             unsafe
             {
                 InterMAPhics.ARCSMapSource* NativeObject = (InterMAPhics.ARCSMapSource*)this.getNativeObject();
-                sbyte* sRetVal = SolviZa.NativeMethods.ARCSMapSource_getChartName((InterMAPhics.ARCSMapSource*)NativeObject);
+                sbyte* sRetVal = InterMAPhics.NativeMethods.ARCSMapSource_getChartName((InterMAPhics.ARCSMapSource*)NativeObject);
                 // A null native name reports an empty string instead of failing in the string
                 // constructor.
                 if (sRetVal != null)

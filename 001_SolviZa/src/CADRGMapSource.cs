@@ -37,7 +37,7 @@ namespace SolviZa
                 unsafe 
                 {
                     InterMAPhics.CADRGMapSource* NativeObject = (InterMAPhics.CADRGMapSource*)this.getNativeObject();
-                    InterMAPhics.ColorMode mode = SolviZa.NativeMethods.CADRGMapSource_getColorMode((InterMAPhics.CADRGMapSource*)NativeObject);
+                    InterMAPhics.ColorMode mode = InterMAPhics.NativeMethods.CADRGMapSource_getColorMode((InterMAPhics.CADRGMapSource*)NativeObject);
                     // Defaults to Day so that native modes other than Day and Night report Day.
                     ColorMode retValue = ColorMode.Day;
                     if (mode == InterMAPhics.ColorMode.Day)
@@ -62,7 +62,7 @@ namespace SolviZa
                 unsafe 
                 {
                     InterMAPhics.CADRGMapSource* NativeObject = (InterMAPhics.CADRGMapSource*)this.getNativeObject();
-                    string retValue = new string(SolviZa.NativeMethods.CADRGMapSource_getCategory((InterMAPhics.CADRGMapSource*)NativeObject));
+                    string retValue = new string(InterMAPhics.NativeMethods.CADRGMapSource_getCategory((InterMAPhics.CADRGMapSource*)NativeObject));
                     GC.KeepAlive(this);
                     return retValue;
                 }

@@ -43,7 +43,7 @@ namespace SolviZa
                 unsafe 
                 {
                     InterMAPhics.CIBMapSource* NativeObject = (InterMAPhics.CIBMapSource*)this.getNativeObject();
-                    string retValue = new string(SolviZa.NativeMethods.CIBMapSource_getDataSetName((InterMAPhics.CIBMapSource*)NativeObject));
+                    string retValue = new string(InterMAPhics.NativeMethods.CIBMapSource_getDataSetName((InterMAPhics.CIBMapSource*)NativeObject));
                     GC.KeepAlive(this);
                     return retValue;
                 }
@@ -58,7 +58,7 @@ namespace SolviZa
                 {
                     InterMAPhics.CIBMapSource* NativeObject = (InterMAPhics.CIBMapSource*)this.getNativeObject();
                     // The product level is returned unsigned exactly as native reports it.
-                    uint level = SolviZa.NativeMethods.CIBMapSource_getProductLevel((InterMAPhics.CIBMapSource*)NativeObject);
+                    uint level = InterMAPhics.NativeMethods.CIBMapSource_getProductLevel((InterMAPhics.CIBMapSource*)NativeObject);
                     GC.KeepAlive(this);
                     return level;
                 }

@@ -19,7 +19,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.ImageMapSource* NativeObject = (InterMAPhics.ImageMapSource*)this.getNativeObject();
-                    InterMAPhics.ColorMode mode = SolviZa.NativeMethods.ImageMapSource_getColorMode((InterMAPhics.ImageMapSource*)NativeObject);
+                    InterMAPhics.ColorMode mode = InterMAPhics.NativeMethods.ImageMapSource_getColorMode((InterMAPhics.ImageMapSource*)NativeObject);
                     // Native modes other than Day and Night report Day.
                     ColorMode retValue = ColorMode.Day;
                     if (mode == InterMAPhics.ColorMode.Day)
@@ -45,7 +45,7 @@ namespace SolviZa
                 {
                     InterMAPhics.ImageMapSource* NativeObject = (InterMAPhics.ImageMapSource*)this.getNativeObject();
                     // Raster intensity as reported natively; read-only here.
-                    int intensity = SolviZa.NativeMethods.ImageMapSource_getIntensity((InterMAPhics.ImageMapSource*)NativeObject);
+                    int intensity = InterMAPhics.NativeMethods.ImageMapSource_getIntensity((InterMAPhics.ImageMapSource*)NativeObject);
                     GC.KeepAlive(this);
                     return intensity;
                 }

@@ -20,7 +20,7 @@ namespace SolviZa
                 {
                     InterMAPhics.J2KMapSource* NativeObject = (InterMAPhics.J2KMapSource*)this.getNativeObject();
                     // Raster intensity as reported natively; read-only here.
-                    int intensity = SolviZa.NativeMethods.J2KMapSource_getIntensity((InterMAPhics.J2KMapSource*)NativeObject);
+                    int intensity = InterMAPhics.NativeMethods.J2KMapSource_getIntensity((InterMAPhics.J2KMapSource*)NativeObject);
                     GC.KeepAlive(this);
                     return intensity;
                 }
@@ -34,7 +34,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.J2KMapSource* NativeObject = (InterMAPhics.J2KMapSource*)this.getNativeObject();
-                    InterMAPhics.ColorMode mode = SolviZa.NativeMethods.J2KMapSource_getColorMode((InterMAPhics.J2KMapSource*)NativeObject);
+                    InterMAPhics.ColorMode mode = InterMAPhics.NativeMethods.J2KMapSource_getColorMode((InterMAPhics.J2KMapSource*)NativeObject);
                     // Native modes other than Day and Night report Day.
                     ColorMode retValue = ColorMode.Day;
                     if (mode == InterMAPhics.ColorMode.Day)

@@ -22,7 +22,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.RPFMapSource* NativeObject = (InterMAPhics.RPFMapSource*)this.getNativeObject();
-                    int intensity = SolviZa.NativeMethods.RPFMapSource_getIntensity((InterMAPhics.RPFMapSource*)NativeObject);
+                    int intensity = InterMAPhics.NativeMethods.RPFMapSource_getIntensity((InterMAPhics.RPFMapSource*)NativeObject);
                     GC.KeepAlive(this);
                     return intensity;
                 }

@@ -15,7 +15,7 @@ namespace SolviZa
             {
                 InterMAPhics.S57MapGroup* nativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
                 InterMAPhics.MapSource* pSource = source.getNativeObject();
-                SolviZa.NativeMethods.S57MapGroup_setMapSource(nativeObj, pSource);
+                InterMAPhics.NativeMethods.S57MapGroup_setMapSource(nativeObj, pSource);
                 GC.KeepAlive(this);
             }
         }
@@ -31,7 +31,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* pNativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    InterMAPhics.S57MapLayer.ColorType nCol = SolviZa.NativeMethods.S57MapGroup_getColorTable(pNativeObj);
+                    InterMAPhics.S57MapLayer.ColorType nCol = InterMAPhics.NativeMethods.S57MapGroup_getColorTable(pNativeObj);
                     switch (nCol)
                     {
                         case InterMAPhics.S57MapLayer.ColorType.DAY:
@@ -54,11 +54,11 @@ namespace SolviZa
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
                     if (S57MapLayer.ColorType.DAY.Equals(value))
-                        SolviZa.NativeMethods.S57MapGroup_setColorTable(NativeObj, InterMAPhics.S57MapLayer.ColorType.DAY);
+                        InterMAPhics.NativeMethods.S57MapGroup_setColorTable(NativeObj, InterMAPhics.S57MapLayer.ColorType.DAY);
                     else if (S57MapLayer.ColorType.NIGHT.Equals(value))
-                        SolviZa.NativeMethods.S57MapGroup_setColorTable(NativeObj, InterMAPhics.S57MapLayer.ColorType.NIGHT);
+                        InterMAPhics.NativeMethods.S57MapGroup_setColorTable(NativeObj, InterMAPhics.S57MapLayer.ColorType.NIGHT);
                     else if (S57MapLayer.ColorType.DUSK.Equals(value))
-                        SolviZa.NativeMethods.S57MapGroup_setColorTable(NativeObj, InterMAPhics.S57MapLayer.ColorType.DUSK);
+                        InterMAPhics.NativeMethods.S57MapGroup_setColorTable(NativeObj, InterMAPhics.S57MapLayer.ColorType.DUSK);
                     GC.KeepAlive(this);
                 }
             }
@@ -71,7 +71,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    bool bRetVal = SolviZa.NativeMethods.S57MapGroup_getS52VisibilityState(NativeObj);
+                    bool bRetVal = InterMAPhics.NativeMethods.S57MapGroup_getS52VisibilityState(NativeObj);
                     GC.KeepAlive(this);
                     return bRetVal;
                 }
@@ -81,7 +81,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    SolviZa.NativeMethods.S57MapGroup_setS52VisibilityState(NativeObj, value);
+                    InterMAPhics.NativeMethods.S57MapGroup_setS52VisibilityState(NativeObj, value);
                     GC.KeepAlive(this);
                 }
             }
@@ -105,7 +105,7 @@ namespace SolviZa
                         _symbol = value;
                         InterMAPhics.S57MapGroup* this_ = (InterMAPhics.S57MapGroup*)this.getNativeObject();
                         InterMAPhics.Symbol* symbol = value.getNativeObject();
-                        SolviZa.NativeMethods.S57MapGroup_setPointSymbol(this_, symbol);
+                        InterMAPhics.NativeMethods.S57MapGroup_setPointSymbol(this_, symbol);
                     }
                     GC.KeepAlive(this);
                 }
@@ -115,7 +115,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* pNativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    InterMAPhics.Symbol* pSym = SolviZa.NativeMethods.S57MapGroup_getPointSymbol(pNativeObj);
+                    InterMAPhics.Symbol* pSym = InterMAPhics.NativeMethods.S57MapGroup_getPointSymbol(pNativeObj);
                     if (pSym != null)
                     {
                         // Each read replaces the cache with whatever wrapper Symbol.getSymbol
@@ -143,7 +143,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    int val = SolviZa.NativeMethods.S57MapGroup_getSymbolSize(NativeObj);
+                    int val = InterMAPhics.NativeMethods.S57MapGroup_getSymbolSize(NativeObj);
                     GC.KeepAlive(this);
                     return (uint)val;
                 }
@@ -153,7 +153,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    SolviZa.NativeMethods.S57MapGroup_setSymbolSize(NativeObj, (int)value);
+                    InterMAPhics.NativeMethods.S57MapGroup_setSymbolSize(NativeObj, (int)value);
                     GC.KeepAlive(this);
                 }
             }
@@ -174,7 +174,7 @@ namespace SolviZa
                         _lineStyle = value;
                         InterMAPhics.S57MapGroup* lhs = (InterMAPhics.S57MapGroup*)this.getNativeObject();
                         InterMAPhics.LineStyle* lineStyle = value.getNativeObject();
-                        SolviZa.NativeMethods.S57MapGroup_setLineFeaturesStyle(lhs, lineStyle);
+                        InterMAPhics.NativeMethods.S57MapGroup_setLineFeaturesStyle(lhs, lineStyle);
                     }
                     GC.KeepAlive(this);
                 }
@@ -184,7 +184,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* pNativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    InterMAPhics.LineStyle* pLineStyle = SolviZa.NativeMethods.S57MapGroup_getLineFeaturesStyle(pNativeObj);
+                    InterMAPhics.LineStyle* pLineStyle = InterMAPhics.NativeMethods.S57MapGroup_getLineFeaturesStyle(pNativeObj);
                     if (pLineStyle != null)
                     {
                         _lineStyle = LineStyle.getLineStyle(pLineStyle);
@@ -209,7 +209,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    int val = SolviZa.NativeMethods.S57MapGroup_getLineWidth(NativeObj);
+                    int val = InterMAPhics.NativeMethods.S57MapGroup_getLineWidth(NativeObj);
                     GC.KeepAlive(this);
                     return (uint)val;
                 }
@@ -219,7 +219,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    SolviZa.NativeMethods.S57MapGroup_setLineWidth(NativeObj, (int)value);
+                    InterMAPhics.NativeMethods.S57MapGroup_setLineWidth(NativeObj, (int)value);
                     GC.KeepAlive(this);
                 }
             }
@@ -242,7 +242,7 @@ namespace SolviZa
                         _fillStyle = value;
                         InterMAPhics.S57MapGroup* lhs = (InterMAPhics.S57MapGroup*)this.getNativeObject();
                         InterMAPhics.FillStyle* fillStyle = value.getNativeObject();
-                        SolviZa.NativeMethods.S57MapGroup_setFill(lhs, fillStyle);
+                        InterMAPhics.NativeMethods.S57MapGroup_setFill(lhs, fillStyle);
                     }
                     GC.KeepAlive(this);
                 }
@@ -252,7 +252,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* pNativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    InterMAPhics.FillStyle* pFill = SolviZa.NativeMethods.S57MapGroup_getFill(pNativeObj);
+                    InterMAPhics.FillStyle* pFill = InterMAPhics.NativeMethods.S57MapGroup_getFill(pNativeObj);
                     if (pFill != null)
                     {
                         _fillStyle = FillStyle.getFillStyle(pFill);
@@ -276,7 +276,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    int val = SolviZa.NativeMethods.S57MapGroup_getTextSize(NativeObj);
+                    int val = InterMAPhics.NativeMethods.S57MapGroup_getTextSize(NativeObj);
                     GC.KeepAlive(this);
                     return (uint)val;
                 }
@@ -286,7 +286,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapGroup* NativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
-                    SolviZa.NativeMethods.S57MapGroup_setTextSize(NativeObj, (int)value);
+                    InterMAPhics.NativeMethods.S57MapGroup_setTextSize(NativeObj, (int)value);
                     GC.KeepAlive(this);
                 }
             }
@@ -310,7 +310,7 @@ namespace SolviZa
                     // A null value throws NullReferenceException here, after the cached font has
                     // been left unchanged.
                     InterMAPhics.BasicFont* basicFont = value.getNativeObject();
-                    SolviZa.NativeMethods.S57MapGroup_setFont(lhs, basicFont);
+                    InterMAPhics.NativeMethods.S57MapGroup_setFont(lhs, basicFont);
                     GC.KeepAlive(this);
                 }
             }
@@ -323,7 +323,7 @@ namespace SolviZa
                 {
                     InterMAPhics.S57MapGroup* pNativeObj = (InterMAPhics.S57MapGroup*)this.getNativeObject();
                     // The native colour value is wrapped in a new managed Color on every read.
-                    Color retVal = new Color(SolviZa.NativeMethods.S57MapGroup_getMapColor(pNativeObj));
+                    Color retVal = new Color(InterMAPhics.NativeMethods.S57MapGroup_getMapColor(pNativeObj));
                     GC.KeepAlive(this);
                     return retVal;
                 }
@@ -345,7 +345,7 @@ namespace SolviZa
             unsafe
             {
                 sbyte* s57mapName = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(mapName);
-                s57Map = SolviZa.NativeMethods.S57MapGroup_getS57Map((InterMAPhics.S57MapGroup*)getNativeObject(), s57mapName);
+                s57Map = InterMAPhics.NativeMethods.S57MapGroup_getS57Map((InterMAPhics.S57MapGroup*)getNativeObject(), s57mapName);
                 IntPtr p0 = (IntPtr)s57mapName;
                 // The lookup name is freed right after the call, so native code must not keep it.
                 Marshal.FreeHGlobal(p0);

@@ -23,7 +23,7 @@ namespace SolviZa
             {
                 InterMAPhics.TiledMapSource* nativeObj = (InterMAPhics.TiledMapSource*)this.getNativeObject();
                 InterMAPhics.S57MapGroup* nativeS57MapGroup = s57MapGroup.getNativeObject();
-                bool bRet = SolviZa.NativeMethods.S57MapSourceGroup_updateDefaultS57Attributes((InterMAPhics.S57MapSourceGroup*)nativeObj, nativeS57MapGroup);
+                bool bRet = InterMAPhics.NativeMethods.S57MapSourceGroup_updateDefaultS57Attributes((InterMAPhics.S57MapSourceGroup*)nativeObj, nativeS57MapGroup);
                 GC.KeepAlive(this);
                 return bRet;
             }
@@ -39,7 +39,7 @@ namespace SolviZa
                     InterMAPhics.S57MapSourceGroup* obj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
                     // The cast of the same pointer is repeated inline; obj goes unused. No
                     // KeepAlive follows, unlike most getters.
-                    InterMAPhics.LineStyle* pLineStyle = SolviZa.NativeMethods.S57MapSourceGroup_getLineStyle((InterMAPhics.S57MapSourceGroup*)getNativeObject());
+                    InterMAPhics.LineStyle* pLineStyle = InterMAPhics.NativeMethods.S57MapSourceGroup_getLineStyle((InterMAPhics.S57MapSourceGroup*)getNativeObject());
                     if (pLineStyle != null)
                     {
                         // The cache is rebuilt from the native pointer on every read, or cleared
@@ -63,7 +63,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* obj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    InterMAPhics.FillStyle* pFillStyle = SolviZa.NativeMethods.S57MapSourceGroup_getFillStyle((InterMAPhics.S57MapSourceGroup*)getNativeObject());
+                    InterMAPhics.FillStyle* pFillStyle = InterMAPhics.NativeMethods.S57MapSourceGroup_getFillStyle((InterMAPhics.S57MapSourceGroup*)getNativeObject());
                     if (pFillStyle != null)
                     {
                         _fillStyle = FillStyle.getFillStyle(pFillStyle);
@@ -85,7 +85,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* obj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    InterMAPhics.Symbol* pSymbol = SolviZa.NativeMethods.S57MapSourceGroup_getSymbol((InterMAPhics.S57MapSourceGroup*)getNativeObject());
+                    InterMAPhics.Symbol* pSymbol = InterMAPhics.NativeMethods.S57MapSourceGroup_getSymbol((InterMAPhics.S57MapSourceGroup*)getNativeObject());
                     if (pSymbol != null)
                     {
                         _symbol = Symbol.getSymbol(pSymbol);
@@ -108,7 +108,7 @@ namespace SolviZa
                     InterMAPhics.S57MapSourceGroup* obj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
                     // The native size is already unsigned, so no conversion is needed here, unlike
                     // S57MapGroup.
-                    uint nSize = SolviZa.NativeMethods.S57MapSourceGroup_getSymbolSize(obj);
+                    uint nSize = InterMAPhics.NativeMethods.S57MapSourceGroup_getSymbolSize(obj);
                     GC.KeepAlive(this);
                     return nSize;
                 }
@@ -123,7 +123,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.TiledMapSource* NativeObj = (InterMAPhics.TiledMapSource*)this.getNativeObject();
-                    InterMAPhics.S57FeatureType nType = SolviZa.NativeMethods.S57MapSourceGroup_getFeatureType((InterMAPhics.S57MapSourceGroup*)NativeObj);
+                    InterMAPhics.S57FeatureType nType = InterMAPhics.NativeMethods.S57MapSourceGroup_getFeatureType((InterMAPhics.S57MapSourceGroup*)NativeObj);
                     // Native feature types with no case here, or none at all, report S57NoFeature.
                     S57FeatureType feature = S57FeatureType.S57NoFeature;
                     switch (nType)
@@ -168,7 +168,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    string retString = new string(SolviZa.NativeMethods.S57MapSourceGroup_getDatabaseName(NativeObj));
+                    string retString = new string(InterMAPhics.NativeMethods.S57MapSourceGroup_getDatabaseName(NativeObj));
                     GC.KeepAlive(this);
                     return retString;
                 }
@@ -197,7 +197,7 @@ namespace SolviZa
                     InterMAPhics.TiledMapSource* NativeObj = (InterMAPhics.TiledMapSource*)this.getNativeObject();
                     S57MapLayer.ColorType type = S57MapLayer.ColorType.DAY;
 
-                    switch (SolviZa.NativeMethods.S57MapSourceGroup_getColorType((InterMAPhics.S57MapSourceGroup*)NativeObj))
+                    switch (InterMAPhics.NativeMethods.S57MapSourceGroup_getColorType((InterMAPhics.S57MapSourceGroup*)NativeObj))
                     {
                         case InterMAPhics.S57MapLayer.ColorType.DAY:
                             type = S57MapLayer.ColorType.DAY;
@@ -228,7 +228,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    string retString = new string(SolviZa.NativeMethods.S57MapSourceGroup_getCoverage(NativeObj));
+                    string retString = new string(InterMAPhics.NativeMethods.S57MapSourceGroup_getCoverage(NativeObj));
                     GC.KeepAlive(this);
                     return retString;
                 }
@@ -247,7 +247,7 @@ namespace SolviZa
                 {
                     sbyte* sValue = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    bool bRet = SolviZa.NativeMethods.S57MapSourceGroup_setExpression((InterMAPhics.S57MapSourceGroup*)NativeObj, sValue);
+                    bool bRet = InterMAPhics.NativeMethods.S57MapSourceGroup_setExpression((InterMAPhics.S57MapSourceGroup*)NativeObj, sValue);
                     IntPtr p0 = (IntPtr)sValue;
                     // Freed before the result is checked, so the buffer is released on both the
                     // success and failure paths.
@@ -267,7 +267,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    string retString = new string(SolviZa.NativeMethods.S57MapSourceGroup_getExpression(NativeObj));
+                    string retString = new string(InterMAPhics.NativeMethods.S57MapSourceGroup_getExpression(NativeObj));
                     GC.KeepAlive(this);
                     return retString;
                 }
@@ -281,7 +281,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    string retString = new string(SolviZa.NativeMethods.S57MapSourceGroup_getFeatureClass((InterMAPhics.S57MapSourceGroup*)NativeObj));
+                    string retString = new string(InterMAPhics.NativeMethods.S57MapSourceGroup_getFeatureClass((InterMAPhics.S57MapSourceGroup*)NativeObj));
                     GC.KeepAlive(this);
                     return retString;
                 }
@@ -295,7 +295,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    uint nCode = SolviZa.NativeMethods.S57MapSourceGroup_getFeatureCode((InterMAPhics.S57MapSourceGroup*)NativeObj);
+                    uint nCode = InterMAPhics.NativeMethods.S57MapSourceGroup_getFeatureCode((InterMAPhics.S57MapSourceGroup*)NativeObj);
                     GC.KeepAlive(this);
                     return nCode;
                 }
@@ -309,7 +309,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    uint nSize = SolviZa.NativeMethods.S57MapSourceGroup_getFontSize((InterMAPhics.S57MapSourceGroup*)NativeObj);
+                    uint nSize = InterMAPhics.NativeMethods.S57MapSourceGroup_getFontSize((InterMAPhics.S57MapSourceGroup*)NativeObj);
                     GC.KeepAlive(this);
                     return nSize;
                 }
@@ -323,7 +323,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    string retString = new string(SolviZa.NativeMethods.S57MapSourceGroup_getLibrary((InterMAPhics.S57MapSourceGroup*)NativeObj));
+                    string retString = new string(InterMAPhics.NativeMethods.S57MapSourceGroup_getLibrary((InterMAPhics.S57MapSourceGroup*)NativeObj));
                     GC.KeepAlive(this);
                     return retString;
                 }
@@ -337,7 +337,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    uint width = SolviZa.NativeMethods.S57MapSourceGroup_getLineWidth((InterMAPhics.S57MapSourceGroup*)NativeObj);
+                    uint width = InterMAPhics.NativeMethods.S57MapSourceGroup_getLineWidth((InterMAPhics.S57MapSourceGroup*)NativeObj);
                     GC.KeepAlive(this);
                     return width;
                 }
@@ -351,7 +351,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)this.getNativeObject();
-                    bool bRetVal = SolviZa.NativeMethods.S57MapSourceGroup_getS52VisibilityState((InterMAPhics.S57MapSourceGroup*)NativeObj);
+                    bool bRetVal = InterMAPhics.NativeMethods.S57MapSourceGroup_getS52VisibilityState((InterMAPhics.S57MapSourceGroup*)NativeObj);
                     GC.KeepAlive(this);
                     return bRetVal;
                 }
@@ -364,8 +364,8 @@ namespace SolviZa
         public unsafe List<VectorAttribute> getAvailableAttributesList()
             {
                 InterMAPhics.S57MapSourceGroup* NativeObj = (InterMAPhics.S57MapSourceGroup*)getNativeObject();
-                InterMAPhics.AVAList* pAvaList= SolviZa.NativeMethods.S57MapSourceGroup_getAvailableAttributes((InterMAPhics.S57MapSourceGroup*)NativeObj);
-                _attributesList = SolviZa.NativeMethods.toVectorAttributeList(pAvaList);
+                InterMAPhics.AVAList* pAvaList= InterMAPhics.NativeMethods.S57MapSourceGroup_getAvailableAttributes((InterMAPhics.S57MapSourceGroup*)NativeObj);
+                _attributesList = InterMAPhics.NativeMethods.toVectorAttributeList(pAvaList);
                 GC.KeepAlive(this);
                 return _attributesList;
             

@@ -18,7 +18,7 @@ namespace SolviZa
                 InterMAPhics.MapSource* pSource = newSource.getNativeObject();
                 // The native pointer of newSource is passed without a KeepAlive on newSource, so
                 // newSource must stay referenced by the caller for the duration of the call.
-                SolviZa.NativeMethods.S57VectorMap_setMapSource(nativeMapObj, pSource);
+                InterMAPhics.NativeMethods.S57VectorMap_setMapSource(nativeMapObj, pSource);
                 // Keeps this wrapper reachable until the native call returns, so its finalizer
                 // cannot release the native map while it is still in use.
                 GC.KeepAlive(this);
@@ -31,7 +31,7 @@ namespace SolviZa
             {
                 InterMAPhics.S57VectorMap* nativeMapObj = (InterMAPhics.S57VectorMap*)this.getNativeObject();
                 InterMAPhics.MapSource* pSource = newSource.getNativeObject();
-                SolviZa.NativeMethods.S57VectorMap_setMapSource(nativeMapObj, pSource);
+                InterMAPhics.NativeMethods.S57VectorMap_setMapSource(nativeMapObj, pSource);
                 GC.KeepAlive(this);
             }
         }
@@ -50,7 +50,7 @@ namespace SolviZa
                     InterMAPhics.S57VectorMap* pNativeMap = null;
                     InterMAPhics.S57MapLayer.ColorType nCol;
                     pNativeMap = (InterMAPhics.S57VectorMap*)this.getNativeObject();
-                    nCol = SolviZa.NativeMethods.S57VectorMap_getColorTable(pNativeMap);
+                    nCol = InterMAPhics.NativeMethods.S57VectorMap_getColorTable(pNativeMap);
                     switch (nCol)
                     {
                         case InterMAPhics.S57MapLayer.ColorType.DAY:
@@ -84,11 +84,11 @@ namespace SolviZa
                     // three S57MapLayer.ColorType members matches no branch and leaves the native
                     // table unchanged.
                     if (S57MapLayer.ColorType.DAY.Equals(value))
-                        SolviZa.NativeMethods.S57VectorMap_setColorTable(pNativeMap, InterMAPhics.S57MapLayer.ColorType.DAY);
+                        InterMAPhics.NativeMethods.S57VectorMap_setColorTable(pNativeMap, InterMAPhics.S57MapLayer.ColorType.DAY);
                     else if (S57MapLayer.ColorType.NIGHT.Equals(value))
-                        SolviZa.NativeMethods.S57VectorMap_setColorTable(pNativeMap, InterMAPhics.S57MapLayer.ColorType.NIGHT);
+                        InterMAPhics.NativeMethods.S57VectorMap_setColorTable(pNativeMap, InterMAPhics.S57MapLayer.ColorType.NIGHT);
                     else if (S57MapLayer.ColorType.DUSK.Equals(value))
-                        SolviZa.NativeMethods.S57VectorMap_setColorTable(pNativeMap, InterMAPhics.S57MapLayer.ColorType.DUSK);
+                        InterMAPhics.NativeMethods.S57VectorMap_setColorTable(pNativeMap, InterMAPhics.S57MapLayer.ColorType.DUSK);
                     GC.KeepAlive(this);
                 }
             }
@@ -102,7 +102,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57VectorMap* nativeMapObj = (InterMAPhics.S57VectorMap*)this.getNativeObject();
-                    bool bRetVal = SolviZa.NativeMethods.S57VectorMap_getS52VisibilityState(nativeMapObj);
+                    bool bRetVal = InterMAPhics.NativeMethods.S57VectorMap_getS52VisibilityState(nativeMapObj);
                     GC.KeepAlive(this);
                     return bRetVal;
                 }
@@ -112,7 +112,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.S57VectorMap* nativeMapObj = (InterMAPhics.S57VectorMap*)this.getNativeObject();
-                    SolviZa.NativeMethods.S57VectorMap_setS52VisibilityState(nativeMapObj, value);
+                    InterMAPhics.NativeMethods.S57VectorMap_setS52VisibilityState(nativeMapObj, value);
                     GC.KeepAlive(this);
                 }
             }
@@ -128,7 +128,7 @@ namespace SolviZa
                     // current ANSI code page are lost in the conversion.
                     sbyte* sName = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
                     InterMAPhics.S57VectorMap* nativeMapObj = (InterMAPhics.S57VectorMap*)this.getNativeObject();
-                    SolviZa.NativeMethods.S57VectorMap_setMapName(nativeMapObj, sName);
+                    InterMAPhics.NativeMethods.S57VectorMap_setMapName(nativeMapObj, sName);
                     IntPtr p0 = (IntPtr)sName;
                     // The buffer is freed right after the call, so the native side must copy the
                     // name rather than keep the pointer.
@@ -142,7 +142,7 @@ namespace SolviZa
                 {
                     sbyte* strbuffer;
                     InterMAPhics.S57VectorMap* nativeMapObj = (InterMAPhics.S57VectorMap*)this.getNativeObject();
-                    strbuffer = SolviZa.NativeMethods.S57VectorMap_getMapName(nativeMapObj);
+                    strbuffer = InterMAPhics.NativeMethods.S57VectorMap_getMapName(nativeMapObj);
                     GC.KeepAlive(this);
                     // The native buffer is copied into a managed string here; this wrapper never
                     // frees that buffer.

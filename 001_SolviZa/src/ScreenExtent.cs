@@ -10,6 +10,17 @@ namespace SolviZa
     {
         private readonly ScreenPoint lowerLeft;
         private readonly ScreenPoint upperRight;
+
+        public ScreenExtent()
+        {
+            lowerLeft = new ScreenPoint();
+            upperRight = new ScreenPoint();
+        }
+
+        public ScreenExtent(ScreenPoint firstCorner, ScreenPoint secondCorner) : this()
+        {
+            setCorners(firstCorner, secondCorner);
+        }
         /// <summary>
         /// Orders the two corners into the normalized form, so callers may pass them in any order.
         /// If either corner is null, nothing changes and the call returns quietly.

@@ -8,6 +8,25 @@ namespace SolviZa
     public class ScreenFloatDistance : ScreenDistance
     {
         internal float m_floatValue;
+
+        public ScreenFloatDistance()
+        {
+        }
+
+        public ScreenFloatDistance(float floatValue)
+        {
+            FloatValue = floatValue;
+        }
+
+        public ScreenFloatDistance(ScreenDistance source)
+        {
+            op_Assign(source);
+        }
+
+        public ScreenFloatDistance(ScreenFloatDistance source)
+        {
+            op_Assign(source);
+        }
         /// <summary>
         /// Setting the float also refreshes _pixelValue. Example: 2.6 gives pixel 3.
         /// </summary>
@@ -17,7 +36,7 @@ namespace SolviZa
             set
             {
                 m_floatValue = value;
-                _pixelValue = (int)(NativeMethods.round(value));
+                _pixelValue = (int)(InterMAPhics.NativeMethods.round(value));
             }
         }
         /// <summary>

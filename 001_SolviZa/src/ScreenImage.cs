@@ -56,7 +56,7 @@ namespace SolviZa
                     Marshal.Copy(scan, array, 0, num);
                     // The pixels are staged in memory from the engine's own allocator before the
                     // native call and released with mphDeleteMemory right after it.
-                    byte* ptr = (byte*)NativeMethods.mphAllocateMemory((ulong)num);
+                    byte* ptr = (byte*)InterMAPhics.NativeMethods.mphAllocateMemory((ulong)num);
                     // If the allocation fails, the load is skipped and the error stays
                     // NO_ERROR_IMAGE, so nothing is thrown.
                     if (ptr != null)
@@ -67,7 +67,7 @@ namespace SolviZa
                         height = bitmap.Height;
                         width = bitmap.Width;
                         iMPHERROR = InterMAPhics.ScreenImage.setImageFromMemory(nativeObject, width, height, (sbyte*)ptr, InterMAPhics.Color.ColorFormat.BGRA);
-                        NativeMethods.mphDeleteMemory((void*)ptr);
+                        InterMAPhics.NativeMethods.mphDeleteMemory((void*)ptr);
                     }
                     bitmap.UnlockBits(bitmapData);
                 }

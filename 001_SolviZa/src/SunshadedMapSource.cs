@@ -14,7 +14,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.SunshadedMapSource* NativeObject = (InterMAPhics.SunshadedMapSource*)this.getNativeObject();
-                    double pVal = SolviZa.NativeMethods.SunshadedMapSource_getExaggeration((InterMAPhics.SunshadedMapSource*)NativeObject);
+                    double pVal = InterMAPhics.NativeMethods.SunshadedMapSource_getExaggeration((InterMAPhics.SunshadedMapSource*)NativeObject);
                     GC.KeepAlive(this);
                     return pVal;
                 }
@@ -24,7 +24,7 @@ namespace SolviZa
                 unsafe
                 {
                     InterMAPhics.SunshadedMapSource* NativeObject = (InterMAPhics.SunshadedMapSource*)this.getNativeObject();
-                    SolviZa.NativeMethods.SunshadedMapSource_setExaggeration((InterMAPhics.SunshadedMapSource*)NativeObject, value);
+                    InterMAPhics.NativeMethods.SunshadedMapSource_setExaggeration((InterMAPhics.SunshadedMapSource*)NativeObject, value);
                     GC.KeepAlive(this);
                 }
             }
@@ -39,7 +39,7 @@ namespace SolviZa
                     InterMAPhics.SunshadedMapSource* NativeObject = (InterMAPhics.SunshadedMapSource*)this.getNativeObject();
                     // The native product level is returned as text, unlike CIBProductLevel, which
                     // is a number.
-                    string retString = new string(SolviZa.NativeMethods.SunshadedMapSource_getProductLevel((InterMAPhics.SunshadedMapSource*)NativeObject));
+                    string retString = new string(InterMAPhics.NativeMethods.SunshadedMapSource_getProductLevel((InterMAPhics.SunshadedMapSource*)NativeObject));
                     GC.KeepAlive(this);
                     return retString;
 
