@@ -1,0 +1,59 @@
+using SolviZa;
+
+namespace SolviZa.Tests;
+
+public class GeodesyTests
+{
+    private const double Deg = System.Math.PI / 180.0;
+
+    [Fact]
+    public void MoveThenRangeAndBearingBackGivesTheOffset()
+    {
+        var start = new LatLongPoint(new Angle(48.0 * Deg), new Angle(11.0 * Deg));
+        var end = start.move(new PolarPoint(new Angle(60.0 * Deg), new Kilometer(250)));
+
+        var back = new PolarPoint(start.getRangeAndBearing(end));
+
+        Assert.Equal(250000.0, back.Range.MeterValue, 3);
+        Assert.Equal(60.0, back.Azimuth.Radians / Deg, 6);
+        Assert.True(end.Latitude.Radians > start.Latitude.Radians && end.Longitude.Radians > start.Longitude.Radians);
+    }
+
+    [Fact]
+    public void DdmmssTextIsParsedWithHemispheresAndFormattedBack()
+    {
+        var point = new LatLongPoint { StringValue = "451230N/0753015W" };
+
+        Assert.Equal(45.0 + 12 / 60.0 + 30 / 3600.0, point.Latitude.Radians / Deg, 9);
+        Assert.Equal(-(75.0 + 30 / 60.0 + 15 / 3600.0), point.Longitude.Radians / Deg, 9);
+        Assert.Equal("451230N/0753015W", point.StringValue);
+    }
+
+    [Fact]
+    public void UnitsConvertThroughMeters()
+    {
+        var distance = new Kilometer(1.852);
+        var asNauticalMiles = new NauticalMile { MeterValue = distance.MeterValue };
+        var speed = new Knots { KnotsValue = 10 };
+
+        Assert.Equal(1.0, asNauticalMiles.NauticalMileValue, 9);
+        Assert.Equal(5.144444, speed.MetersPerSecondValue, 5);
+    }
+
+    [Fact]
+    public void ExtentsGiveUnionAndIntersection()
+    {
+        GeoPoint P(double lat, double lon) => new LatLongPoint(new Angle(lat * Deg), new Angle(lon * Deg));
+        var a = new GeoExtent(P(0, 0), P(10, 10));
+        var b = new GeoExtent(P(5, 5), P(20, 15));
+
+        var union = a.getUnion(b);
+        var intersection = a.getIntersection(b);
+
+        Assert.Equal(20.0, union.SecondCorner.Latitude.Radians / Deg, 9);
+        Assert.Equal(0.0, union.FirstCorner.Longitude.Radians / Deg, 9);
+        Assert.Equal(5.0, intersection.FirstCorner.Latitude.Radians / Deg, 9);
+        Assert.Equal(10.0, intersection.SecondCorner.Longitude.Radians / Deg, 9);
+        Assert.False(a.isIntersecting(new GeoExtent(P(30, 30), P(40, 40))));
+    }
+}
