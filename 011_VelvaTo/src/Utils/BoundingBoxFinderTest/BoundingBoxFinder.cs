@@ -1,5 +1,4 @@
 using SolviZa;
-using InterMAPhicsMath;
 using DalveRix.Logging;
 using System;
 using System.Collections.Generic;
