@@ -2,7 +2,6 @@ using SolviZa;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.Utils;
 using DalveRix.Logging;
-using DalveRix.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

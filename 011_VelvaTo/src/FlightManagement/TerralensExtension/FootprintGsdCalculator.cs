@@ -1,7 +1,6 @@
 using SolviZa;
 using VelvaTo.Utils;
 using DalveRix.Logging;
-using DalveRix.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
