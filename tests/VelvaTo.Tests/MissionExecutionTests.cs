@@ -30,8 +30,8 @@ public class MissionExecutionTests
         });
         File.WriteAllLines(Path.Combine(folder, "ImageLog.txt"), new[]
         {
+            "10:20:34.000 {\"NumInLine\":",
             ImageLine(1, 123635, "55.1"),
-            "10:20:36.000 {\"NumInLine\":",
             ImageLine(2, 123637, "55.2"),
         });
 
@@ -48,6 +48,8 @@ public class MissionExecutionTests
         Assert.Equal(90, images[1].Position.Yaw);
         Assert.Same(images[0].CameraConfiguration, images[1].CameraConfiguration);
         Assert.Equal("ND", Assert.Single(execution.CameraSystemConfiguration.Cameras).Name);
-        Assert.Contains(execution.LogList, e => e.Type == "E");
+        // the broken first line is reported and the lines after it are still read
+        Assert.Contains(execution.LogList, e => e.Type == "E" && e.Message.Contains("{\"NumInLine\":"));
+        Assert.Equal(2, images.Count);
     }
 }

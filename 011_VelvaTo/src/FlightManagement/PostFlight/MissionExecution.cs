@@ -777,13 +777,13 @@ namespace VelvaTo.FlightManagement.PostFlight
                         }
                         else
                         {
-                            if (parser.Image.IsValid)
+                            if (parser.Image?.IsValid == true)
                             {
                                 Log("E", "Failed to parse line, but image is valid, ID: " + parser.Image.UniqueId);
                             }
                             else
                             {
-                                Log("E", "Image is invalid, ID: " + parser.Image.UniqueId + ": " + parser.Image.IsValidReason);
+                                Log("E", "Image is invalid, ID: " + parser.Image?.UniqueId + ": " + (parser.Image?.IsValidReason ?? logLine));
                             }
                         }
                     }
