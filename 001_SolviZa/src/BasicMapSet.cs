@@ -9,9 +9,9 @@ namespace SolviZa
 		/// <summary>
 		/// Reinterprets the base native pointer as a basic map set.
 		/// </summary>
-		new unsafe public NorraRia.BasicMapSet* getNativeObject()
+		new unsafe public InterMAPhics.BasicMapSet* getNativeObject()
 		{
-			return (NorraRia.BasicMapSet*)((BaseObject)this).getNativeObject();
+			return (InterMAPhics.BasicMapSet*)((BaseObject)this).getNativeObject();
 		}
 
 

@@ -118,7 +118,7 @@ public enum CopyDirective {
                     mapName_nativeUTF8CcStr = (sbyte*)Marshal.StringToHGlobalAnsi(mapName);
 
                 // map must not be null, because its native object is read here.
-                NorraRia.TiledMapSource* mapNative = map.getNativeObject();
+                InterMAPhics.TiledMapSource* mapNative = map.getNativeObject();
                 this.getNativeObject()->addMap(mapNative, mapName_nativeUTF8CcStr);
                 IntPtr _nativePtr0 = (System.IntPtr)mapName_nativeUTF8CcStr;
                 Marshal.FreeHGlobal(_nativePtr0);
@@ -143,7 +143,7 @@ public enum CopyDirective {
         {
             unsafe
             {
-                NorraRia.TiledMapSource* mapNative = map.getNativeObject();
+                InterMAPhics.TiledMapSource* mapNative = map.getNativeObject();
                 this.getNativeObject()->addMap(mapNative);
 
                 this.updateTiledMapReferences();
@@ -236,20 +236,20 @@ public enum CopyDirective {
         {
             unsafe
             {
-                NorraRia.CopyDirective copyDirectiveNative;
+                InterMAPhics.CopyDirective copyDirectiveNative;
                 switch (copyDirective)
                 {
-                    case CopyDirective.copyNewest: copyDirectiveNative = NorraRia.CopyDirective.copyNewest; break;
-                    case CopyDirective.confirmCopy: copyDirectiveNative = NorraRia.CopyDirective.confirmCopy; break;
-                    case CopyDirective.overwrite: copyDirectiveNative = NorraRia.CopyDirective.overwrite; break;
+                    case CopyDirective.copyNewest: copyDirectiveNative = InterMAPhics.CopyDirective.copyNewest; break;
+                    case CopyDirective.confirmCopy: copyDirectiveNative = InterMAPhics.CopyDirective.confirmCopy; break;
+                    case CopyDirective.overwrite: copyDirectiveNative = InterMAPhics.CopyDirective.overwrite; break;
                     // Values outside the enum fall back to copyNewest.
-                    default: copyDirectiveNative = NorraRia.CopyDirective.copyNewest; break;
+                    default: copyDirectiveNative = InterMAPhics.CopyDirective.copyNewest; break;
                 }
-                NorraRia.MappingErrorCode nativeErrorCode = this.getNativeObject()->copy(sourceMap.getNativeObject(), copyDirectiveNative);
+                InterMAPhics.MappingErrorCode nativeErrorCode = this.getNativeObject()->copy(sourceMap.getNativeObject(), copyDirectiveNative);
                 
                 // Any code other than MM_COPY_SUCCESSFUL is thrown as an AdvancedMappingException
                 // carrying the translated value. This includes in-progress codes.
-                if (nativeErrorCode != NorraRia.MappingErrorCode.MM_COPY_SUCCESSFUL)
+                if (nativeErrorCode != InterMAPhics.MappingErrorCode.MM_COPY_SUCCESSFUL)
                 {
                     AdvancedMappingException ex = new AdvancedMappingException();
                     ex.ErrorValue = getReturnCode(nativeErrorCode);
@@ -268,8 +268,8 @@ public enum CopyDirective {
             {
                 // Copies from sourceMapSet into destinationMap through this set's native object.
                 // Neither argument may be null.
-                NorraRia.MappingErrorCode nativeErrorCode = this.getNativeObject()->copy(destinationMap.getNativeObject(), sourceMapSet.getNativeObject());
-                if (nativeErrorCode != NorraRia.MappingErrorCode.MM_COPY_SUCCESSFUL)
+                InterMAPhics.MappingErrorCode nativeErrorCode = this.getNativeObject()->copy(destinationMap.getNativeObject(), sourceMapSet.getNativeObject());
+                if (nativeErrorCode != InterMAPhics.MappingErrorCode.MM_COPY_SUCCESSFUL)
                 {
                     AdvancedMappingException ex = new AdvancedMappingException();
                     ex.ErrorValue = getReturnCode(nativeErrorCode);
@@ -286,17 +286,17 @@ public enum CopyDirective {
         {
             unsafe
             {
-                NorraRia.CopyDirective copyDirectiveNative;
+                InterMAPhics.CopyDirective copyDirectiveNative;
                 switch (copyDirective)
                 {
-                    case CopyDirective.copyNewest: copyDirectiveNative = NorraRia.CopyDirective.copyNewest; break;
-                    case CopyDirective.confirmCopy: copyDirectiveNative = NorraRia.CopyDirective.confirmCopy; break;
-                    case CopyDirective.overwrite: copyDirectiveNative = NorraRia.CopyDirective.overwrite; break;
-                    default: copyDirectiveNative = NorraRia.CopyDirective.copyNewest; break;
+                    case CopyDirective.copyNewest: copyDirectiveNative = InterMAPhics.CopyDirective.copyNewest; break;
+                    case CopyDirective.confirmCopy: copyDirectiveNative = InterMAPhics.CopyDirective.confirmCopy; break;
+                    case CopyDirective.overwrite: copyDirectiveNative = InterMAPhics.CopyDirective.overwrite; break;
+                    default: copyDirectiveNative = InterMAPhics.CopyDirective.copyNewest; break;
                 }
                 // As with copy, any result other than MM_COPY_SUCCESSFUL throws.
-                NorraRia.MappingErrorCode nativeErrorCode = this.getNativeObject()->startCopy(sourceMap.getNativeObject(), copyDirectiveNative);
-                if (nativeErrorCode != NorraRia.MappingErrorCode.MM_COPY_SUCCESSFUL)
+                InterMAPhics.MappingErrorCode nativeErrorCode = this.getNativeObject()->startCopy(sourceMap.getNativeObject(), copyDirectiveNative);
+                if (nativeErrorCode != InterMAPhics.MappingErrorCode.MM_COPY_SUCCESSFUL)
                 {
                     AdvancedMappingException ex = new AdvancedMappingException();
                     ex.ErrorValue = getReturnCode(nativeErrorCode);
@@ -313,7 +313,7 @@ public enum CopyDirective {
             unsafe
             {
                 sbyte* _param0 = (sbyte*)Marshal.StringToHGlobalAnsi(mapName);
-                NorraRia.MappingErrorCode nativeRetVal = this.getNativeObject()->getMapCopyStatus(_param0);
+                InterMAPhics.MappingErrorCode nativeRetVal = this.getNativeObject()->getMapCopyStatus(_param0);
                 IntPtr nativePtr0 =(System.IntPtr)_param0;
                 Marshal.FreeHGlobal(nativePtr0);
                 // The status is returned, not thrown, so in-progress and failure codes reach the
@@ -497,7 +497,7 @@ public enum CopyDirective {
         /// <summary>
         ///	Translates a native mapping error code into an AdvancedMappingReturnCode.
         /// </summary>
-        public static AdvancedMappingReturnCode getReturnCode(NorraRia.MappingErrorCode nativeErrorCode)
+        public static AdvancedMappingReturnCode getReturnCode(InterMAPhics.MappingErrorCode nativeErrorCode)
         {
             // Native codes not listed below keep this NoError value.
             AdvancedMappingReturnCode retVal = AdvancedMappingReturnCode.NoError;
@@ -505,31 +505,31 @@ public enum CopyDirective {
             // default.
             switch ((int)nativeErrorCode)
             {
-                case (int)NorraRia.MappingErrorCode.MM_DEST_ARG: retVal = AdvancedMappingReturnCode.InvalidInputParameters; break;
-                case (int)NorraRia.MappingErrorCode.MM_CONNECT_ERR: retVal = AdvancedMappingReturnCode.UnableToConnectToServer; break;
-                case (int)NorraRia.MappingErrorCode.MM_SERVERCOPY_NOINIT: retVal = AdvancedMappingReturnCode.NoServerAccessInitiated; break;
-                case (int)NorraRia.MappingErrorCode.MM_SERVERCOPY_INPROG: retVal = AdvancedMappingReturnCode.ServerAccessInProgress; break;
-                case (int)NorraRia.MappingErrorCode.MM_SERVERCOPY_FAIL: retVal = AdvancedMappingReturnCode.ServerAccessFailed; break;
-                case (int)NorraRia.MappingErrorCode.MM_SERVERCOPY_SUCCESS: retVal = AdvancedMappingReturnCode.ServerAccessSuccessful; break;
-                case (int)NorraRia.MappingErrorCode.MM_NATIVECOPY_INPROG: retVal = AdvancedMappingReturnCode.NativeDataAccessSuccessful; break;
-                case (int)NorraRia.MappingErrorCode.MM_NATIVECOPY_FAIL: retVal = AdvancedMappingReturnCode.NativeDataAccessInProgress; break;
-                case (int)NorraRia.MappingErrorCode.MM_NATIVECOPY_SUCCESS: retVal = AdvancedMappingReturnCode.NativeDataAccessFailed; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_NOINIT: retVal = AdvancedMappingReturnCode.NoCopyInitiated; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_SUCCESSFUL: retVal = AdvancedMappingReturnCode.CopySuccessful; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_FAIL: retVal = AdvancedMappingReturnCode.CopyFailed; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_INPROG: retVal = AdvancedMappingReturnCode.CopyInProgress; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_NOTALLOWED: retVal = AdvancedMappingReturnCode.CopyNotAllowed; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_STOPPED: retVal = AdvancedMappingReturnCode.CopyStopped; break;
-                case (int)NorraRia.MappingErrorCode.MM_COPY_OUTOFMEM: retVal = AdvancedMappingReturnCode.CopyOutOfMemory; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_DEST_ARG: retVal = AdvancedMappingReturnCode.InvalidInputParameters; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_CONNECT_ERR: retVal = AdvancedMappingReturnCode.UnableToConnectToServer; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_NOINIT: retVal = AdvancedMappingReturnCode.NoServerAccessInitiated; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_INPROG: retVal = AdvancedMappingReturnCode.ServerAccessInProgress; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_FAIL: retVal = AdvancedMappingReturnCode.ServerAccessFailed; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_SUCCESS: retVal = AdvancedMappingReturnCode.ServerAccessSuccessful; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_INPROG: retVal = AdvancedMappingReturnCode.NativeDataAccessSuccessful; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_FAIL: retVal = AdvancedMappingReturnCode.NativeDataAccessInProgress; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_SUCCESS: retVal = AdvancedMappingReturnCode.NativeDataAccessFailed; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_NOINIT: retVal = AdvancedMappingReturnCode.NoCopyInitiated; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_SUCCESSFUL: retVal = AdvancedMappingReturnCode.CopySuccessful; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_FAIL: retVal = AdvancedMappingReturnCode.CopyFailed; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_INPROG: retVal = AdvancedMappingReturnCode.CopyInProgress; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_NOTALLOWED: retVal = AdvancedMappingReturnCode.CopyNotAllowed; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_STOPPED: retVal = AdvancedMappingReturnCode.CopyStopped; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_COPY_OUTOFMEM: retVal = AdvancedMappingReturnCode.CopyOutOfMemory; break;
              }
             return retVal;
         }
 
         #endregion Callback
         #endregion Private Methods
-        unsafe public new NorraRia.MapSet* getNativeObject()
+        unsafe public new InterMAPhics.MapSet* getNativeObject()
         {
-            return (NorraRia.MapSet*)base.getNativeObject();
+            return (InterMAPhics.MapSet*)base.getNativeObject();
         }
 
 		#region Constructors
@@ -561,14 +561,14 @@ public enum CopyDirective {
 		/// <summary>
 		/// Same mapping as in copy and startCopy. Unknown values become copyNewest.
 		/// </summary>
-		public NorraRia.CopyDirective copyDirectiveToNative(CopyDirective copyDirective)
+		public InterMAPhics.CopyDirective copyDirectiveToNative(CopyDirective copyDirective)
 		{ 
 			switch (copyDirective)
 			{
-				case CopyDirective.copyNewest: return NorraRia.CopyDirective.copyNewest;
-				case CopyDirective.confirmCopy: return NorraRia.CopyDirective.confirmCopy;
-				case CopyDirective.overwrite: return NorraRia.CopyDirective.overwrite;
-				default: return NorraRia.CopyDirective.copyNewest;
+				case CopyDirective.copyNewest: return InterMAPhics.CopyDirective.copyNewest;
+				case CopyDirective.confirmCopy: return InterMAPhics.CopyDirective.confirmCopy;
+				case CopyDirective.overwrite: return InterMAPhics.CopyDirective.overwrite;
+				default: return InterMAPhics.CopyDirective.copyNewest;
 			}
         }
 

@@ -9,12 +9,12 @@ namespace SolviZa
 		/// If attaching the native object throws, the partly built wrapper is disposed so it does
 		/// not keep a half-set native pointer.
 		/// </summary>
-		internal unsafe CustomSource(NorraRia.CustomSource* source)
+		internal unsafe CustomSource(InterMAPhics.CustomSource* source)
 		{
 			bool returnNormally = false;
 			try
 			{
-				setNativeObject((NorraRia.Object*)source);
+				setNativeObject((InterMAPhics.Object*)source);
 				returnNormally = true;
 			}
 			finally
@@ -36,7 +36,7 @@ namespace SolviZa
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool initialSourceObject(MapSourceInfo information)
 		{
-			NorraRia.MapSourceInfo* nativeInformation = null;
+			InterMAPhics.MapSourceInfo* nativeInformation = null;
 			if (information != null)
 				nativeInformation = information.getNativeObject();
 
@@ -65,15 +65,15 @@ namespace SolviZa
 			// A null sheet is ignored and the current default stays in place.
 			if (sheet != null)
 			{
-				NorraRia.MapStyleSheet* sheetNative = sheet.getNativeObject();
+				InterMAPhics.MapStyleSheet* sheetNative = sheet.getNativeObject();
 				this.getNativeObject()->setDefaultStyleSheet(sheetNative);
 			}
 			GC.KeepAlive(this);
 		}
 
-		new public unsafe NorraRia.CustomSource* getNativeObject()
+		new public unsafe InterMAPhics.CustomSource* getNativeObject()
 		{
-			return (NorraRia.CustomSource*)((BaseObject)this).getNativeObject();
+			return (InterMAPhics.CustomSource*)((BaseObject)this).getNativeObject();
 		}
 	}
 }

@@ -22,17 +22,17 @@ namespace SolviZa
 			/// Return Type: IL_SDK::Expressions::Text::Kind
 			public new unsafe Text.Kind getKind()
 			{
-				NorraRia.Expression.Text.Kind nativeRetVal = this.getNativeObject()->getKind();
+				InterMAPhics.Expression.Text.Kind nativeRetVal = this.getNativeObject()->getKind();
 				Kind retVal;
 				// Native kinds other than Attrib and Id fall into default and come back as
 				// Constant, including any value the managed enum does not list.
 				switch (nativeRetVal)
 				{
-					case NorraRia.Expression.Text.Kind.Attrib:
+					case InterMAPhics.Expression.Text.Kind.Attrib:
 						retVal = Kind.Attrib;
 						break;
 
-					case NorraRia.Expression.Text.Kind.Id:
+					case InterMAPhics.Expression.Text.Kind.Id:
 						retVal = Kind.Id;
 						break;
 
@@ -74,9 +74,9 @@ namespace SolviZa
 			/// Only a plain pointer cast with no check. Callers must only use it when the native
 			/// object really is a Text expression.
 			/// </summary>
-			internal new unsafe NorraRia.Expression.Text* getNativeObject()
+			internal new unsafe InterMAPhics.Expression.Text* getNativeObject()
 			{
-				return (NorraRia.Expression.Text*)((BaseObject)this).getNativeObject();
+				return (InterMAPhics.Expression.Text*)((BaseObject)this).getNativeObject();
 			}
 		}
     
@@ -93,16 +93,16 @@ namespace SolviZa
 			/// Return Type: IL_SDK::Expressions::Boolean::Kind
 			public new unsafe Boolean.Kind getKind()
 			{
-				NorraRia.Expression.Boolean.Kind nativeRetVal = this.getNativeObject()->getKind();
+				InterMAPhics.Expression.Boolean.Kind nativeRetVal = this.getNativeObject()->getKind();
 				Kind retVal;
 				// Any native kind other than Or or Not falls back to And.
 				switch (nativeRetVal)
 				{
-					case NorraRia.Expression.Boolean.Kind.Or:
+					case InterMAPhics.Expression.Boolean.Kind.Or:
 						retVal = Kind.Or;
 						break;
 
-					case NorraRia.Expression.Boolean.Kind.Not:
+					case InterMAPhics.Expression.Boolean.Kind.Not:
 						retVal = Kind.Not;
 						break;
 
@@ -112,9 +112,9 @@ namespace SolviZa
 				}
 				return retVal;
 			}
-			internal new unsafe NorraRia.Expression.Boolean* getNativeObject()
+			internal new unsafe InterMAPhics.Expression.Boolean* getNativeObject()
 			{
-				return (NorraRia.Expression.Boolean*)((BaseObject)this).getNativeObject();
+				return (InterMAPhics.Expression.Boolean*)((BaseObject)this).getNativeObject();
 			}
 		}
     
@@ -137,41 +137,41 @@ namespace SolviZa
 			/// Return Type: IL_SDK::Expressions::Numeric::Kind
 			public new unsafe Numeric.Kind getKind()
 			{
-				NorraRia.Expression.Numeric.Kind nativeRetVal = this.getNativeObject()->getKind();
+				InterMAPhics.Expression.Numeric.Kind nativeRetVal = this.getNativeObject()->getKind();
             
 				Kind retVal;
 				// Any native kind not listed below falls back to Constant.
 				switch (nativeRetVal)
 				{
-					case NorraRia.Expression.Numeric.Kind.Attrib:
+					case InterMAPhics.Expression.Numeric.Kind.Attrib:
 						retVal = Kind.Attrib;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.Id:
+					case InterMAPhics.Expression.Numeric.Kind.Id:
 						retVal = Kind.Id;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.Add:
+					case InterMAPhics.Expression.Numeric.Kind.Add:
 						retVal = Kind.Add;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.Sub:
+					case InterMAPhics.Expression.Numeric.Kind.Sub:
 						retVal = Kind.Sub;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.Mul:
+					case InterMAPhics.Expression.Numeric.Kind.Mul:
 						retVal = Kind.Mul;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.Div:
+					case InterMAPhics.Expression.Numeric.Kind.Div:
 						retVal = Kind.Div;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.IntDiv:
+					case InterMAPhics.Expression.Numeric.Kind.IntDiv:
 						retVal = Kind.IntDiv;
 						break;
 
-					case NorraRia.Expression.Numeric.Kind.Mod:
+					case InterMAPhics.Expression.Numeric.Kind.Mod:
 						retVal = Kind.Mod;
 						break;
 
@@ -213,23 +213,23 @@ namespace SolviZa
 				// Native values not listed here, including Range itself, come back as Range.
 				switch (this.getNativeObject()->getIdentifier())
 				{
-					case NorraRia.Expression.NumericIdentifier.SourceType:
+					case InterMAPhics.Expression.NumericIdentifier.SourceType:
 						retVal = NumericIdentifier.SourceType;
 						break;
 
-					case NorraRia.Expression.NumericIdentifier.DataType:
+					case InterMAPhics.Expression.NumericIdentifier.DataType:
 						retVal = NumericIdentifier.DataType;
 						break;
 
-					case NorraRia.Expression.NumericIdentifier.Scale:
+					case InterMAPhics.Expression.NumericIdentifier.Scale:
 						retVal = NumericIdentifier.Scale;
 						break;
 
-					case NorraRia.Expression.NumericIdentifier.ScaleMM:
+					case InterMAPhics.Expression.NumericIdentifier.ScaleMM:
 						retVal = NumericIdentifier.ScaleMM;
 						break;
 
-					case NorraRia.Expression.NumericIdentifier.RecordID:
+					case InterMAPhics.Expression.NumericIdentifier.RecordID:
 						retVal = NumericIdentifier.RecordID;
 						break;
 
@@ -241,9 +241,9 @@ namespace SolviZa
 			}
         
 
-			internal new unsafe NorraRia.Expression.Numeric* getNativeObject()
+			internal new unsafe InterMAPhics.Expression.Numeric* getNativeObject()
 			{
-				return (NorraRia.Expression.Numeric*)((BaseObject)this).getNativeObject();
+				return (InterMAPhics.Expression.Numeric*)((BaseObject)this).getNativeObject();
 			}
 		}
     
@@ -297,23 +297,23 @@ namespace SolviZa
 			// An unknown native type reports TypeNull, the same as an explicit null type.
 			switch (this.getNativeObject()->getType())
 			{
-				case NorraRia.Expression.Type.TypeBool:
+				case InterMAPhics.Expression.Type.TypeBool:
 					retVal = Type.TypeBool;
 					break;
 
-				case NorraRia.Expression.Type.TypeDynamic:
+				case InterMAPhics.Expression.Type.TypeDynamic:
 					retVal = Type.TypeDynamic;
 					break;
 
-				case NorraRia.Expression.Type.TypeNull:
+				case InterMAPhics.Expression.Type.TypeNull:
 					retVal = Type.TypeNull;
 					break;
 
-				case NorraRia.Expression.Type.TypeNumeric:
+				case InterMAPhics.Expression.Type.TypeNumeric:
 					retVal = Type.TypeNumeric;
 					break;
 
-				case NorraRia.Expression.Type.TypeText:
+				case InterMAPhics.Expression.Type.TypeText:
 					retVal = Type.TypeText;
 					break;
 
@@ -334,7 +334,7 @@ namespace SolviZa
             
 			unsafe
 			{
-				NorraRia.Expression* sourceNativeObject = null;
+				InterMAPhics.Expression* sourceNativeObject = null;
 				if (source != null)
 					sourceNativeObject = source.getNativeObject();
 
@@ -354,9 +354,9 @@ namespace SolviZa
 			return retVal;
 		}
 
-		internal new unsafe NorraRia.Expression* getNativeObject()
+		internal new unsafe InterMAPhics.Expression* getNativeObject()
 		{
-	        return (NorraRia.Expression*)base.getNativeObject();
+	        return (InterMAPhics.Expression*)base.getNativeObject();
 		}
     
 	}

@@ -32,9 +32,9 @@ namespace SolviZa
             }
         }
 
-        new public unsafe NorraRia.FileSource* getNativeObject()
+        new public unsafe InterMAPhics.FileSource* getNativeObject()
         {
-            return (NorraRia.FileSource*)((BaseObject)this).getNativeObject();
+            return (InterMAPhics.FileSource*)((BaseObject)this).getNativeObject();
         }
 	}
 }

@@ -29,7 +29,7 @@ namespace SolviZa {
 					}
 					// The colour is requested in RGBA form so that it matches the packed value the
 					// Color constructor receives on the next line.
-					var RGBA = D.GeoArea_getFillColor(getNativeObject(), D.Color.ColorFormat.RGBA);
+					var RGBA = InterMAPhics.GeoArea_getFillColor(getNativeObject(), InterMAPhics.Color.ColorFormat.RGBA);
 					// This call comes after the native read so the wrapper outlives the use of its
 					// native pointer.
 					GC.KeepAlive(this);
@@ -59,8 +59,8 @@ namespace SolviZa {
 		/// This narrows the base pointer to the GeoArea native type. The cast assumes that the
 		/// native object really is a GeoArea.
 		/// </summary>
-		public new unsafe D.GeoArea* getNativeObject() {
-			return (D.GeoArea*)base.getNativeObject();
+		public new unsafe InterMAPhics.GeoArea* getNativeObject() {
+			return (InterMAPhics.GeoArea*)base.getNativeObject();
 		}
 	}
 }

@@ -4,8 +4,8 @@ namespace SolviZa{
 	/// </summary>
 	public class GeoCircle : GeoArea
 	{
-		public unsafe NorraRia.GeoCircle* getNativeObject(){
-			return ( NorraRia.GeoCircle* ) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.GeoCircle* getNativeObject(){
+			return ( InterMAPhics.GeoCircle* ) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

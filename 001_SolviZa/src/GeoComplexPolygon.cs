@@ -45,8 +45,8 @@ namespace SolviZa{
 			GC.KeepAlive(this);
 		}
 
-		public unsafe NorraRia.GeoComplexPolygon* getNativeObject(){
-			return ( NorraRia.GeoComplexPolygon* ) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.GeoComplexPolygon* getNativeObject(){
+			return ( InterMAPhics.GeoComplexPolygon* ) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

@@ -4,11 +4,11 @@ namespace SolviZa{
 		/// <summary>
 		/// Wraps an existing native elevation object, disposing itself if attaching fails.
 		/// </summary>
-		internal unsafe GeoElevationData( NorraRia.GeoElevationData *source){
+		internal unsafe GeoElevationData( InterMAPhics.GeoElevationData *source){
 			bool success = false;
 			try
 			{
-				setNativeObject( (NorraRia.Object*) source);
+				setNativeObject( (InterMAPhics.Object*) source);
 				success = true;
 			}
 			finally
@@ -18,8 +18,8 @@ namespace SolviZa{
 			}
 		}
 
-		internal unsafe NorraRia.GeoElevationData* getNativeObject(){
-			return ( NorraRia.GeoElevationData* ) ((BaseObject)this).getNativeObject();
+		internal unsafe InterMAPhics.GeoElevationData* getNativeObject(){
+			return ( InterMAPhics.GeoElevationData* ) ((BaseObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

@@ -14,7 +14,7 @@ namespace SolviZa {
 				unsafe {
 					// The native string is copied into a managed string before KeepAlive, so the
 					// wrapper stays alive while the native buffer is read.
-					var toReturn = new string(D.GeoImage_getFileName(getNativeObject()));
+					var toReturn = new string(InterMAPhics.GeoImage_getFileName(getNativeObject()));
 					GC.KeepAlive(this);
 					return toReturn;
 				}
@@ -73,7 +73,7 @@ namespace SolviZa {
 						System.Runtime.InteropServices.Marshal.Copy(buffer, 0, ptr, numBytes);
 						// The width and height come from the converted bitmap, which is the one
 						// whose bytes were copied.
-						e = D.GeoImage_setByteArrayFromMemory(getNativeObject(), bitmap.Width, bitmap.Height, tempArray, D.Color.ColorFormat.BGRA);
+						e = InterMAPhics.GeoImage_setByteArrayFromMemory(getNativeObject(), bitmap.Width, bitmap.Height, tempArray, InterMAPhics.Color.ColorFormat.BGRA);
 						DynamicMemory.Delete(tempArray);
 					}
 					// The bits are unlocked after the native call, whatever its result was, and
@@ -104,20 +104,20 @@ namespace SolviZa {
 		public unsafe Color.ColorFormat getRawDataFormat() {
 			Color.ColorFormat dataFormat;
 			// Each native format is mapped one-for-one onto the managed enum.
-			switch (D.GeoImage_getRawDataFormat(getNativeObject())) {
-				case D.Color.ColorFormat.ARGB:
+			switch (InterMAPhics.GeoImage_getRawDataFormat(getNativeObject())) {
+				case InterMAPhics.Color.ColorFormat.ARGB:
 					dataFormat = Color.ColorFormat.ARGB;
 					break;
-				case D.Color.ColorFormat.RGBA:
+				case InterMAPhics.Color.ColorFormat.RGBA:
 					dataFormat = Color.ColorFormat.RGBA;
 					break;
-				case D.Color.ColorFormat.BGRA:
+				case InterMAPhics.Color.ColorFormat.BGRA:
 					dataFormat = Color.ColorFormat.BGRA;
 					break;
-				case D.Color.ColorFormat.BGR:
+				case InterMAPhics.Color.ColorFormat.BGR:
 					dataFormat = Color.ColorFormat.BGR;
 					break;
-				case D.Color.ColorFormat.RGB:
+				case InterMAPhics.Color.ColorFormat.RGB:
 					dataFormat = Color.ColorFormat.RGB;
 					break;
 				default:
@@ -133,7 +133,7 @@ namespace SolviZa {
 		/// Unloads cached bitmap data, if any.
 		/// </summary>
 		public unsafe void unloadImage() {
-			D.GeoImage_unloadImage(getNativeObject());
+			InterMAPhics.GeoImage_unloadImage(getNativeObject());
 			GC.KeepAlive(this);
 		}
 
@@ -148,7 +148,7 @@ namespace SolviZa {
 				var self = getNativeObject();
 				// The colour goes to native code as its packed RGBA value.
 				var color = value.RGBA;
-				D.GeoImage_setTransparentColor(self, color);
+				InterMAPhics.GeoImage_setTransparentColor(self, color);
 				GC.KeepAlive(this);
 			}
 		}
@@ -163,7 +163,7 @@ namespace SolviZa {
 				var self = getNativeObject();
 				// A negative int is reinterpreted as uint rather than rejected, so its bit pattern
 				// is passed through unchanged.
-				D.GeoImage_setTransparentPixelColor(self, (uint)value);
+				InterMAPhics.GeoImage_setTransparentPixelColor(self, (uint)value);
 				GC.KeepAlive(this);
 			}
 		}
@@ -171,7 +171,7 @@ namespace SolviZa {
 		/// Clears the transparent pixel color set with <see cref="PixelAsTransparent" />.
 		/// </summary>
 		public unsafe void resetTransparency() {
-			D.GeoImage_clearTransparentPixel(getNativeObject());
+			InterMAPhics.GeoImage_clearTransparentPixel(getNativeObject());
 			GC.KeepAlive(this);
 		}
 
@@ -180,12 +180,12 @@ namespace SolviZa {
 		/// </summary>
 		public unsafe byte Intensity {
 			get {
-				byte image_intensity = D.GeoImage_getIntensity(getNativeObject());
+				byte image_intensity = InterMAPhics.GeoImage_getIntensity(getNativeObject());
 				GC.KeepAlive(this);
 				return image_intensity;
 			}
 			set {
-				D.GeoImage_setIntensity(getNativeObject(), value);
+				InterMAPhics.GeoImage_setIntensity(getNativeObject(), value);
 				GC.KeepAlive(this);
 			}
 		}
@@ -196,12 +196,12 @@ namespace SolviZa {
 		/// </summary>
 		public unsafe byte Alpha {
 			get {
-				byte imageAlpha = D.GeoImage_getAlpha(getNativeObject());
+				byte imageAlpha = InterMAPhics.GeoImage_getAlpha(getNativeObject());
 				GC.KeepAlive(this);
 				return imageAlpha;
 			}
 			set {
-				D.GeoImage_setAlpha(getNativeObject(), value);
+				InterMAPhics.GeoImage_setAlpha(getNativeObject(), value);
 				GC.KeepAlive(this);
 			}
 		}
@@ -211,7 +211,7 @@ namespace SolviZa {
 		public bool PremultiplyAlpha {
 			get {
 				unsafe {
-					bool premultiply = D.GeoImage_getPremultiplyAlpha(getNativeObject());
+					bool premultiply = InterMAPhics.GeoImage_getPremultiplyAlpha(getNativeObject());
 					GC.KeepAlive(this);
 					return premultiply;
 				}
@@ -220,7 +220,7 @@ namespace SolviZa {
 				unsafe {
 					// KeepAlive sits outside the unsafe block, but it still runs after the native
 					// call, so the ordering is kept.
-					D.GeoImage_setPremultiplyAlpha(getNativeObject(), value);
+					InterMAPhics.GeoImage_setPremultiplyAlpha(getNativeObject(), value);
 				}
 				GC.KeepAlive(this);
 			}
@@ -230,15 +230,15 @@ namespace SolviZa {
 		/// Removes <see cref="Intensity" />, <see cref="Alpha" />, and <see cref="PremultiplyAlpha" />
 		/// </summary>
 		public unsafe void restoreColor() {
-			D.GeoImage_restoreColor(getNativeObject());
+			InterMAPhics.GeoImage_restoreColor(getNativeObject());
 			GC.KeepAlive(this);
 		}
 
 		/// <summary>
 		/// This narrows the base pointer to the GeoImage native type.
 		/// </summary>
-		public new unsafe D.GeoImage* getNativeObject() {
-			return (D.GeoImage*)base.getNativeObject();
+		public new unsafe InterMAPhics.GeoImage* getNativeObject() {
+			return (InterMAPhics.GeoImage*)base.getNativeObject();
 		}
 	}
 }

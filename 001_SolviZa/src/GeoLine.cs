@@ -5,8 +5,8 @@ namespace SolviZa {
 		/// <summary>
 		/// This narrows the base pointer to the GeoLine native type.
 		/// </summary>
-		public new unsafe D.GeoLine* getNativeObject() {
-			return (D.GeoLine*)base.getNativeObject();
+		public new unsafe InterMAPhics.GeoLine* getNativeObject() {
+			return (InterMAPhics.GeoLine*)base.getNativeObject();
 		}
 	}
 }

@@ -9,8 +9,8 @@ namespace SolviZa {
 		/// <summary>
 		/// This narrows the base pointer to the GeoPolygon native type, the same way as in GeoArea.
 		/// </summary>
-		public new unsafe D.GeoPolygon* getNativeObject() {
-			return (D.GeoPolygon*)base.getNativeObject();
+		public new unsafe InterMAPhics.GeoPolygon* getNativeObject() {
+			return (InterMAPhics.GeoPolygon*)base.getNativeObject();
 		}
 	}
 }

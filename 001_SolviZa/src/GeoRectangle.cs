@@ -4,8 +4,8 @@ namespace SolviZa{
 	/// </summary>
 	public class GeoRectangle : GeoArea
 	{
-		public unsafe NorraRia.GeoRectangle* getNativeObject(){
-			return ( NorraRia.GeoRectangle* ) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.GeoRectangle* getNativeObject(){
+			return ( InterMAPhics.GeoRectangle* ) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

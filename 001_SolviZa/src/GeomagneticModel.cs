@@ -4,8 +4,8 @@ namespace SolviZa{
 	/// </summary>
 	public class GeomagneticModel : BaseObject
 	{
-		internal unsafe NorraRia.GeomagneticModel* getNativeObject(){
-			return ( NorraRia.GeomagneticModel* ) base.getNativeObject();
+		internal unsafe InterMAPhics.GeomagneticModel* getNativeObject(){
+			return ( InterMAPhics.GeomagneticModel* ) base.getNativeObject();
 		}
 	}
 } // SolviZa

@@ -1,4 +1,4 @@
-using MidaRohics;
+using InterMAPhics;
 
 namespace SolviZa
 {
@@ -8,7 +8,7 @@ namespace SolviZa
     /// </summary>
     public class MapExtent : GeoExtent
     {
-        public unsafe MapExtent(MidaRohics.GeoExtent* nativeGeoExtent) : base(nativeGeoExtent)
+        public unsafe MapExtent(InterMAPhics.GeoExtent* nativeGeoExtent) : base(nativeGeoExtent)
         {
 
         }

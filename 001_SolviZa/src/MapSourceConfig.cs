@@ -20,27 +20,27 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.Object* _this = base.getNativeObject();
-                    NorraRia.MapSourceMonitor* _monitor;
+                    InterMAPhics.Object* _this = base.getNativeObject();
+                    InterMAPhics.MapSourceMonitor* _monitor;
 
                     // Null unregisters the monitor by passing a null pointer to the engine.
                     if (value != null)
-                        _monitor = (NorraRia.MapSourceMonitor*)value.getNativeObject();
+                        _monitor = (InterMAPhics.MapSourceMonitor*)value.getNativeObject();
                     else
                         _monitor = null;
 
                     // The engine receives only the raw native pointer, so the caller must keep the
                     // managed monitor alive while it is registered; otherwise it could be
                     // collected.
-                    Module1.eeh((NorraRia.MapSourceConfig*)_this, _monitor);
+                    Module1.eeh((InterMAPhics.MapSourceConfig*)_this, _monitor);
                     GC.KeepAlive(this);
                 }
             }
         }
 
-        internal unsafe NorraRia.MapSourceConfig* getNativeObject()
+        internal unsafe InterMAPhics.MapSourceConfig* getNativeObject()
         {
-            return (NorraRia.MapSourceConfig*)base.getNativeObject();
+            return (InterMAPhics.MapSourceConfig*)base.getNativeObject();
         }
     }
 }

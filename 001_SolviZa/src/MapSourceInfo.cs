@@ -24,7 +24,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* ptr = (NorraRia.MapSourceInfo*)getNativeObject();
+                    InterMAPhics.MapSourceInfo* ptr = (InterMAPhics.MapSourceInfo*)getNativeObject();
                     if (ptr == null)
                     {
                         return null;
@@ -61,8 +61,8 @@ namespace SolviZa
                     sbyte* _value = (sbyte*)ptr2.ToPointer();
                     // Unlike the getter, this does not check for a null native object, so the
                     // engine receives whatever pointer is stored.
-                    NorraRia.Object* _this = base.getNativeObject();
-                    Module1.eob((NorraRia.MapSourceInfo*)_this, _value);
+                    InterMAPhics.Object* _this = base.getNativeObject();
+                    Module1.eob((InterMAPhics.MapSourceInfo*)_this, _value);
                     // Frees the unmanaged copy right after the call returns, so the engine must
                     // copy the text rather than keep the pointer.
                     Marshal.FreeHGlobal(ptr2);
@@ -80,7 +80,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* ptr = (NorraRia.MapSourceInfo*)getNativeObject();
+                    InterMAPhics.MapSourceInfo* ptr = (InterMAPhics.MapSourceInfo*)getNativeObject();
                     if (ptr == null)
                     {
                         return null;
@@ -108,8 +108,8 @@ namespace SolviZa
                     // straight after the engine call.
                     IntPtr i = Marshal.StringToHGlobalAnsi(value);
                     sbyte* _value = (sbyte*)i.ToPointer();
-                    NorraRia.Object* _this = base.getNativeObject();
-                    Module1.eod((NorraRia.MapSourceInfo*)_this, _value);
+                    InterMAPhics.Object* _this = base.getNativeObject();
+                    Module1.eod((InterMAPhics.MapSourceInfo*)_this, _value);
                     Marshal.FreeHGlobal(i);
                     GC.KeepAlive(this);
                 }
@@ -125,7 +125,7 @@ namespace SolviZa
                 // Returns 0 when there is no native object. The low 16 bits hold the base source
                 // type and the higher bits hold flags. For example, 0x40000 | 10 is S63 combined
                 // with the S57 base type, and masking with BaseSourceType (0xFFFF) gives back 10.
-                NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                 if (_this == null)
                     return 0;
 
@@ -141,7 +141,7 @@ namespace SolviZa
         {
             unsafe
             {
-                NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                 // When the native object is missing the value is dropped without any error.
                 if (_this != null)
                 {
@@ -159,38 +159,38 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this == null)
                         return MapDataType.NoData;
 
                     // The native and managed enums are mapped case by case rather than cast, so
                     // managed numbers such as 65537 need not match the native ones. Any value not
                     // listed falls back to NoData.
-                    NorraRia.MapSourceInfo.MapDataType _ret = Module1.eoh(_this);
+                    InterMAPhics.MapSourceInfo.MapDataType _ret = Module1.eoh(_this);
 
                     switch (_ret)
                     {
-                        case NorraRia.MapSourceInfo.MapDataType.NoData:
+                        case InterMAPhics.MapSourceInfo.MapDataType.NoData:
                             return MapDataType.NoData;
-                        case NorraRia.MapSourceInfo.MapDataType.RasterARGB:
+                        case InterMAPhics.MapSourceInfo.MapDataType.RasterARGB:
                             return MapDataType.RasterARGB;
-                        case NorraRia.MapSourceInfo.MapDataType.RasterL8:
+                        case InterMAPhics.MapSourceInfo.MapDataType.RasterL8:
                             return MapDataType.RasterL8;
-                        case NorraRia.MapSourceInfo.MapDataType.RasterPalette6x6x6:
+                        case InterMAPhics.MapSourceInfo.MapDataType.RasterPalette6x6x6:
                             return MapDataType.RasterPalette6x6x6;
-                        case NorraRia.MapSourceInfo.MapDataType.Elevation:
+                        case InterMAPhics.MapSourceInfo.MapDataType.Elevation:
                             return MapDataType.Elevation;
-                        case NorraRia.MapSourceInfo.MapDataType.ElevationTerrain:
+                        case InterMAPhics.MapSourceInfo.MapDataType.ElevationTerrain:
                             return MapDataType.ElevationTerrain;
-                        case NorraRia.MapSourceInfo.MapDataType.VectorPoints:
+                        case InterMAPhics.MapSourceInfo.MapDataType.VectorPoints:
                             return MapDataType.VectorPoints;
-                        case NorraRia.MapSourceInfo.MapDataType.VectorLines:
+                        case InterMAPhics.MapSourceInfo.MapDataType.VectorLines:
                             return MapDataType.VectorLines;
-                        case NorraRia.MapSourceInfo.MapDataType.VectorAreas:
+                        case InterMAPhics.MapSourceInfo.MapDataType.VectorAreas:
                             return MapDataType.VectorAreas;
-                        case NorraRia.MapSourceInfo.MapDataType.VectorText:
+                        case InterMAPhics.MapSourceInfo.MapDataType.VectorText:
                             return MapDataType.VectorText;
-                        case NorraRia.MapSourceInfo.MapDataType.Elevation32F:
+                        case InterMAPhics.MapSourceInfo.MapDataType.Elevation32F:
                             return MapDataType.Elevation32F;
                         default:
                             return MapDataType.NoData;
@@ -202,7 +202,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this != null)
                     {
                         // Each managed value is translated to its native member. Values outside
@@ -210,40 +210,40 @@ namespace SolviZa
                         switch (value)
                         {
                             case MapDataType.NoData:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.NoData);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.NoData);
                                 break;
                             case MapDataType.RasterARGB:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.RasterARGB);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.RasterARGB);
                                 break;
                             case MapDataType.RasterL8:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.RasterL8);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.RasterL8);
                                 break;
                             case MapDataType.RasterPalette6x6x6:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.RasterPalette6x6x6);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.RasterPalette6x6x6);
                                 break;
                             case MapDataType.Elevation:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.Elevation);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.Elevation);
                                 break;
                             case MapDataType.ElevationTerrain:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.ElevationTerrain);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.ElevationTerrain);
                                 break;
                             case MapDataType.VectorPoints:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.VectorPoints);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.VectorPoints);
                                 break;
                             case MapDataType.VectorLines:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.VectorLines);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.VectorLines);
                                 break;
                             case MapDataType.VectorAreas:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.VectorAreas);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.VectorAreas);
                                 break;
                             case MapDataType.VectorText:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.VectorText);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.VectorText);
                                 break;
                             case MapDataType.Elevation32F:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.Elevation32F);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.Elevation32F);
                                 break;
                             default:
-                                Module1.eog(_this, NorraRia.MapSourceInfo.MapDataType.NoData);
+                                Module1.eog(_this, InterMAPhics.MapSourceInfo.MapDataType.NoData);
                                 break;
                         }
                     }
@@ -252,7 +252,7 @@ namespace SolviZa
         }
         /// <summary>
         /// Used to hold data specified in the data source that doesnt already hold a
-        /// property name from the NorraRia.MapInfo class.
+        /// property name from the InterMAPhics.MapInfo class.
         /// </summary>
 		public string MapSourceDescription
         {
@@ -260,7 +260,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this == null)
                         return null;
 
@@ -290,7 +290,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this == null)
                         return null;
 
@@ -334,7 +334,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this != null)
                     {
                         // Valid indexes for get_FieldName and the FieldType indexer run from 0 to
@@ -361,7 +361,7 @@ namespace SolviZa
         {
             unsafe
             {
-                NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                 if (_this == null)
                     return null;
 
@@ -393,7 +393,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     // A missing native object and an unknown native type both give Empty, so Empty
                     // does not prove that the field exists.
                     if (_this == null)
@@ -403,15 +403,15 @@ namespace SolviZa
                     }
                     // The same uint cast as get_FieldName applies, so negative indexes wrap
                     // around.
-                    NorraRia.Field.Type _ret = Module1.eoq(_this, (uint)index);
+                    InterMAPhics.Field.Type _ret = Module1.eoq(_this, (uint)index);
 
                     switch (_ret)
                     {
-                        case NorraRia.Field.Type.Empty:
+                        case InterMAPhics.Field.Type.Empty:
                             return Field.DataType.Empty;
-                        case NorraRia.Field.Type.String:
+                        case InterMAPhics.Field.Type.String:
                             return Field.DataType.String;
-                        case NorraRia.Field.Type.Numeric:
+                        case InterMAPhics.Field.Type.Numeric:
                             return Field.DataType.Numeric;
                         default:
                             return Field.DataType.Empty;
@@ -439,18 +439,18 @@ namespace SolviZa
                     }
                     // Unlike the other members, this setter does not check for a null native
                     // object before using it.
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     foreach (KeyValuePair<BaseObject.MeasurementTag, BaseObject.UnitsOfMeasure> kv in value)
                     {
-                        NorraRia.Object.MeasurementTag mt;
+                        InterMAPhics.Object.MeasurementTag mt;
 
                         switch (kv.Key)
                         {
                             case BaseObject.MeasurementTag.Measurement_Units:
-                                mt = NorraRia.Object.MeasurementTag.Measurement_Units;
+                                mt = InterMAPhics.Object.MeasurementTag.Measurement_Units;
                                 break;
                             case BaseObject.MeasurementTag.Measurement_Depth:
-                                mt = NorraRia.Object.MeasurementTag.Measurement_Depth;
+                                mt = InterMAPhics.Object.MeasurementTag.Measurement_Depth;
                                 break;
                             default:
                                 // Only Units and Depth tags are sent to the engine; entries with
@@ -458,33 +458,33 @@ namespace SolviZa
                                 continue;
                         }
 
-                        NorraRia.Object.UnitsOfMeasure uom;
+                        InterMAPhics.Object.UnitsOfMeasure uom;
 
                         switch (kv.Value)
                         {
                             case BaseObject.UnitsOfMeasure.Meters:
-                                uom = NorraRia.Object.UnitsOfMeasure.Meters;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Meters;
                                 break;
                             case BaseObject.UnitsOfMeasure.Feet:
-                                uom = NorraRia.Object.UnitsOfMeasure.Feet;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Feet;
                                 break;
                             case BaseObject.UnitsOfMeasure.Fathoms:
-                                uom = NorraRia.Object.UnitsOfMeasure.Fathoms;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Fathoms;
                                 break;
                             case BaseObject.UnitsOfMeasure.Statute_Miles:
-                                uom = NorraRia.Object.UnitsOfMeasure.Statute_Miles;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Statute_Miles;
                                 break;
                             case BaseObject.UnitsOfMeasure.Nautical_Miles:
-                                uom = NorraRia.Object.UnitsOfMeasure.Nautical_Miles;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Nautical_Miles;
                                 break;
                             case BaseObject.UnitsOfMeasure.U_S__Nautical_Miles:
-                                uom = NorraRia.Object.UnitsOfMeasure.U_S__Nautical_Miles;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.U_S__Nautical_Miles;
                                 break;
                             case BaseObject.UnitsOfMeasure.Arc_Seconds:
-                                uom = NorraRia.Object.UnitsOfMeasure.Arc_Seconds;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Arc_Seconds;
                                 break;
                             case BaseObject.UnitsOfMeasure.Arc_Minutes:
-                                uom = NorraRia.Object.UnitsOfMeasure.Arc_Minutes;
+                                uom = InterMAPhics.Object.UnitsOfMeasure.Arc_Minutes;
                                 break;
                             default:
                                 // Units not listed here are skipped, so an entry whose units
@@ -517,7 +517,7 @@ namespace SolviZa
         {
             unsafe
             {
-                NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                 if (_this == null)
                     return 0;
 
@@ -536,7 +536,7 @@ namespace SolviZa
             string theString = null;
             unsafe
             {
-                NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                 if (_this == null)
                     return theString;
 
@@ -559,7 +559,7 @@ namespace SolviZa
                 int retVal = 0;
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this != null)
                     {
                         // The value is an int as the engine returns it. TransferProtocolMode lists
@@ -575,7 +575,7 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    NorraRia.MapSourceInfo* _this = (NorraRia.MapSourceInfo*)this.getNativeObject();
+                    InterMAPhics.MapSourceInfo* _this = (InterMAPhics.MapSourceInfo*)this.getNativeObject();
                     if (_this != null)
                     {
                         Module1.epb(_this, value);
@@ -585,11 +585,11 @@ namespace SolviZa
             }
         }
 
-        internal unsafe NorraRia.MapSourceInfo* getNativeObject()
+        internal unsafe InterMAPhics.MapSourceInfo* getNativeObject()
         {
             // Hides the base method, so callers inside this class get a pointer already typed as
             // the native map source.
-            return (NorraRia.MapSourceInfo*)base.getNativeObject();
+            return (InterMAPhics.MapSourceInfo*)base.getNativeObject();
         }
         /// <summary>
         /// This container is used to update a MapSource based on a

@@ -37,9 +37,9 @@ namespace SolviZa
         /// <summary>
         /// Gives MapSourceConfig.Monitor the native monitor pointer to register.
         /// </summary>
-        internal unsafe NorraRia.MapSourceMonitor* getNativeObject()
+        internal unsafe InterMAPhics.MapSourceMonitor* getNativeObject()
         {
-            return (NorraRia.MapSourceMonitor*)base.getNativeObject();
+            return (InterMAPhics.MapSourceMonitor*)base.getNativeObject();
         }
     }
 }

@@ -4,8 +4,8 @@ namespace SolviZa{
     /// </summary>
     public class PanningCamera3D : Camera3D
     {
-        public unsafe NorraRia.PanningCamera3D* getNativeObject(){
-            return (NorraRia.PanningCamera3D*) ((BaseObject)this).getNativeObject();
+        public unsafe InterMAPhics.PanningCamera3D* getNativeObject(){
+            return (InterMAPhics.PanningCamera3D*) ((BaseObject)this).getNativeObject();
         }
     }
 }

@@ -157,8 +157,8 @@ namespace SolviZa {
 			// and a null managed object maps to a null pointer rather than throwing.
 			unsafe
 			{
-				D.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.WorldSurface* DSurface2 = (surface2 != null) ? surface2.getNativeObject() : null;
+				InterMAPhics.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.WorldSurface* DSurface2 = (surface2 != null) ? surface2.getNativeObject() : null;
 				// The native test is only reached when both pointers are non-null, so passing null
 				// for either surface gives false instead of an error.
 				if (DSurface != null && DSurface2 != null)
@@ -191,8 +191,8 @@ namespace SolviZa {
 			// and never reaches the native call.
 			unsafe
 			{
-				D.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.WorldMarker3D* DMarker3D = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.WorldMarker3D* DMarker3D = (marker != null) ? marker.getNativeObject() : null;
 				// The native overload takes the marker first and the surface second, so the check
 				// order here follows the native argument order.
 				if (DMarker3D != null && DSurface != null)
@@ -221,8 +221,8 @@ namespace SolviZa {
 			// pointers.
 			unsafe
 			{
-				D.WorldMarker3D* DMarker1 = (marker != null) ? marker.getNativeObject() : null;
-				D.WorldMarker3D* DMarker2 = (marker2 != null) ? marker2.getNativeObject() : null;
+				InterMAPhics.WorldMarker3D* DMarker1 = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.WorldMarker3D* DMarker2 = (marker2 != null) ? marker2.getNativeObject() : null;
 				if (DMarker1 != null && DMarker2 != null)
 				{
 					return D.isIntersecting(DMarker1, DMarker2);
@@ -251,8 +251,8 @@ namespace SolviZa {
 			// though the surface pointer is fetched first.
 			unsafe
 			{
-				D.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.WorldLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.WorldLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
 				if (DLine3D != null && DSurface != null)
 				{
 					return D.isIntersecting(DLine3D, DSurface);
@@ -280,8 +280,8 @@ namespace SolviZa {
 			// Null for either the line or the marker gives false without calling native code.
 			unsafe
 			{
-				D.WorldMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
-				D.WorldLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.WorldMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.WorldLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
 				if (DLine3D != null && DMarker != null)
 				{
 					return D.isIntersecting(DLine3D, DMarker);
@@ -310,8 +310,8 @@ namespace SolviZa {
 			// effect, because only the order of the arguments in the native call matters.
 			unsafe
 			{
-				D.WorldLine3D* DLine2 = (line2 != null) ? line2.getNativeObject() : null;
-				D.WorldLine3D* DLine1 = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.WorldLine3D* DLine2 = (line2 != null) ? line2.getNativeObject() : null;
+				InterMAPhics.WorldLine3D* DLine1 = (line != null) ? line.getNativeObject() : null;
 				if (DLine1 != null && DLine2 != null)
 				{
 					return D.isIntersecting(DLine1, DLine2);
@@ -337,8 +337,8 @@ namespace SolviZa {
 			// gives false.
 			unsafe
 			{
-				D.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.WorldMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.WorldSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.WorldMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh != null && DSurface != null)
 				{
 					return D.isIntersecting(DMesh, DSurface);
@@ -364,8 +364,8 @@ namespace SolviZa {
 			// gives false.
 			unsafe
 			{
-				D.WorldMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
-				D.WorldMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.WorldMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.WorldMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh != null && DMarker != null)
 				{
 					return D.isIntersecting(DMesh, DMarker);
@@ -392,8 +392,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldLine3D* DLine = (line != null) ? line.getNativeObject() : null;
-				D.WorldMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.WorldLine3D* DLine = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.WorldMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh != null && DLine != null)
 				{
 					return D.isIntersecting(DMesh, DLine);
@@ -419,8 +419,8 @@ namespace SolviZa {
 			// they are passed first-then-second.
 			unsafe
 			{
-				D.WorldMesh* DMesh2 = (mesh2 != null) ? mesh2.getNativeObject() : null;
-				D.WorldMesh* DMesh1 = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.WorldMesh* DMesh2 = (mesh2 != null) ? mesh2.getNativeObject() : null;
+				InterMAPhics.WorldMesh* DMesh1 = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh1 != null && DMesh2 != null)
 				{
 					return D.isIntersecting(DMesh1, DMesh2);
@@ -449,8 +449,8 @@ namespace SolviZa {
 			// gives false.
 			unsafe
 			{
-				D.GeoSurface* DSurface2 = (surface2 != null) ? surface2.getNativeObject() : null;
-				D.GeoSurface* DSurface1 = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.GeoSurface* DSurface2 = (surface2 != null) ? surface2.getNativeObject() : null;
+				InterMAPhics.GeoSurface* DSurface1 = (surface != null) ? surface.getNativeObject() : null;
 				if (DSurface1 != null && DSurface2 != null)
 				{
 					return D.isIntersecting(DSurface1, DSurface2);
@@ -478,8 +478,8 @@ namespace SolviZa {
 			// Null for either argument gives false; the native call takes the marker first.
 			unsafe
 			{
-				D.GeoSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.GeoMarker3D* DMarker3D = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.GeoSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.GeoMarker3D* DMarker3D = (marker != null) ? marker.getNativeObject() : null;
 				if (DMarker3D != null && DSurface != null)
 				{
 					return D.isIntersecting(DMarker3D, DSurface);
@@ -505,8 +505,8 @@ namespace SolviZa {
 			// Null for either marker gives false before any native work.
 			unsafe
 			{
-				D.GeoMarker3D* DMarker1 = (marker != null) ? marker.getNativeObject() : null;
-				D.GeoMarker3D* DMarker2 = (marker2 != null) ? marker2.getNativeObject() : null;
+				InterMAPhics.GeoMarker3D* DMarker1 = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.GeoMarker3D* DMarker2 = (marker2 != null) ? marker2.getNativeObject() : null;
 				if (DMarker1 != null && DMarker2 != null)
 				{
 					return D.isIntersecting(DMarker1, DMarker2);
@@ -535,8 +535,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.GeoLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.GeoSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.GeoLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
 				if (DLine3D != null && DSurface != null)
 				{
 					return D.isIntersecting(DLine3D, DSurface);
@@ -566,8 +566,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
-				D.GeoLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.GeoMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.GeoLine3D* DLine3D = (line != null) ? line.getNativeObject() : null;
 				if (DLine3D != null && DMarker != null)
 				{
 					return D.isIntersecting(DLine3D, DMarker);
@@ -596,8 +596,8 @@ namespace SolviZa {
 			// order.
 			unsafe
 			{
-				D.GeoLine3D* DLine2 = (line2 != null) ? line2.getNativeObject() : null;
-				D.GeoLine3D* DLine1 = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.GeoLine3D* DLine2 = (line2 != null) ? line2.getNativeObject() : null;
+				InterMAPhics.GeoLine3D* DLine1 = (line != null) ? line.getNativeObject() : null;
 				if (DLine1 != null && DLine2 != null)
 				{
 					return D.isIntersecting(DLine1, DLine2);
@@ -624,8 +624,8 @@ namespace SolviZa {
 			// The mesh goes first in the native call; null for either gives false.
 			unsafe
 			{
-				D.GeoSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
-				D.GeoMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.GeoSurface* DSurface = (surface != null) ? surface.getNativeObject() : null;
+				InterMAPhics.GeoMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh != null && DSurface != null)
 				{
 					return D.isIntersecting(DMesh, DSurface);
@@ -650,8 +650,8 @@ namespace SolviZa {
 			// The mesh goes first in the native call; null for either gives false.
 			unsafe
 			{
-				D.GeoMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
-				D.GeoMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.GeoMarker3D* DMarker = (marker != null) ? marker.getNativeObject() : null;
+				InterMAPhics.GeoMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh != null && DMarker != null)
 				{
 					return D.isIntersecting(DMesh, DMarker);
@@ -679,8 +679,8 @@ namespace SolviZa {
 			// The mesh goes first in the native call; null for either gives false.
 			unsafe
 			{
-				D.GeoLine3D* DLine = (line != null) ? line.getNativeObject() : null;
-				D.GeoMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.GeoLine3D* DLine = (line != null) ? line.getNativeObject() : null;
+				InterMAPhics.GeoMesh* DMesh = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh != null && DLine != null)
 				{
 					return D.isIntersecting(DMesh, DLine);
@@ -706,8 +706,8 @@ namespace SolviZa {
 			// Null for either mesh gives false.
 			unsafe
 			{
-				D.GeoMesh* DMesh2 = (mesh2 != null) ? mesh2.getNativeObject() : null;
-				D.GeoMesh* DMesh1 = (mesh != null) ? mesh.getNativeObject() : null;
+				InterMAPhics.GeoMesh* DMesh2 = (mesh2 != null) ? mesh2.getNativeObject() : null;
+				InterMAPhics.GeoMesh* DMesh1 = (mesh != null) ? mesh.getNativeObject() : null;
 				if (DMesh1 != null && DMesh2 != null)
 				{
 					return D.isIntersecting(DMesh1, DMesh2);
@@ -733,8 +733,8 @@ namespace SolviZa {
 			// Null for either marker gives false.
 			unsafe
 			{
-				D.WorldMarker* DMarker2 = (worldMarker2 != null) ? worldMarker2.getNativeObject() : null;
-				D.WorldMarker* DMarker1 = (worldMarker != null) ? worldMarker.getNativeObject() : null;
+				InterMAPhics.WorldMarker* DMarker2 = (worldMarker2 != null) ? worldMarker2.getNativeObject() : null;
+				InterMAPhics.WorldMarker* DMarker1 = (worldMarker != null) ? worldMarker.getNativeObject() : null;
 				if (DMarker1 != null && DMarker2 != null)
 				{
 					return D.isIntersecting(DMarker1, DMarker2);
@@ -762,8 +762,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldMarker* DMarker = (worldMarker != null) ? worldMarker.getNativeObject() : null;
-				D.WorldLine* DLine = (worldLine != null) ? worldLine.getNativeObject() : null;
+				InterMAPhics.WorldMarker* DMarker = (worldMarker != null) ? worldMarker.getNativeObject() : null;
+				InterMAPhics.WorldLine* DLine = (worldLine != null) ? worldLine.getNativeObject() : null;
 				if (DLine != null && DMarker != null)
 				{
 					return D.isIntersecting(DLine, DMarker);
@@ -789,8 +789,8 @@ namespace SolviZa {
 			// Null for either line gives false.
 			unsafe
 			{
-				D.WorldLine* DLine2 = (worldLine2 != null) ? worldLine2.getNativeObject() : null;
-				D.WorldLine* DLine1 = (worldLine != null) ? worldLine.getNativeObject() : null;
+				InterMAPhics.WorldLine* DLine2 = (worldLine2 != null) ? worldLine2.getNativeObject() : null;
+				InterMAPhics.WorldLine* DLine1 = (worldLine != null) ? worldLine.getNativeObject() : null;
 				if (DLine1 != null && DLine2 != null)
 				{
 					return D.isIntersecting(DLine1, DLine2);
@@ -816,8 +816,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldMarker* DMarker = (worldMarker != null) ? worldMarker.getNativeObject() : null;
-				D.WorldImage* DImage = (worldImage != null) ? worldImage.getNativeObject() : null;
+				InterMAPhics.WorldMarker* DMarker = (worldMarker != null) ? worldMarker.getNativeObject() : null;
+				InterMAPhics.WorldImage* DImage = (worldImage != null) ? worldImage.getNativeObject() : null;
 				if (DImage != null && DMarker != null)
 				{
 					return D.isIntersecting(DImage, DMarker);
@@ -845,8 +845,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldLine* DLine = (worldLine != null) ? worldLine.getNativeObject() : null;
-				D.WorldImage* DImage = (worldImage != null) ? worldImage.getNativeObject() : null;
+				InterMAPhics.WorldLine* DLine = (worldLine != null) ? worldLine.getNativeObject() : null;
+				InterMAPhics.WorldImage* DImage = (worldImage != null) ? worldImage.getNativeObject() : null;
 				if (DImage != null && DLine != null)
 				{
 					return D.isIntersecting(DImage, DLine);
@@ -871,8 +871,8 @@ namespace SolviZa {
 			// Null for either image gives false.
 			unsafe
 			{
-				D.WorldImage* DImage2 = (worldImage2 != null) ? worldImage2.getNativeObject() : null;
-				D.WorldImage* DImage1 = (worldImage != null) ? worldImage.getNativeObject() : null;
+				InterMAPhics.WorldImage* DImage2 = (worldImage2 != null) ? worldImage2.getNativeObject() : null;
+				InterMAPhics.WorldImage* DImage1 = (worldImage != null) ? worldImage.getNativeObject() : null;
 				if (DImage1 != null && DImage2 != null)
 				{
 					return D.isIntersecting(DImage1, DImage2);
@@ -899,8 +899,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldMarker* DMarker = (worldMarker != null) ? worldMarker.getNativeObject() : null;
-				D.WorldArea* DArea = (worldArea != null) ? worldArea.getNativeObject() : null;
+				InterMAPhics.WorldMarker* DMarker = (worldMarker != null) ? worldMarker.getNativeObject() : null;
+				InterMAPhics.WorldArea* DArea = (worldArea != null) ? worldArea.getNativeObject() : null;
 				if (DArea != null && DMarker != null)
 				{
 					return D.isIntersecting(DArea, DMarker);
@@ -928,8 +928,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldLine* DLine = (worldLine != null) ? worldLine.getNativeObject() : null;
-				D.WorldArea* DArea = (worldArea != null) ? worldArea.getNativeObject() : null;
+				InterMAPhics.WorldLine* DLine = (worldLine != null) ? worldLine.getNativeObject() : null;
+				InterMAPhics.WorldArea* DArea = (worldArea != null) ? worldArea.getNativeObject() : null;
 				if (DArea != null && DLine != null)
 				{
 					return D.isIntersecting(DArea, DLine);
@@ -956,8 +956,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.WorldImage* DImage = (worldImage != null) ? worldImage.getNativeObject() : null;
-				D.WorldArea* DArea = (worldArea != null) ? worldArea.getNativeObject() : null;
+				InterMAPhics.WorldImage* DImage = (worldImage != null) ? worldImage.getNativeObject() : null;
+				InterMAPhics.WorldArea* DArea = (worldArea != null) ? worldArea.getNativeObject() : null;
 				if (DArea != null && DImage != null)
 				{
 					return D.isIntersecting(DArea, DImage);
@@ -983,8 +983,8 @@ namespace SolviZa {
 			// Null for either area gives false.
 			unsafe
 			{
-				D.WorldArea* DArea2 = (worldArea2 != null) ? worldArea2.getNativeObject() : null;
-				D.WorldArea* DArea1 = (worldArea != null) ? worldArea.getNativeObject() : null;
+				InterMAPhics.WorldArea* DArea2 = (worldArea2 != null) ? worldArea2.getNativeObject() : null;
+				InterMAPhics.WorldArea* DArea1 = (worldArea != null) ? worldArea.getNativeObject() : null;
 				if (DArea1 != null && DArea2 != null)
 				{
 					return D.isIntersecting(DArea1, DArea2);
@@ -1013,8 +1013,8 @@ namespace SolviZa {
 			// Null for either marker gives false.
 			unsafe
 			{
-				D.GeoMarker* DMarker2 = (geoMarker2 != null) ? geoMarker2.getNativeObject() : null;
-				D.GeoMarker* DMarker1 = (geoMarker != null) ? geoMarker.getNativeObject() : null;
+				InterMAPhics.GeoMarker* DMarker2 = (geoMarker2 != null) ? geoMarker2.getNativeObject() : null;
+				InterMAPhics.GeoMarker* DMarker1 = (geoMarker != null) ? geoMarker.getNativeObject() : null;
 				if (DMarker1 != null && DMarker2 != null)
 				{
 					return D.isIntersecting(DMarker1, DMarker2);
@@ -1044,8 +1044,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoMarker* DMarker = (geoMarker != null) ? geoMarker.getNativeObject() : null;
-				D.GeoLine* DLine = (geoLine != null) ? geoLine.getNativeObject() : null;
+				InterMAPhics.GeoMarker* DMarker = (geoMarker != null) ? geoMarker.getNativeObject() : null;
+				InterMAPhics.GeoLine* DLine = (geoLine != null) ? geoLine.getNativeObject() : null;
 				if (DLine != null && DMarker != null)
 				{
 					return D.isIntersecting(DLine, DMarker);
@@ -1074,8 +1074,8 @@ namespace SolviZa {
 			// Null for either line gives false.
 			unsafe
 			{
-				D.GeoLine* DLine2 = (geoLine2 != null) ? geoLine2.getNativeObject() : null;
-				D.GeoLine* DLine1 = (geoLine != null) ? geoLine.getNativeObject() : null;
+				InterMAPhics.GeoLine* DLine2 = (geoLine2 != null) ? geoLine2.getNativeObject() : null;
+				InterMAPhics.GeoLine* DLine1 = (geoLine != null) ? geoLine.getNativeObject() : null;
 				if (DLine1 != null && DLine2 != null)
 				{
 					return D.isIntersecting(DLine1, DLine2);
@@ -1105,8 +1105,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoMarker* DMarker = (geoMarker != null) ? geoMarker.getNativeObject() : null;
-				D.GeoImage* DImage = (geoImage != null) ? geoImage.getNativeObject() : null;
+				InterMAPhics.GeoMarker* DMarker = (geoMarker != null) ? geoMarker.getNativeObject() : null;
+				InterMAPhics.GeoImage* DImage = (geoImage != null) ? geoImage.getNativeObject() : null;
 				if (DImage != null && DMarker != null)
 				{
 					return D.isIntersecting(DImage, DMarker);
@@ -1136,8 +1136,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoLine* DLine = (geoLine != null) ? geoLine.getNativeObject() : null;
-				D.GeoImage* DImage = (geoImage != null) ? geoImage.getNativeObject() : null;
+				InterMAPhics.GeoLine* DLine = (geoLine != null) ? geoLine.getNativeObject() : null;
+				InterMAPhics.GeoImage* DImage = (geoImage != null) ? geoImage.getNativeObject() : null;
 				if (DImage != null && DLine != null)
 				{
 					return D.isIntersecting(DImage, DLine);
@@ -1166,8 +1166,8 @@ namespace SolviZa {
 			// Null for either image gives false.
 			unsafe
 			{
-				D.GeoImage* DImage2 = (geoImage2 != null) ? geoImage2.getNativeObject() : null;
-				D.GeoImage* DImage1 = (geoImage != null) ? geoImage.getNativeObject() : null;
+				InterMAPhics.GeoImage* DImage2 = (geoImage2 != null) ? geoImage2.getNativeObject() : null;
+				InterMAPhics.GeoImage* DImage1 = (geoImage != null) ? geoImage.getNativeObject() : null;
 				if (DImage1 != null && DImage2 != null)
 				{
 					return D.isIntersecting(DImage1, DImage2);
@@ -1197,8 +1197,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoMarker* DMarker = (geoMarker != null) ? geoMarker.getNativeObject() : null;
-				D.GeoArea* DArea = (geoArea != null) ? geoArea.getNativeObject() : null;
+				InterMAPhics.GeoMarker* DMarker = (geoMarker != null) ? geoMarker.getNativeObject() : null;
+				InterMAPhics.GeoArea* DArea = (geoArea != null) ? geoArea.getNativeObject() : null;
 				if (DArea != null && DMarker != null)
 				{
 					return D.isIntersecting(DArea, DMarker);
@@ -1229,8 +1229,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoLine* DLine = (geoLine != null) ? geoLine.getNativeObject() : null;
-				D.GeoArea* DArea = (geoArea != null) ? geoArea.getNativeObject() : null;
+				InterMAPhics.GeoLine* DLine = (geoLine != null) ? geoLine.getNativeObject() : null;
+				InterMAPhics.GeoArea* DArea = (geoArea != null) ? geoArea.getNativeObject() : null;
 				if (DArea != null && DLine != null)
 				{
 					return D.isIntersecting(DArea, DLine);
@@ -1260,8 +1260,8 @@ namespace SolviZa {
 			// false.
 			unsafe
 			{
-				D.GeoImage* DImage = (geoImage != null) ? geoImage.getNativeObject() : null;
-				D.GeoArea* DArea = (geoArea != null) ? geoArea.getNativeObject() : null;
+				InterMAPhics.GeoImage* DImage = (geoImage != null) ? geoImage.getNativeObject() : null;
+				InterMAPhics.GeoArea* DArea = (geoArea != null) ? geoArea.getNativeObject() : null;
 				if (DArea != null && DImage != null)
 				{
 					return D.isIntersecting(DArea, DImage);
@@ -1290,8 +1290,8 @@ namespace SolviZa {
 			// Null for either area gives false.
 			unsafe
 			{
-				D.GeoArea* DArea2 = (geoArea2 != null) ? geoArea2.getNativeObject() : null;
-				D.GeoArea* DArea1 = (geoArea != null) ? geoArea.getNativeObject() : null;
+				InterMAPhics.GeoArea* DArea2 = (geoArea2 != null) ? geoArea2.getNativeObject() : null;
+				InterMAPhics.GeoArea* DArea1 = (geoArea != null) ? geoArea.getNativeObject() : null;
 				// The result starts as false and stays false unless both native pointers exist,
 				// which matches the else branches used by the other overloads.
 				bool toReturn = false;

@@ -8,12 +8,12 @@ namespace SolviZa
 		/// If attaching the native object throws, the wrapper is disposed, the same as in
 		/// CustomSource.
 		/// </summary>
-		internal unsafe PrimitiveSource(NorraRia.PrimitiveSource* source)
+		internal unsafe PrimitiveSource(InterMAPhics.PrimitiveSource* source)
 		{
 			bool returnNormally = false;
 			try
 			{
-				setNativeObject((NorraRia.Object*)source);
+				setNativeObject((InterMAPhics.Object*)source);
 				returnNormally = true;
 			}
 			finally
@@ -25,9 +25,9 @@ namespace SolviZa
 			}
 		}
 
-		internal new unsafe NorraRia.PrimitiveSource* getNativeObject()
+		internal new unsafe InterMAPhics.PrimitiveSource* getNativeObject()
 		{
-			return (NorraRia.PrimitiveSource*)((BaseObject)this).getNativeObject();
+			return (InterMAPhics.PrimitiveSource*)((BaseObject)this).getNativeObject();
 		}
 	}
 }

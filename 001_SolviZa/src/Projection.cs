@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MidaRohics;
+using InterMAPhics;
 using LogMessage;
 
 namespace SolviZa
@@ -200,14 +200,14 @@ namespace SolviZa
         /// Constructor
         /// </summary>
 
-        internal unsafe Projection(MidaRohics.Projection* projection)
+        internal unsafe Projection(InterMAPhics.Projection* projection)
         {
             // If attaching the native object or reading its type throws, the finally block
             // disposes this instance so it is not left half built.
             bool initializationSucceeded = false;
             try
             {
-                setNativeObject((MidaRohics.Object*)projection);
+                setNativeObject((InterMAPhics.Object*)projection);
                 // The native type value is cast straight to ProjectionType, so the enum member
                 // order must match the native numbering.
                 _projectionType = (ProjectionType)projection->TypeOfProjection();
@@ -248,14 +248,14 @@ namespace SolviZa
             set
             {
 
-                MidaRohics.SpheroidModel* spheroidModel = value.getNativeObject();
-                ((MidaRohics.Projection*)base.getNativeObject())->setSpheroidModel(spheroidModel);
+                InterMAPhics.SpheroidModel* spheroidModel = value.getNativeObject();
+                ((InterMAPhics.Projection*)base.getNativeObject())->setSpheroidModel(spheroidModel);
                 GC.KeepAlive(this);
             }
         }
-        public unsafe new MidaRohics.Projection* getNativeObject()
+        public unsafe new InterMAPhics.Projection* getNativeObject()
         {
-            return (MidaRohics.Projection*)base.getNativeObject();
+            return (InterMAPhics.Projection*)base.getNativeObject();
         }
     }
 }

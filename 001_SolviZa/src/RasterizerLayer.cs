@@ -8,9 +8,9 @@ namespace SolviZa
     /// </summary>
     public class RasterizerLayer : WMTSLayer
     {
-        public unsafe MidaRohics.RasterizerLayer* getNativeObject()
+        public unsafe InterMAPhics.RasterizerLayer* getNativeObject()
         {
-            return (MidaRohics.RasterizerLayer*)((BaseObject)this).getNativeObject();
+            return (InterMAPhics.RasterizerLayer*)((BaseObject)this).getNativeObject();
         }
     }
 }

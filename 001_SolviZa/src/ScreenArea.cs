@@ -26,7 +26,7 @@ namespace SolviZa
 					return _dynamicFillColor;
 				}
 
-				uint fillColor = getNativeObject()->fillColor(NorraRia.Color.ColorFormat.Format_RGBA8888);
+				uint fillColor = getNativeObject()->fillColor(InterMAPhics.Color.ColorFormat.Format_RGBA8888);
 
 				GC.KeepAlive(this);
 
@@ -34,10 +34,10 @@ namespace SolviZa
 			}
 		}
 
-		public unsafe NorraRia.ScreenArea* getNativeObject(){
+		public unsafe InterMAPhics.ScreenArea* getNativeObject(){
 			// The cast through DisplayObject reaches the base accessor instead of this hiding
 			// method.
-			return (NorraRia.ScreenArea*) ((DisplayObject)this).getNativeObject();
+			return (InterMAPhics.ScreenArea*) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

@@ -4,8 +4,8 @@ namespace SolviZa{
 	/// </summary>
 	public class ScreenCircle : ScreenArea
 	{
-		public unsafe NorraRia.ScreenCircle* getNativeObject(){
-			return ( NorraRia.ScreenCircle* ) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.ScreenCircle* getNativeObject(){
+			return ( InterMAPhics.ScreenCircle* ) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

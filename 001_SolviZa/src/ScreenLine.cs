@@ -6,8 +6,8 @@ namespace SolviZa{
 	{
 		private LineStyle _lineStyle;
 
-		public unsafe NorraRia.ScreenLine* getNativeObject() {
-			return (NorraRia.ScreenLine*) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.ScreenLine* getNativeObject() {
+			return (InterMAPhics.ScreenLine*) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

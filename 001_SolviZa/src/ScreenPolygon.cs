@@ -4,8 +4,8 @@ namespace SolviZa{
 	/// </summary>
 	public class ScreenPolygon : ScreenArea
 	{
-		public unsafe NorraRia.ScreenPolygon* getNativeObject(){
-			return ( NorraRia.ScreenPolygon* ) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.ScreenPolygon* getNativeObject(){
+			return ( InterMAPhics.ScreenPolygon* ) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

@@ -4,8 +4,8 @@ namespace SolviZa{
 	/// </summary>
 	public class ScreenPolyline : ScreenLine
 	{
-		public unsafe NorraRia.ScreenPolyline* getNativeObject(){
-			return ( NorraRia.ScreenPolyline* ) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.ScreenPolyline* getNativeObject(){
+			return ( InterMAPhics.ScreenPolyline* ) ((DisplayObject)this).getNativeObject();
 		}
 	}
 } // SolviZa

@@ -48,7 +48,7 @@ namespace SolviZa {
 				GC.KeepAlive(this);
 			}
 			get {
-				NorraRia.FontStyle* nativeFontStyle = getNativeObject()->fontStyle();
+				InterMAPhics.FontStyle* nativeFontStyle = getNativeObject()->fontStyle();
 				// The cached _fontStyle is refreshed from the native object on every read, so the
 				// cache follows changes made natively.
 				if( nativeFontStyle != null)
@@ -78,13 +78,13 @@ namespace SolviZa {
 				// Left is the fallback if the native value matches none of the cases.
 				HorizontalAlignment alignment = HorizontalAlignment.Left;
 				switch( getNativeObject()->horizontalAlignment()){
-					case NorraRia.ScreenString.HorizontalAlignment.Left:
+					case InterMAPhics.ScreenString.HorizontalAlignment.Left:
 						alignment = HorizontalAlignment.Left;
 						break;
-					case NorraRia.ScreenString.HorizontalAlignment.Center:
+					case InterMAPhics.ScreenString.HorizontalAlignment.Center:
 						alignment = HorizontalAlignment.Center;
 						break;
-					case NorraRia.ScreenString.HorizontalAlignment.Right:
+					case InterMAPhics.ScreenString.HorizontalAlignment.Right:
 						alignment = HorizontalAlignment.Right;
 						break;
 				}
@@ -96,13 +96,13 @@ namespace SolviZa {
 				// not share numeric values.
 				switch( value){
 					case HorizontalAlignment.Left:
-						getNativeObject()->setHorizontalAlignment( NorraRia.ScreenString.HorizontalAlignment.Left);
+						getNativeObject()->setHorizontalAlignment( InterMAPhics.ScreenString.HorizontalAlignment.Left);
 						break;
 					case HorizontalAlignment.Center:
-						getNativeObject()->setHorizontalAlignment( NorraRia.ScreenString.HorizontalAlignment.Center);
+						getNativeObject()->setHorizontalAlignment( InterMAPhics.ScreenString.HorizontalAlignment.Center);
 						break;
 					case HorizontalAlignment.Right:
-						getNativeObject()->setHorizontalAlignment( NorraRia.ScreenString.HorizontalAlignment.Right);
+						getNativeObject()->setHorizontalAlignment( InterMAPhics.ScreenString.HorizontalAlignment.Right);
 						break;
 				}
 				GC.KeepAlive(this);
@@ -115,13 +115,13 @@ namespace SolviZa {
 				// Top is the fallback for unmatched native values.
 				VerticalAlignment alignment = VerticalAlignment.Top;
 				switch( getNativeObject()->verticalAlignment()){
-					case NorraRia.ScreenString.VerticalAlignment.Top:
+					case InterMAPhics.ScreenString.VerticalAlignment.Top:
 						alignment = VerticalAlignment.Top;
 						break;
-					case NorraRia.ScreenString.VerticalAlignment.Middle:
+					case InterMAPhics.ScreenString.VerticalAlignment.Middle:
 						alignment = VerticalAlignment.Middle;
 						break;
-					case NorraRia.ScreenString.VerticalAlignment.Bottom:
+					case InterMAPhics.ScreenString.VerticalAlignment.Bottom:
 						alignment = VerticalAlignment.Bottom;
 						break;
 				}
@@ -131,13 +131,13 @@ namespace SolviZa {
 			set {
 				switch( value){
 					case VerticalAlignment.Top:
-						getNativeObject()->setVerticalAlignment( NorraRia.ScreenString.VerticalAlignment.Top);
+						getNativeObject()->setVerticalAlignment( InterMAPhics.ScreenString.VerticalAlignment.Top);
 						break;
 					case VerticalAlignment.Middle:
-						getNativeObject()->setVerticalAlignment( NorraRia.ScreenString.VerticalAlignment.Middle);
+						getNativeObject()->setVerticalAlignment( InterMAPhics.ScreenString.VerticalAlignment.Middle);
 						break;
 					case VerticalAlignment.Bottom:
-						getNativeObject()->setVerticalAlignment( NorraRia.ScreenString.VerticalAlignment.Bottom);
+						getNativeObject()->setVerticalAlignment( InterMAPhics.ScreenString.VerticalAlignment.Bottom);
 						break;
 				}
 				GC.KeepAlive(this);
@@ -187,9 +187,9 @@ namespace SolviZa {
 					return _dynamicColor;
 				}
 
-				NorraRia.Color* nativeColor = getNativeObject()->backgroundColor();
+				InterMAPhics.Color* nativeColor = getNativeObject()->backgroundColor();
 				if( nativeColor != null){
-					uint color = nativeColor->getValue( NorraRia.Color.ColorFormat.Format_RGBA8888);
+					uint color = nativeColor->getValue( InterMAPhics.Color.ColorFormat.Format_RGBA8888);
 					GC.KeepAlive(this);
 					return new Color( color);
 				}
@@ -197,8 +197,8 @@ namespace SolviZa {
 			}
 		}
 
-		public unsafe NorraRia.ScreenString* getNativeObject(){
-			return (NorraRia.ScreenString*) ((DisplayObject)this).getNativeObject();
+		public unsafe InterMAPhics.ScreenString* getNativeObject(){
+			return (InterMAPhics.ScreenString*) ((DisplayObject)this).getNativeObject();
 		}
 
 		private FontStyle _fontStyle;

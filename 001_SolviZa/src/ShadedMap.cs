@@ -5,9 +5,9 @@ namespace SolviZa
 		/// <summary>
 		/// Reinterprets the base native pointer as a shaded map.
 		/// </summary>
-		new public unsafe NorraRia.ShadedMap* getNativeObject()
+		new public unsafe InterMAPhics.ShadedMap* getNativeObject()
 		{
-			return (NorraRia.ShadedMap*)((DisplayObject)this).getNativeObject();
+			return (InterMAPhics.ShadedMap*)((DisplayObject)this).getNativeObject();
 		}
 	}
 }

@@ -27,12 +27,12 @@ namespace SolviZa
 		/// </summary>
 		public static void setDefaultCacheSize(uint cacheSize)
 		{
-			NorraRia.MapSource.setDefaultCacheSize(cacheSize);
+			InterMAPhics.MapSource.setDefaultCacheSize(cacheSize);
 		}
 
 		public static uint getDefaultCacheSize()
 		{
-			return NorraRia.MapSource.getDefaultCacheSize();
+			return InterMAPhics.MapSource.getDefaultCacheSize();
 		}
 
 		/// <summary>Creates a TerrainSource for the path of the given map source.</summary>
@@ -43,9 +43,9 @@ namespace SolviZa
 			return new TerrainSource(mapSource.Path);
 		}
 
-		new public unsafe NorraRia.MapSource* getNativeObject()
+		new public unsafe InterMAPhics.MapSource* getNativeObject()
 		{
-			return (NorraRia.MapSource*)((BaseObject)this).getNativeObject();
+			return (InterMAPhics.MapSource*)((BaseObject)this).getNativeObject();
 		}
 	}
 }

@@ -7,11 +7,11 @@ namespace SolviZa{
 		/// Wraps an existing native terrain; if attaching it throws, the partial wrapper is
 		/// disposed before the exception propagates.
 		/// </summary>
-		internal unsafe TiledTerrain( NorraRia.TiledTerrain *nativeTiledTerrain){
+		internal unsafe TiledTerrain( InterMAPhics.TiledTerrain *nativeTiledTerrain){
 			bool success = false;
 			try
 			{
-				setNativeObject( (NorraRia.Object*) nativeTiledTerrain);
+				setNativeObject( (InterMAPhics.Object*) nativeTiledTerrain);
 				success = true;
 			}
 			finally
@@ -36,8 +36,8 @@ namespace SolviZa{
 			}
 		}
 
-		public unsafe NorraRia.TiledTerrain* getNativeObject(){
-			return (NorraRia.TiledTerrain*) base.getNativeObject();
+		public unsafe InterMAPhics.TiledTerrain* getNativeObject(){
+			return (InterMAPhics.TiledTerrain*) base.getNativeObject();
 		}
 
 		protected override void cleanUp(){

@@ -11,8 +11,8 @@ namespace SolviZa{
 			bool success = false;
 			try
 			{
-				NorraRia.WorldModelData *nativeWorldModelData = (NorraRia.WorldModelData *)source.getNativeObject();
-				setNativeObject( (NorraRia.Object*) nativeWorldModelData);
+				InterMAPhics.WorldModelData *nativeWorldModelData = (InterMAPhics.WorldModelData *)source.getNativeObject();
+				setNativeObject( (InterMAPhics.Object*) nativeWorldModelData);
 				success = true;
 			}
 			finally
@@ -45,8 +45,8 @@ namespace SolviZa{
 			return ret;
 		}
 
-		public unsafe NorraRia.WorldModelData* getNativeObject() {
-			return (NorraRia.WorldModelData*) base.getNativeObject();
+		public unsafe InterMAPhics.WorldModelData* getNativeObject() {
+			return (InterMAPhics.WorldModelData*) base.getNativeObject();
 		}
 	}
 } // SolviZa
