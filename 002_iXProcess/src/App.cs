@@ -1,8 +1,6 @@
 using Caliburn.Micro;
 using DalveRix.Logging;
 using DalveRix.Utils;
-using DalveRix.Watchdog;
-using P1WindowsFoundation.CommandLine;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.Utils;
 using RestoreWindowPlace;

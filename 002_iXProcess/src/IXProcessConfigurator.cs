@@ -11,7 +11,6 @@ using Caliburn.Micro;
 using EngineUtils;
 using GARTARO.ImageSdk;
 using P1License;
-using DalveRix.Collections;
 using DalveRix.DataEventStorage;
 using DalveRix.Logging;
 using DalveRix.Utils;
@@ -228,7 +227,7 @@ namespace iXProcess
 			// unit each start: Meters gives Centimeters, and any other unit gives Inches. This
 			// line must stay after the AltitudeUnitDataEvent registration so it reads the loaded
 			// unit.
-			_uiConfigurationEventGroup.GsdUnitDataEvent.Data = _uiConfigurationEventGroup.AltitudeUnitDataEvent.Data == DistanceUnit.Meters ? DistanceUnit.Centimeters : DistanceUnit.Inches;
+			_uiConfigurationEventGroup.GsdUnitDataEvent.Data = _uiConfigurationEventGroup.AltitudeUnitDataEvent.Data == DistanceUnit.Meter ? DistanceUnit.Centimeter : DistanceUnit.Inch;
 
 			var processJobManagerEventGroup = new ProcessJobManagerEventGroup();
 			_storage.RegisterDataEvent(processJobManagerEventGroup.JobCreationTable, "JobCreationTable", "Workflow", true, true);

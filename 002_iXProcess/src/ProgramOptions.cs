@@ -1,6 +1,5 @@
 using P1WindowsFoundation.Utils;
 using System.Text.Json;
-using DalveRix.Json;
 using DalveRix.Logging;
 
 namespace iXProcess

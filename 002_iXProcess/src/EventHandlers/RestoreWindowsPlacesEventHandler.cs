@@ -2,10 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Windows.Threading;
 using iXProcess.EventGroups;
-using iXProcess.ViewModels;
-using iXProcess.Views.Linescanners.Configurator.Custom;
 using DalveRix.DataEvents;
-using DalveRix.Extensions;
 using DalveRix.Logging;
 using Application = System.Windows.Application;
 

@@ -1,5 +1,3 @@
-using VelvaTo.Utilities.JetPack;
-using DalveRix.Comparison;
 using DalveRix.Logging;
 using P1WindowsFoundation.UiMessageBox;
 using System;

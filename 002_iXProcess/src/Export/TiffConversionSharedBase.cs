@@ -1,11 +1,8 @@
 using ImageEngine.Contract;
 using iXProcess.Utils;
-using iXProcess.Utils.Filters;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using P1.ImageSdk;
-using DalveRix.Collections;
-using DalveRix.Extensions;
 using DalveRix.Logging;
 using System;
 using System.IO;

@@ -1,6 +1,5 @@
 using ImageEngine;
 using ImageEngine.Contract;
-using P1;
 using P1.ImageSdk;
 using DalveRix;
 using DalveRix.Logging;

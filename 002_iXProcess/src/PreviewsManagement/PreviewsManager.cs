@@ -950,7 +950,7 @@ namespace iXProcess.PreviewsManagement
                     if (_projectEventGroup.AdjustmentsOpen.Data)
                     {
                         if (_projectEventGroup.ThumbnailProcessingState.Data ==
-                            (int)ThumbnailGenerator.ProcessingState.kProcessing)
+                            ThumbnailGeneratorState.Running)
                         {
                             _thumbnailGenerator.Pause();
                         }
@@ -958,7 +958,7 @@ namespace iXProcess.PreviewsManagement
                     else
                     {
                         if (_projectEventGroup.ThumbnailProcessingState.Data ==
-                            (int)ThumbnailGenerator.ProcessingState.kPaused)
+                            ThumbnailGeneratorState.Paused)
                         {
                             _thumbnailGenerator.Resume();
                         }
@@ -969,7 +969,7 @@ namespace iXProcess.PreviewsManagement
                     if (_projectEventGroup.ImageViewerOpen.Data)
                     {
                         if (_projectEventGroup.ThumbnailProcessingState.Data ==
-                            (int)ThumbnailGenerator.ProcessingState.kProcessing)
+                            ThumbnailGeneratorState.Running)
                         {
                             _thumbnailGenerator.Pause();
                         }
@@ -977,7 +977,7 @@ namespace iXProcess.PreviewsManagement
                     else
                     {
                         if (_projectEventGroup.ThumbnailProcessingState.Data ==
-                            (int)ThumbnailGenerator.ProcessingState.kPaused)
+                            ThumbnailGeneratorState.Paused)
                         {
                             _thumbnailGenerator.Resume();
                         }

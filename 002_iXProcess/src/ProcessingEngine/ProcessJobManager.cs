@@ -425,7 +425,7 @@ namespace iXProcess.ProcessingEngine
                     }
                 }
 
-                if(ProjectManager.ProjectType == Utils.ProjectType.Coordinate)
+                if(ProjectManager.ProjectType == ProjectType.ImageProject)
                 {
                     if (job.Recipe.OutputFileType == ProcessRecipe.FileType.Tiff)
                     {

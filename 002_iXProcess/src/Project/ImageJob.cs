@@ -9,18 +9,13 @@ using iXProcess.Export;
 using iXProcess.Utils;
 using P1.ImageSdk;
 using P1.Utils.UriExtensions;
-using iXProcess.AiMapperSettings;
-using iXProcess.Flight;
 using iXProcess.JsonConverters;
 using Caliburn.Micro;
 using iXProcess.ProcessingEngine.TokenPathBuildingService;
 using VelvaTo.CameraSystem;
-using VelvaTo.FlightPlan;
-using VelvaTo.Location;
 using DalveRix.Logging;
 using DalveRix.Utils;
 using ObvoNo.Projection;
-using VelvaTo.Units;
 using static iXProcess.Export.IProcessItem;
 
 namespace iXProcess.Project

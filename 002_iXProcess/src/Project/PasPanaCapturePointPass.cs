@@ -1,5 +1,4 @@
 using SolviZa;
-using iXProcess.Corrections;
 using iXProcess.EventGroups;
 using iXProcess.MapManagement.Overlaps;
 using VelvaTo.CameraSystem;

@@ -25,7 +25,6 @@ using iXProcess.OrganizeImages;
 using iXProcess.PreviewsManagement;
 using iXProcess.UiImageTree;
 using iXProcess.UiInfo.UiGlobalColorBalancing.AI;
-using iXProcess.UiProcessAdjust;
 using iXProcess.UiSettings.GlobalSettings;
 using iXProcess.UiWizard.WizardSteps;
 using VelvaTo.CameraSystem;

@@ -16,7 +16,6 @@ using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.FlightManagement.PostFlight;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 using DalveRix.Logging;
-using P1Utils;
 using P1WindowsFoundation.Utils;
 using VelvaTo.Utils;
 

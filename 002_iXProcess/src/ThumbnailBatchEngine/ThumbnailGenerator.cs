@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using DalveRix.DataEvents;
 using iXProcess.Utils;
-using P1ImageConvert;
 using DalveRix.Logging;
 using P1WindowsFoundation.UiProgressBar;
 using ImageEngine;

@@ -11,14 +11,12 @@ using System.Windows.Interop;
 using DalveRix.Utils;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
-using P1WindowsFoundation.UiCommon.Enums;
 using P1WindowsFoundation.UiTitleBar;
 using DalveRix.Logging;
 using Caliburn.Micro;
 
 namespace iXProcess.UiAbout;
 
-using P1WindowsFoundation.SidebarView;
 
 #nullable enable
 

@@ -9,7 +9,6 @@ using iXProcess.Utils;
 using DalveRix.DataEvents;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
-using P1WindowsFoundation.UiCommon.Enums;
 using P1WindowsFoundation.UiTitleBar;
 using Caliburn.Micro;
 

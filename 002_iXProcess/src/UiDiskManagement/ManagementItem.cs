@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using iXProcess.Configuration;
 using iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename;
 using iXProcess.UiDiskManagement.TokenBuildingService;
 using EngineUtils;

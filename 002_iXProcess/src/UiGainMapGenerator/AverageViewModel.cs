@@ -11,7 +11,6 @@ using Emgu.CV;
 using Emgu.CV.Structure;
 using IIQAnalyzer.UiMain.UiGainMap;
 using iXProcess.GainMap;
-using PdfSharp.Snippets;
 using DalveRix.Logging;
 using Emgu.CV.CvEnum;
 using static System.Net.Mime.MediaTypeNames;

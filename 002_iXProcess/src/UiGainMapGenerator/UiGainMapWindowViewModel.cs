@@ -12,7 +12,6 @@ using DalveRix.Logging;
 using P1WindowsFoundation;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.UiColumn;
 using P1WindowsFoundation.UiProgressBar;
 using P1WindowsFoundation.UiProgressBarDialog;
 using P1WindowsFoundation.UiTitleBar;

@@ -1,10 +1,8 @@
 using System.Windows.Interop;
-using iXProcess.UiModalDialogs;
 using DalveRix.Logging;
 using P1WindowsFoundation;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
-using P1WindowsFoundation.UiMonitor;
 using P1WindowsFoundation.UiTitleBar;
 
 namespace iXProcess.UiHelp;

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using iXProcess.Visualization;
 using DalveRix;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
@@ -19,7 +18,6 @@ using iXProcess.ImageAdjustment;
 using iXProcess.Project;
 using iXProcess.UiSettings;
 using iXProcess.EventGroups;
-using iXProcess.IVC;
 
 
 namespace iXProcess.UiImageInspector

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using iXProcess.Project;
 using VelvaTo.CameraSystem;
 using CameraConfiguration = VelvaTo.CameraSystem.CameraConfiguration;
-using DalveRix.AttributeClasses;
 using DalveRix.Logging;
 using System;
 using Caliburn.Micro;

@@ -9,7 +9,6 @@ using VelvaTo.CameraSystem;
 using DalveRix.DataEvents;
 using DalveRix.DataObjects;
 using P1WindowsFoundation.Window;
-using P1WindowsFoundation.WindowsFoundation.Ribbon;
 
 namespace iXProcess.UiImageTree
 {

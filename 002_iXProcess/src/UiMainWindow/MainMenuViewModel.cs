@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using iXProcess.EventGroups;
 using DalveRix.DataEvents;
-using DalveRix.ProgramSupport;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Logger = DalveRix.Logging.Logger;
 using System.Collections.Generic;
@@ -1012,7 +1011,7 @@ namespace iXProcess.UiMainWindow
         /// This is true only in the IsProcessing state. Every other thumbnail state counts as not
         /// creating.
         /// </summary>
-        public bool IsCreatingPreview => _projectEventGroup.ThumbnailProcessingState.Data == ThumbnailProcessingStateType.IsProcessing;
+        public bool IsCreatingPreview => _projectEventGroup.ThumbnailProcessingState.Data == ThumbnailBatchEngine.ThumbnailGeneratorState.Running;
 
         /// <summary>
         /// Moving images up or down is offered only while the map does not show all images of the

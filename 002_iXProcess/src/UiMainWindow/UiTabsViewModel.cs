@@ -5,7 +5,6 @@ using P1WindowsFoundation.Window;
 using P1License;
 
 using iXProcess.UiInfo;
-using iXProcess.UiTimeZoneTab;
 
 namespace iXProcess.UiMainWindow
 {

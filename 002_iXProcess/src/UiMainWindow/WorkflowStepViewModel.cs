@@ -6,7 +6,6 @@ using DalveRix.DataEvents;
 using DalveRix.DataObjects;
 using DalveRix.Logging;
 
-using P1WindowsFoundation.AppInfo;
 
 using iXProcess.EventGroups;
 using iXProcess.Properties;

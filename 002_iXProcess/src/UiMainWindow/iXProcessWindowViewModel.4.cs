@@ -1,21 +1,13 @@
-using EngineUtils.ExtensionMethods;
 using ImageEngine;
 using iXProcess.EventGroups;
 using iXProcess.OrganizeImages;
 using iXProcess.Project;
-using iXProcess.ProjectLogging;
-using iXProcess.Startup;
 using iXProcess.UiAbout;
-using iXProcess.UiDebugInfo.LayerEffectsEdit;
-using iXProcess.UiFormTables;
 using iXProcess.UiGainMapGenerator;
 using iXProcess.UiHelp;
 using iXProcess.UiImageTree;
-using iXProcess.UiInfo.ProjectSettings;
 using iXProcess.UiLicense;
-using iXProcess.UiMainMenu;
 using iXProcess.UiMap;
-using iXProcess.UiMap.ViewModelParts.Awb;
 using iXProcess.UiMoveFiles;
 using iXProcess.UiProject;
 using iXProcess.UiProject.ImageProject;
@@ -26,16 +18,10 @@ using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement;
 using VelvaTo.FlightManagement.PostFlight;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
-using VelvaTo.FlightManagement.Support;
-using VelvaTo.Geographic;
-using VelvaTo.LayerEffects;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
-using DalveRix.RemoteMessages;
 using P1License;
-using ObvoNo.TimeEstimator;
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.ProgressBarDialog;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiProgressBarDialog;
@@ -297,7 +283,7 @@ namespace iXProcess.UiMainWindow
                 case MainMenuViewModel.MenuId.kMenuProperties:
                     // The properties window depends on the project type. With no project loaded,
                     // or any other type, nothing opens.
-                    if (_projectLoaded && _projectManager.ProjectType == ProjectType.Project)
+                    if (_projectLoaded && _projectManager.ProjectType == ProjectType.StandardProject)
                     {
                         OpenWindowWithModel(_editProjectViewModel);
                     }

@@ -1,51 +1,28 @@
-using iXProcess.BrushesGalore;
 using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
-using iXProcess.UiDataFilter;
 using iXProcess.UiImageTree;
 using iXProcess.UiImageTree.FlightItem;
-using iXProcess.UiInfo.UiCameraInfo;
 using iXProcess.UiInfo.UiCheckImagesInfo;
-using iXProcess.UiInfo.UiComments;
-using iXProcess.UiInfo.UiDuplicateInfo;
-using iXProcess.UiInfo.UiExportInfo;
-using iXProcess.UiInfo.UiFlightPlanInfo;
 using iXProcess.UiInfo.UiImageAdjustments;
 using iXProcess.UiInfo.UiImageInfo;
 using iXProcess.UiInfo.UiLineInfo;
 using iXProcess.UiInfo.UiMapInfo;
 using iXProcess.UiInfo.UiMissionInfo;
-using iXProcess.UiInfo.UiObstaclesInfo;
-using iXProcess.UiInfo.UiOverviewAdjustments;
 using iXProcess.UiInfo.UiPositionInfo;
 using iXProcess.UiInfo.UiProcessImagesInfo;
 using iXProcess.UiInfo.UiProjectInfo;
 using iXProcess.UiInfo.UiReflyInfo;
-using iXProcess.UiInfo.UiRequirementsInfo;
-using iXProcess.UiInfo.UiResultsInfo;
-using iXProcess.UiInfo.UiTrajectoryInfo;
-using iXProcess.UiInputOutputTree;
-using iXProcess.UiMainMenus.MenuBuilders;
-using iXProcess.UiMainWindow.GuideStrings;
 using iXProcess.UiMapView;
 using iXProcess.UiMessageBox;
 using iXProcess.UiProgressBarDialog;
 using iXProcess.UiProject;
-using iXProcess.UiReportingInfo;
 using iXProcess.UiSettings;
-using iXProcess.UiSplitView;
-using iXProcess.UiSupplyInfo;
-using iXProcess.UiTaskInfo;
-using iXProcess.UiTreeView.View;
-using iXProcess.UiTreeView.ViewModel;
 using iXProcess.Utils;
 using VelvaTo.CameraSystem;
-using DalveRix.ApplicationData;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.Menus.MainMenu.ViewModels;
 using P1WindowsFoundation.ProjectLog;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;
@@ -206,7 +183,7 @@ namespace iXProcess.UiMainWindow
 						// SavePath is then emptied so a later project does not reuse it.
 						if (!_projectEventGroup.IsProjectStoredInFile.Data)
 						{
-							if (_projectManager.ProjectType == ProjectType.IxFlightprojectFile)
+							if (_projectManager.ProjectType == ProjectType.StandardProject)
 							{
 								_projectManager.SaveProject(_createProjectWindowViewModel.CreateIxFlightProjectViewModel.SavePath);
 							}

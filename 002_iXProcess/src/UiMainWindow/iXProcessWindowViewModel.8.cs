@@ -1,55 +1,40 @@
-using CLI;
 using System.Reactive.Subjects;
 using System.Windows;
-using iXProcess.Drawables;
 using P1WindowsFoundation.UiCommon;
 using iXProcess.EventGroups;
 using iXProcess.Helper;
 
-using iXProcess.UiLineOrder;
 using VelvaTo;
 using DalveRix.DataEvents;
 using Caliburn.Micro;
 using Window = System.Windows.Window;
 
-using iXProcess.UiTaskbar;
 using iXProcess.UiImageInspector;
 
 
-using iXProcess.UiPreferences;
 
 using iXProcess.UiProject;
 
 using iXProcess.Helper.Utils;
-using iXProcess.UiHelpWindow;
 
 
 
 
 
 
-using iXProcess.UiDiagnosticsWindow;
-using iXProcess.QualityCheck;
 using Point = System.Windows.Point;
 using ObvoNo;
 using P1WindowsFoundation.KeyboardManager;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Text.Json;
-using iXProcess.UiAlignment;
-using iXProcess.UiStereoModel;
 using Emgu.CV;
 using System.Security.Policy;
 using LineType = iXProcess.Project.LineType;
-using CLI_IAC;
-using CLI_IVC;
-using iXProcess.UiProcessProperties;
-using iXProcess.UiListFilter;
 using System.Drawing;
 using System.Windows.Media.Media3D;
 using Emgu.CV.Structure;
 using static iXProcess.EventGroups.CommandEventGroup;
-using iXProcess.UiPlanning;
 
 
 namespace iXProcess.UiMainWindow

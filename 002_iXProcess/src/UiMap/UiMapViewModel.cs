@@ -15,8 +15,6 @@ using DalveRix.Logging;
 using DalveRix.Utils;
 using iXProcess.EventGroups;
 using iXProcess.Project;
-using iXProcess.UiInteractionManager;
-using iXProcess.UiLibrary;
 using iXProcess.UiMap.Dialogs;
 using iXProcess.UiMap.Managers;
 using SolviZa;

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using iXProcess.UiProgressBar;
 using System;
 using System.Windows;
 using System.Windows.Threading;

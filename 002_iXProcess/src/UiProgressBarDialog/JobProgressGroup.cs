@@ -5,7 +5,6 @@ using System.ComponentModel.Design;
 using System.Linq;
 using System.Windows.Threading;
 using Caliburn.Micro;
-using iXProcess.UiProgressBar;
 using DalveRix.Logging;
 
 namespace iXProcess.UiProgressBarDialog

@@ -1,4 +1,3 @@
-using iXProcess.UiProgressBar;
 using iXProcess.UiProgressBarDialog.Apartment;
 using DalveRix.Logging;
 using System;

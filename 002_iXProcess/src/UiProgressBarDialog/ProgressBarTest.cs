@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using iXProcess.UiProgressBar;
 using DalveRix.Logging;
 using P1WindowsFoundation.Window;
 

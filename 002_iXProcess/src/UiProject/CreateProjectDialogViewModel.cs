@@ -1,7 +1,7 @@
 using Caliburn.Micro;
 using iXProcess.UiCommon;
 using iXProcess.UiProject;
-using iXProcess.UiProgressBar;
+using P1WindowsFoundation.UiProgressBar;
 using iXProcess.UiProgressBarDialog;
 using iXProcess.UiProgressBarDialog.Apartment;
 using iXProcess.UiShowInFolder;

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.ImportFormats;
-using iXProcess.RecentProjects;
 using iXProcess.UiCommon;
 using iXProcess.UiProject.ImageProject;
 using iXProcess.UiProject.IxFlightProject;

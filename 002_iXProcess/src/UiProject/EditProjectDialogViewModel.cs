@@ -3,7 +3,6 @@ using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
 using iXProcess.UiCommon;
-using iXProcess.UiProject.StartUp;
 using VelvaTo.FlightManagement.PostFlight;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
@@ -103,7 +102,7 @@ internal class EditProjectDialogViewModel : UiWindow, IDataEventHandler
                 {
                     // Only iX Flight projects get the expanded path; if expansion throws, the raw
                     // path is kept and a warning is logged.
-                    if (_projectManager.ProjectType == ProjectType.iXFlight)
+                    if (_projectManager.ProjectType == ProjectType.StandardProject)
                     {
                         FlightPlanPath = Path.GetFullPath(_projectEventGroup.FlightPlanPath.Data);
                     }
@@ -118,7 +117,7 @@ internal class EditProjectDialogViewModel : UiWindow, IDataEventHandler
             case EventId.kProjectLoaded:
                 // Missions and paths are loaded only once a project is loaded and only for iX
                 // Flight projects.
-                if (_projectEventGroup.IsProjectLoaded.Data && _projectManager.ProjectType == ProjectType.iXFlight)
+                if (_projectEventGroup.IsProjectLoaded.Data && _projectManager.ProjectType == ProjectType.StandardProject)
                 {
                     GetMissions();
                     GetPaths();

@@ -1,4 +1,3 @@
-using DalveRix.Contracts;
 using P1WindowsFoundation.Window;
 
 

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using P1WindowsFoundation.Popup;
-using iXProcess.UiUtilities;
 
 namespace iXProcess.UiTitleBar
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Windows;
-using DalveRix.UiCaliburnMicroUtils;
 using System.Diagnostics;
 using System.Windows.Media.Imaging;
 using iXProcess.UiMessageBox;
-using iXProcess.UiReportGenerator;
-using iXProcess.UiUtilities;
 using System.Windows.Interop;
 using DalveRix.Logging;
 using iXProcess.UiCommon;

@@ -1,5 +1,4 @@
 using P1WindowsFoundation.UiCommon;
-using P1WindowsFoundation.UiSupport;
 using RestoreWindowPlace;
 using System.Windows;
 

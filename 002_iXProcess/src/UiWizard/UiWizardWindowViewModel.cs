@@ -4,25 +4,12 @@ using System.Text;
 using System.Windows;
 using System.Windows.Threading;
 
-using VelvaTo.Project;
-using VelvaTo.ProjectContracts;
-using VelvaTo.ProjectContracts.Enumerators.ProductTypes;
-using VelvaTo.ProjectContracts.ParserPolicies;
-using VelvaTo.ProjectContracts.Wrapper;
-using VelvaTo.ProjectContracts.Wrapper.Flightplan;
-using VelvaTo.ProjectContracts.Wrapper.Image;
-using VelvaTo.ProjectContracts.Wrapper.Raw;
-using VelvaTo.ProjectParserPolicies.Parsers.PolarisPythonScript.ProjectWriter;
 
 using Caliburn.Micro;
 
-using iXProcess.AdjustImages;
-using iXProcess.Cache;
 using iXProcess.EventGroups;
-using iXProcess.Images.OverlapAnalysis;
 using iXProcess.Map;
 using iXProcess.Project;
-using iXProcess.Report;
 using iXProcess.UiWizard.WizardSteps;
 
 using Microsoft.VisualBasic.Logging;
@@ -31,12 +18,10 @@ using DalveRix.DataEvents;
 using DalveRix.Logging;
 using DalveRix.Utils;
 
-using P1License.Licensing;
 
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.Settings;
 using P1WindowsFoundation.UiCommon;
-using P1WindowsFoundation.UiDialogs;
 using P1WindowsFoundation.UiTitleBar;
 
 using Forms = System.Windows.Forms;

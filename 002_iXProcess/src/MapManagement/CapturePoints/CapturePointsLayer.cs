@@ -1,13 +1,10 @@
 using EngineUtils;
-using ImageSdkCs;
 using iXProcess.EventGroups;
-using iXProcess.Extensions;
 using iXProcess.MapManagement.Overlaps;
 using iXProcess.Project;
 using iXProcess.UiMap.Managers;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
-using DalveRix.Threading;
 using System;
 using System.Collections.Generic;
 using System.Linq;

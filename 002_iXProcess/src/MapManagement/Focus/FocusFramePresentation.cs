@@ -3,7 +3,6 @@ using iXProcess.Project;
 
 namespace iXProcess.MapManagement.Focus;
 
-using iXProcess.Helpers;
 
 /// <summary>
 /// Draws the highlight for the image in focus: its footprint outline, and for panoramic captures

@@ -1,6 +1,5 @@
 using SolviZa;
 using iXProcess.Project;
-using iXProcess.ViewModels.ProjectViewModels;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.FlightManagement.TerralensExtension;

@@ -1,8 +1,6 @@
-using CalibrationUserControl.Views.CalibrationWindow;
 using SolviZa;
 using iXProcess.EventGroups;
 using iXProcess.MapManagement.CapturePoints;
-using iXProcess.MapManagement.Managers;
 using iXProcess.MapManagement.Overlaps;
 using iXProcess.Project;
 using iXProcess.UiMap.Managers;
@@ -11,7 +9,6 @@ using Microsoft.Xaml.Behaviors.Core;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Models.ImageModel;
 using VelvaTo.FlightManagement.TerralensExtension;
-using VelvaTo.LidarManagement.Models.LidarStream;
 using VelvaTo.Projection;
 using DalveRix.DataEvents;
 using DalveRix.Logging;

@@ -1,5 +1,4 @@
 using DalveRix.Logging;
-using P1WindowsFoundation.Presentations.Loaders.Controllers;
 using SolviZa;
 using iXProcess.EventGroups;
 using iXProcess.Project;
@@ -8,7 +7,6 @@ using iXProcess.Utils;
 using DalveRix.DataEvents;
 using DalveRix.Utils;
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.Presentations.Loaders.Models;
 using P1WindowsFoundation.UiProgressBar;
 using P1WindowsFoundation.UiProgressBarDialog;
 using System;

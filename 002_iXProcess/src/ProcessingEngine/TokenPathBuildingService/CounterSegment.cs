@@ -1,5 +1,4 @@
 using System;
-using iXProcess.ProcessingEngine.MissionTypes.ExportMission;
 using DalveRix.Logging;
 using P1WindowsFoundation.FileNameBuilder;
 using P1WindowsFoundation.FileNameBuilder.Segments;

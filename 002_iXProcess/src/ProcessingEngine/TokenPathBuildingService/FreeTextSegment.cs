@@ -1,4 +1,3 @@
-using iXProcess.ProcessingEngine.MissionTypes.ExportMission;
 using P1WindowsFoundation.FileNameBuilder.Segments;
 
 namespace iXProcess.ProcessingEngine.TokenPathBuildingService

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using iXProcess.UiFlightPlanCreator.TokenBuildingService;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 using P1WindowsFoundation.FileNameBuilder;
 using P1WindowsFoundation.FileNameBuilder.Segments;

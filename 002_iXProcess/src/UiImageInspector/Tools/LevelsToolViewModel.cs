@@ -11,7 +11,6 @@
 #pragma warning restore CS8600
 using Caliburn.Micro;
 using iXProcess.EventGroups;
-using iXProcess.Events;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using System;

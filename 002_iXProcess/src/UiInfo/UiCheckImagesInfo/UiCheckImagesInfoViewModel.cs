@@ -6,21 +6,16 @@ using System.Linq;
 using VelvaTo;
 using System.Windows.Threading;
 using Caliburn.Micro;
-using iXProcess.CoordinateSystem;
 using iXProcess.EventGroups;
 using iXProcess.ImageChecks;
 using iXProcess.Project;
-using iXProcess.UiMapCamera;
-using iXProcess.UiProgressBar;
 using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;
 using DalveRix.DataEvents;
 using DalveRix.DataObjects;
 using DalveRix.Logging;
 using P1WindowsFoundation.Window;
-using P1WindowsFoundation.WindowsFoundation.Ribbon;
 using P1WindowsFoundation.UiMessageBox;
-using iXProcess.ImageTags;
 using System.Windows;
 
 namespace iXProcess.UiInfo.UiCheckImagesInfo

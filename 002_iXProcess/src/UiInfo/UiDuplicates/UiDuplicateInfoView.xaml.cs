@@ -1,5 +1,3 @@
-using iXProcess.FrameProcessing;
-using iXProcess.MRImageUtils;
 using System.Windows.Controls;
 
 namespace iXProcess.UiInfo.UiDuplicates

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.Project;
-using iXProcess.UiInfo.UiKeyboardCommands;
 using iXProcess.Utils;
 using DalveRix.DataEvents;
 using DalveRix.Logging;

@@ -10,17 +10,12 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using iMD;
 using LiveCharts.Wpf;
 using ObvoNo;
-using iXProcess.UiPreviewGallery;
 using System.Windows.Media.Animation;
-using iXProcess.UiMachineLearning;
 using P1.ImageSdk;
 using DalveRix;
 using P1WindowsFoundation.UiMessageBox;
-using P1WindowsFoundation.TreeView;
-using iXProcess.UiPreview;
 
 namespace iXProcess.UiInfo.UiImageAdjustments
 {

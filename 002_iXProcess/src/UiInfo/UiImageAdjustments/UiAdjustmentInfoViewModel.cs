@@ -6,18 +6,13 @@ using System.Threading.Tasks;
 using DalveRix.DataEvents;
 using iXProcess.Project;
 using iXProcess.UiImageInspector;
-using iXProcess.UiImageInspector.HistogramImages;
 using P1WindowsFoundation.KeyboardManager;
 using System.Windows.Media.Imaging;
 using P1License;
-using iXProcess.ImageMetaData;
 using iXProcess.PreviewsManagement;
 using iXProcess.ImageAdjustment;
 using iXProcess.UiInfo.UiImageAdjustments.Filters;
-using iXProcess.UiInfo.UiBlackAndWhiteSettings;
-using iXProcess.UiInfo.UiVideoAdjustments.VideoFilters;
 using System.Windows;
-using P1ImportExport;
 using P1WindowsFoundation.UiMessageBox;
 
 

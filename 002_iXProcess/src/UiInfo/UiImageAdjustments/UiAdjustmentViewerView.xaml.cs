@@ -1,10 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using iXProcess.ImageAdjustment.Severity;
 using iXProcess.UiImageInspector;
-using P1WindowsFoundation.EnumExtension;
-using P1WindowsFoundation.UiControls;
 
 namespace iXProcess.UiInfo.UiImageAdjustments;
 

@@ -13,19 +13,13 @@ using P1WindowsFoundation;
 using P1WindowsFoundation.UiMessageBox;
 using System.Windows.Input;
 using P1License;
-using P1License.Properties;
-using P1Storage;
-using P1UtilityCs;
-using iXProcess.Shared.UiMap.ToolTip;
 using iXProcess.UiSettings;
 using System.Text.Json;
 using System.Windows.Threading;
-using P1ImportExport;
 using System.Reflection.Metadata;
 using System.Drawing;
 using iXProcess.ImageAdjustment;
 using iXProcess.PreviewsManagement;
-using iXProcess.ImageAdjustment.ColorBalancing;
 
 namespace iXProcess.UiInfo.UiImageAdjustments;
 

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using iXProcess.ImageAdjustment.Severity;
 using iXProcess.UiImageInspector;
-using P1WindowsFoundation.EnumExtension;
-using P1WindowsFoundation.UiControls;
 
 namespace iXProcess.UiInfo.UiImageAdjustments;
 

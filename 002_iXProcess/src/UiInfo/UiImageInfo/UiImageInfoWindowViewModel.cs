@@ -11,7 +11,6 @@ using iXProcess.ImageAdjustment;
 using iXProcess.Project;
 using iXProcess.UiImageInspector;
 using iXProcess.UiMainWindow;
-using iXProcess.UiTiePointsProofReader;
 using P1.ImageSdk;
 using DalveRix.DataEvents;
 using DalveRix.Logging;

@@ -1,4 +1,3 @@
-using iXProcess.Main;
 using iXProcess.Project;
 using DalveRix.Logging;
 using System;

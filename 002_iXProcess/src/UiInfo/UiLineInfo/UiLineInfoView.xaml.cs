@@ -1,6 +1,4 @@
-using iXProcess.Main;
 using iXProcess.Project;
-using iXProcess.Project.Views;
 using DalveRix.Logging;
 using System.Text.Json;
 using System.Windows;

@@ -1,7 +1,6 @@
 using System;
 using Caliburn.Micro;
 using iXProcess.EventGroups;
-using iXProcess.Utilities;
 using DalveRix.DataEvents;
 
 namespace iXProcess.UiInfo.UiMapInfo

@@ -5,7 +5,6 @@ using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.Project;
 using iXProcess.UiMap.Managers;
-using iXProcess.Utilities;
 using GongSolutions.Wpf.DragDrop;
 using DalveRix.DataEvents;
 using System.Collections.ObjectModel;

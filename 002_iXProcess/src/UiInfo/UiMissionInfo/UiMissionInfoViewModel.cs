@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using iXProcess.Configuration;
 using iXProcess.Project;
 
 namespace iXProcess.UiInfo.UiMissionInfo;

@@ -1,5 +1,3 @@
-using CLI_IAC.Models;
-using VelvaTo.Coverage;
 using iXProcess.Project;
 using System.Collections.Generic;
 using System.Linq;

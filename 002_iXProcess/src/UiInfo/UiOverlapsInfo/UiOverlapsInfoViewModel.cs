@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.Project;
-using iXProcess.UiSel;
 using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;
 using iXProcess.Utils;

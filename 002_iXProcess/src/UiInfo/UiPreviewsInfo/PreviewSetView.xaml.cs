@@ -1,6 +1,4 @@
-using iXProcess.Footpaths;
 using DalveRix.Logging;
-using DalveRix.PropertyManagment;
 using DalveRix;
 using System.Windows.Controls;
 using Caliburn.Micro;
@@ -9,13 +7,7 @@ using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiTitleBar;
 using static iXProcess.UiViewModels.MainWindowViewModel;
-using iXProcess.UiInfo.UiProcessingTasks;
 using P1WindowsFoundation.Window;
-using iXProcess.UiViewModels;
-using iXProcess.UiInfo.UiProductTreeInfo;
-using P1WindowsFoundation.EquipmentLimits;
-using iXProcess.ProcessTemplates;
-using P1WindowsFoundation.UiDescriptors;
 using Emgu.CV.Reg;
 using System.Windows.Controls.Primitives;
 

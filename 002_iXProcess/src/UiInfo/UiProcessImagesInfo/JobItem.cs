@@ -1,4 +1,3 @@
-using iXProcess.ImageEngine;
 using iXProcess.Project;
 using P1WindowsFoundation.Window.Utils;
 using System;

@@ -7,9 +7,7 @@ using System.Linq;
 using DalveRix.Logging;
 using iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename;
 using P1.ImageSdk;
-using VelvaTo.Services.Dtm;
 using DalveRix.Primitives;
-using P1WindowsFoundation.FileSurfer;
 using P1WindowsFoundation.FileNameBuilder;
 using System.Windows;
 

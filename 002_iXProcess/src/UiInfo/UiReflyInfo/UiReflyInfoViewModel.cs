@@ -7,7 +7,6 @@ using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;
 using DalveRix.DataEvents;
 using DalveRix.DataObjects;
-using DalveRix.IO;
 using DalveRix.Logging;
 using P1WindowsFoundation.UiMessageBox;
 using System.Text;

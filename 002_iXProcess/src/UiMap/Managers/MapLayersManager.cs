@@ -3,7 +3,6 @@ using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation.KeyboardManager;
 using System.Collections.Specialized;
-using DalveRix.ThreadHandling;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using P1WindowsFoundation.UiProgressBar;

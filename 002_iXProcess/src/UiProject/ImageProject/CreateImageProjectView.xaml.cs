@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using iXProcess;
 using P1WindowsFoundation;
 using GongSolutions.Wpf.DragDrop;
-using CLI_IVC;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using iXProcess.UiProject.ImageProject;

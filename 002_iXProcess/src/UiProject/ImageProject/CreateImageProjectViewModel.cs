@@ -21,7 +21,6 @@ using iXProcess.UiEoFormatEditor;
 using iXProcess.UiHelp;
 using iXProcess.UiProject.Info;
 using iXProcess.UiProject.ProjectLog;
-using iXProcess.UiWindows;
 
 using VelvaTo.CameraSystem;
 

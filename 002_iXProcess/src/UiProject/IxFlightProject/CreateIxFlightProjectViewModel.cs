@@ -13,7 +13,6 @@ using static iXProcess.StatCalculation.StatSelection;
 using iXProcess.UiShowInFolder;
 using System.Text.Json;
 using iXProcess.Project;
-using iXProcess.StatCalculation;
 using System.Diagnostics;
 using iXProcess.FlightPlanUtils;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using DalveRix.DataObjects;
-using DalveRix.Services;
 using System.Windows.Controls;
 using System;
 using System.Windows;

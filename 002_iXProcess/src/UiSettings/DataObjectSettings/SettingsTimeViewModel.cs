@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
-using iXProcess.Utilities;
 using DalveRix.DataEvents;
 using System;
 using DalveRix.DataObjects;

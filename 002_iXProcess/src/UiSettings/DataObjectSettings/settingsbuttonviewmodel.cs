@@ -2,7 +2,6 @@ using System.Windows.Controls;
 
 using DalveRix.DataObjects;
 
-using P1WindowsFoundation.Element;
 
 namespace iXProcess.UiSettings.DataObjectSettings
 {

@@ -1,10 +1,8 @@
 using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.Project;
-using iXProcess.ProjectWizard;
 using VelvaTo.CameraSystem;
 using DalveRix.DataEvents;
-using P1WindowsFoundation.Lifecycle;
 using P1WindowsFoundation.Settings;
 using P1WindowsFoundation.Window;
 using System;

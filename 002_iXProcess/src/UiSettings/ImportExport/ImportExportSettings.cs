@@ -1,6 +1,5 @@
 using DalveRix.DataEvents;
 using DalveRix.Logging;
-using DalveRix.StringUtils;
 using System;
 using System.Collections.Generic;
 using System.IO;

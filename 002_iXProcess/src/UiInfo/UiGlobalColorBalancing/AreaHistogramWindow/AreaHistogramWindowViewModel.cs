@@ -10,7 +10,6 @@ using iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis;
 using iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
-using DalveRix.WorkerThreads;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiProgressBar;

@@ -5,7 +5,6 @@ using Emgu.CV;
 using Emgu.CV.Structure;
 using iXProcess.Project;
 using DalveRix.Logging;
-using P1WindowsFoundation.Controls;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 {

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using DalveRix.Image;
 using DalveRix.Logging;
 using System;
 using System.Collections;

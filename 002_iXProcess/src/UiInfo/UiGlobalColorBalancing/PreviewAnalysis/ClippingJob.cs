@@ -3,7 +3,6 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
     using System.Collections.Generic;
     using iXProcess.Project;
     using iXProcess.EventGroups;
-    using iXProcess.Ui;
     using iXProcess.ColorBalancing;
     using DalveRix.Logging;
     using System.Threading.Tasks;

@@ -4,7 +4,6 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
     using System.Linq;
     using System.Text;
     using iXProcess.Project;
-    using iXProcess.Ui;
     using System.Threading.Tasks;
     using iXProcess.ColorBalancing;
     using iXProcess.EventGroups;

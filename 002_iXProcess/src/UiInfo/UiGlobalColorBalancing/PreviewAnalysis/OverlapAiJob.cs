@@ -5,7 +5,6 @@ using iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers;
 using iXProcess.Utils;
 using P1.ImageSdk;
 using DalveRix.Logging;
-using DalveRix.Mvvm.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,7 +16,6 @@ using LiveCharts.Wpf;
 using LiveCharts.Wpf.Charts.Base;
 
 using DalveRix.Logging;
-using iXProcess.Helpers;
 using Caliburn.Micro;
 using iXProcess.UiInfo.UiImageInfo;
 using VelvaTo;

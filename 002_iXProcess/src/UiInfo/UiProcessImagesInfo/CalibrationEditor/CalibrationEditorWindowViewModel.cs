@@ -4,7 +4,6 @@ using iXProcess.Calibrations;
 using DalveRix.Logging;
 using P1WindowsFoundation;
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.UiBaseClasses;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiTitleBar;

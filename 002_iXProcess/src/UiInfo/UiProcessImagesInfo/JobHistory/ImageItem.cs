@@ -7,7 +7,6 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.JobHistory
     using iXProcess.UiInfo.UiImageAdjustments;
     using P1.ImageSdk;
     using iXProcess.Utils;
-    using iXProcess.Project.Helpers;
     using iXProcess.Calibrations;
 
     /// <summary>

@@ -1,0 +1,12 @@
+namespace iXProcess.UiImageInspector
+{
+    /// <summary>Channel tab of the levels and curves tools.</summary>
+    public enum TabGroup
+    {
+        Rgb,
+        Red,
+        Green,
+        Blue,
+        Luma,
+    }
+}
