@@ -8,7 +8,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 
-using TimeAndPlace.Model.Geo;
 
 namespace ObvoNo;
 

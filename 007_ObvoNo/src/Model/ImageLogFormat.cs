@@ -1,4 +1,3 @@
-using ObvoNo.Pipelines.Task;
 using System.Collections.Generic;
 
 namespace ObvoNo.Model

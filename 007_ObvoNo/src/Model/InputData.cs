@@ -1,4 +1,3 @@
-using ObvoNo.Pipelines.Task;
 using System;
 
 namespace ObvoNo.Model

@@ -1,12 +1,10 @@
 using DalveRix.Logging;
-using DalveRix.Units;
 using VelvaTo.CameraSystem;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Text.Json;
 using ObvoNo.Model.Geo;
-using ObvoNo.Model.DataPoints;
 using Microsoft.Win32;
 using ObvoNo.Model.Readers;
 using ObvoNo.Model.Validators;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using P1WindowsFoundation;
 
 namespace ObvoNo.Model.Geo;
 

@@ -1,5 +1,3 @@
-using VelvaTo.Base;
-using VelvaTo.GeoSpatial;
 using ObvoNo.Model.Readers;
 using System;
 using System.Collections.Generic;

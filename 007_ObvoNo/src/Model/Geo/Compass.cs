@@ -1,7 +1,6 @@
 using System;
 namespace ObvoNo.Model.Geo;
 
-using P1WindowsFoundation;
 
 public static class Compass
 {

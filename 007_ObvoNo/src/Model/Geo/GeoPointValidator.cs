@@ -1,5 +1,4 @@
 using DalveRix.Logging;
-using DalveRix.MVVM;
 using ObvoNo.Model.Readers;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using P1WindowsFoundation.Calculate;
-using P1WindowsFoundation.Utilities.Calc;
 
 namespace ObvoNo.Model.Geo
 {

@@ -1,5 +1,4 @@
 using System;
-using ObvoNo.Import;
 using System.Collections.Generic;
 using System.Linq;
 

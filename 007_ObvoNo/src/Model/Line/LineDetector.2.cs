@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows;
 
-using VelvaTo.FlightManagement;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.Utils;
 using DalveRix.Logging;

@@ -1,6 +1,5 @@
 using System.Text;
 
-using VelvaTo.FlightManagement;
 using VelvaTo.Utils;
 using DalveRix.Logging;
 using ObvoNo.Model.Geo;

@@ -1,4 +1,3 @@
-using VelvaTo.FlightManagement;
 using VelvaTo.Utils;
 using ObvoNo.Model.Geo;
 

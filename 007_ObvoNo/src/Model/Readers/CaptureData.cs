@@ -2,10 +2,8 @@ using VelvaTo.CameraSystem;
 
 using DalveRix.Logging;
 
-using ObvoNo.Model.Framework;
 using ObvoNo.Model.Geo;
 using ObvoNo.Model.ImageLog;
-using ObvoNo.Model.Services;
 
 namespace ObvoNo.Model.Readers;
 
@@ -318,32 +316,6 @@ public class CaptureInfo
 
         return ss;
     }
-}
-
-/// <summary>
-/// Plausibility status of a single capture field.
-/// Used to tag every field with its reliability for downstream consumers.
-/// </summary>
-public enum FieldRelevance
-{
-    Required,
-    Optional,
-    Recommended
-}
-
-public enum FieldStatus
-{
-    Valid,
-    Suspect,
-    Missing,
-}
-
-public enum SourceEntity
-{
-    Event1,
-    Event2,
-    Post,
-    Unknown
 }
 
 /// <summary>

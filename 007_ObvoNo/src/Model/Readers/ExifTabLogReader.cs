@@ -4,12 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Windows;
-using ImageEngine.Engine;
 using DalveRix.Logging;
-using DalveRix.Threading;
-using ObvoNo.Model.Logs;
-using ObvoNo.ViewModel;
-using P1WindowsFoundation;
 
 namespace ObvoNo.Model.Readers;
 

@@ -3,15 +3,11 @@ using System.IO;
 using System.Text.RegularExpressions;
 
 using VelvaTo.CameraSystem;
-using VelvaTo.CoordinatesSystem;
-using VelvaTo.GeoFrames;
 
 using DalveRix;
 using DalveRix.Logging;
 
-using ObvoNo.Model.Aerial;
 
-using P1WindowsFoundation;
 using P1WindowsFoundation.ProjectLog;
 
 namespace ObvoNo.Model.Readers

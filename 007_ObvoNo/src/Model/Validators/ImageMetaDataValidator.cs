@@ -3,9 +3,7 @@ using System.Text;
 using ImageEngine.Contract;
 
 using DalveRix.Logging;
-using DalveRix.Services.Plugins;
 
-using ObvoNo.Model.Services;
 
 namespace ObvoNo.Model.Validators;
 
