@@ -294,9 +294,8 @@ public class UnimodalDataProfileAnalyzer
             return;
         }
 
-        // The threshold is the raw 95th-percentile training value, taken from the data itself
-        // rather than from z-scores.
-        double z = Quantile( trainingData, Percentile );
+        // The threshold is the 95th-percentile z-score of the training values.
+        double z = Quantile( trainingData.Select( v => Math.Abs( ( v - _mean ) / ( _stdDev + 0.0001 ) ) ).ToList(), Percentile );
         _zScoreThreshold = z;
     }
 
