@@ -109,7 +109,7 @@ public static class DateTimeExtensions
     /// <summary>
     /// Converts GPS weeks and seconds to UTC by removing the leap seconds.
     /// </summary>
-    public static DateTime FromGpsWeeksAndSeconds(uint weeks, double seconds)
+    public static DateTime FromGpsWeeksAndSeconds(this uint weeks, double seconds)
     {
         return FromUtcWeeksAndSeconds(weeks, seconds).AddSeconds(-GpsLeapSeconds);
     }
@@ -192,7 +192,7 @@ public static class DateTimeExtensions
     /// </summary>
     /// <param name="metadata">ImageMetadata</param>
     /// <returns>TimestampSource</returns>
-    public static TimestampSource GetValidTimestampSource(ImageMetadata metadata)
+    public static TimestampSource GetValidTimestampSource(this ImageMetadata metadata)
     {
         foreach (var src in Enum.GetValues(typeof(TimestampSource)))
         {
@@ -225,7 +225,7 @@ public static class DateTimeExtensions
     /// <param name="metadata">ImageMetadata</param>
     /// <param name="source">TimestampSource</param>
     /// <returns>DateTime</returns>
-    public static DateTime GetDateTimeFromTimestampSource(ImageMetadata metadata, TimestampSource source)
+    public static DateTime GetDateTimeFromTimestampSource(this ImageMetadata metadata, TimestampSource source)
     {
         DateTime time = new DateTime();
         switch (source)
@@ -251,7 +251,7 @@ public static class DateTimeExtensions
     /// Gets a status text for the given timestamp source
     /// </summary>
     /// <returns>string</returns>
-    public static string GetTimestampSourceStatus(TimestampSource source)
+    public static string GetTimestampSourceStatus(this TimestampSource source)
     {
         string txt = "Timestamp source is ";
         switch (source)

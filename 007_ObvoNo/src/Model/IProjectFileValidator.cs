@@ -11,8 +11,8 @@ namespace ObvoNo.Model
         /// </summary>
         public enum EOType
         {
-            None,
-            ImageLogJson,
+            Unknown,
+            ImageLog,
             CsvFile
         }
 

@@ -5,7 +5,7 @@ namespace ObvoNo.Model
     public class ImageLogFormat
     {
         #region CTors
-        public ImageLogFormat(Dictionary<string,int>? columns, bool readFromHeadLine)
+        public ImageLogFormat(Dictionary<string,int>? columns = null, bool readFromHeadLine = true)
         {
             if (columns is not null)
             {

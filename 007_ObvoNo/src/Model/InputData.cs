@@ -16,15 +16,16 @@ namespace ObvoNo.Model
             IsValid = isValid;
         }
         /// <summary>
-        /// This parameterless constructor leaves Type as Unknown, which is the enum's first value.
+        /// This parameterless constructor leaves Type as NotSet, which is the enum's first value.
         /// </summary>
         public InputData() { }
         #endregion
         public enum InputType
         { 
-            Unknown,
+            NotSet,
+            EoFile,
             Generic, 
-            SerialNo,
+            CameraSerial,
             Longitude,
             Latitude,
             Altitude,

@@ -34,7 +34,7 @@ namespace ObvoNo.Model
         private ObservableCollection<DetectedLine> _selectedClusterLines;
         private bool _isClusterSelected;
 
-        private PointRevealMode _pointReveal = PointRevealMode.None;
+        private PointRevealMode _pointReveal = PointRevealMode.ByIndex;
         private int _revealPointId = -1;
         private string _pathToFirstImageLog;
         double kPercentageOfCapturePointsWithExistingLineInfoThreshold = 90;
@@ -103,7 +103,7 @@ namespace ObvoNo.Model
         public ValidationResult ValidateEOFile(string fileName, ImageLogFormat format, out IProjectFileValidator.EOType type, ProjectLog projectLog)
         {
             ValidationResult result           = new ValidationResult();
-            type = IProjectFileValidator.EOType.None;
+            type = IProjectFileValidator.EOType.Unknown;
             try
             {
                 // The JSON image-log check runs before the CSV check, and the first valid format
@@ -112,7 +112,7 @@ namespace ObvoNo.Model
                 result = ImageLogValidator.IsImageLogJson(fileName);
                 if (result.IsValid)
                 {
-                    type = IProjectFileValidator.EOType.ImageLogJson;
+                    type = IProjectFileValidator.EOType.ImageLog;
                     return result;
                 }
 

@@ -10,7 +10,7 @@ namespace ObvoNo.Utility
         /// Asssumes a backslash as the delimiter of the folder path.
         /// </summary>
         /// <exception cref="ArgumentException"></exception>
-        public static string GetFolderPath(string fullPath)
+        public static string GetFolderPath(this string fullPath)
         {
             // Null and empty input are rejected here, before any searching.
             if (string.IsNullOrEmpty(fullPath))

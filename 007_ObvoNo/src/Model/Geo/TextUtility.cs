@@ -5,7 +5,7 @@ namespace ObvoNo.Model.Geo {
         /// <summary>
         /// Letters swap case; anything that is not a letter is returned unchanged.
         /// </summary>
-        public static char FlipCharCase(char c) {
+        public static char FlipCharCase(this char c) {
             // Check if the character is uppercase and convert to lowercase
             if (char.IsUpper(c))
                 return char.ToLower(c);

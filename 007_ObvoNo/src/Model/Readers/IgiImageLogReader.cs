@@ -38,8 +38,8 @@ namespace ObvoNo.Model.Readers
         public List<CaptureInfo> ReadLogFiles(List<string> paths, ImageLogFormat format)
         {
             var c = IgiEoLogProjectValidator.ClassifyFilesForMultipleProjects(paths);
-            var labelledProjects = c.RightProjects;
-            var mismatchProjects = c.WrongProjects;
+            var labelledProjects = c.uniqueProjects;
+            var mismatchProjects = c.orderedFilePaths;
 
             if (labelledProjects.Count > 0)
             {
@@ -49,8 +49,8 @@ namespace ObvoNo.Model.Readers
             else
                 _projectLog?.Add(LogEntry.Information(_projectSrc, $"No project names found"));
 
-            // When the classifier reports no entries in WrongProjects, every path is read.
-            // Otherwise only the paths in WrongProjects are read.
+            // When the classifier finds no file with a project name, every path is read.
+            // Otherwise only the files with a project name are read, grouped by project.
             if (mismatchProjects.Count == 0)
                 foreach (var l in paths)
                     mismatchProjects.Add(l);
@@ -502,20 +502,19 @@ namespace ObvoNo.Model.Readers
 
                     // Add to list of captures
                     var capture = new CaptureInfo(
-                        time: utcDateTime.ToString("HH:mm:ss.fffffff"),
+                        logEntryTime: utcDateTime.ToString("HH:mm:ss.fffffff"),
                         eventId: (uint)igiNumberInLine,
-                        sequenceIndex: igiNumberInLine,
-                        videoFrameId: 0,
-                        cameraName: "",
+                        imageId: igiNumberInLine,
+                        cameraId: null,
+                        cameraSerialNo: "",
                         gpsWeekSeconds: gpsWeekSec,
-                        gpsTimestamp: utcDateTime,
+                        dateTime: utcDateTime,
                         latitude: lat,
                         longitude: lon,
                         altitude: altitude,
                         pitch: pitch,
                         roll: roll,
-                        yaw: yaw,
-                        cameraPositionLetter: ""
+                        yaw: yaw
                     );
 
                     capture.RawFilePath = filePath;

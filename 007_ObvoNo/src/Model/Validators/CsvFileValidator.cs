@@ -41,7 +41,7 @@ namespace ObvoNo.Model.Validators
 
                 // Only fields that hold a value are added to Data. An empty string or an exact
                 // zero is left out, which also drops a genuine zero such as level pitch.
-                AddData(result.Data, CheckString(InputData.InputType.SerialNo, null, imageObservation.CameraSerialNo));
+                AddData(result.Data, CheckString(InputData.InputType.CameraSerial, null, imageObservation.CameraSerialNo));
                 AddData(result.Data, CheckString(InputData.InputType.CameraConfiguration, null, imageObservation.CameraConfigName));
                 AddData(result.Data, CheckString(InputData.InputType.RawFilePath, null, imageObservation.RawFilePath));
                 AddData(result.Data, CheckDouble(InputData.InputType.Longitude, null, imageObservation.Longitude));

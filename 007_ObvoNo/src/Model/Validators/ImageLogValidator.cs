@@ -120,7 +120,7 @@ namespace ObvoNo.Model.Validators
                             result.SerialNoList.Add(image.CameraSerialNo);
                         }
 
-                        result.Data.Add(CheckString(InputData.InputType.SerialNo, null, image.CameraSerialNo));
+                        result.Data.Add(CheckString(InputData.InputType.CameraSerial, null, image.CameraSerialNo));
                         result.Data.Add(CheckString(InputData.InputType.CameraConfiguration, null, image.CameraConfiguration?.Name));
                         result.Data.Add(CheckString(InputData.InputType.RawFilePath, null, image.RawFilePath));
                         result.Data.Add(CheckDouble(InputData.InputType.Longitude, null, image.Position.Longitude));

@@ -53,7 +53,7 @@ internal static class ImageMetaDataValidator
             // Starts as valid and is then ANDed with every field's flag below, so one invalid
             // field makes the whole result invalid.
             result.IsValid = true;
-            result.Data.Add( CheckStringProperty( "SerialNo", InputData.InputType.SerialNo, serialNo ) );
+            result.Data.Add( CheckStringProperty( "SerialNo", InputData.InputType.CameraSerial, serialNo ) );
             result.Data.Add( CheckDoubleProperty( "Longitude", InputData.InputType.Longitude, meta.Longitude ) );
             result.Data.Add( CheckDoubleProperty( "Latitude", InputData.InputType.Latitude, meta.Latitude ) );
             result.Data.Add( CheckDoubleProperty( "Altitude", InputData.InputType.Altitude, meta.Altitude ) );
