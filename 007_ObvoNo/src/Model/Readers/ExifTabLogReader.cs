@@ -83,7 +83,7 @@ public class ExifTabLogReader
                 rows[filename] = new List<DataRow>();
             rows[filename].Add(dataRow);
 
-            double weeksSeconds = double.Parse(dataRow.WeeksSeconds);
+            double weeksSeconds = double.Parse(dataRow.WeeksSeconds.Split(':')[1], CultureInfo.InvariantCulture);
 
             // Throws unless the GPS time is exactly "HH:mm:ss".
             var timestamp = GpsTime.ParseTime(dataRow.GpsTime);

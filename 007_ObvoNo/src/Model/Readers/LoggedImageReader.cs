@@ -153,7 +153,7 @@ namespace ObvoNo.Model.Readers
                                 minute = (time["GPSMinutes"] as Newtonsoft.Json.Linq.JToken)?.Value<int>() ?? 0;
                                 second = (time["GPSSeconds"] as Newtonsoft.Json.Linq.JToken)?.Value<int>() ?? 0;
                                 gpsWeek = (time["GpsWeeks"] as Newtonsoft.Json.Linq.JToken)?.Value<ushort>() ?? 0;
-                                timeSeconds = (time["GpsWeekSeconds"] as Newtonsoft.Json.Linq.JToken)?.Value<double>() ?? 0;
+                                timeSeconds = (time["GPSWeekSeconds"] as Newtonsoft.Json.Linq.JToken)?.Value<double>() ?? 0;
                             }
                             // Year 1 (DateTime.MinValue.Year) means the record had no usable
                             // calendar year, so the timestamp is rebuilt from GPS week and week

@@ -51,25 +51,38 @@ namespace ObvoNo.Model.Validators
                 // SkipBom never returns a negative value, so this check never returns early.
                 if (start < 0) return result;
 
+                // The program's own exports hold one "HH:mm:ss.fff {entry}" line per image: their
+                // first entry is checked like the first item of the Images array.
+                bool isLineLog = span.Length > start && span[start] != (byte)'{';
+                if (isLineLog)
+                {
+                    int brace = span.Slice(start).IndexOf((byte)'{');
+                    if (brace < 0) return result;
+                    start += brace;
+                }
+
                 // Parse minimal prefix: object + properties in order + first image item
                 var reader = new Utf8JsonReader(
                     span.Slice(start),
                     new JsonReaderOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
 
-                // The header must appear in exact order and case: Type, then Format, then Images.
-                // Any other order or extra property before Images rejects the file, even if it is
-                // valid JSON.
-                if (!reader.Read() || reader.TokenType != JsonTokenType.StartObject)
-                    return result;
+                if (!isLineLog)
+                {
+                    // The header must appear in exact order and case: Type, then Format, then Images.
+                    // Any other order or extra property before Images rejects the file, even if it is
+                    // valid JSON.
+                    if (!reader.Read() || reader.TokenType != JsonTokenType.StartObject)
+                        return result;
 
-                if (!ReadProperty(ref reader, nameof(ImageLogFile.Type), out var vType)) return result;
-                if (vType != JsonTokenType.String || !reader.GetString().Equals("ImageLog", StringComparison.Ordinal)) return result;
+                    if (!ReadProperty(ref reader, nameof(ImageLogFile.Type), out var vType)) return result;
+                    if (vType != JsonTokenType.String || !reader.GetString().Equals("ImageLog", StringComparison.Ordinal)) return result;
 
-                if (!ReadProperty(ref reader, nameof(ImageLogFile.Format), out var vFormat)) return result;
-                if (vFormat != JsonTokenType.Number || !TryGetInt32(ref reader, out var format) || format != 1) return result;
+                    if (!ReadProperty(ref reader, nameof(ImageLogFile.Format), out var vFormat)) return result;
+                    if (vFormat != JsonTokenType.Number || !TryGetInt32(ref reader, out var format) || format != 1) return result;
 
-                if (!ReadProperty(ref reader, nameof(ImageLogFile.Images), out var vImages)) return result;
-                if (vImages != JsonTokenType.StartArray) return result;
+                    if (!ReadProperty(ref reader, nameof(ImageLogFile.Images), out var vImages)) return result;
+                    if (vImages != JsonTokenType.StartArray) return result;
+                }
 
                 // First array item
                 if (!reader.Read()) return result; // move to first element
@@ -89,7 +102,7 @@ namespace ObvoNo.Model.Validators
                         {
                             "LineNumber", "NumInLine", "LineNum", "Position", "ImageID", "State", "Time", "GpsWeeks", "GPSWeekSeconds", "GPSHours", "GPSMinutes", "GPSSeconds", "Day", "Month", "Year", "EventId", "RawFilePath", "PreviewPath", "LowResPreviewPath", "CameraModel", "CameraSerialNo", "ImageCollectionIndex", "MissionFolder", "GroundSpeed", "GroundTrack", "VerticalSpeed", "CameraConfiguration", "ColorType",
                             "HwCameraConfiguration", "CameraId", "FocalLength", "Fov", "DiagonalDegree", "HeightDegree", "WidthDegree", "Orientation", "Sensor", "HeightMm", "PixelSizeUm", "PixelsHeight", "PixelsWidth", "WidthMm", "ShutterSpeedBias", "Id", "Name",
-                            "Pitch", "Roll", "Yaw", "FootPrintCenter", "FootPrintCorners",
+                            "Pitch", "Roll", "Yaw", "FootprintCenter", "FootprintCorners",
                             "ShutterSpeed", "ISO", "Aperture",
                         };
 
