@@ -166,7 +166,7 @@ public partial class LineDetector
 
             var pos1 = new Position { Latitude = currentPoint.GeoPoint.CaptureInfo.Latitude, Longitude = currentPoint.GeoPoint.CaptureInfo.Longitude };
             var pos2 = new Position { Latitude = nextPoint.GeoPoint.CaptureInfo.Latitude, Longitude = nextPoint.GeoPoint.CaptureInfo.Longitude };
-            currentPoint.AngleToNextPoint = pos1.CalculateBearing(pos2);
+            currentPoint.AngleToNextPoint = MathExtended.CalculateBearing(pos1, pos2);
             currentPoint.TimeToNextPoint = (nextPoint.GeoPoint.CaptureInfo.DateTime - currentPoint.GeoPoint.CaptureInfo.DateTime).TotalSeconds;
             currentPoint.DistanceToNextPoint = DistanceCalculator.CalculateLocalDistance(currentPoint.GeoPoint.CaptureInfo.Latitude,
                                                                                         currentPoint.GeoPoint.CaptureInfo.Longitude,
@@ -360,7 +360,7 @@ public partial class LineDetector
 
         if (!isDatasetGenerated)
         {
-            job.SetTextAndProgress("Analyzing line overlap...");
+            job.SetTextAndProgress("Analyzing line overlap...", points);
             var resolvable = AnalyzeLineOverlap(_lines, deviation, avgW, avgH, projectLog);
 
             int round = 0;
@@ -378,7 +378,7 @@ public partial class LineDetector
                 round++;
                 Logger.LogDebug($"Combining lines round {round} ({last} lines)");
 
-                job.SetTextAndProgress("Combine overlapping lines...");
+                job.SetTextAndProgress("Combine overlapping lines...", points);
                 CombineLines(_lines, resolvable, deviation, projectLog);
                 resolvable = AnalyzeLineOverlap(_lines, deviation, avgW, avgH, projectLog);
             }
@@ -580,7 +580,7 @@ public partial class LineDetector
                     var currentPos = new Position { Latitude = point.GeoPoint.CaptureInfo.Latitude, Longitude = point.GeoPoint.CaptureInfo.Longitude };
                     var nextPos = new Position { Latitude = next.GeoPoint.CaptureInfo.Latitude, Longitude = next.GeoPoint.CaptureInfo.Longitude };
 
-                    point.AngleToNextPoint = currentPos.CalculateBearing(nextPos);
+                    point.AngleToNextPoint = MathExtended.CalculateBearing(currentPos, nextPos);
                     point.TimeToNextPoint = (next.GeoPoint.CaptureInfo.DateTime - point.GeoPoint.CaptureInfo.DateTime).TotalSeconds;
                     point.DistanceToNextPoint = DistanceCalculator.CalculateLocalDistance(
                         point.GeoPoint.CaptureInfo.Latitude, point.GeoPoint.CaptureInfo.Longitude,
