@@ -52,7 +52,9 @@ public class DetectedLine
     public List<int> PassPartners { get; } = new();
     public List<int> TerminalPartners { get; } = new();
     public bool HasSharedStartPointLocale { get; set; }
-    public System.Windows.Point InfoPoint { get; set; }
+    /// <summary>Kept as two numbers, so the line loads where WPF does not.</summary>
+    public System.Windows.Point InfoPoint { get => new(_infoX, _infoY); set { _infoX = value.X; _infoY = value.Y; } }
+    private double _infoX, _infoY;
 
     public bool HasContiguousEventIds
     {

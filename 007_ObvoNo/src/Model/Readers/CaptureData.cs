@@ -55,6 +55,7 @@ public class CaptureInfo
         ImageID = imageId;
         CameraId = cameraId;
         CameraSerialNo = cameraSerialNo;
+        GPSWeekSeconds = gpsWeekSeconds;
         DateTime = dateTime;
         // Timestamp always holds the Ticks of DateTime when set here or in the copy constructor.
         // Setting DateTime later does not update it.

@@ -1,0 +1,53 @@
+using ObvoNo.Model;
+using ObvoNo.Model.Geo;
+using ObvoNo.Model.Line;
+using ObvoNo.Model.Readers;
+
+namespace ObvoNo.Tests;
+
+public class LineTests
+{
+    /// <summary>
+    /// Two passes of five captures 0.001 degrees apart: line 1 flown north, line 2 flown back south
+    /// 200 m to the east, with the IGI line numbers an EO log gives.
+    /// </summary>
+    private static List<DataPoint> TwoPasses()
+    {
+        var points = new List<DataPoint>();
+        var start = new DateTime(2025, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+        for (int i = 0; i < 10; i++)
+        {
+            int line = i < 5 ? 1 : 2;
+            int n = i % 5;
+            double lat = 55.0 + 0.001 * (line == 1 ? n : 4 - n);
+            double lon = line == 1 ? 12.0 : 12.003;
+            DateTime time = start.AddSeconds(10 * i + (line == 2 ? 60 : 0));
+            var geo = new GeoPoint(i, i, i, "S1", lon, lat, time.Ticks)
+            {
+                CaptureInfo = new CaptureInfo(time.ToString("HH:mm:ss.fff"), (uint)i, i, null, "S1", 0, time, lat, lon, 1000, 0, 0, 0)
+                {
+                    IgiLineNumber = line,
+                    IgiNumberInLine = n + 1,
+                },
+            };
+            points.Add(new DataPoint(geo));
+        }
+        return points;
+    }
+
+    [Fact]
+    public void Lines_from_existing_line_info_keep_both_passes_with_opposite_bearings()
+    {
+        var detector = new LineDetector(TwoPasses(), 0.01);
+
+        double percentWithLineInfo = detector.UpdateDataPointsWithExistingLineInfo();
+        List<DetectedLine> lines = detector.BuildLinesFromExistingLineInfo(null);
+
+        Assert.Equal(100, percentWithLineInfo);
+        Assert.Equal([1, 2], lines.Select(l => l.Number));
+        Assert.All(lines, l => Assert.Equal(5, l.Points.Count));
+        Assert.Equal(Bearing.North, lines[0].Bearing);
+        Assert.Equal(Bearing.South, lines[1].Bearing);
+        Assert.Equal([1, 2, 3, 4, 5], lines[1].Points.Select(p => p.NumberInLine));
+    }
+}

@@ -1,0 +1,53 @@
+using ObvoNo.Model.Readers;
+
+namespace ObvoNo.Tests;
+
+public class ReaderTests
+{
+    private static string WriteFile(params string[] lines)
+    {
+        string path = Path.GetTempFileName();
+        File.WriteAllLines(path, lines);
+        return path;
+    }
+
+    [Fact]
+    public void Locations_file_gives_signed_decimal_degrees_per_line()
+    {
+        string path = WriteFile("551530N/0123015E", "", "3415S/05822W");
+
+        var reader = new GeoLocationReader(path, out _);
+
+        Assert.Equal(2, reader.AllLocations.Count);
+        Assert.Equal(55 + 15 / 60.0 + 30 / 3600.0, reader.AllLocations[0].Latitude, 9);
+        Assert.Equal(12 + 30 / 60.0 + 15 / 3600.0, reader.AllLocations[0].Longitude, 9);
+        Assert.Equal(-(34 + 15 / 60.0), reader.AllLocations[1].Latitude, 9);
+        Assert.Equal(-(58 + 22 / 60.0), reader.AllLocations[1].Longitude, 9);
+    }
+
+    [Fact]
+    public void Locations_line_without_both_halves_is_rejected()
+    {
+        string path = WriteFile("551530N 0123015E");
+
+        Assert.Throws<ArgumentException>(() => new GeoLocationReader(path, out _));
+    }
+
+    [Fact]
+    public void Exif_tab_log_reads_week_seconds_and_drops_a_row_missing_a_field()
+    {
+        string path = WriteFile(
+            "Filename\tGpsEvent\tGpsTime\tWeeksSeconds\tLineNumber\tNumberInLine\tLongitude\tLatitude\tAltitude",
+            "IMG_0001.IIQ\t17\t10:15:30\t2300:123456.5\t3\t1\t12.5\t55.25\t1500",
+            "IMG_0002.IIQ\t18\t10:15:40\t2300:123466.5\t3\t2\t12.6\t55.26");
+
+        var reader = new ExifTabLogReader();
+        reader.ReadTabDelimitedFile(path);
+
+        CaptureInfo capture = Assert.Single(reader.AllCaptures);
+        Assert.Equal(123456.5, capture.GPSWeekSeconds);
+        Assert.Equal(55.25, capture.Latitude);
+        Assert.Equal(12.5, capture.Longitude);
+        Assert.Equal(17u, capture.EventId);
+    }
+}
