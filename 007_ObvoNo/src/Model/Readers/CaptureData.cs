@@ -2,10 +2,8 @@ using VelvaTo.CameraSystem;
 
 using DalveRix.Logging;
 
-using ObvoNo.Model.Framework;
 using ObvoNo.Model.Geo;
 using ObvoNo.Model.ImageLog;
-using ObvoNo.Model.Services;
 
 namespace ObvoNo.Model.Readers;
 
@@ -57,6 +55,7 @@ public class CaptureInfo
         ImageID = imageId;
         CameraId = cameraId;
         CameraSerialNo = cameraSerialNo;
+        GPSWeekSeconds = gpsWeekSeconds;
         DateTime = dateTime;
         // Timestamp always holds the Ticks of DateTime when set here or in the copy constructor.
         // Setting DateTime later does not update it.
@@ -318,32 +317,6 @@ public class CaptureInfo
 
         return ss;
     }
-}
-
-/// <summary>
-/// Plausibility status of a single capture field.
-/// Used to tag every field with its reliability for downstream consumers.
-/// </summary>
-public enum FieldRelevance
-{
-    Required,
-    Optional,
-    Recommended
-}
-
-public enum FieldStatus
-{
-    Valid,
-    Suspect,
-    Missing,
-}
-
-public enum SourceEntity
-{
-    Event1,
-    Event2,
-    Post,
-    Unknown
 }
 
 /// <summary>
