@@ -13,6 +13,33 @@ namespace P1.ImageSdk
         public static string GetBuildHash() => string.Empty;
 
         public static void SetSensorProfilesLocation(string path) => SensorProfilesLocation = path;
+
+        public enum Architecture { CPU, GPU }
+
+        public enum LogMessageLevel { Error, Warning, Info, Trace }
+
+        public static Architecture CurrentArchitecture { get; private set; } = Architecture.CPU;
+
+        public static Action<LogMessageLevel, string> LoggingHandler { get; private set; }
+
+        /// <summary>The stand-in needs no set-up.</summary>
+        public static void Initalize()
+        {
+        }
+
+        public static string GetBuildDate() =>
+            System.IO.File.GetLastWriteTimeUtc(typeof(Sdk).Assembly.Location).ToString("yyyy-MM-dd");
+
+        /// <summary>The stand-in converts on the CPU only.</summary>
+        public static bool IsCudaSupported(out string text)
+        {
+            text = "The image SDK stand-in has no CUDA path.";
+            return false;
+        }
+
+        public static void SetArchitecture(Architecture architecture) => CurrentArchitecture = architecture;
+
+        public static void SetLoggingHandler(Action<LogMessageLevel, string> handler) => LoggingHandler = handler;
     }
 
     public class InvalidParameterException : Exception
@@ -46,7 +73,7 @@ namespace P1.ImageSdk
 
     public enum HistogramStage { HISTOGRAM_AFTER_CONVERT_WITH_WHITEBALANCE }
 
-    public enum OrientationMode { Identity, None, Normal, Rotate90, Rotate180, Rotate270, Flip, Exif }
+    public enum OrientationMode { Identity, None, Normal, Horizontal, Rotate90, Rotate180, Rotate270, Rotate90CCW, Rotate180CCW, Rotate270CCW, Flip, Exif }
 
     /// <summary>Sensor rotation in degrees; the RotationN names are the same values.</summary>
     public enum RawRotationAngle
