@@ -23,10 +23,15 @@ namespace P1.ImageSdk
         {
             TagId.ImageUniqueId => new ImageTag(Path.GetFileNameWithoutExtension(_file.Name)),
             TagId.DateTimeOriginal => new ImageTag(_file.LastWriteTime.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture)),
-            // The file system does not tell the camera serial.
-            TagId.SerialNumber => new ImageTag(string.Empty),
             _ => throw new ArgumentOutOfRangeException(nameof(id))
         };
+
+        /// <summary>Only the tags the file system tells exist; the camera serial does not.</summary>
+        public bool TagExists(TagId id) => id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal;
+
+        /// <summary>The sensor size is not known without decoding the raw data.</summary>
+        public int Width => 0;
+        public int Height => 0;
 
         public IBitmapImage GetPreview() => new BitmapImage(0, 0, BitmapFormat.Bgr24, new Rect());
 
