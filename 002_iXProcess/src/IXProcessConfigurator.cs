@@ -61,7 +61,7 @@ namespace iXProcess
 
 			var keyboardManager = new iXProcessKeyboardManager();
 
-			PopupMessage.Init(new MessageBoxService(windowManager));
+			PopupMessage.Init(new MessageBoxService(windowManager, "Popup.Title", "Popup.Message"));
 
 			var progressViewModel = ProgressViewModel.Create(keyboardManager);
 			MultiProgressBar.Initialize(progressViewModel);
@@ -323,7 +323,7 @@ namespace iXProcess
 			if ((!collectingModuleLicense && !projectModuleLicense) || !trainingModuleLicense)
 			{
 				// no  - present license ui
-				var licenseViewModel = new LicenseViewModel();
+				var licenseViewModel = new LicenseViewModel(keyboardManager);
 				windowManager.ShowWindowAsync(licenseViewModel)
 					.ContinueWith(_ =>
 					{
@@ -344,7 +344,7 @@ namespace iXProcess
 			if (!SolviZa.Utils.LoadPlugin("MapBoxSource.dll"))
 				Logger.LogWarning("Load MapBox support failed");
 
-			var interMAPhicsApiVersion = SolviZa.Utils.getLibraryInformation();
+			var interMAPhicsApiVersion = SolviZa.Utils.getLibraryInformation("");
 			Logger.LogInformation($"GeoLibrary version: {interMAPhicsApiVersion}");
 			#endregion
 
@@ -435,11 +435,11 @@ namespace iXProcess
 				jsonSummaryCreator,
 				importFormatManager,
 				mapEventGroup,
-				mapCacheCompoundFolder: mapCacheFolder,
+				mapCacheDirectory: mapCacheFolder,
 				_storage,
-				IsTrainingModuleLicensed: projectModuleLicense,
+				licenseToProcess: projectModuleLicense,
 				geometricCalibrationManager: geometricCalibrationManager,
-				configProvider: convertConfigProvider,
+				convertConfigProvider: convertConfigProvider,
 				adjustmentTemplateManager: adjustmentTemplateManager,
 				args: args
 				);
