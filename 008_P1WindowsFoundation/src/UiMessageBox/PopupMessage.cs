@@ -6,11 +6,12 @@ using System.Windows;
 
 namespace P1WindowsFoundation.UiMessageBox
 {
+    using Window = System.Windows.Window;
 	/// <summary>
 	/// Static entry point that holds popups back until the service is set and the application is
 	/// ready.
 	/// </summary>
-	public sealed class PopupMessage
+	public sealed partial class PopupMessage
 	{
 		private static IMessageBoxService? _service;
 		/// <summary>

@@ -4,12 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Windows;
-using ImageEngine.Engine;
 using DalveRix.Logging;
-using DalveRix.Threading;
-using ObvoNo.Model.Logs;
-using ObvoNo.ViewModel;
-using P1WindowsFoundation;
 
 namespace ObvoNo.Model.Readers;
 
@@ -88,7 +83,7 @@ public class ExifTabLogReader
                 rows[filename] = new List<DataRow>();
             rows[filename].Add(dataRow);
 
-            double weeksSeconds = double.Parse(dataRow.WeeksSeconds);
+            double weeksSeconds = double.Parse(dataRow.WeeksSeconds.Split(':')[1], CultureInfo.InvariantCulture);
 
             // Throws unless the GPS time is exactly "HH:mm:ss".
             var timestamp = GpsTime.ParseTime(dataRow.GpsTime);

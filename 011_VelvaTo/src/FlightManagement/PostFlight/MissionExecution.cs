@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Time = VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.Time;
 using LoggedImage = VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImage;
+using LoggedImageState = VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImageState;
 
 namespace VelvaTo.FlightManagement.PostFlight
 {
@@ -776,13 +777,13 @@ namespace VelvaTo.FlightManagement.PostFlight
                         }
                         else
                         {
-                            if (parser.Image.IsValid)
+                            if (parser.Image?.IsValid == true)
                             {
                                 Log("E", "Failed to parse line, but image is valid, ID: " + parser.Image.UniqueId);
                             }
                             else
                             {
-                                Log("E", "Image is invalid, ID: " + parser.Image.UniqueId + ": " + parser.Image.IsValidReason);
+                                Log("E", "Image is invalid, ID: " + parser.Image?.UniqueId + ": " + (parser.Image?.IsValidReason ?? logLine));
                             }
                         }
                     }

@@ -1,0 +1,62 @@
+// Stands in for Caliburn.Micro's IWindowManager/WindowManager (WPF platform part):
+// finds the view of a view model, wraps it in a Window when needed, binds and activates it.
+using System.Reflection;
+using System.Windows;
+
+namespace Caliburn.Micro;
+
+public interface IWindowManager
+{
+    Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
+    Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null);
+}
+
+public class WindowManager : IWindowManager
+{
+    public virtual async Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
+    {
+        var window = await CreateWindowAsync(rootModel, false, context, settings);
+        window.Show();
+    }
+
+    public virtual async Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
+    {
+        var window = await CreateWindowAsync(rootModel, true, context, settings);
+        return window.ShowDialog();
+    }
+
+    protected virtual async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+    {
+        var view = ViewLocator.LocateForModel(rootModel, null, context);
+        var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
+        // The window is what the view model sees as its view (OnViewAttached gets the Window).
+        ViewModelBinder.Bind(rootModel, window, context);
+        if (window.Title == string.Empty && rootModel is IHaveDisplayName named)
+            window.Title = named.DisplayName;
+        var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
+        if (owner != null && !ReferenceEquals(owner, window))
+            window.Owner = owner;
+        if (settings != null)
+            foreach (var pair in settings)
+                window.GetType().GetProperty(pair.Key, BindingFlags.Public | BindingFlags.Instance)?.SetValue(window, pair.Value);
+
+        if (rootModel is IActivate activate)
+            await activate.ActivateAsync();
+        if (rootModel is IDeactivate deactivate)
+            window.Closed += async (_, _) => await deactivate.DeactivateAsync(true);
+        if (rootModel is IGuardClose guard)
+        {
+            // The close is held back until the view model's guard agrees, then done again.
+            var approved = false;
+            window.Closing += async (_, e) =>
+            {
+                if (approved) return;
+                e.Cancel = true;
+                if (!await guard.CanCloseAsync()) return;
+                approved = true;
+                window.Close();
+            };
+        }
+        return window;
+    }
+}
