@@ -9,7 +9,7 @@ using System.Threading;
 using System.Windows;
 using Caliburn.Micro;
 using EngineUtils;
-using GARTARO.ImageSdk;
+using P1.ImageSdk;
 using P1License;
 using DalveRix.DataEventStorage;
 using DalveRix.Logging;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
-using GARTARO.ImageSdk;
+using P1.ImageSdk;
 
 using DalveRix.DataEvents;
 using DalveRix.Logging;

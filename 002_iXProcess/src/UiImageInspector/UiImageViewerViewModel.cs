@@ -2,7 +2,7 @@ using Caliburn.Micro;
 using DalveRix;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
-using GARTARO.ImageSdk;
+using P1.ImageSdk;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;

@@ -8,7 +8,7 @@ using iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename;
 using iXProcess.UiInfo.UiProcessImagesInfo.JobHistory;
 using iXProcess.UiInfo.UiProcessImagesInfo.ProcessReport;
 using iXProcess.Utils;
-using GARTARO.ImageSdk;
+using P1.ImageSdk;
 using VelvaTo.CameraSystem;
 using DalveRix.DataEvents;
 using DalveRix.Logging;

@@ -12,7 +12,7 @@ using iXProcess.Project;
 using iXProcess.ThumbnailBatchEngine;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearRegression;
-using GARTARO.ImageSdk;
+using P1.ImageSdk;
 using DalveRix.Logging;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
@@ -920,9 +920,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
             if (levels != null)
             {
-                config.BlackLevel = new GARTARO.ImageSdk.Color(levels[0, 0], levels[0, 1], levels[0, 2]);
-                config.MidtoneLevel = new GARTARO.ImageSdk.Color(levels[1, 0], levels[1, 1], levels[1, 2]);
-                config.WhiteLevel = new GARTARO.ImageSdk.Color(levels[2, 0], levels[2, 1], levels[2, 2]);
+                config.BlackLevel = new P1.ImageSdk.Color(levels[0, 0], levels[0, 1], levels[0, 2]);
+                config.MidtoneLevel = new P1.ImageSdk.Color(levels[1, 0], levels[1, 1], levels[1, 2]);
+                config.WhiteLevel = new P1.ImageSdk.Color(levels[2, 0], levels[2, 1], levels[2, 2]);
             }
 
             return config;
