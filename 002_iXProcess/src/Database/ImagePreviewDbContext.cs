@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 
 namespace iXProcess.Database
 {
@@ -17,6 +18,9 @@ namespace iXProcess.Database
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             optionsBuilder.UseSqlite("Filename=" + _folderPath + "\\Previews.db", options => options.MigrationsAssembly(Assembly.GetExecutingAssembly().FullName));
+            // The DateTime.Now default below differs from the snapshot on every run; EF Core 9+ would
+            // refuse to Migrate() for that unless the warning is ignored.
+            optionsBuilder.ConfigureWarnings(w => w.Ignore(RelationalEventId.PendingModelChangesWarning));
             base.OnConfiguring(optionsBuilder);
         }
 
