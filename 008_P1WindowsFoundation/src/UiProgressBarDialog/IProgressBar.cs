@@ -7,9 +7,6 @@ namespace P1WindowsFoundation.UiProgressBar
     /// <summary>One job's bar in the progress window; the calls return once the window has taken them.</summary>
     public interface IProgressBar
     {
-        string Name { get; set; }
-        bool WasCancelled { get; }
-
         Task SetTextAndProgress(string stepText, int step);
         Task UpdateProgress(int deltaStep, string? stepText = null);
         Task SetProgress(int step);
@@ -17,7 +14,6 @@ namespace P1WindowsFoundation.UiProgressBar
         Task SetMax(int max);
         int GetMax();
         int GetProgress();
-        void Cancel();
         void Close();
     }
 
