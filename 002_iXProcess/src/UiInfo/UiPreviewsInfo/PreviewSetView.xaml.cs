@@ -6,9 +6,7 @@ using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiTitleBar;
-using static iXProcess.UiViewModels.MainWindowViewModel;
 using P1WindowsFoundation.Window;
-using Emgu.CV.Reg;
 using System.Windows.Controls.Primitives;
 
 namespace iXProcess.UiInfo.UiPreviewsInfo;
