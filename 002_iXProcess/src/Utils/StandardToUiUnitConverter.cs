@@ -27,6 +27,26 @@ namespace iXProcess.Utils
             }
         }
 
+        /// <summary>
+        /// Converts metres per second to the given unit; the inverse of GetSpeedInMeterPerSecond.
+        /// </summary>
+        public static double GetSpeedInUnit(double value, SpeedUnit unit)
+        {
+            switch (unit)
+            {
+                case SpeedUnit.Knots:
+                    return new Knots() { MetersPerSecondValue = value }.KnotsValue;
+                case SpeedUnit.KmPerHour:
+                    return new KilometersPerHour() { MetersPerSecondValue = value }.KilometersPerHourValue;
+                case SpeedUnit.MilesPerHour:
+                    return new MilesPerHour() { MetersPerSecondValue = value }.MilesPerHourValue;
+                case SpeedUnit.MeterPerSecond:
+                    return value;
+                default:
+                    throw new System.NotSupportedException();
+            }
+        }
+
         public static string GetSpeedUnitText(SpeedUnit unit)
         {
             
@@ -64,6 +84,32 @@ namespace iXProcess.Utils
                     return value / 100;
                 case DistanceUnit.Inch:
                     return new Inches() { InchValue = value }.MeterValue;
+                default:
+                    throw new System.NotSupportedException();
+            }
+        }
+
+        /// <summary>
+        /// Converts metres to the given unit; the inverse of GetDistanceInMeter.
+        /// </summary>
+        public static double GetDistance(double value, DistanceUnit unit)
+        {
+            switch (unit)
+            {
+                case DistanceUnit.Foot:
+                    return new Foot() { MeterValue = value }.FootValue;
+                case DistanceUnit.NauticalMile:
+                    return new NauticalMile() { MeterValue = value }.NauticalMileValue;
+                case DistanceUnit.Meter:
+                    return value;
+                case DistanceUnit.Km:
+                    return value / 1000;
+                case DistanceUnit.Mile:
+                    return new Mile() { MeterValue = value }.MileValue;
+                case DistanceUnit.Centimeter:
+                    return value * 100;
+                case DistanceUnit.Inch:
+                    return new Inches() { MeterValue = value }.InchValue;
                 default:
                     throw new System.NotSupportedException();
             }
