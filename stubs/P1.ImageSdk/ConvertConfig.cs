@@ -25,6 +25,8 @@ namespace P1.ImageSdk
         public float ShadowRecovery { get; set; }
         public float SharpeningAmount { get; set; }
         public bool LightFalloffCorrectionEnabled { get; set; }
+        public bool GeometricCorrectionEnabled { get; set; }
+        public bool ChromaticAberrationCorrectionEnabled { get; set; }
         public string FilmCurveFileName { get; set; }
         public string IccProfileFileName { get; set; }
 
