@@ -12,7 +12,7 @@ namespace P1WindowsFoundation.Window
 		/// Hosts the dialog from a hidden, borderless, topmost WPF window so the dialog and its
 		/// follow-up message boxes have a parent window.
 		/// </summary>
-		public static DialogResult ShowFileDialog<T>(T fileDialog) where T : FileDialog
+		public static DialogResult ShowFileDialog<T>(this T fileDialog) where T : FileDialog
 		{
 			System.Windows.Window window = new System.Windows.Window { ResizeMode = System.Windows.ResizeMode.NoResize, WindowStyle = System.Windows.WindowStyle.None, Topmost = true };
 			window.Visibility = System.Windows.Visibility.Hidden;
