@@ -5,7 +5,7 @@ using SolviZa;
 using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
-using static iXProcess.UiImageTree.FlightItem;
+using iXProcess.UiImageTree;
 using iXProcess.UiInfo.UiWorkflow;
 using iXProcess.UiMap;
 using iXProcess.UiMap.Managers;
@@ -15,6 +15,7 @@ using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.FlightManagement.PostFlight;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
+using static VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser;
 using DalveRix.Logging;
 using P1WindowsFoundation.Utils;
 using VelvaTo.Utils;
@@ -90,7 +91,7 @@ class PDFSummaryCreator : BaseSummaryCreator
                 if (overlap == null)
                     return;
 
-                if (overlap.Status == EnumOverlapState.Unchecked)
+                if (overlap.Status == OverlapStatus.Undefined)
                     return;
 
                 // A sidelap with no child overlaps adds nothing, so it is neither counted nor
@@ -202,7 +203,7 @@ class PDFSummaryCreator : BaseSummaryCreator
 
             //total Steps 13 + approved Overlaps + approved sidelaps per each camera + camera total
 
-            var maxSteps = ProgressSteps - 3 + approvedOverlaps.Count + approvedSidelaps.Count + CameraSystemConfiguration.Cameras.Count;
+            var maxSteps = ProgressSteps - 3 + approvedOverlaps.Count + approvedSidelaps.Count + FlightItem.CameraSystemConfiguration.Cameras.Count;
 
             UpdateMaxStep(maxSteps);
 
@@ -364,7 +365,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             pdf.AddStyledText($"{status} by {reviewer}", "BigBlue");
 
             // export selector transform image
-            var selectorPath = App.Current.ReportCacheFolder + @"\Selector.png";
+            var selectorPath = ((App)App.Current).ReportCacheFolder + @"\Selector.png";
             // The selector image is saved on the UI thread and blocks until it is done, so the
             // file exists before AddSmallImage reads it.
             Application.Current.Dispatcher.Invoke(() => OnSaveCameraSelector.Invoke(selectorPath));
@@ -382,7 +383,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             var orientation = new List<string>();
             var cameraHeaders = new[] { "Names", "Picth", "Yaw", "Roll", "Color", "Position", "Orientation" };
 
-            foreach (var camera in CameraSystemConfiguration.Cameras)
+            foreach (var camera in FlightItem.CameraSystemConfiguration.Cameras)
             {
                 cameras.Add(string.Format(numPad2, camera.Name));
                 pitches.Add(string.Format(numPad3, camera.Pitch));
@@ -470,7 +471,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             // All layers are hidden first, then only the ROI, base map and thumbnails are shown,
             // so each snapshot shows just what it is about. The visibility saved earlier is
             // restored in finally.
-            var newMissionLayerDisplayInfo = currentMapLayersVisibility.Select(tuple => (tuple.layerId, false)).ToList();
+            var newMissionLayerDisplayInfo = currentMapLayersVisibility.Select(tuple => (tuple.Item1, false)).ToList();
             _mapLayersManager.SetLayersVisibilities(newMissionLayerDisplayInfo);
             var roi = _mapLayersManager.RoiMapName;
             // An empty ROI name means the project has no ROI layer to show.
@@ -479,7 +480,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             _mapLayersManager.ChangeLayerVisibility("OpenStreetMap", true);
             _mapLayersManager.ChangeLayerVisibility("Image Thumbnails", true);
 
-            foreach (var cam in CameraSystemConfiguration.Cameras)
+            foreach (var cam in FlightItem.CameraSystemConfiguration.Cameras)
             {
                 string cameraName;
                 if (_projectEventGroup.UsePhysicalCameraOrientation.Data)
@@ -577,7 +578,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             _overlapEventGroup.ShowOnlyOverlapPolygon.Data = onlyOverlap;
 
             StepUpdate(token, "adding marked bad image list");
-            var badImageList = _projectManager.WorkingSet.Images.Values.Where(img => img.LoggedImage.State == LoggedImageState.MarkedBadByPilot).ToList();
+            var badImageList = _projectManager.WorkingSet.Images.Values.Where(img => img.LoggedImage.State == LoggedImageState.Bad).ToList();
             if (badImageList.Any())
             {
                 pdf.AddParagraphTitle("Marked Bad Images", false);
@@ -888,7 +889,7 @@ class PDFSummaryCreator : BaseSummaryCreator
         }
 
         var snapshot = _viewport.snapShot();
-        var path = App.Current.ReportCacheFolder + @"\" + name + ".png";
+        var path = ((App)App.Current).ReportCacheFolder + @"\" + name + ".png";
         snapshot.Save(path, System.Drawing.Imaging.ImageFormat.Png);
         return path;
     }

@@ -17,6 +17,7 @@ using ImageEngine.Contract;
 using iXProcess.ImageAdjustment;
 using iXProcess.Project;
 using P1.ImageSdk;
+using IBitmapImage = ImageEngine.Contract.IBitmapImage;
 using P1WindowsFoundation.UiMessageBox;
 
 namespace iXProcess.ThumbnailBatchEngine

@@ -15,6 +15,7 @@ using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiMessageBox;
+using UiMessageBox = P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiProgressBar;
 using P1WindowsFoundation.UiProgressBarDialog;
 using P1WindowsFoundation.Window;
