@@ -1,7 +1,7 @@
 // Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): the settings of one raw conversion.
 namespace P1.ImageSdk
 {
-    public class ConvertConfig
+    public partial class ConvertConfig
     {
         public Rect Crop { get; set; }
         public float Gain { get; set; } = 1f;

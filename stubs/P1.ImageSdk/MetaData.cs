@@ -15,10 +15,10 @@ namespace PhaseOne
 
 namespace P1.ImageSdk
 {
-    public struct URational { public uint nom; public uint denom; }
+    public partial struct URational { public uint nom; public uint denom; }
     public struct SRational { public int nom; public int denom; }
 
-    public class MetaDataBase
+    public partial class MetaDataBase
     {
         private readonly Dictionary<string, MetaObject> _objects = new Dictionary<string, MetaObject>();
 
@@ -29,11 +29,11 @@ namespace P1.ImageSdk
         public MetaObject GetObject(string name) => _objects[name];
     }
 
-    public class MetaObject
+    public partial class MetaObject
     {
-        private readonly PhaseOne.ETYPE _type;
-        private readonly object _value;
-        private readonly uint _count;
+        private PhaseOne.ETYPE _type;
+        private object _value;
+        private uint _count;
 
         public MetaObject(PhaseOne.ETYPE type, object value, uint count = 1)
         {

@@ -572,7 +572,7 @@ namespace ObvoNo.Model
             if( isSingleImageLog == null)
             {
                 string msg = $"The file with path {filePath} is neither an 'ImageLog.txt' nor an 'ImageLogPaths.txt'";
-                await PopupMessage.Show(MessageBoxButton.OK, "Invalid File", msg, null, true);
+                await PopupMessage.Show(IMessageBoxService.NoMessageNumber, "Invalid File", msg, null, true);
                 return;
             }
 
@@ -919,7 +919,7 @@ namespace ObvoNo.Model
                 }
                 catch (Exception ex)
                 {
-                    PopupMessage.Show(MessageBoxButton.OK, "Error", "Error saving log content: " + ex.Message, null, false);
+                    PopupMessage.Show(IMessageBoxService.NoMessageNumber, "Error", "Error saving log content: " + ex.Message, null, false);
                 }
             }
             else
@@ -963,7 +963,7 @@ namespace ObvoNo.Model
                 catch (Exception ex)
                 {
                     projectLog?.Add(LogEntry.Information("Time&Place", "Error saving ImageLog", "Exception: " + ex.Message)); ;
-                    PopupMessage.Show(MessageBoxButton.OK, "Error", "Error saving file: " + ex.Message, null, false);
+                    PopupMessage.Show(IMessageBoxService.NoMessageNumber, "Error", "Error saving file: " + ex.Message, null, false);
                 }
             }
 
@@ -1060,12 +1060,12 @@ namespace ObvoNo.Model
                             continue;
                         }
 
-                        // cameraConfig is passed by ref and reused across points. Each call works
-                        // on the configuration left by the previous point.
+                        // cameraConfig is rebuilt for each point; an orientation the creator does
+                        // not know leaves it null.
                         CameraConfigurationCreator.GetCameraConfigurationBasedOnOldOrientationType(GetCameraOrientation(geoPoint.CaptureInfo.CameraConfigPosition, geoPoint.CaptureInfo.CameraConfigColorType),
                                                                                           geoPoint.CaptureInfo.HwCameraConfigCameraModel,
                                                                                           (int)geoPoint.CaptureInfo.HwCameraConfigFocalLength, 
-                                                                                          ref cameraConfig);
+                                                                                          out cameraConfig);
 
                         string infoText = $"Pos: {geoPoint.CaptureInfo.CameraConfigPosition}, Color: {geoPoint.CaptureInfo.CameraConfigColorType}, Model:{geoPoint.CaptureInfo.HwCameraConfigCameraModel}";
                         projectLog?.Add(LogEntry.Information("ExportImageLog", $"Get CameraConfig, name:{cameraConfig?.Name}", infoText));
@@ -1904,7 +1904,7 @@ namespace ObvoNo.Model
                 }
                 catch (Exception ex)
                 {
-                    PopupMessage.Show(MessageBoxButton.OK, "Error", "Error reading IIQ metadata: " + ex.Message, null, false);
+                    PopupMessage.Show(IMessageBoxService.NoMessageNumber, "Error", "Error reading IIQ metadata: " + ex.Message, null, false);
                 }
 
                 // When IIQ folders are given, points come from the metadata reader's captures,
@@ -1949,7 +1949,7 @@ namespace ObvoNo.Model
             }
             catch (Exception ex)
             {
-                PopupMessage.Show(MessageBoxButton.OK, "Error", "Error reading IIQ metadata: " + ex.Message, null, false);
+                PopupMessage.Show(IMessageBoxService.NoMessageNumber, "Error", "Error reading IIQ metadata: " + ex.Message, null, false);
             }
 
             // Without image log entries, the shared point list is cleared, so clustering

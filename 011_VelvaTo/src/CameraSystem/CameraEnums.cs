@@ -53,5 +53,18 @@ namespace VelvaTo.CameraSystem
         Back,
         NIR,
         Undefined,
+        // Names the Time-and-Place readers (007) give: IGI photo-id letters, IIQ placement and
+        // the older export names.
+        None,
+        Nadiral,
+        AftNadiral,
+        Nadir,
+        Other,
+        DOWN,
+        CALIB,
+        AFTSIDE,
+        OVERSIDE,
+        PORTSIDE,
+        STARBOARD,
     }
 }

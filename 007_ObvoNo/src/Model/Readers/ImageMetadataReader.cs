@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using ImageEngine.Contract;
 using EngineUtils;
-using GARTARO.ImageSdk;
+using P1.ImageSdk;
 using VelvaTo.FlightManagement.Helpers;
 using DalveRix.Logging;
 using ObvoNo.Model.ImageLog;
@@ -277,7 +277,7 @@ namespace ObvoNo.Model.Readers
                     (int)metaData.CaptureNumber,
                     -1, //line IG### get updated with imagenr from the image name when we load the IGI eo data
                     metaData.CameraSerialNo,
-                    seconds: gwsOut,
+                    gpsWeekSeconds: gwsOut,
                     timestamp,
                     metaData.Latitude,
                     metaData.Longitude,
@@ -724,7 +724,7 @@ namespace ObvoNo.Model.Readers
                             cameraConfiguration.Name = newInfo.CameraPositionLetter;
                             cameraConfiguration.ColorType = 
                                 (metaData.ColorType == "RGB")
-                                ? CameraColor.RGB : CameraColor.IR;
+                                ? CameraColor.RGB : CameraColor.NIR;
                             cameraConfiguration.Position = ConvertCameraOrientationToPosition(newInfo.CameraOrientationType);
                         }
 
@@ -784,7 +784,7 @@ namespace ObvoNo.Model.Readers
                         };
                         string desc = newInfo.GetCaptureInfoStatus();
 
-                        projectLog?.Add(LogEntry.Information("Time&Place", "Camera properties for " + imagePath, desc, LogEntry.EntryType.Data));
+                        projectLog?.Add(LogEntry.Information("Time&Place", "Camera properties for " + imagePath, desc, LogEntry.EntryType.CameraProperty));
 
                         newInfo.LogEntry = logEntry;
 
@@ -931,7 +931,7 @@ namespace ObvoNo.Model.Readers
         {
             cameraConfiguration = null;
             const CameraColor kColorTypeRGB = CameraColor.RGB;
-            const CameraColor kColorTypeIR = CameraColor.IR;
+            const CameraColor kColorTypeIR = CameraColor.NIR;
 
             // Any colour type other than exactly "RGB" is treated as IR. That includes an empty or
             // unexpected string.
