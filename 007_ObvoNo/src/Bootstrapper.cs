@@ -9,7 +9,6 @@ using ObvoNo.Model;
 using ObvoNo.Utility;
 
 using P1WindowsFoundation.UiMessageBox;
-using P1WindowsFoundation.UiPreferencesDialog.AppPreferences;
 using P1WindowsFoundation.UiProgressBarDialog;
 
 using System.Diagnostics;

@@ -8,6 +8,7 @@ using ObvoNo.Utility;
 
 using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiProgressBarDialog;
+using Apartment = P1WindowsFoundation.UiProgressBarDialog.Apartment;
 
 using System.Windows;
 using P1WindowsFoundation.Logging;
@@ -20,7 +21,7 @@ internal class GlobalConfigurator
     public GlobalConfigurator(ApplicationVersion version, StartupEventArgs args)
     {
         WindowManager windowManager = new ();
-        PopupMessage.Init(new MessageBoxService(windowManager));
+        PopupMessage.Init(new MessageBoxService(windowManager, "MessageBoxTitle", "MessageBoxMessage"));
         MultiProgressBar.Initialize(Apartment.ProgressViewModel.Create(new GlobalKeyboardManager()));
 
         Logger.LogInformation($"ObvoNo Version: { SemanticVersion.Version} {version.releaseType}");
