@@ -51,3 +51,45 @@ public class ReaderTests
         Assert.Equal(17u, capture.EventId);
     }
 }
+
+public class IgiReaderTests
+{
+    private static string WriteFile(params string[] lines)
+    {
+        string path = Path.GetTempFileName();
+        File.WriteAllLines(path, lines);
+        return path;
+    }
+
+    [Fact]
+    public void Igi_eo_log_with_a_column_header_gives_line_number_and_camera_from_the_photo_id()
+    {
+        string path = WriteFile(
+            "Project: Test",
+            "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Latitude\" \"Longitude\"",
+            "IMG_0001.IIQ 12_34_F 1500.5 2300 123456.5 0.1 0.2 0.3 55.25 12.5");
+
+        List<CaptureInfo> captures = new IgiImageLogReader(null).ReadLogFiles([path], new ObvoNo.Model.ImageLogFormat());
+
+        CaptureInfo capture = Assert.Single(captures);
+        Assert.Equal(12, capture.IgiLineNumber);
+        Assert.Equal(34, capture.IgiNumberInLine);
+        Assert.Equal("F", capture.CameraPositionLetter);
+        Assert.Equal(123456.5, capture.GPSWeekSeconds);
+        Assert.Equal(55.25, capture.Latitude);
+        Assert.Equal(12.5, capture.Longitude);
+        Assert.Equal(1500.5, capture.Altitude);
+        // GPS time runs 18 leap seconds ahead of UTC.
+        Assert.Equal(new DateTime(1980, 1, 6).AddDays(7 * 2300).AddSeconds(123456.5 - 18), capture.DateTime);
+    }
+
+    [Fact]
+    public void Igi_eo_log_without_a_required_column_gives_no_captures()
+    {
+        string path = WriteFile(
+            "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Longitude\"",
+            "IMG_0001.IIQ 12_34_F 1500.5 2300 123456.5 0.1 0.2 0.3 12.5");
+
+        Assert.Empty(new IgiImageLogReader(null).ReadLogFiles([path], new ObvoNo.Model.ImageLogFormat()));
+    }
+}
