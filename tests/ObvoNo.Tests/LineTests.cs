@@ -51,3 +51,17 @@ public class LineTests
         Assert.Equal([1, 2, 3, 4, 5], lines[1].Points.Select(p => p.NumberInLine));
     }
 }
+
+public class BearingTests
+{
+    [Fact]
+    public void Bearings_count_from_north_after_none_in_every_conversion()
+    {
+        Assert.Equal(Bearing.North, BearingCalculator.BearingFromAngle(2));
+        Assert.Equal(Bearing.NorthNorthWest, BearingCalculator.BearingFromAngle(340));
+        Assert.Equal(90, BearingCalculator.ToAngle(Bearing.East));
+        Assert.Equal(Bearing.NorthNorthWest, BearingCalculator.PolarOpposite(Bearing.SouthSouthEast));
+        Assert.Equal(Bearing.NorthNorthWest, BearingCalculator.Perpendicular(Bearing.WestSouthWest));
+        Assert.Equal(Bearing.North, Bearing.NorthNorthWest.Rotate(1));
+    }
+}

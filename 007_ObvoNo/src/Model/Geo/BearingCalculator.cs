@@ -89,12 +89,12 @@ public static class BearingCalculator
     /// <exception cref="ArgumentException">Thrown when an unsupported bearing value is provided.</exception>
     public static double ToAngle(this Bearing bearing)
     {
-        // Relies on the enum numbering clockwise from North = 0 in 22.5° steps. For example, index
-        // 4 gives 90.
+        // Relies on the enum numbering clockwise from North = 1 in 22.5° steps. For example, East
+        // (5) gives 90.
         return bearing switch
         {
             Bearing.None    => throw new ArgumentException("Bearing.None has no associated angle.", nameof(bearing)),
-            _               => (int)bearing * 22.5
+            _               => ((int)bearing - 1) * 22.5
         };
     }    
 
@@ -110,7 +110,7 @@ public static class BearingCalculator
         angle = (angle % 360 + 360) % 360;
         
         // Determine the bearing based on the angle
-        return (Bearing)(int)((angle + 11.25) / 22.5 % 16);
+        return (Bearing)((int)((angle + 11.25) / 22.5 % 16) + 1);
     }
 
     /// <summary>
@@ -126,7 +126,7 @@ public static class BearingCalculator
         return bearing switch
         {
             Bearing.None => throw new ArgumentException("Bearing.None has no opposite.", nameof(bearing)),
-            _            => (Bearing)(((int)bearing + 8) % 16) // Opposite bearings
+            _            => (Bearing)(((int)bearing + 7) % 16 + 1) // Opposite bearings
         };
     }
 
@@ -143,10 +143,10 @@ public static class BearingCalculator
         if (bearing == Bearing.None)
             throw new ArgumentException("Bearing.None has no opposite.", nameof(bearing));
         
-        // Adding 4 steps turns the bearing 90° clockwise, wrapping past 15. For example, index 14
+        // Adding 4 steps turns the bearing 90° clockwise, wrapping past 16. For example, index 14
         // becomes 2.
         int perp =  (int)bearing + 4;
-        if (perp >= 16)
+        if (perp > 16)
             perp -= 16;
         return (Bearing)perp;
     }
@@ -183,7 +183,7 @@ public static class BearingCalculator
         // Normalize steps to be within the range [0, 16)
         steps = (steps % 16 + 16) % 16;
 
-        return (Bearing)(((int)bearing + steps) % 16);
+        return (Bearing)(((int)bearing - 1 + steps) % 16 + 1);
     }
 
     public static string ToFriendlyString(this Bearing bearing)

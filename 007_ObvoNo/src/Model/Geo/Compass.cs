@@ -44,6 +44,6 @@ public static class Compass
 
         // Convert angle to degrees and compute the bearing index
         // Since bearings are 22.5 degrees apart, divide by 22.5
-        return (Bearing)((int)((angle * 180 / Math.PI + 11.25) / 22.5) % 16);
+        return (Bearing)((int)((angle * 180 / Math.PI + 11.25) / 22.5) % 16 + 1);
     }
 }

@@ -502,7 +502,7 @@ namespace ObvoNo.Model.Readers
 
                     // Add to list of captures
                     var capture = new CaptureInfo(
-                        logEntryTime: utcDateTime.ToString("HH:mm:ss.fffffff"),
+                        logEntryTime: utcDateTime.ToString("HH:mm:ss.fff"),
                         eventId: (uint)igiNumberInLine,
                         imageId: igiNumberInLine,
                         cameraId: null,
