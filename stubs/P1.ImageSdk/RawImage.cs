@@ -26,6 +26,13 @@ namespace P1.ImageSdk
             _ => throw new ArgumentOutOfRangeException(nameof(id))
         };
 
+        /// <summary>Only the tags the file system tells exist; the camera serial does not.</summary>
+        public bool TagExists(TagId id) => id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal;
+
+        /// <summary>The sensor size is not known without decoding the raw data.</summary>
+        public int Width => 0;
+        public int Height => 0;
+
         public IBitmapImage GetPreview() => new BitmapImage(0, 0, BitmapFormat.Bgr24, new Rect());
 
         public void RequestHistogram(HistogramStage stage, int bins)
@@ -54,8 +61,7 @@ namespace P1.ImageSdk
             Convert(config, progress, useNativeMemory);
 
         /// <summary>A blank image has no colour cast, so the gains are neutral.</summary>
-        public WhiteBalanceGain PickWhiteBalanceGain(ConvertConfig config, Point2D point, int radius) =>
-            new WhiteBalanceGain { Red = 1f, Green = 1f, Blue = 1f };
+        public Color PickWhiteBalanceGain(ConvertConfig config, Point2D point, int radius) => new Color(1f, 1f, 1f);
 
         public void Dispose()
         {
