@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace P1.ImageSdk
 {
-    public partial class ConvertConfig
+    public class ConvertConfig
     {
         public Rect Crop { get; set; }
         public float Gain { get; set; } = 1f;

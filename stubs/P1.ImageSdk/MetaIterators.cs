@@ -1,8 +1,7 @@
 // Stand-in for the vendor raw camera-image SDK (P1.ImageSdk, also imported as GARTARO.ImageSdk):
 // walking a metadata tree (lists of lists and objects), the type codes of an object, XMP
-// namespaces, and the text form of a conversion's settings.
+// namespaces and set values.
 using System.Collections.Generic;
-using System.Text.Json;
 
 namespace P1.ImageSdk
 {
@@ -89,20 +88,5 @@ namespace P1.ImageSdk
         public MetaListIterator GetListIterator() =>
             _entries[_index].SubLists ?? new MetaListIterator(new List<(string, MetaListIterator, List<(string, MetaObject)>)>());
         public MetaDataIterator GetMetaDataIterator() => new MetaDataIterator(_entries[_index].Objects);
-    }
-
-    public partial class ConvertConfig
-    {
-        /// <summary>The settings as JSON text.</summary>
-        public string Serialize() => JsonSerializer.Serialize(new
-        {
-            Crop = new { Crop.X, Crop.Y, Crop.Width, Crop.Height },
-            Gain,
-            OutputScaleFactor,
-            OutputWidth,
-            OutputHeight,
-            Orientation = Orientation.ToString(),
-            PolynomialCoefficients,
-        });
     }
 }
