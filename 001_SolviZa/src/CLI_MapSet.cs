@@ -36,7 +36,7 @@ public enum CopyDirective {
         ///    machine the copying process will occur over network connections 
         ///    which will be slightly slower due to data transmission rates.
         /// </remarks>
-        public unsafe NativeEventForwarder* eventForwarder = null;
+        public unsafe InterMAPhics.NativeEventForwarder* eventForwarder = null;
 
         #endregion
         #region Private Members

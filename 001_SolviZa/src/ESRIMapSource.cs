@@ -418,7 +418,7 @@ namespace SolviZa
             {
                 // A default-constructed native enum is sent if the value matches no case, so an
                 // out-of-range cast value is not rejected.
-                InterMAPhics.ESRIShapeUnitType anUnitType = new InterMAPhics.ESRIShapeUnitType();
+                InterMAPhics.ESRIShapeUnitType anUnitType = new D.ESRIShapeUnitType();
                 switch (value)
                 {
                     case ESRIShapeUnitType.ESRINone:

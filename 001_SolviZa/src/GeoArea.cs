@@ -29,7 +29,7 @@ namespace SolviZa {
 					}
 					// The colour is requested in RGBA form so that it matches the packed value the
 					// Color constructor receives on the next line.
-					var RGBA = InterMAPhics.GeoArea_getFillColor(getNativeObject(), InterMAPhics.Color.ColorFormat.RGBA);
+					var RGBA = D.GeoArea_getFillColor(getNativeObject(), InterMAPhics.Color.ColorFormat.RGBA);
 					// This call comes after the native read so the wrapper outlives the use of its
 					// native pointer.
 					GC.KeepAlive(this);

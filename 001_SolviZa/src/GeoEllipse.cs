@@ -1,5 +1,4 @@
 using InterMAPhics;
-using InterMAPhics.Interop;
 
 namespace SolviZa
 {

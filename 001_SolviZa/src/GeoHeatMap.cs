@@ -1,6 +1,5 @@
 using System;
 using InterMAPhics;
-using InterMAPhics.Interop;
 using System.Runtime.InteropServices;
 
 

@@ -14,7 +14,7 @@ namespace SolviZa {
 				unsafe {
 					// The native string is copied into a managed string before KeepAlive, so the
 					// wrapper stays alive while the native buffer is read.
-					var toReturn = new string(InterMAPhics.GeoImage_getFileName(getNativeObject()));
+					var toReturn = new string(D.GeoImage_getFileName(getNativeObject()));
 					GC.KeepAlive(this);
 					return toReturn;
 				}
@@ -73,7 +73,7 @@ namespace SolviZa {
 						System.Runtime.InteropServices.Marshal.Copy(buffer, 0, ptr, numBytes);
 						// The width and height come from the converted bitmap, which is the one
 						// whose bytes were copied.
-						e = InterMAPhics.GeoImage_setByteArrayFromMemory(getNativeObject(), bitmap.Width, bitmap.Height, tempArray, InterMAPhics.Color.ColorFormat.BGRA);
+						e = D.GeoImage_setByteArrayFromMemory(getNativeObject(), bitmap.Width, bitmap.Height, tempArray, InterMAPhics.Color.ColorFormat.BGRA);
 						DynamicMemory.Delete(tempArray);
 					}
 					// The bits are unlocked after the native call, whatever its result was, and
@@ -104,7 +104,7 @@ namespace SolviZa {
 		public unsafe Color.ColorFormat getRawDataFormat() {
 			Color.ColorFormat dataFormat;
 			// Each native format is mapped one-for-one onto the managed enum.
-			switch (InterMAPhics.GeoImage_getRawDataFormat(getNativeObject())) {
+			switch (D.GeoImage_getRawDataFormat(getNativeObject())) {
 				case InterMAPhics.Color.ColorFormat.ARGB:
 					dataFormat = Color.ColorFormat.ARGB;
 					break;
@@ -133,7 +133,7 @@ namespace SolviZa {
 		/// Unloads cached bitmap data, if any.
 		/// </summary>
 		public unsafe void unloadImage() {
-			InterMAPhics.GeoImage_unloadImage(getNativeObject());
+			D.GeoImage_unloadImage(getNativeObject());
 			GC.KeepAlive(this);
 		}
 
@@ -148,7 +148,7 @@ namespace SolviZa {
 				var self = getNativeObject();
 				// The colour goes to native code as its packed RGBA value.
 				var color = value.RGBA;
-				InterMAPhics.GeoImage_setTransparentColor(self, color);
+				D.GeoImage_setTransparentColor(self, color);
 				GC.KeepAlive(this);
 			}
 		}
@@ -163,7 +163,7 @@ namespace SolviZa {
 				var self = getNativeObject();
 				// A negative int is reinterpreted as uint rather than rejected, so its bit pattern
 				// is passed through unchanged.
-				InterMAPhics.GeoImage_setTransparentPixelColor(self, (uint)value);
+				D.GeoImage_setTransparentPixelColor(self, (uint)value);
 				GC.KeepAlive(this);
 			}
 		}
@@ -171,7 +171,7 @@ namespace SolviZa {
 		/// Clears the transparent pixel color set with <see cref="PixelAsTransparent" />.
 		/// </summary>
 		public unsafe void resetTransparency() {
-			InterMAPhics.GeoImage_clearTransparentPixel(getNativeObject());
+			D.GeoImage_clearTransparentPixel(getNativeObject());
 			GC.KeepAlive(this);
 		}
 
@@ -180,12 +180,12 @@ namespace SolviZa {
 		/// </summary>
 		public unsafe byte Intensity {
 			get {
-				byte image_intensity = InterMAPhics.GeoImage_getIntensity(getNativeObject());
+				byte image_intensity = D.GeoImage_getIntensity(getNativeObject());
 				GC.KeepAlive(this);
 				return image_intensity;
 			}
 			set {
-				InterMAPhics.GeoImage_setIntensity(getNativeObject(), value);
+				D.GeoImage_setIntensity(getNativeObject(), value);
 				GC.KeepAlive(this);
 			}
 		}
@@ -196,12 +196,12 @@ namespace SolviZa {
 		/// </summary>
 		public unsafe byte Alpha {
 			get {
-				byte imageAlpha = InterMAPhics.GeoImage_getAlpha(getNativeObject());
+				byte imageAlpha = D.GeoImage_getAlpha(getNativeObject());
 				GC.KeepAlive(this);
 				return imageAlpha;
 			}
 			set {
-				InterMAPhics.GeoImage_setAlpha(getNativeObject(), value);
+				D.GeoImage_setAlpha(getNativeObject(), value);
 				GC.KeepAlive(this);
 			}
 		}
@@ -211,7 +211,7 @@ namespace SolviZa {
 		public bool PremultiplyAlpha {
 			get {
 				unsafe {
-					bool premultiply = InterMAPhics.GeoImage_getPremultiplyAlpha(getNativeObject());
+					bool premultiply = D.GeoImage_getPremultiplyAlpha(getNativeObject());
 					GC.KeepAlive(this);
 					return premultiply;
 				}
@@ -220,7 +220,7 @@ namespace SolviZa {
 				unsafe {
 					// KeepAlive sits outside the unsafe block, but it still runs after the native
 					// call, so the ordering is kept.
-					InterMAPhics.GeoImage_setPremultiplyAlpha(getNativeObject(), value);
+					D.GeoImage_setPremultiplyAlpha(getNativeObject(), value);
 				}
 				GC.KeepAlive(this);
 			}
@@ -230,7 +230,7 @@ namespace SolviZa {
 		/// Removes <see cref="Intensity" />, <see cref="Alpha" />, and <see cref="PremultiplyAlpha" />
 		/// </summary>
 		public unsafe void restoreColor() {
-			InterMAPhics.GeoImage_restoreColor(getNativeObject());
+			D.GeoImage_restoreColor(getNativeObject());
 			GC.KeepAlive(this);
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using InterMAPhics;
-using InterMAPhics.Interop;
 
 namespace SolviZa
 {

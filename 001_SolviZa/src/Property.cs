@@ -260,7 +260,19 @@ namespace SolviZa
         }
 
         #region Platform generated
-        public abstract ScreenExtent Extent { get; }
+        /// <summary>
+        /// The extent on screen, which the native engine knows once the primitive has been drawn.
+        /// </summary>
+        public virtual unsafe ScreenExtent Extent
+        {
+            get
+            {
+                int left = 0, top = 0, right = 0, bottom = 0;
+                getNativeObject()->getScreenExtent(&left, &top, &right, &bottom);
+                GC.KeepAlive(this);
+                return new ScreenExtent(new ScreenPoint(left, bottom), new ScreenPoint(right, top));
+            }
+        }
         #endregion
     }
 }

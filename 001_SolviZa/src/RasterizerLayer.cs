@@ -1,4 +1,3 @@
-using LogMessage;
 
 namespace SolviZa
 {

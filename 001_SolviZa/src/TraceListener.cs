@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using InterMAPhics.Interop;
+using InterMAPhics;
 
 namespace SolviZa
 {

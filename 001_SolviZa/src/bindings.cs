@@ -863,6 +863,14 @@ namespace SolviZa
 
 	public class SystemStyle : Style
 	{
+		public override StyleType Type
+		{
+			get
+			{
+				return StyleType.StyleType_System;
+			}
+		}
+
 		internal unsafe new InterMAPhics.SystemStyle* getNativeObject()
 		{
 			return (InterMAPhics.SystemStyle*)base.getNativeObject();

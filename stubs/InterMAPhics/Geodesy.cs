@@ -2,7 +2,7 @@
 // (InterMAPhics::Angle, GeoPoint, LatLongPoint, Orientation3D): plain values that keep what is set.
 namespace InterMAPhics
 {
-    public struct Angle
+    public partial struct Angle
     {
         public double Radians;
 
@@ -18,7 +18,7 @@ namespace InterMAPhics
         }
     }
 
-    public struct GeoPoint
+    public partial struct GeoPoint
     {
         public Angle latitude;
         public Angle longitude;
@@ -35,12 +35,12 @@ namespace InterMAPhics
     }
 
     /// <summary>Same layout as GeoPoint, so a pointer to one may be read as the other.</summary>
-    public struct LatLongPoint
+    public partial struct LatLongPoint
     {
         public GeoPoint _base;
     }
 
-    public struct Orientation3D
+    public partial struct Orientation3D
     {
         public enum RotationDirection
         {
@@ -64,7 +64,7 @@ namespace InterMAPhics
 
 namespace InterMAPhics
 {
-    public struct GeoExtent
+    public partial struct GeoExtent
     {
         public GeoPoint lowerLeft;
         public GeoPoint upperRight;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace InterMAPhics
 {
-    public static unsafe class NativeMethods
+    public static unsafe partial class NativeMethods
     {
         /// <summary>Rounds half away from zero, as C's round does.</summary>
         public static double round(double value)

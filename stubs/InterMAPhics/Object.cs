@@ -5,27 +5,13 @@ using System.Runtime.InteropServices;
 namespace InterMAPhics
 {
     [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct Object
+    public unsafe partial struct Object
     {
         public enum PeerReference
         {
             PeerRefInternal = 0,
             Cpp = 1,
             POINTER = 2
-        }
-
-        public enum UnitsOfMeasure
-        {
-            Unit_None = 0,
-            Unit_SI_Meters = 1,
-            Unit_SI_Kilometers = 2,
-            Unit_US_Inches = 3,
-            Unit_US_Feet = 4,
-            Unit_US_Yards = 5,
-            Unit_US_Miles = 6,
-            Unit_NauticalMiles = 7,
-            Unit_Fathom = 8,
-            Unit_Fathom_Feet = 9
         }
 
         private fixed long peers[3];
