@@ -33,3 +33,15 @@ public abstract partial class BaseObject
         @native = null;
     }
 }
+
+public abstract partial class BaseObject
+{
+    /// <summary>
+    /// Attaches a native object given as a pointer to one of the engine's object types, all of
+    /// which start with the engine's base object.
+    /// </summary>
+    internal unsafe void setNativeObject(void* obj)
+    {
+        setNativeObject((InterMAPhics.Object*)obj);
+    }
+}

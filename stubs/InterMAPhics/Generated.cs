@@ -28,9 +28,9 @@ public static unsafe partial class CInvokes
         return Native.Get<bool>(a0, "Expression");
     }
     // DAFIFMapSource.cs:128
-    public static void* eks(void* a0)
+    public static global::InterMAPhics.DAFIFFeatureType eks(void* a0)
     {
-        return (void*)Native.Child(a0, "FeatureType");
+        return Native.Get<global::InterMAPhics.DAFIFFeatureType>(a0, "FeatureType");
     }
     // DAFIFMapSource.cs:158
     public static sbyte* ekt(void* a0)
@@ -98,9 +98,9 @@ public static unsafe partial class CInvokes
         return Native.Get<int>(a0, "DisplayPriority");
     }
     // S57Feature.cs:94
-    public static void* dnd(void* a0)
+    public static global::InterMAPhics.S57FeatureType dnd(void* a0)
     {
-        return (void*)Native.Child(a0, "FeatureType");
+        return Native.Get<global::InterMAPhics.S57FeatureType>(a0, "FeatureType");
     }
     // S57Feature.cs:157
     public static sbyte* dne(void* a0)
@@ -133,9 +133,9 @@ public static unsafe partial class CInvokes
         return Native.Get<bool>(a0, "callback");
     }
     // S57Feature.cs:215
-    public static void* dnj(void* a0)
+    public static global::InterMAPhics.S57MapLayer.ColorType dnj(void* a0)
     {
-        return (void*)Native.Child(a0, "ColorTable");
+        return Native.Get<global::InterMAPhics.S57MapLayer.ColorType>(a0, "ColorTable");
     }
     // S57Feature.cs:257
     public static void dni(void* a0, global::InterMAPhics.S57MapLayer.ColorType a1)
@@ -233,9 +233,9 @@ public static unsafe partial class CInvokes
         Native.Set(a0, "LabelSymbolSize", a1);
     }
     // LabeledVectorMap.cs:101
-    public static void* eas(void* a0)
+    public static global::InterMAPhics.LabeledVectorMap.LabelIntervalLevel eas(void* a0)
     {
-        return (void*)Native.Child(a0, "LabelInterval");
+        return Native.Get<global::InterMAPhics.LabeledVectorMap.LabelIntervalLevel>(a0, "LabelInterval");
     }
     // LabeledVectorMap.cs:135
     public static void eap(void* a0, global::InterMAPhics.LabeledVectorMap.LabelIntervalLevel a1)
@@ -294,9 +294,9 @@ public static unsafe partial class D
         return (void*)Native.Child(a0, "BitmapFromMemory");
     }
     // GeoImage.cs:107
-    public static void* GeoImage_getRawDataFormat(void* a0)
+    public static global::InterMAPhics.Color.ColorFormat GeoImage_getRawDataFormat(void* a0)
     {
-        return (void*)Native.Child(a0, "RawDataFormat");
+        return Native.Get<global::InterMAPhics.Color.ColorFormat>(a0, "RawDataFormat");
     }
     // GeoImage.cs:136
     public static void GeoImage_unloadImage(void* a0)
@@ -628,9 +628,9 @@ public static unsafe partial class IMG
         return Native.Get<global::InterMAPhics.Error.ErrorType>(a0, "loadS52ColorTables");
     }
     // bindings.cs:1099
-    public static void* s52Style_ColorTableType(void* a0)
+    public static global::InterMAPhics.S57Information.ColorTableType s52Style_ColorTableType(void* a0)
     {
-        return (void*)Native.Child(a0, "colorTableType");
+        return Native.Get<global::InterMAPhics.S57Information.ColorTableType>(a0, "colorTableType");
     }
     // bindings.cs:1130
     public static void s52Style_setColorTableType(void* a0, global::InterMAPhics.S57Information.ColorTableType a1)
@@ -876,6 +876,11 @@ namespace InterMAPhics
     public unsafe partial struct CustomSource
     {
         public global::InterMAPhics.Object _base;
+        // CustomSource.cs:43
+        public bool initialSourceObject(void* a0)
+        {
+            return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "initialSourceObject");
+        }
         // CustomSource.cs:53
         public void @lock()
         {
@@ -993,9 +998,9 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
         // Expression.cs:298
-        public void* getType()
+        public global::InterMAPhics.Expression.Type getType()
         {
-            return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Type");
+            return Native.Get<global::InterMAPhics.Expression.Type>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Type");
         }
         // Expression.cs:345
         public sbyte* toString()
@@ -1042,9 +1047,9 @@ namespace InterMAPhics
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AttribName");
             }
             // Expression.cs:214
-            public void* getIdentifier()
+            public global::InterMAPhics.Expression.NumericIdentifier getIdentifier()
             {
-                return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Identifier");
+                return Native.Get<global::InterMAPhics.Expression.NumericIdentifier>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Identifier");
             }
             public enum Kind
             {
@@ -1925,9 +1930,9 @@ namespace InterMAPhics
             Native.Set(a0, "FontSize", a1);
         }
         // GeoString.cs:161
-        public static void* GeoString_getHAlignment(void* a0)
+        public static global::InterMAPhics.GeoString.HorizontalAlignment GeoString_getHAlignment(void* a0)
         {
-            return (void*)Native.Child(a0, "HAlignment");
+            return Native.Get<global::InterMAPhics.GeoString.HorizontalAlignment>(a0, "HAlignment");
         }
         // GeoString.cs:183
         public static void GeoString_setHAlignment(void* a0, global::InterMAPhics.GeoString.HorizontalAlignment a1)
@@ -1935,9 +1940,9 @@ namespace InterMAPhics
             Native.Set(a0, "HAlignment", a1);
         }
         // GeoString.cs:207
-        public static void* GeoString_getVAlignment(void* a0)
+        public static global::InterMAPhics.GeoString.VerticalAlignment GeoString_getVAlignment(void* a0)
         {
-            return (void*)Native.Child(a0, "VAlignment");
+            return Native.Get<global::InterMAPhics.GeoString.VerticalAlignment>(a0, "VAlignment");
         }
         // GeoString.cs:229
         public static void GeoString_setVAlignment(void* a0, global::InterMAPhics.GeoString.VerticalAlignment a1)
@@ -2174,9 +2179,9 @@ namespace InterMAPhics
         public static unsafe partial class S57MapLayer
         {
             // S57MapLayer.cs:31
-            public static void* S57MapLayer_getColorTable(void* a0)
+            public static global::InterMAPhics.S57MapLayer.ColorType S57MapLayer_getColorTable(void* a0)
             {
-                return (void*)Native.Child(a0, "ColorTable");
+                return Native.Get<global::InterMAPhics.S57MapLayer.ColorType>(a0, "ColorTable");
             }
             // S57MapLayer.cs:64
             public static void S57MapLayer_setColorTable(void* a0, global::InterMAPhics.S57MapLayer.ColorType a1)
@@ -2320,9 +2325,9 @@ namespace InterMAPhics
                 return (sbyte*)Native.AnsiString(a0, "FeatureClass");
             }
             // VectorMapSource.cs:53
-            public static void* VectorMapSource_getFeatureType(void* a0)
+            public static global::InterMAPhics.DAFIFFeatureType VectorMapSource_getFeatureType(void* a0)
             {
-                return (void*)Native.Child(a0, "FeatureType");
+                return Native.Get<global::InterMAPhics.DAFIFFeatureType>(a0, "FeatureType");
             }
             // VectorMapSource.cs:93
             public static bool VectorMapSource_setExpression(void* a0, sbyte* a1)
@@ -2661,8 +2666,10 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    public static unsafe partial class MapSourceInfo
+    [StructLayout(LayoutKind.Sequential)]
+    public unsafe partial struct MapSourceInfo
     {
+        public global::InterMAPhics.Object _base;
         public enum MapDataType
         {
             NoData = 0,
@@ -2713,9 +2720,9 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
         // MeshGroup.cs:64
-        public static void* meshgroupGetMeshGroupType(void* a0)
+        public static global::InterMAPhics.MeshGroup.MeshGroupType meshgroupGetMeshGroupType(void* a0)
         {
-            return (void*)Native.Child(a0, "GroupType");
+            return Native.Get<global::InterMAPhics.MeshGroup.MeshGroupType>(a0, "GroupType");
         }
         // MeshGroup.cs:104
         public static void meshgroupSetMeshGroupType(void* a0, global::InterMAPhics.MeshGroup.MeshGroupType a1)
@@ -2787,11 +2794,6 @@ namespace InterMAPhics
         public static uint MapSource_getDefaultCacheSize()
         {
             return Native.Get<uint>(null, "DefaultCacheSize");
-        }
-        // MapSourceInfo.cs:33
-        public static void WS_Source_Attribute_operator_Assign(void* a0, void* a1)
-        {
-            Native.Set(a0, "CopyFrom", (global::System.IntPtr)a1);
         }
         // J2KMapSource.cs:23
         public static int J2KMapSource_getIntensity(void* a0)
@@ -2974,9 +2976,9 @@ namespace InterMAPhics
             return (sbyte*)Native.AnsiString(a0, "DatabaseName");
         }
         // S57MapSourceGroup.cs:199
-        public static void* S57MapSourceGroup_getColorType(void* a0)
+        public static global::InterMAPhics.S57MapLayer.ColorType S57MapSourceGroup_getColorType(void* a0)
         {
-            return (void*)Native.Child(a0, "ColorType");
+            return Native.Get<global::InterMAPhics.S57MapLayer.ColorType>(a0, "ColorType");
         }
         // S57MapSourceGroup.cs:230
         public static sbyte* S57MapSourceGroup_getCoverage(void* a0)
@@ -3979,9 +3981,9 @@ namespace InterMAPhics
             return Native.Get<global::InterMAPhics.ImageStruct.Error>(a0, "BitmapFromMemory");
         }
         // ScreenImage.cs:96
-        public static void* getRawDataFormat(void* a0)
+        public static global::InterMAPhics.Color.ColorFormat getRawDataFormat(void* a0)
         {
-            return (void*)Native.Child(a0, "RawDataFormat");
+            return Native.Get<global::InterMAPhics.Color.ColorFormat>(a0, "RawDataFormat");
         }
         // ScreenImage.cs:119
         public static void unloadImage(void* a0)
@@ -4117,9 +4119,9 @@ namespace InterMAPhics
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FontSize", a0);
         }
         // ScreenString.cs:80
-        public void* horizontalAlignment()
+        public global::InterMAPhics.ScreenString.HorizontalAlignment horizontalAlignment()
         {
-            return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment");
+            return Native.Get<global::InterMAPhics.ScreenString.HorizontalAlignment>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment");
         }
         // ScreenString.cs:99
         public void setHorizontalAlignment(global::InterMAPhics.ScreenString.HorizontalAlignment a0)
@@ -4127,9 +4129,9 @@ namespace InterMAPhics
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment", a0);
         }
         // ScreenString.cs:117
-        public void* verticalAlignment()
+        public global::InterMAPhics.ScreenString.VerticalAlignment verticalAlignment()
         {
-            return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "VAlignment");
+            return Native.Get<global::InterMAPhics.ScreenString.VerticalAlignment>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "VAlignment");
         }
         // ScreenString.cs:134
         public void setVerticalAlignment(global::InterMAPhics.ScreenString.VerticalAlignment a0)
@@ -4693,9 +4695,9 @@ namespace InterMAPhics
             return Native.Get<global::InterMAPhics.ImageStruct.Error>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BitmapFromMemory");
         }
         // WorldImage.cs:108
-        public void* GetRawDataFormat()
+        public global::InterMAPhics.Color.ColorFormat GetRawDataFormat()
         {
-            return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "RawDataFormat");
+            return Native.Get<global::InterMAPhics.Color.ColorFormat>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "RawDataFormat");
         }
         // WorldImage.cs:150
         public void UnloadImage()
@@ -5707,86 +5709,6 @@ public static unsafe partial class Module1
     {
         Native.Free(a0);
     }
-    // MapSourceInfo.cs:35
-    public static sbyte* eoc(void* a0)
-    {
-        return (sbyte*)Native.AnsiString(a0, "Path");
-    }
-    // MapSourceInfo.cs:65
-    public static void eob(void* a0, sbyte* a1)
-    {
-        Native.Set(a0, "Path", Native.Text((sbyte*)a1));
-    }
-    // MapSourceInfo.cs:88
-    public static sbyte* eoe(void* a0)
-    {
-        return (sbyte*)Native.AnsiString(a0, "Title");
-    }
-    // MapSourceInfo.cs:112
-    public static void eod(void* a0, sbyte* a1)
-    {
-        Native.Set(a0, "Title", Native.Text((sbyte*)a1));
-    }
-    // MapSourceInfo.cs:132
-    public static uint eec(void* a0)
-    {
-        return Native.Get<uint>(a0, "MapSourceType");
-    }
-    // MapSourceInfo.cs:148
-    public static void eof(void* a0, uint a1)
-    {
-        Native.Set(a0, "MapSourceType", a1);
-    }
-    // MapSourceInfo.cs:169
-    public static void* eoh(void* a0)
-    {
-        return (void*)Native.Child(a0, "DataType");
-    }
-    // MapSourceInfo.cs:269
-    public static sbyte* eol(void* a0)
-    {
-        return (sbyte*)Native.AnsiString(a0, "MapSourceDescription");
-    }
-    // MapSourceInfo.cs:297
-    public static sbyte* eom(void* a0)
-    {
-        return (sbyte*)Native.AnsiString(a0, "ScaleInformation");
-    }
-    // MapSourceInfo.cs:342
-    public static int eoo(void* a0)
-    {
-        return Native.Get<int>(a0, "FieldCount");
-    }
-    // MapSourceInfo.cs:370
-    public static sbyte* eop(void* a0, uint a1)
-    {
-        return (sbyte*)Native.AnsiString(a0, "FieldName");
-    }
-    // MapSourceInfo.cs:406
-    public static void* eoq(void* a0, uint a1)
-    {
-        return (void*)Native.Child(a0, "Item");
-    }
-    // MapSourceInfo.cs:526
-    public static int eow(void* a0)
-    {
-        return Native.Get<int>(a0, "LocalCacheMode");
-    }
-    // MapSourceInfo.cs:545
-    public static sbyte* eox(void* a0)
-    {
-        return (sbyte*)Native.AnsiString(a0, "LocalCache");
-    }
-    // MapSourceInfo.cs:567
-    public static int epc(void* a0)
-    {
-        return Native.Get<int>(a0, "TransferProtocols");
-    }
-    // MapSourceInfo.cs:581
-    public static void epb(void* a0, int a1)
-    {
-        Native.Set(a0, "TransferProtocols", a1);
-    }
     // Utils.cs:24
     public static void evv(bool a0)
     {
@@ -5834,11 +5756,6 @@ public static unsafe partial class Module1
         Native.Set(null, "DebugValue", new object[] { Native.Text((sbyte*)a0), a1 });
         return Native.Get<bool>(null, "DebugValue");
     }
-    // ScreenFloatDistance.cs:31
-    public static void fop(void* a0)
-    {
-        Native.Set(a0, "fop", true);
-    }
     // TileSource.cs:19
     public static sbyte* efm(void* a0)
     {
@@ -5875,9 +5792,9 @@ public static unsafe partial class Module1
         Native.Set(a0, "CacheDetailLevel", a1);
     }
     // TileSource.cs:206
-    public static void* etu(void* a0)
+    public static global::InterMAPhics.DetailLevel etu(void* a0)
     {
-        return (void*)Native.Child(a0, "CacheDetailLevel");
+        return Native.Get<global::InterMAPhics.DetailLevel>(a0, "CacheDetailLevel");
     }
     // S57Information.cs:121
     public static int ezi(void* a0)
@@ -5891,10 +5808,9 @@ public static unsafe partial class Module1
         return (sbyte*)a0;
     }
     // S57Information.cs:131
-    public static void* ezk(void* a0)
+    public static global::InterMAPhics.S57FeatureType ezk(void* a0)
     {
-        Native.Init(a0);
-        return (void*)a0;
+        return Native.Get<global::InterMAPhics.S57FeatureType>(a0, "ctor");
     }
     // S57Information.cs:142
     public static sbyte* ezl(void* a0)
@@ -6450,14 +6366,14 @@ public static unsafe partial class Module1
         Native.Set(a0, "dlg", true);
     }
     // SolviZa.cs:517
-    public static void* eab(void* a0)
+    public static global::InterMAPhics.Field.Type eab(void* a0)
     {
-        return (void*)Native.Child(a0, "Type");
+        return Native.Get<global::InterMAPhics.Field.Type>(a0, "Type");
     }
     // SolviZa.cs:533
-    public static void* eac(void* a0)
+    public static global::InterMAPhics.Field.Format eac(void* a0)
     {
-        return (void*)Native.Child(a0, "Format");
+        return Native.Get<global::InterMAPhics.Field.Format>(a0, "Format");
     }
     // SolviZa.cs:555
     public static sbyte* ead(void* a0)
@@ -6802,6 +6718,96 @@ public static unsafe partial class Module1
     public static void gbe(void* a0, int a1, bool a2)
     {
         Native.Set(a0, "AzimuthData", new object[] { a1, a2 });
+    }
+    // MapSourceInfo.cs:35
+    public static sbyte* eoc(void* a0)
+    {
+        return (sbyte*)Native.AnsiString(a0, "Path");
+    }
+    // MapSourceInfo.cs:65
+    public static void eob(void* a0, sbyte* a1)
+    {
+        Native.Set(a0, "Path", Native.Text((sbyte*)a1));
+    }
+    // MapSourceInfo.cs:88
+    public static sbyte* eoe(void* a0)
+    {
+        return (sbyte*)Native.AnsiString(a0, "Title");
+    }
+    // MapSourceInfo.cs:112
+    public static void eod(void* a0, sbyte* a1)
+    {
+        Native.Set(a0, "Title", Native.Text((sbyte*)a1));
+    }
+    // MapSourceInfo.cs:132
+    public static uint eec(void* a0)
+    {
+        return Native.Get<uint>(a0, "MapSourceType");
+    }
+    // MapSourceInfo.cs:148
+    public static void eof(void* a0, uint a1)
+    {
+        Native.Set(a0, "MapSourceType", a1);
+    }
+    // MapSourceInfo.cs:169
+    public static global::InterMAPhics.MapSourceInfo.MapDataType eoh(void* a0)
+    {
+        return Native.Get<global::InterMAPhics.MapSourceInfo.MapDataType>(a0, "DataType");
+    }
+    // MapSourceInfo.cs:213
+    public static void eog(void* a0, global::InterMAPhics.MapSourceInfo.MapDataType a1)
+    {
+        Native.Set(a0, "DataType", a1);
+    }
+    // MapSourceInfo.cs:269
+    public static sbyte* eol(void* a0)
+    {
+        return (sbyte*)Native.AnsiString(a0, "MapSourceDescription");
+    }
+    // MapSourceInfo.cs:297
+    public static sbyte* eom(void* a0)
+    {
+        return (sbyte*)Native.AnsiString(a0, "ScaleInformation");
+    }
+    // MapSourceInfo.cs:342
+    public static int eoo(void* a0)
+    {
+        return Native.Get<int>(a0, "FieldCount");
+    }
+    // MapSourceInfo.cs:370
+    public static sbyte* eop(void* a0, uint a1)
+    {
+        return (sbyte*)Native.AnsiString(a0, "FieldName");
+    }
+    // MapSourceInfo.cs:406
+    public static global::InterMAPhics.Field.Type eoq(void* a0, uint a1)
+    {
+        return Native.Get<global::InterMAPhics.Field.Type>(a0, "Item");
+    }
+    // MapSourceInfo.cs:499
+    public static void eot(void* a0, global::InterMAPhics.Object.UnitsOfMeasure a1, global::InterMAPhics.Object.MeasurementTag a2)
+    {
+        Native.Set(a0, "MapUnitsOfMeasure", new object[] { a1, a2 });
+    }
+    // MapSourceInfo.cs:526
+    public static int eow(void* a0)
+    {
+        return Native.Get<int>(a0, "LocalCacheMode");
+    }
+    // MapSourceInfo.cs:545
+    public static sbyte* eox(void* a0)
+    {
+        return (sbyte*)Native.AnsiString(a0, "LocalCache");
+    }
+    // MapSourceInfo.cs:567
+    public static int epc(void* a0)
+    {
+        return Native.Get<int>(a0, "TransferProtocols");
+    }
+    // MapSourceInfo.cs:581
+    public static void epb(void* a0, int a1)
+    {
+        Native.Set(a0, "TransferProtocols", a1);
     }
     // Utils.cs:38
     public static void ewd(void* a0)
