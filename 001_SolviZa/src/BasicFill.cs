@@ -29,6 +29,25 @@ namespace SolviZa
 		/// Two basic fills compare equal when both are null or their fill types match; the native
 		/// objects themselves are never compared.
 		/// </summary>
+		/// <summary>
+		/// A basic fill of the given pattern.
+		/// </summary>
+		public unsafe BasicFill(BasicFillType fillType)
+			: base(FillStyleType.Basic)
+		{
+			_basicFillType = fillType;
+			InterMAPhics.BasicFill* native = (InterMAPhics.BasicFill*)InterMAPhics.Native.Create();
+			InterMAPhics.Native.Set(native, "FillType", fillType);
+			setNativeObject(native);
+		}
+
+		unsafe internal BasicFill(InterMAPhics.BasicFill* basicFillNative)
+			: base(FillStyleType.Basic)
+		{
+			setNativeObject(basicFillNative);
+			_basicFillType = InterMAPhics.Native.Get<BasicFillType>(basicFillNative, "FillType");
+		}
+
 		public static bool operator ==(BasicFill first, BasicFill second)
 		{
 			bool retVal = false;

@@ -20,6 +20,23 @@ namespace SolviZa
 		/// Equal when both are null or when their styles match; font names are not compared, so two
 		/// fonts with different names but the same style compare equal.
 		/// </summary>
+		/// <summary>
+		/// A normal font of the given face name.
+		/// </summary>
+		public unsafe BasicFont(string fontName)
+			: base(FontType.Basic)
+		{
+			InterMAPhics.BasicFont* native = (InterMAPhics.BasicFont*)InterMAPhics.Native.Create();
+			InterMAPhics.Native.Set(native, "FontName", fontName);
+			setNativeObject(native);
+		}
+
+		unsafe internal BasicFont(InterMAPhics.BasicFont* basicFontNative)
+			: base(FontType.Basic)
+		{
+			setNativeObject(basicFontNative);
+		}
+
 		public static bool operator ==(BasicFont first, BasicFont second)
 		{
 			bool retVal = false;

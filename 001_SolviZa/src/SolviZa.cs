@@ -130,11 +130,17 @@ namespace SolviZa
         internal MapSource currentMapSource;
         internal MapSet parentMapSet;
         internal RasterColorList colorListInternal;
-        public MapSource Source
+        public unsafe MapSource Source
         {
             get
             {
                 return this.currentMapSource;
+            }
+            set
+            {
+                this.currentMapSource = value;
+                InterMAPhics.Native.Set(this.getNativeObject(), "Source", (IntPtr)((value != null) ? value.getNativeObject() : null));
+                GC.KeepAlive(this);
             }
         }
 

@@ -271,7 +271,7 @@ namespace SolviZa
 
 			if (current != null)
 			{
-				current.setNativeTerrainObject(0);
+				current.setNativeTerrainObject(null);
 				this.currentTerrain = null;
 			}
 

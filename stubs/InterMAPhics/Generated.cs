@@ -273,11 +273,6 @@ public static unsafe partial class CppMethods
 }
 public static unsafe partial class D
 {
-    // GeoArea.cs:32
-    public static void* GeoArea_getFillColor(void* a0, global::InterMAPhics.Color.ColorFormat a1)
-    {
-        return (void*)Native.Child(a0, "FillColor");
-    }
     // PrimitiveIntersection.cs:168
     public static bool isIntersecting(void* a0, void* a1)
     {
@@ -812,10 +807,8 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct Color
     {
-        public global::InterMAPhics.Object _base;
         // ScreenString.cs:192
         public uint getValue(global::InterMAPhics.Color.ColorFormat a0)
         {
@@ -825,18 +818,6 @@ namespace InterMAPhics
         public global::InterMAPhics.Color* PutByte(global::InterMAPhics.Color.ColorFormat a0)
         {
             return (global::InterMAPhics.Color*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "EdgeColor");
-        }
-        public enum ColorFormat
-        {
-            ARGB = 2,
-            RGBA = 1,
-            COLOR_RGB__A = 5,
-            cf_RGBA = 6,
-            Format_RGBA8888 = 7,
-            CF_RGBA = 8,
-            BGRA = 0,
-            BGR = 3,
-            RGB = 4,
         }
     }
     public enum ColorMode
@@ -1684,6 +1665,11 @@ namespace InterMAPhics
         {
             return (void*)Native.Create();
         }
+        // GeoCorridor.cs:92
+        public static global::InterMAPhics.Color* Color_RGBA(void* a0, global::InterMAPhics.Color.ColorFormat a1)
+        {
+            return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
+        }
         // GeoHeatMap.cs:17
         public static void GeoHeatMap_setIntensityMultiplier(void* a0, float a1)
         {
@@ -1811,11 +1797,6 @@ namespace InterMAPhics
         }
         // GeoCorridor.cs:86
         public static global::InterMAPhics.Color* GeoCorridor_getEdgeColor(void* a0)
-        {
-            return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
-        }
-        // GeoCorridor.cs:92
-        public static global::InterMAPhics.Color* Color_RGBA(void* a0, global::InterMAPhics.Color.ColorFormat a1)
         {
             return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
         }
@@ -5719,11 +5700,6 @@ public static unsafe partial class Module1
     {
         return Native.Get<bool>(null, "AutoMapUpdate");
     }
-    // Utils.cs:45
-    public static void* evz()
-    {
-        return (void*)Native.Create();
-    }
     // Utils.cs:56
     public static void evy(uint a0)
     {
@@ -5733,11 +5709,6 @@ public static unsafe partial class Module1
     public static uint ewb()
     {
         return Native.Get<uint>(null, "DefaultFontSize");
-    }
-    // Utils.cs:68
-    public static void* evs()
-    {
-        return (void*)Native.Create();
     }
     // Utils.cs:89
     public static sbyte* evu(sbyte* a0)
@@ -5871,11 +5842,6 @@ public static unsafe partial class Module1
     }
     // WorldVolume.cs:83
     public static global::InterMAPhics.Color* gfe(void* a0)
-    {
-        return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
-    }
-    // WorldVolume.cs:86
-    public static global::InterMAPhics.Color* dgq(void* a0, global::InterMAPhics.Color.ColorFormat a1)
     {
         return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
     }
@@ -6240,211 +6206,211 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "ScreenBillboardMode", a1);
     }
-    // SolviZa.cs:143
+    // SolviZa.cs:149
     public static void eax(void* a0)
     {
         Native.Set(a0, "eax", true);
     }
-    // SolviZa.cs:154
+    // SolviZa.cs:160
     public static int ebc(void* a0)
     {
         return Native.Get<int>(a0, "Intensity");
     }
-    // SolviZa.cs:160
+    // SolviZa.cs:166
     public static void eay(void* a0, int a1)
     {
         Native.Set(a0, "Intensity", a1);
     }
-    // SolviZa.cs:169
+    // SolviZa.cs:175
     public static byte ebd(void* a0)
     {
         return Native.Get<byte>(a0, "Alpha");
     }
-    // SolviZa.cs:175
+    // SolviZa.cs:181
     public static void eaz(void* a0, byte a1)
     {
         Native.Set(a0, "Alpha", a1);
     }
-    // SolviZa.cs:182
+    // SolviZa.cs:188
     public static void ebb(void* a0)
     {
         Native.Set(a0, "ebb", true);
     }
-    // SolviZa.cs:198
+    // SolviZa.cs:204
     public static float ebi(void* a0)
     {
         return Native.Get<float>(a0, "Saturation");
     }
-    // SolviZa.cs:204
+    // SolviZa.cs:210
     public static void ebh(void* a0, float a1)
     {
         Native.Set(a0, "Saturation", a1);
     }
-    // SolviZa.cs:213
+    // SolviZa.cs:219
     public static float ebk(void* a0)
     {
         return Native.Get<float>(a0, "Brightness");
     }
-    // SolviZa.cs:219
+    // SolviZa.cs:225
     public static void ebj(void* a0, float a1)
     {
         Native.Set(a0, "Brightness", a1);
     }
-    // SolviZa.cs:228
+    // SolviZa.cs:234
     public static float ebm(void* a0)
     {
         return Native.Get<float>(a0, "Contrast");
     }
-    // SolviZa.cs:234
+    // SolviZa.cs:240
     public static void ebl(void* a0, float a1)
     {
         Native.Set(a0, "Contrast", a1);
     }
-    // SolviZa.cs:244
+    // SolviZa.cs:250
     public static bool ebo(void* a0)
     {
         return Native.Get<bool>(a0, "RasterCompression");
     }
-    // SolviZa.cs:251
+    // SolviZa.cs:257
     public static void ebn(void* a0, bool a1)
     {
         Native.Set(a0, "RasterCompression", a1);
     }
-    // SolviZa.cs:261
+    // SolviZa.cs:267
     public static bool ebq(void* a0)
     {
         return Native.Get<bool>(a0, "Pickability");
     }
-    // SolviZa.cs:268
+    // SolviZa.cs:274
     public static void ebp(void* a0, bool a1)
     {
         Native.Set(a0, "Pickability", a1);
     }
-    // SolviZa.cs:277
+    // SolviZa.cs:283
     public static int ebs(void* a0)
     {
         return Native.Get<int>(a0, "Priority");
     }
-    // SolviZa.cs:283
+    // SolviZa.cs:289
     public static void ebr(void* a0, int a1)
     {
         Native.Set(a0, "Priority", a1);
     }
-    // SolviZa.cs:316
+    // SolviZa.cs:322
     public static void efj(void* a0, void* a1)
     {
         Native.Set(a0, "Source", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:342
+    // SolviZa.cs:348
     public static void dlb(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:380
+    // SolviZa.cs:386
     public static void dli(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:416
+    // SolviZa.cs:422
     public static void dld(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:470
+    // SolviZa.cs:476
     public static void dle(void* a0)
     {
         Native.Set(a0, "dle", true);
     }
-    // SolviZa.cs:478
+    // SolviZa.cs:484
     public static void dlf(void* a0)
     {
         Native.Set(a0, "dlf", true);
     }
-    // SolviZa.cs:483
+    // SolviZa.cs:489
     public static void dlg(void* a0)
     {
         Native.Set(a0, "dlg", true);
     }
-    // SolviZa.cs:517
+    // SolviZa.cs:523
     public static global::InterMAPhics.Field.Type eab(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Type>(a0, "Type");
     }
-    // SolviZa.cs:533
+    // SolviZa.cs:539
     public static global::InterMAPhics.Field.Format eac(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Format>(a0, "Format");
     }
-    // SolviZa.cs:555
+    // SolviZa.cs:561
     public static sbyte* ead(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Name");
     }
-    // SolviZa.cs:568
+    // SolviZa.cs:574
     public static sbyte* eae(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Description");
     }
-    // SolviZa.cs:579
+    // SolviZa.cs:585
     public static sbyte* eaf(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "AsString");
     }
-    // SolviZa.cs:589
+    // SolviZa.cs:595
     public static int eah(void* a0)
     {
         return Native.Get<int>(a0, "AsInt");
     }
-    // SolviZa.cs:595
+    // SolviZa.cs:601
     public static double eag(void* a0)
     {
         return Native.Get<double>(a0, "AsDouble");
     }
-    // SolviZa.cs:610
+    // SolviZa.cs:616
     public static bool eby(void* a0, int a1)
     {
         Native.Set(a0, "ID", a1);
         return Native.Get<bool>(a0, "ID");
     }
-    // SolviZa.cs:627
+    // SolviZa.cs:633
     public static bool ebz(void* a0, sbyte* a1)
     {
         Native.Set(a0, "FeatureName", Native.Text((sbyte*)a1));
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:633
+    // SolviZa.cs:639
     public static bool ebz(void* a0, void* a1)
     {
         Native.Set(a0, "FeatureName", (global::System.IntPtr)a1);
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:642
+    // SolviZa.cs:648
     public static bool eca(void* a0, uint a1)
     {
         Native.Set(a0, "FeatureID", a1);
         return Native.Get<bool>(a0, "FeatureID");
     }
-    // SolviZa.cs:655
+    // SolviZa.cs:661
     public static int ece(void* a0)
     {
         return Native.Get<int>(a0, "clearPrimitives");
     }
-    // SolviZa.cs:661
+    // SolviZa.cs:667
     public static int ecf(void* a0)
     {
         return Native.Get<int>(a0, "clearAttributes");
     }
-    // SolviZa.cs:667
+    // SolviZa.cs:673
     public static sbyte* ecg(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FeatureName");
     }
-    // SolviZa.cs:677
+    // SolviZa.cs:683
     public static int ech(void* a0)
     {
         return Native.Get<int>(a0, "FeatureID");
     }
-    // SolviZa.cs:683
+    // SolviZa.cs:689
     public static int eci(void* a0)
     {
         return Native.Get<int>(a0, "ID");
@@ -6618,11 +6584,6 @@ public static unsafe partial class Module1
     public static float fzn(void* a0)
     {
         return Native.Get<float>(a0, "ParticleSize");
-    }
-    // Color.cs:63
-    public static uint dgr(uint a0, global::InterMAPhics.Color.ColorFormat a1, global::InterMAPhics.Color.ColorFormat a2)
-    {
-        return Native.Get<uint>(null, "ctor");
     }
     // VectorAttribute.cs:44
     public static sbyte* eud(void* a0)
