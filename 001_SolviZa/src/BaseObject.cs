@@ -8,7 +8,8 @@ public abstract partial class BaseObject : IDisposable
     public enum MeasurementTag
     {
         Measurement_All = 0,
-        Measurement_Depth = 1
+        Measurement_Depth = 1,
+        Measurement_Units = 2
     }
 
     public enum UnitsOfMeasure
@@ -22,7 +23,15 @@ public abstract partial class BaseObject : IDisposable
         Unit_US_Miles = 6,
         Unit_NauticalMiles = 7,
         Unit_Fathom = 8,
-        Unit_Fathom_Feet = 9
+        Unit_Fathom_Feet = 9,
+        Meters = 10,
+        Feet = 11,
+        Fathoms = 12,
+        Statute_Miles = 13,
+        Nautical_Miles = 14,
+        U_S__Nautical_Miles = 15,
+        Arc_Seconds = 16,
+        Arc_Minutes = 17
     }
 
     internal BaseObject native_owner;

@@ -10,6 +10,15 @@ namespace SolviZa
 	/// </summary>
 	public class Expression : BaseObject
 	{
+		internal Expression()
+		{
+		}
+
+		internal unsafe Expression(InterMAPhics.Expression* nativeExpression)
+		{
+			setNativeObject(nativeExpression);
+		}
+
 		public class Text : Expression
 		{
 			public enum Kind

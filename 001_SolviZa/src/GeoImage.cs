@@ -43,7 +43,7 @@ namespace SolviZa {
 			set {
 				// The error starts as NotSet, so a null bitmap reaches ThrowImageError with
 				// NotSet, and a failed allocation reaches it as well.
-				ImageStruct.Error e = ImageStruct.Error.NotSet;
+				InterMAPhics.ImageStruct.Error e = InterMAPhics.ImageStruct.Error.NotSet;
 				if (value != null) {
 					var bitmap = value;
 					// The native call is told the data is BGRA. Format32bppArgb is stored in
@@ -81,7 +81,7 @@ namespace SolviZa {
 					bitmap.UnlockBits(bitmapData);
 					// Any result other than OK is turned into an exception, including NotSet when
 					// the allocation returned null.
-					if (e != ImageStruct.Error.OK) {
+					if (e != InterMAPhics.ImageStruct.Error.OK) {
 						ImageException.ThrowImageError(e);
 					}
 				}

@@ -83,6 +83,18 @@ namespace SolviZa
         /// <summary>
         /// Overload that treats the raw bytes as BGRA.
         /// </summary>
+        public unsafe void setByteArrayFromMemory(int width, int height, byte[] imageData, Color.ColorFormat format)
+        {
+            InterMAPhics.ImageStruct.Error e;
+            fixed (byte* data = imageData)
+            {
+                e = InterMAPhics.ScreenImage.setImageFromMemory(getNativeObject(), width, height, (sbyte*)data, Color.TranslateFromCLIColorFormat(format));
+            }
+            GC.KeepAlive(this);
+            if (e != InterMAPhics.ImageStruct.Error.NO_ERROR_IMAGE)
+                ImageException.ThrowImageError(e);
+        }
+
         public void setByteArrayFromMemory(int width, int height, byte[] imageData)
         {
             setByteArrayFromMemory(width, height, imageData, Color.ColorFormat.BGRA);

@@ -274,6 +274,16 @@ namespace SolviZa
         }
 
         private protected List<MapSection> mapSectionReferences;
+
+        /// <summary>
+        /// Brings the section list up to date with the native source; the engine stand-in reads
+        /// no sections, so the known ones stay.
+        /// </summary>
+        private void refreshMapSectionList()
+        {
+            if (mapSectionReferences == null)
+                mapSectionReferences = new List<MapSection>();
+        }
         private protected WeakReference parentMapSet;
 
         protected override void cleanUp()

@@ -81,7 +81,7 @@ namespace SolviZa
         public unsafe List<string> getListOfAttributeValues()
         {
             // The native value set is converted into a new managed list.
-            List<string> valueSet_returnValue = SolviZa.Module1.ctg(Module1.eug(getNativeObject()));
+            List<string> valueSet_returnValue = Module1.ctg(Module1.eug(getNativeObject()));
             GC.KeepAlive(this);
             return valueSet_returnValue;
         }
@@ -91,7 +91,7 @@ namespace SolviZa
         /// </summary>
         public unsafe List<string> getListOfValueDescriptions()
         {
-            List<string> descriptionList_returnValue = SolviZa.Module1.ctg(Module1.euh(getNativeObject()));
+            List<string> descriptionList_returnValue = Module1.ctg(Module1.euh(getNativeObject()));
             GC.KeepAlive(this);
             return descriptionList_returnValue;
         }

@@ -20,3 +20,33 @@ namespace InterMAPhics
         }
     }
 }
+
+namespace InterMAPhics
+{
+    public static unsafe partial class Interop
+    {
+        /// <summary>The packed value of a native colour in the format asked for.</summary>
+        public static uint Color_RGBA(InterMAPhics.Color* color, InterMAPhics.Color.ColorFormat format)
+        {
+            return global::Module1.dgq(color, format);
+        }
+    }
+
+    public unsafe partial struct GeoidModel
+    {
+        public Object _base;
+
+        public static int getType(GeoidModel* model)
+        {
+            return Native.Get<int>(model, "Type");
+        }
+    }
+}
+
+public static unsafe partial class InterMAPhicsCPP
+{
+    public static int SpheroidModel_SpheroidModel_type(InterMAPhics.SpheroidModel* model)
+    {
+        return InterMAPhics.Native.Get<int>(model, "Type");
+    }
+}

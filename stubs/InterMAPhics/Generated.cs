@@ -263,6 +263,14 @@ public static unsafe partial class CInvokes
         return Native.Get<object>(a0, "AvailableAttributesList");
     }
 }
+public static unsafe partial class CLI_IVCUtil
+{
+    // WorldMesh.cs:35
+    public static dynamic getMeshGroups(void* a0)
+    {
+        return Native.Get<object>(a0, "MeshGroups");
+    }
+}
 public static unsafe partial class CppMethods
 {
     // OpenGLAdapter.cs:46
@@ -282,11 +290,6 @@ public static unsafe partial class D
     public static sbyte* GeoImage_getFileName(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FileName");
-    }
-    // GeoImage.cs:76
-    public static void* GeoImage_setByteArrayFromMemory(void* a0, int a1, int a2, sbyte* a3, global::InterMAPhics.Color.ColorFormat a4)
-    {
-        return (void*)Native.Child(a0, "BitmapFromMemory");
     }
     // GeoImage.cs:107
     public static global::InterMAPhics.Color.ColorFormat GeoImage_getRawDataFormat(void* a0)
@@ -363,6 +366,20 @@ public static unsafe partial class DynamicMemory
     public static void Delete(sbyte* a0)
     {
         Native.Set(null, "BitmapFromMemory", Native.Text((sbyte*)a0));
+    }
+}
+public static unsafe partial class EUTF_Tools
+{
+    public static unsafe partial class SPT
+    {
+        public static unsafe partial class Memoryutil
+        {
+            // WorldImage.cs:72
+            public static void InterMAPhics_Free(byte* a0)
+            {
+                Native.Set(null, "BitmapFromMemory", (global::System.IntPtr)a0);
+            }
+        }
     }
 }
 public static unsafe partial class IMG
@@ -978,12 +995,12 @@ namespace InterMAPhics
     public unsafe partial struct Expression
     {
         public global::InterMAPhics.Object _base;
-        // Expression.cs:298
+        // Expression.cs:307
         public global::InterMAPhics.Expression.Type getType()
         {
             return Native.Get<global::InterMAPhics.Expression.Type>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Type");
         }
-        // Expression.cs:345
+        // Expression.cs:354
         public sbyte* toString()
         {
             return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "toString");
@@ -992,7 +1009,7 @@ namespace InterMAPhics
         public unsafe partial struct Boolean
         {
             public global::InterMAPhics.Object _base;
-            // Expression.cs:96
+            // Expression.cs:105
             public global::InterMAPhics.Expression.Boolean.Kind getKind()
             {
                 return Native.Get<global::InterMAPhics.Expression.Boolean.Kind>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Kind");
@@ -1007,27 +1024,27 @@ namespace InterMAPhics
         public unsafe partial struct Numeric
         {
             public global::InterMAPhics.Object _base;
-            // Expression.cs:140
+            // Expression.cs:149
             public global::InterMAPhics.Expression.Numeric.Kind getKind()
             {
                 return Native.Get<global::InterMAPhics.Expression.Numeric.Kind>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Kind");
             }
-            // Expression.cs:188
+            // Expression.cs:197
             public int getConstantInt()
             {
                 return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ConstantInt");
             }
-            // Expression.cs:196
+            // Expression.cs:205
             public double getConstantDouble()
             {
                 return Native.Get<double>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ConstantDouble");
             }
-            // Expression.cs:204
+            // Expression.cs:213
             public sbyte* getAttribName()
             {
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AttribName");
             }
-            // Expression.cs:214
+            // Expression.cs:223
             public global::InterMAPhics.Expression.NumericIdentifier getIdentifier()
             {
                 return Native.Get<global::InterMAPhics.Expression.NumericIdentifier>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Identifier");
@@ -1056,22 +1073,22 @@ namespace InterMAPhics
         public unsafe partial struct Text
         {
             public global::InterMAPhics.Object _base;
-            // Expression.cs:25
+            // Expression.cs:34
             public global::InterMAPhics.Expression.Text.Kind getKind()
             {
                 return Native.Get<global::InterMAPhics.Expression.Text.Kind>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Kind");
             }
-            // Expression.cs:49
+            // Expression.cs:58
             public sbyte* getConstantString()
             {
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ConstantString");
             }
-            // Expression.cs:59
+            // Expression.cs:68
             public sbyte* getAttribName()
             {
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AttribName");
             }
-            // Expression.cs:69
+            // Expression.cs:78
             public void getIdentifier()
             {
             }
@@ -1263,19 +1280,12 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct GeoidModel
     {
-        public global::InterMAPhics.Object _base;
         // GeoidModel.cs:40
         public static bool isEqual(void* a0, void* a1)
         {
             return Native.Get<bool>(a0, "op==");
-        }
-        // GeoidModel.cs:73
-        public static void* getType(void* a0)
-        {
-            return (void*)Native.Child(a0, "Type");
         }
     }
     [StructLayout(LayoutKind.Sequential)]
@@ -1613,18 +1623,6 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    public static unsafe partial class ImageStruct
-    {
-        public enum Error
-        {
-            IMAGE_LOADFAIL = 0,
-            IMAGE_UNSUPPORTED_BIT_DEPTH = 1,
-            IMAGE_BITMAP_CORRUPT = 2,
-            IMAGE_BITMAP_TOO_LARGE = 3,
-            NO_ERROR_IMAGE = 4,
-            UnknownError = 5,
-        }
-    }
     public static unsafe partial class Interop
     {
         // TraceListener.cs:252
@@ -1664,11 +1662,6 @@ namespace InterMAPhics
         public static void* TraceEnabledOptions()
         {
             return (void*)Native.Create();
-        }
-        // GeoCorridor.cs:92
-        public static global::InterMAPhics.Color* Color_RGBA(void* a0, global::InterMAPhics.Color.ColorFormat a1)
-        {
-            return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
         }
         // GeoHeatMap.cs:17
         public static void GeoHeatMap_setIntensityMultiplier(void* a0, float a1)
@@ -2599,8 +2592,8 @@ namespace InterMAPhics
         }
         public enum DataLoadingMode
         {
-            DEFAULT_LOADING_MODE = 2,
-            DIRECT_LOAD = 3,
+            DEFAULT_LOADING_MODE = 3,
+            DIRECT_LOAD = 4,
         }
         public enum MapDataType
         {
@@ -3961,62 +3954,62 @@ namespace InterMAPhics
             Native.Set(a0, "BitmapFromMemory", new object[] { a1, a2, Native.Text((sbyte*)a3), a4 });
             return Native.Get<global::InterMAPhics.ImageStruct.Error>(a0, "BitmapFromMemory");
         }
-        // ScreenImage.cs:96
+        // ScreenImage.cs:108
         public static global::InterMAPhics.Color.ColorFormat getRawDataFormat(void* a0)
         {
             return Native.Get<global::InterMAPhics.Color.ColorFormat>(a0, "RawDataFormat");
         }
-        // ScreenImage.cs:119
+        // ScreenImage.cs:131
         public static void unloadImage(void* a0)
         {
             Native.Set(a0, "unloadImage", true);
         }
-        // ScreenImage.cs:130
+        // ScreenImage.cs:142
         public static void setColorAsTransparent(void* a0, uint a1)
         {
             Native.Set(a0, "TransparentColor", a1);
         }
-        // ScreenImage.cs:140
+        // ScreenImage.cs:152
         public static void setPixelAsTransparent(void* a0, uint a1)
         {
             Native.Set(a0, "PixelAsTransparent", a1);
         }
-        // ScreenImage.cs:146
+        // ScreenImage.cs:158
         public static void resetTransparency(void* a0)
         {
             Native.Set(a0, "resetTransparency", true);
         }
-        // ScreenImage.cs:153
+        // ScreenImage.cs:165
         public static byte getIntensity(void* a0)
         {
             return Native.Get<byte>(a0, "Intensity");
         }
-        // ScreenImage.cs:160
+        // ScreenImage.cs:172
         public static void setIntensity(void* a0, byte a1)
         {
             Native.Set(a0, "Intensity", a1);
         }
-        // ScreenImage.cs:168
+        // ScreenImage.cs:180
         public static byte getAlpha(void* a0)
         {
             return Native.Get<byte>(a0, "Alpha");
         }
-        // ScreenImage.cs:175
+        // ScreenImage.cs:187
         public static void setAlpha(void* a0, byte a1)
         {
             Native.Set(a0, "Alpha", a1);
         }
-        // ScreenImage.cs:183
+        // ScreenImage.cs:195
         public static bool isPremultipliedAlpha(void* a0)
         {
             return Native.Get<bool>(a0, "PremultiplyAlpha");
         }
-        // ScreenImage.cs:190
+        // ScreenImage.cs:202
         public static void setPremultipliedAlpha(void* a0, bool a1)
         {
             Native.Set(a0, "PremultiplyAlpha", a1);
         }
-        // ScreenImage.cs:197
+        // ScreenImage.cs:209
         public static void restoreColor(void* a0)
         {
             Native.Set(a0, "restoreColor", true);
@@ -4664,16 +4657,16 @@ namespace InterMAPhics
     public unsafe partial struct WorldImage
     {
         public global::InterMAPhics.Object _base;
+        // Images.2.cs:32
+        public global::InterMAPhics.ImageStruct.Error SetFromMemory(int a0, int a1, sbyte* a2, global::InterMAPhics.Color.ColorFormat a3)
+        {
+            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ByteArrayFromMemory", new object[] { a0, a1, Native.Text((sbyte*)a2), a3 });
+            return Native.Get<global::InterMAPhics.ImageStruct.Error>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ByteArrayFromMemory");
+        }
         // WorldImage.cs:16
         public sbyte* GetFileName()
         {
             return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FileName");
-        }
-        // WorldImage.cs:71
-        public global::InterMAPhics.ImageStruct.Error SetFromMemory(int a0, int a1, sbyte* a2, global::InterMAPhics.Color.ColorFormat a3)
-        {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BitmapFromMemory", new object[] { a0, a1, Native.Text((sbyte*)a2), a3 });
-            return Native.Get<global::InterMAPhics.ImageStruct.Error>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BitmapFromMemory");
         }
         // WorldImage.cs:108
         public global::InterMAPhics.Color.ColorFormat GetRawDataFormat()
@@ -5350,11 +5343,6 @@ public static unsafe partial class InterMAPhicsCPP
     public static bool SpheroidModel_SpheroidModel_isEqual(void* a0, void* a1)
     {
         return Native.Get<bool>(a0, "op==");
-    }
-    // SpheroidModel.cs:117
-    public static int SpheroidModel_SpheroidModel_type(void* a0)
-    {
-        return Native.Get<int>(a0, "SpheroidModel");
     }
     // S63FileInformation.cs:74
     public static int S63FileInformation_S63FileInformation_validateProductRecord(void* a0)
@@ -6784,6 +6772,11 @@ public static unsafe partial class Module1
     public static void ewg(global::InterMAPhics.CacheType a0, sbyte* a1, ulong a2)
     {
         Native.Set(null, "CacheLocation", new object[] { a0, Native.Text((sbyte*)a1), a2 });
+    }
+    // VectorAttribute.cs:84
+    public static global::System.Collections.Generic.List<string> ctg(void* a0)
+    {
+        return Native.Get<global::System.Collections.Generic.List<string>>(a0, "ListOfAttributeValues");
     }
     // WorldRadialGrid.cs:27
     public static void gak(void* a0, int a1, int a2)

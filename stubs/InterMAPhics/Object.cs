@@ -10,7 +10,7 @@ namespace InterMAPhics
         public enum PeerReference
         {
             PeerRefInternal = 0,
-            Cpp = 1,
+            Cpp = PeerRefInternal,
             POINTER = 2
         }
 
