@@ -50,6 +50,14 @@ public class Color
         };
     }
 
+    /// <summary>
+    /// The packed value of a native colour in the given format.
+    /// </summary>
+    internal static unsafe uint getIvcColor(InterMAPhics.Color* nativeColor, InterMAPhics.Color.ColorFormat format)
+    {
+        return Module1.dgq(nativeColor, format);
+    }
+
     internal unsafe Color(InterMAPhics.Color* nativeColor)
     {
         rgbaValue = Module1.dgq(nativeColor, InterMAPhics.Color.ColorFormat.RGBA);

@@ -5,7 +5,7 @@ namespace SolviZa {
 	/// and <see cref="GeoPrimitive.Size" />can NOT be changed, but
 	/// the internal shape can be changed using <see cref="GeoPolygon.Positions" />.
 	/// </summary>
-	public class GeoPolygon : GeoArea {
+	public partial class GeoPolygon : GeoArea {
 		/// <summary>
 		/// This narrows the base pointer to the GeoPolygon native type, the same way as in GeoArea.
 		/// </summary>

@@ -140,6 +140,25 @@ namespace SolviZa {
 	/// </summary>
 	public class PrimitiveIntersection
 	{
+		/// <summary>
+		/// The areas that two polygons have in common, one polygon for each separate piece; empty
+		/// when they do not overlap.
+		/// </summary>
+		public static unsafe List<GeoPolygon> getIntersectingArea(GeoPolygon first, GeoPolygon second)
+		{
+			List<GeoPolygon> result = new List<GeoPolygon>();
+			if (first == null || second == null)
+				return result;
+			foreach (double[] ring in D.getIntersectingArea(first.getNativeObject(), second.getNativeObject()))
+			{
+				List<GeoPoint> points = new List<GeoPoint>();
+				for (int i = 0; i + 1 < ring.Length; i += 2)
+					points.Add(new LatLongPoint(new Angle(ring[i]), new Angle(ring[i + 1])));
+				result.Add(new GeoPolygon(points, first.Resolution));
+			}
+			return result;
+		}
+
 		#region overloaded isIntersecting functions
 
 		/// <summary>

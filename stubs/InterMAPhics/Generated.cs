@@ -281,11 +281,6 @@ public static unsafe partial class CppMethods
 }
 public static unsafe partial class D
 {
-    // PrimitiveIntersection.cs:168
-    public static bool isIntersecting(void* a0, void* a1)
-    {
-        return Native.Get<bool>(a0, "Intersecting");
-    }
     // GeoImage.cs:17
     public static sbyte* GeoImage_getFileName(void* a0)
     {

@@ -1,0 +1,47 @@
+using SolviZa;
+
+namespace SolviZa.Tests;
+
+public class ShapeTests
+{
+    private const double Deg = System.Math.PI / 180.0;
+
+    private static List<GeoPoint> Square(double lat, double lon, double size) => new()
+    {
+        new LatLongPoint(new Angle(lat * Deg), new Angle(lon * Deg)),
+        new LatLongPoint(new Angle(lat * Deg), new Angle((lon + size) * Deg)),
+        new LatLongPoint(new Angle((lat + size) * Deg), new Angle((lon + size) * Deg)),
+        new LatLongPoint(new Angle((lat + size) * Deg), new Angle(lon * Deg)),
+    };
+
+    [Fact]
+    public void PolygonGivesBackItsPoints()
+    {
+        var corners = Square(10, 20, 1);
+
+        var points = new GeoPolygon(corners).getPoints();
+
+        Assert.Equal(4, points.Count);
+        Assert.Equal(11.0, points[2].Latitude.Radians / Deg, 9);
+        Assert.Equal(21.0, points[2].Longitude.Radians / Deg, 9);
+    }
+
+    [Fact]
+    public void OverlappingSquaresShareAnAreaAndDisjointOnesNone()
+    {
+        var a = new GeoPolygon(Square(0, 0, 2));
+        var b = new GeoPolygon(Square(1, 1, 2));
+        var far = new GeoPolygon(Square(10, 10, 1));
+
+        var common = PrimitiveIntersection.getIntersectingArea(a, b);
+        var lats = common[0].getPoints().Select(p => p.Latitude.Radians / Deg).ToList();
+
+        Assert.Single(common);
+        Assert.Equal(4, lats.Count);
+        Assert.Equal(1.0, lats.Min(), 9);
+        Assert.Equal(2.0, lats.Max(), 9);
+        Assert.True(PrimitiveIntersection.isIntersecting(a, b));
+        Assert.False(PrimitiveIntersection.isIntersecting(a, far));
+        Assert.Empty(PrimitiveIntersection.getIntersectingArea(a, far));
+    }
+}
