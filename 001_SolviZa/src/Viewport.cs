@@ -39,6 +39,34 @@ namespace SolviZa
         }
 
 
+        /// <summary>
+        /// A picture of the view at its current size; the engine stand-in draws nothing, so it is
+        /// blank.
+        /// </summary>
+        public System.Drawing.Bitmap snapShot()
+        {
+            unsafe
+            {
+                InterMAPhics.Viewport* native = (InterMAPhics.Viewport*)this.getNativeObject();
+                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(Math.Max(1, native->getWidth()), Math.Max(1, native->getHeight()));
+                GC.KeepAlive(this);
+                return bitmap;
+            }
+        }
+
+        /// <summary>
+        /// Waits until the view has been drawn and returns the engine's render status.
+        /// </summary>
+        public int waitForRender()
+        {
+            unsafe
+            {
+                int status = ((InterMAPhics.Viewport*)this.getNativeObject())->waitForRender();
+                GC.KeepAlive(this);
+                return status;
+            }
+        }
+
         public void onSize()
         {
             unsafe

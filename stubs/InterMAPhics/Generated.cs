@@ -4308,10 +4308,8 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct Viewport
     {
-        public global::InterMAPhics.Object _base;
         // Viewport.cs:17
         public void update()
         {
@@ -4322,75 +4320,65 @@ namespace InterMAPhics
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_render", true);
         }
-        // Viewport.cs:36
-        public void onSize(int a0, int a1, float a2)
-        {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "onSize", new object[] { a0, a1, a2 });
-        }
-        // Viewport.cs:46
-        public void onSize()
-        {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "onSize", true);
-        }
-        // Viewport.cs:58
+        // Viewport.cs:85
         public void set_pick_aperture(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture", a0);
         }
-        // Viewport.cs:66
+        // Viewport.cs:93
         public uint get_pick_aperture()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture");
         }
-        // Viewport.cs:77
+        // Viewport.cs:104
         public void update_auto_positioning()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_auto_positioning", true);
         }
-        // Viewport.cs:84
+        // Viewport.cs:111
         public void* getSystemWindow()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "SystemWindow");
         }
-        // Viewport.cs:91
+        // Viewport.cs:118
         public void* getDisplay()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Display");
         }
-        // Viewport.cs:100
+        // Viewport.cs:127
         public bool isMapLoadingComplete()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingComplete");
         }
-        // Viewport.cs:110
+        // Viewport.cs:137
         public void setMapLoadingTracked(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked", a0);
         }
-        // Viewport.cs:119
+        // Viewport.cs:146
         public bool getMapLoadingTracked()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked");
         }
-        // Viewport.cs:132
+        // Viewport.cs:159
         public void lockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "lockData", true);
         }
-        // Viewport.cs:141
+        // Viewport.cs:168
         public void unlockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "unlockData", true);
-        }
-        // Viewport.cs:152
-        public int snapShotToFile(sbyte* a0, global::InterMAPhics.Viewport.ImageFormat a1)
-        {
-            return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShotToFile");
         }
         // Viewport2D.cs:61
         public void snapShot(int a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShot", a0);
+        }
+        // Viewport.cs:179
+        public int snapShotToFile(sbyte* a0, global::InterMAPhics.Viewport.ImageFormat a1)
+        {
+            return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShotToFile");
         }
         public enum ImageFormat
         {
