@@ -5,6 +5,14 @@ namespace SolviZa;
 
 public static class Utils
 {
+    /// <summary>
+    /// Hands the licence lines to the engine; true when it accepts them.
+    /// </summary>
+    public static bool setLicenseStrings(System.Collections.Generic.List<string> licenseLines)
+    {
+        return InterMAPhics.Licence.setLicenseStrings(licenseLines?.ToArray() ?? new string[0]);
+    }
+
     public enum CacheType
     {
         Http

@@ -45,3 +45,12 @@ public class ShapeTests
         Assert.Empty(PrimitiveIntersection.getIntersectingArea(a, far));
     }
 }
+
+public class LicenceTests
+{
+    [Fact]
+    public void LicenceStringsAreRefused()
+    {
+        Assert.False(Utils.setLicenseStrings(new List<string> { "FEATURE map-engine 1.0 permanent" }));
+    }
+}
