@@ -8,6 +8,11 @@ namespace SolviZa
     /// </summary>
     public class GeoGroup : PrimitiveGroup
     {
+		public unsafe GeoGroup()
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+		}
+
         public unsafe void add(WorldGroup container)
         {
             // Managed registration comes before the native add; if this order changes, the two

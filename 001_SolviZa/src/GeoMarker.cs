@@ -9,6 +9,15 @@ namespace SolviZa
     public class GeoMarker : GeoPrimitive
     {
         /// <summary>
+        /// A marker at the given position; the position is kept on the native object.
+        /// </summary>
+        public unsafe GeoMarker(GeoPoint position)
+        {
+            setNativeObject(InterMAPhics.Native.Create());
+            InterMAPhics.Native.Set(getNativeObject(), "Position", new double[] { position.Latitude.Radians, position.Longitude.Radians });
+        }
+
+        /// <summary>
         /// Holds the last symbol set or fetched, so the managed wrapper stays reachable for as long
         /// as this marker holds it.
         /// </summary>

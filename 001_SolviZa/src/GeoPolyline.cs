@@ -14,6 +14,11 @@ namespace SolviZa {
 /// </remarks>
 public class GeoPolyline : GeoLine
 {
+		public unsafe GeoPolyline()
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+		}
+
 	
     /// <summary>
     /// Hides the GeoLine accessor with a typed GeoPolyline pointer.

@@ -4,6 +4,11 @@ namespace SolviZa
 {
     public class OpenGLOffscreenRenderer : OpenGLRenderer
     {
+        public unsafe OpenGLOffscreenRenderer()
+        {
+            setNativeObject(InterMAPhics.Native.Create());
+        }
+
         /// <summary>
         /// Valid only when the native object is an offscreen renderer.
         /// </summary>

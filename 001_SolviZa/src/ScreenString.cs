@@ -7,6 +7,21 @@ namespace SolviZa {
 	/// </summary>
 	public class ScreenString : ScreenPrimitive
 	{
+		/// <summary>
+		/// A string of text on the screen; the text is kept on the native object.
+		/// </summary>
+		public unsafe ScreenString(string text)
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+			InterMAPhics.Native.Set(getNativeObject(), "Text", text);
+		}
+
+		public unsafe ScreenString(string text, ScreenPoint position)
+			: this(text)
+		{
+			InterMAPhics.Native.Set(getNativeObject(), "Position", new int[] { position.X.PixelValue, position.Y.PixelValue });
+		}
+
 		public enum HorizontalAlignment { Left, Center, Right };
 		public enum VerticalAlignment { Top, Middle, Bottom };
 

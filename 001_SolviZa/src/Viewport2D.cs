@@ -6,6 +6,15 @@ namespace SolviZa
 {
     public class Viewport2D: Viewport
     {
+        /// <summary>
+        /// A 2D view drawn by the given renderer.
+        /// </summary>
+        public unsafe Viewport2D(Renderer renderer)
+        {
+            setNativeObject(InterMAPhics.Native.Create());
+            InterMAPhics.Native.Set(getNativeObject(), "Renderer", (IntPtr)renderer.getNativeObject());
+        }
+
         internal Camera2D currentCamera;
         protected Renderer renderer;
 

@@ -9,6 +9,15 @@ namespace SolviZa
 	/// </summary>
 	public class Viewport3D : Viewport
 	{
+		/// <summary>
+		/// A 3D view drawn by the given renderer.
+		/// </summary>
+		public unsafe Viewport3D(Renderer renderer)
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+			InterMAPhics.Native.Set(getNativeObject(), "Renderer", (IntPtr)renderer.getNativeObject());
+		}
+
 		public Camera3D Camera
 		{
 			get

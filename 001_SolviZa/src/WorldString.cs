@@ -11,6 +11,15 @@ namespace SolviZa
 	public unsafe class WorldString : WorldPrimitive
 	{
 		/// <summary>
+		/// A string of text in the world; the text is kept on the native object.
+		/// </summary>
+		public WorldString(string text)
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+			InterMAPhics.Native.Set(getNativeObject(), "Text", text);
+		}
+
+		/// <summary>
 		/// Caches the last font read or set; refreshed from the engine on every get.
 		/// </summary>
 		FontStyle _fontStyle = null;
