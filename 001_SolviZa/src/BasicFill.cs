@@ -20,7 +20,17 @@ namespace SolviZa
 			DiagonalCrosshatch,
 			LightStipple,
 			MediumStipple,
-			HeavyStipple
+			HeavyStipple,
+			// The names the program's overlays use for these patterns.
+			NONE = None,
+			BF_HOLLOW = Hollow,
+			BF_TRANSPARENT = Hollow,
+			BF_1_PIX_DOTS = LightStipple,
+			STIPPLE3 = MediumStipple,
+			BF_DIAG_HATCH = DiagonalCrosshatch,
+			FILL_FORWARD_DIAGONAL = ForwardDiagonalHatch,
+			BLIC_BASIC_FILL_BDIAG_02 = BackwardDiagonalHatch,
+			CrossDenseLines = Crosshatch
 		}
 
 		

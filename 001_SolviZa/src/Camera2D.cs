@@ -14,7 +14,7 @@ namespace SolviZa
             return (InterMAPhics.Camera*)base.getNativeObject();
         }
     }
-    public class Camera2D : Camera
+    public partial class Camera2D : Camera
     {
         private Projection currentProjection;
 

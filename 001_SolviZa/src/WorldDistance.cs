@@ -38,6 +38,11 @@ namespace SolviZa
 		{
 			return new WorldDistance(first._meterValue - second._meterValue);
 		}
+
+		public static WorldDistance operator *(WorldDistance source, double factor)
+		{
+			return new WorldDistance(source._meterValue * factor);
+		}
 	}
 
 	public class Meter : WorldDistance
