@@ -263,6 +263,14 @@ public static unsafe partial class CInvokes
         return Native.Get<object>(a0, "AvailableAttributesList");
     }
 }
+public static unsafe partial class CLI_IVCUtil
+{
+    // WorldMesh.cs:35
+    public static dynamic getMeshGroups(void* a0)
+    {
+        return Native.Get<object>(a0, "MeshGroups");
+    }
+}
 public static unsafe partial class CppMethods
 {
     // OpenGLAdapter.cs:46
@@ -273,25 +281,10 @@ public static unsafe partial class CppMethods
 }
 public static unsafe partial class D
 {
-    // GeoArea.cs:32
-    public static void* GeoArea_getFillColor(void* a0, global::InterMAPhics.Color.ColorFormat a1)
-    {
-        return (void*)Native.Child(a0, "FillColor");
-    }
-    // PrimitiveIntersection.cs:168
-    public static bool isIntersecting(void* a0, void* a1)
-    {
-        return Native.Get<bool>(a0, "Intersecting");
-    }
     // GeoImage.cs:17
     public static sbyte* GeoImage_getFileName(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FileName");
-    }
-    // GeoImage.cs:76
-    public static void* GeoImage_setByteArrayFromMemory(void* a0, int a1, int a2, sbyte* a3, global::InterMAPhics.Color.ColorFormat a4)
-    {
-        return (void*)Native.Child(a0, "BitmapFromMemory");
     }
     // GeoImage.cs:107
     public static global::InterMAPhics.Color.ColorFormat GeoImage_getRawDataFormat(void* a0)
@@ -368,6 +361,20 @@ public static unsafe partial class DynamicMemory
     public static void Delete(sbyte* a0)
     {
         Native.Set(null, "BitmapFromMemory", Native.Text((sbyte*)a0));
+    }
+}
+public static unsafe partial class EUTF_Tools
+{
+    public static unsafe partial class SPT
+    {
+        public static unsafe partial class Memoryutil
+        {
+            // WorldImage.cs:72
+            public static void InterMAPhics_Free(byte* a0)
+            {
+                Native.Set(null, "BitmapFromMemory", (global::System.IntPtr)a0);
+            }
+        }
     }
 }
 public static unsafe partial class IMG
@@ -812,10 +819,8 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct Color
     {
-        public global::InterMAPhics.Object _base;
         // ScreenString.cs:192
         public uint getValue(global::InterMAPhics.Color.ColorFormat a0)
         {
@@ -825,18 +830,6 @@ namespace InterMAPhics
         public global::InterMAPhics.Color* PutByte(global::InterMAPhics.Color.ColorFormat a0)
         {
             return (global::InterMAPhics.Color*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "EdgeColor");
-        }
-        public enum ColorFormat
-        {
-            ARGB = 2,
-            RGBA = 1,
-            COLOR_RGB__A = 5,
-            cf_RGBA = 6,
-            Format_RGBA8888 = 7,
-            CF_RGBA = 8,
-            BGRA = 0,
-            BGR = 3,
-            RGB = 4,
         }
     }
     public enum ColorMode
@@ -997,12 +990,12 @@ namespace InterMAPhics
     public unsafe partial struct Expression
     {
         public global::InterMAPhics.Object _base;
-        // Expression.cs:298
+        // Expression.cs:307
         public global::InterMAPhics.Expression.Type getType()
         {
             return Native.Get<global::InterMAPhics.Expression.Type>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Type");
         }
-        // Expression.cs:345
+        // Expression.cs:354
         public sbyte* toString()
         {
             return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "toString");
@@ -1011,7 +1004,7 @@ namespace InterMAPhics
         public unsafe partial struct Boolean
         {
             public global::InterMAPhics.Object _base;
-            // Expression.cs:96
+            // Expression.cs:105
             public global::InterMAPhics.Expression.Boolean.Kind getKind()
             {
                 return Native.Get<global::InterMAPhics.Expression.Boolean.Kind>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Kind");
@@ -1026,27 +1019,27 @@ namespace InterMAPhics
         public unsafe partial struct Numeric
         {
             public global::InterMAPhics.Object _base;
-            // Expression.cs:140
+            // Expression.cs:149
             public global::InterMAPhics.Expression.Numeric.Kind getKind()
             {
                 return Native.Get<global::InterMAPhics.Expression.Numeric.Kind>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Kind");
             }
-            // Expression.cs:188
+            // Expression.cs:197
             public int getConstantInt()
             {
                 return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ConstantInt");
             }
-            // Expression.cs:196
+            // Expression.cs:205
             public double getConstantDouble()
             {
                 return Native.Get<double>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ConstantDouble");
             }
-            // Expression.cs:204
+            // Expression.cs:213
             public sbyte* getAttribName()
             {
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AttribName");
             }
-            // Expression.cs:214
+            // Expression.cs:223
             public global::InterMAPhics.Expression.NumericIdentifier getIdentifier()
             {
                 return Native.Get<global::InterMAPhics.Expression.NumericIdentifier>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Identifier");
@@ -1075,22 +1068,22 @@ namespace InterMAPhics
         public unsafe partial struct Text
         {
             public global::InterMAPhics.Object _base;
-            // Expression.cs:25
+            // Expression.cs:34
             public global::InterMAPhics.Expression.Text.Kind getKind()
             {
                 return Native.Get<global::InterMAPhics.Expression.Text.Kind>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Kind");
             }
-            // Expression.cs:49
+            // Expression.cs:58
             public sbyte* getConstantString()
             {
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ConstantString");
             }
-            // Expression.cs:59
+            // Expression.cs:68
             public sbyte* getAttribName()
             {
                 return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AttribName");
             }
-            // Expression.cs:69
+            // Expression.cs:78
             public void getIdentifier()
             {
             }
@@ -1282,19 +1275,12 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct GeoidModel
     {
-        public global::InterMAPhics.Object _base;
         // GeoidModel.cs:40
         public static bool isEqual(void* a0, void* a1)
         {
             return Native.Get<bool>(a0, "op==");
-        }
-        // GeoidModel.cs:73
-        public static void* getType(void* a0)
-        {
-            return (void*)Native.Child(a0, "Type");
         }
     }
     [StructLayout(LayoutKind.Sequential)]
@@ -1632,18 +1618,6 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    public static unsafe partial class ImageStruct
-    {
-        public enum Error
-        {
-            IMAGE_LOADFAIL = 0,
-            IMAGE_UNSUPPORTED_BIT_DEPTH = 1,
-            IMAGE_BITMAP_CORRUPT = 2,
-            IMAGE_BITMAP_TOO_LARGE = 3,
-            NO_ERROR_IMAGE = 4,
-            UnknownError = 5,
-        }
-    }
     public static unsafe partial class Interop
     {
         // TraceListener.cs:252
@@ -1811,11 +1785,6 @@ namespace InterMAPhics
         }
         // GeoCorridor.cs:86
         public static global::InterMAPhics.Color* GeoCorridor_getEdgeColor(void* a0)
-        {
-            return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
-        }
-        // GeoCorridor.cs:92
-        public static global::InterMAPhics.Color* Color_RGBA(void* a0, global::InterMAPhics.Color.ColorFormat a1)
         {
             return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
         }
@@ -2618,8 +2587,8 @@ namespace InterMAPhics
         }
         public enum DataLoadingMode
         {
-            DEFAULT_LOADING_MODE = 2,
-            DIRECT_LOAD = 3,
+            DEFAULT_LOADING_MODE = 3,
+            DIRECT_LOAD = 4,
         }
         public enum MapDataType
         {
@@ -3980,62 +3949,62 @@ namespace InterMAPhics
             Native.Set(a0, "BitmapFromMemory", new object[] { a1, a2, Native.Text((sbyte*)a3), a4 });
             return Native.Get<global::InterMAPhics.ImageStruct.Error>(a0, "BitmapFromMemory");
         }
-        // ScreenImage.cs:96
+        // ScreenImage.cs:108
         public static global::InterMAPhics.Color.ColorFormat getRawDataFormat(void* a0)
         {
             return Native.Get<global::InterMAPhics.Color.ColorFormat>(a0, "RawDataFormat");
         }
-        // ScreenImage.cs:119
+        // ScreenImage.cs:131
         public static void unloadImage(void* a0)
         {
             Native.Set(a0, "unloadImage", true);
         }
-        // ScreenImage.cs:130
+        // ScreenImage.cs:142
         public static void setColorAsTransparent(void* a0, uint a1)
         {
             Native.Set(a0, "TransparentColor", a1);
         }
-        // ScreenImage.cs:140
+        // ScreenImage.cs:152
         public static void setPixelAsTransparent(void* a0, uint a1)
         {
             Native.Set(a0, "PixelAsTransparent", a1);
         }
-        // ScreenImage.cs:146
+        // ScreenImage.cs:158
         public static void resetTransparency(void* a0)
         {
             Native.Set(a0, "resetTransparency", true);
         }
-        // ScreenImage.cs:153
+        // ScreenImage.cs:165
         public static byte getIntensity(void* a0)
         {
             return Native.Get<byte>(a0, "Intensity");
         }
-        // ScreenImage.cs:160
+        // ScreenImage.cs:172
         public static void setIntensity(void* a0, byte a1)
         {
             Native.Set(a0, "Intensity", a1);
         }
-        // ScreenImage.cs:168
+        // ScreenImage.cs:180
         public static byte getAlpha(void* a0)
         {
             return Native.Get<byte>(a0, "Alpha");
         }
-        // ScreenImage.cs:175
+        // ScreenImage.cs:187
         public static void setAlpha(void* a0, byte a1)
         {
             Native.Set(a0, "Alpha", a1);
         }
-        // ScreenImage.cs:183
+        // ScreenImage.cs:195
         public static bool isPremultipliedAlpha(void* a0)
         {
             return Native.Get<bool>(a0, "PremultiplyAlpha");
         }
-        // ScreenImage.cs:190
+        // ScreenImage.cs:202
         public static void setPremultipliedAlpha(void* a0, bool a1)
         {
             Native.Set(a0, "PremultiplyAlpha", a1);
         }
-        // ScreenImage.cs:197
+        // ScreenImage.cs:209
         public static void restoreColor(void* a0)
         {
             Native.Set(a0, "restoreColor", true);
@@ -4339,10 +4308,8 @@ namespace InterMAPhics
     {
         public global::InterMAPhics.Object _base;
     }
-    [StructLayout(LayoutKind.Sequential)]
     public unsafe partial struct Viewport
     {
-        public global::InterMAPhics.Object _base;
         // Viewport.cs:17
         public void update()
         {
@@ -4353,75 +4320,65 @@ namespace InterMAPhics
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_render", true);
         }
-        // Viewport.cs:36
-        public void onSize(int a0, int a1, float a2)
-        {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "onSize", new object[] { a0, a1, a2 });
-        }
-        // Viewport.cs:46
-        public void onSize()
-        {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "onSize", true);
-        }
-        // Viewport.cs:58
+        // Viewport.cs:85
         public void set_pick_aperture(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture", a0);
         }
-        // Viewport.cs:66
+        // Viewport.cs:93
         public uint get_pick_aperture()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture");
         }
-        // Viewport.cs:77
+        // Viewport.cs:104
         public void update_auto_positioning()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_auto_positioning", true);
         }
-        // Viewport.cs:84
+        // Viewport.cs:111
         public void* getSystemWindow()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "SystemWindow");
         }
-        // Viewport.cs:91
+        // Viewport.cs:118
         public void* getDisplay()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Display");
         }
-        // Viewport.cs:100
+        // Viewport.cs:127
         public bool isMapLoadingComplete()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingComplete");
         }
-        // Viewport.cs:110
+        // Viewport.cs:137
         public void setMapLoadingTracked(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked", a0);
         }
-        // Viewport.cs:119
+        // Viewport.cs:146
         public bool getMapLoadingTracked()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked");
         }
-        // Viewport.cs:132
+        // Viewport.cs:159
         public void lockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "lockData", true);
         }
-        // Viewport.cs:141
+        // Viewport.cs:168
         public void unlockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "unlockData", true);
-        }
-        // Viewport.cs:152
-        public int snapShotToFile(sbyte* a0, global::InterMAPhics.Viewport.ImageFormat a1)
-        {
-            return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShotToFile");
         }
         // Viewport2D.cs:61
         public void snapShot(int a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShot", a0);
+        }
+        // Viewport.cs:179
+        public int snapShotToFile(sbyte* a0, global::InterMAPhics.Viewport.ImageFormat a1)
+        {
+            return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShotToFile");
         }
         public enum ImageFormat
         {
@@ -4683,16 +4640,16 @@ namespace InterMAPhics
     public unsafe partial struct WorldImage
     {
         public global::InterMAPhics.Object _base;
+        // Images.2.cs:32
+        public global::InterMAPhics.ImageStruct.Error SetFromMemory(int a0, int a1, sbyte* a2, global::InterMAPhics.Color.ColorFormat a3)
+        {
+            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ByteArrayFromMemory", new object[] { a0, a1, Native.Text((sbyte*)a2), a3 });
+            return Native.Get<global::InterMAPhics.ImageStruct.Error>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ByteArrayFromMemory");
+        }
         // WorldImage.cs:16
         public sbyte* GetFileName()
         {
             return (sbyte*)Native.AnsiString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FileName");
-        }
-        // WorldImage.cs:71
-        public global::InterMAPhics.ImageStruct.Error SetFromMemory(int a0, int a1, sbyte* a2, global::InterMAPhics.Color.ColorFormat a3)
-        {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BitmapFromMemory", new object[] { a0, a1, Native.Text((sbyte*)a2), a3 });
-            return Native.Get<global::InterMAPhics.ImageStruct.Error>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BitmapFromMemory");
         }
         // WorldImage.cs:108
         public global::InterMAPhics.Color.ColorFormat GetRawDataFormat()
@@ -5370,11 +5327,6 @@ public static unsafe partial class InterMAPhicsCPP
     {
         return Native.Get<bool>(a0, "op==");
     }
-    // SpheroidModel.cs:117
-    public static int SpheroidModel_SpheroidModel_type(void* a0)
-    {
-        return Native.Get<int>(a0, "SpheroidModel");
-    }
     // S63FileInformation.cs:74
     public static int S63FileInformation_S63FileInformation_validateProductRecord(void* a0)
     {
@@ -5719,11 +5671,6 @@ public static unsafe partial class Module1
     {
         return Native.Get<bool>(null, "AutoMapUpdate");
     }
-    // Utils.cs:45
-    public static void* evz()
-    {
-        return (void*)Native.Create();
-    }
     // Utils.cs:56
     public static void evy(uint a0)
     {
@@ -5733,11 +5680,6 @@ public static unsafe partial class Module1
     public static uint ewb()
     {
         return Native.Get<uint>(null, "DefaultFontSize");
-    }
-    // Utils.cs:68
-    public static void* evs()
-    {
-        return (void*)Native.Create();
     }
     // Utils.cs:89
     public static sbyte* evu(sbyte* a0)
@@ -5871,11 +5813,6 @@ public static unsafe partial class Module1
     }
     // WorldVolume.cs:83
     public static global::InterMAPhics.Color* gfe(void* a0)
-    {
-        return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
-    }
-    // WorldVolume.cs:86
-    public static global::InterMAPhics.Color* dgq(void* a0, global::InterMAPhics.Color.ColorFormat a1)
     {
         return (global::InterMAPhics.Color*)Native.Child(a0, "EdgeColor");
     }
@@ -6240,211 +6177,211 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "ScreenBillboardMode", a1);
     }
-    // SolviZa.cs:143
+    // SolviZa.cs:149
     public static void eax(void* a0)
     {
         Native.Set(a0, "eax", true);
     }
-    // SolviZa.cs:154
+    // SolviZa.cs:160
     public static int ebc(void* a0)
     {
         return Native.Get<int>(a0, "Intensity");
     }
-    // SolviZa.cs:160
+    // SolviZa.cs:166
     public static void eay(void* a0, int a1)
     {
         Native.Set(a0, "Intensity", a1);
     }
-    // SolviZa.cs:169
+    // SolviZa.cs:175
     public static byte ebd(void* a0)
     {
         return Native.Get<byte>(a0, "Alpha");
     }
-    // SolviZa.cs:175
+    // SolviZa.cs:181
     public static void eaz(void* a0, byte a1)
     {
         Native.Set(a0, "Alpha", a1);
     }
-    // SolviZa.cs:182
+    // SolviZa.cs:188
     public static void ebb(void* a0)
     {
         Native.Set(a0, "ebb", true);
     }
-    // SolviZa.cs:198
+    // SolviZa.cs:204
     public static float ebi(void* a0)
     {
         return Native.Get<float>(a0, "Saturation");
     }
-    // SolviZa.cs:204
+    // SolviZa.cs:210
     public static void ebh(void* a0, float a1)
     {
         Native.Set(a0, "Saturation", a1);
     }
-    // SolviZa.cs:213
+    // SolviZa.cs:219
     public static float ebk(void* a0)
     {
         return Native.Get<float>(a0, "Brightness");
     }
-    // SolviZa.cs:219
+    // SolviZa.cs:225
     public static void ebj(void* a0, float a1)
     {
         Native.Set(a0, "Brightness", a1);
     }
-    // SolviZa.cs:228
+    // SolviZa.cs:234
     public static float ebm(void* a0)
     {
         return Native.Get<float>(a0, "Contrast");
     }
-    // SolviZa.cs:234
+    // SolviZa.cs:240
     public static void ebl(void* a0, float a1)
     {
         Native.Set(a0, "Contrast", a1);
     }
-    // SolviZa.cs:244
+    // SolviZa.cs:250
     public static bool ebo(void* a0)
     {
         return Native.Get<bool>(a0, "RasterCompression");
     }
-    // SolviZa.cs:251
+    // SolviZa.cs:257
     public static void ebn(void* a0, bool a1)
     {
         Native.Set(a0, "RasterCompression", a1);
     }
-    // SolviZa.cs:261
+    // SolviZa.cs:267
     public static bool ebq(void* a0)
     {
         return Native.Get<bool>(a0, "Pickability");
     }
-    // SolviZa.cs:268
+    // SolviZa.cs:274
     public static void ebp(void* a0, bool a1)
     {
         Native.Set(a0, "Pickability", a1);
     }
-    // SolviZa.cs:277
+    // SolviZa.cs:283
     public static int ebs(void* a0)
     {
         return Native.Get<int>(a0, "Priority");
     }
-    // SolviZa.cs:283
+    // SolviZa.cs:289
     public static void ebr(void* a0, int a1)
     {
         Native.Set(a0, "Priority", a1);
     }
-    // SolviZa.cs:316
+    // SolviZa.cs:322
     public static void efj(void* a0, void* a1)
     {
         Native.Set(a0, "Source", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:342
+    // SolviZa.cs:348
     public static void dlb(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:380
+    // SolviZa.cs:386
     public static void dli(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:416
+    // SolviZa.cs:422
     public static void dld(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:470
+    // SolviZa.cs:476
     public static void dle(void* a0)
     {
         Native.Set(a0, "dle", true);
     }
-    // SolviZa.cs:478
+    // SolviZa.cs:484
     public static void dlf(void* a0)
     {
         Native.Set(a0, "dlf", true);
     }
-    // SolviZa.cs:483
+    // SolviZa.cs:489
     public static void dlg(void* a0)
     {
         Native.Set(a0, "dlg", true);
     }
-    // SolviZa.cs:517
+    // SolviZa.cs:523
     public static global::InterMAPhics.Field.Type eab(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Type>(a0, "Type");
     }
-    // SolviZa.cs:533
+    // SolviZa.cs:539
     public static global::InterMAPhics.Field.Format eac(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Format>(a0, "Format");
     }
-    // SolviZa.cs:555
+    // SolviZa.cs:561
     public static sbyte* ead(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Name");
     }
-    // SolviZa.cs:568
+    // SolviZa.cs:574
     public static sbyte* eae(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Description");
     }
-    // SolviZa.cs:579
+    // SolviZa.cs:585
     public static sbyte* eaf(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "AsString");
     }
-    // SolviZa.cs:589
+    // SolviZa.cs:595
     public static int eah(void* a0)
     {
         return Native.Get<int>(a0, "AsInt");
     }
-    // SolviZa.cs:595
+    // SolviZa.cs:601
     public static double eag(void* a0)
     {
         return Native.Get<double>(a0, "AsDouble");
     }
-    // SolviZa.cs:610
+    // SolviZa.cs:616
     public static bool eby(void* a0, int a1)
     {
         Native.Set(a0, "ID", a1);
         return Native.Get<bool>(a0, "ID");
     }
-    // SolviZa.cs:627
+    // SolviZa.cs:633
     public static bool ebz(void* a0, sbyte* a1)
     {
         Native.Set(a0, "FeatureName", Native.Text((sbyte*)a1));
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:633
+    // SolviZa.cs:639
     public static bool ebz(void* a0, void* a1)
     {
         Native.Set(a0, "FeatureName", (global::System.IntPtr)a1);
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:642
+    // SolviZa.cs:648
     public static bool eca(void* a0, uint a1)
     {
         Native.Set(a0, "FeatureID", a1);
         return Native.Get<bool>(a0, "FeatureID");
     }
-    // SolviZa.cs:655
+    // SolviZa.cs:661
     public static int ece(void* a0)
     {
         return Native.Get<int>(a0, "clearPrimitives");
     }
-    // SolviZa.cs:661
+    // SolviZa.cs:667
     public static int ecf(void* a0)
     {
         return Native.Get<int>(a0, "clearAttributes");
     }
-    // SolviZa.cs:667
+    // SolviZa.cs:673
     public static sbyte* ecg(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FeatureName");
     }
-    // SolviZa.cs:677
+    // SolviZa.cs:683
     public static int ech(void* a0)
     {
         return Native.Get<int>(a0, "FeatureID");
     }
-    // SolviZa.cs:683
+    // SolviZa.cs:689
     public static int eci(void* a0)
     {
         return Native.Get<int>(a0, "ID");
@@ -6618,11 +6555,6 @@ public static unsafe partial class Module1
     public static float fzn(void* a0)
     {
         return Native.Get<float>(a0, "ParticleSize");
-    }
-    // Color.cs:63
-    public static uint dgr(uint a0, global::InterMAPhics.Color.ColorFormat a1, global::InterMAPhics.Color.ColorFormat a2)
-    {
-        return Native.Get<uint>(null, "ctor");
     }
     // VectorAttribute.cs:44
     public static sbyte* eud(void* a0)
@@ -6823,6 +6755,11 @@ public static unsafe partial class Module1
     public static void ewg(global::InterMAPhics.CacheType a0, sbyte* a1, ulong a2)
     {
         Native.Set(null, "CacheLocation", new object[] { a0, Native.Text((sbyte*)a1), a2 });
+    }
+    // VectorAttribute.cs:84
+    public static global::System.Collections.Generic.List<string> ctg(void* a0)
+    {
+        return Native.Get<global::System.Collections.Generic.List<string>>(a0, "ListOfAttributeValues");
     }
     // WorldRadialGrid.cs:27
     public static void gak(void* a0, int a1, int a2)
