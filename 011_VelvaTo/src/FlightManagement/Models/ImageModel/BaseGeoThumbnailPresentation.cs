@@ -148,7 +148,7 @@ public abstract class BaseGeoThumbnailPresentation : BasicPresentation
     {
         // A null CameraConfiguration throws here, and the caller's catch turns that into a failed
         // load.
-        if (this.CameraConfiguration.Orientation != CameraSystem.CameraOrientation.Normal)
+        if (this.CameraConfiguration.Orientation != CameraSystem.CameraOrientation.Rotate0)
         {
             switch (this.CameraConfiguration.Orientation)
             {
