@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using DalveRix.Logging;
 using iXProcess.ImageChecks;
-using iXProcess.ImageChecks.ImageCheck;
+using static iXProcess.ImageChecks.ImageCheck;
 using System.Linq;
 
 namespace iXProcess.DiskManagement

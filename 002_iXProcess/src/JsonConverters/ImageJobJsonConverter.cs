@@ -3,7 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using iXProcess.Calibrations;
 using iXProcess.Project;
-using iXProcess.Utils.ProcessRecipe;
+using static iXProcess.Utils.ProcessRecipe;
 using P1WindowsFoundation.JsonConverters;
 
 namespace iXProcess.JsonConverters

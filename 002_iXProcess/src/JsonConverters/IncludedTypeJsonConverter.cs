@@ -2,7 +2,7 @@ using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-using iXProcess.UiImageTree.FlightItem;
+using static iXProcess.UiImageTree.FlightItem;
 
 namespace iXProcess.JsonConverters;
 

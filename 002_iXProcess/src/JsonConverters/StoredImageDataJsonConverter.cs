@@ -8,7 +8,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Windows.Input;
 using iXProcess.Project;
-using iXProcess.UiImageTree.FlightItem;
+using static iXProcess.UiImageTree.FlightItem;
 using SolviZa;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.TerralensExtension;

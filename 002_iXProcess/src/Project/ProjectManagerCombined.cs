@@ -5,7 +5,7 @@ using iXProcess.Utils;
 using VelvaTo;
 using VelvaTo.CameraSystem;
 using iXProcess.Settings;
-using VelvaTo.FlightManagement.PostFlight.MissionExecution;
+using static VelvaTo.FlightManagement.PostFlight.MissionExecution;
 using iXProcess.Utils.Log;
 using System.Windows.Controls.Primitives;
 using iXProcess.Project;

@@ -5,7 +5,7 @@ using SolviZa;
 using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
-using iXProcess.UiImageTree.FlightItem;
+using static iXProcess.UiImageTree.FlightItem;
 using iXProcess.UiInfo.UiWorkflow;
 using iXProcess.UiMap;
 using iXProcess.UiMap.Managers;

@@ -2,7 +2,7 @@ using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
 using iXProcess.UiImageTree;
-using iXProcess.UiImageTree.FlightItem;
+using static iXProcess.UiImageTree.FlightItem;
 using iXProcess.UiInfo.UiCheckImagesInfo;
 using iXProcess.UiInfo.UiImageAdjustments;
 using iXProcess.UiInfo.UiImageInfo;

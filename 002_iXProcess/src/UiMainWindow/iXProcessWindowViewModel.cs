@@ -33,7 +33,6 @@ namespace iXProcess.UiMainWindow
     using P1WindowsFoundation.KeyboardManager;
     using P1WindowsFoundation.UiCommon;
     using DataEventStorage = DalveRix.DataEventStorage.DataEventStorage;
-    using TabItem = P1WindowsFoundation.UiCommon.TabItem;
 
     internal partial class iXProcessWindowViewModel : UiWindow, IDataEventHandler, IKeyboardHandler
     {

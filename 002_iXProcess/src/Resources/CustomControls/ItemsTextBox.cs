@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using DalveRix;
+using JetBrains.Annotations;
 
 namespace iXProcess.Resources.CustomControls;
 

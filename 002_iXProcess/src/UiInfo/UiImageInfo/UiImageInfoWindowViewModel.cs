@@ -18,7 +18,7 @@ using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiTitleBar;
 using iXProcess.EventGroups;
-using VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser;
+using static VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser;
 using P1WindowsFoundation.UiMessageBox;
 
 namespace iXProcess.UiInfo.UiImageInfo

@@ -2,7 +2,7 @@ using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
-using iXProcess.UiImageTree.FlightItem;
+using static iXProcess.UiImageTree.FlightItem;
 using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;
 using DalveRix.DataEvents;

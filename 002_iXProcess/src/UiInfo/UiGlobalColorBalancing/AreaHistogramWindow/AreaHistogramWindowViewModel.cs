@@ -7,7 +7,7 @@ using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.UiImageInspector;
 using iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis;
-using iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob;
+using static iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation.KeyboardManager;

@@ -3,7 +3,7 @@ using System.Text;
 using Caliburn.Micro;
 using iXProcess.Project;
 using iXProcess.Utils;
-using iXProcess.Utils.ProcessRecipe;
+using static iXProcess.Utils.ProcessRecipe;
 using P1License;
 using P1WindowsFoundation.UiCommon;
 
