@@ -471,7 +471,7 @@ namespace iXProcess.UiInfo.UiDuplicates
 				{
 					foreach (var image in line.Images)
 					{
-						if (image.DuplicateState == ImageData.State.kUseImage)
+						if (image.DuplicateState == 1)
 						{
 							_imagesOnMap.Add(image.UniqueID);
 						}
@@ -676,7 +676,7 @@ namespace iXProcess.UiInfo.UiDuplicates
 						// avoids repeated change signals.
 						if (_selectedDuplicateLineIndex >= 0 && _selectedDuplicateLineIndex < DuplicateList.Count
                             && DuplicateList[_selectedDuplicateLineIndex].ImageList[_selectedDuplicateNo].Image.DuplicateState
-                            != ImageData.State.kUseImage)
+                            != 1)
 						{
 							DuplicateList[_selectedDuplicateLineIndex].OnUseImage(DuplicateList[_selectedDuplicateLineIndex].ImageList[_selectedDuplicateNo]);
 							ShowIncludedImagesOnMapDelayed();

@@ -984,9 +984,9 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
       get => _image != null && _image.IncludedState == FlightItem.IncludedType.Excluded;
       set
       {
-        // Unchecking sets Undefined, not an explicit included state.
+        // Unchecking includes the image again (IncludedType has no undefined state for an image).
         if (_image != null)
-          _image.IncludedState = value ? FlightItem.IncludedType.Excluded : FlightItem.IncludedType.Undefined;
+          _image.IncludedState = value ? FlightItem.IncludedType.Excluded : FlightItem.IncludedType.Included;
       }
     }
 
