@@ -11,12 +11,12 @@ namespace VelvaTo.CameraSystem
         {
             cameraConfiguration = orientationType switch
             {
-                CameraOrientationType.Center => Create(1, "ND", CameraPosition.Center, CameraColor.RGB, 0, 90, 0),
-                CameraOrientationType.NIR => Create(2, "I", CameraPosition.Center, CameraColor.NIR, 0, 90, 0),
-                CameraOrientationType.Front => Create(3, "F", CameraPosition.Front, CameraColor.RGB, 0, 45, 0),
-                CameraOrientationType.Left => Create(4, "L", CameraPosition.Left, CameraColor.RGB, -90, 48, 90),
-                CameraOrientationType.Back => Create(5, "B", CameraPosition.Back, CameraColor.RGB, 0, 135, 0),
-                CameraOrientationType.Right => Create(6, "R", CameraPosition.Right, CameraColor.RGB, 90, 48, 90),
+                CameraOrientationType.Center or CameraOrientationType.DOWN => Create(1, "ND", CameraPosition.Center, CameraColor.RGB, 0, 90, 0),
+                CameraOrientationType.NIR or CameraOrientationType.CALIB => Create(2, "I", CameraPosition.Center, CameraColor.NIR, 0, 90, 0),
+                CameraOrientationType.Front or CameraOrientationType.OVERSIDE => Create(3, "F", CameraPosition.Front, CameraColor.RGB, 0, 45, 0),
+                CameraOrientationType.Left or CameraOrientationType.PORTSIDE => Create(4, "L", CameraPosition.Left, CameraColor.RGB, -90, 48, 90),
+                CameraOrientationType.Back or CameraOrientationType.AFTSIDE => Create(5, "B", CameraPosition.Back, CameraColor.RGB, 0, 135, 0),
+                CameraOrientationType.Right or CameraOrientationType.STARBOARD => Create(6, "R", CameraPosition.Right, CameraColor.RGB, 90, 48, 90),
                 _ => null,
             };
 
