@@ -5,7 +5,7 @@ namespace SolviZa
 	/// <summary>
 	/// Managed wrapper of a native 3D camera.
 	/// </summary>
-	public class Camera3D : Camera
+	public partial class Camera3D : Camera
 	{
 		/// <summary>
 		/// Each call forwards to the engine and keeps the wrapper alive until the native call

@@ -54,6 +54,20 @@ namespace SolviZa
             }
         }
 
+        public unsafe int getWidth()
+        {
+            int width = ((InterMAPhics.Viewport*)this.getNativeObject())->getWidth();
+            GC.KeepAlive(this);
+            return width;
+        }
+
+        public unsafe int getHeight()
+        {
+            int height = ((InterMAPhics.Viewport*)this.getNativeObject())->getHeight();
+            GC.KeepAlive(this);
+            return height;
+        }
+
         /// <summary>
         /// Waits until the view has been drawn and returns the engine's render status.
         /// </summary>

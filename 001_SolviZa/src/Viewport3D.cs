@@ -7,7 +7,7 @@ namespace SolviZa
 	/// Managed view of a native 3D viewport; each member casts the native pointer and calls the
 	/// engine, then keeps this wrapper alive until the call returns.
 	/// </summary>
-	public class Viewport3D : Viewport
+	public partial class Viewport3D : Viewport
 	{
 		/// <summary>
 		/// A 3D view drawn by the given renderer.

@@ -821,7 +821,7 @@ namespace InterMAPhics
     }
     public unsafe partial struct Color
     {
-        // ScreenString.cs:192
+        // ScreenString.cs:207
         public uint getValue(global::InterMAPhics.Color.ColorFormat a0)
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BackgroundColor");
@@ -1239,7 +1239,7 @@ namespace InterMAPhics
     public unsafe partial struct GeoGroup
     {
         public global::InterMAPhics.Object _base;
-        // GeoGroup.cs:18
+        // GeoGroup.cs:23
         public static void add(void* a0, void* a1)
         {
             Native.Set(a0, "add", (global::System.IntPtr)a1);
@@ -1327,22 +1327,22 @@ namespace InterMAPhics
     public unsafe partial struct GeoMarker
     {
         public global::InterMAPhics.Object _base;
-        // GeoMarker.cs:38
+        // GeoMarker.cs:47
         public static void geomarkerSetSymbol(void* a0, void* a1)
         {
             Native.Set(a0, "MarkerSymbol", (global::System.IntPtr)a1);
         }
-        // GeoMarker.cs:56
+        // GeoMarker.cs:65
         public static global::InterMAPhics.Symbol* geomarkerGetSymbol(void* a0)
         {
             return (global::InterMAPhics.Symbol*)Native.Child(a0, "MarkerSymbol");
         }
-        // GeoMarker.cs:93
+        // GeoMarker.cs:102
         public static int geomarkerGetSymbolSize(void* a0)
         {
             return Native.Get<int>(a0, "SymbolSize");
         }
-        // GeoMarker.cs:120
+        // GeoMarker.cs:129
         public static void geomarkerSetSymbolSize(void* a0, uint a1)
         {
             Native.Set(a0, "SymbolSize", a1);
@@ -4052,77 +4052,77 @@ namespace InterMAPhics
     public unsafe partial struct ScreenString
     {
         public global::InterMAPhics.Object _base;
-        // ScreenString.cs:18
+        // ScreenString.cs:33
         public char* text()
         {
             return (char*)Native.UnicodeString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Text");
         }
-        // ScreenString.cs:30
+        // ScreenString.cs:45
         public uint length()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Length");
         }
-        // ScreenString.cs:35
+        // ScreenString.cs:50
         public void setLength(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Length", a0);
         }
-        // ScreenString.cs:46
+        // ScreenString.cs:61
         public void setFontStyle(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Font", (global::System.IntPtr)a0);
         }
-        // ScreenString.cs:51
+        // ScreenString.cs:66
         public global::InterMAPhics.FontStyle* fontStyle()
         {
             return (global::InterMAPhics.FontStyle*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Font");
         }
-        // ScreenString.cs:65
+        // ScreenString.cs:80
         public uint fontSize()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FontSize");
         }
-        // ScreenString.cs:70
+        // ScreenString.cs:85
         public void setFontSize(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FontSize", a0);
         }
-        // ScreenString.cs:80
+        // ScreenString.cs:95
         public global::InterMAPhics.ScreenString.HorizontalAlignment horizontalAlignment()
         {
             return Native.Get<global::InterMAPhics.ScreenString.HorizontalAlignment>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment");
         }
-        // ScreenString.cs:99
+        // ScreenString.cs:114
         public void setHorizontalAlignment(global::InterMAPhics.ScreenString.HorizontalAlignment a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment", a0);
         }
-        // ScreenString.cs:117
+        // ScreenString.cs:132
         public global::InterMAPhics.ScreenString.VerticalAlignment verticalAlignment()
         {
             return Native.Get<global::InterMAPhics.ScreenString.VerticalAlignment>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "VAlignment");
         }
-        // ScreenString.cs:134
+        // ScreenString.cs:149
         public void setVerticalAlignment(global::InterMAPhics.ScreenString.VerticalAlignment a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "VAlignment", a0);
         }
-        // ScreenString.cs:150
+        // ScreenString.cs:165
         public bool alwaysUpright()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AlwaysUpright");
         }
-        // ScreenString.cs:155
+        // ScreenString.cs:170
         public void setAlwaysUpright(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AlwaysUpright", a0);
         }
-        // ScreenString.cs:175
+        // ScreenString.cs:190
         public bool isUnicodeString()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "UnicodeString");
         }
-        // ScreenString.cs:190
+        // ScreenString.cs:205
         public global::InterMAPhics.Color* backgroundColor()
         {
             return (global::InterMAPhics.Color*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BackgroundColor");
@@ -4320,62 +4320,62 @@ namespace InterMAPhics
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_render", true);
         }
-        // Viewport.cs:85
+        // Viewport.cs:100
         public void set_pick_aperture(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture", a0);
         }
-        // Viewport.cs:93
+        // Viewport.cs:108
         public uint get_pick_aperture()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture");
         }
-        // Viewport.cs:104
+        // Viewport.cs:119
         public void update_auto_positioning()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_auto_positioning", true);
         }
-        // Viewport.cs:111
+        // Viewport.cs:126
         public void* getSystemWindow()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "SystemWindow");
         }
-        // Viewport.cs:118
+        // Viewport.cs:133
         public void* getDisplay()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Display");
         }
-        // Viewport.cs:127
+        // Viewport.cs:142
         public bool isMapLoadingComplete()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingComplete");
         }
-        // Viewport.cs:137
+        // Viewport.cs:152
         public void setMapLoadingTracked(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked", a0);
         }
-        // Viewport.cs:146
+        // Viewport.cs:161
         public bool getMapLoadingTracked()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked");
         }
-        // Viewport.cs:159
+        // Viewport.cs:174
         public void lockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "lockData", true);
         }
-        // Viewport.cs:168
+        // Viewport.cs:183
         public void unlockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "unlockData", true);
         }
-        // Viewport2D.cs:61
+        // Viewport2D.cs:70
         public void snapShot(int a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShot", a0);
         }
-        // Viewport.cs:179
+        // Viewport.cs:194
         public int snapShotToFile(sbyte* a0, global::InterMAPhics.Viewport.ImageFormat a1)
         {
             return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShotToFile");
@@ -4389,12 +4389,12 @@ namespace InterMAPhics
     public unsafe partial struct Viewport2D
     {
         public global::InterMAPhics.Object _base;
-        // Viewport2D.cs:21
+        // Viewport2D.cs:30
         public void setCamera(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Camera", (global::System.IntPtr)a0);
         }
-        // Viewport2D.cs:39
+        // Viewport2D.cs:48
         public void add(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "add", (global::System.IntPtr)a0);
@@ -4404,67 +4404,67 @@ namespace InterMAPhics
     public unsafe partial struct Viewport3D
     {
         public global::InterMAPhics.Object _base;
-        // Viewport3D.cs:23
+        // Viewport3D.cs:32
         public static global::InterMAPhics.Camera3D* getCamera(void* a0)
         {
             return (global::InterMAPhics.Camera3D*)Native.Child(a0, "Camera");
         }
-        // Viewport3D.cs:50
+        // Viewport3D.cs:59
         public static void setCamera(void* a0, void* a1)
         {
             Native.Set(a0, "Camera", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:67
+        // Viewport3D.cs:76
         public static global::InterMAPhics.Camera2D* getCamera2D(void* a0)
         {
             return (global::InterMAPhics.Camera2D*)Native.Child(a0, "Camera2D");
         }
-        // Viewport3D.cs:91
+        // Viewport3D.cs:100
         public static void setCamera2D(void* a0, void* a1)
         {
             Native.Set(a0, "Camera2D", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:110
+        // Viewport3D.cs:119
         public static void add(void* a0, void* a1)
         {
             Native.Set(a0, "AddMapLayer", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:151
+        // Viewport3D.cs:160
         public static void setCurrentTerrain(void* a0, void* a1)
         {
             Native.Set(a0, "CurrentTerrain", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:164
+        // Viewport3D.cs:173
         public static void invalidate(void* a0)
         {
             Native.Set(a0, "invalidate", true);
         }
-        // Viewport3D.cs:192
+        // Viewport3D.cs:201
         public static uint getOptionFlags(void* a0)
         {
             return Native.Get<uint>(a0, "Options");
         }
-        // Viewport3D.cs:201
+        // Viewport3D.cs:210
         public static void setOptionFlags(void* a0, uint a1)
         {
             Native.Set(a0, "Options", a1);
         }
-        // Viewport3D.cs:217
+        // Viewport3D.cs:226
         public static bool getWaterVisibility(void* a0)
         {
             return Native.Get<bool>(a0, "WaterVisibility");
         }
-        // Viewport3D.cs:227
+        // Viewport3D.cs:236
         public static void setWaterVisibility(void* a0, bool a1)
         {
             Native.Set(a0, "WaterVisibility", a1);
         }
-        // Viewport3D.cs:239
+        // Viewport3D.cs:248
         public static int getTerrainMeshSize(void* a0)
         {
             return Native.Get<int>(a0, "TerrainMeshSize");
         }
-        // Viewport3D.cs:248
+        // Viewport3D.cs:257
         public static void setTerrainMeshSize(void* a0, int a1)
         {
             Native.Set(a0, "TerrainMeshSize", a1);
@@ -5661,38 +5661,38 @@ public static unsafe partial class Module1
     {
         Native.Free(a0);
     }
-    // Utils.cs:24
+    // Utils.cs:32
     public static void evv(bool a0)
     {
         Native.Set(null, "AutoMapUpdate", a0);
     }
-    // Utils.cs:30
+    // Utils.cs:38
     public static bool ewa()
     {
         return Native.Get<bool>(null, "AutoMapUpdate");
     }
-    // Utils.cs:56
+    // Utils.cs:64
     public static void evy(uint a0)
     {
         Native.Set(null, "DefaultFontSize", a0);
     }
-    // Utils.cs:61
+    // Utils.cs:69
     public static uint ewb()
     {
         return Native.Get<uint>(null, "DefaultFontSize");
     }
-    // Utils.cs:89
+    // Utils.cs:97
     public static sbyte* evu(sbyte* a0)
     {
         return (sbyte*)Native.AnsiString(null, "LibraryInformation");
     }
-    // Utils.cs:114
+    // Utils.cs:122
     public static bool ewc(sbyte* a0, float a1)
     {
         Native.Set(null, "DebugValue", new object[] { Native.Text((sbyte*)a0), a1 });
         return Native.Get<bool>(null, "DebugValue");
     }
-    // Utils.cs:123
+    // Utils.cs:131
     public static bool ewc(sbyte* a0, int a1)
     {
         Native.Set(null, "DebugValue", new object[] { Native.Text((sbyte*)a0), a1 });
@@ -6011,77 +6011,77 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // WorldString.cs:24
+    // WorldString.cs:33
     public static char* gcq(void* a0)
     {
         return (char*)Native.UnicodeString(a0, "Text");
     }
-    // WorldString.cs:37
+    // WorldString.cs:46
     public static uint gcs(void* a0)
     {
         return Native.Get<uint>(a0, "Length");
     }
-    // WorldString.cs:42
+    // WorldString.cs:51
     public static void gcr(void* a0, uint a1)
     {
         Native.Set(a0, "Length", a1);
     }
-    // WorldString.cs:50
+    // WorldString.cs:59
     public static global::InterMAPhics.FontStyle* gcu(void* a0)
     {
         return (global::InterMAPhics.FontStyle*)Native.Child(a0, "Font");
     }
-    // WorldString.cs:71
+    // WorldString.cs:80
     public static void gct(void* a0, void* a1)
     {
         Native.Set(a0, "Font", (global::System.IntPtr)a1);
     }
-    // WorldString.cs:81
+    // WorldString.cs:90
     public static uint gcw(void* a0)
     {
         return Native.Get<uint>(a0, "FontSize");
     }
-    // WorldString.cs:86
+    // WorldString.cs:95
     public static void gcv(void* a0, uint a1)
     {
         Native.Set(a0, "FontSize", a1);
     }
-    // WorldString.cs:99
+    // WorldString.cs:108
     public static global::InterMAPhics.WorldString.HorizontalAlignment gcy(void* a0)
     {
         return Native.Get<global::InterMAPhics.WorldString.HorizontalAlignment>(a0, "HAlignment");
     }
-    // WorldString.cs:126
+    // WorldString.cs:135
     public static void gcx(void* a0, global::InterMAPhics.WorldString.HorizontalAlignment a1)
     {
         Native.Set(a0, "HAlignment", a1);
     }
-    // WorldString.cs:154
+    // WorldString.cs:163
     public static global::InterMAPhics.WorldString.VerticalAlignment gda(void* a0)
     {
         return Native.Get<global::InterMAPhics.WorldString.VerticalAlignment>(a0, "VAlignment");
     }
-    // WorldString.cs:180
+    // WorldString.cs:189
     public static void gcz(void* a0, global::InterMAPhics.WorldString.VerticalAlignment a1)
     {
         Native.Set(a0, "VAlignment", a1);
     }
-    // WorldString.cs:203
+    // WorldString.cs:212
     public static bool gdd(void* a0)
     {
         return Native.Get<bool>(a0, "AlwaysUpright");
     }
-    // WorldString.cs:208
+    // WorldString.cs:217
     public static void gdc(void* a0, bool a1)
     {
         Native.Set(a0, "AlwaysUpright", a1);
     }
-    // WorldString.cs:225
+    // WorldString.cs:234
     public static bool gdb(void* a0)
     {
         return Native.Get<bool>(a0, "UnicodeString");
     }
-    // WorldString.cs:240
+    // WorldString.cs:249
     public static global::InterMAPhics.Color* gdf(void* a0)
     {
         return (global::InterMAPhics.Color*)Native.Child(a0, "BackgroundColor");
@@ -6741,17 +6741,17 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "TransferProtocols", a1);
     }
-    // Utils.cs:38
+    // Utils.cs:46
     public static void ewd(void* a0)
     {
         Native.Set(a0, "ewd", true);
     }
-    // Utils.cs:105
+    // Utils.cs:113
     public static bool evw(sbyte* a0, global::InterMAPhics.LoadPluginReportLevel a1)
     {
         return Native.Get<bool>(null, "LoadPlugin");
     }
-    // Utils.cs:135
+    // Utils.cs:143
     public static void ewg(global::InterMAPhics.CacheType a0, sbyte* a1, ulong a2)
     {
         Native.Set(null, "CacheLocation", new object[] { a0, Native.Text((sbyte*)a1), a2 });

@@ -54,3 +54,34 @@ public class LicenceTests
         Assert.False(Utils.setLicenseStrings(new List<string> { "FEATURE map-engine 1.0 permanent" }));
     }
 }
+
+public class ViewTests
+{
+    private const double Deg = System.Math.PI / 180.0;
+
+    private static GeoPoint3D Ground(double pitchDeg, int x, int y)
+    {
+        var viewport = new Viewport3D(new OpenGLOffscreenRenderer());
+        viewport.onSize(101, 101);
+        var camera = new Camera3D();
+        viewport.Camera = camera;
+        camera.ViewPosition = new GeoPoint3D(new Angle(50 * Deg), new Angle(8 * Deg), new Meter(1000));
+        camera.FieldOfViewX = new Angle(40 * Deg);
+        camera.FieldOfViewY = new Angle(40 * Deg);
+        camera.Orientation = new Orientation3D(new Angle(0), new Angle(pitchDeg * Deg), new Angle(0));
+        return viewport.getGeoPointAtTerrain(new ScreenPoint(x, y));
+    }
+
+    [Fact]
+    public void NadirCameraSeesTheGroundBelowItAndATiltedOneAhead()
+    {
+        var below = Ground(-90, 50, 50);
+        var tilted = Ground(-45, 50, 50);
+        var corner = Ground(-90, 0, 0);
+
+        Assert.Equal(50.0, below.Latitude.Radians / Deg, 3);
+        Assert.Equal(8.0, below.Longitude.Radians / Deg, 3);
+        Assert.True(tilted.Latitude.Radians / Deg > 50.005);
+        Assert.True(corner.Latitude.Radians / Deg > 50.0 && corner.Longitude.Radians / Deg < 8.0);
+    }
+}
