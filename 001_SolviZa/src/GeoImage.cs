@@ -7,6 +7,18 @@ namespace SolviZa {
 	/// </summary>
 	public partial class GeoImage : GeoPrimitive {
 		/// <summary>
+		/// An image stretched over the four corner points, kept on the native object as
+		/// latitude/longitude pairs in radians.
+		/// </summary>
+		public unsafe GeoImage(GeoPoint upperLeft, GeoPoint upperRight, GeoPoint lowerRight, GeoPoint lowerLeft)
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+			InterMAPhics.Native.Set(getNativeObject(), "Positions", new double[] {
+				upperLeft.Latitude.Radians, upperLeft.Longitude.Radians, upperRight.Latitude.Radians, upperRight.Longitude.Radians,
+				lowerRight.Latitude.Radians, lowerRight.Longitude.Radians, lowerLeft.Latitude.Radians, lowerLeft.Longitude.Radians });
+		}
+
+		/// <summary>
 		/// Gets the file name used to load the image.
 		/// </summary>
 		public string FileName {

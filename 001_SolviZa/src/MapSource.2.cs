@@ -41,3 +41,22 @@ namespace SolviZa
 		}
 	}
 }
+
+namespace SolviZa
+{
+	public partial class MapSource
+	{
+		/// <summary>
+		/// What the source holds (title, data type, extent), read from the engine.
+		/// </summary>
+		public unsafe MapSourceInfo SourceInformation
+		{
+			get
+			{
+				MapSourceInfo info = new MapSourceInfo((InterMAPhics.MapSourceInfo*)InterMAPhics.Native.Child(getNativeObject(), "SourceInformation"));
+				GC.KeepAlive(this);
+				return info;
+			}
+		}
+	}
+}

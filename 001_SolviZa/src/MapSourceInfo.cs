@@ -11,6 +11,14 @@ namespace SolviZa
     public partial class MapSourceInfo : BaseObject
     {
         /// <summary>
+        /// The information of the given map source, read from its native object.
+        /// </summary>
+        internal unsafe MapSourceInfo(InterMAPhics.MapSourceInfo* nativeInfo)
+        {
+            setNativeObject(nativeInfo);
+        }
+
+        /// <summary>
         /// Only the authority classes nested in this file use this type; nothing shown here reads
         /// or writes the field, so it stays null unless other code assigns it.
         /// </summary>

@@ -407,6 +407,11 @@ namespace SolviZa
     /// </summary>
     public class MapLayer : Container
     {
+        public unsafe MapLayer()
+        {
+            setNativeObject(InterMAPhics.Native.Create());
+        }
+
         public enum CacheMode
         {
             None,
