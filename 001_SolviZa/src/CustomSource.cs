@@ -5,6 +5,10 @@ namespace SolviZa
 {
 	public partial class CustomSource : MapSource
 	{
+		protected CustomSource()
+		{
+		}
+
 		/// <summary>
 		/// If attaching the native object throws, the partly built wrapper is disposed so it does
 		/// not keep a half-set native pointer.

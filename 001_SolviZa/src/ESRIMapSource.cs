@@ -139,7 +139,7 @@ namespace SolviZa
         /// so new shape types must be added there.
         /// </summary>
         public ESRIShapeType ShapeType { get { ESRIShapeType outVal =
-                                                   Utilities.ConvertEsriShapeType(InterMAPhics.Interop.ESRIMapSource.ESRIMapSource_getShapeType(this.getNativeObject()));
+                                                   (ESRIShapeType)Utilities.ConvertEsriShapeType(InterMAPhics.Interop.ESRIMapSource.ESRIMapSource_getShapeType(this.getNativeObject()));
                                                  GC.KeepAlive(this); return outVal; } }
         public String ShapeFileName { get { String outStr =
                                               new String(InterMAPhics.Interop.ESRIMapSource.ESRIMapSource_getShapeFileName(this.getNativeObject()));
@@ -418,7 +418,7 @@ namespace SolviZa
             {
                 // A default-constructed native enum is sent if the value matches no case, so an
                 // out-of-range cast value is not rejected.
-                InterMAPhics.ESRIShapeUnitType anUnitType = new D.ESRIShapeUnitType();
+                InterMAPhics.ESRIShapeUnitType anUnitType = new InterMAPhics.ESRIShapeUnitType();
                 switch (value)
                 {
                     case ESRIShapeUnitType.ESRINone:

@@ -90,3 +90,54 @@ namespace SolviZa
 		}
 	}
 }
+
+namespace SolviZa
+{
+	public partial class GlyphSymbol
+	{
+		private static unsafe InterMAPhics.FontStyle* getFontStyle(InterMAPhics.GlyphSymbol* glyph)
+		{
+			return (InterMAPhics.FontStyle*)InterMAPhics.Native.Get<IntPtr>(glyph, "FontStyle");
+		}
+
+		private static unsafe int getCharacter(InterMAPhics.GlyphSymbol* glyph)
+		{
+			return InterMAPhics.Native.Get<int>(glyph, "Character");
+		}
+
+		private static unsafe uint getOutlineSize(InterMAPhics.GlyphSymbol* glyph)
+		{
+			return InterMAPhics.Native.Get<uint>(glyph, "OutlineSize");
+		}
+
+		private static unsafe void setOutlineSize(InterMAPhics.GlyphSymbol* glyph, uint size)
+		{
+			InterMAPhics.Native.Set(glyph, "OutlineSize", size);
+		}
+
+		private static unsafe float getOutlineFade(InterMAPhics.GlyphSymbol* glyph)
+		{
+			return InterMAPhics.Native.Get<float>(glyph, "OutlineFade");
+		}
+
+		private static unsafe void setOutlineFade(InterMAPhics.GlyphSymbol* glyph, float fade)
+		{
+			InterMAPhics.Native.Set(glyph, "OutlineFade", fade);
+		}
+
+		private static unsafe uint getOutlineColor(InterMAPhics.GlyphSymbol* glyph)
+		{
+			return InterMAPhics.Native.Get<uint>(glyph, "OutlineColor");
+		}
+
+		private static unsafe InterMAPhics.GlyphSymbol.AlignmentStyle getAlignmentStyle(InterMAPhics.GlyphSymbol* glyph)
+		{
+			return InterMAPhics.Native.Get<InterMAPhics.GlyphSymbol.AlignmentStyle>(glyph, "AlignmentStyle");
+		}
+
+		private static unsafe void setAlignmentStyle(InterMAPhics.GlyphSymbol* glyph, InterMAPhics.GlyphSymbol.AlignmentStyle style)
+		{
+			InterMAPhics.Native.Set(glyph, "AlignmentStyle", style);
+		}
+	}
+}

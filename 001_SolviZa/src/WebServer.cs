@@ -2,6 +2,10 @@ namespace SolviZa
 {
 	public class WebServer : Container
 	{
+		protected WebServer()
+		{
+		}
+
 		public unsafe WebServer(InterMAPhics.WebServer* source)
 		{
 			bool _flag_Created = false;

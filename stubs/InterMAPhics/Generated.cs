@@ -281,83 +281,80 @@ public static unsafe partial class CppMethods
 }
 public static unsafe partial class D
 {
-    // GeoImage.cs:17
+    // GeoImage.cs:29
     public static sbyte* GeoImage_getFileName(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FileName");
     }
-    // GeoImage.cs:107
+    // GeoImage.cs:119
     public static global::InterMAPhics.Color.ColorFormat GeoImage_getRawDataFormat(void* a0)
     {
         return Native.Get<global::InterMAPhics.Color.ColorFormat>(a0, "RawDataFormat");
     }
-    // GeoImage.cs:136
+    // GeoImage.cs:148
     public static void GeoImage_unloadImage(void* a0)
     {
         Native.Set(a0, "GeoImage_unloadImage", true);
     }
-    // GeoImage.cs:151
+    // GeoImage.cs:163
     public static void GeoImage_setTransparentColor(void* a0, uint a1)
     {
         Native.Set(a0, "TransparentColor", a1);
     }
-    // GeoImage.cs:166
+    // GeoImage.cs:178
     public static void GeoImage_setTransparentPixelColor(void* a0, uint a1)
     {
         Native.Set(a0, "PixelAsTransparent", a1);
     }
-    // GeoImage.cs:174
+    // GeoImage.cs:186
     public static void GeoImage_clearTransparentPixel(void* a0)
     {
         Native.Set(a0, "GeoImage_clearTransparentPixel", true);
     }
-    // GeoImage.cs:183
+    // GeoImage.cs:195
     public static byte GeoImage_getIntensity(void* a0)
     {
         return Native.Get<byte>(a0, "Intensity");
     }
-    // GeoImage.cs:188
+    // GeoImage.cs:200
     public static void GeoImage_setIntensity(void* a0, byte a1)
     {
         Native.Set(a0, "Intensity", a1);
     }
-    // GeoImage.cs:199
+    // GeoImage.cs:211
     public static byte GeoImage_getAlpha(void* a0)
     {
         return Native.Get<byte>(a0, "Alpha");
     }
-    // GeoImage.cs:204
+    // GeoImage.cs:216
     public static void GeoImage_setAlpha(void* a0, byte a1)
     {
         Native.Set(a0, "Alpha", a1);
     }
-    // GeoImage.cs:214
+    // GeoImage.cs:226
     public static bool GeoImage_getPremultiplyAlpha(void* a0)
     {
         return Native.Get<bool>(a0, "PremultiplyAlpha");
     }
-    // GeoImage.cs:223
+    // GeoImage.cs:235
     public static void GeoImage_setPremultiplyAlpha(void* a0, bool a1)
     {
         Native.Set(a0, "PremultiplyAlpha", a1);
     }
-    // GeoImage.cs:233
+    // GeoImage.cs:245
     public static void GeoImage_restoreColor(void* a0)
     {
         Native.Set(a0, "GeoImage_restoreColor", true);
     }
-    public enum ESRIShapeUnitType
-    {
-    }
 }
 public static unsafe partial class DynamicMemory
 {
-    // GeoImage.cs:70
+    // GeoImage.cs:82
     public static sbyte* New(ulong a0)
     {
         return (sbyte*)Native.AnsiString(null, "BitmapFromMemory");
     }
-    // GeoImage.cs:77
+    // GeoImage.cs:89
     public static void Delete(sbyte* a0)
     {
         Native.Set(null, "BitmapFromMemory", Native.Text((sbyte*)a0));
@@ -869,22 +866,22 @@ namespace InterMAPhics
     public unsafe partial struct CustomSource
     {
         public global::InterMAPhics.Object _base;
-        // CustomSource.cs:43
+        // CustomSource.cs:47
         public bool initialSourceObject(void* a0)
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "initialSourceObject");
         }
-        // CustomSource.cs:53
+        // CustomSource.cs:57
         public void @lock()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "lock", true);
         }
-        // CustomSource.cs:59
+        // CustomSource.cs:63
         public void unlock()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "unlock", true);
         }
-        // CustomSource.cs:69
+        // CustomSource.cs:73
         public void setDefaultStyleSheet(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "DefaultStyleSheet", (global::System.IntPtr)a0);
@@ -3256,32 +3253,32 @@ namespace InterMAPhics
         {
             return (sbyte*)Native.AnsiString(a0, "CADRGCategory");
         }
-        // WebServer.cs:30
+        // WebServer.cs:34
         public static void WebServer_add(void* a0, void* a1)
         {
             Native.Set(a0, "add", (global::System.IntPtr)a1);
         }
-        // WebServer.cs:36
+        // WebServer.cs:40
         public static void WebServer_update(void* a0)
         {
             Native.Set(a0, "WebServer_update", true);
         }
-        // WebServer.cs:45
+        // WebServer.cs:49
         public static void WebServer_lock(void* a0)
         {
             Native.Set(a0, "WebServer_lock", true);
         }
-        // WebServer.cs:51
+        // WebServer.cs:55
         public static void WebServer_unlock(void* a0)
         {
             Native.Set(a0, "WebServer_unlock", true);
         }
-        // WebServer.cs:57
+        // WebServer.cs:61
         public static void WebServer_kernelLock(void* a0)
         {
             Native.Set(a0, "WebServer_kernelLock", true);
         }
-        // WebServer.cs:63
+        // WebServer.cs:67
         public static void WebServer_kernelUnlock(void* a0)
         {
             Native.Set(a0, "WebServer_kernelUnlock", true);
@@ -6282,106 +6279,106 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:422
+    // SolviZa.cs:427
     public static void dld(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:476
+    // SolviZa.cs:481
     public static void dle(void* a0)
     {
         Native.Set(a0, "dle", true);
     }
-    // SolviZa.cs:484
+    // SolviZa.cs:489
     public static void dlf(void* a0)
     {
         Native.Set(a0, "dlf", true);
     }
-    // SolviZa.cs:489
+    // SolviZa.cs:494
     public static void dlg(void* a0)
     {
         Native.Set(a0, "dlg", true);
     }
-    // SolviZa.cs:523
+    // SolviZa.cs:528
     public static global::InterMAPhics.Field.Type eab(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Type>(a0, "Type");
     }
-    // SolviZa.cs:539
+    // SolviZa.cs:544
     public static global::InterMAPhics.Field.Format eac(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Format>(a0, "Format");
     }
-    // SolviZa.cs:561
+    // SolviZa.cs:566
     public static sbyte* ead(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Name");
     }
-    // SolviZa.cs:574
+    // SolviZa.cs:579
     public static sbyte* eae(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Description");
     }
-    // SolviZa.cs:585
+    // SolviZa.cs:590
     public static sbyte* eaf(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "AsString");
     }
-    // SolviZa.cs:595
+    // SolviZa.cs:600
     public static int eah(void* a0)
     {
         return Native.Get<int>(a0, "AsInt");
     }
-    // SolviZa.cs:601
+    // SolviZa.cs:606
     public static double eag(void* a0)
     {
         return Native.Get<double>(a0, "AsDouble");
     }
-    // SolviZa.cs:616
+    // SolviZa.cs:621
     public static bool eby(void* a0, int a1)
     {
         Native.Set(a0, "ID", a1);
         return Native.Get<bool>(a0, "ID");
     }
-    // SolviZa.cs:633
+    // SolviZa.cs:638
     public static bool ebz(void* a0, sbyte* a1)
     {
         Native.Set(a0, "FeatureName", Native.Text((sbyte*)a1));
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:639
+    // SolviZa.cs:644
     public static bool ebz(void* a0, void* a1)
     {
         Native.Set(a0, "FeatureName", (global::System.IntPtr)a1);
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:648
+    // SolviZa.cs:653
     public static bool eca(void* a0, uint a1)
     {
         Native.Set(a0, "FeatureID", a1);
         return Native.Get<bool>(a0, "FeatureID");
     }
-    // SolviZa.cs:661
+    // SolviZa.cs:666
     public static int ece(void* a0)
     {
         return Native.Get<int>(a0, "clearPrimitives");
     }
-    // SolviZa.cs:667
+    // SolviZa.cs:672
     public static int ecf(void* a0)
     {
         return Native.Get<int>(a0, "clearAttributes");
     }
-    // SolviZa.cs:673
+    // SolviZa.cs:678
     public static sbyte* ecg(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FeatureName");
     }
-    // SolviZa.cs:683
+    // SolviZa.cs:688
     public static int ech(void* a0)
     {
         return Native.Get<int>(a0, "FeatureID");
     }
-    // SolviZa.cs:689
+    // SolviZa.cs:694
     public static int eci(void* a0)
     {
         return Native.Get<int>(a0, "ID");
@@ -6651,92 +6648,92 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "AzimuthData", new object[] { a1, a2 });
     }
-    // MapSourceInfo.cs:35
+    // MapSourceInfo.cs:43
     public static sbyte* eoc(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Path");
     }
-    // MapSourceInfo.cs:65
+    // MapSourceInfo.cs:73
     public static void eob(void* a0, sbyte* a1)
     {
         Native.Set(a0, "Path", Native.Text((sbyte*)a1));
     }
-    // MapSourceInfo.cs:88
+    // MapSourceInfo.cs:96
     public static sbyte* eoe(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Title");
     }
-    // MapSourceInfo.cs:112
+    // MapSourceInfo.cs:120
     public static void eod(void* a0, sbyte* a1)
     {
         Native.Set(a0, "Title", Native.Text((sbyte*)a1));
     }
-    // MapSourceInfo.cs:132
+    // MapSourceInfo.cs:140
     public static uint eec(void* a0)
     {
         return Native.Get<uint>(a0, "MapSourceType");
     }
-    // MapSourceInfo.cs:148
+    // MapSourceInfo.cs:156
     public static void eof(void* a0, uint a1)
     {
         Native.Set(a0, "MapSourceType", a1);
     }
-    // MapSourceInfo.cs:169
+    // MapSourceInfo.cs:177
     public static global::InterMAPhics.MapSourceInfo.MapDataType eoh(void* a0)
     {
         return Native.Get<global::InterMAPhics.MapSourceInfo.MapDataType>(a0, "DataType");
     }
-    // MapSourceInfo.cs:213
+    // MapSourceInfo.cs:221
     public static void eog(void* a0, global::InterMAPhics.MapSourceInfo.MapDataType a1)
     {
         Native.Set(a0, "DataType", a1);
     }
-    // MapSourceInfo.cs:269
+    // MapSourceInfo.cs:277
     public static sbyte* eol(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "MapSourceDescription");
     }
-    // MapSourceInfo.cs:297
+    // MapSourceInfo.cs:305
     public static sbyte* eom(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "ScaleInformation");
     }
-    // MapSourceInfo.cs:342
+    // MapSourceInfo.cs:350
     public static int eoo(void* a0)
     {
         return Native.Get<int>(a0, "FieldCount");
     }
-    // MapSourceInfo.cs:370
+    // MapSourceInfo.cs:378
     public static sbyte* eop(void* a0, uint a1)
     {
         return (sbyte*)Native.AnsiString(a0, "FieldName");
     }
-    // MapSourceInfo.cs:406
+    // MapSourceInfo.cs:414
     public static global::InterMAPhics.Field.Type eoq(void* a0, uint a1)
     {
         return Native.Get<global::InterMAPhics.Field.Type>(a0, "Item");
     }
-    // MapSourceInfo.cs:499
+    // MapSourceInfo.cs:507
     public static void eot(void* a0, global::InterMAPhics.Object.UnitsOfMeasure a1, global::InterMAPhics.Object.MeasurementTag a2)
     {
         Native.Set(a0, "MapUnitsOfMeasure", new object[] { a1, a2 });
     }
-    // MapSourceInfo.cs:526
+    // MapSourceInfo.cs:534
     public static int eow(void* a0)
     {
         return Native.Get<int>(a0, "LocalCacheMode");
     }
-    // MapSourceInfo.cs:545
+    // MapSourceInfo.cs:553
     public static sbyte* eox(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "LocalCache");
     }
-    // MapSourceInfo.cs:567
+    // MapSourceInfo.cs:575
     public static int epc(void* a0)
     {
         return Native.Get<int>(a0, "TransferProtocols");
     }
-    // MapSourceInfo.cs:581
+    // MapSourceInfo.cs:589
     public static void epb(void* a0, int a1)
     {
         Native.Set(a0, "TransferProtocols", a1);
