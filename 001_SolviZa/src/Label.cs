@@ -13,6 +13,17 @@ namespace SolviZa
     public abstract class Label : BaseObject
     {
         /// <summary>
+        /// The wrapper attached to a native label, given as its address; null when it has none.
+        /// </summary>
+        internal static unsafe Label getLabel(long nativeLabel)
+        {
+            if (nativeLabel == 0)
+                return null;
+            void* peer = InterMAPhics.Object.getPeerReference((InterMAPhics.Object*)nativeLabel, InterMAPhics.Object.PeerReference.PeerRefInternal);
+            return peer != null ? System.Runtime.InteropServices.GCHandle.FromIntPtr((IntPtr)peer).Target as Label : null;
+        }
+
+        /// <summary>
 		/// Supported types of labels.
         /// </summary>
         public enum LabelType

@@ -34,13 +34,56 @@ namespace SolviZa
 	}
 
 	/// <summary>
-	/// The source of one S-57 feature: its code, name, type, data base, extent and priority.
+	/// The source of a map feature.
 	/// </summary>
-	public class S57FeatureSource : BaseObject
+	public abstract class FeatureSource : BaseObject
+	{
+	}
+
+	/// <summary>
+	/// The source of one S-57 feature: its code, name, type, data base, extent and priority, as
+	/// the engine keeps them.
+	/// </summary>
+	public class S57FeatureSource : FeatureSource
 	{
 		unsafe public new InterMAPhics.S57FeatureSource* getNativeObject()
 		{
 			return (InterMAPhics.S57FeatureSource*)base.getNativeObject();
+		}
+
+		public unsafe int getFeatureCode()
+		{
+			return InterMAPhics.Native.Get<int>(getNativeObject(), "FeatureCode");
+		}
+
+		public unsafe string getFeatureName()
+		{
+			return InterMAPhics.Native.Get<string>(getNativeObject(), "FeatureName");
+		}
+
+		public unsafe S57FeatureType getFeatureType()
+		{
+			return InterMAPhics.Native.Get<S57FeatureType>(getNativeObject(), "FeatureType");
+		}
+
+		public unsafe string getDatabaseName()
+		{
+			return InterMAPhics.Native.Get<string>(getNativeObject(), "DatabaseName");
+		}
+
+		public unsafe MapExtent getExtent()
+		{
+			return InterMAPhics.Native.Get<MapExtent>(getNativeObject(), "Extent") ?? new MapExtent();
+		}
+
+		public unsafe uint getNavigationalPurposeID()
+		{
+			return InterMAPhics.Native.Get<uint>(getNativeObject(), "NavigationalPurposeID");
+		}
+
+		public unsafe int getDisplayPriority()
+		{
+			return InterMAPhics.Native.Get<int>(getNativeObject(), "DisplayPriority");
 		}
 	}
 
@@ -49,6 +92,9 @@ namespace SolviZa
 	/// </summary>
 	public class S57FeatureRecord : BaseObject
 	{
+		/// <summary>The information of the feature.</summary>
+		public S57Information S57Info { get; } = new S57Information();
+
 		unsafe public new InterMAPhics.S57FeatureRecord* getNativeObject()
 		{
 			return (InterMAPhics.S57FeatureRecord*)base.getNativeObject();

@@ -376,16 +376,6 @@ public static unsafe partial class EUTF_Tools
 }
 public static unsafe partial class IMG
 {
-    // bindings.cs:1048
-    public static void* hardcopyUtility_exportS52ColorTables(sbyte* a0)
-    {
-        return (void*)Native.Child(null, "exportS52ColorTables");
-    }
-    // bindings.cs:1227
-    public static void* createECEFPoint()
-    {
-        return (void*)Native.Create();
-    }
     // bindings.cs:89
     public static void mapStyle_setUnitsOfMeasure(void* a0, global::InterMAPhics.Object.UnitsOfMeasure a1, global::InterMAPhics.Object.MeasurementTag a2)
     {
@@ -400,16 +390,6 @@ public static unsafe partial class IMG
     public static global::NativeInterop.NativeBlock88Size24* mapStyle_labels(void* a0)
     {
         return (global::NativeInterop.NativeBlock88Size24*)Native.Child(a0, "Labels");
-    }
-    // bindings.cs:202
-    public static ulong labelVector_size(void* a0)
-    {
-        return Native.Get<ulong>(a0, "Labels");
-    }
-    // bindings.cs:204
-    public static void* labelVector_at(void* a0, ulong a1)
-    {
-        return (void*)Native.Child(a0, "Labels");
     }
     // bindings.cs:222
     public static global::InterMAPhics.FillStyle* mapStyle_fill(void* a0)
@@ -962,13 +942,6 @@ namespace InterMAPhics
         public void UseAlphaColorValues(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "UseAlphaColorValues", a0);
-        }
-    }
-    public static unsafe partial class Error
-    {
-        public enum ErrorType
-        {
-            ErrorTypeNone = 2,
         }
     }
     [StructLayout(LayoutKind.Sequential)]
