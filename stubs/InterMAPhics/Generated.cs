@@ -281,83 +281,80 @@ public static unsafe partial class CppMethods
 }
 public static unsafe partial class D
 {
-    // GeoImage.cs:17
+    // GeoImage.cs:29
     public static sbyte* GeoImage_getFileName(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FileName");
     }
-    // GeoImage.cs:107
+    // GeoImage.cs:119
     public static global::InterMAPhics.Color.ColorFormat GeoImage_getRawDataFormat(void* a0)
     {
         return Native.Get<global::InterMAPhics.Color.ColorFormat>(a0, "RawDataFormat");
     }
-    // GeoImage.cs:136
+    // GeoImage.cs:148
     public static void GeoImage_unloadImage(void* a0)
     {
         Native.Set(a0, "GeoImage_unloadImage", true);
     }
-    // GeoImage.cs:151
+    // GeoImage.cs:163
     public static void GeoImage_setTransparentColor(void* a0, uint a1)
     {
         Native.Set(a0, "TransparentColor", a1);
     }
-    // GeoImage.cs:166
+    // GeoImage.cs:178
     public static void GeoImage_setTransparentPixelColor(void* a0, uint a1)
     {
         Native.Set(a0, "PixelAsTransparent", a1);
     }
-    // GeoImage.cs:174
+    // GeoImage.cs:186
     public static void GeoImage_clearTransparentPixel(void* a0)
     {
         Native.Set(a0, "GeoImage_clearTransparentPixel", true);
     }
-    // GeoImage.cs:183
+    // GeoImage.cs:195
     public static byte GeoImage_getIntensity(void* a0)
     {
         return Native.Get<byte>(a0, "Intensity");
     }
-    // GeoImage.cs:188
+    // GeoImage.cs:200
     public static void GeoImage_setIntensity(void* a0, byte a1)
     {
         Native.Set(a0, "Intensity", a1);
     }
-    // GeoImage.cs:199
+    // GeoImage.cs:211
     public static byte GeoImage_getAlpha(void* a0)
     {
         return Native.Get<byte>(a0, "Alpha");
     }
-    // GeoImage.cs:204
+    // GeoImage.cs:216
     public static void GeoImage_setAlpha(void* a0, byte a1)
     {
         Native.Set(a0, "Alpha", a1);
     }
-    // GeoImage.cs:214
+    // GeoImage.cs:226
     public static bool GeoImage_getPremultiplyAlpha(void* a0)
     {
         return Native.Get<bool>(a0, "PremultiplyAlpha");
     }
-    // GeoImage.cs:223
+    // GeoImage.cs:235
     public static void GeoImage_setPremultiplyAlpha(void* a0, bool a1)
     {
         Native.Set(a0, "PremultiplyAlpha", a1);
     }
-    // GeoImage.cs:233
+    // GeoImage.cs:245
     public static void GeoImage_restoreColor(void* a0)
     {
         Native.Set(a0, "GeoImage_restoreColor", true);
     }
-    public enum ESRIShapeUnitType
-    {
-    }
 }
 public static unsafe partial class DynamicMemory
 {
-    // GeoImage.cs:70
+    // GeoImage.cs:82
     public static sbyte* New(ulong a0)
     {
         return (sbyte*)Native.AnsiString(null, "BitmapFromMemory");
     }
-    // GeoImage.cs:77
+    // GeoImage.cs:89
     public static void Delete(sbyte* a0)
     {
         Native.Set(null, "BitmapFromMemory", Native.Text((sbyte*)a0));
@@ -379,16 +376,6 @@ public static unsafe partial class EUTF_Tools
 }
 public static unsafe partial class IMG
 {
-    // bindings.cs:1048
-    public static void* hardcopyUtility_exportS52ColorTables(sbyte* a0)
-    {
-        return (void*)Native.Child(null, "exportS52ColorTables");
-    }
-    // bindings.cs:1227
-    public static void* createECEFPoint()
-    {
-        return (void*)Native.Create();
-    }
     // bindings.cs:89
     public static void mapStyle_setUnitsOfMeasure(void* a0, global::InterMAPhics.Object.UnitsOfMeasure a1, global::InterMAPhics.Object.MeasurementTag a2)
     {
@@ -403,16 +390,6 @@ public static unsafe partial class IMG
     public static global::NativeInterop.NativeBlock88Size24* mapStyle_labels(void* a0)
     {
         return (global::NativeInterop.NativeBlock88Size24*)Native.Child(a0, "Labels");
-    }
-    // bindings.cs:202
-    public static ulong labelVector_size(void* a0)
-    {
-        return Native.Get<ulong>(a0, "Labels");
-    }
-    // bindings.cs:204
-    public static void* labelVector_at(void* a0, ulong a1)
-    {
-        return (void*)Native.Child(a0, "Labels");
     }
     // bindings.cs:222
     public static global::InterMAPhics.FillStyle* mapStyle_fill(void* a0)
@@ -821,7 +798,7 @@ namespace InterMAPhics
     }
     public unsafe partial struct Color
     {
-        // ScreenString.cs:192
+        // ScreenString.cs:207
         public uint getValue(global::InterMAPhics.Color.ColorFormat a0)
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BackgroundColor");
@@ -869,22 +846,22 @@ namespace InterMAPhics
     public unsafe partial struct CustomSource
     {
         public global::InterMAPhics.Object _base;
-        // CustomSource.cs:43
+        // CustomSource.cs:47
         public bool initialSourceObject(void* a0)
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "initialSourceObject");
         }
-        // CustomSource.cs:53
+        // CustomSource.cs:57
         public void @lock()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "lock", true);
         }
-        // CustomSource.cs:59
+        // CustomSource.cs:63
         public void unlock()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "unlock", true);
         }
-        // CustomSource.cs:69
+        // CustomSource.cs:73
         public void setDefaultStyleSheet(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "DefaultStyleSheet", (global::System.IntPtr)a0);
@@ -965,13 +942,6 @@ namespace InterMAPhics
         public void UseAlphaColorValues(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "UseAlphaColorValues", a0);
-        }
-    }
-    public static unsafe partial class Error
-    {
-        public enum ErrorType
-        {
-            ErrorTypeNone = 2,
         }
     }
     [StructLayout(LayoutKind.Sequential)]
@@ -1239,7 +1209,7 @@ namespace InterMAPhics
     public unsafe partial struct GeoGroup
     {
         public global::InterMAPhics.Object _base;
-        // GeoGroup.cs:18
+        // GeoGroup.cs:23
         public static void add(void* a0, void* a1)
         {
             Native.Set(a0, "add", (global::System.IntPtr)a1);
@@ -1327,22 +1297,22 @@ namespace InterMAPhics
     public unsafe partial struct GeoMarker
     {
         public global::InterMAPhics.Object _base;
-        // GeoMarker.cs:38
+        // GeoMarker.cs:47
         public static void geomarkerSetSymbol(void* a0, void* a1)
         {
             Native.Set(a0, "MarkerSymbol", (global::System.IntPtr)a1);
         }
-        // GeoMarker.cs:56
+        // GeoMarker.cs:65
         public static global::InterMAPhics.Symbol* geomarkerGetSymbol(void* a0)
         {
             return (global::InterMAPhics.Symbol*)Native.Child(a0, "MarkerSymbol");
         }
-        // GeoMarker.cs:93
+        // GeoMarker.cs:102
         public static int geomarkerGetSymbolSize(void* a0)
         {
             return Native.Get<int>(a0, "SymbolSize");
         }
-        // GeoMarker.cs:120
+        // GeoMarker.cs:129
         public static void geomarkerSetSymbolSize(void* a0, uint a1)
         {
             Native.Set(a0, "SymbolSize", a1);
@@ -3256,32 +3226,32 @@ namespace InterMAPhics
         {
             return (sbyte*)Native.AnsiString(a0, "CADRGCategory");
         }
-        // WebServer.cs:30
+        // WebServer.cs:34
         public static void WebServer_add(void* a0, void* a1)
         {
             Native.Set(a0, "add", (global::System.IntPtr)a1);
         }
-        // WebServer.cs:36
+        // WebServer.cs:40
         public static void WebServer_update(void* a0)
         {
             Native.Set(a0, "WebServer_update", true);
         }
-        // WebServer.cs:45
+        // WebServer.cs:49
         public static void WebServer_lock(void* a0)
         {
             Native.Set(a0, "WebServer_lock", true);
         }
-        // WebServer.cs:51
+        // WebServer.cs:55
         public static void WebServer_unlock(void* a0)
         {
             Native.Set(a0, "WebServer_unlock", true);
         }
-        // WebServer.cs:57
+        // WebServer.cs:61
         public static void WebServer_kernelLock(void* a0)
         {
             Native.Set(a0, "WebServer_kernelLock", true);
         }
-        // WebServer.cs:63
+        // WebServer.cs:67
         public static void WebServer_kernelUnlock(void* a0)
         {
             Native.Set(a0, "WebServer_kernelUnlock", true);
@@ -4052,77 +4022,77 @@ namespace InterMAPhics
     public unsafe partial struct ScreenString
     {
         public global::InterMAPhics.Object _base;
-        // ScreenString.cs:18
+        // ScreenString.cs:33
         public char* text()
         {
             return (char*)Native.UnicodeString(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Text");
         }
-        // ScreenString.cs:30
+        // ScreenString.cs:45
         public uint length()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Length");
         }
-        // ScreenString.cs:35
+        // ScreenString.cs:50
         public void setLength(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Length", a0);
         }
-        // ScreenString.cs:46
+        // ScreenString.cs:61
         public void setFontStyle(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Font", (global::System.IntPtr)a0);
         }
-        // ScreenString.cs:51
+        // ScreenString.cs:66
         public global::InterMAPhics.FontStyle* fontStyle()
         {
             return (global::InterMAPhics.FontStyle*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Font");
         }
-        // ScreenString.cs:65
+        // ScreenString.cs:80
         public uint fontSize()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FontSize");
         }
-        // ScreenString.cs:70
+        // ScreenString.cs:85
         public void setFontSize(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "FontSize", a0);
         }
-        // ScreenString.cs:80
+        // ScreenString.cs:95
         public global::InterMAPhics.ScreenString.HorizontalAlignment horizontalAlignment()
         {
             return Native.Get<global::InterMAPhics.ScreenString.HorizontalAlignment>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment");
         }
-        // ScreenString.cs:99
+        // ScreenString.cs:114
         public void setHorizontalAlignment(global::InterMAPhics.ScreenString.HorizontalAlignment a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "HAlignment", a0);
         }
-        // ScreenString.cs:117
+        // ScreenString.cs:132
         public global::InterMAPhics.ScreenString.VerticalAlignment verticalAlignment()
         {
             return Native.Get<global::InterMAPhics.ScreenString.VerticalAlignment>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "VAlignment");
         }
-        // ScreenString.cs:134
+        // ScreenString.cs:149
         public void setVerticalAlignment(global::InterMAPhics.ScreenString.VerticalAlignment a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "VAlignment", a0);
         }
-        // ScreenString.cs:150
+        // ScreenString.cs:165
         public bool alwaysUpright()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AlwaysUpright");
         }
-        // ScreenString.cs:155
+        // ScreenString.cs:170
         public void setAlwaysUpright(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "AlwaysUpright", a0);
         }
-        // ScreenString.cs:175
+        // ScreenString.cs:190
         public bool isUnicodeString()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "UnicodeString");
         }
-        // ScreenString.cs:190
+        // ScreenString.cs:205
         public global::InterMAPhics.Color* backgroundColor()
         {
             return (global::InterMAPhics.Color*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "BackgroundColor");
@@ -4320,62 +4290,62 @@ namespace InterMAPhics
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_render", true);
         }
-        // Viewport.cs:85
+        // Viewport.cs:100
         public void set_pick_aperture(uint a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture", a0);
         }
-        // Viewport.cs:93
+        // Viewport.cs:108
         public uint get_pick_aperture()
         {
             return Native.Get<uint>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "PickAperture");
         }
-        // Viewport.cs:104
+        // Viewport.cs:119
         public void update_auto_positioning()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "update_auto_positioning", true);
         }
-        // Viewport.cs:111
+        // Viewport.cs:126
         public void* getSystemWindow()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "SystemWindow");
         }
-        // Viewport.cs:118
+        // Viewport.cs:133
         public void* getDisplay()
         {
             return (void*)Native.Child(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Display");
         }
-        // Viewport.cs:127
+        // Viewport.cs:142
         public bool isMapLoadingComplete()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingComplete");
         }
-        // Viewport.cs:137
+        // Viewport.cs:152
         public void setMapLoadingTracked(bool a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked", a0);
         }
-        // Viewport.cs:146
+        // Viewport.cs:161
         public bool getMapLoadingTracked()
         {
             return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingTracked");
         }
-        // Viewport.cs:159
+        // Viewport.cs:174
         public void lockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "lockData", true);
         }
-        // Viewport.cs:168
+        // Viewport.cs:183
         public void unlockData()
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "unlockData", true);
         }
-        // Viewport2D.cs:61
+        // Viewport2D.cs:70
         public void snapShot(int a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShot", a0);
         }
-        // Viewport.cs:179
+        // Viewport.cs:194
         public int snapShotToFile(sbyte* a0, global::InterMAPhics.Viewport.ImageFormat a1)
         {
             return Native.Get<int>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "snapShotToFile");
@@ -4389,12 +4359,12 @@ namespace InterMAPhics
     public unsafe partial struct Viewport2D
     {
         public global::InterMAPhics.Object _base;
-        // Viewport2D.cs:21
+        // Viewport2D.cs:30
         public void setCamera(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Camera", (global::System.IntPtr)a0);
         }
-        // Viewport2D.cs:39
+        // Viewport2D.cs:48
         public void add(void* a0)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "add", (global::System.IntPtr)a0);
@@ -4404,67 +4374,67 @@ namespace InterMAPhics
     public unsafe partial struct Viewport3D
     {
         public global::InterMAPhics.Object _base;
-        // Viewport3D.cs:23
+        // Viewport3D.cs:32
         public static global::InterMAPhics.Camera3D* getCamera(void* a0)
         {
             return (global::InterMAPhics.Camera3D*)Native.Child(a0, "Camera");
         }
-        // Viewport3D.cs:50
+        // Viewport3D.cs:59
         public static void setCamera(void* a0, void* a1)
         {
             Native.Set(a0, "Camera", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:67
+        // Viewport3D.cs:76
         public static global::InterMAPhics.Camera2D* getCamera2D(void* a0)
         {
             return (global::InterMAPhics.Camera2D*)Native.Child(a0, "Camera2D");
         }
-        // Viewport3D.cs:91
+        // Viewport3D.cs:100
         public static void setCamera2D(void* a0, void* a1)
         {
             Native.Set(a0, "Camera2D", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:110
+        // Viewport3D.cs:119
         public static void add(void* a0, void* a1)
         {
             Native.Set(a0, "AddMapLayer", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:151
+        // Viewport3D.cs:160
         public static void setCurrentTerrain(void* a0, void* a1)
         {
             Native.Set(a0, "CurrentTerrain", (global::System.IntPtr)a1);
         }
-        // Viewport3D.cs:164
+        // Viewport3D.cs:173
         public static void invalidate(void* a0)
         {
             Native.Set(a0, "invalidate", true);
         }
-        // Viewport3D.cs:192
+        // Viewport3D.cs:201
         public static uint getOptionFlags(void* a0)
         {
             return Native.Get<uint>(a0, "Options");
         }
-        // Viewport3D.cs:201
+        // Viewport3D.cs:210
         public static void setOptionFlags(void* a0, uint a1)
         {
             Native.Set(a0, "Options", a1);
         }
-        // Viewport3D.cs:217
+        // Viewport3D.cs:226
         public static bool getWaterVisibility(void* a0)
         {
             return Native.Get<bool>(a0, "WaterVisibility");
         }
-        // Viewport3D.cs:227
+        // Viewport3D.cs:236
         public static void setWaterVisibility(void* a0, bool a1)
         {
             Native.Set(a0, "WaterVisibility", a1);
         }
-        // Viewport3D.cs:239
+        // Viewport3D.cs:248
         public static int getTerrainMeshSize(void* a0)
         {
             return Native.Get<int>(a0, "TerrainMeshSize");
         }
-        // Viewport3D.cs:248
+        // Viewport3D.cs:257
         public static void setTerrainMeshSize(void* a0, int a1)
         {
             Native.Set(a0, "TerrainMeshSize", a1);
@@ -5661,38 +5631,38 @@ public static unsafe partial class Module1
     {
         Native.Free(a0);
     }
-    // Utils.cs:24
+    // Utils.cs:32
     public static void evv(bool a0)
     {
         Native.Set(null, "AutoMapUpdate", a0);
     }
-    // Utils.cs:30
+    // Utils.cs:38
     public static bool ewa()
     {
         return Native.Get<bool>(null, "AutoMapUpdate");
     }
-    // Utils.cs:56
+    // Utils.cs:64
     public static void evy(uint a0)
     {
         Native.Set(null, "DefaultFontSize", a0);
     }
-    // Utils.cs:61
+    // Utils.cs:69
     public static uint ewb()
     {
         return Native.Get<uint>(null, "DefaultFontSize");
     }
-    // Utils.cs:89
+    // Utils.cs:97
     public static sbyte* evu(sbyte* a0)
     {
         return (sbyte*)Native.AnsiString(null, "LibraryInformation");
     }
-    // Utils.cs:114
+    // Utils.cs:122
     public static bool ewc(sbyte* a0, float a1)
     {
         Native.Set(null, "DebugValue", new object[] { Native.Text((sbyte*)a0), a1 });
         return Native.Get<bool>(null, "DebugValue");
     }
-    // Utils.cs:123
+    // Utils.cs:131
     public static bool ewc(sbyte* a0, int a1)
     {
         Native.Set(null, "DebugValue", new object[] { Native.Text((sbyte*)a0), a1 });
@@ -6011,77 +5981,77 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // WorldString.cs:24
+    // WorldString.cs:33
     public static char* gcq(void* a0)
     {
         return (char*)Native.UnicodeString(a0, "Text");
     }
-    // WorldString.cs:37
+    // WorldString.cs:46
     public static uint gcs(void* a0)
     {
         return Native.Get<uint>(a0, "Length");
     }
-    // WorldString.cs:42
+    // WorldString.cs:51
     public static void gcr(void* a0, uint a1)
     {
         Native.Set(a0, "Length", a1);
     }
-    // WorldString.cs:50
+    // WorldString.cs:59
     public static global::InterMAPhics.FontStyle* gcu(void* a0)
     {
         return (global::InterMAPhics.FontStyle*)Native.Child(a0, "Font");
     }
-    // WorldString.cs:71
+    // WorldString.cs:80
     public static void gct(void* a0, void* a1)
     {
         Native.Set(a0, "Font", (global::System.IntPtr)a1);
     }
-    // WorldString.cs:81
+    // WorldString.cs:90
     public static uint gcw(void* a0)
     {
         return Native.Get<uint>(a0, "FontSize");
     }
-    // WorldString.cs:86
+    // WorldString.cs:95
     public static void gcv(void* a0, uint a1)
     {
         Native.Set(a0, "FontSize", a1);
     }
-    // WorldString.cs:99
+    // WorldString.cs:108
     public static global::InterMAPhics.WorldString.HorizontalAlignment gcy(void* a0)
     {
         return Native.Get<global::InterMAPhics.WorldString.HorizontalAlignment>(a0, "HAlignment");
     }
-    // WorldString.cs:126
+    // WorldString.cs:135
     public static void gcx(void* a0, global::InterMAPhics.WorldString.HorizontalAlignment a1)
     {
         Native.Set(a0, "HAlignment", a1);
     }
-    // WorldString.cs:154
+    // WorldString.cs:163
     public static global::InterMAPhics.WorldString.VerticalAlignment gda(void* a0)
     {
         return Native.Get<global::InterMAPhics.WorldString.VerticalAlignment>(a0, "VAlignment");
     }
-    // WorldString.cs:180
+    // WorldString.cs:189
     public static void gcz(void* a0, global::InterMAPhics.WorldString.VerticalAlignment a1)
     {
         Native.Set(a0, "VAlignment", a1);
     }
-    // WorldString.cs:203
+    // WorldString.cs:212
     public static bool gdd(void* a0)
     {
         return Native.Get<bool>(a0, "AlwaysUpright");
     }
-    // WorldString.cs:208
+    // WorldString.cs:217
     public static void gdc(void* a0, bool a1)
     {
         Native.Set(a0, "AlwaysUpright", a1);
     }
-    // WorldString.cs:225
+    // WorldString.cs:234
     public static bool gdb(void* a0)
     {
         return Native.Get<bool>(a0, "UnicodeString");
     }
-    // WorldString.cs:240
+    // WorldString.cs:249
     public static global::InterMAPhics.Color* gdf(void* a0)
     {
         return (global::InterMAPhics.Color*)Native.Child(a0, "BackgroundColor");
@@ -6282,106 +6252,106 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:422
+    // SolviZa.cs:427
     public static void dld(void* a0, void* a1)
     {
         Native.Set(a0, "add", (global::System.IntPtr)a1);
     }
-    // SolviZa.cs:476
+    // SolviZa.cs:481
     public static void dle(void* a0)
     {
         Native.Set(a0, "dle", true);
     }
-    // SolviZa.cs:484
+    // SolviZa.cs:489
     public static void dlf(void* a0)
     {
         Native.Set(a0, "dlf", true);
     }
-    // SolviZa.cs:489
+    // SolviZa.cs:494
     public static void dlg(void* a0)
     {
         Native.Set(a0, "dlg", true);
     }
-    // SolviZa.cs:523
+    // SolviZa.cs:528
     public static global::InterMAPhics.Field.Type eab(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Type>(a0, "Type");
     }
-    // SolviZa.cs:539
+    // SolviZa.cs:544
     public static global::InterMAPhics.Field.Format eac(void* a0)
     {
         return Native.Get<global::InterMAPhics.Field.Format>(a0, "Format");
     }
-    // SolviZa.cs:561
+    // SolviZa.cs:566
     public static sbyte* ead(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Name");
     }
-    // SolviZa.cs:574
+    // SolviZa.cs:579
     public static sbyte* eae(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Description");
     }
-    // SolviZa.cs:585
+    // SolviZa.cs:590
     public static sbyte* eaf(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "AsString");
     }
-    // SolviZa.cs:595
+    // SolviZa.cs:600
     public static int eah(void* a0)
     {
         return Native.Get<int>(a0, "AsInt");
     }
-    // SolviZa.cs:601
+    // SolviZa.cs:606
     public static double eag(void* a0)
     {
         return Native.Get<double>(a0, "AsDouble");
     }
-    // SolviZa.cs:616
+    // SolviZa.cs:621
     public static bool eby(void* a0, int a1)
     {
         Native.Set(a0, "ID", a1);
         return Native.Get<bool>(a0, "ID");
     }
-    // SolviZa.cs:633
+    // SolviZa.cs:638
     public static bool ebz(void* a0, sbyte* a1)
     {
         Native.Set(a0, "FeatureName", Native.Text((sbyte*)a1));
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:639
+    // SolviZa.cs:644
     public static bool ebz(void* a0, void* a1)
     {
         Native.Set(a0, "FeatureName", (global::System.IntPtr)a1);
         return Native.Get<bool>(a0, "FeatureName");
     }
-    // SolviZa.cs:648
+    // SolviZa.cs:653
     public static bool eca(void* a0, uint a1)
     {
         Native.Set(a0, "FeatureID", a1);
         return Native.Get<bool>(a0, "FeatureID");
     }
-    // SolviZa.cs:661
+    // SolviZa.cs:666
     public static int ece(void* a0)
     {
         return Native.Get<int>(a0, "clearPrimitives");
     }
-    // SolviZa.cs:667
+    // SolviZa.cs:672
     public static int ecf(void* a0)
     {
         return Native.Get<int>(a0, "clearAttributes");
     }
-    // SolviZa.cs:673
+    // SolviZa.cs:678
     public static sbyte* ecg(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "FeatureName");
     }
-    // SolviZa.cs:683
+    // SolviZa.cs:688
     public static int ech(void* a0)
     {
         return Native.Get<int>(a0, "FeatureID");
     }
-    // SolviZa.cs:689
+    // SolviZa.cs:694
     public static int eci(void* a0)
     {
         return Native.Get<int>(a0, "ID");
@@ -6651,107 +6621,107 @@ public static unsafe partial class Module1
     {
         Native.Set(a0, "AzimuthData", new object[] { a1, a2 });
     }
-    // MapSourceInfo.cs:35
+    // MapSourceInfo.cs:43
     public static sbyte* eoc(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Path");
     }
-    // MapSourceInfo.cs:65
+    // MapSourceInfo.cs:73
     public static void eob(void* a0, sbyte* a1)
     {
         Native.Set(a0, "Path", Native.Text((sbyte*)a1));
     }
-    // MapSourceInfo.cs:88
+    // MapSourceInfo.cs:96
     public static sbyte* eoe(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "Title");
     }
-    // MapSourceInfo.cs:112
+    // MapSourceInfo.cs:120
     public static void eod(void* a0, sbyte* a1)
     {
         Native.Set(a0, "Title", Native.Text((sbyte*)a1));
     }
-    // MapSourceInfo.cs:132
+    // MapSourceInfo.cs:140
     public static uint eec(void* a0)
     {
         return Native.Get<uint>(a0, "MapSourceType");
     }
-    // MapSourceInfo.cs:148
+    // MapSourceInfo.cs:156
     public static void eof(void* a0, uint a1)
     {
         Native.Set(a0, "MapSourceType", a1);
     }
-    // MapSourceInfo.cs:169
+    // MapSourceInfo.cs:177
     public static global::InterMAPhics.MapSourceInfo.MapDataType eoh(void* a0)
     {
         return Native.Get<global::InterMAPhics.MapSourceInfo.MapDataType>(a0, "DataType");
     }
-    // MapSourceInfo.cs:213
+    // MapSourceInfo.cs:221
     public static void eog(void* a0, global::InterMAPhics.MapSourceInfo.MapDataType a1)
     {
         Native.Set(a0, "DataType", a1);
     }
-    // MapSourceInfo.cs:269
+    // MapSourceInfo.cs:277
     public static sbyte* eol(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "MapSourceDescription");
     }
-    // MapSourceInfo.cs:297
+    // MapSourceInfo.cs:305
     public static sbyte* eom(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "ScaleInformation");
     }
-    // MapSourceInfo.cs:342
+    // MapSourceInfo.cs:350
     public static int eoo(void* a0)
     {
         return Native.Get<int>(a0, "FieldCount");
     }
-    // MapSourceInfo.cs:370
+    // MapSourceInfo.cs:378
     public static sbyte* eop(void* a0, uint a1)
     {
         return (sbyte*)Native.AnsiString(a0, "FieldName");
     }
-    // MapSourceInfo.cs:406
+    // MapSourceInfo.cs:414
     public static global::InterMAPhics.Field.Type eoq(void* a0, uint a1)
     {
         return Native.Get<global::InterMAPhics.Field.Type>(a0, "Item");
     }
-    // MapSourceInfo.cs:499
+    // MapSourceInfo.cs:507
     public static void eot(void* a0, global::InterMAPhics.Object.UnitsOfMeasure a1, global::InterMAPhics.Object.MeasurementTag a2)
     {
         Native.Set(a0, "MapUnitsOfMeasure", new object[] { a1, a2 });
     }
-    // MapSourceInfo.cs:526
+    // MapSourceInfo.cs:534
     public static int eow(void* a0)
     {
         return Native.Get<int>(a0, "LocalCacheMode");
     }
-    // MapSourceInfo.cs:545
+    // MapSourceInfo.cs:553
     public static sbyte* eox(void* a0)
     {
         return (sbyte*)Native.AnsiString(a0, "LocalCache");
     }
-    // MapSourceInfo.cs:567
+    // MapSourceInfo.cs:575
     public static int epc(void* a0)
     {
         return Native.Get<int>(a0, "TransferProtocols");
     }
-    // MapSourceInfo.cs:581
+    // MapSourceInfo.cs:589
     public static void epb(void* a0, int a1)
     {
         Native.Set(a0, "TransferProtocols", a1);
     }
-    // Utils.cs:38
+    // Utils.cs:46
     public static void ewd(void* a0)
     {
         Native.Set(a0, "ewd", true);
     }
-    // Utils.cs:105
+    // Utils.cs:113
     public static bool evw(sbyte* a0, global::InterMAPhics.LoadPluginReportLevel a1)
     {
         return Native.Get<bool>(null, "LoadPlugin");
     }
-    // Utils.cs:135
+    // Utils.cs:143
     public static void ewg(global::InterMAPhics.CacheType a0, sbyte* a1, ulong a2)
     {
         Native.Set(null, "CacheLocation", new object[] { a0, Native.Text((sbyte*)a1), a2 });
