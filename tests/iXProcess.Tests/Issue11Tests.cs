@@ -8,7 +8,7 @@ public class Issue11Tests
     [Fact]
     public void PreviewSet_IsFoundByNameAfterReopening_AndRemoved()
     {
-        string folder = Directory.CreateTempSubdirectory("ix11").FullName;
+        string folder = Path.Combine(Directory.CreateTempSubdirectory("ix11").FullName, "Previews");
         var factory = new PreviewSetsDbContextFactory();
         using (var db = factory.CreateDbContext(new[] { folder }))
         {
@@ -29,7 +29,7 @@ public class Issue11Tests
     [Fact]
     public void ImagePreviews_MigrateOnThisEfCore_AndKeepTheirRecords()
     {
-        string folder = Directory.CreateTempSubdirectory("ix11").FullName;
+        string folder = Path.Combine(Directory.CreateTempSubdirectory("ix11").FullName, "Previews");
         var factory = new ImagePreviewDbContextFactory();
         var time = new DateTime(2026, 1, 2, 3, 4, 5);
         using (var db = factory.CreateDbContext(new[] { folder }))
