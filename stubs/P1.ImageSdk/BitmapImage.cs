@@ -31,7 +31,13 @@ namespace P1.ImageSdk
             Height = height;
             Format = format;
             SourceCrop = sourceCrop;
-            Stride = width * (format == BitmapFormat.Bgr24 ? 3 : 6);
+            Stride = width * format switch
+            {
+                BitmapFormat.Gray_8 => 1,
+                BitmapFormat.Grey16 => 2,
+                BitmapFormat.Bgr24 => 3,
+                _ => 6
+            };
             _pixels = new byte[(long)Stride * height];
         }
 

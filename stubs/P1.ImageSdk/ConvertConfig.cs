@@ -12,6 +12,7 @@ namespace P1.ImageSdk
         public int? OutputWidth { get; set; }
         public int? OutputHeight { get; set; }
         public OrientationMode Orientation { get; set; } = OrientationMode.Identity;
+        public BitmapFormat OutputFormat { get; set; } = BitmapFormat.Bgr24;
 
         public Color BlackLevel { get; set; }
         public Color MidtoneLevel { get; set; }
@@ -48,6 +49,8 @@ namespace P1.ImageSdk
         public void SetOutputHeight(int height) => (OutputScaleFactor, OutputWidth, OutputHeight) = (null, null, height);
 
         public void SetOrientation(OrientationMode mode) => Orientation = mode;
+
+        public void SetOutputFormat(BitmapFormat format) => OutputFormat = format;
 
         public ConvertConfig Clone()
         {

@@ -52,8 +52,8 @@ namespace P1.ImageSdk
         {
             var (width, height) = config.GetOutputSize();
             return useNativeMemory
-                ? new HugeBitmapImage(width, height, BitmapFormat.Bgr24, config.Crop)
-                : new BitmapImage(width, height, BitmapFormat.Bgr24, config.Crop);
+                ? new HugeBitmapImage(width, height, config.OutputFormat, config.Crop)
+                : new BitmapImage(width, height, config.OutputFormat, config.Crop);
         }
 
         /// <summary>A blank image needs no correction: the correction value stays as given.</summary>

@@ -67,7 +67,11 @@ namespace P1.ImageSdk
         }
     }
 
-    public enum BitmapFormat { Bgr24, Grey16 }
+    public enum BitmapFormat { Bgr24, Grey16, RGB48, Gray_8 }
+
+    public enum WhiteBalanceMode { Neutral }
+
+    public enum DualExposureOutput { Average }
 
     public enum TagId { ImageUniqueId, DateTimeOriginal, SerialNumber }
 
