@@ -43,6 +43,8 @@ namespace P1.ImageSdk
         public void SetCrop(int x, int y, int width, int height) =>
             Crop = new Rect { X = x, Y = y, Width = width, Height = height };
 
+        public void SetCrop(Rect crop) => Crop = crop;
+
         // One output rule at a time: scale, width or height.
         public void SetOutputScale(double scale) => (OutputScaleFactor, OutputWidth, OutputHeight) = (scale, null, null);
         public void SetOutputWidth(int width) => (OutputScaleFactor, OutputWidth, OutputHeight) = (null, width, null);
