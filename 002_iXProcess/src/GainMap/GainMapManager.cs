@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using DalveRix.Logging;
 using Rotation = System.Windows.Media.Imaging.Rotation;
+using ImageConverter = iXProcess.ImageAdjustment.ImageConverter;
 
 namespace iXProcess.GainMap
 {

@@ -1,5 +1,6 @@
 using ImageEngine;
 using ImageEngine.Contract;
+using ImageMetadata = ImageEngine.Contract.ImageMetadata;
 using P1.ImageSdk;
 using DalveRix;
 using DalveRix.Logging;

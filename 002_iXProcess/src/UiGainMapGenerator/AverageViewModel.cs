@@ -105,7 +105,7 @@ namespace iXProcess.UiGainMapGenerator
             // The smoothed float average feeds both the byte preview and the profiles, so both
             // always show the same data.
             Image<Gray, float> averageFloat
-                = grayImage.GetAverageAsFloat(smoothOption);
+                = GainMapManager.GetAverageAsFloat(grayImage, smoothOption);
             Emgu.CV.Image<Gray, Byte> averageImage
                 = averageFloat.Convert<Gray, Byte>();
             AverageImage = averageImage.ToBitmapSource();
