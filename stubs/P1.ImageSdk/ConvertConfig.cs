@@ -4,8 +4,43 @@ using System.Text.Json;
 
 namespace P1.ImageSdk
 {
+    /// <summary>The limits and the neutral value of one conversion setting.</summary>
+    public class ParameterRange
+    {
+        public ParameterRange(float minValue, float maxValue, float? defaultValue)
+        {
+            MinValue = minValue;
+            MaxValue = maxValue;
+            DefaultValue = defaultValue;
+        }
+
+        public float MinValue { get; }
+        public float MaxValue { get; }
+        public float? DefaultValue { get; }
+    }
+
     public class ConvertConfig
     {
+        // The stand-in's limits: exposure in stops, tone settings as signed fractions, levels and
+        // amounts as fractions of full scale, curve points on the 0 to 255 scale the curves tool uses.
+        public static ParameterRange ExposureRange { get; } = new(-4f, 4f, 0f);
+        public static ParameterRange ContrastRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange BrightnessRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange SaturationRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange HighlightRecoveryRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange ShadowRecoveryRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange CurveInOutRange { get; } = new(0f, 255f, null);
+        public static ParameterRange WhiteLevelRange { get; } = new(0f, 1f, 1f);
+        public static ParameterRange MidtoneLevelRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange BlackLevelRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange SharpeningAmountRange { get; } = new(0f, 10f, 0f);
+        public static ParameterRange SharpeningRadiusRange { get; } = new(0f, 10f, 1f);
+        public static ParameterRange SharpeningThresholdRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange LuminanceNoiseReductionAmountRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange ColorNoiseReductionAmountRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange HaloSuppressionAmountRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange ClarityFactorRange { get; } = new(-1f, 1f, 0f);
+
         public Rect Crop { get; set; }
         public float Gain { get; set; } = 1f;
         public double? OutputScaleFactor { get; set; }
