@@ -6,7 +6,6 @@ using iXProcess.UiImageInspector;
 using DalveRix;
 using DalveRix.DataEvents;
 using P1License;
-using iXProcess.UiGraph.Settings;
 using iXProcess.ImageAdjustment;
 using iXProcess.UiSettings;
 using System.Text.Json;

@@ -12,7 +12,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static DalveRix.Graph.ClipGeometryRender;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 {
