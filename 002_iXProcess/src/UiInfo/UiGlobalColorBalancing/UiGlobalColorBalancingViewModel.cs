@@ -17,10 +17,8 @@ using iXProcess.UiImageTree;
 using iXProcess.PreviewsManagement;
 using iXProcess.EventGroups;
 using iXProcess.Project;
-using iXProcess.Settings;
 using iXProcess.ThumbnailBatchEngine;
 using iXProcess.Utils;
-using iXProcess.Constants;
 using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;
 using ImageAnalysisWindowViewModel = iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers.ImageAnalysisWindowViewModel;
@@ -36,7 +34,6 @@ using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiProgressBar;
 using P1WindowsFoundation.UiProgressBarDialog;
 using P1WindowsFoundation.Window;
-using KeyboardManager = P1WindowsFoundation.KeyboardManager.KeyboardManager;
 using Action = System.Action;
 using Filter = iXProcess.UiInfo.UiGlobalColorBalancing.UiGlobalColorBalancingViewModel.Filter;
 

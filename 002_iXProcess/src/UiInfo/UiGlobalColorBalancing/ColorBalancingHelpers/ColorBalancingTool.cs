@@ -9,6 +9,7 @@ using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.Linq;
 using Emgu.CV.CvEnum;
+using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 {

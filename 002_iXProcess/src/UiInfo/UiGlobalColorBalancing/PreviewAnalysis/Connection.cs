@@ -1,7 +1,6 @@
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 {
     using DalveRix.Logging;
-    using SolviZa.Primitives;
     using iXProcess.MapManagement.Overlaps;
     using iXProcess.Project;
     using System.Collections.Generic;

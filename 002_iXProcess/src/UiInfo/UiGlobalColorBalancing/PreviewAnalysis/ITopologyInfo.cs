@@ -8,11 +8,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
     /// </summary>
     internal interface ITopologyInfo
     {
-        Dictionary<string, IImageNode> Topology { get; set; }
-        Dictionary<string, Preview> PreviewList { get; set; }
-        List<Connection> ConnectionList { get; set; }
-        List<ImageData> ImageList { get; set; }
-        Dictionary<string, ExposureData> ExposureDataList { get; set; }
-        List<LineSidelapInfo> SidelapInfoList { get; set; }
+        Dictionary<string, IImageNode> Topology { get; }
+        Dictionary<string, Preview> PreviewList { get; }
+        List<Connection> ConnectionList { get; }
+        List<ImageData> ImageList { get; }
+        Dictionary<string, ExposureData> ExposureDataList { get; }
+        List<LineSidelapInfo> SidelapInfoList { get; }
     }
 }

@@ -4,7 +4,6 @@ using iXProcess.Project;
 
 using VelvaTo.Utils;
 
-using Project = iXProcess.Project.Project;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis;
 
