@@ -61,6 +61,54 @@ namespace SolviZa
             }
         }
         /// <summary>
+        /// The place on the earth seen at the screen point: the camera's centre lies in the middle
+        /// of the view, whose height spans the camera's range, turned by its orientation.
+        /// </summary>
+        public GeoPoint getGeoPoint(ScreenPoint point)
+        {
+            Camera2D camera = Camera;
+            if (camera == null)
+                throw new ViewportException { ErrorValue = ViewportException.ErrorType.CameraNotSet };
+            double x = point.X.PixelValue - getWidth() / 2.0;
+            double y = point.Y.PixelValue - getHeight() / 2.0;
+            return camera.Center.move(camera.screenOffsetToWorld(x, y, getHeight()));
+        }
+
+        /// <summary>
+        /// The point in the plane of the view: metres east (X) and north (Y) of the world origin,
+        /// or of the camera's centre while no origin is set.
+        /// </summary>
+        public WorldPoint getWorldPoint(GeoPoint point)
+        {
+            GeoPoint origin = WorldOrigin;
+            if (origin is null)
+            {
+                if (Camera == null)
+                    throw new ViewportException { ErrorValue = ViewportException.ErrorType.CameraNotSet };
+                origin = Camera.Center;
+            }
+            return origin.getRangeAndBearing(point);
+        }
+
+        /// <summary>
+        /// The place the plane of the view is laid out from; null until it is set.
+        /// </summary>
+        public unsafe GeoPoint WorldOrigin
+        {
+            get
+            {
+                double[] radians = InterMAPhics.Native.Get<double[]>(getNativeObject(), "WorldOrigin");
+                GC.KeepAlive(this);
+                return radians == null ? null : new LatLongPoint(new Angle(radians[0]), new Angle(radians[1]));
+            }
+            set
+            {
+                InterMAPhics.Native.Set(getNativeObject(), "WorldOrigin", value is null ? null : new double[] { value.Latitude.Radians, value.Longitude.Radians });
+                GC.KeepAlive(this);
+            }
+        }
+
+        /// <summary>
         /// The int is passed straight to the native snapShot as a system bitmap handle.
         /// </summary>
         public void snapShot(int systemBitmap)

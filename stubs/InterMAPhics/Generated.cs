@@ -4359,10 +4359,13 @@ namespace InterMAPhics
     public unsafe partial struct Viewport2D
     {
         public global::InterMAPhics.Object _base;
-        // Viewport2D.cs:30
+        // Viewport2D.cs:30; the camera learns the view it looks through (for panning by pixels)
         public void setCamera(void* a0)
         {
-            Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "Camera", (global::System.IntPtr)a0);
+            void* self = global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this);
+            Native.Set(self, "Camera", (global::System.IntPtr)a0);
+            if (a0 != null)
+                Native.Set(a0, "Viewport", (global::System.IntPtr)self);
         }
         // Viewport2D.cs:48
         public void add(void* a0)

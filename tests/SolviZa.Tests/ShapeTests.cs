@@ -85,3 +85,56 @@ public class ViewTests
         Assert.True(corner.Latitude.Radians / Deg > 50.0 && corner.Longitude.Radians / Deg < 8.0);
     }
 }
+
+public class MapViewTests
+{
+    private const double Deg = System.Math.PI / 180.0;
+
+    private static Viewport2D View(double orientationDeg)
+    {
+        var viewport = new Viewport2D(new OpenGLOffscreenRenderer());
+        viewport.onSize(200, 100);
+        viewport.Camera = new Camera2D
+        {
+            Center = new LatLongPoint(new Angle(50 * Deg), new Angle(8 * Deg)),
+            Range = new Meter(1000),
+            Orientation = new DegreeAngle(orientationDeg),
+        };
+        return viewport;
+    }
+
+    [Fact]
+    public void ScreenPointToGeoAndWorldFollowsRangeAndRotation()
+    {
+        var viewport = View(90);
+
+        var middle = viewport.getGeoPoint(new ScreenPoint(100, 50));
+        var world = viewport.getWorldPoint(viewport.getGeoPoint(new ScreenPoint(150, 20)));
+
+        Assert.Equal(50.0, middle.Latitude.Degrees, 9);
+        Assert.Equal(8.0, middle.Longitude.Degrees, 9);
+        // 10 m a pixel; east is up the screen, so 30 px up is 300 m east and 50 px right 500 m south.
+        Assert.Equal(300.0, world.X.MeterValue, 3);
+        Assert.Equal(-500.0, world.Y.MeterValue, 3);
+    }
+
+    [Fact]
+    public void PanningMovesTheCentreToThePixelAndBackByTheWorldOffset()
+    {
+        var viewport = View(0);
+        var camera = viewport.Camera;
+        var start = camera.Center;
+        var target = viewport.getGeoPoint(new ScreenPoint(140, 40));
+
+        camera.panViewCenter(new ScreenDistance(40), new ScreenDistance(-10));
+        var moved = camera.Center;
+        var back = viewport.getWorldPoint(start) - viewport.getWorldPoint(moved);
+        camera.panViewCenter(back.X, back.Y);
+
+        Assert.Equal(target.Latitude.Degrees, moved.Latitude.Degrees, 9);
+        Assert.Equal(target.Longitude.Degrees, moved.Longitude.Degrees, 9);
+        Assert.True(moved.Latitude.Degrees > 50.0 && moved.Longitude.Degrees > 8.0);
+        Assert.Equal(50.0, camera.Center.Latitude.Degrees, 7);
+        Assert.Equal(8.0, camera.Center.Longitude.Degrees, 7);
+    }
+}
