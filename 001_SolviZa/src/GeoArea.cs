@@ -6,7 +6,7 @@ namespace SolviZa {
 	/// <see cref="GeoImage" />, <see cref="GeoPolygon" />, or <see cref="GeoEllipse" />. If you're looking to 
 	/// create a surface area polygon, use <see cref="GeoPolygon" /> instead.
 	/// </summary>
-	public abstract class GeoArea : GeoPrimitive {
+	public abstract partial class GeoArea : GeoPrimitive {
 		LineStyle _lineStyle;
 
 		FillStyle _fillStyle;
@@ -14,7 +14,7 @@ namespace SolviZa {
 		DynamicColor _dynamicFillColor;
 
 		/// <summary>
-		/// Read only.  Gets the fill color.
+		/// Gets or sets the fill color.
 		/// </summary>
 		public virtual Color FillColor {
 			get {
@@ -34,6 +34,15 @@ namespace SolviZa {
 					// native pointer.
 					GC.KeepAlive(this);
 					return new Color(RGBA);
+				}
+			}
+			set {
+				unsafe {
+					// A dynamic fill colour is kept and read back as it is; any other colour is
+					// handed to the engine as RGBA.
+					_dynamicFillColor = value as DynamicColor;
+					D.GeoArea_setFillColor(getNativeObject(), value.RGBA, InterMAPhics.Color.ColorFormat.RGBA);
+					GC.KeepAlive(this);
 				}
 			}
 		}

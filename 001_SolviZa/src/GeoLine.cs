@@ -1,5 +1,5 @@
 namespace SolviZa {
-	public class GeoLine : GeoPrimitive {
+	public partial class GeoLine : GeoPrimitive {
 		LineStyle _lineStyle;
 
 		/// <summary>

@@ -6,7 +6,7 @@ namespace SolviZa
     /// <summary cref="IVC.CatGeoMarker">	
     /// Represents a InterMAPhics Category Object #IVC.GEO_MARKER.
     /// </summary>
-    public class GeoMarker : GeoPrimitive
+    public partial class GeoMarker : GeoPrimitive
     {
         /// <summary>
         /// A marker at the given position; the position is kept on the native object.

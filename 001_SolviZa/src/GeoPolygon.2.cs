@@ -49,13 +49,7 @@ namespace SolviZa
 			}
 			set
 			{
-				double[] radians = new double[value.Count * 2];
-				for (int i = 0; i < value.Count; i++)
-				{
-					radians[2 * i] = value[i].Latitude.Radians;
-					radians[2 * i + 1] = value[i].Longitude.Radians;
-				}
-				InterMAPhics.Native.Set(getNativeObject(), "Positions", radians);
+				InterMAPhics.Native.Set(getNativeObject(), "Positions", toRadians(value));
 				GC.KeepAlive(this);
 			}
 		}
@@ -65,10 +59,7 @@ namespace SolviZa
 		/// </summary>
 		public unsafe List<GeoPoint> getPoints()
 		{
-			double[] radians = InterMAPhics.Native.Get<double[]>(getNativeObject(), "Positions") ?? new double[0];
-			List<GeoPoint> points = new List<GeoPoint>(radians.Length / 2);
-			for (int i = 0; i + 1 < radians.Length; i += 2)
-				points.Add(new LatLongPoint(new Angle(radians[i]), new Angle(radians[i + 1])));
+			List<GeoPoint> points = fromRadians(InterMAPhics.Native.Get<double[]>(getNativeObject(), "Positions"));
 			GC.KeepAlive(this);
 			return points;
 		}

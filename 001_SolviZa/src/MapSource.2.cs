@@ -25,6 +25,14 @@ namespace SolviZa
 			return m_features;
 		}
 
+		/// <summary>
+		/// The level given as its number, as FeatureSourceLevel counts them.
+		/// </summary>
+		public List<MapSource> getFeatureSources(int level)
+		{
+			return getFeatureSources((FeatureSourceLevel)level);
+		}
+
 		public bool extract(string location, ExtractionParams @params, ExtractionProgressFeedback feedback)
 		{
 			return false;

@@ -106,7 +106,7 @@ namespace SolviZa
     /// <summary>
     /// Abstract Primitive class.
     /// </summary>
-    public abstract class Primitive : DisplayObject
+    public abstract partial class Primitive : DisplayObject
     {
         #region Platform generated
         /// <summary>
@@ -186,11 +186,17 @@ namespace SolviZa
         }
 
         /// <summary>
-        /// There is no setter here, so _dynamicOutlineColor is never set in this class; a subclass
-        /// has to assign it.
+        /// A dynamic outline colour is kept and read back as it is, like PrimitiveColor.
         /// </summary>
         public unsafe Color PrimitiveOutlineColor
         {
+            set
+            {
+                this._dynamicOutlineColor = value.GetType() == typeof(DynamicColor) ? (DynamicColor)value : null;
+                InterMAPhics.Color* outline = Module1.flu((InterMAPhics.Primitive*)base.getNativeObject());
+                InterMAPhics.Native.Set(outline, "RGBA", value.RGBA);
+                GC.KeepAlive(this);
+            }
             get
             {
                 Color __ret;

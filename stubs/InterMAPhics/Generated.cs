@@ -6337,12 +6337,14 @@ public static unsafe partial class Module1
     // SolviZa.cs:666
     public static int ece(void* a0)
     {
-        return Native.Get<int>(a0, "clearPrimitives");
+        (Native.Get<global::System.Collections.IList>(a0, "Primitives"))?.Clear();
+        return 0;
     }
     // SolviZa.cs:672
     public static int ecf(void* a0)
     {
-        return Native.Get<int>(a0, "clearAttributes");
+        (Native.Get<global::System.Collections.IList>(a0, "Attributes"))?.Clear();
+        return 0;
     }
     // SolviZa.cs:678
     public static sbyte* ecg(void* a0)
@@ -6477,12 +6479,12 @@ public static unsafe partial class Module1
     // Property.cs:145
     public static void flp(void* a0, uint a1, global::InterMAPhics.Color.ColorFormat a2)
     {
-        Native.Set(a0, "PrimitiveColor", new object[] { a1, a2 });
+        Native.Set(a0, "PrimitiveColor", Module1.dgr(a1, a2, global::InterMAPhics.Color.ColorFormat.RGBA));
     }
     // Property.cs:160
     public static uint flq(void* a0, global::InterMAPhics.Color.ColorFormat a1)
     {
-        return Native.Get<uint>(a0, "PrimitiveColor");
+        return Module1.dgr(Native.Get<uint>(a0, "PrimitiveColor"), global::InterMAPhics.Color.ColorFormat.RGBA, a1);
     }
     // Property.cs:175
     public static void flr(void* a0, float a1)

@@ -80,4 +80,10 @@ public static unsafe partial class D
     {
         return Module1.dgr(InterMAPhics.Native.Get<uint>(area, "FillColor"), InterMAPhics.Color.ColorFormat.RGBA, format);
     }
+
+    /// <summary>Keeps the fill colour of an area as RGBA.</summary>
+    public static void GeoArea_setFillColor(void* area, uint color, InterMAPhics.Color.ColorFormat format)
+    {
+        InterMAPhics.Native.Set(area, "FillColor", Module1.dgr(color, format, InterMAPhics.Color.ColorFormat.RGBA));
+    }
 }
