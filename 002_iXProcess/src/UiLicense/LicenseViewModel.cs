@@ -16,6 +16,8 @@ using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiMessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Window = System.Windows.Window;
+using ContextMenu = System.Windows.Controls.ContextMenu;
+using Logger = DalveRix.Logging.Logger;
 
 namespace iXProcess.UiLicense
 {
