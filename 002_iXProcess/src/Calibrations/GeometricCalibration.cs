@@ -1,0 +1,23 @@
+namespace iXProcess.Calibrations
+{
+    /// <summary>
+    /// Geometric (Australis) calibration of one camera: focal length, pixel size, principal point,
+    /// radial (K), decentering (P) and affinity (B) terms, and the sensor orientation in degrees.
+    /// </summary>
+    public class GeometricCalibration
+    {
+        public string SerialNumber { get; set; }
+        public double FocalLength { get; set; }
+        public double PixelSize { get; set; }
+        public double XP { get; set; }
+        public double YP { get; set; }
+        public double K1 { get; set; }
+        public double K2 { get; set; }
+        public double K3 { get; set; }
+        public double P1 { get; set; }
+        public double P2 { get; set; }
+        public double B1 { get; set; }
+        public double B2 { get; set; }
+        public int Orientation { get; set; }
+    }
+}
