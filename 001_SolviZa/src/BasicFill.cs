@@ -20,7 +20,17 @@ namespace SolviZa
 			DiagonalCrosshatch,
 			LightStipple,
 			MediumStipple,
-			HeavyStipple
+			HeavyStipple,
+			// The names the program's overlays use for these patterns.
+			NONE = None,
+			BF_HOLLOW = Hollow,
+			BF_TRANSPARENT = Hollow,
+			BF_1_PIX_DOTS = LightStipple,
+			STIPPLE3 = MediumStipple,
+			BF_DIAG_HATCH = DiagonalCrosshatch,
+			FILL_FORWARD_DIAGONAL = ForwardDiagonalHatch,
+			BLIC_BASIC_FILL_BDIAG_02 = BackwardDiagonalHatch,
+			CrossDenseLines = Crosshatch
 		}
 
 		
@@ -29,6 +39,25 @@ namespace SolviZa
 		/// Two basic fills compare equal when both are null or their fill types match; the native
 		/// objects themselves are never compared.
 		/// </summary>
+		/// <summary>
+		/// A basic fill of the given pattern.
+		/// </summary>
+		public unsafe BasicFill(BasicFillType fillType)
+			: base(FillStyleType.Basic)
+		{
+			_basicFillType = fillType;
+			InterMAPhics.BasicFill* native = (InterMAPhics.BasicFill*)InterMAPhics.Native.Create();
+			InterMAPhics.Native.Set(native, "FillType", fillType);
+			setNativeObject(native);
+		}
+
+		unsafe internal BasicFill(InterMAPhics.BasicFill* basicFillNative)
+			: base(FillStyleType.Basic)
+		{
+			setNativeObject(basicFillNative);
+			_basicFillType = InterMAPhics.Native.Get<BasicFillType>(basicFillNative, "FillType");
+		}
+
 		public static bool operator ==(BasicFill first, BasicFill second)
 		{
 			bool retVal = false;

@@ -139,7 +139,7 @@ namespace SolviZa
         /// so new shape types must be added there.
         /// </summary>
         public ESRIShapeType ShapeType { get { ESRIShapeType outVal =
-                                                   Utilities.ConvertEsriShapeType(InterMAPhics.Interop.ESRIMapSource.ESRIMapSource_getShapeType(this.getNativeObject()));
+                                                   (ESRIShapeType)Utilities.ConvertEsriShapeType(InterMAPhics.Interop.ESRIMapSource.ESRIMapSource_getShapeType(this.getNativeObject()));
                                                  GC.KeepAlive(this); return outVal; } }
         public String ShapeFileName { get { String outStr =
                                               new String(InterMAPhics.Interop.ESRIMapSource.ESRIMapSource_getShapeFileName(this.getNativeObject()));
