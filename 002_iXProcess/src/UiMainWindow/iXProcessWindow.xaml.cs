@@ -40,7 +40,6 @@ using DrawingColor = System.Drawing.Color;
 using System.IO.Compression;
 using DalveRix;
 using System.Collections.ObjectModel;
-using iXProcess.UiMessageBox;
 
 #nullable disable
 namespace iXProcess.UiMainWindow
