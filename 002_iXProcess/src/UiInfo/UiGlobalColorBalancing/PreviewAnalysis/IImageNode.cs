@@ -1,0 +1,31 @@
+using iXProcess.MapManagement.Overlaps;
+using iXProcess.Project;
+
+namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
+{
+    /// <summary>
+    /// One image in the colour balancing topology: its preview and luminosity, and its connections
+    /// to the neighbouring images in its line and in the lines beside it.
+    /// </summary>
+    internal interface IImageNode
+    {
+        ImageData ImageData { get; }
+        IOverlapInfo OverlapInfo { get; }
+        Preview Preview { get; }
+        double Luminosity { get; }
+        Connection? NextInLine { get; set; }
+        Connection? PreviousInLine { get; set; }
+        Connection? PreviousLine0 { get; set; }
+        Connection? PreviousLine1 { get; set; }
+        Connection? NextLine0 { get; set; }
+        Connection? NextLine1 { get; set; }
+        bool IsLineFlownBackwards { get; set; }
+        bool IsLeftSideNext { get; set; }
+        Connection? Front { get; }
+        Connection? Back { get; }
+        double NextInLineOverlapLuminosity { get; }
+        double PreviousInLineOverlapLuminosity { get; }
+        double PreviousLineLuminosity(bool getFromThis);
+        double NextLineLuminosity(bool getFromThis);
+    }
+}
