@@ -4,6 +4,7 @@ using System.Text.Json.Serialization;
 using System.Windows.Media;
 using SolviZa;
 using iXProcess.JsonConverters;
+using Color = System.Windows.Media.Color;
 
 namespace iXProcess.Project;
 
