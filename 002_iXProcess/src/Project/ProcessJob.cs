@@ -134,7 +134,7 @@ namespace iXProcess.Project
         /// Links every image job with its image data and hands it to perImage; stops with
         /// OperationCanceledException when cancelled.
         /// </summary>
-        public void LinkImagesWithData(IDictionary<string, ImageData> images, CancellationToken cancelToken, Action<ImageJob> perImage)
+        internal void LinkImagesWithData(IDictionary<string, ImageData> images, CancellationToken cancelToken, Action<ImageJob> perImage)
         {
             foreach (var imageJob in StoredImages)
             {

@@ -17,7 +17,7 @@ namespace iXProcess.Project
     /// member by member; ProjectDataSerializer reads and writes the file.
     /// </summary>
     [JsonConverter(typeof(ProjectDataJsonConverter))]
-    public class ProjectData
+    internal class ProjectData
     {
         /// <summary>How strictly a program version must match the version that wrote the project.</summary>
         [JsonConverter(typeof(VersionEnforcementJsonConverter))]

@@ -6,7 +6,7 @@ namespace iXProcess.Project
     /// <summary>
     /// Reads and writes project files as indented JSON through ProjectDataJsonConverter.
     /// </summary>
-    public static class ProjectDataSerializer
+    internal static class ProjectDataSerializer
     {
         private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
 

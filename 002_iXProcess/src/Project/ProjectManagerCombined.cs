@@ -4,25 +4,15 @@ using System.IO;
 using iXProcess.Utils;
 using VelvaTo;
 using VelvaTo.CameraSystem;
-using iXProcess.Settings;
 using static VelvaTo.FlightManagement.PostFlight.MissionExecution;
-using iXProcess.Utils.Log;
 using System.Windows.Controls.Primitives;
 using iXProcess.Project;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using Block = iXProcess.Project.PropertyDataContextModel.Block;
 using iXProcess.EventGroups;
-using VelvaTo.CameraSystem.GloballyShuttered;
-using CalibrationSource = ObvoNo.Calibration.CalibrationSource;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using iXProcess.Project.Preview;
-using VelvaTo.Georeferencing.Settings;
-using ProjectResources = iXProcess.Properties.ProjectResources;
 using System.Windows;
 using Point = System.Windows.Point;
-using Point2D = CLI_IAC.Point2D;
 using Caliburn.Micro;
-using static iXProcess.Evaluation.CaptureLog.HistoryKeyPropertyEvaluator;
 #pragma warning disable SA1402 // File may only contain a single type
 #pragma warning disable SA1649 // File name must match first type name
 

@@ -15,7 +15,6 @@ using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiTitleBar;
 using DalveRix.Logging;
 using Caliburn.Micro;
-using NLogger = DalveRix.Logging.NLogger;
 
 
 namespace iXProcess.UiProject

@@ -1,11 +1,11 @@
 using Caliburn.Micro;
-using iXProcess.UiCommon;
+using P1WindowsFoundation.UiCommon;
 using iXProcess.UiProject;
 using P1WindowsFoundation.UiProgressBar;
-using iXProcess.UiProgressBarDialog;
-using iXProcess.UiProgressBarDialog.Apartment;
+using P1WindowsFoundation.UiProgressBarDialog;
+using P1WindowsFoundation.UiProgressBarDialog.Apartment;
 using iXProcess.UiShowInFolder;
-using iXProcess.UiTitleBar;
+using P1WindowsFoundation.UiTitleBar;
 using VelvaTo.FlightManagement.PostFlight;
 using DalveRix.Logging;
 using P1WindowsFoundation.KeyboardManager;

@@ -21,7 +21,7 @@ internal class EOSourceItem : PropertyChangedBase
     private bool _isSelected;
     private bool _isValid;
     private EOType _type;
-    private ProjectLog _projectLog;
+    private P1WindowsFoundation.ProjectLog.ProjectLog _projectLog;
     private int _state;
     public ValidationResult Result { get; set; } = new ValidationResult();
 
@@ -79,7 +79,7 @@ internal class EOSourceItem : PropertyChangedBase
         }
     }
 
-    public ProjectLog ProjectLog
+    public P1WindowsFoundation.ProjectLog.ProjectLog ProjectLog
     {
         get => _projectLog;
         set

@@ -584,39 +584,39 @@ namespace iXProcess.UiProject.ImageProject
             {
                 CameraSystemConfiguration nadirSystem = new CameraSystemConfiguration();
                 nadirSystem.Name = "Nadir";
-                acc(nadirSystem, "ND", CameraColor.Color, CameraPosition.kMiddle, 0, 90);
+                acc(nadirSystem, "ND", CameraColor.Color, CameraPosition.Center, 0, 90);
                 _cameraSystemList.Add(nadirSystem);
             }
             {
                 CameraSystemConfiguration nadirNirSystem = new CameraSystemConfiguration();
                 nadirNirSystem.Name = "Nadir Nir";
-                acc(nadirNirSystem, "ND", CameraColor.Color, CameraPosition.kMiddle, 0, 90);
-                acc(nadirNirSystem, "I", CameraColor.Nir, CameraPosition.kMiddle, 0, 90);
+                acc(nadirNirSystem, "ND", CameraColor.Color, CameraPosition.Center, 0, 90);
+                acc(nadirNirSystem, "I", CameraColor.Nir, CameraPosition.Center, 0, 90);
                 _cameraSystemList.Add(nadirNirSystem);
             }
             {
                 CameraSystemConfiguration pas880System = new CameraSystemConfiguration();
                 pas880System.Name = "Pas880i";
-                acc(pas880System, "ND", CameraColor.Color, CameraPosition.kMiddle, 0, 90);
-                acc(pas880System, "I", CameraColor.Nir, CameraPosition.kMiddle, 0, 90);
-                acc(pas880System, "F", CameraColor.Color, CameraPosition.kFront, 0, 45);
+                acc(pas880System, "ND", CameraColor.Color, CameraPosition.Center, 0, 90);
+                acc(pas880System, "I", CameraColor.Nir, CameraPosition.Center, 0, 90);
+                acc(pas880System, "F", CameraColor.Color, CameraPosition.Front, 0, 45);
                 // Arguments after the position are yaw, pitch, roll and orientation, following
                 // acc's parameter order.
-                acc(pas880System, "L", CameraColor.Color, CameraPosition.kLeft, -90, 48, 90, CameraOrientation.kPortrait);
-                acc(pas880System, "B", CameraColor.Color, CameraPosition.kBack, 0, 135);
-                acc(pas880System, "R", CameraColor.Color, CameraPosition.kRight, 90, 48, 90);
+                acc(pas880System, "L", CameraColor.Color, CameraPosition.Left, -90, 48, 90, CameraOrientation.Rotate90);
+                acc(pas880System, "B", CameraColor.Color, CameraPosition.Back, 0, 135);
+                acc(pas880System, "R", CameraColor.Color, CameraPosition.Right, 90, 48, 90);
                 _cameraSystemList.Add(pas880System);
             }
             {
                 CameraSystemConfiguration pasPanaSystem = new CameraSystemConfiguration();
                 pasPanaSystem.Name = "PasPana";
-                acc(pasPanaSystem, "ND", CameraColor.Color, CameraPosition.kMiddle, 90, 90,0, CameraOrientation.kLandscape180);
-                acc(pasPanaSystem, "IL",  CameraColor.Nir,   CameraPosition.kLeft, -90, 75.9, 90, CameraOrientation.kPortrait);
-                acc(pasPanaSystem, "IR",  CameraColor.Nir,   CameraPosition.kRight, 90, 75.9, 90);
-                acc(pasPanaSystem, "R1",  CameraColor.Color, CameraPosition.kRight, 90, 76.4, 0, CameraOrientation.kLandscape180);
-                acc(pasPanaSystem, "R2",  CameraColor.Color, CameraPosition.kRight, 90, 62.8, 0, CameraOrientation.kLandscape180);
-                acc(pasPanaSystem, "L2",  CameraColor.Color, CameraPosition.kLeft, -90, 76.4, 0, CameraOrientation.kPortrait90);
-                acc(pasPanaSystem, "L1",  CameraColor.Color, CameraPosition.kLeft, -90, 62.8, 0, CameraOrientation.kPortrait90);
+                acc(pasPanaSystem, "ND", CameraColor.Color, CameraPosition.Center, 90, 90,0, CameraOrientation.Rotate180);
+                acc(pasPanaSystem, "IL",  CameraColor.Nir,   CameraPosition.Left, -90, 75.9, 90, CameraOrientation.Rotate90);
+                acc(pasPanaSystem, "IR",  CameraColor.Nir,   CameraPosition.Right, 90, 75.9, 90);
+                acc(pasPanaSystem, "R1",  CameraColor.Color, CameraPosition.Right, 90, 76.4, 0, CameraOrientation.Rotate180);
+                acc(pasPanaSystem, "R2",  CameraColor.Color, CameraPosition.Right, 90, 62.8, 0, CameraOrientation.Rotate180);
+                acc(pasPanaSystem, "L2",  CameraColor.Color, CameraPosition.Left, -90, 76.4, 0, CameraOrientation.Rotate270);
+                acc(pasPanaSystem, "L1",  CameraColor.Color, CameraPosition.Left, -90, 62.8, 0, CameraOrientation.Rotate270);
                 _cameraSystemList.Add(pasPanaSystem);
             }
         }
@@ -626,8 +626,8 @@ namespace iXProcess.UiProject.ImageProject
         /// pitch 90, roll 0 in landscape orientation.
         /// </summary>
         internal static void acc(CameraSystemConfiguration system, string name, CameraColor cameraColor,
-                             CameraPosition position = CameraPosition.kMiddle, double yaw = 0, double pitch = 90, double roll = 0,
-                             CameraOrientation orientation = CameraOrientation.kLandscape)
+                             CameraPosition position = CameraPosition.Center, double yaw = 0, double pitch = 90, double roll = 0,
+                             CameraOrientation orientation = CameraOrientation.Rotate0)
         {
             CameraConfiguration newCameraConfig = system.AddNewCamera();
             newCameraConfig.Name = name;

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using Caliburn.Micro;
 using VelvaTo.FlightManagement.PostFlight;
-using static iXProcess.StatCalculation.StatSelection;
 using iXProcess.UiShowInFolder;
 using System.Text.Json;
 using iXProcess.Project;
