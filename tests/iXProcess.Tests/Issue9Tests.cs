@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using iXProcess.FlightPlanUtils;
+using iXProcess.ImportFormats;
+
+namespace iXProcess.Tests;
+
+public class Issue9Tests
+{
+    private static string TempFolder()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    [Fact]
+    public void FlightPlanFolder_MissionsWithLogsAreReadAndEmptyMissionFoldersSkipped()
+    {
+        var plan = TempFolder();
+        var mission = Path.Combine(plan, "Missions", "Mission 1");
+        Directory.CreateDirectory(mission);
+        Directory.CreateDirectory(Path.Combine(plan, "Missions", "Mission 2"));
+        File.WriteAllLines(Path.Combine(mission, "ExecutionLog.txt"), new[]
+        {
+            "2026-05-04 10:20:30.000 +00:00 ;Start Mission;Plan A;2417:123612;\"10:20:12\"",
+            "2026-05-04 10:20:31.000 +00:00 ;Start Line;3;2417:123613;\"10:20:13\"",
+            "2026-05-04 10:20:40.000 +00:00 ;End Line;3;2417:123622;\"10:20:22\"",
+            "2026-05-04 10:20:50.000 +00:00 ;End Mission;Plan A;2417:123632;\"10:20:32\"",
+        });
+        File.WriteAllText(Path.Combine(mission, "ImageLog.txt"),
+            "10:20:35.000 {\"NumInLine\":1,\"LineNum\":3,\"Position\":{\"Latitude\":55.1,\"Longitude\":9.5,\"Altitude\":1000,\"Pitch\":1,\"Roll\":2,\"Yaw\":90}," +
+            "\"ImageID\":1,\"State\":\"Good\",\"Time\":{\"GpsWeeks\":2417,\"GPSWeekSeconds\":123635},\"RawFilePath\":\"a.iiq\",\"CameraModel\":\"iXM\"," +
+            "\"CameraSerialNo\":\"S1\",\"ImageCollectionIndex\":1,\"CameraConfiguration\":{\"Id\":1,\"Name\":\"ND\",\"Position\":\"Center\"," +
+            "\"ColorType\":\"RGB\",\"Orientation\":\"Rotate0\",\"Yaw\":0,\"Pitch\":90,\"Roll\":0}}\n");
+
+        var execution = Assert.Single(FlightPlanReader.FindMissionsForFlightPlan(plan));
+
+        Assert.Equal("Mission 1", execution.PlanName);
+        var line = Assert.Single(execution.LoggedLines);
+        Assert.Equal(55.1, Assert.Single(line.Images.Values).Position.Latitude);
+        Assert.Equal(new[] { mission }, FlightPlanReader.FindMissionFoldersForFlightPlan(plan));
+    }
+
+    [Fact]
+    public void FlightPlanFolder_MissingFolderGivesNoMissions()
+    {
+        var missing = Path.Combine(TempFolder(), "gone");
+
+        Assert.Empty(FlightPlanReader.FindMissionsForFlightPlan(missing));
+    }
+
+    [Fact]
+    public void UserImportFormat_WrittenAndReadBackWithItsColumns()
+    {
+        var format = new EoFormat { Name = "My EO", ReadFromHeadLine = false };
+        format.Columns.Add("FileName", 0);
+        format.Columns.Add("Roll", 4);
+
+        var read = JsonSerializer.Deserialize<EoFormat>(JsonSerializer.Serialize(format))!;
+
+        Assert.Equal("My EO", read.Name);
+        Assert.Equal(format.Columns, read.Columns);
+        Assert.False(read.IsFactory);
+    }
+}
