@@ -5,7 +5,6 @@ using System.Windows.Media;
 using SolviZa;
 using Color = System.Windows.Media.Color;
 using iXProcess.JsonConverters;
-using Color = System.Windows.Media.Color;
 
 namespace iXProcess.Project;
 
