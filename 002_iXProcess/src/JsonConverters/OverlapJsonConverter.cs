@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 using SolviZa;
 
-using iXProcess.ColorBalancing.MappingUtils;
+using static iXProcess.ColorBalancing.MappingUtils;
 using iXProcess.Project;
 
 namespace iXProcess.JsonConverters;

@@ -1,4 +1,4 @@
-using iXProcess.ColorBalancing.MappingUtils;
+using static iXProcess.ColorBalancing.MappingUtils;
 using iXProcess.EventGroups;
 using iXProcess.JsonConverters;
 using System.Text.Json.Serialization;

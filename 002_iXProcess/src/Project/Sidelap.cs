@@ -1,5 +1,5 @@
 using SolviZa;
-using iXProcess.ColorBalancing.MappingUtils;
+using static iXProcess.ColorBalancing.MappingUtils;
 using iXProcess.EventGroups;
 using iXProcess.JsonConverters;
 using System.Text.Json.Serialization;
