@@ -118,13 +118,13 @@ namespace iXProcess.Project
                 var sameOrientationGroupCams = new List<CameraConfiguration>();
                 // Anything that is not mono is grouped with color cameras only, so a colour type
                 // other than mono or color gives an empty group here.
-                if(cameraConfiguration.ColorType == CameraColor.mono)
+                if(cameraConfiguration.ColorType == CameraColor.NIR)
                 {
-                    sameOrientationGroupCams = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == cameraConfiguration.Position && cam.ColorType == CameraColor.mono).ToList();
+                    sameOrientationGroupCams = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == cameraConfiguration.Position && cam.ColorType == CameraColor.NIR).ToList();
                 }
                 else
                 {
-                    sameOrientationGroupCams = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == cameraConfiguration.Position && cam.ColorType == CameraColor.color).ToList();
+                    sameOrientationGroupCams = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == cameraConfiguration.Position && cam.ColorType == CameraColor.RGB).ToList();
                 }
                 
 
@@ -137,20 +137,20 @@ namespace iXProcess.Project
                     var newSameOrientationNames = new List<CameraConfiguration>();
                     switch (cameraConfiguration.Position)
                     {
-                        case CameraPosition.forward:
-                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.backward && cam.ColorType == cameraConfiguration.ColorType).ToList();
+                        case CameraPosition.Front:
+                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.Back && cam.ColorType == cameraConfiguration.ColorType).ToList();
                             break;
-                        case CameraPosition.backward:
-                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.forward && cam.ColorType == cameraConfiguration.ColorType).ToList();
+                        case CameraPosition.Back:
+                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.Front && cam.ColorType == cameraConfiguration.ColorType).ToList();
                             break;
-                        case CameraPosition.left:
-                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.right && cam.ColorType == cameraConfiguration.ColorType).ToList();
+                        case CameraPosition.Left:
+                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.Right && cam.ColorType == cameraConfiguration.ColorType).ToList();
                             break;
-                        case CameraPosition.right:
-                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.left && cam.ColorType == cameraConfiguration.ColorType).ToList();
+                        case CameraPosition.Right:
+                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.Left && cam.ColorType == cameraConfiguration.ColorType).ToList();
                             break;
-                        case CameraPosition.center:
-                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.center && cam.ColorType == cameraConfiguration.ColorType).ToList();
+                        case CameraPosition.Center:
+                            newSameOrientationNames = CameraSystemConfiguration.Cameras.Where(cam => cam.Position == CameraPosition.Center && cam.ColorType == cameraConfiguration.ColorType).ToList();
                             break;
                     }
 
@@ -203,10 +203,10 @@ namespace iXProcess.Project
                     // themselves.
                     var orientation = cameraConfiguration.Position switch
                     {
-                        CameraPosition.forward => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.backward),
-                        CameraPosition.backward => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.forward),
-                        CameraPosition.left => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.right),
-                        CameraPosition.right => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.left),
+                        CameraPosition.Front => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.Back),
+                        CameraPosition.Back => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.Front),
+                        CameraPosition.Left => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.Right),
+                        CameraPosition.Right => CameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Position == CameraPosition.Left),
                         _ => cameraConfiguration
                     };
                     // If no camera exists at the opposite position, the physical camera is
@@ -246,7 +246,7 @@ namespace iXProcess.Project
 
                 // Colour cameras keep their configured name, and only mono cameras get a compass
                 // letter.
-                if (cameraConfiguration.ColorType == CameraColor.color)
+                if (cameraConfiguration.ColorType == CameraColor.RGB)
                 {
                     orientationName = cameraConfiguration.Name;
                 }
@@ -254,19 +254,19 @@ namespace iXProcess.Project
                 {
                     switch (cameraConfiguration.Position)
                     {
-                        case CameraPosition.forward:
+                        case CameraPosition.Front:
                             orientationName = "N";
                             break;
-                        case CameraPosition.left:
+                        case CameraPosition.Left:
                             orientationName = "W";
                             break;
-                        case CameraPosition.center:
+                        case CameraPosition.Center:
                             orientationName = "C";
                             break;
-                        case CameraPosition.right:
+                        case CameraPosition.Right:
                             orientationName = "E";
                             break;
-                        case CameraPosition.backward:
+                        case CameraPosition.Back:
                             orientationName = "S";
                             break;
                         default:

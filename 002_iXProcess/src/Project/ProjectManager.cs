@@ -1882,7 +1882,7 @@ internal class ProjectManager : IDataEventHandler
         {
             var nadirCamera =
                 ActiveCameraSystemConfiguration.Cameras.Where(c =>
-                    c.ColorType == CameraColor.PAN && c.Position == CameraPosition.CENTER).FirstOrDefault();
+                    c.ColorType == CameraColor.PAN && c.Position == CameraPosition.Center).FirstOrDefault();
             if (nadirCamera != null)
             {
                 activeOrientation = nadirCamera.Id;
@@ -2249,11 +2249,11 @@ internal class ProjectManager : IDataEventHandler
         {
             cameraConfiguration.Name = cameraConfiguration.Position switch
             {
-                CameraPosition.FORWARD => "F",
-                CameraPosition.LEFT => "L",
-                CameraPosition.CENTER => "C",
-                CameraPosition.RIGHT => "R",
-                CameraPosition.BACKWARD => "B",
+                CameraPosition.Front => "F",
+                CameraPosition.Left => "L",
+                CameraPosition.Center => "C",
+                CameraPosition.Right => "R",
+                CameraPosition.Back => "B",
                 _ => "?"
             };
         }
@@ -2622,7 +2622,7 @@ internal class ProjectManager : IDataEventHandler
                 // "Nadir Nir" keeps every centre camera plus any NIR camera. "Nadir" keeps only
                 // centre PAN cameras.
                 ActiveCameraSystemConfiguration.AddCameras(ParsedCameraSystemConfiguration.Cameras.Where(cam =>
-                        cam.Position == CameraPosition.CENTER || cam.ColorType == CameraColor.NIR)
+                        cam.Position == CameraPosition.Center || cam.ColorType == CameraColor.NIR)
                     .ToList());
                 break;
             case CameraSystems.Nadir:
@@ -2631,7 +2631,7 @@ internal class ProjectManager : IDataEventHandler
                     Name = "Nadir"
                 };
                 ActiveCameraSystemConfiguration.AddCameras(ParsedCameraSystemConfiguration.Cameras.Where(cam =>
-                        cam.Position == CameraPosition.CENTER && cam.ColorType == CameraColor.PAN)
+                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.PAN)
                     .ToList());
                 break;
             default:
@@ -2809,7 +2809,7 @@ internal class ProjectManager : IDataEventHandler
                         pasPana.LeftSidelap.Approved = pasPana.LeftSidelap.Status == OverlapStatus.AboveTolerance;
                     }
 
-                    ApproveOverlapsAboveRequirements(pasPana, CameraPosition.CENTER, ref isRequiredNadirOverlap, ref isRequiredObliqueOverlap, ref isRequiredNadirSidelap, ref isRequiredObliqueSidelap);
+                    ApproveOverlapsAboveRequirements(pasPana, CameraPosition.Center, ref isRequiredNadirOverlap, ref isRequiredObliqueOverlap, ref isRequiredNadirSidelap, ref isRequiredObliqueSidelap);
 
 
                     foreach (var imageData in capturePoint.Images.Values)
@@ -3393,8 +3393,8 @@ internal class ProjectManager : IDataEventHandler
         {
             bool NonNadir(CameraConfiguration cam)
             {
-                return cam.Position == CameraPosition.BACKWARD || cam.Position == CameraPosition.FORWARD ||
-                       cam.Position == CameraPosition.LEFT || cam.Position == CameraPosition.RIGHT;
+                return cam.Position == CameraPosition.Back || cam.Position == CameraPosition.Front ||
+                       cam.Position == CameraPosition.Left || cam.Position == CameraPosition.Right;
             }
 
             // Before analysis, obliques are assumed to exist so that oblique options stay
@@ -3468,7 +3468,7 @@ internal class ProjectManager : IDataEventHandler
     {
         // Centre cameras follow the nadir settings and every other position follows the oblique
         // settings. An overlap that is not required is approved whatever its status.
-        if (cameraPosition == CameraPosition.CENTER)
+        if (cameraPosition == CameraPosition.Center)
         {
             if (!isRequiredNadirOverlap)
             {

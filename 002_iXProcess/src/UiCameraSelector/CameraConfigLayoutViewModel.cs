@@ -35,11 +35,11 @@ namespace iXProcess.UiCameraSelector
 
             _positions = new List<PositionLayoutViewModel>();
 
-            ForwardCameras = new PositionLayoutViewModel(CameraPosition.Forward);
+            ForwardCameras = new PositionLayoutViewModel(CameraPosition.Front);
             LeftCameras = new PositionLayoutViewModel(CameraPosition.Left);
-            NadirCameras = new PositionLayoutViewModel(CameraPosition.Nadir);
+            NadirCameras = new PositionLayoutViewModel(CameraPosition.Center);
             RightCameras = new PositionLayoutViewModel(CameraPosition.Right);
-            AfterCameras = new PositionLayoutViewModel(CameraPosition.After);
+            AfterCameras = new PositionLayoutViewModel(CameraPosition.Back);
 
             _positions.Add(ForwardCameras);
             _positions.Add(LeftCameras);
@@ -113,10 +113,10 @@ namespace iXProcess.UiCameraSelector
         {
             switch (cameraConfig.CameraConfiguration.Position)
             {
-                case CameraPosition.Nadir:
+                case CameraPosition.Center:
                     NadirCameras.AddCamera(cameraConfig);
                     break;
-                case CameraPosition.Forward:
+                case CameraPosition.Front:
                     ForwardCameras.AddCamera(cameraConfig);
                     break;
                 case CameraPosition.Left:
@@ -125,7 +125,7 @@ namespace iXProcess.UiCameraSelector
                 case CameraPosition.Right:
                     RightCameras.AddCamera(cameraConfig);
                     break;
-                case CameraPosition.After:
+                case CameraPosition.Back:
                     AfterCameras.AddCamera(cameraConfig);
                     break;
             }

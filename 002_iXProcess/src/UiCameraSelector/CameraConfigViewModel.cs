@@ -36,14 +36,14 @@ namespace iXProcess.UiCameraSelector
         {
             Positions = new List<CameraPosition>
             {
-                CameraPosition.Nadir, CameraPosition.Forward, CameraPosition.Right,
-                CameraPosition.After, CameraPosition.Left
+                CameraPosition.Center, CameraPosition.Front, CameraPosition.Right,
+                CameraPosition.Back, CameraPosition.Left
             };
-            ColorTypes = new List<CameraColor> { CameraColor.Rgb, CameraColor.Nir };
+            ColorTypes = new List<CameraColor> { CameraColor.RGB, CameraColor.NIR };
             Orientations = new List<CameraOrientation>
             { 
-                CameraOrientation.Horizontal, CameraOrientation.Vertical,
-                CameraOrientation.Combi90, CameraOrientation.Combi270
+                CameraOrientation.Rotate0, CameraOrientation.Rotate90,
+                CameraOrientation.Rotate180, CameraOrientation.Rotate270
             };
 
             _normalBrush = Application.Current.TryFindResource("FrameBrush") as SolidColorBrush;

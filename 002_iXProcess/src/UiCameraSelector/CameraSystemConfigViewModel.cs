@@ -89,7 +89,7 @@ namespace iXProcess.UiCameraSelector
                                                                 cam.ColorType == cameraConfiguration.ColorType)
                      .OrderBy(cam => cam.Id).ToList();
 
-            if (cameraConfiguration.ColorType == CameraColor.Nir)
+            if (cameraConfiguration.ColorType == CameraColor.NIR)
             {
                 name += cameraConfiguration.Name;
             }
@@ -97,19 +97,19 @@ namespace iXProcess.UiCameraSelector
             {
                 switch (cameraConfiguration.Position)
                 {
-                    case CameraPosition.Forward:
+                    case CameraPosition.Front:
                         name += "N";
                         break;
                     case CameraPosition.Left:
                         name += "W";
                         break;
-                    case CameraPosition.Nadir:
+                    case CameraPosition.Center:
                         name += "C";
                         break;
                     case CameraPosition.Right:
                         name += "E";
                         break;
-                    case CameraPosition.After:
+                    case CameraPosition.Back:
                         name += "S";
                         break;
                     default:

@@ -46,14 +46,14 @@ namespace iXProcess.UiCameraSelector
             _cameraConfigs.Add(cameraConfig);
             switch (cameraConfig.CameraConfiguration.ColorType)
             {
-                case CameraColor.Rgb:
+                case CameraColor.RGB:
                     // A new sorted collection replaces the old one, so views bound to the old
                     // instance only update through NotifyAll.
                     var newRgbCameras = RgbCameras.ToList();
                     newRgbCameras.Add(cameraConfig);
                     RgbCameras = new BindableCollection<CameraConfigViewModel>(newRgbCameras.OrderBy(cam => cam.CameraConfiguration.Id));
                     break;
-                case CameraColor.Nir:
+                case CameraColor.NIR:
                     var newNirCameras = NirCameras.ToList();
                     newNirCameras.Add(cameraConfig);
                     NirCameras = new BindableCollection<CameraConfigViewModel>(newNirCameras.OrderBy(cam => cam.CameraConfiguration.Id));

@@ -142,7 +142,7 @@ namespace iXProcess.UiEoFormatEditor
         private bool _isNew = false;
         public void OnNewFormat()
         {
-            EoFormat newf = new EoFormat(factory: false);
+            EoFormat newf = new EoFormat(isFactory: false);
             // The name is set before LoadFormat, which copies it into Name.
             newf.Name = _importFormatManager.GetUniqueName("");
 
@@ -181,7 +181,7 @@ namespace iXProcess.UiEoFormatEditor
         {
             if (IsNew)
             {
-                EoFormat format = new(factory: false);
+                EoFormat format = new(isFactory: false);
                 Save(format);
             }
             else
@@ -209,7 +209,7 @@ namespace iXProcess.UiEoFormatEditor
             // enabled.
             if (format.IsFactory)
             {
-                PopupMessage.ShowOK(-1, "EO Format", "Cannot save a built-in format", null, checkShowOnNextTime: true);
+                PopupMessage.ShowOK(-1, "EO Format", "Cannot save a built-in format", null);
                 return;
             }
 

@@ -1,4 +1,5 @@
 using VelvaTo.FlightManagement.PostFlight;
+using System.IO;
 
 namespace iXProcess.UiProject
 {

@@ -584,39 +584,39 @@ namespace iXProcess.UiProject.ImageProject
             {
                 CameraSystemConfiguration nadirSystem = new CameraSystemConfiguration();
                 nadirSystem.Name = "Nadir";
-                acc(nadirSystem, "ND", CameraColor.Color, CameraPosition.Center, 0, 90);
+                acc(nadirSystem, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
                 _cameraSystemList.Add(nadirSystem);
             }
             {
                 CameraSystemConfiguration nadirNirSystem = new CameraSystemConfiguration();
                 nadirNirSystem.Name = "Nadir Nir";
-                acc(nadirNirSystem, "ND", CameraColor.Color, CameraPosition.Center, 0, 90);
-                acc(nadirNirSystem, "I", CameraColor.Nir, CameraPosition.Center, 0, 90);
+                acc(nadirNirSystem, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
+                acc(nadirNirSystem, "I", CameraColor.NIR, CameraPosition.Center, 0, 90);
                 _cameraSystemList.Add(nadirNirSystem);
             }
             {
                 CameraSystemConfiguration pas880System = new CameraSystemConfiguration();
                 pas880System.Name = "Pas880i";
-                acc(pas880System, "ND", CameraColor.Color, CameraPosition.Center, 0, 90);
-                acc(pas880System, "I", CameraColor.Nir, CameraPosition.Center, 0, 90);
-                acc(pas880System, "F", CameraColor.Color, CameraPosition.Front, 0, 45);
+                acc(pas880System, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
+                acc(pas880System, "I", CameraColor.NIR, CameraPosition.Center, 0, 90);
+                acc(pas880System, "F", CameraColor.RGB, CameraPosition.Front, 0, 45);
                 // Arguments after the position are yaw, pitch, roll and orientation, following
                 // acc's parameter order.
-                acc(pas880System, "L", CameraColor.Color, CameraPosition.Left, -90, 48, 90, CameraOrientation.Rotate90);
-                acc(pas880System, "B", CameraColor.Color, CameraPosition.Back, 0, 135);
-                acc(pas880System, "R", CameraColor.Color, CameraPosition.Right, 90, 48, 90);
+                acc(pas880System, "L", CameraColor.RGB, CameraPosition.Left, -90, 48, 90, CameraOrientation.Rotate90);
+                acc(pas880System, "B", CameraColor.RGB, CameraPosition.Back, 0, 135);
+                acc(pas880System, "R", CameraColor.RGB, CameraPosition.Right, 90, 48, 90);
                 _cameraSystemList.Add(pas880System);
             }
             {
                 CameraSystemConfiguration pasPanaSystem = new CameraSystemConfiguration();
                 pasPanaSystem.Name = "PasPana";
-                acc(pasPanaSystem, "ND", CameraColor.Color, CameraPosition.Center, 90, 90,0, CameraOrientation.Rotate180);
-                acc(pasPanaSystem, "IL",  CameraColor.Nir,   CameraPosition.Left, -90, 75.9, 90, CameraOrientation.Rotate90);
-                acc(pasPanaSystem, "IR",  CameraColor.Nir,   CameraPosition.Right, 90, 75.9, 90);
-                acc(pasPanaSystem, "R1",  CameraColor.Color, CameraPosition.Right, 90, 76.4, 0, CameraOrientation.Rotate180);
-                acc(pasPanaSystem, "R2",  CameraColor.Color, CameraPosition.Right, 90, 62.8, 0, CameraOrientation.Rotate180);
-                acc(pasPanaSystem, "L2",  CameraColor.Color, CameraPosition.Left, -90, 76.4, 0, CameraOrientation.Rotate270);
-                acc(pasPanaSystem, "L1",  CameraColor.Color, CameraPosition.Left, -90, 62.8, 0, CameraOrientation.Rotate270);
+                acc(pasPanaSystem, "ND", CameraColor.RGB, CameraPosition.Center, 90, 90,0, CameraOrientation.Rotate180);
+                acc(pasPanaSystem, "IL",  CameraColor.NIR,   CameraPosition.Left, -90, 75.9, 90, CameraOrientation.Rotate90);
+                acc(pasPanaSystem, "IR",  CameraColor.NIR,   CameraPosition.Right, 90, 75.9, 90);
+                acc(pasPanaSystem, "R1",  CameraColor.RGB, CameraPosition.Right, 90, 76.4, 0, CameraOrientation.Rotate180);
+                acc(pasPanaSystem, "R2",  CameraColor.RGB, CameraPosition.Right, 90, 62.8, 0, CameraOrientation.Rotate180);
+                acc(pasPanaSystem, "L2",  CameraColor.RGB, CameraPosition.Left, -90, 76.4, 0, CameraOrientation.Rotate270);
+                acc(pasPanaSystem, "L1",  CameraColor.RGB, CameraPosition.Left, -90, 62.8, 0, CameraOrientation.Rotate270);
                 _cameraSystemList.Add(pasPanaSystem);
             }
         }

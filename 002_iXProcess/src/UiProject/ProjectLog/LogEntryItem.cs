@@ -43,13 +43,13 @@ public class LogEntryItem : LogEntry
     {
         switch (Severity)
         {
-            case SeverityType.GOOD:
+            case SeverityType.Information:
                 IndicatorColor = IndicatorColorType.Good;
                 break;
-            case SeverityType.WARNING:
+            case SeverityType.Warning:
                 IndicatorColor = IndicatorColorType.Warning;
                 break;
-            case SeverityType.ERROR:
+            case SeverityType.Error:
                 IndicatorColor = IndicatorColorType.Error;
                 break;
             default:
@@ -75,7 +75,7 @@ public class LogEntryItem : LogEntry
     /// <summary>
     /// Good entries show no indicator.
     /// </summary>
-    public bool ShowIndicator => Severity != SeverityType.GOOD;
+    public bool ShowIndicator => Severity != SeverityType.Information;
     public PropertyChangedBase? Content { get; set; }
     public bool IsSelected
     {
