@@ -8,7 +8,6 @@ using static VelvaTo.FlightManagement.PostFlight.MissionExecution;
 using System.Windows.Controls.Primitives;
 using iXProcess.Project;
 using Stopwatch = System.Diagnostics.Stopwatch;
-using Block = iXProcess.Project.PropertyDataContextModel.Block;
 using iXProcess.EventGroups;
 using System.Windows;
 using Point = System.Windows.Point;
