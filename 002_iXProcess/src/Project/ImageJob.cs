@@ -8,14 +8,12 @@ using iXProcess.Calibrations;
 using iXProcess.Export;
 using iXProcess.Utils;
 using P1.ImageSdk;
-using P1.Utils.UriExtensions;
 using iXProcess.JsonConverters;
 using Caliburn.Micro;
 using iXProcess.ProcessingEngine.TokenPathBuildingService;
 using VelvaTo.CameraSystem;
 using DalveRix.Logging;
 using DalveRix.Utils;
-using ObvoNo.Projection;
 using static iXProcess.Export.IProcessItem;
 
 namespace iXProcess.Project
