@@ -938,7 +938,7 @@ internal class CreateImageProjectViewModel : CreateProjectTab, IDataEventHandler
         var selectedEoFormat = new ImageLogFormat(_importFormatManager.SelectedEoFormat.Columns,
                                                   _importFormatManager.SelectedEoFormat.ReadFromHeadLine);
 
-        var projectLog = new ProjectLog.ProjectLog();
+        var projectLog = new P1WindowsFoundation.ProjectLog.ProjectLog();
 
         var result = _projectFileValidator.ValidateEOFile(eoItem.FileName, selectedEoFormat, out var fileType, projectLog);
         eoItem.IsValid = result.IsValid;
