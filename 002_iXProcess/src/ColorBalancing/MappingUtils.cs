@@ -1,3 +1,4 @@
+<<<<<<< HEAD
 using iXProcess.Project;
 using SolviZa;
 using VelvaTo.Utils;
@@ -36,6 +37,18 @@ internal class MappingUtils
         {
         }
 
+=======
+namespace iXProcess.ColorBalancing;
+
+/// <summary>
+/// Mapping between overlap areas and image space for colour balancing. NormalizedPoint is a corner
+/// of an overlap in the image's own coordinates scaled to 0..1, as overlaps store it.
+/// </summary>
+internal class MappingUtils
+{
+    public class NormalizedPoint
+    {
+>>>>>>> ix9
         public NormalizedPoint(double x, double y)
         {
             X = x;
@@ -45,6 +58,7 @@ internal class MappingUtils
         public double X { get; set; }
         public double Y { get; set; }
     }
+<<<<<<< HEAD
 
     /// <summary>A pixel position.</summary>
     public struct Pt
@@ -145,4 +159,6 @@ internal class MappingUtils
 
         return inside;
     }
+=======
+>>>>>>> ix9
 }

@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using iXProcess.UiCommon;
+using P1WindowsFoundation.UiCommon;
 using iXProcess.UiProject;
 using P1WindowsFoundation.UiProgressBar;
 using P1WindowsFoundation.UiProgressBarDialog;
