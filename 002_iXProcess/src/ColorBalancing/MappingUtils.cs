@@ -1,4 +1,3 @@
-<<<<<<< HEAD
 using iXProcess.Project;
 using SolviZa;
 using VelvaTo.Utils;
@@ -37,18 +36,6 @@ internal class MappingUtils
         {
         }
 
-=======
-namespace iXProcess.ColorBalancing;
-
-/// <summary>
-/// Mapping between overlap areas and image space for colour balancing. NormalizedPoint is a corner
-/// of an overlap in the image's own coordinates scaled to 0..1, as overlaps store it.
-/// </summary>
-internal class MappingUtils
-{
-    public class NormalizedPoint
-    {
->>>>>>> ix9
         public NormalizedPoint(double x, double y)
         {
             X = x;
@@ -58,7 +45,6 @@ internal class MappingUtils
         public double X { get; set; }
         public double Y { get; set; }
     }
-<<<<<<< HEAD
 
     /// <summary>A pixel position.</summary>
     public struct Pt
@@ -159,6 +145,4 @@ internal class MappingUtils
 
         return inside;
     }
-=======
->>>>>>> ix9
 }
