@@ -132,6 +132,9 @@ namespace DalveRix.DataEvents
         /// </summary>
         public int Subscribe(DataEventDispatcher eventHandler, int id) => Subscribe(eventHandler.GetDelegate(), id);
 
+        /// <summary>Subscribes the dispatcher's owner under client id 0.</summary>
+        public int Subscribe(DataEventDispatcher eventHandler) => Subscribe(eventHandler, 0);
+
         private int Subscribe(Action<DataEventBase> action, DataEventDispatcher dispatcher)
         {
             EventLink link = new()
