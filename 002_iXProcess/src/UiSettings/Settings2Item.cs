@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using Caliburn.Micro;
+
 namespace iXProcess.UiSettings;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using DalveRix.DataEvents;
+using DalveRix.DataObjects;
 using iXProcess.UiSettings.DataObjectSettings;
 
 namespace iXProcess.UiSettings;

@@ -1,3 +1,12 @@
+using DalveRix.Logging;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows;
+using System.Windows.Threading;
+using Caliburn.Micro;
+using DalveRix.DataEvents;
+
 namespace iXProcess.UiSettings;
 
 

@@ -1,3 +1,5 @@
+using System.Windows;
+using Caliburn.Micro;
 using P1WindowsFoundation.Window;
 
 

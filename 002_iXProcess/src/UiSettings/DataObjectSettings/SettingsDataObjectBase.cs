@@ -32,6 +32,17 @@ namespace iXProcess.UiSettings.DataObjectSettings
             dataEvent.Subscribe(DataEventHandler, 0);
         }
 
+        /// <summary>
+        /// Returns true only when both bounds are real limits rather than the type's sentinels
+        /// (its own MaxValue and MinValue), as the time setting does for int.
+        /// </summary>
+        protected static bool CheckMaxMin<TV>(TV maxValue, TV minValue)
+        {
+            var type = typeof(TV);
+            return !Equals(maxValue, type.GetField("MaxValue")?.GetValue(null))
+                && !Equals(minValue, type.GetField("MinValue")?.GetValue(null));
+        }
+
         public virtual void HandleDataEvent(int clientId, DataEventBase dataEvent)
         {
             if (clientId != 0)

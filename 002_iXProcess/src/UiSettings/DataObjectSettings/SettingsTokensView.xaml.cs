@@ -1,4 +1,3 @@
-using NLogger = DalveRix.Logging.NLogger;
 using System.Windows.Controls;
 
 // Ignore Spelling: Converter

@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using iXProcess.UiDiskManagement;
 using DalveRix.Logging;
-using NLogger = DalveRix.Logging.NLogger;
 using P1WindowsFoundation.KeyboardManager;
 using DalveRix.DataObjects;
 using P1WindowsFoundation.UiTitleBar;
 using P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.UiCommon;
-using Services = DalveRix.Services;
 using Wdialog = System.Windows.Forms;
 
 // Ignore Spelling: Vm
