@@ -3,6 +3,7 @@ using iXProcess.FlightPlanUtils;
 using iXProcess.ImageChecks;
 using iXProcess.UiDiskManagement;
 using VelvaTo.FlightManagement.PostFlight;
+using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 using static VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser;
 using DalveRix.Logging;
 using P1WindowsFoundation.UiProgressBar;

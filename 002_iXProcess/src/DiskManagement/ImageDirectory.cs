@@ -10,5 +10,17 @@ namespace iXProcess.DiskManagement
     class ImageDirectory : DiskTreeViewItem
     {
         public DirectoryInfo DirectoryInfo { get; }
+
+        public ImageDirectory(DirectoryInfo directoryInfo, System.Action<ImageDirectory> onImageDirSelectionChanged,
+            DiskManagementEventGroup diskManagementEventGroup) :
+            base(directoryInfo.Name, directoryInfo.FullName, DirectoryType.Images, diskManagementEventGroup)
+        {
+            DirectoryInfo = directoryInfo;
+            // Must run before Info is set, because Info uses the file count.
+            FindFilesRecursive(directoryInfo.FullName);
+            Info = $"Images - {Files.Count} files";
+
+            OnSelectionChanged = () => onImageDirSelectionChanged(this);
+        }
     }
 }

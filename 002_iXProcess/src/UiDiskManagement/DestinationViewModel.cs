@@ -4,8 +4,6 @@ using Caliburn.Micro;
 using iXProcess.DiskManagement;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
-using P1WindowsFoundation.FileNameBuilder.Tokens.ImageTokens;
-using P1WindowsFoundation.FileNameBuilder.Tokens.TokenList;
 
 namespace iXProcess.UiDiskManagement
 {
