@@ -3,7 +3,6 @@ using iXProcess.EventGroups;
 using iXProcess.Project;
 using VelvaTo.CameraSystem;
 using DalveRix.DataEvents;
-using P1WindowsFoundation.Settings;
 using P1WindowsFoundation.Window;
 using System;
 using System.Collections.Generic;

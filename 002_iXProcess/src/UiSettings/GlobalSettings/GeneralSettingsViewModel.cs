@@ -6,7 +6,6 @@ using iXProcess.ImageAdjustment;
 using iXProcess.UiImageTree;
 using iXProcess.Utils;
 using DalveRix.DataEvents;
-using P1WindowsFoundation.Settings;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.Window;
 using System;

@@ -3,7 +3,6 @@ using iXProcess.EventGroups;
 using iXProcess.Project;
 using DalveRix.DataEvents;
 using iXProcess.UiSettings.DataObjectSettings;
-using P1WindowsFoundation.Settings;
 using P1WindowsFoundation.Window;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System.IO;
 
 namespace iXProcess.UiSettings.ImportExport;

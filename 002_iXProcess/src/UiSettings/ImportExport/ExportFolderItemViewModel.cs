@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System.ComponentModel;
 using System.IO;
 

@@ -225,7 +225,7 @@ namespace iXProcess.UiSettings.ImportExport
                 bool useOveriddenValues = true;
 
                 // Export only the groups selected from the settings tree to the data event storage .set file
-                bool state = _storageFile.Export(_storage.DataEventList, fileName, DataEventStorageFile.VersionEnforcement.EnforceCompatiblity,
+                bool state = _storageFile.Export(_storage.DataEventList, fileName, DataEventStorageFile.VersionEnforcement.Version,
                     groupList, null, useOveriddenValues);
 
                 if (!state)

@@ -277,9 +277,8 @@ class ImportExportViewModel : UiWindow
 
         string pathToFile = saveFileDialog.FileName;
         
-        // Exported files are tagged for an exact version match, and listed files are filtered by
-        // handler.
-        if (_storageFile.Export(_storage.DataEventList, pathToFile, DataEventStorageFile.VersionEnforcement.ExactMatch, GetGroupList(), filterListedFilesByHandler: true))
+        // Exported files are tagged for an exact version match.
+        if (_storageFile.Export(_storage.DataEventList, pathToFile, DataEventStorageFile.VersionEnforcement.VersionAndBuild, GetGroupList()))
         {
             Message = "Settings successfully exported to:\n" + pathToFile;
             CloseButton = "Close";

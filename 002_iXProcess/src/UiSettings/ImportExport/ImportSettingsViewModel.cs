@@ -327,7 +327,7 @@ namespace iXProcess.UiSettings.ImportExport
                 folderItem.AddFileItem(new ImportFileItemViewModel(
                     group.Key,
                     isFileSelectedByDefault,
-                    isSubFolder: false,
+                    isDirectory: false,
                     entries: group.ToList()));
             }
 
@@ -336,7 +336,7 @@ namespace iXProcess.UiSettings.ImportExport
                 folderItem.AddFileItem(new ImportFileItemViewModel(
                     subFolder.Key,
                     isFileSelectedByDefault,
-                    isSubFolder: true,
+                    isDirectory: true,
                     entries: subFolder.Value));
             }
         }
