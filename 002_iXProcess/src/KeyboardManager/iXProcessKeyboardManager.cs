@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
@@ -26,6 +27,10 @@ namespace iXProcess.KeyboardManager
         /// receive each key twice.
         /// </summary>
         private List<IKeyboardHandler> _clientList = new List<IKeyboardHandler>();
+        /// <summary>
+        /// Global shortcuts by title (the windows' menus register them); a match takes the key.
+        /// </summary>
+        private readonly Dictionary<string, List<KeyList>> _globalKeyList = new Dictionary<string, List<KeyList>>();
 
         public iXProcessKeyboardManager() {}
 
@@ -55,6 +60,19 @@ namespace iXProcess.KeyboardManager
             {
                 Logger.LogInformation("Key preview");
                 WhoHasKeyFocus();
+            }
+
+            foreach (List<KeyList> keyLists in _globalKeyList.Values)
+            {
+                foreach (KeyList keyList in keyLists)
+                {
+                    if (keyList.Key == args.Key && keyList.ModifierKeys == Keyboard.Modifiers)
+                    {
+                        keyList.Action?.Invoke();
+                        args.Handled = true;
+                        return;
+                    }
+                }
             }
 
             // Clients only receive OnKeyDown from the preview phase; this class's own OnKeyDown
@@ -87,6 +105,22 @@ namespace iXProcess.KeyboardManager
 
         public void OnKeyUp(KeyEventArgs args)
         {
+        }
+
+        public void AddGlobalShortcut(string title, Key key, Action action, string helpText = "", ModifierKeys modifiers = ModifierKeys.None)
+        {
+            if (!_globalKeyList.TryGetValue(title, out List<KeyList> keyList))
+            {
+                keyList = new List<KeyList>();
+                _globalKeyList.Add(title, keyList);
+            }
+
+            keyList.Add(new KeyList { Key = key, Action = action, HelpText = helpText, ModifierKeys = modifiers, IsGlobal = true });
+        }
+
+        public void RemoveGlobalShortcut(string title)
+        {
+            _globalKeyList.Remove(title);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Interop;
 using DalveRix.Logging;
 using P1WindowsFoundation;

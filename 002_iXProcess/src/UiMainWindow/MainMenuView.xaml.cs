@@ -1,6 +1,4 @@
 using iXProcess.EventGroups;
-using iXProcess.Helper;
-using iXProcess.Helper.Utils;
 using iXProcess.Project;
 using System.Windows;
 using System.Windows.Controls;

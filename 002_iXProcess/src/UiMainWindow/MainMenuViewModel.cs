@@ -8,7 +8,7 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using Logger = DalveRix.Logging.Logger;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using iXProcess.Diagnostics;
+using DalveRix.Diagnostics;
 using System.Windows;
 
 namespace iXProcess.UiMainWindow
@@ -910,7 +910,8 @@ namespace iXProcess.UiMainWindow
 
         public void OnDiagnosticsLogs()
         {
-            DiagnosticLogsExport.ExportLogs();
+            var app = (App)Application.Current;
+            DiagnosticLogsExport.ExportLogs(app.DebugLogFolder, app.ConfigFolder, app.Diagnostics);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
+using P1WindowsFoundation.UiCommon;
 
 namespace iXProcess.UiMainWindow;
 

@@ -67,6 +67,10 @@ public sealed class ItemTextChangedRoutedEventArgs : RoutedEventArgs
     public ItemTextChange[] Changes { get; internal set; }
 }
 
+public delegate void ActiveItemChangedRoutedHandler(object sender, ActiveItemChangedRoutedEventArgs e);
+
+public delegate void ItemTextChangedRoutedHandler(object sender, ItemTextChangedRoutedEventArgs e);
+
 /// <summary>
 /// Shows every item's text joined end to end with no separator. Each wrapper records where its text
 /// starts and where its caret was, so the caret can be mapped to an item and back.
