@@ -9,6 +9,22 @@ namespace SolviZa{
 	{
 		private static readonly List<Log.Output> outputs = new List<Log.Output>();
 
+		static Log(){
+			InterMAPhics.EngineLog.Handler = deliver;
+		}
+
+		/// <summary>
+		/// Hands a message of the engine to every output registered.
+		/// </summary>
+		private static void deliver( uint mask, string text){
+			Message msg = new Message{ mask = mask, text = text, type = (Mask)mask & Mask.TypeAny, severity = (Mask)mask & Mask.SeverityAny, source = (Mask)mask & Mask.SourceAny };
+			Log.Output[] current;
+			lock( outputs)
+				current = outputs.ToArray();
+			foreach( Log.Output output in current)
+				output( msg);
+		}
+
 		public partial class Message
 		{
 			public string toString(){

@@ -6,6 +6,7 @@ namespace InterMAPhics
         /// <summary>Always refuses: the stand-in holds no licence.</summary>
         public static bool setLicenseStrings(string[] licenseLines)
         {
+            EngineLog.post(EngineLog.InternalErrorHigh, "No licence is accepted by the map engine stand-in.");
             return false;
         }
     }

@@ -53,6 +53,27 @@ public class LicenceTests
     {
         Assert.False(Utils.setLicenseStrings(new List<string> { "FEATURE map-engine 1.0 permanent" }));
     }
+
+    private sealed class Collector : LogOutput
+    {
+        public readonly List<Log.Message> Messages = new();
+
+        public override void onMessage(Log.Message msg) => Messages.Add(msg);
+    }
+
+    [Fact]
+    public void EngineMessagesReachTheRegisteredOutputUntilItIsRemoved()
+    {
+        var output = new Collector();
+        Log.add(output);
+        Utils.setLicenseStrings(new List<string>());
+        output.Dispose();
+        Utils.setLicenseStrings(new List<string>());
+
+        var message = Assert.Single(output.Messages);
+        Assert.Equal(Log.Mask.TypeError, message.type);
+        Assert.Equal(Log.Mask.SourceInternal, message.source);
+    }
 }
 
 public class ViewTests
