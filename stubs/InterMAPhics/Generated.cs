@@ -1593,7 +1593,7 @@ namespace InterMAPhics
         // TraceListener.cs:252
         public static void* new_(int a0)
         {
-            return (void*)Native.Child(null, "ctor");
+            return Native.Alloc((ulong)a0);
         }
         // TraceListener.cs:302
         public static void TraceSetThreadName(sbyte* a0)
@@ -1624,9 +1624,9 @@ namespace InterMAPhics
             return Native.Get<bool>(null, "active");
         }
         // TraceListener.cs:361
-        public static void* TraceEnabledOptions()
+        public static global::InterMAPhics.TraceOptionFlags TraceEnabledOptions()
         {
-            return (void*)Native.Create();
+            return Native.Get<global::InterMAPhics.TraceOptionFlags>(null, "TraceOptions");
         }
         // GeoHeatMap.cs:17
         public static void GeoHeatMap_setIntensityMultiplier(void* a0, float a1)
@@ -1711,12 +1711,12 @@ namespace InterMAPhics
         // TraceListener.cs:351
         public static void TraceEnableOptions(global::InterMAPhics.TraceOptionFlags a0)
         {
-            Native.Set(null, "enableOptions", a0);
+            Native.Set(null, "TraceOptions", TraceEnabledOptions() | a0);
         }
         // TraceListener.cs:356
         public static void TraceDisableOptions(global::InterMAPhics.TraceOptionFlags a0)
         {
-            Native.Set(null, "disableOptions", a0);
+            Native.Set(null, "TraceOptions", TraceEnabledOptions() & ~a0);
         }
         // GeoCorridor.cs:21
         public static void GeoCorridor_setMaxRadialResolution(void* a0, int a1)
