@@ -8,7 +8,7 @@ using System.Threading;
 using System.Security;
 namespace SolviZa
 {
-	public class UTMPoint : IDisposable
+	public partial class UTMPoint : IDisposable
 	{
 		internal unsafe global::InterMAPhics.UTMPoint* native;
 		internal unsafe UTMPoint(global::InterMAPhics.UTMPoint* nativePoint)

@@ -6,7 +6,7 @@ namespace SolviZa
     /// Group for geographic content; each add records the child on the managed side first and then
     /// attaches its native object.
     /// </summary>
-    public class GeoGroup : PrimitiveGroup
+    public partial class GeoGroup : PrimitiveGroup
     {
 		public unsafe GeoGroup()
 		{

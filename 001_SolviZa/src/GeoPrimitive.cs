@@ -3,7 +3,7 @@ namespace SolviZa
     /// <summary>
     /// Typed view of the native object held by the base class.
     /// </summary>
-    public abstract class GeoPrimitive : Primitive2D
+    public abstract partial class GeoPrimitive : Primitive2D
     {
         public unsafe InterMAPhics.GeoPrimitive* getNativeObject()
         {

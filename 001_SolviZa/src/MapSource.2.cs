@@ -9,6 +9,25 @@ namespace SolviZa
 	/// </summary>
 	public partial class MapSource
 	{
+		/// <summary>
+		/// What the source holds; setting it hands the settings given (such as the local cache) to
+		/// the source.
+		/// </summary>
+		public unsafe MapSourceInfo SourceInformation
+		{
+			get
+			{
+				MapSourceInfo info = new MapSourceInfo((InterMAPhics.MapSourceInfo*)InterMAPhics.Native.Child(getNativeObject(), "SourceInformation"));
+				GC.KeepAlive(this);
+				return info;
+			}
+			set
+			{
+				InterMAPhics.Native.Copy(InterMAPhics.Native.Child(getNativeObject(), "SourceInformation"), value.getNativeObject());
+				GC.KeepAlive(this);
+			}
+		}
+
 		public unsafe MapSource(string location)
 			: this((InterMAPhics.MapSource*)InterMAPhics.Native.Create())
 		{
@@ -46,25 +65,6 @@ namespace SolviZa
 		public List<MapDataRecord> queryDataRecords(ExtractionParams @params, ExtractionProgressFeedback feedback)
 		{
 			return new List<MapDataRecord>();
-		}
-	}
-}
-
-namespace SolviZa
-{
-	public partial class MapSource
-	{
-		/// <summary>
-		/// What the source holds (title, data type, extent), read from the engine.
-		/// </summary>
-		public unsafe MapSourceInfo SourceInformation
-		{
-			get
-			{
-				MapSourceInfo info = new MapSourceInfo((InterMAPhics.MapSourceInfo*)InterMAPhics.Native.Child(getNativeObject(), "SourceInformation"));
-				GC.KeepAlive(this);
-				return info;
-			}
 		}
 	}
 }

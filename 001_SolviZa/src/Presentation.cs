@@ -80,7 +80,7 @@ namespace SolviZa
     /// <summary>
     /// 2D presentation that accepts both geographic and world-coordinate content.
     /// </summary>
-    public class BasicPresentation : Presentation2D
+    public partial class BasicPresentation : Presentation2D
     {
         public unsafe void add(GeoGroup container)
         {

@@ -51,7 +51,7 @@ namespace SolviZa
 	/// <summary>
 	/// A 2D layer can nest other 2D layers; each nested layer is also tracked as a managed child.
 	/// </summary>
-	public class PresentationLayer2D : PresentationLayer
+	public partial class PresentationLayer2D : PresentationLayer
 	{
 		public unsafe void add(SolviZa.PresentationLayer2D layer)
 		{

@@ -5,7 +5,7 @@ namespace SolviZa {
 	/// Text primitive whose settings live on the native object; each accessor reads or writes it
 	/// directly.
 	/// </summary>
-	public class ScreenString : ScreenPrimitive
+	public partial class ScreenString : ScreenPrimitive
 	{
 		/// <summary>
 		/// A string of text on the screen; the text is kept on the native object.

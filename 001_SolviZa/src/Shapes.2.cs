@@ -45,6 +45,34 @@ namespace SolviZa
 		}
 	}
 
+	public abstract partial class GeoPrimitive
+	{
+		/// <summary>
+		/// The smallest latitude/longitude box round the points of the shape (its first corner the
+		/// south-west one); null for a shape with no points.
+		/// </summary>
+		public unsafe GeoExtent Extent
+		{
+			get
+			{
+				double[] radians = InterMAPhics.Native.Get<double[]>(base.getNativeObject(), "Positions") ?? InterMAPhics.Native.Get<double[]>(base.getNativeObject(), "Position");
+				GC.KeepAlive(this);
+				List<GeoPoint> points = fromRadians(radians);
+				if (points.Count == 0)
+					return null;
+				double south = double.MaxValue, west = double.MaxValue, north = double.MinValue, east = double.MinValue;
+				foreach (GeoPoint point in points)
+				{
+					south = Math.Min(south, point.Latitude.Radians);
+					north = Math.Max(north, point.Latitude.Radians);
+					west = Math.Min(west, point.Longitude.Radians);
+					east = Math.Max(east, point.Longitude.Radians);
+				}
+				return new GeoExtent(new LatLongPoint(new Angle(south), new Angle(west)), new LatLongPoint(new Angle(north), new Angle(east)));
+			}
+		}
+	}
+
 	public abstract partial class GeoArea
 	{
 		public unsafe uint EdgeWidth
@@ -137,6 +165,84 @@ namespace SolviZa
 			List<GeoPoint> points = fromRadians(InterMAPhics.Native.Get<double[]>(getNativeObject(), "Position"));
 			GC.KeepAlive(this);
 			return points;
+		}
+	}
+
+	/// <summary>
+	/// Where a group of map content stands and how it is turned.
+	/// </summary>
+	public partial class GeoGroup
+	{
+		public unsafe GeoPoint Position
+		{
+			get
+			{
+				List<GeoPoint> points = Primitive.fromRadians(InterMAPhics.Native.Get<double[]>(getNativeObject(), "Position"));
+				GC.KeepAlive(this);
+				return points.Count > 0 ? points[0] : null;
+			}
+			set
+			{
+				InterMAPhics.Native.Set(getNativeObject(), "Position", new double[] { value.Latitude.Radians, value.Longitude.Radians });
+				GC.KeepAlive(this);
+			}
+		}
+
+		public unsafe Angle Orientation
+		{
+			get
+			{
+				double radians = InterMAPhics.Native.Get<double>(getNativeObject(), "Orientation");
+				GC.KeepAlive(this);
+				return new Angle(radians);
+			}
+			set
+			{
+				InterMAPhics.Native.Set(getNativeObject(), "Orientation", value.Radians);
+				GC.KeepAlive(this);
+			}
+		}
+	}
+
+	public partial class DisplayObject
+	{
+		/// <summary>
+		/// Whether the object is drawn; a new object is hidden until shown.
+		/// </summary>
+		public unsafe bool Visibility
+		{
+			get
+			{
+				bool visible = InterMAPhics.Native.Get<bool>(base.getNativeObject(), "Visibility");
+				GC.KeepAlive(this);
+				return visible;
+			}
+			set
+			{
+				InterMAPhics.Native.Set(base.getNativeObject(), "Visibility", value);
+				GC.KeepAlive(this);
+			}
+		}
+	}
+
+	public partial class ScreenString
+	{
+		/// <summary>
+		/// Where the text stands, in pixels from the place of the group it is in.
+		/// </summary>
+		public unsafe ScreenPoint Position
+		{
+			get
+			{
+				int[] pixels = InterMAPhics.Native.Get<int[]>(getNativeObject(), "Position") ?? new int[2];
+				GC.KeepAlive(this);
+				return new ScreenPoint(pixels[0], pixels[1]);
+			}
+			set
+			{
+				InterMAPhics.Native.Set(getNativeObject(), "Position", new int[] { value.X.PixelValue, value.Y.PixelValue });
+				GC.KeepAlive(this);
+			}
 		}
 	}
 }

@@ -307,7 +307,7 @@ namespace SolviZa
     /// <summary>
     /// Terrain built from a map source.
     /// </summary>
-    public class Terrain : DisplayObject
+    public partial class Terrain : DisplayObject
     {
         internal MapSource currentMapSource;
         /// <summary>
@@ -365,14 +365,23 @@ namespace SolviZa
             return (InterMAPhics.MapGroup*)base.getNativeObject();
         }
     }
-    public class MapPresentation : Container
+    public partial class MapPresentation : Container
     {
         internal MapSource currentMapSource;
-        public MapSource Source
+        /// <summary>
+        /// The managed reference is kept together with the native setting, as Terrain does.
+        /// </summary>
+        public unsafe MapSource Source
         {
             get
             {
                 return this.currentMapSource;
+            }
+            set
+            {
+                this.currentMapSource = value;
+                InterMAPhics.Native.Set(this.getNativeObject(), "Source", (IntPtr)((value != null) ? value.getNativeObject() : null));
+                GC.KeepAlive(this);
             }
         }
         /// <summary>
@@ -405,7 +414,7 @@ namespace SolviZa
     /// A layer that holds presentations, terrain, maps, tiles and nested layers. Every add overload
     /// ignores null.
     /// </summary>
-    public class MapLayer : Container
+    public partial class MapLayer : Container
     {
         public unsafe MapLayer()
         {

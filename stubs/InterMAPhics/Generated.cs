@@ -6080,7 +6080,7 @@ public static unsafe partial class Module1
     // CLI_QUAVOMEX.cs:95
     public static bool gss(void* a0, void* a1)
     {
-        return Native.Get<bool>(a0, "op==");
+        return Utm.equal(a0, a1);
     }
     // CLI_QUAVOMEX.cs:112
     public static bool gst(void* a0, void* a1)

@@ -56,4 +56,15 @@ public class GeodesyTests
         Assert.Equal(10.0, intersection.SecondCorner.Longitude.Radians / Deg, 9);
         Assert.False(a.isIntersecting(new GeoExtent(P(30, 30), P(40, 40))));
     }
+
+    [Fact]
+    public void UtmZonesCarryTheirBandAndTheNorwayException()
+    {
+        UTMPoint At(double lat, double lon) => new UTMPoint(new LatLongPoint(new Angle(lat * Deg), new Angle(lon * Deg)));
+
+        Assert.Equal("32U", At(48.1, 11.6).UTMZone);
+        Assert.Equal("32V", At(60.0, 5.0).UTMZone);
+        Assert.Equal("19H", At(-33.4, -70.6).UTMZone);
+        Assert.True(At(48.1, 11.6) == At(48.1, 11.6));
+    }
 }
