@@ -30,7 +30,9 @@ namespace SolviZa
 			BF_DIAG_HATCH = DiagonalCrosshatch,
 			FILL_FORWARD_DIAGONAL = ForwardDiagonalHatch,
 			BLIC_BASIC_FILL_BDIAG_02 = BackwardDiagonalHatch,
-			CrossDenseLines = Crosshatch
+			CrossDenseLines = Crosshatch,
+			FILL_NONE = None,
+			FILL_LIGHT_STIPPLE = LightStipple
 		}
 
 		

@@ -103,7 +103,9 @@ namespace SolviZa
 		public enum Origin
 		{
 		    TopLeft = 0,
-			BottomLeft = 1
+			BottomLeft = 1,
+			// The name the program's map view uses.
+			kLowerLeft = BottomLeft
 		}
 		
 		public unsafe void setOrigin(Origin origin)

@@ -22,8 +22,9 @@ namespace SolviZa {
 			InterMAPhics.Native.Set(getNativeObject(), "Position", new int[] { position.X.PixelValue, position.Y.PixelValue });
 		}
 
-		public enum HorizontalAlignment { Left, Center, Right };
-		public enum VerticalAlignment { Top, Middle, Bottom };
+		// CENTER and MIDDLE are the names the program's overlays use.
+		public enum HorizontalAlignment { Left, Center, Right, CENTER = Center };
+		public enum VerticalAlignment { Top, Middle, Bottom, MIDDLE = Middle };
 
 		public unsafe string Text
 		{

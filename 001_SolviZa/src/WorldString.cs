@@ -269,13 +269,16 @@ namespace SolviZa
 	{
 		Left,
 		Center,
-		Right
+		Right,
+		// The name the program's overlays use.
+		CENTER = Center
 	};
 	public enum VerticalAlignment
 	{
 		Top,
 		Middle,
-		Bottom
+		Bottom,
+		MIDDLE = Middle
 	};
 
 	}
