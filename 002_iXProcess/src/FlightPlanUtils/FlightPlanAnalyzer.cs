@@ -1,3 +1,4 @@
+using System.IO;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -476,13 +477,13 @@ internal class FlightPlanAnalyzer
                                 // line. Any state other than bad or missed counts as a good image.
                                 switch (logImage.State)
                                 {
-                                    case BasicLogLineParser.LoggedImageState.IsBad:
+                                    case BasicLogLineParser.LoggedImageState.Bad:
                                         camera.NoOfBadImages++;
                                         pp.NoOfBadImages++;
                                         plannedLine.NoOfBadImages++;
                                         break;
 
-                                    case BasicLogLineParser.LoggedImageState.IsMissed:
+                                    case BasicLogLineParser.LoggedImageState.Missed:
                                         camera.NoOfMissedImages++;
                                         pp.NoOfMissedImages++;
                                         plannedLine.NoOfMissedImages++;

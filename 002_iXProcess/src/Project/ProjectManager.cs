@@ -2090,7 +2090,7 @@ internal class ProjectManager : IDataEventHandler
                     }
 
                     // Missed-trigger images are kept in the structure but start out excluded.
-                    if (imageData.LoggedImage.State == VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImageState.LIS_MISSED_TRIGGER)
+                    if (imageData.LoggedImage.State == VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImageState.Missed)
                     {
                         excludeCount++;
                         imageData.IncludedState = FlightItem.IncludedType.Excluded;
