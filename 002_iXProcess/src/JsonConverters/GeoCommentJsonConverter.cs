@@ -4,6 +4,7 @@ using System.Text.Json.Serialization;
 using System.Windows.Media;
 using iXProcess.Project;
 using SolviZa;
+using Color = System.Windows.Media.Color;
 
 namespace iXProcess.JsonConverters
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using System.Windows.Media;
 using SolviZa;
+using Color = System.Windows.Media.Color;
 using iXProcess.JsonConverters;
 
 namespace iXProcess.Project;
