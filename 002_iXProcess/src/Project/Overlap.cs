@@ -135,6 +135,23 @@ namespace iXProcess.Project
 
         public string Construction { get; private set; }
 
+        /// <summary>Names stored in Direction.</summary>
+        public enum Directions
+        {
+            Forward,
+            Backward,
+            Left,
+            Right
+        }
+
+        /// <summary>Names stored in PanaAssignment: which side of a pana capture point an overlap stands for.</summary>
+        public enum PanaAssignments
+        {
+            ForwardOverlap,
+            LeftSidelap,
+            RightSidelap
+        }
+
         public void SetImageIntersectionsWithPanaFootprintSidelap(string fromCapPointImageOverlapScores,
             string toCapPointImageOverlapScores)
         {

@@ -11,6 +11,13 @@ namespace iXProcess.Project
     /// </summary>
     internal class Sidelap : Overlap
     {
+        /// <summary>Names stored in Direction for a sidelap.</summary>
+        public enum SidelapDirection
+        {
+            Left,
+            Right
+        }
+
         /// <summary>
         /// The overlapEventGroup parameter is not stored. This constructor leaves OverlapEventGroup
         /// null and UniqueId 0.
