@@ -24,7 +24,6 @@ using System.Reflection.Metadata;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using static iXProcess.UI.AerotriangulationMap;
 
 namespace iXProcess.MapManagement.MapThumbnails
 {

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Threading;
 using DalveRix.DataEvents;
 using SolviZa;
-using iXProcess.State;
+using static iXProcess.MapManagement.CapturePoints.CapturePointPresentation;
 using Caliburn.Micro;
 using VelvaTo;
 using P1WindowsFoundation.Window;

@@ -9,7 +9,6 @@ using P1WindowsFoundation.UiProgressBar;
 using P1WindowsFoundation.UiMessageBox;
 using UiMessageBox = P1WindowsFoundation.UiMessageBox;
 using UiProgressBarDialog = P1WindowsFoundation.UiProgressBarDialog;
-using iXProcess.Map;
 using System.IO;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Helpers;
