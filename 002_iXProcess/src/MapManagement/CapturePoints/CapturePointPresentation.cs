@@ -37,8 +37,8 @@ namespace iXProcess.MapManagement.CapturePoints
         /// Fills are shared statics, so every instance points at the same BasicFill objects;
         /// changing one of them restyles every footprint.
         /// </summary>
-        private static BasicFill _fillLightStipple = new(BasicFill.BasicFillType.LightStipple);
-        private static BasicFill _fillNone = new(BasicFill.BasicFillType.None);
+        private static BasicFill _fillLightStipple = new(BasicFill.BasicFillType.FILL_LIGHT_STIPPLE);
+        private static BasicFill _fillNone = new(BasicFill.BasicFillType.FILL_NONE);
 
         private PasPanaCapturePointPass _panaCapturePoint;
         private GeoPolygon _polygonRgb;
@@ -264,7 +264,7 @@ namespace iXProcess.MapManagement.CapturePoints
                 polygonNir.FillColor = isBlocked ? _clrFillNirBlocked : _clrFillNir;
                 // This fill is a new object each time rather than a shared static, unlike the RGB
                 // stipple.
-                polygonNir.Fill = new BasicFill(BasicFill.BasicFillType.ForwardDiagonalHatch);  // Pos diagonal
+                polygonNir.Fill = new BasicFill(BasicFill.BasicFillType.FILL_FORWARD_DIAGONAL);  // Pos diagonal
                 if (isBlocked)
                     sendToBack(polygonNir);
             }

@@ -9,7 +9,7 @@ namespace iXProcess.MapManagement.ColorBalancing;
 internal class ImageFootprintPresentation : BasicPresentation
 {
     private static Color _polygonColor = new Color(0, 0, 255);
-    private static BasicFill _lightStippleFill = new BasicFill(BasicFill.BasicFillType.LightStipple);
+    private static BasicFill _lightStippleFill = new BasicFill(BasicFill.BasicFillType.BF_1_PIX_DOTS);
     private GeoPolygon _polygon;
 
     public ImageFootprintPresentation(List<GeoPoint> image)

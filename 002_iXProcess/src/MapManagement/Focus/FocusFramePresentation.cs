@@ -17,7 +17,7 @@ internal class FocusFramePresentation : BasicPresentation
   private ScreenString? _label;
   private static Color _highlightColor = new Color(246, 130, 11);// color that represents the selected lineView, from our Palette 
   private static Color _highlightColorFill = new Color(246, 130, 11, 128);
-  private static BasicFill _noFill = new BasicFill(BasicFill.BasicFillType.None);
+  private static BasicFill _noFill = new BasicFill(BasicFill.BasicFillType.NONE);
   private static Color _whiteColor = new Color(255, 255, 255);
   private static Color _blackColor = new Color(0, 0, 0);
   private static Color _whiteColorBk = new Color(255, 255, 255, 64);// translucent white

@@ -42,7 +42,7 @@ namespace iXProcess.MapManagement.MapThumbnails
         private readonly static Color      _highlightColor = new Color(246, 130, 11);
         private readonly static Color      _blackColor = new Color(0, 0, 0);
         private readonly static Color      _whiteColor = new Color(255, 255, 255);
-        private readonly static BasicFill    _lightStippleFill = new BasicFill(BasicFill.BasicFillType.LightStipple);
+        private readonly static BasicFill    _lightStippleFill = new BasicFill(BasicFill.BasicFillType.STIPPLE3);
         
 
 

@@ -11,8 +11,8 @@ internal class EditablePolygonPresentation : BasicPresentation
     private static Color _outlineColor = new Color(255, 255, 255);
     private static Color _outlineDefinitionColor = new Color(0, 0, 0);
     private static Color _fillColor = new Color(192, 192, 192, 100);
-    private static BasicFill _heavyStippleFill = new BasicFill(BasicFill.BasicFillType.ForwardDiagonalHatch);
-    private static BasicFill _noFill = new BasicFill(BasicFill.BasicFillType.Hollow);
+    private static BasicFill _heavyStippleFill = new BasicFill(BasicFill.BasicFillType.BF_DIAG_HATCH);
+    private static BasicFill _noFill = new BasicFill(BasicFill.BasicFillType.BF_HOLLOW);
     private GeoPolygon _polygon;
     private GeoPolygon _polygonDefinition;
     private GeoMarker _geoMarker;

@@ -22,14 +22,14 @@ internal class ExcludedAreaColorBalancingPolygonPresentation : BasicPresentation
         // and fills change for every holder of that area.
         _polygon = excludedArea.Polygon;
         _polygon.PrimitiveColor = new Color(255, 255, 255);
-        _polygon.Fill = new BasicFill(BasicFill.BasicFillType.LightStipple);
+        _polygon.Fill = new BasicFill(BasicFill.BasicFillType.BF_1_PIX_DOTS);
         _polygon.FillColor = _polygon.PrimitiveColor;
         _polygon.EdgeWidth = 4;
         add(_polygon);
         
         _polygonDefinition = excludedArea.PolygonDefinition;
         _polygonDefinition.PrimitiveColor = new Color(0, 0, 0);
-        _polygonDefinition.Fill = new BasicFill(BasicFill.BasicFillType.Hollow);
+        _polygonDefinition.Fill = new BasicFill(BasicFill.BasicFillType.BF_HOLLOW);
         _polygonDefinition.EdgeWidth = 2;
         add(_polygonDefinition);
     }
@@ -43,8 +43,8 @@ internal class ExcludedAreaColorBalancingPolygonPresentation : BasicPresentation
             _highlight = value;
             // The diagonal hatch marks highlighting; the dotted fill is the normal look.
             _polygon.Fill = value
-                ? new BasicFill(BasicFill.BasicFillType.ForwardDiagonalHatch)
-                : new BasicFill(BasicFill.BasicFillType.LightStipple);
+                ? new BasicFill(BasicFill.BasicFillType.BF_DIAG_HATCH)
+                : new BasicFill(BasicFill.BasicFillType.BF_1_PIX_DOTS);
         }
     }
 

@@ -31,7 +31,7 @@ internal class GeoCommentPresentation : BasicPresentation
             _polygon = polygon;
             _polygon.PrimitiveColor = new Color(255, 255, 255);
             _polygon.FillColor = new Color(0, 0, 0, 0);
-            _polygon.Fill = new BasicFill(BasicFill.BasicFillType.Hollow);
+            _polygon.Fill = new BasicFill(BasicFill.BasicFillType.BF_TRANSPARENT);
             add(_polygon);
         }
     }

@@ -19,7 +19,7 @@ internal class ROIPolygonPresentation : BasicPresentation
         // The caller's polygon is restyled in place and becomes the shape used for hit-testing and
         // removal.
         _polygon.PrimitiveColor = _outlineColor;
-        _polygon.Fill = new BasicFill(BasicFill.BasicFillType.Hollow);
+        _polygon.Fill = new BasicFill(BasicFill.BasicFillType.BF_HOLLOW);
         _polygon.FillColor = _polygon.PrimitiveColor;
         _polygon.EdgeWidth = 5;
         add(_polygon);
@@ -27,7 +27,7 @@ internal class ROIPolygonPresentation : BasicPresentation
         // do not move it.
         _polygonDefinition = new GeoPolygon(polygon.getPoints());
         _polygonDefinition.PrimitiveColor = _outlineColorPCent80;
-        _polygonDefinition.Fill = new BasicFill(BasicFill.BasicFillType.Hollow);
+        _polygonDefinition.Fill = new BasicFill(BasicFill.BasicFillType.BF_HOLLOW);
         _polygonDefinition.EdgeWidth = 2;
         add(_polygonDefinition);
     }
@@ -36,8 +36,8 @@ internal class ROIPolygonPresentation : BasicPresentation
     {
         // Write-only: highlighting swaps the outer fill to a diagonal hatch and back to hollow.
         set => _polygon.Fill = value
-            ? new BasicFill(BasicFill.BasicFillType.ForwardDiagonalHatch)
-            : new BasicFill(BasicFill.BasicFillType.Hollow);
+            ? new BasicFill(BasicFill.BasicFillType.BF_DIAG_HATCH)
+            : new BasicFill(BasicFill.BasicFillType.BF_HOLLOW);
     }
 
     public GeoPolygon Polygon => _polygon;

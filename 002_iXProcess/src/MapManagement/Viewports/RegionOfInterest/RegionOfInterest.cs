@@ -161,7 +161,7 @@ namespace iXProcess.MapManagement.Viewports.RegionOfInterest
             }
             _roiPolygon.EdgeWidth = 5;
             _roiPolygon.FillColor = new Color(255, 0, 0);
-            _roiPolygon.Fill = new BasicFill(SolviZa.BasicFill.BasicFillType.BackwardDiagonalHatch);
+            _roiPolygon.Fill = new BasicFill(SolviZa.BasicFill.BasicFillType.BLIC_BASIC_FILL_BDIAG_02);
 
             this.add(_roiPolygon);
         }

@@ -11,7 +11,7 @@ namespace iXProcess.MapManagement.Viewports.RegionOfInterest
             GeoPolygon roiPolygon = polygon;
             roiPolygon.EdgeWidth = 5;
             roiPolygon.FillColor = new Color(60, 225, 235);
-            roiPolygon.Fill = new BasicFill(BasicFill.BasicFillType.Crosshatch);
+            roiPolygon.Fill = new BasicFill(BasicFill.BasicFillType.CrossDenseLines);
             add(roiPolygon);
         }
     }
