@@ -37,8 +37,8 @@ namespace iXProcess.MapManagement.CapturePoints
         /// Fills are shared statics, so every instance points at the same BasicFill objects;
         /// changing one of them restyles every footprint.
         /// </summary>
-        private static BasicFill _fillLightStipple = new(BasicFill.BasicFillType.FILL_LIGHT_STIPPLE);
-        private static BasicFill _fillNone = new(BasicFill.BasicFillType.FILL_NONE);
+        private static BasicFill _fillLightStipple = new(BasicFill.BasicFillType.LightStipple);
+        private static BasicFill _fillNone = new(BasicFill.BasicFillType.None);
 
         private PasPanaCapturePointPass _panaCapturePoint;
         private GeoPolygon _polygonRgb;

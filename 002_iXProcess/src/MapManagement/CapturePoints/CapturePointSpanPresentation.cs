@@ -26,7 +26,7 @@ namespace iXProcess.MapManagement.CapturePoints
         /// </summary>
         private static Color _clrFillNirBlocked = new(192, 0, 0);
 
-        private static BasicFill _fillLightStipple = new(BasicFill.BasicFillType.FILL_LIGHT_STIPPLE);
+        private static BasicFill _fillLightStipple = new(BasicFill.BasicFillType.LightStipple);
         private static BasicFill _fillForwardDiagonalHatch = new(BasicFill.BasicFillType.FILL_FORWARD_DIAGONAL);
 
         private PasPanaCapturePointPass _panaCapturePoint1;
