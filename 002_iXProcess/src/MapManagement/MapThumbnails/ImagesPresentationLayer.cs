@@ -380,7 +380,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                                 return;
                             }
 
-                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, point))
+                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, new GeoMarker(point)))
                             {
                                 imageList.Add(p.Image);
                             }
@@ -421,7 +421,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                             {
                                 return;
                             }
-                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, point))
+                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, new GeoMarker(point)))
                             {
                                 imageList.Add(p.Image);
                             }

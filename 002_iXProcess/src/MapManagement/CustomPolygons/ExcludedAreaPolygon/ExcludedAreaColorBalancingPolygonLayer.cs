@@ -112,7 +112,7 @@ internal class ExcludedAreaColorBalancingPolygonLayer : PresentationLayer2D, IMa
         lock (this)
         {
             polygons = _excludedAreaPresentations
-                .Where(presentation => PrimitiveIntersection.isIntersecting(presentation.ExcludedAreaColorBalancing.Polygon, point))
+                .Where(presentation => PrimitiveIntersection.isIntersecting(presentation.ExcludedAreaColorBalancing.Polygon, new GeoMarker(point)))
                 .Select(p => p.ExcludedAreaColorBalancing).ToList();
         }
 

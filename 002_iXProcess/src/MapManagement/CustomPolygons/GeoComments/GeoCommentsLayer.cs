@@ -64,7 +64,7 @@ internal class GeoCommentsLayer : PresentationLayer2D, IMapLayer
         {
             // LastOrDefault picks the most recently added of overlapping comments, which is the
             // one drawn on top; -1 when no comment contains the point.
-            var comment = _geoComments.LastOrDefault(s => PrimitiveIntersection.isIntersecting(s.Polygon, point));
+            var comment = _geoComments.LastOrDefault(s => PrimitiveIntersection.isIntersecting(s.Polygon, new GeoMarker(point)));
             if (comment != null)
             {
                 return comment.ID;

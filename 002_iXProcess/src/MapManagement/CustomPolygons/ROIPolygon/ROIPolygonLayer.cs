@@ -40,7 +40,7 @@ internal class ROIPolygonLayer : PresentationLayer2D, IMapLayer
         lock (this)
         {
             polygons = _roiPolygonPresentations
-                .Where(presentation => PrimitiveIntersection.isIntersecting(presentation.Polygon, point))
+                .Where(presentation => PrimitiveIntersection.isIntersecting(presentation.Polygon, new GeoMarker(point)))
                 .Select(p => p.Polygon).ToList();
         }
 
