@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace SolviZa;
 
-public class DisplayObject : BaseObject
+public partial class DisplayObject : BaseObject
 {
     internal Container _parent;
 

@@ -14,9 +14,16 @@ namespace SolviZa {
 		DynamicColor _dynamicFillColor;
 
 		/// <summary>
-		/// Read only.  Gets the fill color.
+		/// Gets or sets the fill color. A DynamicColor is kept and given back as it is.
 		/// </summary>
 		public virtual Color FillColor {
+			set {
+				unsafe {
+					_dynamicFillColor = value as DynamicColor;
+					InterMAPhics.Native.Set(getNativeObject(), "FillColor", value.RGBA);
+					GC.KeepAlive(this);
+				}
+			}
 			get {
 				unsafe {
 					// When a dynamic fill colour is set, it takes precedence and the native fill
@@ -34,6 +41,41 @@ namespace SolviZa {
 					// native pointer.
 					GC.KeepAlive(this);
 					return new Color(RGBA);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The pattern the area is filled with; the colour is FillColor.
+		/// </summary>
+		public FillStyle Fill {
+			get {
+				return _fillStyle;
+			}
+			set {
+				unsafe {
+					_fillStyle = value;
+					InterMAPhics.Native.Set(getNativeObject(), "Fill", (IntPtr)(value != null ? value.getNativeObject() : null));
+					GC.KeepAlive(this);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The width of the edge in pixels.
+		/// </summary>
+		public int EdgeWidth {
+			get {
+				unsafe {
+					int result = InterMAPhics.Native.Get<int>(getNativeObject(), "EdgeWidth");
+					GC.KeepAlive(this);
+					return result;
+				}
+			}
+			set {
+				unsafe {
+					InterMAPhics.Native.Set(getNativeObject(), "EdgeWidth", value);
+					GC.KeepAlive(this);
 				}
 			}
 		}

@@ -34,10 +34,16 @@ namespace SolviZa
 
         }
         /// <summary>
-        /// Read-only here; the value is read from the native object on every access.
+        /// The value is kept on and read from the native object on every access.
         /// </summary>
         public unsafe Boolean Pickability
         {
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                InterMAPhics.Native.Set(base.getNativeObject(), "Pickability", value);
+                GC.KeepAlive(this);
+            }
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {

@@ -186,11 +186,16 @@ namespace SolviZa
         }
 
         /// <summary>
-        /// There is no setter here, so _dynamicOutlineColor is never set in this class; a subclass
-        /// has to assign it.
+        /// A DynamicColor set here is kept and given back as it is.
         /// </summary>
         public unsafe Color PrimitiveOutlineColor
         {
+            set
+            {
+                this._dynamicOutlineColor = value as DynamicColor;
+                InterMAPhics.Native.Set(Module1.flu((InterMAPhics.Primitive*)base.getNativeObject()), "RGBA", value.RGBA);
+                GC.KeepAlive(this);
+            }
             get
             {
                 Color __ret;
