@@ -88,6 +88,11 @@ namespace SolviZa
     /// </summary>
     public class BasicPresentation : Presentation2D
     {
+        public unsafe BasicPresentation()
+        {
+            setNativeObject(InterMAPhics.Native.Create());
+        }
+
         public unsafe void add(GeoGroup container)
         {
             // Managed registration comes first, then the native add.

@@ -53,6 +53,11 @@ namespace SolviZa
 	/// </summary>
 	public class PresentationLayer2D : PresentationLayer
 	{
+		public unsafe PresentationLayer2D()
+		{
+			setNativeObject(InterMAPhics.Native.Create());
+		}
+
 		public unsafe void add(SolviZa.PresentationLayer2D layer)
 		{
 			base.addDisplayObject(layer);
