@@ -6,7 +6,7 @@ namespace SolviZa {
 	/// <see cref="GeoImage" />, <see cref="GeoPolygon" />, or <see cref="GeoEllipse" />. If you're looking to 
 	/// create a surface area polygon, use <see cref="GeoPolygon" /> instead.
 	/// </summary>
-	public abstract class GeoArea : GeoPrimitive {
+	public abstract partial class GeoArea : GeoPrimitive {
 		LineStyle _lineStyle;
 
 		FillStyle _fillStyle;
@@ -14,16 +14,9 @@ namespace SolviZa {
 		DynamicColor _dynamicFillColor;
 
 		/// <summary>
-		/// Gets or sets the fill color. A DynamicColor is kept and given back as it is.
+		/// Gets or sets the fill color.
 		/// </summary>
 		public virtual Color FillColor {
-			set {
-				unsafe {
-					_dynamicFillColor = value as DynamicColor;
-					InterMAPhics.Native.Set(getNativeObject(), "FillColor", value.RGBA);
-					GC.KeepAlive(this);
-				}
-			}
 			get {
 				unsafe {
 					// When a dynamic fill colour is set, it takes precedence and the native fill
@@ -43,38 +36,12 @@ namespace SolviZa {
 					return new Color(RGBA);
 				}
 			}
-		}
-
-		/// <summary>
-		/// The pattern the area is filled with; the colour is FillColor.
-		/// </summary>
-		public FillStyle Fill {
-			get {
-				return _fillStyle;
-			}
 			set {
 				unsafe {
-					_fillStyle = value;
-					InterMAPhics.Native.Set(getNativeObject(), "Fill", (IntPtr)(value != null ? value.getNativeObject() : null));
-					GC.KeepAlive(this);
-				}
-			}
-		}
-
-		/// <summary>
-		/// The width of the edge in pixels.
-		/// </summary>
-		public int EdgeWidth {
-			get {
-				unsafe {
-					int result = InterMAPhics.Native.Get<int>(getNativeObject(), "EdgeWidth");
-					GC.KeepAlive(this);
-					return result;
-				}
-			}
-			set {
-				unsafe {
-					InterMAPhics.Native.Set(getNativeObject(), "EdgeWidth", value);
+					// A dynamic fill colour is kept and read back as it is; any other colour is
+					// handed to the engine as RGBA.
+					_dynamicFillColor = value as DynamicColor;
+					D.GeoArea_setFillColor(getNativeObject(), value.RGBA, InterMAPhics.Color.ColorFormat.RGBA);
 					GC.KeepAlive(this);
 				}
 			}

@@ -106,7 +106,7 @@ namespace SolviZa
     /// <summary>
     /// Abstract Primitive class.
     /// </summary>
-    public abstract class Primitive : DisplayObject
+    public abstract partial class Primitive : DisplayObject
     {
         #region Platform generated
         /// <summary>
@@ -186,14 +186,15 @@ namespace SolviZa
         }
 
         /// <summary>
-        /// A DynamicColor set here is kept and given back as it is.
+        /// A dynamic outline colour is kept and read back as it is, like PrimitiveColor.
         /// </summary>
         public unsafe Color PrimitiveOutlineColor
         {
             set
             {
-                this._dynamicOutlineColor = value as DynamicColor;
-                InterMAPhics.Native.Set(Module1.flu((InterMAPhics.Primitive*)base.getNativeObject()), "RGBA", value.RGBA);
+                this._dynamicOutlineColor = value.GetType() == typeof(DynamicColor) ? (DynamicColor)value : null;
+                InterMAPhics.Color* outline = Module1.flu((InterMAPhics.Primitive*)base.getNativeObject());
+                InterMAPhics.Native.Set(outline, "RGBA", value.RGBA);
                 GC.KeepAlive(this);
             }
             get
