@@ -4,13 +4,11 @@ using iXProcess.Project;
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 {
     /// <summary>
-    /// One image in the colour balancing topology: its preview and luminosity, and its connections
-    /// to the neighbouring images in its line and in the lines beside it.
+    /// One image of a colour balancing topology with its preview and its connections along the
+    /// line and to the neighbouring lines (ImageNode, PasPanaImageNode).
     /// </summary>
     internal interface IImageNode
     {
-        ImageData ImageData { get; }
-        IOverlapInfo OverlapInfo { get; }
         Preview Preview { get; }
         double Luminosity { get; }
         Connection? NextInLine { get; set; }
@@ -27,5 +25,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
         double PreviousInLineOverlapLuminosity { get; }
         double PreviousLineLuminosity(bool getFromThis);
         double NextLineLuminosity(bool getFromThis);
+        ImageData ImageData { get; }
+        IOverlapInfo OverlapInfo { get; }
     }
 }

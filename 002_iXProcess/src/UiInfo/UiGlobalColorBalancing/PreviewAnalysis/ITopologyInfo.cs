@@ -1,12 +1,10 @@
-using System.Collections.Generic;
 using iXProcess.Project;
 using iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 {
     /// <summary>
-    /// A colour balancing topology as the inspection window reads it: its image nodes, previews,
-    /// connections, images, exposure data and sidelap info.
+    /// What the preview analysis steps share about one topology (TopologyInfo).
     /// </summary>
     internal interface ITopologyInfo
     {
