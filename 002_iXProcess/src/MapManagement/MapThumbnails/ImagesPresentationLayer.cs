@@ -9,7 +9,6 @@ using Microsoft.Xaml.Behaviors.Core;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Models.ImageModel;
 using VelvaTo.FlightManagement.TerralensExtension;
-using VelvaTo.Projection;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation.UiProgressBar;

@@ -9,7 +9,6 @@ using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.Utils;
 using VelvaTo.Utils.BoundingBoxFinderTest;
-using VelvaTo.Utils.Primitives;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using ObvoNo;
