@@ -1,5 +1,6 @@
 // Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): the settings of one raw conversion,
 // kept as set and serialised as JSON.
+using System.Linq;
 using System.Text.Json;
 
 namespace P1.ImageSdk
@@ -17,6 +18,13 @@ namespace P1.ImageSdk
         public float MinValue { get; }
         public float MaxValue { get; }
         public float? DefaultValue { get; }
+    }
+
+    /// <summary>The clarity method number and its strength.</summary>
+    public class ClaritySetting
+    {
+        public int Method { get; set; }
+        public float Factor { get; set; }
     }
 
     public class ConvertConfig
@@ -99,9 +107,12 @@ namespace P1.ImageSdk
             return clone;
         }
 
-        public string Serialize() => JsonSerializer.Serialize(this);
+        // Curve points keep their coordinates in fields.
+        private static readonly JsonSerializerOptions JsonOptions = new() { IncludeFields = true };
 
-        public static ConvertConfig Deserialize(string serialized) => JsonSerializer.Deserialize<ConvertConfig>(serialized);
+        public string Serialize() => JsonSerializer.Serialize(this, JsonOptions);
+
+        public static ConvertConfig Deserialize(string serialized) => JsonSerializer.Deserialize<ConvertConfig>(serialized, JsonOptions);
 
         /// <summary>Output size: the crop scaled by the output rule (the crop itself when none is set).</summary>
         public (int Width, int Height) GetOutputSize()

@@ -77,7 +77,7 @@ namespace P1.ImageSdk
 
     public enum HistogramStage { HISTOGRAM_AFTER_CONVERT_WITH_WHITEBALANCE }
 
-    public enum OrientationMode { Identity, None, Normal, Horizontal, Rotate90, Rotate180, Rotate270, Rotate90CCW, Rotate180CCW, Rotate270CCW, Flip, Exif }
+    public enum OrientationMode { Identity, None, Normal, Horizontal, Rotate90, Rotate180, Rotate270, Rotate90CCW, Rotate180CCW, Rotate270CCW, Flip, Exif, Ignore }
 
     /// <summary>Sensor rotation in degrees; the RotationN names are the same values.</summary>
     public enum RawRotationAngle
