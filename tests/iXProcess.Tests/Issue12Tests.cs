@@ -1,6 +1,9 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
+using System.Runtime.InteropServices;
+using iXProcess.ColorBalancing;
 using iXProcess.GainMap;
+using P1.ImageSdk;
 
 namespace iXProcess.Tests;
 
@@ -53,5 +56,37 @@ public class Issue12Tests
         Assert.True(map.Data[3, 5, 0] >= map.Data[3, 8, 0]);
         Assert.True(map.Data[3, 8, 0] >= map.Data[0, 10, 0]);
         Assert.True(map.Data[0, 10, 0] < 190f);
+    }
+
+    private sealed class Bitmap(BitmapFormat format, int width, int height, int stride, byte[] pixels) : IBitmapImage
+    {
+        public long ByteSize => pixels.LongLength;
+        public Rect SourceCrop => new();
+        public BitmapFormat Format => format;
+        public int Width => width;
+        public int Height => height;
+        public int Stride => stride;
+        public IIntPtrProvidable GetIntPtr() => new Pinned(GCHandle.Alloc(pixels, GCHandleType.Pinned));
+        public void Dispose() { }
+
+        private sealed class Pinned(GCHandle handle) : IIntPtrProvidable
+        {
+            public IntPtr Ptr => handle.AddrOfPinnedObject();
+            public void Dispose() => handle.Free();
+        }
+    }
+
+    [Fact]
+    public void LargeBitmapImage_Reads48BitPixelsAsUshorts_And24BitPixelsAsBytes()
+    {
+        var rgb48 = new ushort[] { 1000, 2000, 65000, 3, 4, 5 };
+        var bytes48 = MemoryMarshal.AsBytes(rgb48.AsSpan()).ToArray();
+        var deep = new LargeBitmapImage(new Bitmap(BitmapFormat.RGB48, 2, 1, 12, bytes48));
+        var flat = new LargeBitmapImage(new Bitmap(BitmapFormat.Bgr24, 2, 1, 6, new byte[] { 10, 20, 250, 1, 2, 3 }));
+
+        Assert.Equal(rgb48, deep.Data);
+        Assert.Equal((6, 60000), (deep.Stride, deep.SaturationLimit));
+        Assert.Equal(new ushort[] { 10, 20, 250, 1, 2, 3 }, flat.Data);
+        Assert.Equal((6, 230), (flat.Stride, flat.SaturationLimit));
     }
 }
