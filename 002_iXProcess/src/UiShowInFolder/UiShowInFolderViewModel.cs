@@ -43,7 +43,7 @@ internal class UiShowInFolderViewModel : PropertyChangedBase, IViewAware
                       {
                           // Sample emits on a timer thread, so the folder check and event are
                           // pushed back onto the UI thread.
-                          _ = Execute.OnUIThreadAsync(() =>
+                          Execute.OnUIThreadAsync(() =>
                           {
                               InvokePath();
                               return Task.CompletedTask;
@@ -149,7 +149,7 @@ internal class UiShowInFolderViewModel : PropertyChangedBase, IViewAware
         {
             // The menu is a resource of the view, so it opens only after a view is attached; it
             // appears at the mouse pointer.
-            menu.Placement = Media.Primitives.PlacementMode.MousePoint;
+            menu.Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint;
             menu.PlacementTarget = sender as UIElement;
             menu.IsOpen = true;
         }
