@@ -4,14 +4,50 @@ using System.Text.Json;
 
 namespace P1.ImageSdk
 {
+    /// <summary>The limits and the neutral value of one conversion setting.</summary>
+    public class ParameterRange
+    {
+        public ParameterRange(float minValue, float maxValue, float? defaultValue)
+        {
+            MinValue = minValue;
+            MaxValue = maxValue;
+            DefaultValue = defaultValue;
+        }
+
+        public float MinValue { get; }
+        public float MaxValue { get; }
+        public float? DefaultValue { get; }
+    }
+
     public class ConvertConfig
     {
+        // The stand-in's limits: exposure in stops, tone settings as signed fractions, levels and
+        // amounts as fractions of full scale, curve points on the 0 to 255 scale the curves tool uses.
+        public static ParameterRange ExposureRange { get; } = new(-4f, 4f, 0f);
+        public static ParameterRange ContrastRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange BrightnessRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange SaturationRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange HighlightRecoveryRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange ShadowRecoveryRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange CurveInOutRange { get; } = new(0f, 255f, null);
+        public static ParameterRange WhiteLevelRange { get; } = new(0f, 1f, 1f);
+        public static ParameterRange MidtoneLevelRange { get; } = new(-1f, 1f, 0f);
+        public static ParameterRange BlackLevelRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange SharpeningAmountRange { get; } = new(0f, 10f, 0f);
+        public static ParameterRange SharpeningRadiusRange { get; } = new(0f, 10f, 1f);
+        public static ParameterRange SharpeningThresholdRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange LuminanceNoiseReductionAmountRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange ColorNoiseReductionAmountRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange HaloSuppressionAmountRange { get; } = new(0f, 1f, 0f);
+        public static ParameterRange ClarityFactorRange { get; } = new(-1f, 1f, 0f);
+
         public Rect Crop { get; set; }
         public float Gain { get; set; } = 1f;
         public double? OutputScaleFactor { get; set; }
         public int? OutputWidth { get; set; }
         public int? OutputHeight { get; set; }
         public OrientationMode Orientation { get; set; } = OrientationMode.Identity;
+        public BitmapFormat OutputFormat { get; set; } = BitmapFormat.Bgr24;
 
         public Color BlackLevel { get; set; }
         public Color MidtoneLevel { get; set; }
@@ -25,6 +61,8 @@ namespace P1.ImageSdk
         public float ShadowRecovery { get; set; }
         public float SharpeningAmount { get; set; }
         public bool LightFalloffCorrectionEnabled { get; set; }
+        public bool GeometricCorrectionEnabled { get; set; }
+        public bool ChromaticAberrationCorrectionEnabled { get; set; }
         public string FilmCurveFileName { get; set; }
         public string IccProfileFileName { get; set; }
 
@@ -42,12 +80,16 @@ namespace P1.ImageSdk
         public void SetCrop(int x, int y, int width, int height) =>
             Crop = new Rect { X = x, Y = y, Width = width, Height = height };
 
+        public void SetCrop(Rect crop) => Crop = crop;
+
         // One output rule at a time: scale, width or height.
         public void SetOutputScale(double scale) => (OutputScaleFactor, OutputWidth, OutputHeight) = (scale, null, null);
         public void SetOutputWidth(int width) => (OutputScaleFactor, OutputWidth, OutputHeight) = (null, width, null);
         public void SetOutputHeight(int height) => (OutputScaleFactor, OutputWidth, OutputHeight) = (null, null, height);
 
         public void SetOrientation(OrientationMode mode) => Orientation = mode;
+
+        public void SetOutputFormat(BitmapFormat format) => OutputFormat = format;
 
         public ConvertConfig Clone()
         {
