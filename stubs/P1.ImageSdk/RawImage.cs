@@ -63,6 +63,18 @@ namespace P1.ImageSdk
         /// <summary>A blank image has no colour cast, so the gains are neutral.</summary>
         public Color PickWhiteBalanceGain(ConvertConfig config, Point2D point, int radius) => new Color(1f, 1f, 1f);
 
+        /// <summary>
+        /// The XMP packet embedded in the file (from "&lt;x:xmpmeta" to "&lt;/x:xmpmeta&gt;"), or an
+        /// empty string when the file holds none.
+        /// </summary>
+        public string GetXmpPacket()
+        {
+            var text = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(_file.FullName));
+            int start = text.IndexOf("<x:xmpmeta", StringComparison.Ordinal);
+            int end = start < 0 ? -1 : text.IndexOf("</x:xmpmeta>", start, StringComparison.Ordinal);
+            return end < 0 ? string.Empty : text.Substring(start, end - start + "</x:xmpmeta>".Length);
+        }
+
         public void Dispose()
         {
         }
@@ -72,6 +84,9 @@ namespace P1.ImageSdk
     {
         /// <summary>The blank image of the stand-in has luma 0 everywhere.</summary>
         public int CalculateAverageLumaForOverlap(RawImage image) => 0;
+
+        /// <summary>The stand-in has stitched nothing, so its last result is OK.</summary>
+        public StitcherResult GetLastResult() => StitcherResult.OK;
 
         public void Dispose()
         {
