@@ -88,11 +88,6 @@ namespace SolviZa
     /// </summary>
     public partial class BasicPresentation : Presentation2D
     {
-        public unsafe BasicPresentation()
-        {
-            setNativeObject(InterMAPhics.Native.Create());
-        }
-
         public unsafe void add(GeoGroup container)
         {
             // Managed registration comes first, then the native add.

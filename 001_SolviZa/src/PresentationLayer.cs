@@ -53,11 +53,6 @@ namespace SolviZa
 	/// </summary>
 	public partial class PresentationLayer2D : PresentationLayer
 	{
-		public unsafe PresentationLayer2D()
-		{
-			setNativeObject(InterMAPhics.Native.Create());
-		}
-
 		public unsafe void add(SolviZa.PresentationLayer2D layer)
 		{
 			base.addDisplayObject(layer);

@@ -421,14 +421,6 @@ namespace SolviZa
             setNativeObject(InterMAPhics.Native.Create());
         }
 
-        /// <summary>
-        /// A layer showing the maps of the given source.
-        /// </summary>
-        public MapLayer(MapSource mapSource) : this()
-        {
-            currentMapSource = mapSource;
-        }
-
         public enum CacheMode
         {
             None,
