@@ -104,7 +104,7 @@ namespace SolviZa
 			}
 		}
 
-		public void AddMapLayer(MapLayer layer)
+		public void add(MapLayer layer)
 		{
 			unsafe
 			{
@@ -125,7 +125,7 @@ namespace SolviZa
 		{
 			unsafe
 			{
-				// Same order as AddMapLayer: managed registration, back-reference, then the native
+				// Same order as add(MapLayer): managed registration, back-reference, then the native
 				// add.
 				base.addDisplayObject(layer);
 				layer._viewport = this;
