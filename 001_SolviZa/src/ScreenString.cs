@@ -5,7 +5,7 @@ namespace SolviZa {
 	/// Text primitive whose settings live on the native object; each accessor reads or writes it
 	/// directly.
 	/// </summary>
-	public class ScreenString : ScreenPrimitive
+	public partial class ScreenString : ScreenPrimitive
 	{
 		/// <summary>
 		/// A string of text on the screen; the text is kept on the native object.
@@ -22,8 +22,9 @@ namespace SolviZa {
 			InterMAPhics.Native.Set(getNativeObject(), "Position", new int[] { position.X.PixelValue, position.Y.PixelValue });
 		}
 
-		public enum HorizontalAlignment { Left, Center, Right };
-		public enum VerticalAlignment { Top, Middle, Bottom };
+		// CENTER and MIDDLE are the names the program's overlays use.
+		public enum HorizontalAlignment { Left, Center, Right, CENTER = Center };
+		public enum VerticalAlignment { Top, Middle, Bottom, MIDDLE = Middle };
 
 		public unsafe string Text
 		{

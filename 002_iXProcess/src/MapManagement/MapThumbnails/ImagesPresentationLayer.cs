@@ -9,7 +9,6 @@ using Microsoft.Xaml.Behaviors.Core;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.Models.ImageModel;
 using VelvaTo.FlightManagement.TerralensExtension;
-using VelvaTo.Projection;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation.UiProgressBar;
@@ -24,7 +23,6 @@ using System.Reflection.Metadata;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using static iXProcess.UI.AerotriangulationMap;
 
 namespace iXProcess.MapManagement.MapThumbnails
 {
@@ -381,7 +379,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                                 return;
                             }
 
-                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, point))
+                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, new GeoMarker(point)))
                             {
                                 imageList.Add(p.Image);
                             }
@@ -422,7 +420,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                             {
                                 return;
                             }
-                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, point))
+                            if (PrimitiveIntersection.isIntersecting(p.FootprintPolygon, new GeoMarker(point)))
                             {
                                 imageList.Add(p.Image);
                             }
