@@ -7,9 +7,6 @@ using iXProcess.OrganizeImages;
 using iXProcess.PreviewsManagement;
 using iXProcess.ProcessingEngine;
 using iXProcess.Project;
-using iXProcess.Project.ProjectLog;
-using iXProcess.ProjectData;
-using iXProcess.Settings;
 using iXProcess.SummaryExport;
 using iXProcess.ThumbnailBatchEngine;
 using iXProcess.UiActivityMonitor;
@@ -65,7 +62,6 @@ using Caliburn.Micro;
 using Emgu.CV;
 using VelvaTo;
 using Microsoft.EntityFrameworkCore;
-using ImageEngineSetup;
 
 namespace iXProcess.UiMainWindow
 {

@@ -23,7 +23,6 @@ using iXProcess.UiWizard;
 using VelvaTo.FlightManagement.TerralensExtension;
 using DalveRix;
 using DalveRix.DataEvents;
-using DalveRix.SettingsManagement;
 using DalveRix.Logging;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;

@@ -13,7 +13,6 @@ using iXProcess.UiInfo.UiPositionInfo;
 using iXProcess.UiInfo.UiProcessImagesInfo;
 using iXProcess.UiInfo.UiProjectInfo;
 using iXProcess.UiInfo.UiReflyInfo;
-using iXProcess.UiMapView;
 using iXProcess.UiProject;
 using iXProcess.UiSettings;
 using iXProcess.Utils;
@@ -38,8 +37,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Application = P1WindowsFoundation.UiCommon.Application;
-using ContextMenu = P1WindowsFoundation.UiTreeView.ViewModel.ContextMenu;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 
 namespace iXProcess.UiMainWindow

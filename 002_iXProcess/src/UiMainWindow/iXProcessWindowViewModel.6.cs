@@ -6,7 +6,6 @@ using iXProcess.UiCameraSelector;
 using iXProcess.UiImageTree;
 using iXProcess.UiMap;
 using iXProcess.UiProject;
-using P1.WindowsFoundation.Window.MPrint;
 using VelvaTo;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;

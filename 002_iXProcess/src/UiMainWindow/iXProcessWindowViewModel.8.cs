@@ -2,7 +2,6 @@ using System.Reactive.Subjects;
 using System.Windows;
 using P1WindowsFoundation.UiCommon;
 using iXProcess.EventGroups;
-using iXProcess.Helper;
 
 using VelvaTo;
 using DalveRix.DataEvents;
@@ -15,7 +14,6 @@ using iXProcess.UiImageInspector;
 
 using iXProcess.UiProject;
 
-using iXProcess.Helper.Utils;
 
 
 
@@ -30,11 +28,9 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using Emgu.CV;
 using System.Security.Policy;
-using LineType = iXProcess.Project.LineType;
 using System.Drawing;
 using System.Windows.Media.Media3D;
 using Emgu.CV.Structure;
-using static iXProcess.EventGroups.CommandEventGroup;
 
 
 namespace iXProcess.UiMainWindow

@@ -8,11 +8,9 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 
 using iXProcess.EventGroups;
-using iXProcess.Map;
 using iXProcess.Project;
 using iXProcess.UiWizard.WizardSteps;
 
-using Microsoft.VisualBasic.Logging;
 
 using DalveRix.DataEvents;
 using DalveRix.Logging;
@@ -20,7 +18,6 @@ using DalveRix.Utils;
 
 
 using P1WindowsFoundation.KeyboardManager;
-using P1WindowsFoundation.Settings;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.UiTitleBar;
 
