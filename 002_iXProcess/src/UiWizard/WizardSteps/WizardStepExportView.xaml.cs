@@ -1,0 +1,14 @@
+namespace iXProcess.UiWizard.WizardSteps;
+
+using System.Windows.Controls;
+
+/// <summary>
+/// Interaction logic for WizardStepExportView.xaml
+/// </summary>
+public partial class WizardStepExportView : UserControl
+{
+    public WizardStepExportView()
+    {
+        InitializeComponent();
+    }
+}
