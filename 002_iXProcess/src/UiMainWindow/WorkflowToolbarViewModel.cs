@@ -563,7 +563,7 @@ class WorkflowToolbarViewModel : PropertyChangedBase, IDataEventHandler
         int width = -1;
         string title = "Overlaps";
         string message = $"{(approve ? "Approved" : "Unapproved")} {count} overlaps";
-        PopupMessage.ShowOK(width, title, message);
+        PopupMessage.ShowOK(width, title, message, null);
 
         // Handles the four overlap slots of each image; a null slot is skipped. Example: an image
         // with forward and right overlaps unapproved gives 2 when approving.

@@ -14,6 +14,7 @@ using iXProcess.UiInfo.UiMapInfo;
 using iXProcess.UiImageInspector;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
+using Logger = DalveRix.Logging.Logger;
 using iXProcess.UiProject;
 using iXProcess.UiProject.IxFlightProject;
 using VelvaTo.FlightManagement.PostFlight;

@@ -20,6 +20,7 @@ using VelvaTo.FlightManagement.PostFlight;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
+using Logger = DalveRix.Logging.Logger;
 using P1License;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;

@@ -206,7 +206,7 @@ namespace iXProcess.UiMainWindow
 				case EventId.kHiglightedPointsChanged:
 					if (_projectEventGroup.IsImagesLoadedOnMap.Data)
 					{
-						OnFlightItemsSelectedDone();
+						OnFlightItemsSelectedDone(true);
 						_projectEventGroup.ImageSelectionChanged.Signal();
 					}
 					break;

@@ -12,6 +12,7 @@ using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 using DalveRix;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
+using Logger = DalveRix.Logging.Logger;
 using P1License;
 using P1WindowsFoundation;
 using P1WindowsFoundation.KeyboardManager;
