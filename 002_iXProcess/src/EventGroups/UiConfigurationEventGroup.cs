@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Windows.Media;
+using Color = System.Windows.Media.Color;
 
 namespace iXProcess.EventGroups
 {

@@ -192,7 +192,7 @@ namespace iXProcess.UiMainWindow
           _projectEventGroup.ImageViewerOpen.Data = false;
           P1WindowsFoundation.UiMessageBox.PopupMessage.Show(18, "Open Image", "Could not open image " + path, parent, true);
           if (ImageAdjustmentViewer != null && ((Screen) ImageAdjustmentViewer).IsActive)
-            ((Screen) ImageAdjustmentViewer)?.TryCloseAsync(new bool?(), (CancellationToken) default (CancellationToken));
+            ((Screen) ImageAdjustmentViewer)?.TryCloseAsync(new bool?());
         }
       }
     }

@@ -169,23 +169,23 @@ namespace iXProcess.UiMainWindow
             // ThumbnailOrder.OnOrderImageOnMap is a static event, so it holds a reference to this
             // view model.
             ThumbnailOrder.OnOrderImageOnMap += OnSomeoneWantsToOrderImagesOnMap;
-            _uiConfigurationEventGroup.ShowLineInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowLineInfo);
-            _uiConfigurationEventGroup.ShowNotesInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowNotesInfo);
-            _uiConfigurationEventGroup.ShowTagInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowTagsInfo);
-            _uiConfigurationEventGroup.ShowMoreCameraInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowMoreCameraInfo);
-            _uiConfigurationEventGroup.ShowMarkedBadInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowMarkedBadTreeView);
-            _uiConfigurationEventGroup.ShowTreeViewLegendEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowLegendTreeView);
-            _uiConfigurationEventGroup.ShowGuideEvent.Subscribe(_dataEventDispatcher, (int)DataEvent.ShowGuideEvent);
-            _uiConfigurationEventGroup.MapSplit.Subscribe(_dataEventDispatcher, (int)DataEvent.MapSplit);
-            _uiConfigurationEventGroup.WorkflowSplit.Subscribe(_dataEventDispatcher, (int)DataEvent.WorkflowSplit);
-            _uiConfigurationEventGroup.ImageTreeSplit.Subscribe(_dataEventDispatcher, (int)DataEvent.ImageTreeSplit);
+            _uiConfigurationEventGroup.ShowLineInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowLineInfoInTreeViewEvent);
+            _uiConfigurationEventGroup.ShowNotesInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowNotesInfoInTreeViewEvent);
+            _uiConfigurationEventGroup.ShowTagInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowTagInfoInTreeViewEvent);
+            _uiConfigurationEventGroup.ShowMoreCameraInfoInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowMoreCameraInfoInTreeViewEvent);
+            _uiConfigurationEventGroup.ShowMarkedBadInTreeViewEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowMarkedBadInTreeViewEvent);
+            _uiConfigurationEventGroup.ShowTreeViewLegendEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowTreeViewLegendEvent);
+            _uiConfigurationEventGroup.ShowGuideEvent.Subscribe(_dataEventDispatcher, (int)EventId.kShowGuideEvent);
+            _uiConfigurationEventGroup.MapSplit.Subscribe(_dataEventDispatcher, (int)EventId.kMapSplitEvent);
+            _uiConfigurationEventGroup.WorkflowSplit.Subscribe(_dataEventDispatcher, (int)EventId.kWorkflowSplitEvent);
+            _uiConfigurationEventGroup.ImageTreeSplit.Subscribe(_dataEventDispatcher, (int)EventId.kImageTreeSplitEvent);
 
             // Runs the three split-width handlers once by hand, so the saved map, workflow and
             // image tree widths take effect at startup. The subscriptions above only react to
             // later changes.
-            HandleDataEvent((int)DataEvent.MapSplit, _uiConfigurationEventGroup.MapSplit);
-            HandleDataEvent((int)DataEvent.WorkflowSplit, _uiConfigurationEventGroup.WorkflowSplit);
-            HandleDataEvent((int)DataEvent.ImageTreeSplit, _uiConfigurationEventGroup.ImageTreeSplit);
+            HandleDataEvent((int)EventId.kMapSplitEvent, _uiConfigurationEventGroup.MapSplit);
+            HandleDataEvent((int)EventId.kWorkflowSplitEvent, _uiConfigurationEventGroup.WorkflowSplit);
+            HandleDataEvent((int)EventId.kImageTreeSplitEvent, _uiConfigurationEventGroup.ImageTreeSplit);
 
             _keyboardHandler = keyboardHandler;
             _mapCacheDirectory = mapCacheDirectory;
@@ -389,33 +389,33 @@ namespace iXProcess.UiMainWindow
             // id must stay unique across the two sets.
             _dispatcher = new DataEventDispatcher(this, Dispatcher.CurrentDispatcher, DispatcherPriority.Normal);
 
-            _projectEventGroup.IsProjectLoaded.Subscribe(_dispatcher, (int)DataEvent.IsProjectLoaded);
-            _projectEventGroup.IsImagesLoadedOnMap.Subscribe(_dispatcher, (int)DataEvent.IsImagesLoadedOnMap);
-            _projectEventGroup.SelectedCamera.Subscribe(_dispatcher, (int)DataEvent.SelectedCamera);
-            _projectEventGroup.StatusTextEvent.Subscribe(_dispatcher, (int)DataEvent.StatusText);
-            _projectEventGroup.ShowImagesOnMap.Subscribe(_dispatcher, (int)DataEvent.ShowImagesOnMap);
-            _projectEventGroup.WorkflowStep.Subscribe(_dispatcher, (int)DataEvent.WorkflowStep);
-            _projectEventGroup.UsePhysicalCameraOrientation.Subscribe(_dispatcher, (int)DataEvent.UsePhysicalCameraOrientation);
-            _projectEventGroup.FocusedImageId.Subscribe(_dispatcher, (int)DataEvent.FocusedImageId);
-            _projectEventGroup.EnableShowFocusedImageFrame.Subscribe(_dispatcher, (int)DataEvent.EnableShowFocusedImageFrame);
-            _projectEventGroup.IsPathsAnalysisInProgress.Subscribe(_dispatcher, (int)DataEvent.IsPathsAnalysisInProgress);
-            _projectEventGroup.ToggleThumbnails.Subscribe(_dispatcher, (int)DataEvent.ToggleThumbnails);
-            _projectEventGroup.IsProjectAnalyzed.Subscribe(_dispatcher, (int)DataEvent.IsProjectAnalyzed);
-            _projectEventGroup.IsDuplicatesAnalyzed.Subscribe(_dispatcher, (int)DataEvent.IsDuplicatesAnalyzed);
-            _projectEventGroup.FootPrintsUpdated.Subscribe(_dispatcher, (int)DataEvent.FootPrintsUpdated);
+            _projectEventGroup.IsProjectLoaded.Subscribe(_dispatcher, (int)EventId.kIsProjectLoadedEvent);
+            _projectEventGroup.IsImagesLoadedOnMap.Subscribe(_dispatcher, (int)EventId.kIsImagesLoadedOnMapEvent);
+            _projectEventGroup.SelectedCamera.Subscribe(_dispatcher, (int)EventId.kCameraSelectorEvent);
+            _projectEventGroup.StatusTextEvent.Subscribe(_dispatcher, (int)EventId.kProjectStatusUpdateEvent);
+            _projectEventGroup.ShowImagesOnMap.Subscribe(_dispatcher, (int)EventId.kShowImagesOnMapEvent);
+            _projectEventGroup.WorkflowStep.Subscribe(_dispatcher, (int)EventId.kWorkflowStepEvent);
+            _projectEventGroup.UsePhysicalCameraOrientation.Subscribe(_dispatcher, (int)EventId.kUsePhysicalCameraOrientationEvent);
+            _projectEventGroup.FocusedImageId.Subscribe(_dispatcher, (int)EventId.kImageInFocusEvent);
+            _projectEventGroup.EnableShowFocusedImageFrame.Subscribe(_dispatcher, (int)EventId.kEnableShowFocusedImageFrame);
+            _projectEventGroup.IsPathsAnalysisInProgress.Subscribe(_dispatcher, (int)EventId.kPathAnalysisInProgressEvent);
+            _projectEventGroup.ToggleThumbnails.Subscribe(_dispatcher, (int)EventId.kToggleThumbnails);
+            _projectEventGroup.IsProjectAnalyzed.Subscribe(_dispatcher, (int)EventId.kIsProjectAnalysed);
+            _projectEventGroup.IsDuplicatesAnalyzed.Subscribe(_dispatcher, (int)EventId.kDuplicatesAnalyzedEvent);
+            _projectEventGroup.FootPrintsUpdated.Subscribe(_dispatcher, (int)EventId.kFootPrintsUpdatedEvent);
             
             // Highlighted point changes and export mark changes both map to
-            // UpdatePointsMarkerList, so one handler rebuilds the marker list for either source.
-            _mapEventGroup.HiglightedPointsChanged.Subscribe(_dataEventDispatcher, (int)DataEvent.UpdatePointsMarkerList);
+            // kHiglightedPointsChanged, so one handler rebuilds the marker list for either source.
+            _mapEventGroup.HiglightedPointsChanged.Subscribe(_dataEventDispatcher, (int)EventId.kHiglightedPointsChanged);
             // MarkExportPointsChanged is subscribed here and again on the next line, both under
             // the same id. Whether a change then reaches HandleDataEvent once or twice depends on
             // how Subscribe treats a repeated subscriber.
-            _mapEventGroup.MarkExportPointsChanged.Subscribe(_dataEventDispatcher, (int)DataEvent.UpdatePointsMarkerList);
-            _mapEventGroup.MarkExportPointsChanged.Subscribe(_dataEventDispatcher, (int)DataEvent.UpdatePointsMarkerList);
+            _mapEventGroup.MarkExportPointsChanged.Subscribe(_dataEventDispatcher, (int)EventId.kHiglightedPointsChanged);
+            _mapEventGroup.MarkExportPointsChanged.Subscribe(_dataEventDispatcher, (int)EventId.kHiglightedPointsChanged);
             // Changes to the map image set and to the position analysis images share the
-            // UpdateImagesList id and are handled the same way.
-            _mapEventGroup.ImagesChanged.Subscribe(_dataEventDispatcher, (int)DataEvent.UpdateImagesList);
-            _positionEventGroup.ImagesChanged.Subscribe(_dataEventDispatcher, (int)DataEvent.UpdateImagesList);
+            // kImagesChanged id and are handled the same way.
+            _mapEventGroup.ImagesChanged.Subscribe(_dataEventDispatcher, (int)EventId.kImagesChanged);
+            _positionEventGroup.ImagesChanged.Subscribe(_dataEventDispatcher, (int)EventId.kImagesChanged);
 
             settingview = new ObservableCollection<settingItem>();
 

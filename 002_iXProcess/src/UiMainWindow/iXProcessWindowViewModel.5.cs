@@ -425,7 +425,7 @@ namespace iXProcess.UiMainWindow
 					if (Directory.Exists(_projectManager.FlightPlanFolder))
 					{
 						flightPlan = Path.Combine(_projectManager.FlightPlanFolder, jsonFileName);
-						_projectManager.ProjectLog.Add(LogEntry.Information("AnalyzeFlightPlan", "Creating JSON flight plan from ImageLog", "", LogEntry.EntryType.Normal));
+						_projectManager.ProjectLog.Add(LogEntry.Information("AnalyzeFlightPlan", "Creating JSON flight plan from ImageLog", "", LogEntry.EntryType.Generic));
 						flightPlanExists = creator.CreateFlightPlanFromImageLog(flightPlan);
 					}
 				}

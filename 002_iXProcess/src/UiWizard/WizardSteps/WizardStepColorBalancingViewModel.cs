@@ -136,8 +136,8 @@ internal class WizardStepColorBalancingViewModel : WizardStepViewModel, IDataEve
         {
             // For example 12 images of which 8 are nadir and 6 of those balanced give "6 of 8",
             // and balanced oblique images are ignored.
-            numberOfPhotos = _projectManager.WorkingSet.Images.Values.Count(i => i.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Nadir);
-            colorBalanceApplied = _projectManager.WorkingSet.Images.Values.Count(i => i.IsColorBalanced && i.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Nadir);
+            numberOfPhotos = _projectManager.WorkingSet.Images.Values.Count(i => i.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Center);
+            colorBalanceApplied = _projectManager.WorkingSet.Images.Values.Count(i => i.IsColorBalanced && i.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Center);
         }
 
         Lines.Clear();

@@ -45,7 +45,7 @@ namespace iXProcess.Resources.UserControls.ColorPicker
       // Events are routed through the dispatcher captured here, so the view model must be built on
       // the UI thread that owns Colors.
       _dataEventDispatcher = new DataEventDispatcher(this, System.Windows.Threading.Dispatcher.CurrentDispatcher, DispatcherPriority.Normal);
-      ((DataEventBase)_uiConfigurationEventGroup.Colors).Subscribe((IDataEventHandler)_dataEventDispatcher, (int)EventId.kColors);
+      ((DataEventBase)_uiConfigurationEventGroup.Colors).Subscribe(_dataEventDispatcher, (int)EventId.kColors);
       GetColors();
 
       ShowAdvanced = false;
