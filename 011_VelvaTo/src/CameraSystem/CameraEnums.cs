@@ -15,6 +15,7 @@ namespace VelvaTo.CameraSystem
         Center,
         Right,
         Back,
+        RightFront,
     }
 
     /// <summary>

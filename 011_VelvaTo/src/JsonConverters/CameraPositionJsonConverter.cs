@@ -26,6 +26,7 @@ namespace VelvaTo.JsonConverters
                 "Center" => CameraPosition.Center,
                 "Right" => CameraPosition.Right,
                 "Back" => CameraPosition.Back,
+                "RightFront" => CameraPosition.RightFront,
                 _ => throw new JsonException("bad CameraPosition json format"),
             };
         }
