@@ -301,7 +301,7 @@ namespace iXProcess.UiMainWindow
             ReflyInfoViewModel = new UiReflyInfoViewModel(projectManager, _projectEventGroup);
 
 
-            ImageAnalysisWindow = new ColorBalancingHelpers.ImageAnalysisWindowViewModel(_windowManager, _keyboardHandler, projectManager, previewsManager, _imageSelection);
+            ImageAnalysisWindow = new UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers.ImageAnalysisWindowViewModel(_windowManager, _keyboardHandler, projectManager, previewsManager, _imageSelection);
             ImageAnalysisWindow.OnShowImagePolygonsOnMap += OnSomeoneWantsImagePolygonsOnMap;
             GlobalColorBalancingViewModel = new UiGlobalColorBalancingViewModel(_window, keyboardHandler, windowManager, projectManager, previewsManager, projectEventGroup, colorBalancingEventGroup, overlapEventGroup, mapEventGroup, _imageSelection, _thumbnailGenerator, ImageAnalysisWindow, _uiConfigurationEventGroup);
             GlobalColorBalancingViewModel.OnUpdateWorkingset += ForceUpdateWorkingSet;

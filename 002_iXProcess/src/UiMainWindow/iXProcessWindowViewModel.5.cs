@@ -465,7 +465,7 @@ namespace iXProcess.UiMainWindow
 						{
 							foreach (var image in point.Images)
 							{
-								if (image.Value.IncludedState == IImage.IncludedType.Included)
+								if (image.Value.IncludedState == FlightItem.IncludedType.Included)
 								{
 
 									var uniqueId = image.Value.UniqueID;
