@@ -77,7 +77,8 @@ namespace SolviZa
 	{
 		/// <summary>
 		/// The point on the ground (the WGS84 ellipsoid; the stand-in has no terrain data) seen at
-		/// the screen point, or null when the ray through it misses the earth.
+		/// the screen point; where the ray through it misses the earth, a point at -1 radians
+		/// latitude and longitude, the mark of an unresolved point that the footprint check reads.
 		/// </summary>
 		public unsafe GeoPoint3D getGeoPointAtTerrain(ScreenPoint point)
 		{
@@ -93,7 +94,7 @@ namespace SolviZa
 				camera.FieldOfViewX.Radians, camera.FieldOfViewY.Radians, native->getWidth(), native->getHeight(),
 				point.X.PixelValue, point.Y.PixelValue, &latitude, &longitude);
 			GC.KeepAlive(this);
-			return hit ? new GeoPoint3D(new Angle(latitude), new Angle(longitude), new Meter(0)) : null;
+			return hit ? new GeoPoint3D(new Angle(latitude), new Angle(longitude), new Meter(0)) : new GeoPoint3D(new Angle(-1), new Angle(-1), new Meter(0));
 		}
 	}
 }

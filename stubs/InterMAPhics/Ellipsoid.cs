@@ -1,6 +1,7 @@
 // Stand-in for the native map engine's ground picking: the point where a camera's ray through a
 // screen pixel meets the WGS84 ellipsoid (no terrain data). Yaw is the heading from north,
-// clockwise; pitch is the tilt above the horizon (-90 degrees looks straight down); roll turns the
+// clockwise; pitch is the tilt below the horizon (90 degrees looks straight down, as the camera
+// configurations of the footprint calculation give a nadir camera); roll turns the
 // view about its line of sight. Screen x grows to the right and y downwards.
 using System;
 
@@ -18,7 +19,7 @@ namespace InterMAPhics
             int width, int height, double x, double y, double* groundLatitude, double* groundLongitude)
         {
             // Camera axes in east/north/up at the camera.
-            double[] forward = { Math.Sin(yaw) * Math.Cos(pitch), Math.Cos(yaw) * Math.Cos(pitch), Math.Sin(pitch) };
+            double[] forward = { Math.Sin(yaw) * Math.Cos(pitch), Math.Cos(yaw) * Math.Cos(pitch), -Math.Sin(pitch) };
             double[] right = { Math.Cos(yaw), -Math.Sin(yaw), 0.0 };
             double[] up = Cross(right, forward);
             double[] rolledRight = Add(Scale(right, Math.Cos(roll)), Scale(up, Math.Sin(roll)));

@@ -4318,7 +4318,8 @@ namespace InterMAPhics
         // Viewport.cs:142
         public bool isMapLoadingComplete()
         {
-            return Native.Get<bool>(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "MapLoadingComplete");
+            // Nothing is drawn or loaded, so loading is always complete.
+            return true;
         }
         // Viewport.cs:152
         public void setMapLoadingTracked(bool a0)

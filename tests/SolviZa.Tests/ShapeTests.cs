@@ -96,9 +96,9 @@ public class ViewTests
     [Fact]
     public void NadirCameraSeesTheGroundBelowItAndATiltedOneAhead()
     {
-        var below = Ground(-90, 50, 50);
-        var tilted = Ground(-45, 50, 50);
-        var corner = Ground(-90, 0, 0);
+        var below = Ground(90, 50, 50);
+        var tilted = Ground(45, 50, 50);
+        var corner = Ground(90, 0, 0);
 
         Assert.Equal(50.0, below.Latitude.Radians / Deg, 3);
         Assert.Equal(8.0, below.Longitude.Radians / Deg, 3);
