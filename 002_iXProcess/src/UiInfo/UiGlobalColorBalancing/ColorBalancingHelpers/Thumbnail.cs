@@ -347,7 +347,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
                 {
                     for (int c = 0; c < 3; c++)
                     {
-                        var val = _originalImage.Data[y, x, c];
+                        double val = _originalImage.Data[y, x, c];
                         val = Math.Min(255, val * gain);
                         _originalImage.Data[y, x, c] = Convert.ToByte(val);
                         average_int += _originalImage.Data[y, x, c];
