@@ -12,7 +12,7 @@ using static iXProcess.UiImageTree.FlightItem;
 using SolviZa;
 using VelvaTo.CameraSystem;
 using VelvaTo.FlightManagement.TerralensExtension;
-using VelvaTo.FlightManagement.TerralensExtension.FootPrintCalculator;
+using static VelvaTo.FlightManagement.TerralensExtension.FootPrintCalculator;
 
 namespace iXProcess.JsonConverters;
 
