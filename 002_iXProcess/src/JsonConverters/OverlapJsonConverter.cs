@@ -149,7 +149,7 @@ internal class OverlapJsonConverter : JsonConverter<Overlap>
                 // Overlap and loses OverlapPolygons and Overlaps.
                 if (isSidelap && overlapPolygon == null)
                 {
-                    return new Sidelap(null)
+                    return new Sidelap((iXProcess.EventGroups.OverlapEventGroup)null)
                     {
                         UniqueId = uniqueId,
                         CheckedCorners = checkedCorners,

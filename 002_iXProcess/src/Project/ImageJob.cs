@@ -374,7 +374,7 @@ namespace iXProcess.Project
         [JsonIgnore] public string StartTime { get; private set; } = "";
         [JsonIgnore] public string EndTime { get; private set; } = "";
         [JsonIgnore] public string Duration { get; private set; } = "";
-        [JsonIgnore] public bool IsNirImage => ImageData.LoggedImage.CameraConfiguration.ColorType == CameraColor.Monochrome;
+        [JsonIgnore] public bool IsNirImage => ImageData.LoggedImage.CameraConfiguration.ColorType == CameraColor.NIR;
         [JsonIgnore] public bool SplitStitchedImage { get; set; } = true;
         [JsonIgnore] public bool OnlyJpegs { get; set; }
         /// <summary>
@@ -652,7 +652,7 @@ namespace iXProcess.Project
                 // The stitched generic file is expected only for the Aft camera when splitting is
                 // on.
                 var allTargetsExist =
-                    (SplitStitchedImage && ImageData.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Aft
+                    (SplitStitchedImage && ImageData.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Back
                         ? File.Exists(TiffConversionSharedBase.GetGenericPath(this, "stitch"))
                         : true) &&
                     (tripleHeadPanaConfig.OutputThreeBand
@@ -728,7 +728,7 @@ namespace iXProcess.Project
         /// </summary>
         internal void DetermineConfigType(PathAnalyzer pathAnalyzer)
         {
-            if (ImageData.LoggedImage.CameraConfiguration.ColorType == CameraColor.Monochrome)
+            if (ImageData.LoggedImage.CameraConfiguration.ColorType == CameraColor.NIR)
             {
                 TypeConfig = new SingleHeadConfig();
                 return;
@@ -736,13 +736,13 @@ namespace iXProcess.Project
 
             switch (ImageData.LoggedImage.CameraConfiguration.Position)
             {
-                case VelvaTo.CameraSystem.CameraPosition.LeftCamera:
-                case VelvaTo.CameraSystem.CameraPosition.RightCamera:
-                case VelvaTo.CameraSystem.CameraPosition.Nadir:
-                case VelvaTo.CameraSystem.CameraPosition.Oblique:
+                case VelvaTo.CameraSystem.CameraPosition.Left:
+                case VelvaTo.CameraSystem.CameraPosition.Right:
+                case VelvaTo.CameraSystem.CameraPosition.Center:
+                case VelvaTo.CameraSystem.CameraPosition.Front:
                     TypeConfig = new SingleHeadConfig();
                     break;
-                case VelvaTo.CameraSystem.CameraPosition.Aft:
+                case VelvaTo.CameraSystem.CameraPosition.Back:
                     if (pathAnalyzer.IsCompoundImage(ImageData.UniqueID))
                         TypeConfig = new DualHeadConfig();
                     else

@@ -275,7 +275,7 @@ namespace iXProcess.Project
                 {
                     return OverlapStatus.Undefined;
                 }
-                if (FromImage.LoggedImage.CameraConfiguration.Position == VelvaTo.CameraSystem.CameraPosition.Nadir)
+                if (FromImage.LoggedImage.CameraConfiguration.Position == VelvaTo.CameraSystem.CameraPosition.Center)
                 {
                     if (OverlapScore == 0)
                     {

@@ -1882,7 +1882,7 @@ internal class ProjectManager : IDataEventHandler
         {
             var nadirCamera =
                 ActiveCameraSystemConfiguration.Cameras.Where(c =>
-                    c.ColorType == CameraColor.PAN && c.Position == CameraPosition.Center).FirstOrDefault();
+                    c.ColorType == CameraColor.NIR && c.Position == CameraPosition.Center).FirstOrDefault();
             if (nadirCamera != null)
             {
                 activeOrientation = nadirCamera.Id;
@@ -2631,7 +2631,7 @@ internal class ProjectManager : IDataEventHandler
                     Name = "Nadir"
                 };
                 ActiveCameraSystemConfiguration.AddCameras(ParsedCameraSystemConfiguration.Cameras.Where(cam =>
-                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.PAN)
+                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.NIR)
                     .ToList());
                 break;
             default:

@@ -1,4 +1,5 @@
 #nullable enable
+using System.IO;
 using System.Windows.Interop;
 using iXProcess.Project;
 using iXProcess.UiShowInFolder;

@@ -161,8 +161,8 @@ namespace iXProcess.UiProject.ProjectLog
         {
             try
             {
-                List<LogEntry> cameraEntries = _logEntries.Where(l => l.Entry == LogEntry.EntryType.Camera).ToList();
-                LogEntry first = _logEntries.FirstOrDefault(l => l.Entry == LogEntry.EntryType.Camera);
+                List<LogEntry> cameraEntries = _logEntries.Where(l => l.Entry == LogEntry.EntryType.CameraProperty).ToList();
+                LogEntry first = _logEntries.FirstOrDefault(l => l.Entry == LogEntry.EntryType.CameraProperty);
                 // This index is taken before the removal below. If non-camera entries sit between
                 // camera entries, it can point past the end of the shortened list, and Insert then
                 // throws into the catch.
@@ -179,7 +179,7 @@ namespace iXProcess.UiProject.ProjectLog
                     MajorityItem.Title = "Majority of images shares these properties";
                     OutliersList = groups.Where(g => g.Notes != majority.Notes).SelectMany(g => g.Group).ToList();
                   
-                    _logEntries.RemoveAll(l => l.Entry == LogEntry.EntryType.Camera);
+                    _logEntries.RemoveAll(l => l.Entry == LogEntry.EntryType.CameraProperty);
 
                     _logEntries.Insert(copyIndex, MajorityItem);
                     _logEntries.InsertRange(copyIndex + 1, OutliersList);
@@ -217,7 +217,7 @@ namespace iXProcess.UiProject.ProjectLog
             foreach (var entry in _logEntries)
             {
                 LogEntryItem logEntryItem = new LogEntryItem(entry);
-                if(logEntryItem.Entry == LogEntry.EntryType.LogEntry)
+                if(logEntryItem.Entry == LogEntry.EntryType.Generic)
                 {
                     LogEntryTextboxViewModel textboxViewModel = new LogEntryTextboxViewModel()
                     {
