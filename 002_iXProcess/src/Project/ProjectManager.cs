@@ -3075,7 +3075,7 @@ internal class ProjectManager : IDataEventHandler
         var duplicates = WorkingSet.Images.Values.Where(img => img.IsDuplicate).ToList();
         int numDupes = duplicates.Count();
         // A duplicate counts as resolved once its state is anything but Unknown.
-        int numDupesResolved = duplicates.Count(img => img.DuplicateState != ImageData.DuplicateType.Unknown);
+        int numDupesResolved = duplicates.Count(img => img.DuplicateState != 0);
 
         //Position
         var outsideBoundary = WorkingSet.Images.Values.Where(img => !img.IsRequiredPositionOK);

@@ -284,7 +284,7 @@ namespace iXProcess.UiImageTree
 					{
 						// A duplicate fails only while its DuplicateState is still None, meaning
 						// it has not been resolved.
-						if (image.Value.IsDuplicateInWorkingSet && image.Value.DuplicateState == ImageData.DupeState.None) return false;
+						if (image.Value.IsDuplicateInWorkingSet && image.Value.DuplicateState == 0) return false;
 					}
 					break;
 				case OkModeType.Position:       // deactivated in mission quality control, because 
@@ -348,7 +348,7 @@ namespace iXProcess.UiImageTree
 					if (!capturePoint.Images.ContainsKey(orientation))
 						return _colorList[-2];		// not present
 					ImageData image = capturePoint.Images[orientation];
-					if (image.IsDuplicateInWorkingSet && image.DuplicateState == ImageData.DupeState.None)
+					if (image.IsDuplicateInWorkingSet && image.DuplicateState == 0)
 						return _colorList[-1];		// bad
 					break;
 				case OkModeType.Overlap:			// deactivated in mission quality control
