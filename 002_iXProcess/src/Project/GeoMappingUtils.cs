@@ -1,3 +1,4 @@
+using NetTopologySuite.Geometries;
 using SolviZa;
 using System.Windows;
 
@@ -13,6 +14,29 @@ namespace iXProcess.Project
             // starting from the yaw direction.
             return points.Zip(bearings, (x, y) => (Item1: x, Item2: y)).ToDictionary(x => x.Item1, x => x.Item2)
                 .OrderBy(x => x.Value).ToDictionary(x => x.Key, x => x.Value).Keys.ToList();
+        }
+
+        /// <summary>
+        /// Outline of the area both polygons cover (e.g. the two NIR footprints of a PAS Pana
+        /// capture). Polygons that do not touch give the outline of their convex hull.
+        /// </summary>
+        public static GeoPolygon UnionPolygons(GeoPolygon first, GeoPolygon second)
+        {
+            var factory = new GeometryFactory();
+            Polygon ToPolygon(GeoPolygon polygon)
+            {
+                var coordinates = polygon.getPoints().Select(p => new Coordinate(p.Longitude.Degrees, p.Latitude.Degrees)).ToList();
+                coordinates.Add(coordinates[0]);
+                return factory.CreatePolygon(coordinates.ToArray());
+            }
+
+            Geometry union = ToPolygon(first).Union(ToPolygon(second));
+            var outline = union as Polygon ?? (Polygon)union.ConvexHull();
+            // The ring is closed; its last coordinate repeats the first.
+            var points = outline.ExteriorRing.Coordinates.SkipLast(1)
+                .Select(c => (GeoPoint)new LatLongPoint(new Angle(c.Y * Math.PI / 180), new Angle(c.X * Math.PI / 180)))
+                .ToList();
+            return new GeoPolygon(points);
         }
 
         private static double RelativeAngleBetweenGeoPoints(GeoPoint p1, GeoPoint p2, double yaw)
