@@ -244,7 +244,7 @@ namespace iXProcess.Project
 
                     if (imageData != null)
                     {
-                        if (imageData.IncludedState == ImageIncluded.Included)
+                        if (imageData.IncludedState == UiImageTree.FlightItem.IncludedType.Included)
                         {
                             includedImages = includedImages + 1;
                         }

@@ -20,7 +20,7 @@ namespace iXProcess.UiImageTree
 	/// </summary>
 	abstract class FlightItem: PropertyChangedBase
 	{
-		public enum IncludedType {Included, Excluded, Mixed};
+		public enum IncludedType {Included, Excluded, Mixed, Deselected, None};
 		public enum OkModeType {Present, Duplicate, Overlap, Position, CheckImages, Adjustments, ProcessImages, ColorBalancing};
 		public static CameraSystemConfiguration CameraSystemConfiguration { get; set; } = new CameraSystemConfiguration();
 
