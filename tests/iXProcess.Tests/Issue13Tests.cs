@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using iXProcess.Export;
+using iXProcess.UiDiskManagement.TokenBuildingService;
+using P1.ImageSdk;
+using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
+
+namespace iXProcess.Tests;
+
+public class Issue13Tests
+{
+    private sealed class Flight : IDiskManagementParams
+    {
+        public string FlightPlanName { get; init; }
+        public string MissionName { get; init; }
+        public BasicLogLineParser.Time Time { get; init; }
+    }
+
+    [Fact]
+    public void DiskManagementFolderName_IsBuiltFromStoredTokens_AndAMissingPlanFallsBack()
+    {
+        var service = new DiskManagementBuildingService();
+        service.DeserializeBlocks("[Plan Name]|_|[Mission Name]|_|[GPS Date]|");
+        var time = new BasicLogLineParser.Time { Year = 2026, Month = 5, Day = 4, GPSHours = 10 };
+
+        Assert.Equal("Plan A_Mission 1_2026-05-04",
+            service.GetResolvedString(new Flight { FlightPlanName = "Plan A", MissionName = "Mission 1", Time = time }));
+        Assert.Equal("Unknown Flight Plan_Mission 1_2026-05-04",
+            service.GetResolvedString(new Flight { FlightPlanName = null, MissionName = "Mission 1", Time = time }));
+    }
+
+    [Fact]
+    public void AustralisCalibration_IsReadFromTheXmpPacket_AndItsAbsenceIsAnError()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var withCal = Path.Combine(folder, "a.IIQ");
+        File.WriteAllText(withCal, "II*\0<x:xmpmeta><metriccalibration:C>70.12</metriccalibration:C>" +
+                                   "<metriccalibration:H>0.0046</metriccalibration:H></x:xmpmeta>");
+        var withoutCal = Path.Combine(folder, "b.IIQ");
+        File.WriteAllText(withoutCal, "II*\0<x:xmpmeta><metriccalibration:C>70.12</metriccalibration:C></x:xmpmeta>");
+
+        using (var image = new RawImage(withCal))
+            Assert.Equal((70.12, 0.0046), image.GetAustralisCAndH());
+        using (var image = new RawImage(withoutCal))
+            Assert.Throws<MissingAustralisCalibrationData>(() => image.GetAustralisCAndH());
+    }
+}
