@@ -23,7 +23,6 @@ using iXProcess.EventGroups;
 using iXProcess.UiDiskManagement.TokenBuildingService;
 using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;
-using VelvaTo.Constants;
 using DalveRix.DataEvents;
 using DalveRix.DataObjects;
 using DalveRix.Logging;

@@ -1,5 +1,4 @@
 using iXProcess.Project;
-using P1WindowsFoundation.Window.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using System.Linq;
 using DalveRix.Logging;
 using iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename;
 using P1.ImageSdk;
-using DalveRix.Primitives;
 using P1WindowsFoundation.FileNameBuilder;
 using System.Windows;
 
