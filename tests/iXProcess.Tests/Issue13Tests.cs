@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using iXProcess.Export;
 using iXProcess.UiDiskManagement.TokenBuildingService;
+using iXProcess.UiSettings.ImportExport;
 using P1.ImageSdk;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
@@ -44,5 +45,25 @@ public class Issue13Tests
             Assert.Equal((70.12, 0.0046), image.GetAustralisCAndH());
         using (var image = new RawImage(withoutCal))
             Assert.Throws<MissingAustralisCalibrationData>(() => image.GetAustralisCAndH());
+    }
+
+    [Fact]
+    public void SettingsImportFolder_MirrorsItsFiles_AndAClickOnAMixedFolderSelectsAll()
+    {
+        var existing = Path.GetTempFileName();
+        var folder = new ImportFolderItemViewModel(new ExportFolderDefinition("Config", "Configuration", true, false));
+        var kept = new ImportFileItemViewModel("settings", true, false, new[] { new ImportArchiveEntry("Config/settings", existing) });
+        var other = new ImportFileItemViewModel("ui", true, false, new[] { new ImportArchiveEntry("Config/ui.config", existing + ".none") });
+        folder.AddFileItem(kept);
+        folder.AddFileItem(other);
+        Assert.True(folder.IsFolderSelected);
+        Assert.True(folder.HasExistingTargets);
+
+        other.IsSelected = false;
+        Assert.Null(folder.IsFolderSelected);
+
+        folder.IsFolderSelected = null; // the check box's click on a mixed folder
+        Assert.True(folder.IsFolderSelected);
+        Assert.True(other.IsSelected);
     }
 }
