@@ -8,7 +8,7 @@ namespace iXProcess.Export
     /// An engine that works through a job's images (TIFF/JPEG conversion or the IIQ list export),
     /// as ProcessJobManager starts and follows it.
     /// </summary>
-    internal interface ITiffConverter
+    public interface ITiffConverter
     {
         delegate void ImageBeginProcessing(IProcessItem item);
         delegate void ImageEndProcessing(IProcessItem item);

@@ -15,6 +15,9 @@ using VelvaTo.CameraSystem;
 using DalveRix.Logging;
 using DalveRix.Utils;
 using static iXProcess.Export.IProcessItem;
+using SingleHeadConfig = iXProcess.Export.IProcessItem.SingleHeadConfig;
+using DualHeadConfig = iXProcess.Export.IProcessItem.DualHeadConfig;
+using TripleHeadConfig = iXProcess.Export.IProcessItem.TripleHeadConfig;
 
 namespace iXProcess.Project
 {

@@ -98,9 +98,9 @@ namespace iXProcess.Utils
 
         public OrientationMode OutputRotation { get; set; }
 
-        public FolderNameBuildingService FolderNameService { get; }
+        internal FolderNameBuildingService FolderNameService { get; }
 
-        public FileNameBuildingService FileNameService { get; }
+        internal FileNameBuildingService FileNameService { get; }
 
         public bool OnlyJpegs { get; set; }
 

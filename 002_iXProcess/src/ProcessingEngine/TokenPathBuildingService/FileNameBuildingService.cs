@@ -12,7 +12,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
     /// Builds output image file names from tokens; the segment list set in the constructor fixes
     /// which tokens users can choose and their sample values.
     /// </summary>
-    public class FileNameBuildingService : BaseTokenPathBuildingService<IProcessImageParams>
+    internal class FileNameBuildingService : BaseTokenPathBuildingService<IProcessImageParams>
     {
         public FileNameBuildingService()
         : base("FileNameBuildingService")

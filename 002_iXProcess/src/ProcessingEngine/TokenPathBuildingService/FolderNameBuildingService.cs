@@ -9,7 +9,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
     /// <summary>
     /// Builds output folder names; each token has a fallback text for when its value is missing.
     /// </summary>
-    public class FolderNameBuildingService : BaseTokenPathBuildingService<IProcessImageParams>
+    internal class FolderNameBuildingService : BaseTokenPathBuildingService<IProcessImageParams>
     {
         public FolderNameBuildingService()
         : base(nameof(FolderNameBuildingService))

@@ -7,7 +7,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
     /// path, line and number in line, camera, logged capture time, flight plan). Implemented by
     /// ImageJob and FolderParamsImpl.
     /// </summary>
-    public interface IProcessImageParams
+    internal interface IProcessImageParams
     {
         ImageData ImageData { get; }
     }
