@@ -10,7 +10,7 @@ namespace P1WindowsFoundation.FileNameBuilder.Segments
         private readonly DataEvent<string> _exampleDataEvent;
         private readonly string _valueExample;
 
-        public Segment(string displayName, Func<T, string> convertFunction, string valueExample, string fallbackValue, Func<T, string> constantLengthConvertFunction = null, DataEvent<bool> constantLength = null, DataEvent<string> valueExampleDataEvent = null)
+        public Segment(string displayName, Func<T, string> convertFunction, string valueExample, string fallbackValue = "", Func<T, string> constantLengthConvertFunction = null, DataEvent<bool> constantLength = null, DataEvent<string> valueExampleDataEvent = null)
         {
             _displayName = displayName;            
             ConvertFunc = convertFunction;
