@@ -175,10 +175,10 @@ namespace iXProcess.DiskManagement
 
                 Logger.LogDebug($"FilesCopyManager: finished copying after {stopwatch.ElapsedMilliseconds / 1000.0:F3}s");
                 currentCopyJob.EndTime = DateTime.Now;
-                // The final state depends only on cancellation: failed copies still give Finished.
+                // The final state depends only on cancellation: failed copies still give Done.
                 currentCopyJob.CurrentState = _cancellationTokenSource.IsCancellationRequested
                     ? CopyJob.State.Cancelled
-                    : CopyJob.State.Finished;
+                    : CopyJob.State.Done;
 
                 _log.LogInformation("----------------------- Summary -----------------------");
                 foreach (var summaryLine in currentCopyJob.GetSummary())

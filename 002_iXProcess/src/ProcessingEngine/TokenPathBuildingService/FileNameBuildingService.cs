@@ -22,7 +22,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
             string GpsWeekSecTimeFunc(IProcessImageParams param)
             => param.ImageData.LoggedImage.Time
                 .ToDateTime(DateTimeKind.Utc)
-                .FormattedGpsTime();
+                .FormattedGpsTime(DateTimeExtensions.GpsTimeFormat.WeeksAndSecondsForPath);
 
             // For compound images the trailing side letter is stripped so both halves share one
             // name, e.g. "cap56L" and "cap56R" both give "cap56". TrimEnd removes every trailing
