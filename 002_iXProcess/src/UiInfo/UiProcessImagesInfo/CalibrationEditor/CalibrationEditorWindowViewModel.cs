@@ -153,7 +153,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
         {
             // Yes saves and closes only if the save succeeded. No closes without saving. Cancel
             // leaves the window open.
-            _ = PopupMessage.ShowYesNoCancel("Calibration", "Do you want to save?",
+            _ = PopupMessage.ShowYesNoCancel(-1, "Calibration", "Do you want to save?",
             () =>
             {
                 if (Save(true))
@@ -164,7 +164,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
             () =>
             {
                 _ = TryCloseAsync();
-            }, owner: Window);
+            }, null, Window);
         }
         else
             _ = TryCloseAsync();
@@ -208,7 +208,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
             }
             catch (Exception)
             {
-                PopupMessage.Show("Save calibration", "Cannot add calibration\nThe serial number might already be in use", Window);
+                PopupMessage.Show(-1, "Save calibration", "Cannot add calibration\nThe serial number might already be in use", Window);
                 return false;
             }
         }
@@ -337,7 +337,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
 
         if (!success)
         {
-            PopupMessage.Show("Import", "Could not read file for " + serialNumber + ". \nThe format might be wrong", Window);
+            PopupMessage.Show(-1, "Import", "Could not read file for " + serialNumber + ". \nThe format might be wrong", Window);
 
             return false;
         }
@@ -473,7 +473,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
         // calls below would throw otherwise.
         if (!CheckValues(values, pixelSize))
         {
-            PopupMessage.Show("Import", "One or more parameter could not be read for " + serialNumber + ". \nPlease check the values", Window);
+            PopupMessage.Show(-1, "Import", "One or more parameter could not be read for " + serialNumber + ". \nPlease check the values", Window);
             return;
         }
 
@@ -517,7 +517,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
         {
             // The overwrite happens only if the user answers Yes. Until then the item keeps its
             // old values.
-            PopupMessage.ShowYesNo("Import calibration", "Serial number " + serialNumber + " already exists.\nDo you want to overwrite?", () => OverwriteItem(serialNumber, values, pixelSize), owner: Window);
+            PopupMessage.ShowYesNo(-1, "Import calibration", "Serial number " + serialNumber + " already exists.\nDo you want to overwrite?", () => OverwriteItem(serialNumber, values, pixelSize), null, Window);
         }
     }
 
@@ -595,7 +595,7 @@ internal class CalibrationEditorWindowViewModel : UiWindow
         {
             if (_projectManager.CameraSerialNumbers.Keys.Count == 0)
             {
-                PopupMessage.Show("Calibration", "No camera serial numbers found in the project", Window);
+                PopupMessage.Show(-1, "Calibration", "No camera serial numbers found in the project", Window);
                 return;
             }
             else

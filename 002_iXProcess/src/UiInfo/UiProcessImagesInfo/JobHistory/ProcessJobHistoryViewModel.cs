@@ -1,13 +1,14 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
+using System.IO;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Caliburn.Micro;
+using iXProcess.JsonConverters;
 using iXProcess.Project;
 using iXProcess.Utils;
 using DalveRix.Logging;
-using P1License;
 using P1WindowsFoundation.JsonConverters;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
