@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using P1WindowsFoundation;
+using UiMessageBox = P1WindowsFoundation.UiMessageBox;
 using System.Windows;
 
 namespace iXProcess.ProcessingEngine

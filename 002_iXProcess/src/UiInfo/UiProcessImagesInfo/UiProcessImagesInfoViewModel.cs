@@ -13,6 +13,7 @@ using VelvaTo.CameraSystem;
 using DalveRix.DataEvents;
 using DalveRix.Logging;
 using P1WindowsFoundation;
+using UiMessageBox = P1WindowsFoundation.UiMessageBox;
 using P1WindowsFoundation.KeyboardManager;
 using P1WindowsFoundation.UiCommon;
 using P1WindowsFoundation.Window;
