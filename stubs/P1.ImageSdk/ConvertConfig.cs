@@ -73,6 +73,8 @@ namespace P1.ImageSdk
         public bool ChromaticAberrationCorrectionEnabled { get; set; }
         public string FilmCurveFileName { get; set; }
         public string IccProfileFileName { get; set; }
+        /// <summary>The gain mask applied in conversion; "&lt;serial&gt;" names the camera's own mask.</summary>
+        public string GainMaskFileName { get; set; }
 
         /// <summary>Gain polynomials c0 + c1 * u + c2 * u^2 over the normalised x, then y, position: x0, x1, x2, y0, y1, y2.</summary>
         public float[] PolynomialTransformNormalized { get; set; }
