@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using DalveRix.DataEvents;
 using iXProcess.Export;
+using iXProcess.ProcessingEngine;
 using iXProcess.UiDiskManagement.TokenBuildingService;
 using iXProcess.UiSettings.ImportExport;
 using P1.ImageSdk;
@@ -65,5 +67,29 @@ public class Issue13Tests
         folder.IsFolderSelected = null; // the check box's click on a mixed folder
         Assert.True(folder.IsFolderSelected);
         Assert.True(other.IsSelected);
+    }
+
+    [Fact]
+    public void GainMask_IsKeptOnlyWhenGainMapsAreOnAndTheFileExists_OnAClone()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var iiq = Path.Combine(folder, "a.IIQ");
+        var mask = Path.Combine(folder, "1234.map");
+        File.WriteAllText(iiq, "II*");
+        File.WriteAllText(mask, "gain");
+        var useGainMap = new DataEvent<bool>("Issue13GainMap" + Guid.NewGuid().ToString("N"), true);
+        var preprocessor = new ConvertConfigPreprocessor(folder, useGainMap);
+        var config = new ConvertConfig { GainMaskFileName = mask };
+
+        using var image = new RawImage(iiq);
+        Assert.Equal(mask, preprocessor.GetPreprocessedConvertConfig(image, config).GainMaskFileName);
+        config.GainMaskFileName = Path.Combine(folder, "missing.map");
+        Assert.Equal(string.Empty, preprocessor.GetPreprocessedConvertConfig(image, config).GainMaskFileName);
+        Assert.Equal(Path.Combine(folder, "missing.map"), config.GainMaskFileName);
+
+        useGainMap.Data = false;
+        config.GainMaskFileName = mask;
+        Assert.Equal(string.Empty, preprocessor.GetPreprocessedConvertConfig(image, config).GainMaskFileName);
     }
 }
