@@ -447,13 +447,13 @@ namespace iXProcess.Export
         {
             // The same id list instance is shared by every output entry of this job.
             var sourceImageUniqueIds = GetSourceImageUniqueIds(job);
-            var outputFormat = job.OutputType == ProcessRecipe.FileType.TIFF ? "tiff" : "jpg";
-            var rotation = (job.OutputType == ProcessRecipe.FileType.TIFF ? job.TiffConfig.commonConfig.rotateBitmapImage : job.JpegConfig.commonConfig.rotateBitmapImage).ToString();
-            var tileSize = job.OutputType == ProcessRecipe.FileType.TIFF ? job.TiffConfig.tileSize.ToString() : string.Empty;
-            var tifCompression = job.OutputType == ProcessRecipe.FileType.TIFF ? job.TiffConfig.compression.ToString() : string.Empty;
+            var outputFormat = job.OutputType == ProcessRecipe.FileType.Tiff ? "tiff" : "jpg";
+            var rotation = (job.OutputType == ProcessRecipe.FileType.Tiff ? job.TiffConfig.commonConfig.rotateBitmapImage : job.JpegConfig.commonConfig.rotateBitmapImage).ToString();
+            var tileSize = job.OutputType == ProcessRecipe.FileType.Tiff ? job.TiffConfig.tileSize.ToString() : string.Empty;
+            var tifCompression = job.OutputType == ProcessRecipe.FileType.Tiff ? job.TiffConfig.compression.ToString() : string.Empty;
             // Bit depth is only reported for TIFF, and only when the recipe forces 8 or 16 bits;
             // otherwise null.
-            var bitDepth = job.OutputType == ProcessRecipe.FileType.TIFF ? GetBitDepth(job) : (int?)null;
+            var bitDepth = job.OutputType == ProcessRecipe.FileType.Tiff ? GetBitDepth(job) : (int?)null;
             var jpegQuality = job.OutputType == ProcessRecipe.FileType.JPEG ? job.JpegConfig.quality : (int?)null;
             switch (job.Type)
             {
@@ -489,7 +489,7 @@ namespace iXProcess.Export
 
                         // The band and NDVI outputs are only listed for TIFF output in triple head
                         // jobs; the PAS Pana case lists them for any output type.
-                        if (job.OutputType == ProcessRecipe.FileType.TIFF)
+                        if (job.OutputType == ProcessRecipe.FileType.Tiff)
                         {
                             if (cfg.OutputThreeBand)
                                 AddOutputFile(TiffConversionSharedBase.GetThreeBandPath(job), "IRG");

@@ -416,7 +416,7 @@ namespace iXProcess.Project
                 // OnlyJpegs wins over OutputType and selects thumbnail export.
                 if (OnlyJpegs)
                     return IProcessItem.ExportType.ExportThumbnail;
-                if (OutputType == ProcessRecipe.FileType.TIFF)
+                if (OutputType == ProcessRecipe.FileType.Tiff)
                     return IProcessItem.ExportType.ExportTiff;
                 if (OutputType == ProcessRecipe.FileType.JPEG)
                     return IProcessItem.ExportType.ExportJpeg;
