@@ -77,7 +77,12 @@ namespace P1.ImageSdk
 
     public enum HistogramStage { HISTOGRAM_AFTER_CONVERT_WITH_WHITEBALANCE }
 
-    public enum OrientationMode { Identity, None, Normal, Horizontal, Rotate90, Rotate180, Rotate270, Rotate90CCW, Rotate180CCW, Rotate270CCW, Flip, Exif, Ignore }
+    /// <summary>
+    /// Output orientations; the upper-case names are the forms the IIQ list export writes per
+    /// camera head (kept as their own values, since the stand-in turns no pixels).
+    /// </summary>
+    public enum OrientationMode { Identity, None, Normal, Horizontal, Rotate90, Rotate180, Rotate270, Rotate90CCW, Rotate180CCW, Rotate270CCW, Flip, Exif, Ignore,
+        NONE, ROTATE_180, AUTO, ROTATE_180_COUNTERCLOCKWISE_90 }
 
     /// <summary>Sensor rotation in degrees; the RotationN names are the same values.</summary>
     public enum RawRotationAngle
