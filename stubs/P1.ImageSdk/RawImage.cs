@@ -23,11 +23,13 @@ namespace P1.ImageSdk
         {
             TagId.ImageUniqueId => new ImageTag(Path.GetFileNameWithoutExtension(_file.Name)),
             TagId.DateTimeOriginal => new ImageTag(_file.LastWriteTime.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture)),
+            TagId.XmpPacket => new ImageTag(GetXmpPacket()),
             _ => throw new ArgumentOutOfRangeException(nameof(id))
         };
 
-        /// <summary>Only the tags the file system tells exist; the camera serial does not.</summary>
-        public bool TagExists(TagId id) => id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal;
+        /// <summary>Only the tags the file itself tells exist (the XMP packet when it holds one); the camera serial does not.</summary>
+        public bool TagExists(TagId id) => id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal
+            || (id == TagId.XmpPacket && GetXmpPacket().Length > 0);
 
         /// <summary>The sensor size is not known without decoding the raw data.</summary>
         public int Width => 0;

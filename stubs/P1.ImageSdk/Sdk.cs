@@ -73,7 +73,7 @@ namespace P1.ImageSdk
 
     public enum DualExposureOutput { Average }
 
-    public enum TagId { ImageUniqueId, DateTimeOriginal, SerialNumber }
+    public enum TagId { ImageUniqueId, DateTimeOriginal, SerialNumber, XmpPacket }
 
     public enum HistogramStage { HISTOGRAM_AFTER_CONVERT_WITH_WHITEBALANCE }
 
