@@ -43,6 +43,9 @@ namespace P1.ImageSdk
         NO_ACCURACY, INVALID_FINE_DEVICE_MODE, NOT_ENOUGH_FINE_POINTS, NO_OUTLIER_DETECTION, ERR_COULD_NO_NEW_CALIBRATE
     }
 
+    /// <summary>The cameras of the Pana system, as its stacking is told which one an image is from.</summary>
+    public enum PasPanaCamera { NO_POSITION, LEFT2, LEFT1, NADIR, RIGHT1, RIGHT2 }
+
     /// <summary>The band-stacking engine; the stand-in has run nothing, so its last result is OK.</summary>
     public class Stacking : System.IDisposable
     {
