@@ -348,7 +348,7 @@ namespace iXProcess.ProcessingEngine
                             OptionPerformLeveling = job.Recipe.UseLevelling
                         };
                     }
-                    else if (job.Recipe.ExecutionOption == ProcessRecipe.ExecutionType.Sequential)
+                    else if (job.Recipe.ExecutionOption == ProcessRecipe.ProcessExecutionOption.LocalSequential)
                     {
                         converter = new TiffConversionSequential(job.StoredImages, CurrentCancellationSource.Token, job.Recipe.IsPanaSystem, false);
                     }
