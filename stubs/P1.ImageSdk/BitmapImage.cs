@@ -23,7 +23,7 @@ namespace P1.ImageSdk
 
     public class BitmapImage : IBitmapImage
     {
-        private readonly byte[] _pixels;
+        protected readonly byte[] _pixels;
 
         public BitmapImage(int width, int height, BitmapFormat format, Rect sourceCrop)
         {
@@ -78,5 +78,8 @@ namespace P1.ImageSdk
         }
 
         public IBitmapImage PromoteToBitmapImage() => new BitmapImage(Width, Height, Format, SourceCrop);
+
+        /// <summary>The pixel rows, Stride bytes each.</summary>
+        public ReadOnlyMemory<byte> Data => _pixels;
     }
 }

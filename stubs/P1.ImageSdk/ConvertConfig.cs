@@ -70,6 +70,12 @@ namespace P1.ImageSdk
         public float SharpeningAmount { get; set; }
         public bool LightFalloffCorrectionEnabled { get; set; }
         public bool GeometricCorrectionEnabled { get; set; }
+        public GeometricCorrection GeometricCorrection { get; set; } = new();
+        public bool GeometricCorrectionCompensationEnabled { get; set; }
+        public GeometricCorrectionMethod GeometricCorrectionMethod { get; set; }
+        public float GeometricCompensationPressure { get; set; }
+
+        public void SetGeometricCorrectionEnabled(bool enabled) => GeometricCorrectionEnabled = enabled;
         public bool ChromaticAberrationCorrectionEnabled { get; set; }
         public string FilmCurveFileName { get; set; }
         public string IccProfileFileName { get; set; }
@@ -106,6 +112,7 @@ namespace P1.ImageSdk
             var clone = (ConvertConfig)MemberwiseClone();
             clone.PolynomialTransformNormalized = (float[])PolynomialTransformNormalized?.Clone();
             clone.PolynomialTransform = (float[])PolynomialTransform?.Clone();
+            clone.GeometricCorrection = GeometricCorrection?.Clone();
             return clone;
         }
 

@@ -8,9 +8,13 @@ using System.IO;
 
 namespace P1.ImageSdk
 {
-    public class RawImage : IDisposable
+    public partial class RawImage : IDisposable
     {
         private readonly FileInfo _file;
+        private readonly byte[] _data;
+
+        /// <summary>A raw image read into memory: its name and time are not known.</summary>
+        public RawImage(byte[] data) => _data = data;
 
         public RawImage(string path)
         {
@@ -21,14 +25,14 @@ namespace P1.ImageSdk
 
         public ImageTag GetTag(TagId id) => id switch
         {
-            TagId.ImageUniqueId => new ImageTag(Path.GetFileNameWithoutExtension(_file.Name)),
-            TagId.DateTimeOriginal => new ImageTag(_file.LastWriteTime.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture)),
+            TagId.ImageUniqueId when _file != null => new ImageTag(Path.GetFileNameWithoutExtension(_file.Name)),
+            TagId.DateTimeOriginal when _file != null => new ImageTag(_file.LastWriteTime.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture)),
             TagId.XmpPacket => new ImageTag(GetXmpPacket()),
             _ => throw new ArgumentOutOfRangeException(nameof(id))
         };
 
         /// <summary>Only the tags the file itself tells exist (the XMP packet when it holds one); the camera serial does not.</summary>
-        public bool TagExists(TagId id) => id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal
+        public bool TagExists(TagId id) => (_file != null && (id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal))
             || (id == TagId.XmpPacket && GetXmpPacket().Length > 0);
 
         /// <summary>The sensor size is not known without decoding the raw data.</summary>
@@ -71,7 +75,7 @@ namespace P1.ImageSdk
         /// </summary>
         public string GetXmpPacket()
         {
-            var text = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(_file.FullName));
+            var text = System.Text.Encoding.UTF8.GetString(_data ?? File.ReadAllBytes(_file.FullName));
             int start = text.IndexOf("<x:xmpmeta", StringComparison.Ordinal);
             int end = start < 0 ? -1 : text.IndexOf("</x:xmpmeta>", start, StringComparison.Ordinal);
             return end < 0 ? string.Empty : text.Substring(start, end - start + "</x:xmpmeta>".Length);
@@ -82,7 +86,7 @@ namespace P1.ImageSdk
         }
     }
 
-    public class Stitching : IDisposable
+    public partial class Stitching : IDisposable
     {
         /// <summary>The blank image of the stand-in has luma 0 everywhere.</summary>
         public int CalculateAverageLumaForOverlap(RawImage image) => 0;

@@ -11,6 +11,8 @@ namespace P1.ImageSdk
     {
         public OrientationMode rotateBitmapImage = OrientationMode.Identity;
         public bool generateNewPreview;
+        /// <summary>Focal length written into the output's metadata; 0 keeps the camera's.</summary>
+        public double overWriteOutputFocalLength;
     }
 
     public class TiffConfig
@@ -47,7 +49,7 @@ namespace P1.ImageSdk
     public enum PasPanaCamera { NO_POSITION, LEFT2, LEFT1, NADIR, RIGHT1, RIGHT2 }
 
     /// <summary>The band-stacking engine; the stand-in has run nothing, so its last result is OK.</summary>
-    public class Stacking : System.IDisposable
+    public partial class Stacking : System.IDisposable
     {
         protected StackerResult LastResult { get; set; } = StackerResult.OK;
 
