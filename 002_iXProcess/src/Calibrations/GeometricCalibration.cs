@@ -19,5 +19,13 @@ namespace iXProcess.Calibrations
         public double B1 { get; set; }
         public double B2 { get; set; }
         public int Orientation { get; set; }
+
+        /// <summary>
+        /// The image SDK's correction from this calibration: its principal distance c is the
+        /// focal length (the H term is not part of a calibration file and stays 0). A missing
+        /// calibration gives none.
+        /// </summary>
+        public static implicit operator P1.ImageSdk.GeometricCorrection(GeometricCalibration calibration) =>
+            calibration == null ? null : new P1.ImageSdk.GeometricCorrection { c = calibration.FocalLength };
     }
 }
