@@ -70,9 +70,17 @@ namespace P1.ImageSdk
         public float SharpeningAmount { get; set; }
         public bool LightFalloffCorrectionEnabled { get; set; }
         public bool GeometricCorrectionEnabled { get; set; }
+        public GeometricCorrection GeometricCorrection { get; set; } = new();
+        public bool GeometricCorrectionCompensationEnabled { get; set; }
+        public GeometricCorrectionMethod GeometricCorrectionMethod { get; set; }
+        public float GeometricCompensationPressure { get; set; }
+
+        public void SetGeometricCorrectionEnabled(bool enabled) => GeometricCorrectionEnabled = enabled;
         public bool ChromaticAberrationCorrectionEnabled { get; set; }
         public string FilmCurveFileName { get; set; }
         public string IccProfileFileName { get; set; }
+        /// <summary>The gain mask applied in conversion; "&lt;serial&gt;" names the camera's own mask.</summary>
+        public string GainMaskFileName { get; set; }
 
         /// <summary>Gain polynomials c0 + c1 * u + c2 * u^2 over the normalised x, then y, position: x0, x1, x2, y0, y1, y2.</summary>
         public float[] PolynomialTransformNormalized { get; set; }
@@ -104,6 +112,7 @@ namespace P1.ImageSdk
             var clone = (ConvertConfig)MemberwiseClone();
             clone.PolynomialTransformNormalized = (float[])PolynomialTransformNormalized?.Clone();
             clone.PolynomialTransform = (float[])PolynomialTransform?.Clone();
+            clone.GeometricCorrection = GeometricCorrection?.Clone();
             return clone;
         }
 

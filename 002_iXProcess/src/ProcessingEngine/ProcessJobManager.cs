@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using P1WindowsFoundation;
+using UiMessageBox = P1WindowsFoundation.UiMessageBox;
 using System.Windows;
 
 namespace iXProcess.ProcessingEngine
@@ -347,7 +348,7 @@ namespace iXProcess.ProcessingEngine
                             OptionPerformLeveling = job.Recipe.UseLevelling
                         };
                     }
-                    else if (job.Recipe.ExecutionOption == ProcessRecipe.ExecutionType.Sequential)
+                    else if (job.Recipe.ExecutionOption == ProcessRecipe.ProcessExecutionOption.LocalSequential)
                     {
                         converter = new TiffConversionSequential(job.StoredImages, CurrentCancellationSource.Token, job.Recipe.IsPanaSystem, false);
                     }

@@ -12,7 +12,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
     /// Builds output image file names from tokens; the segment list set in the constructor fixes
     /// which tokens users can choose and their sample values.
     /// </summary>
-    public class FileNameBuildingService : BaseTokenPathBuildingService<IProcessImageParams>
+    internal class FileNameBuildingService : BaseTokenPathBuildingService<IProcessImageParams>
     {
         public FileNameBuildingService()
         : base("FileNameBuildingService")
@@ -22,7 +22,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
             string GpsWeekSecTimeFunc(IProcessImageParams param)
             => param.ImageData.LoggedImage.Time
                 .ToDateTime(DateTimeKind.Utc)
-                .FormattedGpsTime();
+                .FormattedGpsTime(DateTimeExtensions.GpsTimeFormat.WeeksAndSecondsForPath);
 
             // For compound images the trailing side letter is stripped so both halves share one
             // name, e.g. "cap56L" and "cap56R" both give "cap56". TrimEnd removes every trailing
