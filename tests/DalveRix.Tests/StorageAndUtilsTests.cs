@@ -130,8 +130,10 @@ public class UtilsTests
         var queue = new JobQueue();
         var done = new List<int>();
         var gate = new ManualResetEventSlim();
+        var running = new ManualResetEventSlim();
         Action second = () => done.Add(2);
-        queue.Add(() => gate.Wait());
+        queue.Add(() => { running.Set(); gate.Wait(); });
+        running.Wait();
         queue.Add(() => done.Add(1));
         queue.Add(second);
         queue.Add(() => done.Add(3));
