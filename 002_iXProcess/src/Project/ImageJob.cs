@@ -15,6 +15,9 @@ using VelvaTo.CameraSystem;
 using DalveRix.Logging;
 using DalveRix.Utils;
 using static iXProcess.Export.IProcessItem;
+using SingleHeadConfig = iXProcess.Export.IProcessItem.SingleHeadConfig;
+using DualHeadConfig = iXProcess.Export.IProcessItem.DualHeadConfig;
+using TripleHeadConfig = iXProcess.Export.IProcessItem.TripleHeadConfig;
 
 namespace iXProcess.Project
 {
@@ -413,7 +416,7 @@ namespace iXProcess.Project
                 // OnlyJpegs wins over OutputType and selects thumbnail export.
                 if (OnlyJpegs)
                     return IProcessItem.ExportType.ExportThumbnail;
-                if (OutputType == ProcessRecipe.FileType.TIFF)
+                if (OutputType == ProcessRecipe.FileType.Tiff)
                     return IProcessItem.ExportType.ExportTiff;
                 if (OutputType == ProcessRecipe.FileType.JPEG)
                     return IProcessItem.ExportType.ExportJpeg;
