@@ -35,7 +35,8 @@ namespace P1.ImageSdk
             {
                 BitmapFormat.Gray_8 => 1,
                 BitmapFormat.Grey16 => 2,
-                BitmapFormat.Bgr24 => 3,
+                BitmapFormat.Bgr24 or BitmapFormat.Format24Bpp => 3,
+                BitmapFormat.Format32bppArgb => 4,
                 _ => 6
             };
             _pixels = new byte[(long)Stride * height];

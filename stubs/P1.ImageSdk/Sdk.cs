@@ -67,7 +67,7 @@ namespace P1.ImageSdk
         }
     }
 
-    public enum BitmapFormat { Bgr24, Grey16, RGB48, Gray_8 }
+    public enum BitmapFormat { Bgr24, Grey16, RGB48, Gray_8, Format24Bpp, Format48Bpp, Format32bppArgb }
 
     public enum WhiteBalanceMode { Neutral }
 
