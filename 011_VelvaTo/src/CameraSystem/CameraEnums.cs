@@ -39,6 +39,8 @@ namespace VelvaTo.CameraSystem
         Rotate90,
         Rotate180,
         Rotate270,
+        // A mirrored sensor image, as 002's image jobs map it to a flip.
+        Mirrored,
     }
 
     /// <summary>
