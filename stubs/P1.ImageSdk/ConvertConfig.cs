@@ -69,6 +69,76 @@ namespace P1.ImageSdk
         public float ShadowRecovery { get; set; }
         public float SharpeningAmount { get; set; }
         public bool LightFalloffCorrectionEnabled { get; set; }
+        public float SharpeningRadius { get; set; } = 1f;
+        public float SharpeningThreshold { get; set; }
+        public float ColorNoiseReductionAmount { get; set; }
+        public float LuminanceNoiseReductionAmount { get; set; }
+        public bool NoiseReductionSinglePixel { get; set; }
+        public float HaloSuppressionAmount { get; set; }
+        public WhiteBalanceMode WhiteBalanceMode { get; set; }
+        public bool EnableLinearPath { get; set; }
+        public DualExposureOutput DualExposureOutput { get; set; }
+        public ClaritySetting Clarity { get; set; } = new();
+
+        // Tone curves as points normalised 0 to 1; the two end points alone leave the tones as they are.
+        public Point2D[] RGBCurve { get; set; } = IdentityCurve();
+        public Point2D[] LumaCurve { get; set; } = IdentityCurve();
+        public Point2D[] RedCurve { get; set; } = IdentityCurve();
+        public Point2D[] GreenCurve { get; set; } = IdentityCurve();
+        public Point2D[] BlueCurve { get; set; } = IdentityCurve();
+
+        private static Point2D[] IdentityCurve() => new[] { new Point2D(0, 0), new Point2D(1, 1) };
+
+        public void SetGain(float gain) => Gain = gain;
+        public void SetBlackLevel(float red, float green, float blue) => BlackLevel = new Color(red, green, blue);
+        public void SetMidtoneLevel(float red, float green, float blue) => MidtoneLevel = new Color(red, green, blue);
+        public void SetWhiteLevel(float red, float green, float blue) => WhiteLevel = new Color(red, green, blue);
+        public void SetEnableLinearPath(bool enabled) => EnableLinearPath = enabled;
+        public void SetClarity(int method, float factor) => Clarity = new ClaritySetting { Method = method, Factor = factor };
+        public void SetIccProfile(string fileName) => IccProfileFileName = fileName;
+        public void SetFilmCurve(string fileName) => FilmCurveFileName = fileName;
+
+        /// <summary>The whole frame again: no crop.</summary>
+        public ConvertConfig ResetCrop()
+        {
+            Crop = new Rect();
+            return this;
+        }
+
+        /// <summary>No output rule: the output has the crop's size.</summary>
+        public ConvertConfig ResetOutputScaling()
+        {
+            (OutputScaleFactor, OutputWidth, OutputHeight) = (null, null, null);
+            return this;
+        }
+
+        /// <summary>Two configs are equal when every setting is the same.</summary>
+        public bool Compare(ConvertConfig other) => other != null && Serialize() == other.Serialize();
+
+        /// <summary>
+        /// The curve through the points (normalised 0 to 1, joined by straight lines, flat beyond the
+        /// end points) sampled at 2^bits evenly spaced inputs from 0 to 1.
+        /// </summary>
+        public static double[] Discretize(Point2D[] points, int bits)
+        {
+            var sorted = points.OrderBy(p => p.x).ToArray();
+            var result = new double[1 << bits];
+            for (int i = 0; i < result.Length; i++)
+            {
+                double x = i / (double)(result.Length - 1);
+                int k = 0;
+                while (k < sorted.Length && sorted[k].x < x) k++;
+                if (sorted.Length == 0) result[i] = x;
+                else if (k == 0) result[i] = sorted[0].y;
+                else if (k == sorted.Length) result[i] = sorted[^1].y;
+                else
+                {
+                    var (a, b) = (sorted[k - 1], sorted[k]);
+                    result[i] = a.y + (b.y - a.y) * (x - a.x) / (b.x - a.x);
+                }
+            }
+            return result;
+        }
         public bool GeometricCorrectionEnabled { get; set; }
         public GeometricCorrection GeometricCorrection { get; set; } = new();
         public bool GeometricCorrectionCompensationEnabled { get; set; }
@@ -113,6 +183,12 @@ namespace P1.ImageSdk
             clone.PolynomialTransformNormalized = (float[])PolynomialTransformNormalized?.Clone();
             clone.PolynomialTransform = (float[])PolynomialTransform?.Clone();
             clone.GeometricCorrection = GeometricCorrection?.Clone();
+            clone.Clarity = new ClaritySetting { Method = Clarity.Method, Factor = Clarity.Factor };
+            clone.RGBCurve = (Point2D[])RGBCurve?.Clone();
+            clone.LumaCurve = (Point2D[])LumaCurve?.Clone();
+            clone.RedCurve = (Point2D[])RedCurve?.Clone();
+            clone.GreenCurve = (Point2D[])GreenCurve?.Clone();
+            clone.BlueCurve = (Point2D[])BlueCurve?.Clone();
             return clone;
         }
 

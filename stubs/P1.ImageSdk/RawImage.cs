@@ -52,6 +52,9 @@ namespace P1.ImageSdk
             return false;
         }
 
+        /// <summary>The raw data is not decoded, so there is no raw histogram.</summary>
+        public Histogram GetRawHistogramData() => null;
+
         public (int, int) GetCanvasDimensions(ConvertConfig config) => (0, 0);
 
         public IBitmapImage Convert(ConvertConfig config, Action<float> progress, bool useNativeMemory)
@@ -61,6 +64,8 @@ namespace P1.ImageSdk
                 ? new HugeBitmapImage(width, height, config.OutputFormat, config.Crop)
                 : new BitmapImage(width, height, config.OutputFormat, config.Crop);
         }
+
+        public IBitmapImage Convert(ConvertConfig config) => Convert(config, null, false);
 
         /// <summary>A blank image needs no correction: the correction value stays as given.</summary>
         public IBitmapImage Convert(ConvertConfig config, ref double correction, Action<float> progress, bool useNativeMemory) =>

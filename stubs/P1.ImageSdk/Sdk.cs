@@ -91,9 +91,18 @@ namespace P1.ImageSdk
         Rotation0 = Zero, Rotation90 = CW90, Rotation180 = CW180, Rotation270 = CW270
     }
 
-    /// <summary>A histogram of a converted image; the stand-in computes none.</summary>
+    /// <summary>A histogram of a converted image: per channel, the count in each bin; the stand-in computes none.</summary>
     public class Histogram
     {
+        private readonly int[][] _channels;
+
+        public Histogram(int[][] channels) => _channels = channels;
+
+        public int NumChannel => _channels.Length;
+        public int BinSize => _channels.Length == 0 ? 0 : _channels[0].Length;
+
+        /// <summary>The bins of one channel, or null for a channel the histogram lacks.</summary>
+        public int[] GetDataChannel(int channel) => channel < _channels.Length ? _channels[channel] : null;
     }
 
     public class ImageTag
