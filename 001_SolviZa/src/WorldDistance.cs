@@ -43,6 +43,16 @@ namespace SolviZa
 		{
 			return new WorldDistance(source._meterValue * factor);
 		}
+
+		public static bool operator <(WorldDistance first, WorldDistance second)
+		{
+			return first._meterValue < second._meterValue;
+		}
+
+		public static bool operator >(WorldDistance first, WorldDistance second)
+		{
+			return first._meterValue > second._meterValue;
+		}
 	}
 
 	public class Meter : WorldDistance
