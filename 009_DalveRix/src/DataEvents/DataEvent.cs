@@ -491,6 +491,11 @@ namespace DalveRix.DataEvents
 
         #region Public
         /// <summary>
+        /// When set, setting Data signals the subscribers even when the value equals the stored one.
+        /// </summary>
+        public bool Force { get; set; }
+
+        /// <summary>
         /// Get and set data for event, even if the same data is read as written.
         /// Setting the data, calls all subscribers if the data is different from existing
         /// </summary>
@@ -514,7 +519,7 @@ namespace DalveRix.DataEvents
                 {
                     // Equal values return without validation or signalling; only a real change is
                     // validated.
-                    if (!_isEqual(_data, value))
+                    if (Force || !_isEqual(_data, value))
                     {
                         if (_validator?.IsValid(value) == false)
                         {
