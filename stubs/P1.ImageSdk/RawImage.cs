@@ -62,6 +62,8 @@ namespace P1.ImageSdk
                 : new BitmapImage(width, height, config.OutputFormat, config.Crop);
         }
 
+        public IBitmapImage Convert(ConvertConfig config) => Convert(config, null, false);
+
         /// <summary>A blank image needs no correction: the correction value stays as given.</summary>
         public IBitmapImage Convert(ConvertConfig config, ref double correction, Action<float> progress, bool useNativeMemory) =>
             Convert(config, progress, useNativeMemory);
