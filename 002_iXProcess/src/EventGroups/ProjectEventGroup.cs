@@ -160,7 +160,7 @@ internal class ProjectEventGroup
         LineChartPointRangeFilter = new DataEvent<(int, int)>(nameof(LineChartPointRangeFilter), (0, 0));
         FlightPlanPath = new DataEvent<string>(nameof(FlightPlanPath), "");
         // The selected camera starts at 1.
-        SelectedCamera = new DataEvent<int>(nameof(SelectedCamera), 1);
+        SelectedCamera = new DataEvent<int>(nameof(SelectedCamera), 1) { Force = true };
         // CameraSystems.Unknown is the starting value until a camera system is set.
         RequiredCameraSystem = new DataEvent<CameraSystems>(nameof(RequiredCameraSystem), CameraSystems.Unknown);
         IsOverlapsLoaded = new DataEvent<bool>(nameof(IsOverlapsLoaded), false);

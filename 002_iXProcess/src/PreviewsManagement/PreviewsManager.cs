@@ -571,7 +571,7 @@ namespace iXProcess.PreviewsManagement
         /// "&lt;...&gt;_low.jpeg" at a scale factor of 0.25, is written only when updateLowRes is
         /// set; otherwise the record's low-res path is stored empty.
         /// </summary>
-        public void OnUpdatePreviewInSet(Bitmap bitmap, PreviewJobDescriptor previewJobDescriptor, bool updateLowRes, bool notifyImage)
+        public void OnUpdatePreviewInSet(Bitmap bitmap, PreviewJobDescriptor previewJobDescriptor, bool updateLowRes = true, bool notifyImage = true)
         {
             try
             {

@@ -123,7 +123,7 @@ namespace iXProcess.Project
         {
             if (_cancelDuplicates != null)
             {
-                Logging.Logger.LogInformation("Cancel duplicates");
+                DalveRix.Logging.Logger.LogInformation("Cancel duplicates");
                 // Cancel is done under the same lock the analysis uses when it publishes results,
                 // so cancelling never interleaves with a publish.
                 lock (this)
@@ -137,7 +137,7 @@ namespace iXProcess.Project
                     Thread.Sleep(1000);
                     waitCount++;
                 }
-                Logging.Logger.LogInformation($"Waiting {waitCount} seconds for cancelling");
+                DalveRix.Logging.Logger.LogInformation($"Waiting {waitCount} seconds for cancelling");
 
             }
         }
@@ -182,11 +182,11 @@ namespace iXProcess.Project
                     _jobGroup.Done(false);
                     _activity.Dispose();
 
-                    Logging.Logger.LogDebug("Duplicates were cancelled");
+                    DalveRix.Logging.Logger.LogDebug("Duplicates were cancelled");
                 }
                 catch (Exception ex)
                 {
-                    Logging.Logger.LogWarning($"Exception when calculating duplicates: {ex.Message}");
+                    DalveRix.Logging.Logger.LogWarning($"Exception when calculating duplicates: {ex.Message}");
                 }
             }, _cancelDuplicates.Token).ContinueWith((_) =>
             {
@@ -204,7 +204,7 @@ namespace iXProcess.Project
             _flightPlanAnalyzer = _projectManager.FlightPlanAnalyzer;
             if (_flightPlanAnalyzer == null)
             {
-                Logging.Logger.LogWarning("Unexpected: flight analyzed without an analyzer!");
+                DalveRix.Logging.Logger.LogWarning("Unexpected: flight analyzed without an analyzer!");
                 // Without an analyzer the result is an empty map, and IsDuplicatesAnalyzed is left
                 // unchanged.
                 _duplicateImages = new Dictionary<string, List<string>>();
@@ -465,7 +465,7 @@ namespace iXProcess.Project
                                         }
                                         else
                                         {
-                                            Logging.Logger.LogWarning($"Unexpected key: {dupKey}");
+                                            DalveRix.Logging.Logger.LogWarning($"Unexpected key: {dupKey}");
                                         }
                                     }
                                 }

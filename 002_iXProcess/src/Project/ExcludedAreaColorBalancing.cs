@@ -43,7 +43,7 @@ namespace iXProcess.Project
                 .Sample(TimeSpan.FromMilliseconds(1000))
                 .Subscribe(_ =>
                 {
-                    Logging.Logger.LogDebug($"Excluded Area Sensitivity Threshold: {Threshold}");
+                    DalveRix.Logging.Logger.LogDebug($"Excluded Area Sensitivity Threshold: {Threshold}");
                     Execute.OnUIThreadAsync(() =>
                     {
                         UpdateDescription();

@@ -203,6 +203,12 @@ internal class ProjectManager : IDataEventHandler
 
     public CameraSystemConfiguration ActiveCameraSystemConfiguration { get; private set; }
 
+    /// <summary>
+    /// The flight block whose own camera system gives the highlighted images' camera; null while no
+    /// block is chosen (a scan selection), when this project's active camera system is used.
+    /// </summary>
+    public ProjectManager CurrentBlock { get; set; }
+
     #endregion Public Properties
 
     #region Private Fields
@@ -2154,7 +2160,7 @@ internal class ProjectManager : IDataEventHandler
                 () =>
                 {
                     CreateListOfNonUniqueIds(sameUniqueId);
-                });
+                }, null);
             var message = $"Aborting project because '{OpenProjectState.SameUniqueIdsExist}'";
             Logger.LogWarning(message);
             Utils.ActivityMonitor.Status(message);
@@ -2924,7 +2930,7 @@ internal class ProjectManager : IDataEventHandler
             {
                 string message = count > 1 ? $"{count} images are missing their original previews." : $"{count} image is missing its original preview.";
                 message += "\n\nThey can be created from the 'Project -> Create missing previews' menu later or iX Process can do it now.\n\nDo you want to create them now?\n\n";
-                await PopupMessage.ShowYesNo(-1, "Missing Previews", message, CreatePreviewsAgain);
+                await PopupMessage.ShowYesNo(-1, "Missing Previews", message, CreatePreviewsAgain, null);
             }
         }
         catch (Exception e)

@@ -1078,7 +1078,7 @@ namespace iXProcess.UiImageTree
                 }
             }
 
-            PopupMessage.ShowOK(-1, "Overlaps", $"Approved {overlapCount} overlaps");
+            PopupMessage.ShowOK(-1, "Overlaps", $"Approved {overlapCount} overlaps", () => { });
         }
 
         public void OnRecalculateFootprints(object? sender, RoutedEventArgs e)

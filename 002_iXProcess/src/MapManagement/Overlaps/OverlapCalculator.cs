@@ -793,11 +793,11 @@ namespace iXProcess.MapManagement.Overlaps
 
             foreach (CameraConfiguration camConfiguration in cameraConfigurations)
             {
-                if (camConfiguration.ColorType == CameraColor.Rgb && camConfiguration.Name != "L1" && camConfiguration.Name != "R1")
+                if (camConfiguration.ColorType == CameraColor.RGB && camConfiguration.Name != "L1" && camConfiguration.Name != "R1")
                 {
                     panaRgbCameraConfigurations.Add(camConfiguration);
                 }
-                else if (camConfiguration.ColorType == CameraColor.Nir)
+                else if (camConfiguration.ColorType == CameraColor.NIR)
                 {
                     panaNirCameraConfigurations.Add(camConfiguration);
                 }
@@ -1161,7 +1161,7 @@ namespace iXProcess.MapManagement.Overlaps
         /// </summary>
         private void CalculateSidelapsForPasPanaRgbFootprint(ImageData image, List<ImageData> closestImages, PasPanaCapturePointPass panaCapPoint, CameraConfiguration cameraConfiguration, IOverlapInfo destination = null)
         {
-            if (panaCapPoint == null || cameraConfiguration.ColorType != CameraColor.Rgb)
+            if (panaCapPoint == null || cameraConfiguration.ColorType != CameraColor.RGB)
             {
                 return;
             }
@@ -1171,7 +1171,7 @@ namespace iXProcess.MapManagement.Overlaps
 
             foreach (ImageData closestImage in closestImages)
             {
-                if (closestImage.Configuration.ColorType == CameraColor.Rgb)
+                if (closestImage.Configuration.ColorType == CameraColor.RGB)
                 {
                     PasPanaCapturePointPass closestImagePanaCapPoint = closestImage.Parent as PasPanaCapturePointPass;
 
@@ -1729,14 +1729,14 @@ namespace iXProcess.MapManagement.Overlaps
             List<CameraPosition> cameraPositionsToCheck = new List<CameraPosition>();
             List<ImageData> resultImages = new List<ImageData>();
 
-            if (cameraConfiguration.Position == CameraPosition.Central)
+            if (cameraConfiguration.Position == CameraPosition.Center)
             {
-                cameraPositionsToCheck.Add(CameraPosition.Central);
+                cameraPositionsToCheck.Add(CameraPosition.Center);
             }
-            else if (cameraConfiguration.Position == CameraPosition.Forward || cameraConfiguration.Position == CameraPosition.Backward)
+            else if (cameraConfiguration.Position == CameraPosition.Front || cameraConfiguration.Position == CameraPosition.Back)
             {
-                cameraPositionsToCheck.Add(CameraPosition.Forward);
-                cameraPositionsToCheck.Add(CameraPosition.Backward);
+                cameraPositionsToCheck.Add(CameraPosition.Front);
+                cameraPositionsToCheck.Add(CameraPosition.Back);
             }
             else
             {

@@ -491,7 +491,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
                 var descr = new PreviewJobDescriptor(ImageData, setId, GetConvertConfig());
                
-                _projectManager.PreviewsManager.OnUpdatePreviewInSet(bitmap, descr, isLarge: true, notifyImage: notifyImage);
+                _projectManager.PreviewsManager.OnUpdatePreviewInSet(bitmap, descr, updateLowRes: true, notifyImage: notifyImage);
 
                 return true;
             }
