@@ -1882,7 +1882,7 @@ internal class ProjectManager : IDataEventHandler
         {
             var nadirCamera =
                 ActiveCameraSystemConfiguration.Cameras.Where(c =>
-                    c.ColorType == CameraColor.PAN && c.Position == CameraPosition.Center).FirstOrDefault();
+                    c.ColorType == CameraColor.NIR && c.Position == CameraPosition.Center).FirstOrDefault();
             if (nadirCamera != null)
             {
                 activeOrientation = nadirCamera.Id;
@@ -2631,7 +2631,7 @@ internal class ProjectManager : IDataEventHandler
                     Name = "Nadir"
                 };
                 ActiveCameraSystemConfiguration.AddCameras(ParsedCameraSystemConfiguration.Cameras.Where(cam =>
-                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.PAN)
+                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.NIR)
                     .ToList());
                 break;
             default:
@@ -3075,7 +3075,7 @@ internal class ProjectManager : IDataEventHandler
         var duplicates = WorkingSet.Images.Values.Where(img => img.IsDuplicate).ToList();
         int numDupes = duplicates.Count();
         // A duplicate counts as resolved once its state is anything but Unknown.
-        int numDupesResolved = duplicates.Count(img => img.DuplicateState != ImageData.DuplicateType.Unknown);
+        int numDupesResolved = duplicates.Count(img => img.DuplicateState != 0);
 
         //Position
         var outsideBoundary = WorkingSet.Images.Values.Where(img => !img.IsRequiredPositionOK);
