@@ -16,6 +16,11 @@ namespace VelvaTo.CameraSystem
         Right,
         Back,
         RightFront,
+        // Positions 002's summary report and colour balancing name (N, W, E, S labels).
+        Nadir,
+        West,
+        East,
+        South,
     }
 
     /// <summary>
@@ -26,6 +31,8 @@ namespace VelvaTo.CameraSystem
     {
         RGB,
         NIR,
+        // A mono camera, labelled by its own name in 002's summary report.
+        Mono,
     }
 
     /// <summary>

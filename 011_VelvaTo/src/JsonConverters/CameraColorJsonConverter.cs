@@ -5,7 +5,7 @@ using VelvaTo.CameraSystem;
 namespace VelvaTo.JsonConverters
 {
     /// <summary>
-    /// Reads and writes CameraColor as its name; only "RGB" and "NIR" are accepted, and the match
+    /// Reads and writes CameraColor as its name; only "RGB", "NIR" and "Mono" are accepted, and the match
     /// is case-sensitive.
     /// </summary>
     internal class CameraColorJsonConverter : JsonConverter<CameraColor>
@@ -23,6 +23,7 @@ namespace VelvaTo.JsonConverters
             {
                 "RGB" => CameraColor.RGB,
                 "NIR" => CameraColor.NIR,
+                "Mono" => CameraColor.Mono,
                 _ => throw new JsonException("bad CameraColor json format"),
             };
         }
