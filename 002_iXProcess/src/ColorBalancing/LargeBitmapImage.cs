@@ -1,3 +1,6 @@
+using System.IO;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using P1.ImageSdk;
 
 namespace iXProcess.ColorBalancing;
@@ -77,5 +80,28 @@ internal class LargeBitmapImage {
                 }
             }
         }
+    }
+    /// <summary>
+    /// Writes the pixels to a file, a TIFF for a ".tif"/".tiff" name and a JPEG otherwise; 48-bit
+    /// images keep their 16 bits per channel in a TIFF.
+    /// </summary>
+    public void SaveImage(string path)
+    {
+        BitmapSource source;
+        if (BitmapFormat == BitmapFormat.RGB48)
+            source = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Rgb48, null, Data, Width * 6);
+        else
+        {
+            var bytes = new byte[Data.Length];
+            for (var i = 0; i < Data.Length; i++)
+                bytes[i] = (byte)Data[i];
+            source = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Bgr24, null, bytes, Width * 3);
+        }
+
+        var extension = Path.GetExtension(path).ToLowerInvariant();
+        BitmapEncoder encoder = extension is ".tif" or ".tiff" ? new TiffBitmapEncoder() : new JpegBitmapEncoder();
+        encoder.Frames.Add(BitmapFrame.Create(source));
+        using var stream = File.Create(path);
+        encoder.Save(stream);
     }
 }

@@ -112,13 +112,14 @@ namespace iXProcess.UiGainMapGenerator
                        "GainMaps can also be backed up and restored (right-click on the camera or backup or use the 'hamburger' menu).";
         }
 
-        private void Activate(object? sender, ActivationEventArgs args)
+        private Task Activate(object? sender, ActivationEventArgs args)
         {
             SubscribeToEvents();
             // While a run is in progress the camera list is left as it is. Checked flags and
             // compound halves then cannot change under the loop in OnStartAsync.
             if (!IsRunning)
                 DetectCamerasFromImageFiles();
+            return Task.CompletedTask;
         }
 
         private void SubscribeToEvents()
@@ -167,7 +168,7 @@ namespace iXProcess.UiGainMapGenerator
                 {
                     // OnSave runs only on "yes". The flag is cleared after either answer, so the
                     // prompt is not shown again during the close.
-                    await PopupMessage.ShowYesNo(-1, "GainMap", "There are unsaved gainMaps.\nDo you want to save them?", OnSave);
+                    await PopupMessage.ShowYesNo(-1, "GainMap", "There are unsaved gainMaps.\nDo you want to save them?", OnSave, null);
                     HasUnsavedGainMaps = false;
                 }
 
@@ -187,7 +188,7 @@ namespace iXProcess.UiGainMapGenerator
             {
                 if (HasUnsavedGainMaps)
                 {
-                    await PopupMessage.ShowYesNo(-1, "GainMap", "There are unsaved gainMaps.\nDo you want to save them?", OnSave);
+                    await PopupMessage.ShowYesNo(-1, "GainMap", "There are unsaved gainMaps.\nDo you want to save them?", OnSave, null);
                     HasUnsavedGainMaps = false;
                 }
 

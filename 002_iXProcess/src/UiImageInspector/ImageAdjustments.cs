@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using iXProcess.EventGroups;
+using ImageEngine;
 using iXProcess.ImageAdjustment;
 using iXProcess.MapManagement.MapThumbnails;
 using iXProcess.Project;
@@ -879,9 +880,9 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
 
                 break;
             case (int)EventId.WhiteBalanceGainValueChangedEvent:
-                _config.WhiteBalanceGain = new Color(_uiImageInspectorEventGroup.WhiteBalanceGainValue.Data.R,
-                    _uiImageInspectorEventGroup.WhiteBalanceGainValue.Data.G,
-                    _uiImageInspectorEventGroup.WhiteBalanceGainValue.Data.B);
+                _config.WhiteBalanceGain = new Color(_uiImageInspectorEventGroup.WhiteBalanceGainValue.Data.Red,
+                    _uiImageInspectorEventGroup.WhiteBalanceGainValue.Data.Green,
+                    _uiImageInspectorEventGroup.WhiteBalanceGainValue.Data.Blue);
                 break;
             case (int)EventId.ShowBefore:
                 ShowBeforeImage = _uiConfigurationEventGroup.ShowBeforeImage.Data;

@@ -19,6 +19,7 @@ using DalveRix.Logging;
 
 using P1WindowsFoundation;
 using P1WindowsFoundation.UiMessageBox;
+using UiMessageBox = P1WindowsFoundation.UiMessageBox;
 
 namespace iXProcess.UiImageInspector {
 

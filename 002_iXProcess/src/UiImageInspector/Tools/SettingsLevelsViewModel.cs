@@ -141,13 +141,12 @@ internal class SettingsLevelsViewModel : Settings2Item, IViewAware
         }
 
         // The start and end signals bracket the three GetAuto calls so listeners can treat them as
-        // one change. The tasks are not awaited, so they may still be running when the end signal
-        // is sent.
+        // one change.
         _uiImageInspectorEventGroup.AutoClickedStart.Signal();
         // Passes the histogram length so the tool can scale bin indices to its own range.
-        _ = RedLevelsHistogram.GetAuto(redBlackEnd, redWhiteEnd, RedHistogram.Length);
-        _ = GreenLevelsHistogram.GetAuto(greenBlackEnd, greenWhiteEnd, GreenHistogram.Length);
-        _ = BlueLevelsHistogram.GetAuto(blueBlackEnd, blueWhiteEnd, BlueHistogram.Length);
+        RedLevelsHistogram.GetAuto(redBlackEnd, redWhiteEnd, RedHistogram.Length);
+        GreenLevelsHistogram.GetAuto(greenBlackEnd, greenWhiteEnd, GreenHistogram.Length);
+        BlueLevelsHistogram.GetAuto(blueBlackEnd, blueWhiteEnd, BlueHistogram.Length);
         _uiImageInspectorEventGroup.AutoClickedEnd.Signal();
     }
 

@@ -181,7 +181,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
             }
 
             var bitmap = image.Mat.ToBitmapSource();
-            _projectManager.PreviewsManager.OnUpdatePreviewInSet(bitmap, new PreviewJobDescriptor(ImageData, PreviewSetId));
+            _projectManager.PreviewsManager.OnUpdatePreviewInSet(bitmap, new PreviewJobDescriptor(ImageData, PreviewSetId), true);
         }
 
         public BitmapSource? GetBitmapSource()

@@ -61,7 +61,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             if (job != null && job.CancellationToken.IsCancellationRequested)
             {
                 Logger.LogDebug("Color balancing is cancelled");
-                FinishSequence(success: false, cancelled: true);
+                FinishSequence(success: false, isCancelled: true);
                 return;
             }
 

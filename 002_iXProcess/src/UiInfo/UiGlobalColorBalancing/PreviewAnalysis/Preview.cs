@@ -463,7 +463,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                 var bitmap = GetImage(null, hilightClippedPixels).ToBitmap();
                 
                 var descr = new PreviewJobDescriptor(ImageData, setId, GetConvertConfig());
-                _projectManager.PreviewsManager.OnUpdatePreviewInSet(bitmap, descr);
+                _projectManager.PreviewsManager.OnUpdatePreviewInSet(bitmap, descr, false, true);
 
                 return true;
             }

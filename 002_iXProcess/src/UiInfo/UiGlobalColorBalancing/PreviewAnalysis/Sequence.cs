@@ -62,7 +62,7 @@ internal class Sequence
         FinishSequence(false, false);
     }
 
-    protected virtual void FinishSequence(bool success, bool isCancelled)
+    protected virtual void FinishSequence(bool success = true, bool isCancelled = false)
     {
         // A successful or cancelled sequence leaves the progress group open; only a plain failure
         // closes it here, and Close closes it otherwise.
