@@ -20,6 +20,7 @@ internal interface IColorBalanceJob
     ColorBalancingError ColorBalancingError { get; set; }
     string ErrorMessage { get; set; }
     string WarningMessage { get; set; }
+    string Info { get; set; }
     List<ImageData> ImageProblemsList { get; set; }
     void Run();
 }

@@ -295,7 +295,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
                     NotifyOfPropertyChange(() => IsColorBalancingEnabled);
                     break;
                 case EventId.kThumbnailProcessing:
-                    CreatingThumbnails = _projectEventGroup.ThumbnailProcessingState.Data == ThumbnailProcessingState.Processing;
+                    CreatingThumbnails = _projectEventGroup.ThumbnailProcessingState.Data == ThumbnailBatchEngine.ThumbnailGeneratorState.Running;
                     if (!CreatingThumbnails)
                         Progress = 0;
                     NotifyOfPropertyChange(() => EnableSave);                    

@@ -16,6 +16,7 @@ using System.Windows.Media.Animation;
 using P1.ImageSdk;
 using DalveRix;
 using P1WindowsFoundation.UiMessageBox;
+using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
 
 namespace iXProcess.UiInfo.UiImageAdjustments
 {

@@ -1548,7 +1548,7 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
                 break;
             case EventId.kThumbnailProcessing:
                 // Progress is reset only when processing ends, so a new run starts from zero.
-                CreatingThumbnails = _projectEventGroup.ThumbnailProcessingState.Data == ThumbnailProcessingState.kProcessing;
+                CreatingThumbnails = _projectEventGroup.ThumbnailProcessingState.Data == ThumbnailBatchEngine.ThumbnailGeneratorState.Running;
                 if (!CreatingThumbnails)
                 {
                     Progress = 0;

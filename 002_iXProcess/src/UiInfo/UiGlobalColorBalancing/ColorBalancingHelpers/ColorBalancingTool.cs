@@ -10,6 +10,7 @@ using System.Windows.Media.Imaging;
 using System.Linq;
 using Emgu.CV.CvEnum;
 using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
+using Color = System.Drawing.Color;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 {

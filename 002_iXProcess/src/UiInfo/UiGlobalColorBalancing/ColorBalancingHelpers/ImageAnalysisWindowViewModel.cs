@@ -22,6 +22,7 @@ using Emgu.CV.Structure;
 using Emgu.CV;
 using P1WindowsFoundation.UiTitleBar;
 using System.ComponentModel;
+using Window = System.Windows.Window;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 {

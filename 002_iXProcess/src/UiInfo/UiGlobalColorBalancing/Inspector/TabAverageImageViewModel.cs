@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;
 using Emgu.CV;
 using P1WindowsFoundation.UiProgressBarDialog;
 using P1WindowsFoundation.UiProgressBar;
+using Window = P1WindowsFoundation.Window;
 
 namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 {

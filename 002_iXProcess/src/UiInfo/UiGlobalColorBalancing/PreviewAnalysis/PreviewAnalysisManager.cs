@@ -551,7 +551,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
          }
 
          List<ImageData> images = _projectManager.WorkingSet.Images.Values.Where( i => (i.Configuration.ColorType == default( CameraColor )) &&
-                                                                                       (i.Configuration.Position == CameraPosition.kNadir) ).ToList();
+                                                                                       (i.Configuration.Position == CameraPosition.Nadir) ).ToList();
 
          return OnAddImagesForAnalysis( images );
       }
@@ -627,7 +627,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                {
                   noImagesFailed++;
                }
-               else if( image.Configuration.Position != CameraPosition.kNadir )
+               else if( image.Configuration.Position != CameraPosition.Nadir )
                {
                   noImagesFailed++;
                }
@@ -1347,7 +1347,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             return null;
          }
 
-         return new GenerateProofReadPreviewsJob( _projectManager, _previewList, _imagesToAnalyzeDictionary, overwriteIIQPreviews:true )
+         return new GenerateProofReadPreviewsJob( _projectManager, _previewList, _imagesToAnalyzeDictionary, overwrite:true )
          {
             OnCompletion = OnGenerateProofReadPreviewJobDone
          };
