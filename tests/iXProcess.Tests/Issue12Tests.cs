@@ -90,3 +90,28 @@ public class Issue12Tests
         Assert.Equal((6, 230), (flat.Stride, flat.SaturationLimit));
     }
 }
+
+public class Issue12ExposureAndTemplateTests
+{
+    /// <summary>A gray scene: a left-to-right ramp, scaled by the given exposure factor.</summary>
+    private static Image<Bgr, float> Scene(float exposure, int width = 40, int height = 20)
+    {
+        var image = new Image<Bgr, float>(width, height);
+        for (int y = 0; y < height; y++)
+            for (int x = 0; x < width; x++)
+                for (int c = 0; c < 3; c++)
+                    image.Data[y, x, c] = (40f + 4f * x) * exposure;
+        return image;
+    }
+
+    [Fact]
+    public void ExposureDeviation_OfTheSameSceneAtHalfTheLight_IsLowerBy1Point8Stops_AndZeroForALineImage()
+    {
+        var bright = iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ExposureUtility.CalculateExposureDeviation(Scene(1f));
+        var dark = iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ExposureUtility.CalculateExposureDeviation(Scene(0.5f));
+
+        // The 8-bit luma histogram rounds down, so the difference is close to, not exactly, 1.8.
+        Assert.Equal(1.8, bright - dark, 1);
+        Assert.Equal(0f, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ExposureUtility.CalculateExposureDeviation(Scene(1f, 1, 20)));
+    }
+}
