@@ -15,7 +15,7 @@ namespace iXProcess.Project
         /// coefficient array counts only if not null. Levels go through its setter, so a matrix
         /// that is not 3x3 is left null.
         /// </summary>
-        public ThumbnailAdjustments(ulong imageId, double gain, double[] coefficientsX, double[] coefficientsY, float[,] levels)
+        public ThumbnailAdjustments(ulong imageId, double gain, double[] coefficientsX = null, double[] coefficientsY = null, float[,] levels = null)
         {
             this._imageId = imageId;
             this._gain = gain;
