@@ -19,6 +19,15 @@ public class Image<TColor, TDepth> : IInputOutputArray, IDisposable
 
     public Image(Size size) : this(size.Width, size.Height) { }
 
+    /// <summary>An image filled with one colour.</summary>
+    public Image(int width, int height, TColor value) : this(width, height)
+    {
+        var c = Color(value);
+        for (int y = 0; y < height; y++)
+            for (int x = 0; x < width; x++)
+                for (int k = 0; k < Channels; k++) Data[y, x, k] = FromDouble(c[k]);
+    }
+
     /// <summary>Reads an image file, converted to this colour and depth.</summary>
     public Image(string fileName)
     {
