@@ -61,7 +61,7 @@ internal class AreaHistogramWindowViewModel : UiWindow, IDataEventHandler
         _colorBalancingEventGroup.WhitePointNoiseThresholdDataEvent.Subscribe(dispatcher);
         _colorBalancingEventGroup.WhitePointThresholdDataEvent.Subscribe(dispatcher);
 
-        HistogramViewModel = new HistogramViewModel();
+        HistogramViewModel = new HistogramViewModel(null, null);
     }
 
     /// <summary>

@@ -141,6 +141,23 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 		}
 
 		/// <summary>
+		/// De-hazes the image's preview with the given per-colour limits and shows the result; an
+		/// image without a preview file is skipped.
+		/// </summary>
+		private void GenerateDehazePreview(ImageData imageData, int[,] dehazeParameters)
+		{
+			var path = imageData.GetPreviewPath(false);
+			if (!File.Exists(path))
+			{
+				Logger.LogDebug("No preview to de-haze at " + path);
+				return;
+			}
+
+			using var preview = new System.Drawing.Bitmap(path);
+			ShowImage(ColorBalancingTool.Dehaze(preview, dehazeParameters));
+		}
+
+		/// <summary>
 		/// Use this method to calculate an area histogram. We use the previews
 		/// for all images.
 		/// </summary>

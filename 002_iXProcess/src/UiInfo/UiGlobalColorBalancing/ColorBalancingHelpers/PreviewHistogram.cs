@@ -19,7 +19,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
         /// <summary>
         /// draw histogram based on Image&lt;Bgr,byte&gt; using DenseHistogram
         /// </summary>
-        public static void DrawHistogram(Canvas canvas, Image<Bgr, byte> image, bool clear = true, bool drawColors = false, bool smooth = true)
+        public static void DrawHistogram(this Canvas canvas, Image<Bgr, byte> image, bool clear = true, bool drawColors = false, bool smooth = true)
         {
             // A null image or canvas draws nothing and leaves the canvas untouched.
             if (image == null || canvas == null)

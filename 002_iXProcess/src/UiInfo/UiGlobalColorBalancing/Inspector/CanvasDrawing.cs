@@ -82,14 +82,17 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
         /// <summary>
         /// Draws the data scaled so that maxValue reaches the top edge, with y clamped to the
         /// canvas height. The first point uses data[1], not data[0], so the start point and the
-        /// first segment share the same value. maxValue must not be zero.
+        /// first segment share the same value. Without a maxValue (0), the data's own maximum
+        /// reaches the top edge.
         /// </summary>
-        public static void DrawLine(Canvas canvas, double[] data, Brush color, float maxValue)
+        public static void DrawLine(this Canvas canvas, double[] data, Brush color, float maxValue = 0)
         {
             if (data.Length < 2)
             {
                 return;
             }
+            if (maxValue == 0)
+                maxValue = (float)data.Max();
             var height = canvas.ActualHeight;
 
             var widthOffset = (canvas.ActualWidth - 1) / (data.Length - 1);
@@ -162,7 +165,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
         /// Example: with boxSize 3, result[0] = (d0 + d0 + d1) / 3. With an even boxSize, the
         /// window leans to the right. boxSize must be at least 1.
         /// </summary>
-        public static double[] SmoothArray(double[] data, int boxSize)
+        public static double[] SmoothArray(this double[] data, int boxSize)
         {
             // Create a simple average weight kernel fo the given box size
             var kernel = Enumerable.Repeat(1.0 / boxSize, boxSize).ToArray();

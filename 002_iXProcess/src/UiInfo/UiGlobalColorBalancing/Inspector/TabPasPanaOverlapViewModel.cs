@@ -259,10 +259,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                 if (ShowHistogram)
                 {
-                    // The histogram is drawn from a separate GetImage call with its own target
-                    // luminosity, not from the bitmap shown above it. Fog is shown only for these
-                    // three capture images, not for overlap strips.
-                    PreviewHistogram.DrawHistogram(_histogramCanvas[0], preview.GetImage(targetLuminosity: 255.5f), stretch:true, _showColorHistograms, showFog: true);
+                    // The histogram is drawn from a separate GetImage call with its own clip
+                    // limit, not from the bitmap shown above it.
+                    PreviewHistogram.DrawHistogram(_histogramCanvas[0], preview.GetImage(clipLimit: 255.5f), clear: true, _showColorHistograms);
                 }
             }
 
@@ -274,7 +273,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                 if (ShowHistogram)
                 {
-                    PreviewHistogram.DrawHistogram(_histogramCanvas[1], preview.GetImage(targetLuminosity: 255.5f), stretch: true, _showColorHistograms, showFog: true);
+                    PreviewHistogram.DrawHistogram(_histogramCanvas[1], preview.GetImage(clipLimit: 255.5f), clear: true, _showColorHistograms);
                 }
             }
 
@@ -285,7 +284,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                 if (ShowHistogram)
                 {
-                    PreviewHistogram.DrawHistogram(_histogramCanvas[2], preview.GetImage(targetLuminosity: 255.5f), stretch: true, _showColorHistograms, showFog: true);
+                    PreviewHistogram.DrawHistogram(_histogramCanvas[2], preview.GetImage(clipLimit: 255.5f), clear: true, _showColorHistograms);
                 }
             }
 
@@ -306,7 +305,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                     if (ShowHistogram)
                     {
-                        PreviewHistogram.DrawHistogram(_histogramCanvas[3], overlapImage, true, _showColorHistograms, showFog: false);
+                        PreviewHistogram.DrawHistogram(_histogramCanvas[3], overlapImage, true, _showColorHistograms);
                     }
 
                     _otherFrontIndex = new Tuple<int, int>(otherImage.ImageData.LineNo, otherImage.ImageData.NoInLine);
@@ -324,7 +323,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                     if (ShowHistogram)
                     {
-                        PreviewHistogram.DrawHistogram(_histogramCanvas[12], overlapImage, true, _showColorHistograms, showFog: false);
+                        PreviewHistogram.DrawHistogram(_histogramCanvas[12], overlapImage, true, _showColorHistograms);
                     }
 
                     _otherBackIndex = new Tuple<int, int>(otherImage2.ImageData.LineNo, otherImage2.ImageData.NoInLine);
@@ -359,7 +358,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[4], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[4], overlapImage, true, _showColorHistograms);
                         }
 
                         // Click targets are set only in the branch that filled the matching slot,
@@ -373,7 +372,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[8], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[8], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherRight0Index = new Tuple<int, int>(otherImage3.ImageData.LineNo, otherImage3.ImageData.NoInLine);
@@ -400,7 +399,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[5], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[5], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherLeft1Index = new Tuple<int, int>(otherImage4.ImageData.LineNo, otherImage4.ImageData.NoInLine);
@@ -412,7 +411,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[9], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[9], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherRight1Index = new Tuple<int, int>(otherImage4.ImageData.LineNo, otherImage4.ImageData.NoInLine);
@@ -439,7 +438,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[4], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[4], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherLeft0Index = new Tuple<int, int>(otherImage5.ImageData.LineNo, otherImage5.ImageData.NoInLine);
@@ -451,7 +450,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[8], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[8], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherRight0Index = new Tuple<int, int>(otherImage5.ImageData.LineNo, otherImage5.ImageData.NoInLine);
@@ -478,7 +477,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[5], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[5], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherLeft1Index = new Tuple<int, int>(otherImage6.ImageData.LineNo, otherImage6.ImageData.NoInLine);
@@ -490,7 +489,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                         if (ShowHistogram)
                         {
-                            PreviewHistogram.DrawHistogram(_histogramCanvas[9], overlapImage, true, _showColorHistograms, showFog: false);
+                            PreviewHistogram.DrawHistogram(_histogramCanvas[9], overlapImage, true, _showColorHistograms);
                         }
 
                         _otherRight1Index = new Tuple<int, int>(otherImage6.ImageData.LineNo, otherImage6.ImageData.NoInLine);
@@ -518,7 +517,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[6], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[6], overlapImage, true, _showColorHistograms);
                             }
                         }
                         else
@@ -528,7 +527,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[10], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[10], overlapImage, true, _showColorHistograms);
                             }
                         }
                     }
@@ -545,7 +544,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[7], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[7], overlapImage, true, _showColorHistograms);
                             }
                         }
                         else
@@ -555,7 +554,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[11], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[11], overlapImage, true, _showColorHistograms);
                             }
                         }
                     }
@@ -578,7 +577,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[6], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[6], overlapImage, true, _showColorHistograms);
                             }
                         }
                         else
@@ -588,7 +587,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[10], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[10], overlapImage, true, _showColorHistograms);
                             }
                         }
                     }
@@ -605,7 +604,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[7], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[7], overlapImage, true, _showColorHistograms);
                             }
                         }
                         else
@@ -615,7 +614,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                             if (ShowHistogram)
                             {
-                                PreviewHistogram.DrawHistogram(_histogramCanvas[11], overlapImage, true, _showColorHistograms, showFog: false);
+                                PreviewHistogram.DrawHistogram(_histogramCanvas[11], overlapImage, true, _showColorHistograms);
                             }
                         }
                     }
