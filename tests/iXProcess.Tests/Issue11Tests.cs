@@ -1,5 +1,7 @@
 using iXProcess.Database;
+using iXProcess.ImageChecks;
 using iXProcess.PreviewsManagement;
+using iXProcess.SunAngle;
 
 namespace iXProcess.Tests;
 
@@ -39,5 +41,34 @@ public class Issue11Tests
         }
         using (var db = factory.CreateDbContext(new[] { folder }))
             Assert.Equal(time, db.ImagePreviews.Find("img1")!.CreationTime);
+    }
+    [Fact]
+    public void ImageChecks_MissingFileFails_CancelledRunFails_AndMissingIsReportedBeforeCancel()
+    {
+        string existing = Path.GetTempFileName();
+        string missing = existing + ".gone";
+        var findFile = new FindIIQImageCheck();
+        var cancelled = new CancellationTokenSource();
+        cancelled.Cancel();
+
+        Assert.True(findFile.RunTest(existing, new CancellationTokenSource()).Succeed);
+        Assert.False(findFile.RunTest(missing, new CancellationTokenSource()).Succeed);
+        var stopped = findFile.RunTest(existing, cancelled);
+        Assert.False(stopped.Succeed);
+        Assert.Contains("was cancelled", stopped.Error);
+        Assert.Equal($"{missing} - file do not exists", new FrameSizeImageCheck().RunTest(missing, cancelled).Error);
+        File.Delete(existing);
+    }
+
+    [Fact]
+    public void SunPosition_AtNoonAndMidnight_MatchesTheSolarAlmanac()
+    {
+        SunAngleCalculator.GetSunPosition(12, 0, 0, 2020, 4, 1, 55, 12, out double noonAltitude, out double noonAzimuth);
+        SunAngleCalculator.GetSunPosition(0, 0, 0, 2020, 4, 1, 55, 12, out double nightAltitude, out double nightAzimuth);
+
+        Assert.InRange(noonAltitude, 38.5, 39.5);
+        Assert.InRange(noonAzimuth, 193.8, 194.8);
+        Assert.InRange(nightAltitude, -30.2, -29.2);
+        Assert.InRange(nightAzimuth, 12.2, 13.2);
     }
 }
