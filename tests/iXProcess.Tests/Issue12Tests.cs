@@ -114,4 +114,28 @@ public class Issue12ExposureAndTemplateTests
         Assert.Equal(1.8, bright - dark, 1);
         Assert.Equal(0f, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ExposureUtility.CalculateExposureDeviation(Scene(1f, 1, 20)));
     }
+    [Fact]
+    public void DeHaze_FindsEachChannelsBlackAndWhitePointInThePreviews_AndStretchesThemToTheFullRange()
+    {
+        // A hazy preview: red covers 60..200, green and blue 40..220.
+        var preview = new Image<Bgr, byte>(16, 16);
+        for (int y = 0; y < 16; y++)
+            for (int x = 0; x < 16; x++)
+            {
+                int i = x + 16 * y;
+                preview.Data[y, x, 2] = (byte)(60 + i % 141);
+                preview.Data[y, x, 1] = preview.Data[y, x, 0] = (byte)(40 + i % 181);
+            }
+        var tool = new iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers.ColorBalancingTool(null!);
+        tool.SetPreviewHistogram(preview);
+
+        var levels = tool.GetDehazeParameters(0, 0);
+        Assert.Equal(new[,] { { 60, 55 }, { 40, 35 }, { 40, 35 } }, levels);
+        // Shared levels: the lowest black point blended halfway towards each channel's own, the highest white point.
+        Assert.Equal(new[,] { { 50, 35 }, { 40, 35 }, { 40, 35 } }, tool.GetDehazeParameters(0, 0, false, 0.5));
+
+        var clear = iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers.ColorBalancingTool.DehazeImage(preview, levels);
+        Assert.Equal((0, 0), (clear.Data[0, 0, 2], clear.Data[0, 0, 1]));
+        Assert.Equal((254, 255), (clear.Data[8, 12, 2], clear.Data[11, 4, 1])); // red 200 and green 220 at the top
+    }
 }
