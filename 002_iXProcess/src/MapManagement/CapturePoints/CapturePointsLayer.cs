@@ -32,7 +32,7 @@ namespace iXProcess.MapManagement.CapturePoints
 		private Dictionary<int, CapturePointPresentation> _capturePointPresentations = new Dictionary<int, CapturePointPresentation>();
 		private List<CapturePointSpanPresentation> _capturePointSpanPresentations = new List<CapturePointSpanPresentation>();
 		private CapturePointPresentation _capturePointFocusPresentation = null;
-		private CapturePointPresentation.ImageFootprint _footprintMode = CapturePointPresentation.ImageFootprint.Rgb;
+		private CapturePointPresentation.ImageFootprint _footprintMode = CapturePointPresentation.ImageFootprint.RgbOnly;
 
 
 		private DataEventDispatcher _dataEventDispatcher = null;
@@ -127,7 +127,7 @@ namespace iXProcess.MapManagement.CapturePoints
 
 		public void SetFootprintMode(bool isRgb)
 		{
-			_footprintMode = isRgb ? CapturePointPresentation.ImageFootprint.Rgb : CapturePointPresentation.ImageFootprint.NirOnly;
+			_footprintMode = isRgb ? CapturePointPresentation.ImageFootprint.RgbOnly : CapturePointPresentation.ImageFootprint.NirOnly;
 		}
 
 		/// <summary>
@@ -488,7 +488,7 @@ namespace iXProcess.MapManagement.CapturePoints
 				SolviZa.GeoPolygon lastFootprint = null;
 				// The footprint type is fixed once per line from the mode, so blocking tests use
 				// the same footprint that gets drawn.
-				PasPanaCapturePointPass.FootprintType footprintType = (_footprintMode == CapturePointPresentation.ImageFootprint.Rgb) ? PasPanaCapturePointPass.FootprintType.RGB : PasPanaCapturePointPass.FootprintType.NIR;
+				PasPanaCapturePointPass.FootprintType footprintType = (_footprintMode == CapturePointPresentation.ImageFootprint.RgbOnly) ? PasPanaCapturePointPass.FootprintType.RGB : PasPanaCapturePointPass.FootprintType.NIR;
 				for (int i = 0; i < capturePoints.Count; ++i)
 				{
 					PasPanaCapturePointPass capturePoint = capturePoints[i];
@@ -498,7 +498,7 @@ namespace iXProcess.MapManagement.CapturePoints
 					bool isExcludedAreaIntersecting = IsExcludedAreaIntersecting(footprint);
 					if (isExcludedAreaIntersecting)
 					{
-						capturePoint.FootprintBlockingStatus = (footprintType == PasPanaCapturePointPass.FootprintType.RGB) ? PasPanaCapturePointPass.FootprintBlockingState.RGB : PasPanaCapturePointPass.FootprintBlockingState.NIR;
+						capturePoint.FootprintBlockingStatus = (footprintType == PasPanaCapturePointPass.FootprintType.RGB) ? PasPanaCapturePointPass.FootprintBlockingState.RgbBlocked : PasPanaCapturePointPass.FootprintBlockingState.NirBlocked;
 						capturePoint.IsIncludedInColorBalancing = false;
 						// The first blocked capture closes any open clear run; later blocked
 						// captures only extend stopBlockedSection.
@@ -575,7 +575,7 @@ namespace iXProcess.MapManagement.CapturePoints
 
 					// RGB mode fills only the top polygon and NIR-only mode fills only polyfoot.
 					// The last branch, which builds both, is for any other mode value.
-					if(_footprintMode == CapturePointPresentation.ImageFootprint.Rgb)
+					if(_footprintMode == CapturePointPresentation.ImageFootprint.RgbOnly)
 					{
 						polygon = CreateAggregatePolygonSpanningCapturePoints(s.Start, s.Stop, true);
 					} else if (_footprintMode == CapturePointPresentation.ImageFootprint.NirOnly)
