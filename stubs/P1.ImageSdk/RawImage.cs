@@ -52,6 +52,9 @@ namespace P1.ImageSdk
             return false;
         }
 
+        /// <summary>The raw data is not decoded, so there is no raw histogram.</summary>
+        public Histogram GetRawHistogramData() => null;
+
         public (int, int) GetCanvasDimensions(ConvertConfig config) => (0, 0);
 
         public IBitmapImage Convert(ConvertConfig config, Action<float> progress, bool useNativeMemory)
