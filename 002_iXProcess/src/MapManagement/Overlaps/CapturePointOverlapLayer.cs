@@ -92,8 +92,8 @@ namespace iXProcess.MapManagement.Overlaps
                         {
                             // An overlap is kept when either image is RGB; others are skipped and
                             // never counted, so progress can stop below its maximum.
-                            if ((overlap.ToImage != null && overlap.ToImage.Configuration.ColorType == CameraColor.Rgb) || 
-                                (overlap.FromImage != null && overlap.FromImage.Configuration.ColorType == CameraColor.Rgb))
+                            if ((overlap.ToImage != null && overlap.ToImage.Configuration.ColorType == CameraColor.RGB) || 
+                                (overlap.FromImage != null && overlap.FromImage.Configuration.ColorType == CameraColor.RGB))
                             {
                                 var presentation =
                                     new CapturePointOverlapPresentation(overlap, _overlapEventGroup, _dispatcher, ImageFootprint.RgbOnly);

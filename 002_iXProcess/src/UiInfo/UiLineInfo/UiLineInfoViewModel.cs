@@ -18,6 +18,7 @@ using iXProcess.UiInfo.UiLineInfo.Charts;
 using iXProcess.Utils;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
+using Color = System.Windows.Media.Color;
 using LiveCharts;
 using LiveCharts.Configurations;
 
@@ -636,7 +637,7 @@ namespace iXProcess.UiInfo.UiLineInfo
 
             // Only included images become the focused image. An excluded image is still marked
             // selected, and Info shows a message instead.
-            if (image.IncludedState == ImageIncludedState.INCLUDED)
+            if (image.IncludedState == iXProcess.UiImageTree.FlightItem.IncludedType.Included)
             {
                 _selectedUniqueId = image.UniqueID;
                 _imageSelection.SetFocusedImage(image.UniqueID);
@@ -682,7 +683,7 @@ namespace iXProcess.UiInfo.UiLineInfo
                 _selectedUniqueId = ""; // Default to no image to select
 
                 var image = _images[i];
-                if (image != null && image.IncludedState == ImageIncludedState.INCLUDED)
+                if (image != null && image.IncludedState == iXProcess.UiImageTree.FlightItem.IncludedType.Included)
                 {
                     if (_linePointReducer.HasReducedPoints)
                     {

@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using iXProcess.EventGroups;
 using iXProcess.FlightPlanUtils;
 using iXProcess.Project;
+using iXProcess.UiImageTree;
 using static iXProcess.UiImageTree.FlightItem;
 using iXProcess.UiSettings;
 using iXProcess.UiSettings.DataObjectSettings;

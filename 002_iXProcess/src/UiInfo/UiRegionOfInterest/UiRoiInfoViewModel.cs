@@ -82,7 +82,7 @@ namespace iXProcess.UiInfo.UiRegionOfInterest
         {
             foreach (var item in _projectManager.FullSet.Images.Values)
             {
-                item.IncludedState = item.IsInROI ? FlightItem.IncludedType.kIncluded : FlightItem.IncludedType.kExcluded;
+                item.IncludedState = item.IsInROI ? FlightItem.IncludedType.Included : FlightItem.IncludedType.Excluded;
             }
         }
 
