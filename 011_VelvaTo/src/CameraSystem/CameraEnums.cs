@@ -33,6 +33,11 @@ namespace VelvaTo.CameraSystem
         NIR,
         // A mono camera, labelled by its own name in 002's summary report.
         Mono,
+        // Single-band and four-band (RGB and NIR) cameras 002's overlap panel and compound
+        // thumbnails name.
+        Red,
+        Blue,
+        RGBN,
     }
 
     /// <summary>
@@ -48,6 +53,12 @@ namespace VelvaTo.CameraSystem
         Rotate270,
         // A mirrored sensor image, as 002's image jobs map it to a flip.
         Mirrored,
+        // Orientations 002's map thumbnails rotate by (CJ, FJ, FCJ) and its compound side
+        // images are set to (LANDSCAPE).
+        CJ,
+        FJ,
+        FCJ,
+        LANDSCAPE,
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ using VelvaTo.CameraSystem;
 namespace VelvaTo.JsonConverters
 {
     /// <summary>
-    /// Reads and writes CameraColor as its name; only "RGB", "NIR" and "Mono" are accepted, and the match
+    /// Reads and writes CameraColor as its name; only "RGB", "NIR", "Mono", "Red", "Blue" and "RGBN" are accepted, and the match
     /// is case-sensitive.
     /// </summary>
     internal class CameraColorJsonConverter : JsonConverter<CameraColor>
@@ -24,6 +24,9 @@ namespace VelvaTo.JsonConverters
                 "RGB" => CameraColor.RGB,
                 "NIR" => CameraColor.NIR,
                 "Mono" => CameraColor.Mono,
+                "Red" => CameraColor.Red,
+                "Blue" => CameraColor.Blue,
+                "RGBN" => CameraColor.RGBN,
                 _ => throw new JsonException("bad CameraColor json format"),
             };
         }

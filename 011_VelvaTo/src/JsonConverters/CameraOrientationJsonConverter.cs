@@ -26,6 +26,10 @@ namespace VelvaTo.JsonConverters
                 "Rotate90" => CameraOrientation.Rotate90,
                 "Rotate180" => CameraOrientation.Rotate180,
                 "Rotate270" => CameraOrientation.Rotate270,
+                "CJ" => CameraOrientation.CJ,
+                "FJ" => CameraOrientation.FJ,
+                "FCJ" => CameraOrientation.FCJ,
+                "LANDSCAPE" => CameraOrientation.LANDSCAPE,
                 _ => throw new JsonException("bad CameraOrientation json format"),
             };
         }
