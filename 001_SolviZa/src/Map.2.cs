@@ -49,5 +49,13 @@ namespace SolviZa
 			InterMAPhics.Native.Set(getNativeObject(), "LocalCacheMode", mode);
 			System.GC.KeepAlive(this);
 		}
+
+		/// <summary>
+		/// The areas the source covers, as the engine holds them (none when it holds nothing).
+		/// </summary>
+		public unsafe System.Collections.Generic.List<GeoExtent> Extents
+		{
+			get { return InterMAPhics.Native.Get<System.Collections.Generic.List<GeoExtent>>(getNativeObject(), "Extents") ?? new System.Collections.Generic.List<GeoExtent>(); }
+		}
 	}
 }

@@ -880,6 +880,15 @@ namespace SolviZa
             /// 32 bit floating point raster for elevation shading
             /// </summary> 
             Elevation32F = 196611,
+            /// <summary>
+            /// Names 002's map loading compares a source's data type with; the engine gives none
+            /// of them, so they follow on from Elevation32F.
+            /// </summary>
+            None,
+            Raster,
+            DigitalTerrainModel0,
+            DigitalTerrainModel1,
+            DigitalTerrainModel2,
         }
         /// <summary>
         /// Format type used to store the map file downloaded from a web service.

@@ -211,6 +211,12 @@ namespace SolviZa {
 				}
 				return null;
 			}
+			set {
+				// Stored as the native background color, read back by the getter above.
+				InterMAPhics.Color* nativeColor = getNativeObject()->backgroundColor();
+				InterMAPhics.Native.Set( nativeColor, "BackgroundColor", value.RGBA);
+				GC.KeepAlive(this);
+			}
 		}
 
 		public unsafe InterMAPhics.ScreenString* getNativeObject(){
