@@ -88,7 +88,7 @@ internal class FocusLayer : PresentationLayer2D, IMapLayer, IDataEventHandler
         {
           var footprintType = isRgbCamera
               ? PasPanaCapturePointPass.FootprintType.RGB
-              : PasPanaCapturePointPass.FootprintType.Pana;
+              : PasPanaCapturePointPass.FootprintType.NIR;
           panaFootprintPoints = pasPanaCapturePointPass.GetAggregatedImageFootprintPoints(footprintType);
         }
       }

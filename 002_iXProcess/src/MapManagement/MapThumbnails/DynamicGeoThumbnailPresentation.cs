@@ -55,7 +55,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                         // time it is loaded.
                         var clone = new Bitmap(Preview);
                         Rotate(ref clone, Orientation);
-                        loaded = LoadGeoImage(clone, ref geoImage, false);
+                        loaded = LoadGeoImage(clone, out geoImage, false);
                         clone.Dispose();
                     }
                     catch (Exception e)
@@ -75,7 +75,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                     {
                         Bitmap b = new Bitmap(path);
                         Rotate(ref b, Orientation);
-                        loaded = LoadGeoImage(b, ref geoImage, false);
+                        loaded = LoadGeoImage(b, out geoImage, false);
                         b.Dispose();
                     }
 
@@ -113,7 +113,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                     {
                         Bitmap b = new Bitmap(path);
                         Rotate(ref b, Orientation);
-                        loaded = LoadGeoImage(b, ref geoImage, false);
+                        loaded = LoadGeoImage(b, out geoImage, false);
                         b.Dispose();
                     }
 

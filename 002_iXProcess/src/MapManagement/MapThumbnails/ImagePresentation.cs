@@ -397,7 +397,7 @@ namespace iXProcess.MapManagement.MapThumbnails
             // images are later derived from it by shifting.
             return new CameraConfiguration(null)
             {
-                Position = CameraPosition.BACK,
+                Position = CameraPosition.Back,
                 ColorType = CameraColor.RGBN,
                 Yaw = 90,
                 Pitch = 90,
@@ -492,7 +492,7 @@ namespace iXProcess.MapManagement.MapThumbnails
 
             // Pitch adjustment is turned off for this project type and for BACK-mounted cameras;
             // the compound side images use a BACK config, so they always take this branch.
-            if(_projectManager.IsPasPana || config.Position == CameraPosition.BACK)
+            if(_projectManager.IsPasPana || config.Position == CameraPosition.Back)
             {
                 adjustPitch = false;
             }

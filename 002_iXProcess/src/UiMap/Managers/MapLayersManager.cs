@@ -188,7 +188,7 @@ namespace iXProcess.UiMap.Managers
 			{
 				var cameraConfigId = _projectEventGroup.SelectedCamera.Data;
 				var camera = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => (cam.Id == cameraConfigId));
-				_focusLayer.ShowFocusObjects(image, _projectManager.IsPasPana, camera.ColorType == CameraColor.Color, _showFocusImageLabel, _dispatcher);
+				_focusLayer.ShowFocusObjects(image, _projectManager.IsPasPana, camera.ColorType == CameraColor.RGB, _showFocusImageLabel, _dispatcher);
 			}
 			else
 			{
@@ -1004,8 +1004,8 @@ namespace iXProcess.UiMap.Managers
 						// the footprint mode is left as it is.
 						if (camera == null)
 							break;
-						_capturePointsLayer.SetFootprintMode(camera.ColorType == CameraColor.Color);
-						_capturePointOverlapLayer.SetFootprintMode(camera.ColorType == CameraColor.Color);
+						_capturePointsLayer.SetFootprintMode(camera.ColorType == CameraColor.RGB);
+						_capturePointOverlapLayer.SetFootprintMode(camera.ColorType == CameraColor.RGB);
 					}
 					break;
 				}
@@ -1081,6 +1081,24 @@ namespace iXProcess.UiMap.Managers
 			}
 
 			_flightLinesLayer.UpdateLinePassItems(linePasses);
+		}
+
+		// Takes both overlap layers out of the viewport and the layer list, so only the one created
+		// next is shown.
+		private void RemoveOverlapLayers()
+		{
+			if (_overlapLayer != null)
+			{
+				_viewport.remove(_overlapLayer);
+				_mapLayers.Remove(_overlapLayer);
+				_overlapLayer = null;
+			}
+			if (_capturePointOverlapLayer != null)
+			{
+				_viewport.remove(_capturePointOverlapLayer);
+				_mapLayers.Remove(_capturePointOverlapLayer);
+				_capturePointOverlapLayer = null;
+			}
 		}
 
 		private void CreateOverlapLayer()
@@ -1295,7 +1313,7 @@ namespace iXProcess.UiMap.Managers
 			var camera = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => (cam.Id == activeOrientation));
 			_capturePointsLayer.CreatePresentations(includedCpps, excludedCpps,
 				configurations, 
-				camera.ColorType == CameraColor.Color, isThresholdUpdate);
+				camera.ColorType == CameraColor.RGB, isThresholdUpdate);
 		}
 
 		private void Cancel()
@@ -1912,6 +1930,21 @@ namespace iXProcess.UiMap.Managers
 			catch (Exception e)
 			{
 				Logger.LogWarning("MapLayersManager: Cannot find zoom range for plan. " + e.Message);
+			}
+		}
+
+		// Vector plan maps (terrain model, covered and project area) are shown as they are drawn by
+		// the engine; 001's map layer holds no line colour, so the colour is not passed on.
+		private void AddVectorMap(SolviZa.MapSource map, SolviZa.Color color, bool visible, bool reloadMaps)
+		{
+			var layer = new IXMapLayer(map, "");
+			layer.Visibility = visible;
+			layer.IsActive = visible;
+			_viewport.add(layer);
+			_mapLayers.Add(layer);
+			if (reloadMaps)
+			{
+				MoveLayer(layer.Title, LayersMoveActions.SendToBack);
 			}
 		}
 
