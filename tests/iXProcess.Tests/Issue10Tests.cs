@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using iXProcess.MapManagement.CustomPolygons.GeoComments;
 using iXProcess.MapManagement.CustomPolygons.ROIPolygon;
+using iXProcess.MapManagement.Overlaps;
 using SolviZa;
 
 namespace iXProcess.Tests;
@@ -46,5 +47,21 @@ public class Issue10Tests
         Assert.Equal(small, layer.GetCommentAt(At(55.5, 9.5)));
         Assert.Equal(large, layer.GetCommentAt(At(55.1, 9.1)));
         Assert.Equal(-1, layer.GetCommentAt(At(57, 9.5)));
+    }
+
+    [Fact]
+    public void Overlap_ForwardFootprintShiftedByFortyPercentCoversSixtyPercent()
+    {
+        var calculator = OverlapCalculator.Instance;
+        var image = Square(55, 9, 0.01);
+        var forward = Square(55, 9.004, 0.01);
+
+        var (intersection, area) = calculator.FindIntersection(image, forward);
+        var (none, noArea) = calculator.FindIntersection(image, Square(55, 9.02, 0.01));
+
+        Assert.NotNull(intersection);
+        Assert.InRange(area / calculator.GetArea(image) * 100, 59.5, 60.5);
+        Assert.Null(none);
+        Assert.Equal(0, noArea);
     }
 }
