@@ -20,6 +20,9 @@ namespace SolviZa
 			MSAA_4X = 2,
 			MSAA_8X = 3,
 			MSAA_16X = 4,
+			// The name the program's map view asks for; the setter has no case for it, so it
+			// leaves anti-aliasing off.
+			kNormal,
 		};
 
 		/// <summary>
@@ -65,6 +68,9 @@ namespace SolviZa
 			Anisotropic4X = 3,
 			Anisotropic8X = 4,
 			Anisotropic16X = 5,
+			// The name the program's map view asks for; the setter has no case for it, so it
+			// falls back to bilinear.
+			kMedium,
 		};
 		
 		/// <summary>

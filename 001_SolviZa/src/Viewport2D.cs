@@ -16,6 +16,18 @@ namespace SolviZa
         }
 
         internal Camera2D currentCamera;
+
+        /// <summary>
+        /// The colour the view is cleared to, kept on the native object.
+        /// </summary>
+        public unsafe Color BackgroundColor
+        {
+            set
+            {
+                InterMAPhics.Native.Set(getNativeObject(), "BackgroundColor", value.RGBA);
+                GC.KeepAlive(this);
+            }
+        }
         protected Renderer renderer;
 
         public Camera2D Camera
