@@ -20,5 +20,7 @@ namespace iXProcess.EventGroups
         FlightPlanning,
         Rgb,
         ColorTransfer,
+        // The step the map view opens working set changes in.
+        WorkingSet,
     }
 }
