@@ -284,7 +284,7 @@ internal class UiMapViewModel
                 NotifyOfPropertyChange(nameof(ImagesOnMapSource));
                 break;
             case EventId.kWorkflowStepEvent:
-                if (_projectEventGroup.WorkflowStep.Data == WorkflowStep.WorkingSet)
+                if (_projectEventGroup.WorkflowStep.Data == WorkflowStepType.WorkingSet)
                 {
                     IsWorkingSetModificationsEnabled = true;
                 }
@@ -423,7 +423,7 @@ internal class UiMapViewModel
             {
                 var pasPanaPass = imagePres.Image.Parent as PasPanaCapturePointPass;
                 GeoPolygon geoPolygon = null;
-                if (imagePres.Image.Configuration.ColorType == CameraColor.Color)
+                if (imagePres.Image.Configuration.ColorType == CameraColor.RGB)
                 {
                     geoPolygon = pasPanaPass.GetPolygonFootprint(PasPanaCapturePointPass.FootprintType.RGB);
                 }
