@@ -1201,7 +1201,7 @@ namespace iXProcess.ProcessingEngine
 
             var centerJpegs = job.StoredImages.Where(i => (i.TypeConfig.Is<IProcessItem.DualHeadConfig>() ||
                                                             (i.TypeConfig.Is<IProcessItem.SingleHeadConfig>() &&
-                                                                i.ImageData.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Nadir &&
+                                                                i.ImageData.Configuration.Position == VelvaTo.CameraSystem.CameraPosition.Center &&
                                                                 !i.IsNirImage)) &&
                                                             i.IsReadyForProcessing);
 
@@ -1307,7 +1307,7 @@ namespace iXProcess.ProcessingEngine
 
                 var centerImagePosition = centerImage.ImageData.LoggedImage.CameraConfiguration.Position;
 
-                if (centerImagePosition == VelvaTo.CameraSystem.CameraPosition.Nadir)
+                if (centerImagePosition == VelvaTo.CameraSystem.CameraPosition.Center)
                 {
                     foundNirs = nirs.Where(nir => nir.ImageData.Parent == centerImage.ImageData.Parent).ToList();
                 }
@@ -1318,7 +1318,7 @@ namespace iXProcess.ProcessingEngine
                 }
 
                 //Could not find a nir for the RGB image
-                if (foundNirs.Count == 0 || (centerImagePosition == VelvaTo.CameraSystem.CameraPosition.Nadir && foundNirs.Count < 2))
+                if (foundNirs.Count == 0 || (centerImagePosition == VelvaTo.CameraSystem.CameraPosition.Center && foundNirs.Count < 2))
                 {
                     centerImage.Ignore("Missing NIR image", "Could not find any matching NIR image in current working set");
                     continue;

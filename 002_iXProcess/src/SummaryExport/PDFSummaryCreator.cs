@@ -851,11 +851,11 @@ class PDFSummaryCreator : BaseSummaryCreator
         } else
             cameraName = cameraConfiguration.Position switch
             {
-                CameraPosition.Nadir => "N",
-                CameraPosition.West => "W",
+                CameraPosition.Front => "N",
+                CameraPosition.Left => "W",
                 CameraPosition.Center => "C",
-                CameraPosition.East => "E",
-                CameraPosition.South => "S",
+                CameraPosition.Right => "E",
+                CameraPosition.Back => "S",
                 _ => "?"
             };
 

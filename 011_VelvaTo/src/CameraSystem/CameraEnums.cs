@@ -16,11 +16,6 @@ namespace VelvaTo.CameraSystem
         Right,
         Back,
         RightFront,
-        // Positions 002's summary report and colour balancing name (N, W, E, S labels).
-        Nadir,
-        West,
-        East,
-        South,
     }
 
     /// <summary>

@@ -27,10 +27,6 @@ namespace VelvaTo.JsonConverters
                 "Right" => CameraPosition.Right,
                 "Back" => CameraPosition.Back,
                 "RightFront" => CameraPosition.RightFront,
-                "Nadir" => CameraPosition.Nadir,
-                "West" => CameraPosition.West,
-                "East" => CameraPosition.East,
-                "South" => CameraPosition.South,
                 _ => throw new JsonException("bad CameraPosition json format"),
             };
         }

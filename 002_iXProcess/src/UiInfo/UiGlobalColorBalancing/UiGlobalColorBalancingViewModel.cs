@@ -702,7 +702,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
             List<ImageData> images = new List<ImageData>();
             if (!_projectManager.IsPasPana)
             {
-                images = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == selectedCamera && i.Configuration.Position == CameraPosition.Nadir).ToList();
+                images = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == selectedCamera && i.Configuration.Position == CameraPosition.Center).ToList();
             }
             else
             {
@@ -1171,16 +1171,16 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
             _colorBalancingEventGroup.EnableUpdateOnMapDataEvent.Data = true;
             _colorBalancingEventGroup.EnableDeHazeDataEvent.Data = false;
             _camera = _projectEventGroup.SelectedCamera.Data;
-            _water = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == _camera && i.Configuration.Position == CameraPosition.Nadir
+            _water = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == _camera && i.Configuration.Position == CameraPosition.Center
                 && 
                 ((i.LineNo == 26 && (i.NumberInLine > 1 && i.NumberInLine < 5)) ||
                 (i.LineNo == 25 && i.NumberInLine < 4) || 
                 (i.LineNo == 24 && i.NumberInLine < 4))).ToList();
-            _clouds = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == _camera && i.Configuration.Position == CameraPosition.Nadir
+            _clouds = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == _camera && i.Configuration.Position == CameraPosition.Center
                 &&                 
                 ((i.LineNo == 4 && i.NumberInLine < 4) || 
                 (i.LineNo == 5 && i.NumberInLine < 4))).ToList();  
-            _undisturbed = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == _camera && i.Configuration.Position == CameraPosition.Nadir
+            _undisturbed = _projectManager.WorkingSet.Images.Values.Where(i => i.Configuration.Id == _camera && i.Configuration.Position == CameraPosition.Center
                 &&
                 ((i.LineNo == 10 && (i.NumberInLine > 19 && i.NumberInLine < 30)) ||
                 (i.LineNo == 11 && (i.NumberInLine > 19 && i.NumberInLine < 30)) ||

@@ -551,7 +551,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
          }
 
          List<ImageData> images = _projectManager.WorkingSet.Images.Values.Where( i => (i.Configuration.ColorType == default( CameraColor )) &&
-                                                                                       (i.Configuration.Position == CameraPosition.Nadir) ).ToList();
+                                                                                       (i.Configuration.Position == CameraPosition.Center) ).ToList();
 
          return OnAddImagesForAnalysis( images );
       }
@@ -627,7 +627,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                {
                   noImagesFailed++;
                }
-               else if( image.Configuration.Position != CameraPosition.Nadir )
+               else if( image.Configuration.Position != CameraPosition.Center )
                {
                   noImagesFailed++;
                }
