@@ -74,10 +74,11 @@ namespace DalveRix.DataEventStorage
         /// <param name="groupList">Override default of what to export</param>
         /// <param name="mapSerialToName">Optional function to map serial IDs to names</param>
         /// <param name="doNotAppendToFile">If true this will overwrite the file content instead of appending it</param>
+        /// <param name="filterListedFilesByHandler">If true only listed entries whose data event is the one known to the data event handler (DataEventBase.DataEventList) are exported</param>
         /// <returns>True if successful, else false. See message for more details</returns>
         public bool Export(List<PersistentDataEventEntry> storage, string fileName,
             VersionEnforcement enforceVersionCheck, Dictionary<string, bool> groupList,
-            Func<string, string> mapSerialToName = null, bool doNotAppendToFile = true)
+            Func<string, string> mapSerialToName = null, bool doNotAppendToFile = true, bool filterListedFilesByHandler = false)
         {
             var data = new Dictionary<string, string>();
 
@@ -106,6 +107,10 @@ namespace DalveRix.DataEventStorage
 
             foreach (var entry in storage)
             {
+                if (filterListedFilesByHandler &&
+                    !(DataEvents.DataEventBase.DataEventList.TryGetValue(entry.DataEvent.Name, out var known) && known == entry.DataEvent))
+                    continue;
+
                 if (entry.IncludeInExport)
                 {
                     var shouldExport = false;
