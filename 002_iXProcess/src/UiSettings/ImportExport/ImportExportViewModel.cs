@@ -277,8 +277,9 @@ class ImportExportViewModel : UiWindow
 
         string pathToFile = saveFileDialog.FileName;
         
-        // Exported files are tagged for an exact version match.
-        if (_storageFile.Export(_storage.DataEventList, pathToFile, DataEventStorageFile.VersionEnforcement.VersionAndBuild, GetGroupList()))
+        // Exported files are tagged for an exact version match, and listed files are filtered by
+        // handler.
+        if (_storageFile.Export(_storage.DataEventList, pathToFile, DataEventStorageFile.VersionEnforcement.VersionAndBuild, GetGroupList(), filterListedFilesByHandler: true))
         {
             Message = "Settings successfully exported to:\n" + pathToFile;
             CloseButton = "Close";
