@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using DalveRix.DataEvents;
+using DalveRix.DataEventStorage;
 using iXProcess.Export;
 using iXProcess.ProcessingEngine;
+using iXProcess.ProcessingEngine.TokenPathBuildingService;
 using iXProcess.UiDiskManagement.TokenBuildingService;
 using iXProcess.UiSettings.ImportExport;
+using iXProcess.Utils;
 using P1.ImageSdk;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
@@ -91,5 +96,116 @@ public class Issue13Tests
         useGainMap.Data = false;
         config.GainMaskFileName = mask;
         Assert.Equal(string.Empty, preprocessor.GetPreprocessedConvertConfig(image, config).GainMaskFileName);
+    }
+
+    private sealed class Item : IProcessItem
+    {
+        public Item(string id, string input, string destination)
+        {
+            ImageUniqueId = id;
+            TypeConfig = new IProcessItem.SingleHeadConfig { InputImagePath = input, OutputGeneric = true };
+            ImageDestinationPath = destination;
+        }
+
+        public string ImageUniqueId { get; }
+        public IProcessItem.ConversionType Type => IProcessItem.ConversionType.SingleHead;
+        public Variant4<IProcessItem.SingleHeadConfig, IProcessItem.DualHeadConfig, IProcessItem.TripleHeadConfig, IProcessItem.TripleHeadPanaConfig> TypeConfig { get; set; }
+        public ConvertConfig ConvertConfig { get; } = new();
+        public TiffConfig TiffConfig { get; } = new();
+        public JpegConfig JpegConfig { get; } = new();
+        public ProcessRecipe.FileType OutputType => ProcessRecipe.FileType.Tiff;
+        public IProcessItem.ExportType ExportFormat => IProcessItem.ExportType.ExportTiff;
+        public bool OnlyJpegs => false;
+        public bool SplitStitchedImage => false;
+        public bool IsCompound => false;
+        public string CameraPosition => "C";
+        public string ImageDestinationPath { get; }
+        public Dictionary<string, string> Paths { get; } = new();
+        public string State { get; private set; } = "Pending";
+        public bool IsReadyForProcessing => State == "Pending";
+        public bool HasErrorState => State == "Failed";
+        public string ErrorStateMessageLong { get; private set; }
+        public void BeginProcessing() => State = "InProcess";
+        public void EndProcessingWithSuccess() => State = "Processed";
+        public void EndProcessingWithError(string messageShort, string messageLong) => (State, ErrorStateMessageLong) = ("Failed", messageLong);
+        public void ContinueProcessingWithIssue(string shortMessage, string longMessage) { }
+        public void CancelProcessing() => State = "Cancelled";
+    }
+
+    [Fact]
+    public void ProcessJob_WritesTwoTiffsNamedFromItsTokens_AndReportsCountsAndEta()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var names = new FileNameBuildingService();
+        names.DeserializeBlocks("Area_|CNT_000007|");
+        var items = new List<IProcessItem>();
+        foreach (var id in new[] { "a", "b" })
+        {
+            var iiq = Path.Combine(folder, id + ".IIQ");
+            File.WriteAllText(iiq, "II*");
+            items.Add(new Item(id, iiq, Path.Combine(folder, "out", names.GetResolvedString(null) + ".tif")));
+        }
+        var converter = new TiffConversionSequential(items, CancellationToken.None, false);
+        string eta = null;
+        converter.Estimator.OnNewEstimate += (_, text) => eta = text;
+
+        Assert.True(converter.Start());
+        Assert.True(converter.Ended.Wait(TimeSpan.FromSeconds(30)));
+
+        Assert.Equal(new[] { "Area_000007.tif", "Area_000008.tif" },
+            Directory.GetFiles(Path.Combine(folder, "out")).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.All(items, i => Assert.Equal("Processed", ((Item)i).State));
+        Assert.Equal(Path.Combine(folder, "out", "Area_000008.tif"), items[1].Paths["RGB"]);
+        Assert.Equal((2u, 2u), (converter.Statistics.TotalImageInputCount, converter.Statistics.TotalWrittenFiles));
+        Assert.Equal("less than 10 seconds...", eta);
+    }
+
+    [Fact]
+    public void ProcessJob_AMissingInputStopsTheRun_UnlessContinueOnError()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var iiq = Path.Combine(folder, "b.IIQ");
+        File.WriteAllText(iiq, "II*");
+        foreach (var continueOnError in new[] { false, true })
+        {
+            var missing = new Item("a", Path.Combine(folder, "gone.IIQ"), Path.Combine(folder, "a.tif"));
+            var present = new Item("b", iiq, Path.Combine(folder, "b.tif"));
+            var converter = new TiffConversionSequential(new IProcessItem[] { missing, present }, CancellationToken.None, false)
+                { ContinueOnError = continueOnError };
+            converter.Start();
+            Assert.True(converter.Ended.Wait(TimeSpan.FromSeconds(30)));
+
+            Assert.Equal("Failed", missing.State);
+            Assert.StartsWith("Input IIQ file (left) could not be found", missing.ErrorStateMessageLong);
+            Assert.Equal(continueOnError ? "Processed" : "Pending", present.State);
+        }
+    }
+
+    [Fact]
+    public void SettingsFile_ExportedWithItsHandlersEntriesOnly_IsImportedBack_AndRefusedByAnotherBuild()
+    {
+        var name = "Issue13Setting" + Guid.NewGuid().ToString("N");
+        var registered = new DataEvent<int>(name, 5);
+        var unregistered = new DataEvent<int>(name, 9); // same name: the handler keeps the first
+        var storage = new List<PersistentDataEventEntry>
+        {
+            new(registered, "Registered", "General", true, true),
+            new(unregistered, "Unregistered", "General", true, true),
+        };
+        var groups = new Dictionary<string, bool> { ["General"] = true };
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".set");
+        var file = new DataEventStorageFile("iXProcess", 1, 2, 3);
+
+        Assert.True(file.Export(storage, path, DataEventStorageFile.VersionEnforcement.VersionAndBuild, groups,
+            filterListedFilesByHandler: true));
+        Assert.DoesNotContain("Unregistered", File.ReadAllText(path));
+
+        registered.Data = 1;
+        Assert.False(new DataEventStorageFile("iXProcess", 1, 2, 4).Import(storage, path, groups));
+        Assert.Equal(1, registered.Data);
+        Assert.True(file.Import(storage, path, groups));
+        Assert.Equal(5, registered.Data);
     }
 }
