@@ -22,10 +22,10 @@ namespace iXProcess.Calibrations
 
         /// <summary>
         /// The image SDK's correction from this calibration: its principal distance c is the
-        /// focal length (the H term is not part of a calibration file and stays 0). A missing
-        /// calibration gives none.
+        /// focal length and its h the pixel size (as an image's own Australis C and H, which the
+        /// converters read as focal length and pixel size). A missing calibration gives none.
         /// </summary>
         public static implicit operator P1.ImageSdk.GeometricCorrection(GeometricCalibration calibration) =>
-            calibration == null ? null : new P1.ImageSdk.GeometricCorrection { c = calibration.FocalLength };
+            calibration == null ? null : new P1.ImageSdk.GeometricCorrection { c = calibration.FocalLength, h = calibration.PixelSize };
     }
 }
