@@ -5,6 +5,7 @@ using System.Threading;
 using DalveRix.DataEvents;
 using DalveRix.DataEventStorage;
 using iXProcess.Export;
+using iXProcess.Export.SideCar;
 using iXProcess.ProcessingEngine;
 using iXProcess.ProcessingEngine.TokenPathBuildingService;
 using iXProcess.UiDiskManagement.TokenBuildingService;
@@ -207,5 +208,34 @@ public class Issue13Tests
         Assert.Equal(1, registered.Data);
         Assert.True(file.Import(storage, path, groups));
         Assert.Equal(5, registered.Data);
+    }
+
+    [Fact]
+    public void IIQList_JsonKeepsCapturePointsFilesAndOutputs_AndProfilesAreListedOnceByBareName()
+    {
+        var list = new IIQFileList { iXProcessVersion = "1.2.3", IsStitchingImagesLeveled = true };
+        list.CapturePoints.Add(new CapturePoint { Line = 3, Number = 7, IIQFiles =
+        {
+            new IIQFile { ColorType = IIQFile.kNIR, Position = IIQFile.kCenter, IsNadir = true, HeadNo = 1, StitchingGroup = 1,
+                          StackingGroup = { 3 }, FileName = "a.IIQ", UniqueId = "u1", SerializedConvertConfig = "{}" }
+        } });
+        list.OutputFiles.Add(new OutputFile { OutputPath = "out/a.tif", CapturePointLine = 3, SourceImageUniqueIds = { "u1" }, JpegQuality = 80 });
+
+        var read = IIQFileList.Deserialize(list.Serialize());
+
+        Assert.Equal(("1.2.3", true), (read.iXProcessVersion, read.IsStitchingImagesLeveled));
+        var point = Assert.Single(read.CapturePoints);
+        var file = Assert.Single(point.IIQFiles);
+        Assert.Equal((3, 7, IIQFile.kNIR, 1, 1, "u1", "{}"), (point.Line, point.Number, file.ColorType, file.HeadNo, file.StitchingGroup, file.UniqueId, file.SerializedConvertConfig));
+        Assert.Equal(new[] { 0, 3 }, file.StackingGroup);
+        var output = Assert.Single(read.OutputFiles);
+        Assert.Equal(("out/a.tif", 80, (int?)null, "u1"), (output.OutputPath, output.JpegQuality, output.BitDepth, Assert.Single(output.SourceImageUniqueIds)));
+
+        var files = new List<string>();
+        var profile = Path.Combine(Path.GetTempPath(), "curve.fcv");
+        Assert.Equal("curve.fcv", IIQListExport.RemovePathConvertConfig(profile, ref files));
+        Assert.Equal("curve.fcv", IIQListExport.RemovePathConvertConfig(profile, ref files));
+        Assert.Equal("", IIQListExport.RemovePathConvertConfig("", ref files));
+        Assert.Equal(new[] { profile }, files);
     }
 }
