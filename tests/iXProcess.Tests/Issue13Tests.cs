@@ -4,6 +4,8 @@ using System.IO;
 using System.Threading;
 using DalveRix.DataEvents;
 using DalveRix.DataEventStorage;
+using iXProcess.DiskManagement;
+using iXProcess.EventGroups;
 using iXProcess.Export;
 using iXProcess.Export.SideCar;
 using iXProcess.ProcessingEngine;
@@ -237,5 +239,30 @@ public class Issue13Tests
         Assert.Equal("curve.fcv", IIQListExport.RemovePathConvertConfig(profile, ref files));
         Assert.Equal("", IIQListExport.RemovePathConvertConfig("", ref files));
         Assert.Equal(new[] { profile }, files);
+    }
+
+    [Fact]
+    public void DriveScan_TellsFlightFromPlanFolders_AndAPlanFolderListsEveryFileToCopy()
+    {
+        string Folder(params string[] files)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            foreach (var file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file))!);
+                File.WriteAllText(Path.Combine(folder, file), "x");
+            }
+            return folder;
+        }
+        var flight = new DirectoryInfo(Folder("a.IIQ", "b.iiq", Path.Combine("Logs", "ImageLog.txt")));
+        var plan = new DirectoryInfo(Folder("FlightLines.kml", Path.Combine("Missions", "Mission 1", "ExecutionLog.txt")));
+        var other = new DirectoryInfo(Folder("c.Iiq", "notes.txt"));
+
+        Assert.Equal((true, false), (DiskDrive.IsImageDir(flight), DiskDrive.IsPlanDir(flight)));
+        Assert.Equal((false, true), (DiskDrive.IsImageDir(plan), DiskDrive.IsPlanDir(plan)));
+        Assert.Equal((false, false), (DiskDrive.IsImageDir(other), DiskDrive.IsPlanDir(other)));
+        var planFiles = new PlanDirectory(plan, _ => { }, new DiskManagementEventGroup());
+        Assert.Equal(2, planFiles.Files.Count);
+        Assert.Equal("Flight Plan - 2 files", planFiles.Info);
     }
 }
