@@ -1,5 +1,9 @@
+using System.Runtime.CompilerServices;
 using DalveRix.DataEvents;
+using DalveRix.DataEventStorage;
+using iXProcess.EventGroups;
 using iXProcess.EventHandlers.Settings;
+using iXProcess.UiLicense;
 using iXProcess.Utils;
 
 namespace iXProcess.Tests;
@@ -20,5 +24,54 @@ public class Issue8Tests
         unit.Data = DistanceUnit.Foot;
         Assert.Equal(393.7, converter.ToPresentation(120.0), 1);
         Assert.Equal(120.0, converter.ToUnderlying(converter.ToPresentation(120.0)), 9);
+    }
+
+    [Fact]
+    public void LicenceWindow_WithNoLicence_ReportsNoneAndOffersOnlyToReceiveOne()
+    {
+        // the start's licence gate shows this window when the licence manager refuses. The window
+        // base's constructor loads WPF, so the licence report is run on an instance made without it.
+        var licence = (LicenseViewModel)RuntimeHelpers.GetUninitializedObject(typeof(LicenseViewModel));
+        licence.ShowLicenseInfo();
+
+        Assert.StartsWith("No iX Process license found", licence.LicenseInfo);
+        Assert.Contains("Disabled", licence.LicenseInfo);
+        Assert.True(licence.IsRequestFromOtherPcEnabled);
+        Assert.True(licence.IsInstallFromOtherPcEnabled);
+        Assert.False(licence.IsTransferToOtherPcEnabled);
+    }
+
+    static List<PersistentDataEventEntry> RegisterAsTheConfiguratorDoes(ProjectEventGroup project, ImagesOfPointEventGroup imagesOfPoint) => new()
+    {
+        new(project.RecentProjects, "RecentProjects", "General", true, true),
+        new(project.WorkflowStep, "WorkflowStep", "General", true, true),
+        new(project.DistanceThreshold, "DistanceMarquee", "General", true, true),
+        new(imagesOfPoint.DistanceThreshold, "DistanceThreshold", "General", true, true),
+    };
+
+    [Fact]
+    public void Settings_StoredUnderTheConfiguratorsKeys_ReadBackIntoANewStart_EachUnderItsOwnKey()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("ixsettings").FullName, "settings.set");
+        var project = new ProjectEventGroup();
+        var imagesOfPoint = new ImagesOfPointEventGroup();
+        var settingsFile = new DataEventStorageFile("iXProcess", 1, 0, 0);
+        project.RecentProjects.Data = new() { @"C:\a.ixproject", @"C:\b.ixproject" };
+        project.WorkflowStep.Data = WorkflowStepType.ColorBalancing;
+        project.DistanceThreshold.Data = 20;
+        imagesOfPoint.DistanceThreshold.Data = 70;
+        Assert.True(settingsFile.Export(RegisterAsTheConfiguratorDoes(project, imagesOfPoint), file, DataEventStorageFile.VersionEnforcement.None, null));
+
+        // the next start builds its groups afresh, at their defaults
+        var nextProject = new ProjectEventGroup();
+        var nextImagesOfPoint = new ImagesOfPointEventGroup();
+        Assert.True(settingsFile.Import(RegisterAsTheConfiguratorDoes(nextProject, nextImagesOfPoint), file, null));
+
+        Assert.Equal(new List<string> { @"C:\a.ixproject", @"C:\b.ixproject" }, nextProject.RecentProjects.Data);
+        Assert.Equal(WorkflowStepType.ColorBalancing, nextProject.WorkflowStep.Data);
+        // the two DistanceThreshold properties are kept apart by their keys
+        Assert.Equal(20, nextProject.DistanceThreshold.Data);
+        Assert.Equal(70, nextImagesOfPoint.DistanceThreshold.Data);
+        File.Delete(file);
     }
 }
