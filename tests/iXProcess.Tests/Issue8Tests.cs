@@ -52,7 +52,8 @@ public class Issue8Tests
     [Fact]
     public void Settings_StoredUnderTheConfiguratorsKeys_ReadBackIntoANewStart_EachUnderItsOwnKey()
     {
-        var file = Path.Combine(Directory.CreateTempSubdirectory("ixsettings").FullName, "settings.set");
+        var folder = Directory.CreateTempSubdirectory("ixsettings").FullName;
+        var file = Path.Combine(folder, "settings.set");
         var project = new ProjectEventGroup();
         var imagesOfPoint = new ImagesOfPointEventGroup();
         var settingsFile = new DataEventStorageFile("iXProcess", 1, 0, 0);
@@ -72,6 +73,6 @@ public class Issue8Tests
         // the two DistanceThreshold properties are kept apart by their keys
         Assert.Equal(20, nextProject.DistanceThreshold.Data);
         Assert.Equal(70, nextImagesOfPoint.DistanceThreshold.Data);
-        File.Delete(file);
+        Directory.Delete(folder, true);
     }
 }
