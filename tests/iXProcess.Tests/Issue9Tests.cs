@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text.Json;
 using iXProcess.FlightPlanUtils;
 using iXProcess.ImportFormats;
+using iXProcess.OrganizeImages;
+using ObvoNo.Model;
 
 namespace iXProcess.Tests;
 
@@ -65,5 +67,52 @@ public class Issue9Tests
         Assert.Equal("My EO", read.Name);
         Assert.Equal(format.Columns, read.Columns);
         Assert.False(read.IsFactory);
+    }
+
+    // The whole project file (ProjectData through ProjectDataSerializer) cannot be built here:
+    // ProjectData holds GeoComment (a WPF Color field) and StoredImageData (FlightItem's WPF
+    // statics), so only the image project's own input part is saved and read back.
+    [Fact]
+    public void ImageProjectInput_SavedAndReadBack_KeepsItsFilesAndFolders()
+    {
+        var root = TempFolder();
+        var input = new ImageProjectInput
+        {
+            ProjectFile = Path.Combine(root, "images.ixproject"),
+            ImageFolders = new List<string> { Path.Combine(root, "IIQ 1"), Path.Combine(root, "IIQ 2") },
+            EOFiles = new List<string> { Path.Combine(root, "eo.txt") },
+            MapFiles = new List<string> { Path.Combine(root, "area.shp") },
+            FlightPlanFile = Path.Combine(root, "FlightPlan.json"),
+        };
+
+        var json = JsonSerializer.Serialize(input);
+        var read = JsonSerializer.Deserialize<ImageProjectInput>(json)!;
+
+        Assert.Equal(json, JsonSerializer.Serialize(read));
+        Assert.Equal(input.ImageFolders, read.ImageFolders);
+        Assert.Equal(input.EOFiles, read.EOFiles);
+    }
+
+    [Fact]
+    public void EoFile_ReadThroughAUserImportFormat_TakesItsColumns()
+    {
+        var root = TempFolder();
+        var format = new EoFormat { Name = "Lat first", ReadFromHeadLine = false };
+        string[] order = { "Latitude", "Longitude", "Altitude", "FileName", "WeekNo", "WeekSeconds", "Roll", "Pitch", "Yaw", "Not Used 1" };
+        for (int i = 0; i < order.Length; i++)
+            format.Columns.Add(order[i], i);
+        var formatFile = Path.Combine(root, "Lat first.json");
+        File.WriteAllText(formatFile, JsonSerializer.Serialize(format));
+        var eo = Path.Combine(root, "eo.csv");
+        File.WriteAllText(eo, "55.25;9.5;1200;a.iiq;2417;123456.5;1.5;-2;91;x\n");
+
+        var userFormat = JsonSerializer.Deserialize<EoFormat>(File.ReadAllText(formatFile))!;
+        var result = new TimeAndPlaceViewModel().ValidateEOFile(eo,
+            new ImageLogFormat(userFormat.Columns, userFormat.ReadFromHeadLine), out var type, null);
+
+        Assert.True(result.IsValid, result.Info);
+        Assert.Equal(IProjectFileValidator.EOType.CsvFile, type);
+        Assert.Equal("55.25", result.Data.Single(d => d.Name == "Latitude").Info);
+        Assert.Equal("1200", result.Data.Single(d => d.Name == "Altitude").Info);
     }
 }
