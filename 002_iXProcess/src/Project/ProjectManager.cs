@@ -1888,7 +1888,7 @@ internal class ProjectManager : IDataEventHandler
         {
             var nadirCamera =
                 ActiveCameraSystemConfiguration.Cameras.Where(c =>
-                    c.ColorType == CameraColor.NIR && c.Position == CameraPosition.Center).FirstOrDefault();
+                    c.ColorType == CameraColor.RGB && c.Position == CameraPosition.Center).FirstOrDefault();
             if (nadirCamera != null)
             {
                 activeOrientation = nadirCamera.Id;
@@ -2637,7 +2637,7 @@ internal class ProjectManager : IDataEventHandler
                     Name = "Nadir"
                 };
                 ActiveCameraSystemConfiguration.AddCameras(ParsedCameraSystemConfiguration.Cameras.Where(cam =>
-                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.NIR)
+                        cam.Position == CameraPosition.Center && cam.ColorType == CameraColor.RGB)
                     .ToList());
                 break;
             default:
