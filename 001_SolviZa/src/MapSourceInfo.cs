@@ -881,14 +881,14 @@ namespace SolviZa
             /// </summary> 
             Elevation32F = 196611,
             /// <summary>
-            /// Names 002's map loading compares a source's data type with; the engine gives none
-            /// of them, so they follow on from Elevation32F.
+            /// Names 002's map loading compares a source's data type with, standing for the
+            /// engine's own values: no data, a colour raster and the three elevation types.
             /// </summary>
-            None,
-            Raster,
-            DigitalTerrainModel0,
-            DigitalTerrainModel1,
-            DigitalTerrainModel2,
+            None = NoData,
+            Raster = RasterARGB,
+            DigitalTerrainModel0 = Elevation,
+            DigitalTerrainModel1 = ElevationTerrain,
+            DigitalTerrainModel2 = Elevation32F,
         }
         /// <summary>
         /// Format type used to store the map file downloaded from a web service.
