@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using System.Reflection;
 using iXProcess.MapManagement.CustomPolygons.GeoComments;
 using iXProcess.MapManagement.CustomPolygons.ROIPolygon;
 using iXProcess.MapManagement.Overlaps;
 using SolviZa;
+using VelvaTo.CameraSystem;
+using VelvaTo.FlightManagement.Helpers;
+using VelvaTo.FlightManagement.TerralensExtension;
 
 namespace iXProcess.Tests;
 
@@ -63,5 +67,74 @@ public class Issue10Tests
         Assert.InRange(area / calculator.GetArea(image) * 100, 59.5, 60.5);
         Assert.Null(none);
         Assert.Equal(0, noArea);
+    }
+
+    // ImagePresentation.CalculateFootprint hands the image's camera to 011's calculator; a nadir camera
+    // of the given sensor (mm, pixels) and lens.
+    private static CameraConfiguration Nadir(double widthMm, double heightMm, int focalLength)
+    {
+        var sensor = new Sensor(4.6, widthMm, heightMm, 8696, 6522);
+        CameraConfigurationCreator.GetCameraConfigurationBasedOnOldOrientationType(CameraOrientationType.Center, "IXM", focalLength, out var camera);
+        camera.HwCameraConfiguration = new HwCameraConfiguration("IXM", new FieldOfView(sensor, focalLength), sensor, focalLength);
+        return camera;
+    }
+
+    private static Position Above(double latitude, double longitude)
+    {
+        return new Position { Latitude = latitude, Longitude = longitude, Altitude = 1000 };
+    }
+
+    private static double Distance(GeoPoint from, GeoPoint to)
+    {
+        return new PolarPoint(from.getRangeAndBearing(to)).Range.MeterValue;
+    }
+
+    [Fact]
+    public void Footprint_RecalculatedForAChangedCamera_FollowsTheNewSensorAndLens()
+    {
+        var calculator = FootPrintCalculator.Instance;
+        calculator.CalcFootprintCorners(Above(56, 10), Nadir(40, 30, 50), out _, out _);
+
+        var corners = calculator.CalcFootprintCorners(Above(56, 10), Nadir(53.4, 40, 90), out _, out _);
+
+        // 53.4 x 40 mm at 90 mm from 1000 m spans 593 x 444 m; the corners sit on pixels 53 and 40 of a
+        // view one pixel larger.
+        Assert.InRange(Distance(corners[0], corners[1]), 593.3 * 53 / 54 - 5, 593.3 * 53 / 54 + 5);
+        Assert.InRange(Distance(corners[1], corners[2]), 444.4 * 40 / 41 - 5, 444.4 * 40 / 41 + 5);
+    }
+
+    [Fact]
+    public void AreaOfInterest_MarksOnlyTheImagesWhoseFootprintReachesIt()
+    {
+        var calculator = FootPrintCalculator.Instance;
+        calculator.AddRoiPolygon(Square(55.999, 9.999, 0.002));
+        try
+        {
+            calculator.CalcFootprintCorners(Above(56, 10), Nadir(40, 30, 50), out _, out bool inside);
+            calculator.CalcFootprintCorners(Above(56.1, 10), Nadir(40, 30, 50), out _, out bool outside);
+
+            Assert.True(inside);
+            Assert.False(outside);
+        }
+        finally
+        {
+            calculator.ClearRoiPolygons();
+        }
+    }
+
+    [Fact]
+    public void Sidelap_PiecesFromTwoImagesOfTheNextLineCountSharedGroundOnce()
+    {
+        var calculator = OverlapCalculator.Instance;
+        var image = Square(55, 9, 0.01);
+        // Two neighbours on the next line, 70 % across and 40 % apart along it: each covers the image's
+        // side strip, the second only its upper part.
+        var first = calculator.FindIntersection(image, Square(55, 9.007, 0.01)).Item1;
+        var second = calculator.FindIntersection(image, Square(55.004, 9.007, 0.01)).Item1;
+        var unite = typeof(OverlapCalculator).GetMethod("UniteAsMuchAsPossible", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        var united = (List<GeoPolygon>)unite.Invoke(calculator, new object[] { new List<GeoPolygon> { first, second } });
+
+        Assert.InRange(calculator.GetArea(Assert.Single(united)) / calculator.GetArea(image) * 100, 29.5, 30.5);
     }
 }
