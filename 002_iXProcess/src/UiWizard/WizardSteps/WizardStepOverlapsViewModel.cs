@@ -28,7 +28,7 @@ internal class WizardStepOverlapsViewModel : WizardStepViewModel
         _overlapEventGroup = overlapEventGroup;
         _window = window;
 
-        _projectEventGroup.IsOverlapsLoaded.Subscribe(_dataEventDispatcher, (int) EventId.kIsOverlapsLoaded);
+        _overlapEventGroup.IsOverlapsLoaded.Subscribe(_dataEventDispatcher, (int) EventId.kIsOverlapsLoaded);
         _overlapEventGroup.OverlapApprovedChanged.Subscribe(_dataEventDispatcher, (int) EventId.kOverlapsApproved);
         _overlapEventGroup.ApproveOverlapsInProgress.Subscribe(_dataEventDispatcher, (int) EventId.kOverlapsApprovalInProgress);
         _projectEventGroup.OverlapRequirementUpdated.Subscribe(_dataEventDispatcher, (int) EventId.kOverlapRequirements);
@@ -77,7 +77,7 @@ internal class WizardStepOverlapsViewModel : WizardStepViewModel
             return;
         }
 
-        var loaded = _projectEventGroup.IsOverlapsLoaded.Data;
+        var loaded = _overlapEventGroup.IsOverlapsLoaded.Data;
         var overlaps = _projectManager.Overlaps;
         var approved = overlaps.Count(o => o.Approved);
         var problems = overlaps.Count(o => !o.Approved && (o.Status == OverlapStatus.BelowTolerance || o.Status == OverlapStatus.NoOverlap));
