@@ -1,5 +1,6 @@
 // Stands in for Caliburn.Micro's ConventionManager (WPF platform part): the property that an
-// x:Name-bound element shows by default, and the hook that sets a binding's update trigger.
+// x:Name-bound element shows by default, the hook that sets a binding's update trigger, and the
+// default item template (each item shown through its own view).
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -31,6 +32,20 @@ public static class ConventionManager
         _ => null
     };
 
+    /// <summary>Items without a template of their own are shown through their located views, except strings and values.</summary>
+    public static void ApplyItemTemplate(ItemsControl itemsControl, PropertyInfo property)
+    {
+        if (itemsControl.ItemTemplate != null || itemsControl.ItemTemplateSelector != null || !string.IsNullOrEmpty(itemsControl.DisplayMemberPath))
+            return;
+        var itemType = property.PropertyType.IsGenericType ? property.PropertyType.GetGenericArguments()[0] : null;
+        if (itemType != null && (itemType.IsValueType || itemType == typeof(string)))
+            return;
+        var host = new FrameworkElementFactory(typeof(ContentControl));
+        host.SetBinding(View.ModelProperty, new Binding());
+        host.SetValue(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
+        itemsControl.ItemTemplate = new DataTemplate { VisualTree = host };
+    }
+
     public static void BindProperty(FrameworkElement element, PropertyInfo property)
     {
         var bindable = GetBindableProperty(element);
@@ -49,6 +64,8 @@ public static class ConventionManager
         }
         ApplyUpdateSourceTrigger(bindable, element, binding, property);
         BindingOperations.SetBinding(element, bindable, binding);
+        if (element is ItemsControl itemsControl && bindable == ItemsControl.ItemsSourceProperty)
+            ApplyItemTemplate(itemsControl, property);
 
         if (element is Selector selector)
         {
