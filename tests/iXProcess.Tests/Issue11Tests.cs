@@ -61,6 +61,16 @@ public class Issue11Tests
     }
 
     [Fact]
+    public void VerifyCompoundCheck_PassesOnlyALeftAndRightPair()
+    {
+        var check = new VerifyCompoundCheck();
+
+        Assert.True(check.RunTest("L.IIQ|R.IIQ", new CancellationTokenSource()).Succeed);
+        Assert.False(check.RunTest("L.IIQ", new CancellationTokenSource()).Succeed);
+        Assert.False(check.RunTest("L.IIQ|R.IIQ|X.IIQ", new CancellationTokenSource()).Succeed);
+    }
+
+    [Fact]
     public void SunPosition_AtNoonAndMidnight_MatchesTheSolarAlmanac()
     {
         SunAngleCalculator.GetSunPosition(12, 0, 0, 2020, 4, 1, 55, 12, out double noonAltitude, out double noonAzimuth);
