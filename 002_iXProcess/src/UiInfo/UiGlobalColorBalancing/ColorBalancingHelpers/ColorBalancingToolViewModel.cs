@@ -119,6 +119,20 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 		}
 
 		/// <summary>
+		/// Dehaze button: de-hazes the first selected image with the levels of the histogram that
+		/// Start calculated.
+		/// </summary>
+		public void OnDehaze()
+		{
+			if (_imageList == null || _imageList.Count == 0)
+			{
+				return;
+			}
+
+			GenerateDehazePreview(_imageList[0], _colorBalancingTool.GetDehazeParameters(_dehazeLimitL, _dehazeLimitH, true, 0));
+		}
+
+		/// <summary>
 		/// Called when we want to de-haze ALL images
 		/// </summary>
 		public void OnDehazeAll()
