@@ -138,4 +138,29 @@ public class Issue12ExposureAndTemplateTests
         Assert.Equal((0, 0), (clear.Data[0, 0, 2], clear.Data[0, 0, 1]));
         Assert.Equal((254, 255), (clear.Data[8, 12, 2], clear.Data[11, 4, 1])); // red 200 and green 220 at the top
     }
+
+    [Fact]
+    public void AdjustmentTemplate_SavedAsJsonAndSelected_IsTheDefaultConvertConfig_WithTheGainMapSetting()
+    {
+        var saved = new iXProcess.ImageAdjustment.AdjustmentTemplate { Name = "Bright", ConvertConfigSerialized = new ConvertConfig { Exposure = 1.5f, Saturation = 0.25f }.Serialize() };
+        // As AdjustmentTemplateManager writes a recipe file and reads it back.
+        var json = System.Text.Json.JsonSerializer.Serialize(saved, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
+        var read = System.Text.Json.JsonSerializer.Deserialize<iXProcess.ImageAdjustment.AdjustmentTemplate>(json)!;
+
+        // The group's constructor builds WPF brushes, which cannot load here; the provider reads only these three members.
+        var ui = (iXProcess.EventGroups.UiConfigurationEventGroup)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(iXProcess.EventGroups.UiConfigurationEventGroup));
+        typeof(iXProcess.EventGroups.UiConfigurationEventGroup).GetField("<AdjustmentTemplateList>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .SetValue(ui, new List<iXProcess.ImageAdjustment.AdjustmentTemplate> { read });
+        ui.SelectedAdjustmentTemplate = new DalveRix.DataEvents.DataEvent<string>("SelectedAdjustmentTemplate", "Bright");
+        ui.UseGainMapAsDefault = new DalveRix.DataEvents.DataEvent<bool>("UseGainMapAsDefault", true);
+        var provider = new iXProcess.ImageAdjustment.ConvertConfigProvider(ui);
+        var config = provider.GetDefaultConvertConfig();
+        Assert.Equal((1.5f, 0.25f, "<serial>"), (config.Exposure, config.Saturation, config.GainMaskFileName));
+
+        // A selection naming no template falls back to the sharpening recipe (here none: a plain config).
+        ui.SelectedAdjustmentTemplate.Data = "Gone";
+        ui.UseGainMapAsDefault.Data = false;
+        config = provider.GetDefaultConvertConfig();
+        Assert.Equal((0f, string.Empty), (config.Exposure, config.GainMaskFileName));
+    }
 }
