@@ -139,6 +139,45 @@ public class Issue12ExposureAndTemplateTests
         Assert.Equal((254, 255), (clear.Data[8, 12, 2], clear.Data[11, 4, 1])); // red 200 and green 220 at the top
     }
 
+    /// <summary>
+    /// A preview holding the given image. Preview's constructor can only read its image from a file, through
+    /// WPF's decoders, which cannot load here; so the preview is made without it and given the fields it sets.
+    /// </summary>
+    private static iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview PreviewOf(Image<Bgr, float> image)
+    {
+        var type = typeof(iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview);
+        var preview = (iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        type.GetField("_image", flags)!.SetValue(preview, image);
+        type.GetField("_options", flags)!.SetValue(preview, new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview.Options());
+        var adjustments = type.GetField("_adjustmentList", flags)!;
+        adjustments.SetValue(preview, Activator.CreateInstance(adjustments.FieldType));
+        type.GetProperty("IntensityX")!.SetValue(preview, new List<double>());
+        type.GetProperty("IntensityY")!.SetValue(preview, new List<double>());
+        return preview;
+    }
+
+    [Fact]
+    public void Clipping_GainsEveryPreviewSoTheBrightestPixelOfAllEndsAt255_AndWarnsWhenAllPixelsAre0()
+    {
+        var overexposed = PreviewOf(Scene(2f)); // the ramp's top, 196 x 2 = 392, clips
+        var fine = PreviewOf(Scene(1f));
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = overexposed, ["b"] = fine };
+        var options = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob.Options(new iXProcess.EventGroups.ColorBalancingEventGroup()) { MinimizeExposureDeviation = false };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob(null!, previews, new(), options) { SaveImage = false };
+
+        job.Run();
+
+        Assert.Equal(255, overexposed.GetMaxValue(), 3);
+        Assert.Equal(127.5, fine.GetMaxValue(), 3);
+        Assert.Equal(0, overexposed.ClipCount);
+
+        var black = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob(null!,
+            new() { ["c"] = PreviewOf(Scene(0f)) }, new(), options) { SaveImage = false };
+        black.Run();
+        Assert.Equal("All pixels are 0", black.WarningMessage);
+    }
+
     [Fact]
     public void AdjustmentTemplate_SavedAsJsonAndSelected_IsTheDefaultConvertConfig_WithTheGainMapSetting()
     {
