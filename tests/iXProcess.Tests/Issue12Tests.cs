@@ -138,4 +138,68 @@ public class Issue12ExposureAndTemplateTests
         Assert.Equal((0, 0), (clear.Data[0, 0, 2], clear.Data[0, 0, 1]));
         Assert.Equal((254, 255), (clear.Data[8, 12, 2], clear.Data[11, 4, 1])); // red 200 and green 220 at the top
     }
+
+    /// <summary>
+    /// A preview holding the given image. Preview's constructor can only read its image from a file, through
+    /// WPF's decoders, which cannot load here; so the preview is made without it and given the fields it sets.
+    /// </summary>
+    private static iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview PreviewOf(Image<Bgr, float> image)
+    {
+        var type = typeof(iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview);
+        var preview = (iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        type.GetField("_image", flags)!.SetValue(preview, image);
+        type.GetField("_options", flags)!.SetValue(preview, new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview.Options());
+        var adjustments = type.GetField("_adjustmentList", flags)!;
+        adjustments.SetValue(preview, Activator.CreateInstance(adjustments.FieldType));
+        type.GetProperty("IntensityX")!.SetValue(preview, new List<double>());
+        type.GetProperty("IntensityY")!.SetValue(preview, new List<double>());
+        return preview;
+    }
+
+    [Fact]
+    public void Clipping_GainsEveryPreviewSoTheBrightestPixelOfAllEndsAt255_AndWarnsWhenAllPixelsAre0()
+    {
+        var overexposed = PreviewOf(Scene(2f)); // the ramp's top, 196 x 2 = 392, clips
+        var fine = PreviewOf(Scene(1f));
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = overexposed, ["b"] = fine };
+        var options = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob.Options(new iXProcess.EventGroups.ColorBalancingEventGroup()) { MinimizeExposureDeviation = false };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob(null!, previews, new(), options) { SaveImage = false };
+
+        job.Run();
+
+        Assert.Equal(255, overexposed.GetMaxValue(), 3);
+        Assert.Equal(127.5, fine.GetMaxValue(), 3);
+        Assert.Equal(0, overexposed.ClipCount);
+
+        var black = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob(null!,
+            new() { ["c"] = PreviewOf(Scene(0f)) }, new(), options) { SaveImage = false };
+        black.Run();
+        Assert.Equal("All pixels are 0", black.WarningMessage);
+    }
+
+    [Fact]
+    public void AdjustmentTemplate_SavedAsJsonAndSelected_IsTheDefaultConvertConfig_WithTheGainMapSetting()
+    {
+        var saved = new iXProcess.ImageAdjustment.AdjustmentTemplate { Name = "Bright", ConvertConfigSerialized = new ConvertConfig { Exposure = 1.5f, Saturation = 0.25f }.Serialize() };
+        // As AdjustmentTemplateManager writes a recipe file and reads it back.
+        var json = System.Text.Json.JsonSerializer.Serialize(saved, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
+        var read = System.Text.Json.JsonSerializer.Deserialize<iXProcess.ImageAdjustment.AdjustmentTemplate>(json)!;
+
+        // The group's constructor builds WPF brushes, which cannot load here; the provider reads only these three members.
+        var ui = (iXProcess.EventGroups.UiConfigurationEventGroup)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(iXProcess.EventGroups.UiConfigurationEventGroup));
+        typeof(iXProcess.EventGroups.UiConfigurationEventGroup).GetField("<AdjustmentTemplateList>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .SetValue(ui, new List<iXProcess.ImageAdjustment.AdjustmentTemplate> { read });
+        ui.SelectedAdjustmentTemplate = new DalveRix.DataEvents.DataEvent<string>("SelectedAdjustmentTemplate", "Bright");
+        ui.UseGainMapAsDefault = new DalveRix.DataEvents.DataEvent<bool>("UseGainMapAsDefault", true);
+        var provider = new iXProcess.ImageAdjustment.ConvertConfigProvider(ui);
+        var config = provider.GetDefaultConvertConfig();
+        Assert.Equal((1.5f, 0.25f, "<serial>"), (config.Exposure, config.Saturation, config.GainMaskFileName));
+
+        // A selection naming no template falls back to the sharpening recipe (here none: a plain config).
+        ui.SelectedAdjustmentTemplate.Data = "Gone";
+        ui.UseGainMapAsDefault.Data = false;
+        config = provider.GetDefaultConvertConfig();
+        Assert.Equal((0f, string.Empty), (config.Exposure, config.GainMaskFileName));
+    }
 }
