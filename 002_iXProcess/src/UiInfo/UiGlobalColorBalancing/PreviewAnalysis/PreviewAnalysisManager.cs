@@ -352,10 +352,10 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             }
             else
             {
-               // StartTopologySequence overwrites _topologySequence, so the previous sequence is
+               // PasPanaStartTopologySequence overwrites _pasPanaTopologySequence, so the previous sequence is
                // captured first. That lets its progress group be closed after the next one has
                // started.
-               TopologySequence topologySequence = _topologySequence;
+               PasPanaTopologySequence topologySequence = _pasPanaTopologySequence;
                PasPanaStartTopologySequence( _topologyNoInProgress );
                topologySequence?.ProgressBarJobGroup?.Done( true );
                return;
@@ -367,7 +367,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
          }
 
          // finish the progress of all topology jobs
-         foreach( TopologySequence topologySequence in _topologySequences )
+         foreach( PasPanaTopologySequence topologySequence in _pasPanaTopologySequences )
          {
             Logger.LogDebug( $"---> PreviewAnalysis: calling Done() on topologySequence.ProgressBarJobGroup" );
             topologySequence.ProgressBarJobGroup.Done( isCancelled );
