@@ -46,6 +46,40 @@ public class Issue12Tests
     }
 
     [Fact]
+    public void GainMapOfACamera_IsBackedUp_RestoredOverALaterMap_AndDeleted()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), $"ix12-gain-{Guid.NewGuid():N}");
+        Directory.CreateDirectory(folder);
+        try
+        {
+            File.WriteAllBytes(Path.Combine(folder, "AB1.png"), new byte[] { 1 });
+            File.WriteAllBytes(Path.Combine(folder, "AB1.map"), new byte[] { 2 });
+            var camera = new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", hasGainMap: true);
+
+            Assert.True(camera.BackupCurrentGainMap());
+            var backup = Assert.Single(camera.BackupList);
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(backup.Directory, "AB1.map")));
+
+            File.WriteAllBytes(Path.Combine(folder, "AB1.map"), new byte[] { 3 });
+            Assert.True(camera.RestoreBackup(backup));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(folder, "AB1.map")));
+            Assert.Equal(2, camera.BackupList.Count); // the later map was backed up before the restore
+            // A second window finds both backups of the camera in the Backup folder.
+            Assert.Equal(2, new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", true).BackupList.Count);
+
+            // Its result is not checked: it ends by clearing IsSelected, whose setter reads WPF's Keyboard, which cannot load here.
+            camera.DeleteCurrentGainMap();
+            Assert.False(File.Exists(Path.Combine(folder, "AB1.png")) || File.Exists(Path.Combine(folder, "AB1.map")));
+            Assert.False(camera.HasGainMap);
+            Assert.False(camera.BackupCurrentGainMap());
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
     public void RadialGainMap_NeverRisesAwayFromTheBrightestPixel()
     {
         var gray = Vignette(11, 7);
