@@ -213,6 +213,44 @@ public class Issue12ExposureAndTemplateTests
     }
 
     [Fact]
+    public void DeHazeJob_FindsBlackAndWhitePointsPerChannelOverAllPreviews_AndStretchesEachPreview_WhitePointOnlyWhenEnabled()
+    {
+        // A hazy preview: red covers 60..200, green and blue 40..215.
+        static Image<Bgr, float> Hazy()
+        {
+            var image = new Image<Bgr, float>(16, 16);
+            for (int i = 0; i < 256; i++)
+            {
+                image.Data[i / 16, i % 16, 2] = 60 + i % 141;
+                image.Data[i / 16, i % 16, 1] = image.Data[i / 16, i % 16, 0] = 40 + i % 176;
+            }
+            return image;
+        }
+        var options = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob.Options(new iXProcess.EventGroups.ColorBalancingEventGroup())
+        {
+            AdjustBlackPoint = true, AdjustWhitePoint = true, BlackPointThreshold = 1, WhitePointThreshold = 1,
+            BlackPointNoiseThreshold = 0, WhitePointNoiseThreshold = 0, BlackPointIndividualColorBalance = 1, WhitePointIndividualColorBalance = 1,
+            DehazeRedAmount = 1, DehazeGreenAmount = 1, DehazeBlueAmount = 1, BackOff = 0
+        };
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = PreviewOf(Hazy()), ["b"] = PreviewOf(Hazy()) };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob(null!, previews, new(), options) { SaveImage = false };
+
+        job.Run();
+
+        // The black point is the first level holding pixels, the white point the second from the top (stored from 255).
+        Assert.Contains("R: 60 56", job.Info);
+        Assert.Contains("G: 40 41", job.Info);
+        var image = previews["b"].GetImageAsFloats();
+        Assert.Equal((0f, 0f), (image.Data[0, 0, 2], image.Data[0, 0, 1]));
+        Assert.Equal(254.2, image.Data[8, 11, 2], 1); // red 199 (pixel 139)
+
+        options.AdjustWhitePoint = false;
+        job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob(null!, new() { ["c"] = PreviewOf(Hazy()) }, new(), options) { SaveImage = false };
+        job.Run();
+        Assert.Contains("R: 60 0", job.Info);
+    }
+
+    [Fact]
     public void AdjustmentTemplate_SavedAsJsonAndSelected_IsTheDefaultConvertConfig_WithTheGainMapSetting()
     {
         var saved = new iXProcess.ImageAdjustment.AdjustmentTemplate { Name = "Bright", ConvertConfigSerialized = new ConvertConfig { Exposure = 1.5f, Saturation = 0.25f }.Serialize() };
