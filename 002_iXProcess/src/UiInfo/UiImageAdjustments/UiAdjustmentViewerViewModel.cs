@@ -368,10 +368,7 @@ class UiAdjustmentViewerViewModel : PropertyChangedBase, IDataEventHandler
     public string SelectedConvertConfig => Adjustments.SelectedConvertConfig;
 
     public bool IsResetToColorBalancingEnabled => Adjustments.IsResetToColorBalancingEnabled;
-    /// <summary>
-    /// Reads the color-balancing flag, so both reset buttons are enabled together.
-    /// </summary>
-    public bool IsResetToAdjustmentEnabled => Adjustments.IsResetToColorBalancingEnabled;
+    public bool IsResetToAdjustmentEnabled => Adjustments.IsResetToAdjustmentEnabled;
 
 
     public bool UndoEnabled { get; set; }
