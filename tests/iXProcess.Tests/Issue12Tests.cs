@@ -46,6 +46,40 @@ public class Issue12Tests
     }
 
     [Fact]
+    public void GainMapOfACamera_IsBackedUp_RestoredOverALaterMap_AndDeleted()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), $"ix12-gain-{Guid.NewGuid():N}");
+        Directory.CreateDirectory(folder);
+        try
+        {
+            File.WriteAllBytes(Path.Combine(folder, "AB1.png"), new byte[] { 1 });
+            File.WriteAllBytes(Path.Combine(folder, "AB1.map"), new byte[] { 2 });
+            var camera = new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", hasGainMap: true);
+
+            Assert.True(camera.BackupCurrentGainMap());
+            var backup = Assert.Single(camera.BackupList);
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(backup.Directory, "AB1.map")));
+
+            File.WriteAllBytes(Path.Combine(folder, "AB1.map"), new byte[] { 3 });
+            Assert.True(camera.RestoreBackup(backup));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(folder, "AB1.map")));
+            Assert.Equal(2, camera.BackupList.Count); // the later map was backed up before the restore
+            // A second window finds both backups of the camera in the Backup folder.
+            Assert.Equal(2, new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", true).BackupList.Count);
+
+            // Its result is not checked: it ends by clearing IsSelected, whose setter reads WPF's Keyboard, which cannot load here.
+            camera.DeleteCurrentGainMap();
+            Assert.False(File.Exists(Path.Combine(folder, "AB1.png")) || File.Exists(Path.Combine(folder, "AB1.map")));
+            Assert.False(camera.HasGainMap);
+            Assert.False(camera.BackupCurrentGainMap());
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
     public void RadialGainMap_NeverRisesAwayFromTheBrightestPixel()
     {
         var gray = Vignette(11, 7);
@@ -176,6 +210,44 @@ public class Issue12ExposureAndTemplateTests
             new() { ["c"] = PreviewOf(Scene(0f)) }, new(), options) { SaveImage = false };
         black.Run();
         Assert.Equal("All pixels are 0", black.WarningMessage);
+    }
+
+    [Fact]
+    public void DeHazeJob_FindsBlackAndWhitePointsPerChannelOverAllPreviews_AndStretchesEachPreview_WhitePointOnlyWhenEnabled()
+    {
+        // A hazy preview: red covers 60..200, green and blue 40..215.
+        static Image<Bgr, float> Hazy()
+        {
+            var image = new Image<Bgr, float>(16, 16);
+            for (int i = 0; i < 256; i++)
+            {
+                image.Data[i / 16, i % 16, 2] = 60 + i % 141;
+                image.Data[i / 16, i % 16, 1] = image.Data[i / 16, i % 16, 0] = 40 + i % 176;
+            }
+            return image;
+        }
+        var options = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob.Options(new iXProcess.EventGroups.ColorBalancingEventGroup())
+        {
+            AdjustBlackPoint = true, AdjustWhitePoint = true, BlackPointThreshold = 1, WhitePointThreshold = 1,
+            BlackPointNoiseThreshold = 0, WhitePointNoiseThreshold = 0, BlackPointIndividualColorBalance = 1, WhitePointIndividualColorBalance = 1,
+            DehazeRedAmount = 1, DehazeGreenAmount = 1, DehazeBlueAmount = 1, BackOff = 0
+        };
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = PreviewOf(Hazy()), ["b"] = PreviewOf(Hazy()) };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob(null!, previews, new(), options) { SaveImage = false };
+
+        job.Run();
+
+        // The black point is the first level holding pixels, the white point the second from the top (stored from 255).
+        Assert.Contains("R: 60 56", job.Info);
+        Assert.Contains("G: 40 41", job.Info);
+        var image = previews["b"].GetImageAsFloats();
+        Assert.Equal((0f, 0f), (image.Data[0, 0, 2], image.Data[0, 0, 1]));
+        Assert.Equal(254.2, image.Data[8, 11, 2], 1); // red 199 (pixel 139)
+
+        options.AdjustWhitePoint = false;
+        job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob(null!, new() { ["c"] = PreviewOf(Hazy()) }, new(), options) { SaveImage = false };
+        job.Run();
+        Assert.Contains("R: 60 0", job.Info);
     }
 
     [Fact]
