@@ -6,6 +6,8 @@ using System.Text.Json;
 using iXProcess.FlightPlanUtils;
 using iXProcess.ImportFormats;
 using iXProcess.OrganizeImages;
+using iXProcess.UndoRedo;
+using DalveRix.DataEvents;
 using ObvoNo.Model;
 
 namespace iXProcess.Tests;
@@ -114,5 +116,21 @@ public class Issue9Tests
         Assert.Equal(IProjectFileValidator.EOType.CsvFile, type);
         Assert.Equal("55.25", result.Data.Single(d => d.Name == "Latitude").Info);
         Assert.Equal("1200", result.Data.Single(d => d.Name == "Altitude").Info);
+    }
+
+    [Fact]
+    public void UndoFile_ReplayingOneRecordedEntry_RestoresThatValueOnly()
+    {
+        var gamma = new DataEvent<double>("Issue9Gamma" + Guid.NewGuid().ToString("N"), 0);
+        var file = Path.Combine(TempFolder(), "undo.txt");
+        File.WriteAllLines(file, new[] { "1", "2", "3" }.Select(v => JsonSerializer.Serialize(
+            new iXProcess.UndoRedo.LogEntry { Type = LogType.DataEvent, Name = gamma.Name, Data = v })));
+        var player = new DataEventPlayer(file);
+
+        // As the image inspector's undo replays the entry at index 1: Start(1), Play(1 + 1).
+        player.Start(1);
+        player.Play(2);
+
+        Assert.Equal(2.0, gamma.Data);
     }
 }
