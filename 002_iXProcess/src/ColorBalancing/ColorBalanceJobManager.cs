@@ -117,7 +117,7 @@ internal class ColorBalanceJobManager {
             _tokenSource = new CancellationTokenSource();
         
         // The same token is passed to Task.Run, so a job cancelled before it starts skips the
-        // body, including finally and OnJobCompletion.
+        // body; the continuation below then frees the busy flag for the next job.
         var token = _tokenSource.Token;
         job.CancellationToken = token;
         _currentTask = Task.Run(() =>
@@ -224,6 +224,7 @@ internal class ColorBalanceJobManager {
                 OnJobCompletion();
             }
         }, token);
+        _currentTask.ContinueWith(_ => OnJobCompletion(), TaskContinuationOptions.OnlyOnCanceled);
     }
 
     /// <summary>
