@@ -265,4 +265,27 @@ public class Issue13Tests
         Assert.Equal(2, planFiles.Files.Count);
         Assert.Equal("Flight Plan - 2 files", planFiles.Info);
     }
+
+    [Fact]
+    public void CopyJobSummary_CountsCopiedExistingAndFailedFiles_AndListsFailedChecks()
+    {
+        FileCopyJob Job(FileCopyJob.Type type, string to, FileCopyJob.CopyResult result) => new(type, "from", to) { Result = result };
+        var copyJob = new CopyJob { StartTime = new DateTime(2026, 1, 1, 10, 0, 0), EndTime = new DateTime(2026, 1, 1, 10, 1, 5) };
+        var checkedImage = Job(FileCopyJob.Type.Image, "a.IIQ", FileCopyJob.CopyResult.kFileCopied);
+        checkedImage.AddTestResult("Check File Hash", new ImageChecks.ImageCheck.ImageCheckResult(false, "differs"));
+        copyJob.FileCopyJobs.AddRange(new[]
+        {
+            checkedImage,
+            Job(FileCopyJob.Type.Other, "plan.kml", FileCopyJob.CopyResult.kFileCopied),
+            Job(FileCopyJob.Type.Image, "b.IIQ", FileCopyJob.CopyResult.kFileCopyNotNeeded),
+            Job(FileCopyJob.Type.Image, "c.IIQ", FileCopyJob.CopyResult.kFileCopyFailed),
+        });
+        copyJob.CurrentState = CopyJob.State.Done;
+
+        Assert.Equal(new[]
+        {
+            "Copy job ran to completion", "Run time: 00:01:05", "Files found:          4", "Files copied:         2",
+            "Images copied:        1", "Files already exists: 1", "Files failed copy:    1", "Files failed tests:", "a.IIQ failed Check File Hash",
+        }, copyJob.GetSummary());
+    }
 }
