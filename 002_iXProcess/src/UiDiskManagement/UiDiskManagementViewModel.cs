@@ -194,9 +194,6 @@ namespace iXProcess.UiDiskManagement
             IsCopyEnabled = false;
             _jobGroup = MultiProgressBar.Create("Copy Files", false, _filesCopyManager.CancelCurrentJob);
             var copyJob = _filesCopyManager.SetupCopy(ImageFoldersToCopy,  FlightPlansToCopy, _rootDestinationSetting.ManagementItem, _rootDestinationSetting.FolderPathDialogViewModel.FlightPlanPath, _jobGroup);
-            // Copying is started before CurrentCopyJob is assigned, so state changes raised before
-            // assignment are not seen by this view model.
-            _filesCopyManager.StartCopying(ImageFoldersToCopy, FlightPlansToCopy);
             CurrentCopyJob = copyJob;
             // A job cancelled during setup gets no progress bar; its error is shown instead.
             if (copyJob.CurrentState == CopyJob.State.Cancelled)
@@ -209,6 +206,9 @@ namespace iXProcess.UiDiskManagement
             // _progress to be set before the first CopiedItems change arrives.
             _progress = _jobGroup.AddJob($"Copying {copyJob.TotalItems} files");
             _progress.SetMax(copyJob.TotalItems);
+            // Copying starts only for a job that setup did not cancel, once this view model
+            // follows its state and its progress bar exists.
+            _filesCopyManager.StartCopying(ImageFoldersToCopy, FlightPlansToCopy);
         }
 
         public void OnSaveSummary()
