@@ -39,10 +39,13 @@ internal class SettingsReadOnlyValueViewModel<T> : SettingsItemBase<SettingsRead
     set
     {
       Set(ref _value, value);
-      // Raises a change for "SettingsValue", which has no property in this class.
+      // The view shows the value through SettingsValue, so its text is refreshed too.
       NotifyOfPropertyChange("SettingsValue");
     }
   }
+
+  /// <summary>The value as the view shows it, in the format given at construction (e.g. "0.#", "D2").</summary>
+  public string SettingsValue => _value is IFormattable formattable ? formattable.ToString(_format, null) : _value?.ToString();
 
   public string Description { get; set; } = null!;
 
