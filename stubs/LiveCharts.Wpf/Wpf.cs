@@ -68,9 +68,21 @@ namespace LiveCharts.Wpf.Charts.Base
     /// <summary>A chart: keeps its series, axes and visual elements; draws nothing, so it raises no clicks or ticks.</summary>
     public abstract class Chart : UserControl, LiveCharts.Definitions.Charts.IChartView
     {
-        public SeriesCollection Series { get; set; } = new();
-        public AxesCollection AxisX { get; set; } = new();
-        public AxesCollection AxisY { get; set; } = new();
+        public static readonly DependencyProperty SeriesProperty = DependencyProperty.Register(nameof(Series), typeof(SeriesCollection), typeof(Chart));
+        public static readonly DependencyProperty AxisXProperty = DependencyProperty.Register(nameof(AxisX), typeof(AxesCollection), typeof(Chart));
+        public static readonly DependencyProperty AxisYProperty = DependencyProperty.Register(nameof(AxisY), typeof(AxesCollection), typeof(Chart));
+
+        protected Chart()
+        {
+            Series = new();
+            AxisX = new();
+            AxisY = new();
+        }
+
+        /// <summary>Bindable, as in the package, so a view can hand the chart its view model's series and axes.</summary>
+        public SeriesCollection Series { get => (SeriesCollection)GetValue(SeriesProperty); set => SetValue(SeriesProperty, value); }
+        public AxesCollection AxisX { get => (AxesCollection)GetValue(AxisXProperty); set => SetValue(AxisXProperty, value); }
+        public AxesCollection AxisY { get => (AxesCollection)GetValue(AxisYProperty); set => SetValue(AxisYProperty, value); }
         public VisualElementsCollection VisualElements { get; set; } = new();
         public LiveCharts.Charts.ChartCore Model { get; } = new();
         public event DataClickHandler? DataClick;
