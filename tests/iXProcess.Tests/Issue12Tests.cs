@@ -46,6 +46,40 @@ public class Issue12Tests
     }
 
     [Fact]
+    public void GainMapOfACamera_IsBackedUp_RestoredOverALaterMap_AndDeleted()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), $"ix12-gain-{Guid.NewGuid():N}");
+        Directory.CreateDirectory(folder);
+        try
+        {
+            File.WriteAllBytes(Path.Combine(folder, "AB1.png"), new byte[] { 1 });
+            File.WriteAllBytes(Path.Combine(folder, "AB1.map"), new byte[] { 2 });
+            var camera = new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", hasGainMap: true);
+
+            Assert.True(camera.BackupCurrentGainMap());
+            var backup = Assert.Single(camera.BackupList);
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(backup.Directory, "AB1.map")));
+
+            File.WriteAllBytes(Path.Combine(folder, "AB1.map"), new byte[] { 3 });
+            Assert.True(camera.RestoreBackup(backup));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(folder, "AB1.map")));
+            Assert.Equal(2, camera.BackupList.Count); // the later map was backed up before the restore
+            // A second window finds both backups of the camera in the Backup folder.
+            Assert.Equal(2, new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", true).BackupList.Count);
+
+            // Its result is not checked: it ends by clearing IsSelected, whose setter reads WPF's Keyboard, which cannot load here.
+            camera.DeleteCurrentGainMap();
+            Assert.False(File.Exists(Path.Combine(folder, "AB1.png")) || File.Exists(Path.Combine(folder, "AB1.map")));
+            Assert.False(camera.HasGainMap);
+            Assert.False(camera.BackupCurrentGainMap());
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
     public void RadialGainMap_NeverRisesAwayFromTheBrightestPixel()
     {
         var gray = Vignette(11, 7);
@@ -137,5 +171,107 @@ public class Issue12ExposureAndTemplateTests
         var clear = iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers.ColorBalancingTool.DehazeImage(preview, levels);
         Assert.Equal((0, 0), (clear.Data[0, 0, 2], clear.Data[0, 0, 1]));
         Assert.Equal((254, 255), (clear.Data[8, 12, 2], clear.Data[11, 4, 1])); // red 200 and green 220 at the top
+    }
+
+    /// <summary>
+    /// A preview holding the given image. Preview's constructor can only read its image from a file, through
+    /// WPF's decoders, which cannot load here; so the preview is made without it and given the fields it sets.
+    /// </summary>
+    private static iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview PreviewOf(Image<Bgr, float> image)
+    {
+        var type = typeof(iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview);
+        var preview = (iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        type.GetField("_image", flags)!.SetValue(preview, image);
+        type.GetField("_options", flags)!.SetValue(preview, new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview.Options());
+        var adjustments = type.GetField("_adjustmentList", flags)!;
+        adjustments.SetValue(preview, Activator.CreateInstance(adjustments.FieldType));
+        type.GetProperty("IntensityX")!.SetValue(preview, new List<double>());
+        type.GetProperty("IntensityY")!.SetValue(preview, new List<double>());
+        return preview;
+    }
+
+    [Fact]
+    public void Clipping_GainsEveryPreviewSoTheBrightestPixelOfAllEndsAt255_AndWarnsWhenAllPixelsAre0()
+    {
+        var overexposed = PreviewOf(Scene(2f)); // the ramp's top, 196 x 2 = 392, clips
+        var fine = PreviewOf(Scene(1f));
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = overexposed, ["b"] = fine };
+        var options = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob.Options(new iXProcess.EventGroups.ColorBalancingEventGroup()) { MinimizeExposureDeviation = false };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob(null!, previews, new(), options) { SaveImage = false };
+
+        job.Run();
+
+        Assert.Equal(255, overexposed.GetMaxValue(), 3);
+        Assert.Equal(127.5, fine.GetMaxValue(), 3);
+        Assert.Equal(0, overexposed.ClipCount);
+
+        var black = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.ClippingJob(null!,
+            new() { ["c"] = PreviewOf(Scene(0f)) }, new(), options) { SaveImage = false };
+        black.Run();
+        Assert.Equal("All pixels are 0", black.WarningMessage);
+    }
+
+    [Fact]
+    public void DeHazeJob_FindsBlackAndWhitePointsPerChannelOverAllPreviews_AndStretchesEachPreview_WhitePointOnlyWhenEnabled()
+    {
+        // A hazy preview: red covers 60..200, green and blue 40..215.
+        static Image<Bgr, float> Hazy()
+        {
+            var image = new Image<Bgr, float>(16, 16);
+            for (int i = 0; i < 256; i++)
+            {
+                image.Data[i / 16, i % 16, 2] = 60 + i % 141;
+                image.Data[i / 16, i % 16, 1] = image.Data[i / 16, i % 16, 0] = 40 + i % 176;
+            }
+            return image;
+        }
+        var options = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob.Options(new iXProcess.EventGroups.ColorBalancingEventGroup())
+        {
+            AdjustBlackPoint = true, AdjustWhitePoint = true, BlackPointThreshold = 1, WhitePointThreshold = 1,
+            BlackPointNoiseThreshold = 0, WhitePointNoiseThreshold = 0, BlackPointIndividualColorBalance = 1, WhitePointIndividualColorBalance = 1,
+            DehazeRedAmount = 1, DehazeGreenAmount = 1, DehazeBlueAmount = 1, BackOff = 0
+        };
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = PreviewOf(Hazy()), ["b"] = PreviewOf(Hazy()) };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob(null!, previews, new(), options) { SaveImage = false };
+
+        job.Run();
+
+        // The black point is the first level holding pixels, the white point the second from the top (stored from 255).
+        Assert.Contains("R: 60 56", job.Info);
+        Assert.Contains("G: 40 41", job.Info);
+        var image = previews["b"].GetImageAsFloats();
+        Assert.Equal((0f, 0f), (image.Data[0, 0, 2], image.Data[0, 0, 1]));
+        Assert.Equal(254.2, image.Data[8, 11, 2], 1); // red 199 (pixel 139)
+
+        options.AdjustWhitePoint = false;
+        job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.DeHazeJob(null!, new() { ["c"] = PreviewOf(Hazy()) }, new(), options) { SaveImage = false };
+        job.Run();
+        Assert.Contains("R: 60 0", job.Info);
+    }
+
+    [Fact]
+    public void AdjustmentTemplate_SavedAsJsonAndSelected_IsTheDefaultConvertConfig_WithTheGainMapSetting()
+    {
+        var saved = new iXProcess.ImageAdjustment.AdjustmentTemplate { Name = "Bright", ConvertConfigSerialized = new ConvertConfig { Exposure = 1.5f, Saturation = 0.25f }.Serialize() };
+        // As AdjustmentTemplateManager writes a recipe file and reads it back.
+        var json = System.Text.Json.JsonSerializer.Serialize(saved, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
+        var read = System.Text.Json.JsonSerializer.Deserialize<iXProcess.ImageAdjustment.AdjustmentTemplate>(json)!;
+
+        // The group's constructor builds WPF brushes, which cannot load here; the provider reads only these three members.
+        var ui = (iXProcess.EventGroups.UiConfigurationEventGroup)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(iXProcess.EventGroups.UiConfigurationEventGroup));
+        typeof(iXProcess.EventGroups.UiConfigurationEventGroup).GetField("<AdjustmentTemplateList>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .SetValue(ui, new List<iXProcess.ImageAdjustment.AdjustmentTemplate> { read });
+        ui.SelectedAdjustmentTemplate = new DalveRix.DataEvents.DataEvent<string>("SelectedAdjustmentTemplate", "Bright");
+        ui.UseGainMapAsDefault = new DalveRix.DataEvents.DataEvent<bool>("UseGainMapAsDefault", true);
+        var provider = new iXProcess.ImageAdjustment.ConvertConfigProvider(ui);
+        var config = provider.GetDefaultConvertConfig();
+        Assert.Equal((1.5f, 0.25f, "<serial>"), (config.Exposure, config.Saturation, config.GainMaskFileName));
+
+        // A selection naming no template falls back to the sharpening recipe (here none: a plain config).
+        ui.SelectedAdjustmentTemplate.Data = "Gone";
+        ui.UseGainMapAsDefault.Data = false;
+        config = provider.GetDefaultConvertConfig();
+        Assert.Equal((0f, string.Empty), (config.Exposure, config.GainMaskFileName));
     }
 }
