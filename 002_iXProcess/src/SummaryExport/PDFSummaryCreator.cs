@@ -340,7 +340,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             }
             else if (duplicates.Count == 0)
             {
-                pdf.AddStyledText($"Found {duplicates.Count()} duplicated images. all of them resolved", "BigBlue");
+                pdf.AddStyledText($"Found {_projectManager.WorkingSet.Images.Values.Count(i => i.IsDuplicate)} duplicated images. all of them resolved", "BigBlue");
             }
 
             if (unapprovedOverlaps.Count() == 0)
