@@ -1,7 +1,7 @@
 // Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): a raw camera file. It opens the file
-// (a missing or unreadable file throws, as the SDK does) and knows only what the file system tells:
-// its name and time. The sensor size is unknown, so the canvas is empty and conversions give blank
-// bitmaps of the output size asked for.
+// (a missing or unreadable file throws, as the SDK does) and knows only what the file system and the
+// file itself tell: its name and time, and the size a TIFF-structured file names in its first
+// directory (0 for any other file). Conversions give blank bitmaps of the output size asked for.
 using System;
 using System.Globalization;
 using System.IO;
@@ -21,6 +21,42 @@ namespace P1.ImageSdk
             // Opening for read fails on a missing, locked or unreadable file.
             using (File.OpenRead(path)) { }
             _file = new FileInfo(path);
+            (Width, Height) = ReadTiffSize(path);
+        }
+
+        /// <summary>Tags 256 and 257 of the first image directory; (0, 0) when the file is no TIFF or ends early.</summary>
+        private static (int, int) ReadTiffSize(string path)
+        {
+            using var reader = new BinaryReader(File.OpenRead(path));
+            ushort order = reader.BaseStream.Length < 8 ? (ushort)0 : reader.ReadUInt16();
+            bool bigEndian = order == 0x4D4D;
+            uint Read(int size)
+            {
+                var bytes = reader.ReadBytes(size);
+                if (bytes.Length < size) throw new EndOfStreamException();
+                if (bigEndian) Array.Reverse(bytes);
+                return size == 2 ? BitConverter.ToUInt16(bytes, 0) : BitConverter.ToUInt32(bytes, 0);
+            }
+            try
+            {
+                if ((order != 0x4949 && !bigEndian) || Read(2) != 42) return (0, 0);
+                reader.BaseStream.Position = Read(4);
+                int width = 0, height = 0;
+                for (uint entries = Read(2); entries > 0; entries--)
+                {
+                    uint tag = Read(2), type = Read(2);
+                    Read(4);
+                    // A SHORT value stands in the first two bytes of the value field.
+                    uint value = type == 3 ? Read(2) + 0 * Read(2) : Read(4);
+                    if (tag == 256) width = (int)value;
+                    if (tag == 257) height = (int)value;
+                }
+                return (width, height);
+            }
+            catch (EndOfStreamException)
+            {
+                return (0, 0);
+            }
         }
 
         public ImageTag GetTag(TagId id) => id switch
@@ -35,9 +71,8 @@ namespace P1.ImageSdk
         public bool TagExists(TagId id) => (_file != null && (id == TagId.ImageUniqueId || id == TagId.DateTimeOriginal))
             || (id == TagId.XmpPacket && GetXmpPacket().Length > 0);
 
-        /// <summary>The sensor size is not known without decoding the raw data.</summary>
-        public int Width => 0;
-        public int Height => 0;
+        public int Width { get; }
+        public int Height { get; }
 
         public IBitmapImage GetPreview() => new BitmapImage(0, 0, BitmapFormat.Bgr24, new Rect());
 
@@ -55,7 +90,7 @@ namespace P1.ImageSdk
         /// <summary>The raw data is not decoded, so there is no raw histogram.</summary>
         public Histogram GetRawHistogramData() => null;
 
-        public (int, int) GetCanvasDimensions(ConvertConfig config) => (0, 0);
+        public (int, int) GetCanvasDimensions(ConvertConfig config) => (Width, Height);
 
         public IBitmapImage Convert(ConvertConfig config, Action<float> progress, bool useNativeMemory)
         {
