@@ -63,6 +63,7 @@ class PDFSummaryCreator : BaseSummaryCreator
         }
 
         Logger.LogDebug(("PDFSummaryCreator: starting report creation. stopping the viewport UI updates"));
+        _stopUpdatingViewport();
 
         // save state
         var currentMapLayersVisibility = _mapLayersManager.GetCurrentMapLayersVisibility();
