@@ -63,6 +63,7 @@ class PDFSummaryCreator : BaseSummaryCreator
         }
 
         Logger.LogDebug(("PDFSummaryCreator: starting report creation. stopping the viewport UI updates"));
+        _stopUpdatingViewport();
 
         // save state
         var currentMapLayersVisibility = _mapLayersManager.GetCurrentMapLayersVisibility();
@@ -340,7 +341,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             }
             else if (duplicates.Count == 0)
             {
-                pdf.AddStyledText($"Found {duplicates.Count()} duplicated images. all of them resolved", "BigBlue");
+                pdf.AddStyledText($"Found {_projectManager.WorkingSet.Images.Values.Count(i => i.IsDuplicate)} duplicated images. all of them resolved", "BigBlue");
             }
 
             if (unapprovedOverlaps.Count() == 0)
