@@ -30,15 +30,20 @@ public class WindowPlace
     public void Register(Window window, string key)
     {
         _windows[key] = window;
-        if (_places.TryGetValue(key, out var rect) && !rect.IsEmpty)
+        // A window may belong to another UI thread (the progress window has its own), so it is
+        // only touched through its own dispatcher.
+        window.Dispatcher.Invoke(() =>
         {
-            window.WindowStartupLocation = WindowStartupLocation.Manual;
-            window.Left = rect.Left;
-            window.Top = rect.Top;
-            window.Width = rect.Width;
-            window.Height = rect.Height;
-        }
-        window.Closing += (_, _) => Remember(key, window);
+            if (_places.TryGetValue(key, out var rect) && !rect.IsEmpty)
+            {
+                window.WindowStartupLocation = WindowStartupLocation.Manual;
+                window.Left = rect.Left;
+                window.Top = rect.Top;
+                window.Width = rect.Width;
+                window.Height = rect.Height;
+            }
+            window.Closing += (_, _) => Remember(key, window);
+        });
     }
 
     private void Remember(string key, Window window)
@@ -50,7 +55,7 @@ public class WindowPlace
     public void Save()
     {
         foreach (var pair in _windows)
-            if (pair.Value.IsLoaded) Remember(pair.Key, pair.Value);
+            pair.Value.Dispatcher.Invoke(() => { if (pair.Value.IsLoaded) Remember(pair.Key, pair.Value); });
         var dir = Path.GetDirectoryName(_file);
         if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
         new XElement("WindowPlaces", _places.Select(p => new XElement("Window",
