@@ -54,8 +54,10 @@ public class WindowPlace
 
     public void Save()
     {
+        // A window whose thread has already ended was remembered when it closed.
         foreach (var pair in _windows)
-            pair.Value.Dispatcher.Invoke(() => { if (pair.Value.IsLoaded) Remember(pair.Key, pair.Value); });
+            if (!pair.Value.Dispatcher.HasShutdownStarted)
+                pair.Value.Dispatcher.Invoke(() => { if (pair.Value.IsLoaded) Remember(pair.Key, pair.Value); });
         var dir = Path.GetDirectoryName(_file);
         if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
         new XElement("WindowPlaces", _places.Select(p => new XElement("Window",
