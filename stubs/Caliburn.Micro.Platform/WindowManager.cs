@@ -2,6 +2,7 @@
 // finds the view of a view model, wraps it in a Window when needed, binds and activates it.
 using System.Reflection;
 using System.Windows;
+using System.Windows.Data;
 
 namespace Caliburn.Micro;
 
@@ -31,7 +32,7 @@ public class WindowManager : IWindowManager
         var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
         // The window is what the view model sees as its view (OnViewAttached gets the Window).
         ViewModelBinder.Bind(rootModel, window, context);
-        if (window.Title == string.Empty && rootModel is IHaveDisplayName named)
+        if (window.Title == string.Empty && rootModel is IHaveDisplayName named && BindingOperations.GetBindingExpression(window, Window.TitleProperty) == null)
             window.Title = named.DisplayName;
         var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
         if (owner != null && !ReferenceEquals(owner, window))
