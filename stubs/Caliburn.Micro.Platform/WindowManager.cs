@@ -34,8 +34,11 @@ public class WindowManager : IWindowManager
         ViewModelBinder.Bind(rootModel, window, context);
         if (window.Title == string.Empty && rootModel is IHaveDisplayName named && BindingOperations.GetBindingExpression(window, Window.TitleProperty) == null)
             window.Title = named.DisplayName;
+        // As in Caliburn, a view that is itself a Window gets the active window as owner only when
+        // shown as a dialog; an owned window closes with its owner (the welcome screen closes after
+        // showing the main window).
         var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
-        if (owner != null && !ReferenceEquals(owner, window))
+        if (owner != null && !ReferenceEquals(owner, window) && (isDialog || view is not Window))
             window.Owner = owner;
         if (settings != null)
             foreach (var pair in settings)
