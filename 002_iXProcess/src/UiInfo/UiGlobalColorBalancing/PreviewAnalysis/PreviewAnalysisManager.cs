@@ -116,6 +116,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
          kProjectLoaded
       }
 
+      public ColorBalanceJobManager JobManager => _jobManager;
+
       public PreviewAnalysisManager( ProjectManager projectManager,
                                      IWindowManager windowManager,
                                      IPreviewKeyboardHandler keyboardHandler,
