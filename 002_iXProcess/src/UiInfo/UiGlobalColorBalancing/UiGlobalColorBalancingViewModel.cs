@@ -1038,6 +1038,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         public void OnGenerateProofReadPreviews()
         {
             IColorBalanceJob job = _previewAnalysisManager.GetProofReadPreviewJob();
+            // Null after the manager's popup (nothing to proofread); AddJob would dereference it.
+            if (job == null) return;
             _jobManager.AddJob(job);
         }
 
@@ -1049,6 +1051,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         public void OnCalculateResult()
         {
             IColorBalanceJob job  = _previewAnalysisManager.GetAnalyzeResultJob(true);
+            // Null after the manager's popup (no topologies or previews yet).
+            if (job == null) return;
             job.OnCompletion = OnCalculateResultJobDone;
             _jobManager.AddJob(job);
         }
