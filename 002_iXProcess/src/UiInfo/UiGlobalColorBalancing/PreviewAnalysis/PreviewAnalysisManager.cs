@@ -1179,7 +1179,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
       /// <summary>
       /// This runs overlap analysis restricted to sidelaps. Its completion handler only acts on
-      /// SidelapAnalysisJob instances.
+      /// OverlapAnalysisJob instances, the job queued here.
       /// </summary>
       public void OnSidelapAnalysis()
       {
@@ -1206,7 +1206,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       /// </summary>
       private void OnSidelapAnalysisDone( IColorBalanceJob job, bool success )
       {
-         if( job is not SidelapAnalysisJob sidelapAnalysisJob )
+         if( job is not OverlapAnalysisJob sidelapAnalysisJob )
          {
             return;
          }
