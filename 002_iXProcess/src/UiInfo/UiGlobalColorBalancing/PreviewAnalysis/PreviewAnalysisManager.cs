@@ -1404,11 +1404,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       }
 
       /// <summary>
-      /// Completions that are not GeneratePreviewJob instances are ignored.
+      /// Completions that are not GenerateProofReadPreviewsJob instances are ignored.
       /// </summary>
       private void OnGenerateProofReadPreviewJobDone( IColorBalanceJob job, bool success )
       {
-         if( job is not GeneratePreviewJob )
+         if( job is not GenerateProofReadPreviewsJob )
          {
             return;
          }
