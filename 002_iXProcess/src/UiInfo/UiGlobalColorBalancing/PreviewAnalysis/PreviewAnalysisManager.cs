@@ -66,8 +66,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       private readonly IWindowManager _windowManager;
 
       /// <summary>
-      /// This is assigned only by a standalone topology analysis and read by the proofread and
-      /// result analysis jobs.
+      /// This is assigned when a topology search (standalone or at the start of a run) finishes,
+      /// and read by the proofread and result analysis jobs.
       /// </summary>
       private Dictionary<string, IOverlapInfo> _overlapInfoList; // { internalImageName, IOverlapInfo }
       private string _info = "";
@@ -266,6 +266,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             SetTopologyList( _pasPanaFindTopologiesSequence.TopologyList );
             _previewList = _pasPanaFindTopologiesSequence.PreviewList;
             _connectionList = _pasPanaFindTopologiesSequence.ConnectionList;
+            _overlapInfoList = _pasPanaFindTopologiesSequence.OverlapInfoList;
 
             _topologyNoInProgress = 0;
             PasPanaStartTopologySequence( _topologyNoInProgress );
@@ -289,6 +290,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             SetTopologyList( _findTopologiesSequence.TopologyList );
             _previewList = _findTopologiesSequence.PreviewList;
             _connectionList = _findTopologiesSequence.ConnectionList;
+            _overlapInfoList = _findTopologiesSequence.OverlapInfoList;
 
             _topologyNoInProgress = 0;
             StartTopologySequence( _topologyNoInProgress );
@@ -456,7 +458,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             ReduceSize = _colorBalancingEventGroup.PreviewScaleEvent.Data
          };
 
-         // The job reads _overlapInfoList, which is only assigned by OnTopologyAnalysisDone.
+         // The job reads _overlapInfoList from the last topology search.
          TopologyJob topologyJob = new TopologyJob( _projectManager, _imagesToAnalyzeDictionary.Values.ToList(), _overlapInfoList, _projectManager.ProofReadPreviewSetId, options, false )
          {
             OnCompletion = OnAnalyzeProofReadJobDone
