@@ -442,9 +442,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             return;
          }
 
-         // _topologyList is only assigned once a topology search has finished. Before that it is
-         // null, and this Count access throws.
-         if( _topologyList.Count == 0 )
+         // _topologyList is only assigned once a topology search has finished.
+         if( (_topologyList == null) || (_topologyList.Count == 0) )
          {
             PopupMessage.Show( 15, _messageTitle, "No images to analyze", null, true );
             return;
