@@ -304,8 +304,7 @@ namespace iXProcess.ProcessingEngine
                     //Exit if we could not prepare or there is not enough space
                     if (!proceed)
                     {
-                        // This early return leaves CurrentJobId and mCurrentJob set, and the job
-                        // is not added to the project job list.
+                        // The job is not added to the project job list.
                         DisplayJobErrorState(job);         
                         
                         return;
@@ -1407,12 +1406,14 @@ namespace iXProcess.ProcessingEngine
         }
 
         /// <summary>
-        /// Leaves the job reported as not running and zeros the counters so the UI shows only the
-        /// error.
+        /// Leaves the job reported as not running, with no current job, and zeros the counters so
+        /// the UI shows only the error.
         /// </summary>
         protected void DisplayJobErrorState(ProcessJob job)
         {
             EventGroup.IsJobRunning.Data = false;
+            EventGroup.CurrentJobId.Data = null;
+            mCurrentJob = null;
             EventGroup.CurrentProcessStatus.Data = job.ErrorStateMessageLong;
 
             EventGroup.TotalImagesToProcess.Data = 0;
