@@ -112,9 +112,8 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.ProcessReport
             _job = job;
             WindowTitle = "Log for: " + job.Name;
 
-            // Writes the field directly, so no change notification is raised for Info; the report
-            // is expected to be built before the view binds.
-            _info = CreateReport();
+            // Raises the change, so a report window that is already open shows the new job.
+            Info = CreateReport();
         }
 
         /// <summary>
