@@ -303,7 +303,9 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
                     break;
 
                 case EventId.JobCreationChanged:
-                    NotifyOfPropertyChange(() => JobCreateOptions);
+                    // A mode restored or imported in the settings is the one jobs are made from.
+                    _jobCreationOption = processJobManager.EventGroup.JobCreationTable.Data;
+                    NotifyOfPropertyChange(() => JobCreateOption);
                     break;
             }
         }
