@@ -40,6 +40,9 @@ namespace iXProcess.UiSettings.DataObjectSettings
             // The dialog reports path and example together, and both are written back through
             // UpdateDestination.
             FolderPathDialogViewModel.OnPathsUpdated += UpdateDestination;
+            // The dialog starts from the stored root, which the disk management window writes
+            // back from the dialog each time it loads.
+            ManagementItem.DestinationRootDirectory = dataObject.ValueAsString;
 
             // The tokens have to be set up before the management item is handed to the dialog, so
             // the dialog starts from the initialised example.
