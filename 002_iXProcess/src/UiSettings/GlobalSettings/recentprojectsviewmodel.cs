@@ -60,9 +60,8 @@ namespace iXProcess.UiSettings.GlobalSettings
 
         private void GetList()
         {
-            // The shared list is reversed in place below, so repeated calls flip its order on the
-            // source object as well as in this view.
-            List<string> recentList = _projectEventGroup.RecentProjects.Data;
+            // A copy is reversed below, so the stored list keeps its order (most recent last).
+            List<string> recentList = new List<string>(_projectEventGroup.RecentProjects.Data);
             RecentProjects.Clear();
 
             if (recentList.Count > 0)
