@@ -58,9 +58,9 @@ namespace iXProcess.UiSettings.GlobalSettings
         {
             if (clientId == (int)EventId.kTagList)
             {
-                // Only raises a change notice; the rows are not rebuilt here, so external edits to
-                // the list show up only after a restore or reopen.
-                NotifyOfPropertyChange(nameof(this.Tags));
+                // The rows are rebuilt, so tags restored or imported in the settings show here and
+                // a later Save does not write the old ones back.
+                GetList();
             }
         }
 
