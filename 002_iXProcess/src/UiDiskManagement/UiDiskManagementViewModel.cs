@@ -254,7 +254,7 @@ namespace iXProcess.UiDiskManagement
             {
                 treeViewItem.IsSelected = false;
             }
-            _isSummaryAvailable = false;
+            IsSummaryAvailable = false;
         }
 
         void IDropTarget.DragOver(IDropInfo dropInfo)
