@@ -63,8 +63,7 @@ namespace iXProcess.SummaryExport
             catch (Exception ex)
             {
                 Logger.LogWarning("JsonSummaryCreator: Could not open file. " + ex.Message);
-                // Returns without raising the finished event, unlike every path that reaches the
-                // try below.
+                RaiseFinishedEvent();
                 return;
             }
 

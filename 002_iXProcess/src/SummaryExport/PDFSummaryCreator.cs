@@ -44,13 +44,14 @@ class PDFSummaryCreator : BaseSummaryCreator
 
     public override void GenerateSummary(IReportDataHolder data, CancellationToken token, bool useFullSet = false)
     {
-        // The lock pairs with Setup. A call made before Setup only logs and returns, and does not
-        // raise the finished event.
+        // The lock pairs with Setup. A call made before Setup only logs and returns; the finished
+        // event is still raised so the caller ends its progress and busy state.
         lock (this)
         {
             if (!_isInitialized)
             {
                 Logger.LogDebug("PDFSummaryCreator: can't generate because PDFSummaryCreator is not initialized");
+                RaiseFinishedEvent();
                 return;
             }
         }
@@ -59,6 +60,7 @@ class PDFSummaryCreator : BaseSummaryCreator
         if (_projectManager.WorkingSet.Images.Count == 0)
         {
             Logger.LogDebug("PDFSummaryCreator: can't generate because working set is empty");
+            RaiseFinishedEvent();
             return;
         }
 
