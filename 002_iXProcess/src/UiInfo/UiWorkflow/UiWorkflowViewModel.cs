@@ -169,7 +169,15 @@ namespace iXProcess.UiInfo.UiWorkflow
                     if (_projectEventGroup.IsProjectLoaded.Data)
                     {
                         IsProjectLoaded = true;
+                        // The cached logo belongs to the previous project.
+                        _logoImageSource = null;
 
+                        NotifyOfPropertyChange(() => CompanyName);
+                        NotifyOfPropertyChange(() => Location);
+                        NotifyOfPropertyChange(() => Aircraft);
+                        NotifyOfPropertyChange(() => Customer);
+                        NotifyOfPropertyChange(() => Date);
+                        NotifyOfPropertyChange(() => ReviewdBy);
                         NotifyOfPropertyChange(() => Operator);
                         NotifyOfPropertyChange(() => Approved);
                         NotifyOfPropertyChange(() => Notes);
