@@ -1405,6 +1405,9 @@ namespace iXProcess.UiInfo.UiLineInfo
                 case LineChartDataType.Altitude:
                     min = groupImages.Min(p => p.LoggedImage.Position.Altitude);
                     max = groupImages.Max(p => p.LoggedImage.Position.Altitude);
+                    // In the display unit, as for single points.
+                    min = Math.Round(StandardToUiUnitConverter.GetDistance(Math.Round(min), _altitudeUnit));
+                    max = Math.Round(StandardToUiUnitConverter.GetDistance(Math.Round(max), _altitudeUnit));
                     break;
 
                 case LineChartDataType.SunAngle:
@@ -1426,6 +1429,12 @@ namespace iXProcess.UiInfo.UiLineInfo
                 case LineChartDataType.FootprintGsd:
                     min = Math.Round(groupImages.Min(p => p.GsdFromFootprint), 2);
                     max = Math.Round(groupImages.Max(p => p.GsdFromFootprint), 2);
+                    // Inches when altitude is in feet, as for single points.
+                    if (_altitudeUnit == DistanceUnit.Foot)
+                    {
+                        min = Math.Round(StandardToUiUnitConverter.GetDistance(min, DistanceUnit.Inch), 2);
+                        max = Math.Round(StandardToUiUnitConverter.GetDistance(max, DistanceUnit.Inch), 2);
+                    }
                     break;
             }
             // A group counts as selected if any of its images is selected.
