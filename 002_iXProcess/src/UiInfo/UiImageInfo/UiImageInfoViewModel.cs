@@ -684,7 +684,7 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
       {
         // from camera is in centimeter
 
-        string mergedString = System.Math.Round(StandardToUiUnitConverter.GetDistance(_image.GsdFromCamera, uiUnit), digits).ToString() + uiUnitText;
+        string mergedString = System.Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(_image.GsdFromCamera, DistanceUnit.Centimeter), uiUnit), digits).ToString() + uiUnitText;
         return mergedString;
       }
 
