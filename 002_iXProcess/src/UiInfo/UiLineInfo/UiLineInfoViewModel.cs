@@ -1331,11 +1331,11 @@ namespace iXProcess.UiInfo.UiLineInfo
                         value = Math.Round(images[i].GsdFromFootprint, 2);
                         var unitText = StandardToUiUnitConverter.GetDistanceUnitText(DistanceUnit.Centimeter);
                         // GSD is shown in inches only when altitude is in feet. It follows the
-                        // altitude unit, not _gsdUnit.
+                        // altitude unit, not _gsdUnit. The footprint GSD is kept in centimetres.
                         if (_altitudeUnit == DistanceUnit.Foot)
                         {
                             unitText = StandardToUiUnitConverter.GetDistanceUnitText(DistanceUnit.Inch);
-                            value = Math.Round(StandardToUiUnitConverter.GetDistance(value, DistanceUnit.Inch), 2);
+                            value = Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(value, DistanceUnit.Centimeter), DistanceUnit.Inch), 2);
                         }
                         retVal.Add(new LineChartCapturePoint()
                         {
@@ -1432,8 +1432,8 @@ namespace iXProcess.UiInfo.UiLineInfo
                     // Inches when altitude is in feet, as for single points.
                     if (_altitudeUnit == DistanceUnit.Foot)
                     {
-                        min = Math.Round(StandardToUiUnitConverter.GetDistance(min, DistanceUnit.Inch), 2);
-                        max = Math.Round(StandardToUiUnitConverter.GetDistance(max, DistanceUnit.Inch), 2);
+                        min = Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(min, DistanceUnit.Centimeter), DistanceUnit.Inch), 2);
+                        max = Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(max, DistanceUnit.Centimeter), DistanceUnit.Inch), 2);
                     }
                     break;
             }
