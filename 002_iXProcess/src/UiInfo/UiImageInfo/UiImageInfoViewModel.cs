@@ -205,6 +205,9 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
         return;
 
       NotifyOfPropertyChange("IsDuplicate");
+      // The duplicates panel changes DuplicateState, which these two boxes show.
+      NotifyOfPropertyChange("DuplicateIncluded");
+      NotifyOfPropertyChange("DuplicateExcluded");
       NotifyOfPropertyChange("IsExcluded");
       NotifyOfPropertyChange("InROIText");
       NotifyOfPropertyChange("Notes");
