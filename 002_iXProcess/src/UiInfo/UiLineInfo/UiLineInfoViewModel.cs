@@ -1331,11 +1331,11 @@ namespace iXProcess.UiInfo.UiLineInfo
                         value = Math.Round(images[i].GsdFromFootprint, 2);
                         var unitText = StandardToUiUnitConverter.GetDistanceUnitText(DistanceUnit.Centimeter);
                         // GSD is shown in inches only when altitude is in feet. It follows the
-                        // altitude unit, not _gsdUnit.
+                        // altitude unit, not _gsdUnit. The footprint GSD is kept in centimetres.
                         if (_altitudeUnit == DistanceUnit.Foot)
                         {
                             unitText = StandardToUiUnitConverter.GetDistanceUnitText(DistanceUnit.Inch);
-                            value = Math.Round(StandardToUiUnitConverter.GetDistance(value, DistanceUnit.Inch), 2);
+                            value = Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(value, DistanceUnit.Centimeter), DistanceUnit.Inch), 2);
                         }
                         retVal.Add(new LineChartCapturePoint()
                         {
@@ -1405,6 +1405,9 @@ namespace iXProcess.UiInfo.UiLineInfo
                 case LineChartDataType.Altitude:
                     min = groupImages.Min(p => p.LoggedImage.Position.Altitude);
                     max = groupImages.Max(p => p.LoggedImage.Position.Altitude);
+                    // In the display unit, as for single points.
+                    min = Math.Round(StandardToUiUnitConverter.GetDistance(Math.Round(min), _altitudeUnit));
+                    max = Math.Round(StandardToUiUnitConverter.GetDistance(Math.Round(max), _altitudeUnit));
                     break;
 
                 case LineChartDataType.SunAngle:
@@ -1426,6 +1429,12 @@ namespace iXProcess.UiInfo.UiLineInfo
                 case LineChartDataType.FootprintGsd:
                     min = Math.Round(groupImages.Min(p => p.GsdFromFootprint), 2);
                     max = Math.Round(groupImages.Max(p => p.GsdFromFootprint), 2);
+                    // Inches when altitude is in feet, as for single points.
+                    if (_altitudeUnit == DistanceUnit.Foot)
+                    {
+                        min = Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(min, DistanceUnit.Centimeter), DistanceUnit.Inch), 2);
+                        max = Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(max, DistanceUnit.Centimeter), DistanceUnit.Inch), 2);
+                    }
                     break;
             }
             // A group counts as selected if any of its images is selected.
