@@ -56,6 +56,8 @@ namespace P1WindowsFoundation.UiCommon
             _windowId = windowId;
             _keyboardHandler = keyboardHandler;
             _windowTitle = Strings.Lookup("UiWindow.Title", title);
+            // The window manager titles a window whose view names no title by its DisplayName.
+            DisplayName = _windowTitle;
         }
 
         public bool BringToFront()
