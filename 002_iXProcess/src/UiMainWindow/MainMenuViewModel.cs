@@ -304,13 +304,13 @@ namespace iXProcess.UiMainWindow
         /// </summary>
         private void SetupDynamicMenus()
         {
-            List<string> menu = _projectEventGroup.RecentProjects.Data;
+            List<string> menu = new List<string>(_projectEventGroup.RecentProjects.Data);
             // An empty list leaves the menu as it was. Old items are only removed here when there
             // is at least one new entry. ClearSelected relies on ClearRecent for the empty case.
             if (menu.Count > 0)
             {
-                // The list is reversed in place before the items are built, so the last entry in
-                // RecentProjects.Data is listed first.
+                // A copy of the list is reversed before the items are built, so the last entry in
+                // RecentProjects.Data is listed first and the stored order stays as it is.
                 menu.Reverse();
                 _recentProjectsMenu = _view.RecentProjects;
                 MenuItem itemTemplate = _view.RecentProjectTemplate;
