@@ -119,11 +119,16 @@ namespace iXProcess.Project
 
         /// <summary>
         /// Hash of the data as it would be written, so two copies can be compared for unsaved
-        /// changes.
+        /// changes. The image data (whose changes ProjectManager.DirtyFlag tracks, and which only
+        /// the saved copy holds) and the writer's version are left out.
         /// </summary>
         public string GetHashString()
         {
-            var json = ProjectDataSerializer.ToJson(this);
+            var compared = (ProjectData)MemberwiseClone();
+            compared.ImageData = new();
+            compared.iXProcessVersion = compared.iXProcessBuild = null;
+            compared.iXProcessEnforceVersionCheck = VersionEnforcement.None;
+            var json = ProjectDataSerializer.ToJson(compared);
             return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(json)));
         }
     }
