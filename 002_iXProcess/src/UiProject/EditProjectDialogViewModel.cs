@@ -236,6 +236,7 @@ internal class EditProjectDialogViewModel : UiWindow, IDataEventHandler
             Paths.Add(new UiShowInFolder.UiShowInFolderViewModel("", "", true));
             Paths[0].OnRemovePath += RemovePath;
             Paths[0].EnableRemove = false;
+            index++;
         }
     }
 
