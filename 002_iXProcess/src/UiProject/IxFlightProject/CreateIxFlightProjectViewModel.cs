@@ -80,9 +80,9 @@ namespace iXProcess.UiProject.IxFlightProject
             FlightPlan.Path = "";
             MissionItems.Clear();
             Paths.Clear();
-            // Entries added here have no OnRemovePath handler attached.
             Paths.Add(new UiShowInFolderViewModel("", "", true));
             _index = 0;
+            Paths[_index].OnRemovePath += RemovePath;
             SavePath = "";
         }
 
@@ -290,6 +290,7 @@ namespace iXProcess.UiProject.IxFlightProject
                 Paths.Clear();
                 Paths.Add(new UiShowInFolderViewModel("", "", true));
                 _index = 0;
+                Paths[_index].OnRemovePath += RemovePath;
             }
             catch (Exception ex)
             {
