@@ -602,6 +602,7 @@ internal class ProjectManager : IDataEventHandler
     {
         CloseProject();
         ProjectLog.Close();
+        _projectFullFileName = projectPath;
         ClearCachedDataIfNeeded(projectPath);
         _projectData = new ProjectData(SemanticVersion.Version.Major, SemanticVersion.Version.Minor,
             SemanticVersion.Version.Build);
