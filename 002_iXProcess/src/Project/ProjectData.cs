@@ -46,7 +46,7 @@ namespace iXProcess.Project
         public string FlightPlanFolder { get; set; }
         public string FlightPlanName { get; set; }
         public int SelectedCamera { get; set; } = 1;
-        public CameraSystems RequiredCameraSystem { get; set; } = CameraSystems.Unknown;
+        public CameraSystems RequiredCameraSystem { get; set; } = CameraSystems.Found_In_Mission;
         public List<string> MissionFolders { get; set; } = new();
         public List<string> MapSourceFiles { get; set; } = new();
         public List<string> ImageSearchPath { get; set; } = new();
