@@ -74,6 +74,7 @@ internal class ProjectManager : IDataEventHandler
         private set
         {
             _missionExecutions = value;
+            _projectRejectedAsBad = false;
             var activityId = ActivityStart("Analyzing images...");
             InitializeCameraSystem();
             // A missing system or one with no cameras clears the missions, which the callers read
