@@ -272,6 +272,7 @@ namespace iXProcess.UiProject.ImageProject
             // while switching.
             Setup();
             SelectedCameraSystemName = CameraSystemOptions.FirstOrDefault();
+            _projectEventGroup.UsePhysicalCameraOrientation.Data = UsePhysicalCameraOrientation;
             TryCloseAsync(null);
         }
 
