@@ -72,12 +72,12 @@ namespace iXProcess.Project
             var block = _projectManager.CurrentBlock;
 
             // With a current block, the camera comes from the block's own configuration, matched
-            // by the Id of the project camera at the active orientation. It can be null if the
+            // by the selected camera's Id (the active orientation). It can be null if the
             // block has no camera with that Id. In that case the colour comparison below only
             // passes when allColors is set.
             var camera = block != null
-                ? block.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Id == _projectManager.ActiveCameraSystemConfiguration.Cameras[activeOrientation].Id)
-                : _projectManager.ActiveCameraSystemConfiguration.Cameras[activeOrientation];
+                ? block.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Id == activeOrientation)
+                : _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Id == activeOrientation);
 
             // Only highlighted CapturePointPass items add images. Highlighted lines or missions
             // contribute nothing by themselves.
