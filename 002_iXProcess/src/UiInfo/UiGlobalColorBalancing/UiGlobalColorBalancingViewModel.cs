@@ -184,7 +184,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
                 _colorBalancingEventGroup,
                 _imageSelection,
                 RemoveImages);
-            _jobManager = new ColorBalanceJobManager(previewKeyboardHandler, windowManager, imageSelection, RemoveImages);
+            // One queue for the tab: Cancel Jobs, the proof-read and result jobs and the balancing
+            // sequences all go through the analysis manager's job manager.
+            _jobManager = _previewAnalysisManager.JobManager;
 
             // The template group holds the adjustment-template drop-down and an Edit button. The
             // Edit button raises EditTemplate, which comes back through HandleDataEvent.
@@ -1036,6 +1038,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         public void OnGenerateProofReadPreviews()
         {
             IColorBalanceJob job = _previewAnalysisManager.GetProofReadPreviewJob();
+            // Null after the manager's popup (nothing to proofread); AddJob would dereference it.
+            if (job == null) return;
             _jobManager.AddJob(job);
         }
 
@@ -1047,6 +1051,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         public void OnCalculateResult()
         {
             IColorBalanceJob job  = _previewAnalysisManager.GetAnalyzeResultJob(true);
+            // Null after the manager's popup (no topologies or previews yet).
+            if (job == null) return;
             job.OnCompletion = OnCalculateResultJobDone;
             _jobManager.AddJob(job);
         }

@@ -205,6 +205,9 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
         return;
 
       NotifyOfPropertyChange("IsDuplicate");
+      // The duplicates panel changes DuplicateState, which these two boxes show.
+      NotifyOfPropertyChange("DuplicateIncluded");
+      NotifyOfPropertyChange("DuplicateExcluded");
       NotifyOfPropertyChange("IsExcluded");
       NotifyOfPropertyChange("InROIText");
       NotifyOfPropertyChange("Notes");
@@ -684,7 +687,7 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
       {
         // from camera is in centimeter
 
-        string mergedString = System.Math.Round(StandardToUiUnitConverter.GetDistance(_image.GsdFromCamera, uiUnit), digits).ToString() + uiUnitText;
+        string mergedString = System.Math.Round(StandardToUiUnitConverter.GetDistance(StandardToUiUnitConverter.GetDistanceInMeter(_image.GsdFromCamera, DistanceUnit.Centimeter), uiUnit), digits).ToString() + uiUnitText;
         return mergedString;
       }
 
