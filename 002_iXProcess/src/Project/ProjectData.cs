@@ -46,7 +46,7 @@ namespace iXProcess.Project
         public string FlightPlanFolder { get; set; }
         public string FlightPlanName { get; set; }
         public int SelectedCamera { get; set; } = 1;
-        public CameraSystems RequiredCameraSystem { get; set; } = CameraSystems.Unknown;
+        public CameraSystems RequiredCameraSystem { get; set; } = CameraSystems.Found_In_Mission;
         public List<string> MissionFolders { get; set; } = new();
         public List<string> MapSourceFiles { get; set; } = new();
         public List<string> ImageSearchPath { get; set; } = new();
@@ -119,11 +119,16 @@ namespace iXProcess.Project
 
         /// <summary>
         /// Hash of the data as it would be written, so two copies can be compared for unsaved
-        /// changes.
+        /// changes. The image data (whose changes ProjectManager.DirtyFlag tracks, and which only
+        /// the saved copy holds) and the writer's version are left out.
         /// </summary>
         public string GetHashString()
         {
-            var json = ProjectDataSerializer.ToJson(this);
+            var compared = (ProjectData)MemberwiseClone();
+            compared.ImageData = new();
+            compared.iXProcessVersion = compared.iXProcessBuild = null;
+            compared.iXProcessEnforceVersionCheck = VersionEnforcement.None;
+            var json = ProjectDataSerializer.ToJson(compared);
             return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(json)));
         }
     }
