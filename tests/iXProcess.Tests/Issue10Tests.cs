@@ -137,4 +137,17 @@ public class Issue10Tests
 
         Assert.InRange(calculator.GetArea(Assert.Single(united)) / calculator.GetArea(image) * 100, 29.5, 30.5);
     }
+
+    [Fact]
+    public void Sidelap_PieceAfterAMergedPairIsKept()
+    {
+        var calculator = OverlapCalculator.Instance;
+        var unite = typeof(OverlapCalculator).GetMethod("UniteAsMuchAsPossible", BindingFlags.NonPublic | BindingFlags.Instance);
+        // The second and third pieces touch; the first and last stand apart.
+        var pieces = new List<GeoPolygon> { Square(55, 9, 0.01), Square(56, 9, 0.01), Square(56, 9.005, 0.01), Square(57, 9, 0.01) };
+
+        var united = (List<GeoPolygon>)unite.Invoke(calculator, new object[] { pieces });
+
+        Assert.Equal(3, united.Count);
+    }
 }

@@ -2083,7 +2083,7 @@ namespace iXProcess.MapManagement.Overlaps
                         newList.Add(list[i]);
                 }
 
-                if (!anyMerge && !indexesSkip.Contains(list.Count - 1))
+                if (!indexesSkip.Contains(list.Count - 1))
                     newList.Add(list[list.Count - 1]);
 
                 // Stops when a pass leaves the count unchanged, because another pass would then
