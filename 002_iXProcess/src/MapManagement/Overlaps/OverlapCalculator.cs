@@ -1601,7 +1601,7 @@ namespace iXProcess.MapManagement.Overlaps
             if (double.IsNaN(score))
             {
                 var missing = new Overlap(image, false, OverlapEventGroup, forwardImage) { Direction = "Forward" };
-                image.ForwardOverlap = missing;
+                image.LeftImgForwardOverlap = missing;
                 forwardImage.LeftImgBackwardOverlap = missing;
                 return;
             }
@@ -1636,7 +1636,7 @@ namespace iXProcess.MapManagement.Overlaps
             if (double.IsNaN(score))
             {
                 var missing = new Overlap(image, false, OverlapEventGroup, forwardImage) { Direction = "Forward" };
-                image.ForwardOverlap = missing;
+                image.RightImgForwardOverlap = missing;
                 forwardImage.RightImgBackwardOverlap = missing;
                 return;
             }
