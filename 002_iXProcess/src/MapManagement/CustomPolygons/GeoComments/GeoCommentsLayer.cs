@@ -41,9 +41,9 @@ internal class GeoCommentsLayer : PresentationLayer2D, IMapLayer
                 add(geoCommentPresentation);
             }
 
-            // New comments are numbered from the loaded count, e.g. three loaded comments make the
-            // next new one ID 3.
-            _commentsCounter = geoComments.Count;
+            // New comments are numbered after the highest loaded ID, e.g. loaded IDs 1 and 2 (after
+            // 0 was deleted) make the next new one ID 3, so it never takes an ID still in use.
+            _commentsCounter = geoComments.Count == 0 ? 0 : geoComments.Keys.Max() + 1;
         }
     }
 
