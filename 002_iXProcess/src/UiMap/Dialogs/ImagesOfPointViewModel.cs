@@ -98,7 +98,7 @@ namespace iXProcess.UiMap.Dialogs
 
             // Replaces the line filter event before anything subscribes, so every subscription
             // below attaches to this instance.
-            _imagesOfPointEventGroup.ImagesOfPointLineFilter = new DataEvent<string>("ImagesOfPointLineFilter", "All Lines");
+            _imagesOfPointEventGroup.ImagesOfPointLineFilter = new DataEvent<string>("ImagesOfPointLineFilter", "All lines");
             
             // Data events are delivered through the dispatcher of the thread that builds this view
             // model, at normal priority.
