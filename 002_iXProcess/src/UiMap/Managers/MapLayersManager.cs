@@ -605,6 +605,7 @@ namespace iXProcess.UiMap.Managers
 				}
 			}
 			_regionOfInterestLayer.AddRoiPolygon(polygon);
+			FootPrintCalculator.Instance.AddRoiPolygon(polygon);
 
 			_projectManager.RegionsOfInterest.Add(polygon);
 			_projectEventGroup.RegionsOfInterestListUpdated.Signal();
