@@ -714,7 +714,7 @@ namespace iXProcess.UiMap.Managers
 		private void RemovedExcludedAreaColorBalancing(SolviZa.GeoPoint point)
 		{
 			// Excluded areas can be removed by clicking only in the color balancing step; ROIs can
-			// be removed only during flight planning.
+			// be removed only in the area of interest step.
 			if(_projectEventGroup.WorkflowStep.Data == WorkflowStepType.ColorBalancing)
 			{
 				var areas = _excludedAreaColorBalancingPolygonLayer.FindExcludedAreaColorBalancingForRemoval(point);
@@ -769,7 +769,7 @@ namespace iXProcess.UiMap.Managers
 
 		public void RemoveROIIfNeeded(SolviZa.GeoPoint point)
 		{
-			if (_projectEventGroup.WorkflowStep.Data == WorkflowStepType.FlightPlanning)
+			if (_projectEventGroup.WorkflowStep.Data == WorkflowStepType.EliminatingOutsideROI)
 			{
 				var rois = FindRoiForRemoval(point);
 				if (rois.Count > 0)
