@@ -66,8 +66,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       private readonly IWindowManager _windowManager;
 
       /// <summary>
-      /// This is assigned only by a standalone topology analysis and read by the proofread and
-      /// result analysis jobs.
+      /// This is assigned when a topology search (standalone or at the start of a run) finishes,
+      /// and read by the proofread and result analysis jobs.
       /// </summary>
       private Dictionary<string, IOverlapInfo> _overlapInfoList; // { internalImageName, IOverlapInfo }
       private string _info = "";
@@ -115,6 +115,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       {
          kProjectLoaded
       }
+
+      public ColorBalanceJobManager JobManager => _jobManager;
 
       public PreviewAnalysisManager( ProjectManager projectManager,
                                      IWindowManager windowManager,
@@ -264,6 +266,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             SetTopologyList( _pasPanaFindTopologiesSequence.TopologyList );
             _previewList = _pasPanaFindTopologiesSequence.PreviewList;
             _connectionList = _pasPanaFindTopologiesSequence.ConnectionList;
+            _overlapInfoList = _pasPanaFindTopologiesSequence.OverlapInfoList;
 
             _topologyNoInProgress = 0;
             PasPanaStartTopologySequence( _topologyNoInProgress );
@@ -287,6 +290,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             SetTopologyList( _findTopologiesSequence.TopologyList );
             _previewList = _findTopologiesSequence.PreviewList;
             _connectionList = _findTopologiesSequence.ConnectionList;
+            _overlapInfoList = _findTopologiesSequence.OverlapInfoList;
 
             _topologyNoInProgress = 0;
             StartTopologySequence( _topologyNoInProgress );
@@ -438,9 +442,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             return;
          }
 
-         // _topologyList is only assigned once a topology search has finished. Before that it is
-         // null, and this Count access throws.
-         if( _topologyList.Count == 0 )
+         // _topologyList is only assigned once a topology search has finished.
+         if( (_topologyList == null) || (_topologyList.Count == 0) )
          {
             PopupMessage.Show( 15, _messageTitle, "No images to analyze", null, true );
             return;
@@ -454,7 +457,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             ReduceSize = _colorBalancingEventGroup.PreviewScaleEvent.Data
          };
 
-         // The job reads _overlapInfoList, which is only assigned by OnTopologyAnalysisDone.
+         // The job reads _overlapInfoList from the last topology search.
          TopologyJob topologyJob = new TopologyJob( _projectManager, _imagesToAnalyzeDictionary.Values.ToList(), _overlapInfoList, _projectManager.ProofReadPreviewSetId, options, false )
          {
             OnCompletion = OnAnalyzeProofReadJobDone
@@ -1177,7 +1180,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
       /// <summary>
       /// This runs overlap analysis restricted to sidelaps. Its completion handler only acts on
-      /// SidelapAnalysisJob instances.
+      /// OverlapAnalysisJob instances, the job queued here.
       /// </summary>
       public void OnSidelapAnalysis()
       {
@@ -1204,7 +1207,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       /// </summary>
       private void OnSidelapAnalysisDone( IColorBalanceJob job, bool success )
       {
-         if( job is not SidelapAnalysisJob sidelapAnalysisJob )
+         if( job is not OverlapAnalysisJob sidelapAnalysisJob )
          {
             return;
          }
@@ -1402,11 +1405,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
       }
 
       /// <summary>
-      /// Completions that are not GeneratePreviewJob instances are ignored.
+      /// Completions that are not GenerateProofReadPreviewsJob instances are ignored.
       /// </summary>
       private void OnGenerateProofReadPreviewJobDone( IColorBalanceJob job, bool success )
       {
-         if( job is not GeneratePreviewJob )
+         if( job is not GenerateProofReadPreviewsJob )
          {
             return;
          }
