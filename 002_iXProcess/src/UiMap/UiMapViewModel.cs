@@ -882,7 +882,9 @@ internal class UiMapViewModel
             return;
         }
 
-        if (ActiveTool == ToolbarTools.Marquee || ActiveTool == ToolbarTools.Pen)
+        // The pen removes at the point on button down (AddRemoveAtPoint); only the marquee, which
+        // does not start with Ctrl held, removes here.
+        if (ActiveTool == ToolbarTools.Marquee)
         {
             if (IsCtrlDown)
             {
