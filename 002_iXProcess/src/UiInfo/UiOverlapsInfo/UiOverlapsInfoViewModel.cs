@@ -486,12 +486,14 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
                     {
                         break;
                     }
-                    // Resetting the Approve List toggle raises kApproveAll. _skipApproval makes
-                    // that handler consume this one event instead of unapproving every listed
-                    // overlap.
+                    // Resetting the Approve List toggle raises kApproveAll once: by the change when
+                    // it was on, by a signal when it was already off. _skipApproval makes that
+                    // handler consume this one event instead of unapproving every listed overlap.
                     _skipApproval = true;
-                    _overlapEventGroup.ApproveAllOverlapsInList.Data = false;
-                    _overlapEventGroup.ApproveAllOverlapsInList.Signal();
+                    if (_overlapEventGroup.ApproveAllOverlapsInList.Data)
+                        _overlapEventGroup.ApproveAllOverlapsInList.Data = false;
+                    else
+                        _overlapEventGroup.ApproveAllOverlapsInList.Signal();
                     UpdateListWithTolerances();
                     break;
 
