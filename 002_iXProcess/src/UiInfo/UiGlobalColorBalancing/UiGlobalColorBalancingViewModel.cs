@@ -184,9 +184,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
                 _colorBalancingEventGroup,
                 _imageSelection,
                 RemoveImages);
-            // One queue for the tab: Cancel Jobs, the proof-read and result jobs and the balancing
-            // sequences all go through the analysis manager's job manager.
-            _jobManager = _previewAnalysisManager.JobManager;
+            _jobManager = new ColorBalanceJobManager(previewKeyboardHandler, windowManager, imageSelection, RemoveImages);
 
             // The template group holds the adjustment-template drop-down and an Edit button. The
             // Edit button raises EditTemplate, which comes back through HandleDataEvent.

@@ -116,8 +116,6 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
          kProjectLoaded
       }
 
-      public ColorBalanceJobManager JobManager => _jobManager;
-
       public PreviewAnalysisManager( ProjectManager projectManager,
                                      IWindowManager windowManager,
                                      IPreviewKeyboardHandler keyboardHandler,
