@@ -1883,7 +1883,7 @@ internal class ProjectManager : IDataEventHandler
          */
         List<ImageData> sameUniqueId = new();
 
-        // When the stored selected camera is not in the active system, the centre PAN camera is
+        // When the stored selected camera is not in the active system, the centre RGB (PAN) camera is
         // preferred, and otherwise the first camera. The choice is written back so the UI follows
         // it.
         if (!ActiveCameraSystemConfiguration.Cameras.Any(c => c.Id == activeOrientation))
@@ -2628,7 +2628,7 @@ internal class ProjectManager : IDataEventHandler
                     Name = "Nadir Nir"
                 };
                 // "Nadir Nir" keeps every centre camera plus any NIR camera. "Nadir" keeps only
-                // centre PAN cameras.
+                // centre RGB (PAN) cameras.
                 ActiveCameraSystemConfiguration.AddCameras(ParsedCameraSystemConfiguration.Cameras.Where(cam =>
                         cam.Position == CameraPosition.Center || cam.ColorType == CameraColor.NIR)
                     .ToList());
