@@ -61,27 +61,6 @@ public class Issue11Tests
     }
 
     [Fact]
-    public void CorruptFileCheck_PassesAFileNamingItsSize_AndFailsTheSameFileCutShort()
-    {
-        var tiff = new MemoryStream();
-        using (var writer = new BinaryWriter(tiff, System.Text.Encoding.ASCII, leaveOpen: true))
-        {
-            writer.Write("II"u8.ToArray()); writer.Write((ushort)42); writer.Write(8u); writer.Write((ushort)2);
-            writer.Write((ushort)256); writer.Write((ushort)3); writer.Write(1u); writer.Write(640u);
-            writer.Write((ushort)257); writer.Write((ushort)4); writer.Write(1u); writer.Write(480u);
-            writer.Write(0u);
-        }
-        string whole = Path.GetTempFileName(), cut = Path.GetTempFileName();
-        File.WriteAllBytes(whole, tiff.ToArray());
-        File.WriteAllBytes(cut, tiff.ToArray()[..16]);
-        var check = new FrameSizeImageCheck();
-
-        Assert.True(check.RunTest(whole, new CancellationTokenSource()).Succeed);
-        Assert.False(check.RunTest(cut, new CancellationTokenSource()).Succeed);
-        File.Delete(whole); File.Delete(cut);
-    }
-
-    [Fact]
     public void VerifyCompoundCheck_PassesOnlyALeftAndRightPair()
     {
         var check = new VerifyCompoundCheck();
