@@ -50,15 +50,20 @@ public class WindowManager : IWindowManager
             window.Closed += async (_, _) => await deactivate.DeactivateAsync(true);
         if (rootModel is IGuardClose guard)
         {
-            // The close is held back until the view model's guard agrees, then done again.
+            // The close is held back until the view model's guard agrees, then done again once the
+            // Closing event has unwound (WPF refuses a Close during Closing). As in Caliburn, a dialog
+            // closes again with the result it was closing with, which the cancelled close cleared.
             var approved = false;
             window.Closing += async (_, e) =>
             {
                 if (approved) return;
+                var dialogResult = window.DialogResult;
                 e.Cancel = true;
+                await Task.Yield();
                 if (!await guard.CanCloseAsync()) return;
                 approved = true;
-                window.Close();
+                if (dialogResult == null) window.Close();
+                else window.DialogResult = dialogResult;
             };
         }
         return window;
