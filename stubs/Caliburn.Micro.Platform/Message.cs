@@ -1,12 +1,15 @@
 // Stands in for Caliburn.Micro's Message.Attach, Action.TargetWithoutContext and ActionExecutionContext
 // (WPF platform part). Parses "[Event E] = [Action M(args)]; ..." or the short form "M(args)" (default
-// event), and calls the public method M on the target (Action.TargetWithoutContext, else the DataContext).
+// event), and calls the public method M on the target: as in Caliburn, the first
+// Action.TargetWithoutContext up the tree (a bound view's root carries its view model) that has M
+// with that many parameters, else the DataContext.
 // Arguments: $source, $eventArgs, $executionContext, $dataContext, $this, or a literal.
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 
 namespace Caliburn.Micro
 {
@@ -77,9 +80,8 @@ public static class Message
             var name = open < 0 ? action : action.Substring(0, open).Trim();
             var args = open < 0 ? Array.Empty<string>()
                 : action.Substring(open + 1, action.LastIndexOf(')') - open - 1).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            var target = FindTarget(source);
-            var method = target?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+            var target = FindTarget(source, name, args.Length);
+            var method = Method(target, name, args.Length);
             if (method == null) return;
 
             var context = new ActionExecutionContext { Source = source, EventArgs = eventArgs, Target = target, Method = method, View = source };
@@ -92,11 +94,15 @@ public static class Message
             method.Invoke(target, values);
         }
 
-        private static object FindTarget(FrameworkElement element)
+        private static MethodInfo Method(object target, string name, int arity) => target?.GetType()
+            .GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == arity);
+
+        /// <summary>Walks up the visual tree (the logical one where it ends, as out of a popup).</summary>
+        private static object FindTarget(FrameworkElement element, string name, int arity)
         {
-            for (DependencyObject d = element; d != null; d = d is FrameworkElement fe ? fe.Parent ?? fe.TemplatedParent : null)
-                if (Action.GetTargetWithoutContext(d) is { } explicitTarget)
-                    return explicitTarget;
+            for (DependencyObject d = element; d != null; d = (d is Visual ? VisualTreeHelper.GetParent(d) : null) ?? LogicalTreeHelper.GetParent(d))
+                if (Action.GetTargetWithoutContext(d) is { } target && Method(target, name, arity) != null)
+                    return target;
             return element.DataContext;
         }
 

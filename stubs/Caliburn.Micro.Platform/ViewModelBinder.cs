@@ -1,6 +1,7 @@
-// Stands in for Caliburn.Micro's ViewModelBinder (WPF platform part): sets the view's DataContext,
-// hands the view to the view model, and applies the x:Name conventions (a name that matches a
-// method attaches that action to the element's default event; a name that matches a property binds it).
+// Stands in for Caliburn.Micro's ViewModelBinder (WPF platform part): sets the view's DataContext and
+// action target, hands the view to the view model, and applies the x:Name conventions (a name that
+// matches a method attaches that action to the element's default event; a name that matches a
+// property binds it).
 using System.Reflection;
 using System.Windows;
 using Caliburn.Micro.Xaml;
@@ -14,6 +15,8 @@ public static class ViewModelBinder
         if (view is FrameworkElement element)
         {
             element.DataContext = viewModel;
+            // The view model is the actions' target for the whole view, item templates included.
+            Xaml.Action.SetTargetWithoutContext(element, viewModel);
             var type = viewModel.GetType();
             foreach (var named in NamedElements(element))
             {
