@@ -2,7 +2,8 @@
 // screen pixel meets the WGS84 ellipsoid (no terrain data). Yaw is the heading from north,
 // clockwise; pitch is the tilt below the horizon (90 degrees looks straight down, as the camera
 // configurations of the footprint calculation give a nadir camera); roll turns the
-// view about its line of sight. Screen x grows to the right and y downwards.
+// view about its line of sight. Screen x grows to the right and y downwards; the ray passes through
+// the pixel's centre, so the middle pixel of an odd-sized view looks along the line of sight.
 using System;
 
 namespace InterMAPhics
@@ -25,8 +26,8 @@ namespace InterMAPhics
             double[] rolledRight = Add(Scale(right, Math.Cos(roll)), Scale(up, Math.Sin(roll)));
             double[] rolledUp = Add(Scale(up, Math.Cos(roll)), Scale(right, -Math.Sin(roll)));
 
-            double u = (width > 0 ? x / width - 0.5 : 0.0) * 2.0 * Math.Tan(fieldOfViewX / 2.0);
-            double v = (height > 0 ? y / height - 0.5 : 0.0) * 2.0 * Math.Tan(fieldOfViewY / 2.0);
+            double u = (width > 0 ? (x + 0.5) / width - 0.5 : 0.0) * 2.0 * Math.Tan(fieldOfViewX / 2.0);
+            double v = (height > 0 ? (y + 0.5) / height - 0.5 : 0.0) * 2.0 * Math.Tan(fieldOfViewY / 2.0);
             double[] enu = Add(Add(forward, Scale(rolledRight, u)), Scale(rolledUp, -v));
 
             // East/north/up to earth-centred coordinates.

@@ -18,8 +18,12 @@ public class FootPrintCalculatorTests
         var corners = FootPrintCalculator.Instance.CalcFootprintCorners(position, camera, out var center, out _);
 
         Assert.Equal(4, corners.Count);
-        Assert.Equal(56, center.Latitude.Degrees, 3);
-        Assert.Equal(10, center.Longitude.Degrees, 3);
+        // The view centre and the middle of the corners lie within a metre of the point below the camera.
+        var below = new LatLongPoint(new DegreeAngle(56), new DegreeAngle(10));
+        var middle = new LatLongPoint(new DegreeAngle(corners.Average(c => c.Latitude.Degrees)),
+            new DegreeAngle(corners.Average(c => c.Longitude.Degrees)));
+        Assert.InRange(new PolarPoint(below.getRangeAndBearing(center)).Range.MeterValue, 0, 1);
+        Assert.InRange(new PolarPoint(below.getRangeAndBearing(middle)).Range.MeterValue, 0, 1);
         var across = new PolarPoint(corners[0].getRangeAndBearing(corners[1])).Range.MeterValue;
         var along = new PolarPoint(corners[1].getRangeAndBearing(corners[2])).Range.MeterValue;
         // 40 x 30 mm at 50 mm from 1000 m spans 800 x 600 m; the corners sit on pixels 40 and 30 of a
