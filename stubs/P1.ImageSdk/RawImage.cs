@@ -1,7 +1,8 @@
 // Stand-in for the vendor raw camera-image SDK (P1.ImageSdk): a raw camera file. It opens the file
 // (a missing or unreadable file throws, as the SDK does) and knows only what the file system and the
 // file itself tell: its name and time, and the size a TIFF-structured file names in its first
-// directory (0 for any other file). Conversions give blank bitmaps of the output size asked for.
+// directory (0 for any other file). Conversions give blank bitmaps of the output size asked for
+// (of the whole frame where no crop is set).
 using System;
 using System.Globalization;
 using System.IO;
@@ -94,6 +95,12 @@ namespace P1.ImageSdk
 
         public IBitmapImage Convert(ConvertConfig config, Action<float> progress, bool useNativeMemory)
         {
+            // An empty crop is the whole frame (as ResetCrop gives).
+            if (config.Crop.Width == 0 || config.Crop.Height == 0)
+            {
+                config = config.Clone();
+                config.SetCrop(0, 0, Width, Height);
+            }
             var (width, height) = config.GetOutputSize();
             return useNativeMemory
                 ? new HugeBitmapImage(width, height, config.OutputFormat, config.Crop)

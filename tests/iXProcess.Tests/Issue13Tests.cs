@@ -136,17 +136,20 @@ public class Issue13Tests
     }
 
     [Fact]
-    public void ProcessJob_WritesTwoTiffsNamedFromItsTokens_AndReportsCountsAndEta()
+    public void ProcessJob_WritesTwoWholeFrameTiffsNamedFromItsTokens_AndReportsCountsAndEta()
     {
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         var names = new FileNameBuildingService();
         names.DeserializeBlocks("Area_|CNT_000007|");
         var items = new List<IProcessItem>();
+        // TIFF-structured inputs naming their size, 64 x 48, in their first directory.
+        var tiff = new byte[] { (byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0, 2, 0,
+            0, 1, 3, 0, 1, 0, 0, 0, 64, 0, 0, 0, 1, 1, 3, 0, 1, 0, 0, 0, 48, 0, 0, 0, 0, 0, 0, 0 };
         foreach (var id in new[] { "a", "b" })
         {
             var iiq = Path.Combine(folder, id + ".IIQ");
-            File.WriteAllText(iiq, "II*");
+            File.WriteAllBytes(iiq, tiff);
             items.Add(new Item(id, iiq, Path.Combine(folder, "out", names.GetResolvedString(null) + ".tif")));
         }
         var converter = new TiffConversionSequential(items, CancellationToken.None, false);
@@ -158,6 +161,12 @@ public class Issue13Tests
 
         Assert.Equal(new[] { "Area_000007.tif", "Area_000008.tif" },
             Directory.GetFiles(Path.Combine(folder, "out")).Select(Path.GetFileName).OrderBy(n => n));
+        // With no crop set, the whole frame is converted and written.
+        Assert.All(Directory.GetFiles(Path.Combine(folder, "out")), path =>
+        {
+            using var written = new RawImage(path);
+            Assert.Equal((64, 48), (written.Width, written.Height));
+        });
         Assert.All(items, i => Assert.Equal("Processed", ((Item)i).State));
         Assert.Equal(Path.Combine(folder, "out", "Area_000008.tif"), items[1].Paths["RGB"]);
         Assert.Equal((2u, 2u), (converter.Statistics.TotalImageInputCount, converter.Statistics.TotalWrittenFiles));
