@@ -2,7 +2,7 @@
 // (a missing or unreadable file throws, as the SDK does) and knows only what the file system and the
 // file itself tell: its name and time, and the size a TIFF-structured file names in its first
 // directory (0 for any other file). Conversions give blank bitmaps of the output size asked for
-// (of the whole frame where no crop is set).
+// (of the whole frame where no crop is set), previews blank ones scaled from the file's size.
 using System;
 using System.Globalization;
 using System.IO;
@@ -75,7 +75,8 @@ namespace P1.ImageSdk
         public int Width { get; }
         public int Height { get; }
 
-        public IBitmapImage GetPreview() => new BitmapImage(0, 0, BitmapFormat.Bgr24, new Rect());
+        /// <summary>A blank preview of the whole frame, a sixteenth of its size each way.</summary>
+        public IBitmapImage GetPreview() => new BitmapImage(Width / 16, Height / 16, BitmapFormat.Bgr24, new Rect());
 
         public void RequestHistogram(HistogramStage stage, int bins)
         {
