@@ -15,6 +15,10 @@ namespace ImageEngine.Contract
             DateTimeOriginal = nativeImage.GetTag(TagId.DateTimeOriginal).StringValue;
             (Width, Height) = nativeImage.GetCanvasDimensions(new ConvertConfig());
             (ImageActiveWidth, ImageActiveHeight) = (Width, Height);
+            if (nativeImage.TagExists(TagId.XmpPacket))
+                Xmp = nativeImage.GetTag(TagId.XmpPacket).StringValue;
+            if (nativeImage.TagExists(TagId.SerialNumber))
+                CameraSerialNo = nativeImage.GetTag(TagId.SerialNumber).StringValue;
         }
 
         /// <summary>Metadata of a compound image: the master's, with the compound size, rotation and system serial.</summary>
