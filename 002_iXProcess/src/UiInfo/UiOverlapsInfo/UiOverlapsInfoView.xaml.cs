@@ -8,7 +8,7 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
     public partial class UiOverlapsInfoView : UserControl
     {
         /// <summary>
-        /// Bindings come from the XAML by name: Overlaps and SettingsViewModel.
+        /// Bindings come from the XAML by name: SettingsViewModel, InfoText and Overlaps.
         /// </summary>
         public UiOverlapsInfoView()
         {
