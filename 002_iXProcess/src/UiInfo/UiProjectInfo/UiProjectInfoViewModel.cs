@@ -173,6 +173,7 @@ internal class UiProjectInfoViewModel : PropertyChangedBase, IDataEventHandler, 
         {
             maxGsdViewModel.Unit = unitString;
         });
+        gsdGroup.AddSetting(minGsdViewModel);
         gsdGroup.AddSetting(maxGsdViewModel);
 
         SettingsSectionViewModel limitsSection = new("Actual Project Limits", _uiConfigurationEventGroup.ExpandProjectLimits);
