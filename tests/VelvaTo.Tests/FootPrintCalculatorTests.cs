@@ -27,4 +27,15 @@ public class FootPrintCalculatorTests
         Assert.InRange(across, 800 * 40 / 41.0 - 5, 800 * 40 / 41.0 + 5);
         Assert.InRange(along, 600 * 30 / 31.0 - 5, 600 * 30 / 31.0 + 5);
     }
+
+    [Fact]
+    public void LevelNadirImageKeepsItsHeadingAsItsYaw()
+    {
+        CameraConfigurationCreator.GetCameraConfigurationBasedOnOldOrientationType(CameraOrientationType.Center, "IXM", 50, out var camera);
+        var position = new Position { Latitude = 56, Longitude = 10, Altitude = 1000, Yaw = 30 };
+
+        var (yaw, _, _) = FootPrintCalculator.Instance.GetRotatedYawPitchRoll(position, camera);
+
+        Assert.Equal(30, yaw.Degrees, 6);
+    }
 }

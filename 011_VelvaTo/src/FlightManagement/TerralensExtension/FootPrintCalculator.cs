@@ -315,7 +315,7 @@ public class FootPrintCalculator
         }
         else if (mat.r31 == -1)
         {
-            var yaw1 = imagePosition.Yaw;
+            var yaw1 = new DegreeAngle(imagePosition.Yaw).Radians;
 
             yaw = new Angle(yaw1);
             pitch = new Angle(Math.PI / 2);
@@ -324,7 +324,7 @@ public class FootPrintCalculator
         }
         else
         {
-            var yaw1 = imagePosition.Yaw;
+            var yaw1 = new DegreeAngle(imagePosition.Yaw).Radians;
 
             yaw = new Angle(yaw1);
             pitch = new Angle(-Math.PI / 2);
