@@ -1708,6 +1708,7 @@ namespace ObvoNo.Model
             string path = rootFolder + filename;
             // Analyzer profiles of the captures are written to CSV before the points are
             // converted.
+            Directory.CreateDirectory(rootFolder);
             dataProfileAnalyzers.SaveAnalyzerDataToCsv(path);
 
 
