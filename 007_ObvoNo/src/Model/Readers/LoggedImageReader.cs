@@ -88,7 +88,7 @@ namespace ObvoNo.Model.Readers
         /// </summary>
         /// <param name="path">The path of the image log file to read.</param>
         /// <returns>A tuple containing the list of capture information read from the image log file, the count of read lines, and the count of ignored lines. 
-        /// If the directory of the file is not found, the list of capture information will be empty and the count of read and ignored lines will be zero.</returns>
+        /// If the file or its directory is not found, the list of capture information will be empty and the count of read and ignored lines will be zero.</returns>
         public (List<CaptureInfo>, int, int) ReadImageLog(string path)
         {
             List<CaptureInfo> loadedCaptures = new();
@@ -282,6 +282,10 @@ namespace ObvoNo.Model.Readers
             catch (DirectoryNotFoundException e)
             {
                 Logger.LogInformation("Directory not found: " + e.Message);
+            }
+            catch (FileNotFoundException e)
+            {
+                Logger.LogInformation("File not found: " + e.Message);
             }
 
             return (loadedCaptures, readLines, ignoredLines);
