@@ -50,6 +50,18 @@ public class ReaderTests
         Assert.Equal(12.5, capture.Longitude);
         Assert.Equal(17u, capture.EventId);
     }
+
+    [Fact]
+    public void Logged_image_log_truncates_fractional_gps_seconds()
+    {
+        string path = WriteFile(
+            "Capture {\"ImageID\":1,\"Time\":{\"Year\":2024,\"Month\":5,\"Day\":10,\"GPSHours\":10,\"GPSMinutes\":15,\"GPSSeconds\":59.6}}");
+
+        CaptureInfo capture = Assert.Single(new LoggedImageReader(path).AllCaptures);
+
+        Assert.Equal(new DateTime(2024, 5, 10, 10, 15, 59), capture.DateTime);
+        Assert.Equal(59, capture.GPSSeconds);
+    }
 }
 
 public class IgiReaderTests

@@ -151,7 +151,8 @@ namespace ObvoNo.Model.Readers
 
                                 hour = (time["GPSHours"] as Newtonsoft.Json.Linq.JToken)?.Value<int>() ?? 0;
                                 minute = (time["GPSMinutes"] as Newtonsoft.Json.Linq.JToken)?.Value<int>() ?? 0;
-                                second = (time["GPSSeconds"] as Newtonsoft.Json.Linq.JToken)?.Value<int>() ?? 0;
+                                // Whole seconds: a fractional value is truncated, not rounded up to 60.
+                                second = (int)((time["GPSSeconds"] as Newtonsoft.Json.Linq.JToken)?.Value<double>() ?? 0);
                                 gpsWeek = (time["GpsWeeks"] as Newtonsoft.Json.Linq.JToken)?.Value<ushort>() ?? 0;
                                 timeSeconds = (time["GPSWeekSeconds"] as Newtonsoft.Json.Linq.JToken)?.Value<double>() ?? 0;
                             }
