@@ -102,7 +102,7 @@ namespace ObvoNo.Model.Validators
                         {
                             "LineNumber", "NumInLine", "LineNum", "Position", "ImageID", "State", "Time", "GpsWeeks", "GPSWeekSeconds", "GPSHours", "GPSMinutes", "GPSSeconds", "Day", "Month", "Year", "EventId", "RawFilePath", "PreviewPath", "LowResPreviewPath", "CameraModel", "CameraSerialNo", "ImageCollectionIndex", "MissionFolder", "GroundSpeed", "GroundTrack", "VerticalSpeed", "CameraConfiguration", "ColorType",
                             "HwCameraConfiguration", "CameraId", "FocalLength", "Fov", "DiagonalDegree", "HeightDegree", "WidthDegree", "Orientation", "Sensor", "HeightMm", "PixelSizeUm", "PixelsHeight", "PixelsWidth", "WidthMm", "ShutterSpeedBias", "Id", "Name",
-                            "Pitch", "Roll", "Yaw", "FootprintCenter", "FootprintCorners",
+                            "Latitude", "Longitude", "Altitude", "Pitch", "Roll", "Yaw", "FootprintCenter", "FootprintCorners",
                             "ShutterSpeed", "ISO", "Aperture",
                         };
 
