@@ -115,8 +115,8 @@ public partial class LineDetector
         minSN = cluster.SiteBoundary.MostSoutherly.GeoPoint.CaptureInfo.Latitude;
 
         // Site extent in meters: widths along the north and south edges and heights along the west
-        // and east edges, averaged. Overlap analysis uses these to turn normalized X/Y into
-        // meters.
+        // and east edges, averaged. Over the site's box in normalized units they give the meters
+        // per normalized unit, which overlap analysis uses to turn normalized X/Y into meters.
         double WN = dl(minWE, maxWE, maxSN, maxSN);
         double WS = dl(minWE, maxWE, minSN, minSN);
         double HW = dl(minWE, minWE, minSN, maxSN);
@@ -124,6 +124,9 @@ public partial class LineDetector
         double avgW = (WN + WS) / 2.0;
         double avgH = (HW + HE) / 2.0;
         Logger.LogDebug($"Bounding area: WN={WN:F0} WS={WS:F0} W={avgW:F0}m HW={HW:F0} HE={HE:F0} H={avgH:F0}m");
+        // X/Y are normalized over all captures of the log, not over this site.
+        double metersPerUnitX = avgW / cluster.SiteBoundary.Box.Width;
+        double metersPerUnitY = avgH / cluster.SiteBoundary.Box.Height;
 
         var job = jobGroup.AddJob("Detect Lines");
         job.SetMax(points);
@@ -361,7 +364,7 @@ public partial class LineDetector
         if (!isDatasetGenerated)
         {
             job.SetTextAndProgress("Analyzing line overlap...", points);
-            var resolvable = AnalyzeLineOverlap(_lines, deviation, avgW, avgH, projectLog);
+            var resolvable = AnalyzeLineOverlap(_lines, deviation, metersPerUnitX, metersPerUnitY, projectLog);
 
             int round = 0;
             int last = 0;
@@ -380,7 +383,7 @@ public partial class LineDetector
 
                 job.SetTextAndProgress("Combine overlapping lines...", points);
                 CombineLines(_lines, resolvable, deviation, projectLog);
-                resolvable = AnalyzeLineOverlap(_lines, deviation, avgW, avgH, projectLog);
+                resolvable = AnalyzeLineOverlap(_lines, deviation, metersPerUnitX, metersPerUnitY, projectLog);
             }
         }
 

@@ -86,8 +86,8 @@ public partial class LineDetector
                     if (other.Points.Count == 1)
                     {
                         var o = other.Points[0];
-                        // X/Y are normalized to the site, so scaling by the site width and height
-                        // gives approximate meters.
+                        // X/Y are normalized over all captures, so scaling by the meters per
+                        // normalized unit gives approximate meters.
                         double dxm = (p.X - o.X) * clusterWidthMeters;
                         double dym = (p.Y - o.Y) * clusterHeightMeters;
                         minMeters = Math.Sqrt(dxm * dxm + dym * dym);
