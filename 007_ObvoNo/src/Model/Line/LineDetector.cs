@@ -60,9 +60,8 @@ public partial class LineDetector
                 .ThenBy(p => p.GeoIndex0)
                 .ToArray();
 
-            // Greedy clustering: each point joins the nearest existing SuperLine point within 150
-            // m, otherwise it starts a new one. The threshold is fixed here; maxDuplicateDistance
-            // is not used.
+            // Greedy clustering: each point joins the nearest existing SuperLine point within
+            // maxDuplicateDistance, otherwise it starts a new one.
             foreach (DataPoint p in pointsCombined)
             {
                 int existingIndex = -1;
@@ -79,7 +78,7 @@ public partial class LineDetector
                     }
                 }
 
-                if (existingIndex >= 0 && minDist <= 150)
+                if (existingIndex >= 0 && minDist <= maxDuplicateDistance)
                 {
                     SuperLinePoint sp = super.Points[existingIndex];
                     // A point that already sits in this cluster is not added twice.
