@@ -1230,10 +1230,13 @@ namespace ObvoNo.Model
             }
             else
             {
-                string jsonCameraConfiguration = JsonSerializer.Serialize(cameraSystemConfiguration);
                 // CameraSystem.json is written next to the image log file, in the folder part of
-                // path.
-                File.WriteAllText(Path.Combine(Path.GetDirectoryName(path), "CameraSystem.json"), jsonCameraConfiguration);
+                // path, when a camera system configuration is given.
+                if (cameraSystemConfiguration != null)
+                {
+                    string jsonCameraConfiguration = JsonSerializer.Serialize(cameraSystemConfiguration);
+                    File.WriteAllText(Path.Combine(Path.GetDirectoryName(path), "CameraSystem.json"), jsonCameraConfiguration);
+                }
 
                 var json = ImageLogSerializer.Serialize(path, imageLogEntries, jobGroup);
                 projectLog?.Add(LogEntry.Information("ExportImageLog", "Create ImageLog JSON", $"Length of JSON: {json?.Length}"));
