@@ -1304,12 +1304,13 @@ namespace ObvoNo.Model
         }
         private void CreateMissionExecutionLog(string formattedStartTime, string formattedEndTime, string path)
         {
-            // The part of the end time before the first '.' is appended, which drops any
-            // fractional seconds.
-            string startLog = formattedStartTime + ";Start Mission;280 Camera Calibration;2285:422397.8;" + formattedEndTime.Split('.')[0];
+            // Each line starts with its time and a space before the first ';' ("HH:mm:ss.fff ;"),
+            // the form the mission-log reader parses. The start line ends with the part of the
+            // start time before the first '.', which drops any fractional seconds.
+            string startLog = formattedStartTime + " ;Start Mission;280 Camera Calibration;2285:422397.8;" + formattedStartTime.Split('.')[0];
             // The end time must parse as a DateTime. One second is added and only HH:mm:ss is
             // kept.
-            string endLog = formattedEndTime + ";End Mission;280 Camera Calibration; 2285:422411.2;" + (DateTime.Parse(formattedEndTime) + TimeSpan.FromSeconds(1)).ToString("HH:mm:ss");
+            string endLog = formattedEndTime + " ;End Mission;280 Camera Calibration; 2285:422411.2;" + (DateTime.Parse(formattedEndTime) + TimeSpan.FromSeconds(1)).ToString("HH:mm:ss");
             File.WriteAllText(path, startLog + "\n" + endLog);
         }
 
