@@ -521,6 +521,18 @@ namespace ObvoNo.Model.Readers
                     capture.IgiRawEventId = rawEventId;
                     capture.IgiLineNumber = igiLineNumber;
                     capture.IgiNumberInLine = noInLine;
+                    // Set as the logged-image reader sets them for its captures: each row is a
+                    // taken image (Good), the camera model the file does not give is "Unknown",
+                    // and the GPS week, time of day and calendar date are those of the capture.
+                    capture.State = "Good";
+                    capture.CameraModel = "Unknown";
+                    capture.GPSWeek = (ushort)gpsWeek;
+                    capture.GPSHours = utcDateTime.Hour;
+                    capture.GPSMinutes = utcDateTime.Minute;
+                    capture.GPSSeconds = utcDateTime.Second;
+                    capture.Day = utcDateTime.Day;
+                    capture.Month = utcDateTime.Month;
+                    capture.Year = utcDateTime.Year;
 
 
                     // old format had no positionLetter...
