@@ -36,4 +36,14 @@ public class CameraSystemJsonTests
         Assert.Equal(2, read.AddNewCamera().Id);
         Assert.False(read.AddNewCamera().IsValidName("L", out _));
     }
+
+    [Fact]
+    public void MirroredOrientationReadsBackAsTheProjectFileStoresIt()
+    {
+        // 002 stores the flip of each camera by name (ShouldFlipCameraImages).
+        string json = JsonSerializer.Serialize(new Dictionary<string, CameraOrientation> { ["L"] = CameraOrientation.Mirrored });
+
+        Assert.Equal("{\"L\":\"Mirrored\"}", json);
+        Assert.Equal(CameraOrientation.Mirrored, JsonSerializer.Deserialize<Dictionary<string, CameraOrientation>>(json)["L"]);
+    }
 }

@@ -26,6 +26,7 @@ namespace VelvaTo.JsonConverters
                 "Rotate90" => CameraOrientation.Rotate90,
                 "Rotate180" => CameraOrientation.Rotate180,
                 "Rotate270" => CameraOrientation.Rotate270,
+                "Mirrored" => CameraOrientation.Mirrored,
                 "CJ" => CameraOrientation.CJ,
                 "FJ" => CameraOrientation.FJ,
                 "FCJ" => CameraOrientation.FCJ,
@@ -36,7 +37,7 @@ namespace VelvaTo.JsonConverters
 
         public override void Write(Utf8JsonWriter writer, CameraOrientation value, JsonSerializerOptions options)
         {
-            // Writes the enum name; Read accepts only the five listed names.
+            // Writes the enum name; Read accepts only the listed names.
             writer.WriteStringValue(value.ToString());
         }
     }
