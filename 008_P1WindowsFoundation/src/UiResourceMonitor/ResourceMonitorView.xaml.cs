@@ -10,7 +10,6 @@ public partial class ResourceMonitorView : UserControl
 {
     public ResourceMonitorView()
     {
-        // This view has only an empty grid and no logic.
         InitializeComponent();
     }
 }
