@@ -52,4 +52,16 @@ public class MissionExecutionTests
         Assert.Contains(execution.LogList, e => e.Type == "E" && e.Message.Contains("{\"NumInLine\":"));
         Assert.Equal(2, images.Count);
     }
+
+    [Fact]
+    public void CutImageLineAfterGoodOneIsReportedAsItself()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Mission 2026-05-04 10.20.00");
+        Directory.CreateDirectory(folder);
+        File.WriteAllLines(Path.Combine(folder, "ImageLog.txt"), new[] { ImageLine(1, 123635, "55.1"), "10:20:36.000 {\"NumInLine\":2" });
+
+        var execution = new MissionExecution("Plan A", new List<string> { folder });
+
+        Assert.Contains(execution.LogList, e => e.Type == "E" && e.Message.Contains("{\"NumInLine\":2"));
+    }
 }

@@ -22,6 +22,7 @@ public class ImageLogLineParser : BasicLogLineParser
     /// <inheritdoc />
     public override bool Parse(string line, int imageLogFormat = 0)
     {
+        this.Image = null;
         try
         {
             // Remove the timestamp as this is not needed
