@@ -18,7 +18,7 @@ using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
 namespace iXProcess.Tests;
 
-public class Issue13Tests
+public class ProcessingAndDisksTests
 {
     private sealed class Flight : IDiskManagementParams
     {

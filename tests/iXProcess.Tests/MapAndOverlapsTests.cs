@@ -10,7 +10,7 @@ using VelvaTo.FlightManagement.TerralensExtension;
 
 namespace iXProcess.Tests;
 
-public class Issue10Tests
+public class MapAndOverlapsTests
 {
     private static GeoPoint At(double latitude, double longitude)
     {

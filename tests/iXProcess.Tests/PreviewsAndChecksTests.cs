@@ -5,7 +5,7 @@ using iXProcess.SunAngle;
 
 namespace iXProcess.Tests;
 
-public class Issue11Tests
+public class PreviewsAndChecksTests
 {
     [Fact]
     public void PreviewSet_IsFoundByNameAfterReopening_AndRemoved()

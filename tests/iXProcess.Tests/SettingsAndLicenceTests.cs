@@ -8,7 +8,7 @@ using iXProcess.Utils;
 
 namespace iXProcess.Tests;
 
-public class Issue8Tests
+public class SettingsAndLicenceTests
 {
     [Fact]
     public void DistanceSettingConverter_FollowsTheUnitSetting_AndClampsInfinity()

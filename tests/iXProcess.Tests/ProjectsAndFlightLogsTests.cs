@@ -12,7 +12,7 @@ using ObvoNo.Model;
 
 namespace iXProcess.Tests;
 
-public class Issue9Tests
+public class ProjectsAndFlightLogsTests
 {
     private static string TempFolder()
     {

@@ -7,7 +7,7 @@ using P1.ImageSdk;
 
 namespace iXProcess.Tests;
 
-public class Issue12Tests
+public class ColourAndGainMapsTests
 {
     /// <summary>A vignetted gray image: a horizontal times a vertical fall-off, brightest at (5, 3).</summary>
     private static Image<Gray, float> Vignette(int width, int height)
@@ -125,7 +125,7 @@ public class Issue12Tests
     }
 }
 
-public class Issue12ExposureAndTemplateTests
+public class ExposureAndTemplateTests
 {
     /// <summary>A gray scene: a left-to-right ramp, scaled by the given exposure factor.</summary>
     private static Image<Bgr, float> Scene(float exposure, int width = 40, int height = 20)
