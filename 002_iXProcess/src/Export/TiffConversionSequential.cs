@@ -904,10 +904,10 @@ namespace iXProcess.Export
                         tiffConfig.writeMetaDataForMultiHeadImage = false;
                         tiffConfig.commonConfig.overWriteOutputFocalLength = 0.0;
 
-                        spec.Paths.Add("RIGHT", GetGenericPath(spec, ""));
+                        spec.Paths.Add("RIGHT", GetGenericPath(spec, "R"));
                         WriteProcessedImage(rightImage, rightBitmap, GetGenericPath(spec, "R"), tiffConfig, spec.JpegConfig, spec.ImageUniqueId, spec.ExportFormat);
 
-                        spec.Paths.Add("LEFT", GetGenericPath(spec, ""));
+                        spec.Paths.Add("LEFT", GetGenericPath(spec, "L"));
                         WriteProcessedImage(originalImage, genericBitmap, GetGenericPath(spec, "L"), tiffConfig, spec.JpegConfig, spec.ImageUniqueId, spec.ExportFormat);
                     }
                 }
