@@ -279,10 +279,11 @@ namespace iXProcess.DiskManagement
                     var result = CopyFile(fileCopyJob);
 
                     // Checks also run when the target already existed, since that also returns
-                    // true.
+                    // true. The frame size check applies to image files only.
                     if (result)
                     {
-                        RunChecksAsync(fileCopyJob);
+                        RunChecksAsync(fileCopyJob, fileCopyJob.FileType == FileCopyJob.Type.Image
+                            ? new ImageCheck[] { _frameSizeImageCheck } : Array.Empty<ImageCheck>());
                     }
                 }
                 catch (Exception ex)
