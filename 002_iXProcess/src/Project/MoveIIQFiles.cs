@@ -48,7 +48,7 @@ namespace iXProcess.Project
         private readonly IPreviewKeyboardHandler _keyboardHandler;
         private readonly Dispatcher _dispatcher;
 
-        /// <summary>message, progress, maximum progress</summary>
+        /// <summary>message, progress step (one per image, added to the bar), maximum progress</summary>
         public event Action<string, int, int> UpdateProgress;
 
         /// <summary>True when every file could be moved.</summary>
@@ -98,12 +98,11 @@ namespace iXProcess.Project
 
             var images = _projectManager.FullSet.Images;
             var knownFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            int progress = 0;
 
             foreach (var image in images)
             {
                 bool excluded = image.Value.Data.IncludedState == UiImageTree.FlightItem.IncludedType.Excluded;
-                Report($"Moving {image.Key}", ++progress, images.Count);
+                Report($"Moving {image.Key}", 1, images.Count);
 
                 string left = pathAnalyzer.PathToLeftRawFile(image.Key);
                 string newLeft = MoveImageFile(summary, left, excluded);
@@ -134,7 +133,7 @@ namespace iXProcess.Project
                     .Where(file => !knownFiles.Contains(file)).ToList();
                 foreach (var file in unregistered)
                 {
-                    Report($"Moving unregistered {Path.GetFileName(file)}", progress, images.Count);
+                    Report($"Moving unregistered {Path.GetFileName(file)}", 0, images.Count);
                     var target = Path.Combine(folder, UnusedFolderName, Path.GetFileName(file));
                     if (TryMove(summary, file, target))
                     {
