@@ -106,22 +106,17 @@ namespace iXProcess.Project
 
                 string left = pathAnalyzer.PathToLeftRawFile(image.Key);
                 string newLeft = MoveImageFile(summary, left, excluded);
-                if (newLeft != null)
-                {
-                    knownFiles.Add(newLeft);
-                    if (newLeft != left) pathAnalyzer.SetPathToLeftRawFile(image.Key, newLeft);
-                }
+                // A file that could not be moved stays where it is, still the image's, not unused.
+                knownFiles.Add(newLeft ?? left);
+                if (newLeft != null && newLeft != left) pathAnalyzer.SetPathToLeftRawFile(image.Key, newLeft);
 
                 // Compound images have a second raw file, which moves with the first.
                 if (pathAnalyzer.IsCompoundImage(image.Key))
                 {
                     string right = pathAnalyzer.PathToRightRawFile(image.Key);
                     string newRight = MoveImageFile(summary, right, excluded);
-                    if (newRight != null)
-                    {
-                        knownFiles.Add(newRight);
-                        if (newRight != right) pathAnalyzer.SetPathToRightRawFile(image.Key, newRight);
-                    }
+                    knownFiles.Add(newRight ?? right);
+                    if (newRight != null && newRight != right) pathAnalyzer.SetPathToRightRawFile(image.Key, newRight);
                 }
             }
 
