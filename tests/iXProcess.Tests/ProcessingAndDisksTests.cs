@@ -111,7 +111,7 @@ public class ProcessingAndDisksTests
         }
 
         public string ImageUniqueId { get; }
-        public IProcessItem.ConversionType Type => IProcessItem.ConversionType.SingleHead;
+        public IProcessItem.ConversionType Type { get; init; } = IProcessItem.ConversionType.SingleHead;
         public Variant4<IProcessItem.SingleHeadConfig, IProcessItem.DualHeadConfig, IProcessItem.TripleHeadConfig, IProcessItem.TripleHeadPanaConfig> TypeConfig { get; set; }
         public ConvertConfig ConvertConfig { get; } = new();
         public TiffConfig TiffConfig { get; } = new();
@@ -119,8 +119,8 @@ public class ProcessingAndDisksTests
         public ProcessRecipe.FileType OutputType => ProcessRecipe.FileType.Tiff;
         public IProcessItem.ExportType ExportFormat => IProcessItem.ExportType.ExportTiff;
         public bool OnlyJpegs => false;
-        public bool SplitStitchedImage => false;
-        public bool IsCompound => false;
+        public bool SplitStitchedImage { get; init; }
+        public bool IsCompound { get; init; }
         public string CameraPosition => "C";
         public string ImageDestinationPath { get; }
         public Dictionary<string, string> Paths { get; } = new();
@@ -171,6 +171,32 @@ public class ProcessingAndDisksTests
         Assert.Equal(Path.Combine(folder, "out", "Area_000008.tif"), items[1].Paths["RGB"]);
         Assert.Equal((2u, 2u), (converter.Statistics.TotalImageInputCount, converter.Statistics.TotalWrittenFiles));
         Assert.Equal("less than 10 seconds...", eta);
+    }
+
+    [Fact]
+    public void SplitStitchedImage_RecordsTheLeftAndRightFilesItWrites()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        const string iiq = "II*\0<x:xmpmeta><metriccalibration:C>70.12</metriccalibration:C>" +
+                           "<metriccalibration:H>0.0046</metriccalibration:H></x:xmpmeta>";
+        File.WriteAllText(Path.Combine(folder, "l.IIQ"), iiq);
+        File.WriteAllText(Path.Combine(folder, "r.IIQ"), iiq);
+        var item = new Item("a", null, Path.Combine(folder, "out", "Area_000004.tif"))
+        {
+            Type = IProcessItem.ConversionType.DualHead, SplitStitchedImage = true, IsCompound = true,
+            TypeConfig = new IProcessItem.DualHeadConfig
+                { LeftInputImagePath = Path.Combine(folder, "l.IIQ"), RightInputImagePath = Path.Combine(folder, "r.IIQ") }
+        };
+        var converter = new TiffConversionSequential(new IProcessItem[] { item }, CancellationToken.None, false);
+
+        Assert.True(converter.Start());
+        Assert.True(converter.Ended.Wait(TimeSpan.FromSeconds(30)));
+
+        Assert.Equal("Processed", item.State);
+        Assert.Equal(Path.Combine(folder, "out", "Area_000004_L.tif"), item.Paths["LEFT"]);
+        Assert.Equal(Path.Combine(folder, "out", "Area_000004_R.tif"), item.Paths["RIGHT"]);
+        Assert.All(item.Paths.Values, path => Assert.True(File.Exists(path), path));
     }
 
     [Fact]
