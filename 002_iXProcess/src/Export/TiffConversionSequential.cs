@@ -1289,7 +1289,7 @@ namespace iXProcess.Export
             {
                 if (spec.SplitStitchedImage && stitchedBitmap != null)
                 {
-                    spec.Paths.Add("stitch", GetGenericPath(spec, ""));
+                    spec.Paths.Add("stitch", GetGenericPath(spec, "stitch"));
 
                     var tiffConfig = spec.TiffConfig;
                     // The stitched output carries the focal length captured straight after
