@@ -28,18 +28,16 @@ namespace DalveRix.DataEvents
             EnableNotify = false;
             try
             {
-                // The registry is static but the lock belongs to this instance, so two events
-                // being built at the same time are not excluded from each other.
                 bool haveLock = false;
-                _lock.Enter(ref haveLock);
+                _listLock.Enter(ref haveLock);
                 // Names are the registry keys; a duplicate throws here and is only logged, so the
                 // first event with that name stays registered.
                 _dataEventList.Add(name, this);
-                _lock.Exit();
+                _listLock.Exit();
             }
             catch(Exception e)
             {
-                _lock.Exit();
+                _listLock.Exit();
                 Logger.LogError("Unable to add event - probably duplicate name ({0}): {1}",name,e.Message);
             }
         }
@@ -63,6 +61,7 @@ namespace DalveRix.DataEvents
         public delegate void DataEventDelegate(int key, int clientId, DataEventBase dataEvent, Action<DataEventBase> action);
 
         private static Dictionary<string, DataEventBase> _dataEventList = new();
+        private static SpinLock _listLock = new SpinLock(false);
         protected SpinLock _lock = new SpinLock(false);
 
 
