@@ -46,8 +46,27 @@ public class WindowManager : IWindowManager
 
         if (rootModel is IActivate activate)
             await activate.ActivateAsync();
+        // As in Caliburn, a view model deactivated with close closes its window, past the guard and
+        // without a second deactivation; whichever side starts the close sets closing first.
+        var closing = false;
         if (rootModel is IDeactivate deactivate)
-            window.Closed += async (_, _) => await deactivate.DeactivateAsync(true);
+        {
+            window.Closed += async (_, _) =>
+            {
+                if (closing) return;
+                closing = true;
+                await deactivate.DeactivateAsync(true);
+            };
+            deactivate.Deactivated += (_, e) =>
+            {
+                if (e.WasClosed && !closing)
+                {
+                    closing = true;
+                    window.Close();
+                }
+                return Task.CompletedTask;
+            };
+        }
         if (rootModel is IGuardClose guard)
         {
             // The close is held back until the view model's guard agrees, then done again once the
@@ -56,7 +75,7 @@ public class WindowManager : IWindowManager
             var approved = false;
             window.Closing += async (_, e) =>
             {
-                if (approved) return;
+                if (approved || closing) return;
                 var dialogResult = window.DialogResult;
                 e.Cancel = true;
                 await Task.Yield();
