@@ -97,10 +97,12 @@ public static class Message
         private static MethodInfo Method(object target, string name, int arity) => target?.GetType()
             .GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == arity);
 
-        /// <summary>Walks up the visual tree (the logical one where it ends, as out of a popup).</summary>
+        /// <summary>Walks up the visual tree (the logical one where it ends, as out of a popup); a context
+        /// menu goes on at its placement target.</summary>
         private static object FindTarget(FrameworkElement element, string name, int arity)
         {
-            for (DependencyObject d = element; d != null; d = (d is Visual ? VisualTreeHelper.GetParent(d) : null) ?? LogicalTreeHelper.GetParent(d))
+            for (DependencyObject d = element; d != null; d = d is ContextMenu menu ? menu.PlacementTarget
+                     : (d is Visual ? VisualTreeHelper.GetParent(d) : null) ?? LogicalTreeHelper.GetParent(d))
                 if (Action.GetTargetWithoutContext(d) is { } target && Method(target, name, arity) != null)
                     return target;
             return element.DataContext;
