@@ -25,6 +25,8 @@ namespace VelvaTo.FlightManagement.PostFlight
         private List<LoggedLineInfo> _loggedLinesInfo;
         private CancellationTokenSource _cancelAddExecutions;
         private List<CameraConfiguration> _cameraConfigurations;
+        // guards LoggedImages and LogList, which the mission-log and image-log tasks both write
+        private readonly object _sharedLock = new object();
 
         public record LogEntry(string Type, string Message);
         
@@ -205,8 +207,8 @@ namespace VelvaTo.FlightManagement.PostFlight
 
             // Flight logs and image logs are parsed at the same time. The mission task writes
             // _loggedLinesInfo, _starts and _ends and adds MarkedBad captures to LoggedImages and
-            // MissedCaptures. The image task also writes LoggedImages, so both tasks touch the
-            // same dictionary.
+            // MissedCaptures. The image task also writes LoggedImages, and both write LogList, so
+            // those writes are made under _sharedLock.
             var imagesTask = new Task(() =>
             {
                 var stopwatchImages = new Stopwatch();
@@ -704,73 +706,76 @@ namespace VelvaTo.FlightManagement.PostFlight
                                 // A UniqueId that is already known only updates that image's
                                 // state; it is not added to any line again. The same state twice
                                 // is only logged as a duplicate.
-                                if (LoggedImages.TryGetValue(parser.Image.UniqueId, out var oldLoggedImage))
+                                lock (_sharedLock)
                                 {
-                                    // if there's a new state for the image, update the image
-                                    if (oldLoggedImage != null)
+                                    if (LoggedImages.TryGetValue(parser.Image.UniqueId, out var oldLoggedImage))
                                     {
-                                        if (oldLoggedImage.State != parser.Image.State)
+                                        // if there's a new state for the image, update the image
+                                        if (oldLoggedImage != null)
                                         {
-                                            oldLoggedImage.State = parser.Image.State;
+                                            if (oldLoggedImage.State != parser.Image.State)
+                                            {
+                                                oldLoggedImage.State = parser.Image.State;
+                                            }
+                                            else
+                                            {
+                                                Logger.LogWarning("Latest parser.Image " + parser.Image.UniqueId + " is a duplicate of oldLoggedImage " + oldLoggedImage.UniqueId);
+                                            }
                                         }
-                                        else
-                                        {
-                                            Logger.LogWarning("Latest parser.Image " + parser.Image.UniqueId + " is a duplicate of oldLoggedImage " + oldLoggedImage.UniqueId);
-                                        }
-                                    }
-                                } 
-                                else
-                                {
-                                    MatchImageAndCameraConfigurationOfASystem(parser.Image);
-
-                                    // create new LoggedLine
-                                    LoggedLine loggedLine = LoggedLines.LastOrDefault();
-
-                                    // update linePass - if this is a new line
-                                    if (loggedLine != null)
+                                    } 
+                                    else
                                     {
-                                        // linePass is taken from the most recent line, so images
-                                        // that continue that line keep its pass number.
-                                        linePass = loggedLine.LinePass;
-                                    }
+                                        MatchImageAndCameraConfigurationOfASystem(parser.Image);
 
-                                    // if it's a new line pass create a new logged line
-                                    if ((loggedLine == null || loggedLine.LineNumber != parser.Image.LineNum || 
-                                         (loggedLine.Images.Any() && Math.Abs((loggedLine.Images.Last().Value.Time.ToDateTime(DateTimeKind.Utc) - parser.Image.Time.ToDateTime(DateTimeKind.Utc)).TotalSeconds) > 25d ) || 
-                                         (loggedLine.Images.Any() && loggedLine.Images.Values.Any(i => i.NumInLine == parser.Image.NumInLine && i.CameraConfiguration.Id == parser.Image.CameraConfiguration.Id))))
-                                    {
-                                        if (importedImageLogLineNumberDict.ContainsKey(parser.Image.LineNum))
+                                        // create new LoggedLine
+                                        LoggedLine loggedLine = LoggedLines.LastOrDefault();
+
+                                        // update linePass - if this is a new line
+                                        if (loggedLine != null)
                                         {
-                                            // Pass numbers count per line number within one image
-                                            // log, so the second pass over line 7 becomes pass 2
-                                            // even if other lines came in between.
-                                            linePass = ++importedImageLogLineNumberDict[parser.Image.LineNum];
-                                        }
-                                        else
-                                        {
-                                            importedImageLogLineNumberDict.Add(parser.Image.LineNum, 1);
-                                            linePass = 1;
+                                            // linePass is taken from the most recent line, so images
+                                            // that continue that line keep its pass number.
+                                            linePass = loggedLine.LinePass;
                                         }
 
-                                        loggedLine = new LoggedLine(parser.Image.LineNum, linePass);
-                                        LoggedLines.Add(loggedLine);
-                                    }
+                                        // if it's a new line pass create a new logged line
+                                        if ((loggedLine == null || loggedLine.LineNumber != parser.Image.LineNum || 
+                                             (loggedLine.Images.Any() && Math.Abs((loggedLine.Images.Last().Value.Time.ToDateTime(DateTimeKind.Utc) - parser.Image.Time.ToDateTime(DateTimeKind.Utc)).TotalSeconds) > 25d ) || 
+                                             (loggedLine.Images.Any() && loggedLine.Images.Values.Any(i => i.NumInLine == parser.Image.NumInLine && i.CameraConfiguration.Id == parser.Image.CameraConfiguration.Id))))
+                                        {
+                                            if (importedImageLogLineNumberDict.ContainsKey(parser.Image.LineNum))
+                                            {
+                                                // Pass numbers count per line number within one image
+                                                // log, so the second pass over line 7 becomes pass 2
+                                                // even if other lines came in between.
+                                                linePass = ++importedImageLogLineNumberDict[parser.Image.LineNum];
+                                            }
+                                            else
+                                            {
+                                                importedImageLogLineNumberDict.Add(parser.Image.LineNum, 1);
+                                                linePass = 1;
+                                            }
 
-                                    // update the image's GeneratedImageName if images order is not sequential
-                                    // image.importImageLogLineNumber can be used for specific image identification
-                                    // as the last pass will be [lineNumber].[linePass]
-                                    // earlier passes will be [lineNumber].[linePass - 1]
-                                    if (parser.Image.ImageCollectionIndex != linePass)
-                                    {
-                                        parser.Image.ImageCollectionIndex = linePass;
-                                        parser.Image.UpdatePreviewPath(parser.LogFolder);
-                                    }
+                                            loggedLine = new LoggedLine(parser.Image.LineNum, linePass);
+                                            LoggedLines.Add(loggedLine);
+                                        }
 
-                                    // add the image to the line and dictionary
-                                    loggedLine.Images.Add(parser.Image.UniqueId, parser.Image);
-                                    if (!LoggedImages.TryAdd(parser.Image.UniqueId, parser.Image))
-                                    {
-                                        LogWarning("Mission execution could not add image " + parser.Image.UniqueId + " since the key already exists in the LoggedImages Dictionary!");
+                                        // update the image's GeneratedImageName if images order is not sequential
+                                        // image.importImageLogLineNumber can be used for specific image identification
+                                        // as the last pass will be [lineNumber].[linePass]
+                                        // earlier passes will be [lineNumber].[linePass - 1]
+                                        if (parser.Image.ImageCollectionIndex != linePass)
+                                        {
+                                            parser.Image.ImageCollectionIndex = linePass;
+                                            parser.Image.UpdatePreviewPath(parser.LogFolder);
+                                        }
+
+                                        // add the image to the line and dictionary
+                                        loggedLine.Images.Add(parser.Image.UniqueId, parser.Image);
+                                        if (!LoggedImages.TryAdd(parser.Image.UniqueId, parser.Image))
+                                        {
+                                            LogWarning("Mission execution could not add image " + parser.Image.UniqueId + " since the key already exists in the LoggedImages Dictionary!");
+                                        }
                                     }
                                 }
                             }
@@ -1060,7 +1065,10 @@ namespace VelvaTo.FlightManagement.PostFlight
                                         // Dictionary.Add throws on a UniqueId that is already
                                         // present; the per-line catch then logs a warning and
                                         // reading goes on with the next line.
-                                        LoggedImages.Add(parser.Capture.UniqueId, parser.Capture);
+                                        lock (_sharedLock)
+                                        {
+                                            LoggedImages.Add(parser.Capture.UniqueId, parser.Capture);
+                                        }
                                     }
                                     break;
                                 case MissionExecutionLogLineParser.LineType.MissedImage:
@@ -1117,7 +1125,10 @@ namespace VelvaTo.FlightManagement.PostFlight
         /// </summary>
         private void Log(string type, string message, bool doLog = false)
         {
-            LogList.Add(new LogEntry(type, message));
+            lock (_sharedLock)
+            {
+                LogList.Add(new LogEntry(type, message));
+            }
             if (doLog)
             {
                 Logger.LogDebug(message);
