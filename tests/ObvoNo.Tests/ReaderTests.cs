@@ -76,14 +76,22 @@ public class IgiReaderTests
     [Fact]
     public void Igi_eo_log_with_a_column_header_gives_line_number_and_camera_from_the_photo_id()
     {
+        // The photo ids of line 13 start again at 34, as those of line 12 did.
         string path = WriteFile(
             "Project: Test",
             "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Latitude\" \"Longitude\"",
-            "IMG_0001.IIQ 12_34_F 1500.5 2300 123456.5 0.1 0.2 0.3 55.25 12.5");
+            "IMG_0001.IIQ 12_34_F 1500.5 2300 123456.5 0.1 0.2 0.3 55.25 12.5",
+            "IMG_0002.IIQ 12_35_F 1500.5 2300 123458.5 0.1 0.2 0.3 55.26 12.5",
+            "IMG_0003.IIQ 13_34_F 1500.5 2300 123496.5 0.1 0.2 0.3 55.26 12.6",
+            "IMG_0004.IIQ 13_35_F 1500.5 2300 123498.5 0.1 0.2 0.3 55.25 12.6");
 
         List<CaptureInfo> captures = new IgiImageLogReader(null).ReadLogFiles([path], new ObvoNo.Model.ImageLogFormat());
 
-        CaptureInfo capture = Assert.Single(captures);
+        Assert.Equal(4, captures.Count);
+        Assert.Equal(4, captures.Select(c => c.ImageID).Distinct().Count());
+        Assert.Equal([12, 12, 13, 13], captures.Select(c => c.IgiLineNumber));
+        Assert.Equal([34, 35, 34, 35], captures.Select(c => c.IgiNumberInLine));
+        CaptureInfo capture = captures[0];
         Assert.Equal(12, capture.IgiLineNumber);
         Assert.Equal(34, capture.IgiNumberInLine);
         Assert.Equal("F", capture.CameraPositionLetter);

@@ -30,8 +30,8 @@ namespace ObvoNo.Model.Readers
             _projectLog = projectLog;
 
             // _uniqueImageId is static, so every reader shares it and constructing any reader
-            // restarts it at 0; numbers from the LineNo/NoInLine branch are unique only since the
-            // last construction.
+            // restarts it at 0; the image ids it gives are unique only since the last
+            // construction.
             _uniqueImageId = 0;
         }
 
@@ -351,8 +351,9 @@ namespace ObvoNo.Model.Readers
                     int igiNumberInLine = -1;
                     string posLetter = "";
 
-                    // igiNumberInLine takes the shared running counter, not the file's NoInLine.
-                    // The file's value goes to noInLine, which becomes IgiNumberInLine.
+                    // In both branches igiNumberInLine takes the shared running counter, not the
+                    // file's number in line. The file's value goes to noInLine, which becomes
+                    // IgiNumberInLine.
                     if (IsPresent(fields, "LineNo") && IsPresent(fields, "NoInLine"))
                     {
                         igiLineNumber = int.Parse(GetString(fields, "LineNo"));
@@ -376,8 +377,8 @@ namespace ObvoNo.Model.Readers
                         if (words.Length > 1)
                         {
                             igiLineNumber = int.Parse(words[0]);
-                            igiNumberInLine = int.Parse(words[1]);
-                            noInLine = igiNumberInLine;
+                            noInLine = int.Parse(words[1]);
+                            igiNumberInLine = ++_uniqueImageId;
                             posLetter = words.Length > 2 ? words[2] : "";
                             _projectLog?.Add(LogEntry.Information(_projectSrc, "LineNo_PhotoId present", $"LineNo={igiLineNumber}\nNoInLine={igiNumberInLine}"));
 
