@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using DalveRix.DataEvents;
 using DalveRix.DataEventStorage;
@@ -121,7 +122,7 @@ public class ProcessingAndDisksTests
         public bool OnlyJpegs => false;
         public bool SplitStitchedImage { get; init; }
         public bool IsCompound { get; init; }
-        public string CameraPosition => "C";
+        public string CameraPosition { get; init; } = "C";
         public string ImageDestinationPath { get; }
         public Dictionary<string, string> Paths { get; } = new();
         public string State { get; private set; } = "Pending";
@@ -197,6 +198,33 @@ public class ProcessingAndDisksTests
         Assert.Equal(Path.Combine(folder, "out", "Area_000004_L.tif"), item.Paths["LEFT"]);
         Assert.Equal(Path.Combine(folder, "out", "Area_000004_R.tif"), item.Paths["RIGHT"]);
         Assert.All(item.Paths.Values, path => Assert.True(File.Exists(path), path));
+    }
+
+    [Fact]
+    public void PanaNadirImage_StitchesItsTwoNirImages_AndWritesTheStitchTiff()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        foreach (var name in new[] { "rgb", "l", "r" })
+            File.WriteAllText(Path.Combine(folder, name + ".IIQ"), "II*");
+        // Its constructor reads the centre ImageJob's ImageData (WPF), so the config is made bare.
+        var config = (IProcessItem.TripleHeadPanaConfig)RuntimeHelpers.GetUninitializedObject(typeof(IProcessItem.TripleHeadPanaConfig));
+        config.RgbInputImagePath = Path.Combine(folder, "rgb.IIQ");
+        (config.LeftNirInputImagePath, config.LeftNirImageConvertConfig) = (Path.Combine(folder, "l.IIQ"), new ConvertConfig());
+        (config.RightNirInputImagePath, config.RightNirImageConvertConfig) = (Path.Combine(folder, "r.IIQ"), new ConvertConfig());
+        var item = new Item("a", null, Path.Combine(folder, "out", "Area_000005.tif"))
+        {
+            Type = IProcessItem.ConversionType.TripleHeadPana, SplitStitchedImage = true, CameraPosition = "ND",
+            TypeConfig = config
+        };
+        var converter = new TiffConversionSequential(new IProcessItem[] { item }, CancellationToken.None, true);
+
+        Assert.True(converter.Start());
+        Assert.True(converter.Ended.Wait(TimeSpan.FromSeconds(30)));
+
+        Assert.Equal("Processed", item.State);
+        Assert.Equal(Path.Combine(folder, "out", "Area_000005_stitch.tif"), item.Paths["stitch"]);
+        Assert.True(File.Exists(item.Paths["stitch"]));
     }
 
     [Fact]

@@ -97,7 +97,7 @@ namespace iXProcess.Export
         /// The Pana system: a centre RGB image with a left and a right NIR image (either may be
         /// missing, then its id and convert config stay null).
         /// </summary>
-        class TripleHeadPanaConfig
+        class TripleHeadPanaConfig : IStitchingResult
         {
             public TripleHeadPanaConfig(SingleHeadConfig rgb, ImageJob leftNir, ImageJob rightNir, ImageJob center)
             {
@@ -127,6 +127,8 @@ namespace iXProcess.Export
             public bool OutputThreeBand { get; set; }
             public bool OutputFourBand { get; set; }
             public bool OutputNdvi { get; set; }
+            public StitchingState StitchingStatus { get; set; }
+            public string StitchingMessage { get; set; }
             public StitchingState StackingStatus { get; set; }
             public string StackingMessage { get; set; }
         }
