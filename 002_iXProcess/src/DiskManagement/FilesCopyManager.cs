@@ -279,10 +279,11 @@ namespace iXProcess.DiskManagement
                     var result = CopyFile(fileCopyJob);
 
                     // Checks also run when the target already existed, since that also returns
-                    // true. The frame size check applies to image files only.
+                    // true. The frame size check applies to the IIQ files of an image folder only.
                     if (result)
                     {
                         RunChecksAsync(fileCopyJob, fileCopyJob.FileType == FileCopyJob.Type.Image
+                            && Path.GetExtension(fileCopyJob.To).Equals(".iiq", StringComparison.OrdinalIgnoreCase)
                             ? new ImageCheck[] { _frameSizeImageCheck } : Array.Empty<ImageCheck>());
                     }
                 }
