@@ -339,7 +339,7 @@ namespace ImageEngine
 
     #region private methods
 
-    private static string GetSystemSerialFromXmp(string xmp)
+    internal static string GetSystemSerialFromXmp(string xmp)
     {
       // Takes the text from the tag to the next '<'; a tag without a closing element makes the
       // length negative and Substring throws.

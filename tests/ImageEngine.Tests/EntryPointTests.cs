@@ -51,6 +51,9 @@ public class EntryPointTests
             Assert.NotNull(image);
             // 75.764 x 53.084 mm at 0.0046 mm per pixel.
             Assert.Equal((16470, 11540, "SYS42"), (image.Metadata.Width, image.Metadata.Height, image.Metadata.SystemSerialNumber));
+            // The left half, opened on its own, carries the system serial too.
+            using var leftHalf = EntryPoint.CreateImage(left);
+            Assert.Equal("SYS42", leftHalf.Metadata.SystemSerialNumber);
         }
         finally
         {

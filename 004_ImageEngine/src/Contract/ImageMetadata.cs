@@ -19,6 +19,9 @@ namespace ImageEngine.Contract
                 Xmp = nativeImage.GetTag(TagId.XmpPacket).StringValue;
             if (nativeImage.TagExists(TagId.SerialNumber))
                 CameraSerialNo = nativeImage.GetTag(TagId.SerialNumber).StringValue;
+            // A compound image's half carries its system serial in the XMP packet.
+            if (Xmp != null && Xmp.Contains("<multiheadcamera:SystemSerialNumber>", StringComparison.InvariantCulture))
+                SystemSerialNumber = CompoundImage.GetSystemSerialFromXmp(Xmp);
         }
 
         /// <summary>Metadata of a compound image: the master's, with the compound size, rotation and system serial.</summary>
