@@ -131,10 +131,10 @@ namespace DalveRix.Diagnostics
         }
 
         /// <summary>
-        /// async void: the caller continues without waiting and exceptions surface only through the
-        /// catch below.
+        /// Copies the whole file before returning, so the next entry is opened only after it;
+        /// exceptions surface only through the catch below.
         /// </summary>
-        private static async void WriteFileToArchive(string file, ZipArchiveEntry entry)
+        private static void WriteFileToArchive(string file, ZipArchiveEntry entry)
         {
             try
             {
@@ -146,7 +146,7 @@ namespace DalveRix.Diagnostics
                 using FileStream fs = new(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 using Stream outStream = entry.Open();
                 // Shared read so log files still open for writing can be copied.
-                await fs.CopyToAsync(outStream);
+                fs.CopyTo(outStream);
             }
             catch (Exception ex)
             {
