@@ -195,6 +195,7 @@ namespace SolviZa
 						Module1.delete((void*)memory, 64UL);
 					}
 				}
+				base.Dispose(true);
 				this.native = (global::InterMAPhics.UTMPoint*)created;
 				GC.KeepAlive(this);
 				succeeded = true;
@@ -229,6 +230,7 @@ namespace SolviZa
 						Module1.delete((void*)memory, 64UL);
 					}
 				}
+				base.Dispose(true);
 				this.native = (global::InterMAPhics.UTMPoint*)created;
 				// The string is applied only after the native object exists, and a failure in the
 				// setter disposes it through the finally block below.
@@ -263,6 +265,7 @@ namespace SolviZa
 						Module1.delete((void*)memory, 64UL);
 					}
 				}
+				base.Dispose(true);
 				this.native = (global::InterMAPhics.UTMPoint*)created;
 				GC.KeepAlive(this);
 				succeeded = true;
