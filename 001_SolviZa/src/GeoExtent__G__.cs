@@ -62,6 +62,7 @@ namespace SolviZa
                 if (upperRightSet)
                 {
                     setCorners(value, upperRight);
+                    lowerLeftSet = true;
                     return;
                 }
                 lowerLeft.Latitude = value.Latitude;
@@ -79,10 +80,11 @@ namespace SolviZa
             set
             {
                 // Same rule as FirstCorner; when setCorners runs here the upperRightSet flag is
-                // not updated.
+                // also set.
                 if(lowerLeftSet)
                 {
                     setCorners(lowerLeft, value);
+                    upperRightSet = true;
                     return;
                 }
                 upperRight.Latitude = value.Latitude;
@@ -233,18 +235,18 @@ namespace SolviZa
         /// </summary>
         public void extentToPoints(LatLongPoint extentUpperLeft, LatLongPoint extentUpperRight, LatLongPoint extentLowerLeft, LatLongPoint extentLowerRight)
         {
-            extentUpperLeft.Latitude = lowerLeft.Latitude;
-            extentUpperLeft.Longitude = upperRight.Longitude;
+            extentUpperLeft.Latitude = upperRight.Latitude;
+            extentUpperLeft.Longitude = lowerLeft.Longitude;
 
             extentUpperRight.Latitude = upperRight.Latitude;
             extentUpperRight.Longitude = upperRight.Longitude;
 
 
-            extentLowerLeft.Latitude = upperRight.Latitude;
+            extentLowerLeft.Latitude = lowerLeft.Latitude;
             extentLowerLeft.Longitude = lowerLeft.Longitude;
             
             extentLowerRight.Latitude = lowerLeft.Latitude;
-            extentLowerRight.Longitude = lowerLeft.Longitude;
+            extentLowerRight.Longitude = upperRight.Longitude;
             GC.KeepAlive(this);
         }
     }

@@ -58,6 +58,19 @@ public class GeodesyTests
     }
 
     [Fact]
+    public void ExtentGivesEachCornerItsOwnLatitudeAndLongitude()
+    {
+        var extent = new GeoExtent(new LatLongPoint(new Angle(0.0), new Angle(0.2)), new LatLongPoint(new Angle(0.1), new Angle(0.3)));
+        LatLongPoint upperLeft = new(), upperRight = new(), lowerLeft = new(), lowerRight = new();
+
+        extent.extentToPoints(upperLeft, upperRight, lowerLeft, lowerRight);
+
+        Assert.Equal((0.1, 0.2), (upperLeft.Latitude.Radians, upperLeft.Longitude.Radians));
+        Assert.Equal((0.0, 0.2), (lowerLeft.Latitude.Radians, lowerLeft.Longitude.Radians));
+        Assert.Equal((0.0, 0.3), (lowerRight.Latitude.Radians, lowerRight.Longitude.Radians));
+    }
+
+    [Fact]
     public void UtmZonesCarryTheirBandAndTheNorwayException()
     {
         UTMPoint At(double lat, double lon) => new UTMPoint(new LatLongPoint(new Angle(lat * Deg), new Angle(lon * Deg)));
