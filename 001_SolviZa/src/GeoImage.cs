@@ -66,6 +66,7 @@ namespace SolviZa {
 						var tempBitmap = new Bitmap(bitmap);
 						var rect = new Rectangle(0, 0, tempBitmap.Width, tempBitmap.Height);
 						bitmap = tempBitmap.Clone(rect, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+						tempBitmap.Dispose();
 					}
 					var rect2 = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 					System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(rect2, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
@@ -91,6 +92,9 @@ namespace SolviZa {
 					// The bits are unlocked after the native call, whatever its result was, and
 					// before any exception is thrown.
 					bitmap.UnlockBits(bitmapData);
+					if (!ReferenceEquals(bitmap, value)) {
+						bitmap.Dispose();
+					}
 					// Any result other than OK is turned into an exception, including NotSet when
 					// the allocation returned null.
 					if (e != InterMAPhics.ImageStruct.Error.OK) {

@@ -43,6 +43,7 @@ namespace SolviZa
                     {
                         Bitmap converted = new Bitmap(value);
                         bitmap = converted.Clone(new Rectangle(0, 0, converted.Width, converted.Height), PixelFormat.Format32bppArgb);
+                        converted.Dispose();
                     }
                     int height;
                     int width;
@@ -70,6 +71,10 @@ namespace SolviZa
                         InterMAPhics.NativeMethods.mphDeleteMemory((void*)ptr);
                     }
                     bitmap.UnlockBits(bitmapData);
+                    if (!ReferenceEquals(bitmap, value))
+                    {
+                        bitmap.Dispose();
+                    }
                 }
                 // Any native error code is turned into an exception, but only after the bits are
                 // unlocked.

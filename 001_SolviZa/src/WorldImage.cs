@@ -44,6 +44,7 @@ namespace SolviZa
 							bmpFlippedTemp = new Bitmap(value);
 							bmpTemp = bmpFlippedTemp.Clone(new System.Drawing.Rectangle(0, 0, bmpFlippedTemp.Width, bmpFlippedTemp.Height),
 									System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+							bmpFlippedTemp.Dispose();
 						}
 
 						System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bmpTemp.Width, bmpTemp.Height);
@@ -74,6 +75,10 @@ namespace SolviZa
 						// Unlock happens only after the copy, because Scan0 is valid only while
 						// the bits are locked.
 						bmpTemp.UnlockBits(bmpData);
+						if (!ReferenceEquals(bmpTemp, value))
+						{
+							bmpTemp.Dispose();
+						}
 						// A nonzero native result is turned into a managed exception after the
 						// bits are unlocked. If AllocBytes returned null, result stays
 						// UnknownError and that also throws.
