@@ -233,12 +233,13 @@ namespace SolviZa
                     sign = true;
                 }
 
-                Double esin = System.Math.Sin(newLat) * 0.00669451896;
-                Double sinl = System.Math.Sin(lat) * 0.00669451896;
+                Double ecc = System.Math.Sqrt(0.00669451896);
+                Double esin = System.Math.Sin(newLat) * ecc;
+                Double sinl = System.Math.Sin(lat) * ecc;
 
                 // Longitude change is tan(azimuth) times the difference in isometric latitude.
-                // 0.00334725948 is half of e squared.
-                newLon = (System.Math.Log(System.Math.Tan((newLat / 2.0 + 0.7853981633974483))) + System.Math.Log((1.0 - esin) / (esin + 1.0)) * 0.00334725948 - (System.Math.Log(System.Math.Tan((lat / 2.0 + 0.7853981633974483))) + System.Math.Log((1.0 - sinl) / (sinl + 1.0)) * 0.00334725948)) * System.Math.Tan(azimuth) + lon;
+                // The correction factor is half of e.
+                newLon = (System.Math.Log(System.Math.Tan((newLat / 2.0 + 0.7853981633974483))) + System.Math.Log((1.0 - esin) / (esin + 1.0)) * (ecc / 2.0) - (System.Math.Log(System.Math.Tan((lat / 2.0 + 0.7853981633974483))) + System.Math.Log((1.0 - sinl) / (sinl + 1.0)) * (ecc / 2.0))) * System.Math.Tan(azimuth) + lon;
                 if (sign)
                 {
                     newLon = newLon + 3.141592653589793;

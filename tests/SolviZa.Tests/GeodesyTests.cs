@@ -20,6 +20,18 @@ public class GeodesyTests
     }
 
     [Fact]
+    public void RhumbLineLongitudeFollowsTheEllipsoidalMercatorLatitude()
+    {
+        var start = new LatLongPoint(new Angle(0.0), new Angle(0.0));
+        // Heading 45 degrees until latitude 45: the longitude change equals the isometric
+        // latitude of 45 degrees on WGS84, 5591295.92 m / 6378137 m.
+        var end = start.moveAlongRhumbline(new PolarPoint(new Angle(45.0 * Deg), new WorldDistance(System.Math.PI / 4 * 6378145.0 * System.Math.Sqrt(2.0))));
+
+        Assert.Equal(45.0, end.Latitude.Radians / Deg, 6);
+        Assert.Equal(5591295.92 / 6378137.0, end.Longitude.Radians, 6);
+    }
+
+    [Fact]
     public void DdmmssTextIsParsedWithHemispheresAndFormattedBack()
     {
         var point = new LatLongPoint { StringValue = "451230N/0753015W" };
