@@ -22,11 +22,13 @@ namespace SolviZa
             }
             set
             {
-                // The field is updated even for null, but a null projector is never passed to the
-                // native side, so the native side keeps the old one.
-                currentProjector = value;
+                // A null projector is never passed to the native side, so the native side keeps
+                // the old one, and the field keeps it referenced too.
                 if (value != null)
+                {
+                    currentProjector = value;
                     Interop.GeoVideo_setProjector((InterMAPhics.GeoVideo *)getNativeObject(), value.getNativeObject());
+                }
                 GC.KeepAlive(this);
             }
 
