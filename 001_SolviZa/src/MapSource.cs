@@ -275,6 +275,8 @@ namespace SolviZa
 				return SolviZa.MapSource.MapSourceType.S102;
 				if (__r == (InterMAPhics.MapSource.MapSourceType.ECRG))
 				return SolviZa.MapSource.MapSourceType.ECRG;
+				if (__r == (InterMAPhics.MapSource.MapSourceType.S101))
+				return SolviZa.MapSource.MapSourceType.S101;
 				if (__r == InterMAPhics.MapSource.MapSourceType.SDT)
 				return SolviZa.MapSource.MapSourceType.SDT;
 				if (__r == (InterMAPhics.MapSource.MapSourceType.S52))

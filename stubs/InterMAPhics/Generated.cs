@@ -2595,6 +2595,7 @@ namespace InterMAPhics
             Custom_Source = 16,
             S102 = 17,
             ECRG = 18,
+            S101 = 19,
             SDT = 65536,
             S52 = 131072,
             S63 = 262144,
