@@ -101,9 +101,9 @@ namespace SolviZa
 			{
 				kflag_PixelFormat = (InterMAPhics.Rasterizer.PixelFormat.RGB);
 			}
-			// The native fill uses the chosen pixel format, but the bitmap is always
-			// Format32bppArgb, so the bytes are copied as they are without reordering.
-			InterMAPhics.NativeMethods.Rasterizer_renderToUInt32Buffer(tmp0, dataPtr, width, height, 0, kflag_PixelFormat, (uint)kflag_RenderFlags);
+			// The bitmap is always Format32bppArgb (BGRA byte order in memory), so the native
+			// fill uses BGRA and the bytes are copied as they are without reordering.
+			InterMAPhics.NativeMethods.Rasterizer_renderToUInt32Buffer(tmp0, dataPtr, width, height, 0, InterMAPhics.Rasterizer.PixelFormat.BGRA, (uint)kflag_RenderFlags);
 			System.IntPtr ptr;
 			System.Drawing.Rectangle r;
 			int h;
