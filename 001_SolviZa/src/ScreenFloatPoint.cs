@@ -24,6 +24,8 @@ namespace SolviZa
                 m_xFloat = new ScreenFloatDistance();
                 m_yFloat = new ScreenFloatDistance();
             }
+            base.X = m_xFloat;
+            base.Y = m_yFloat;
         }
         public ScreenFloatPoint(ScreenPoint source)
         {
@@ -103,6 +105,8 @@ namespace SolviZa
                 m_xFloat = new ScreenFloatDistance();
                 m_yFloat = new ScreenFloatDistance();
             }
+            base.X = m_xFloat;
+            base.Y = m_yFloat;
             return this;
         }
         public ScreenFloatPoint op_Assign(ScreenPoint source)
@@ -127,6 +131,8 @@ namespace SolviZa
                 m_xFloat = new ScreenFloatDistance();
                 m_yFloat = new ScreenFloatDistance();
             }
+            base.X = m_xFloat;
+            base.Y = m_yFloat;
             return this;
         }
         public ScreenFloatPoint op_Assign(ScreenFloatPoint source)
