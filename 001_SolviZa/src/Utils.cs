@@ -140,9 +140,9 @@ public static class Utils
         sbyte* ptr = (sbyte*)(void*)ip;
         // The cacheType argument is ignored, and a negative limit becomes a very large ulong after
         // the cast; for example, -1 becomes 2^64-1.
-        Module1.ewg(InterMAPhics.CacheType.Http, ptr, (ulong)limitInBytes);
+        bool result = Module1.ewg(InterMAPhics.CacheType.Http, ptr, (ulong)limitInBytes);
         Marshal.FreeHGlobal((IntPtr)ptr);
-        // This always returns false, whatever the native call did.
-        return false;
+        // This returns whatever the native call reported.
+        return result;
     }
 }

@@ -6729,9 +6729,10 @@ public static unsafe partial class Module1
         return Native.Get<bool>(null, "LoadPlugin");
     }
     // Utils.cs:143
-    public static void ewg(global::InterMAPhics.CacheType a0, sbyte* a1, ulong a2)
+    public static bool ewg(global::InterMAPhics.CacheType a0, sbyte* a1, ulong a2)
     {
         Native.Set(null, "CacheLocation", new object[] { a0, Native.Text((sbyte*)a1), a2 });
+        return true;
     }
     // VectorAttribute.cs:84
     public static global::System.Collections.Generic.List<string> ctg(void* a0)
