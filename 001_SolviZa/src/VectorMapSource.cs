@@ -224,7 +224,7 @@ namespace SolviZa
             }
         }
         /// <summary>
-        /// The getter keeps this alive after the native call; the setter does not.
+        /// The getter and the setter keep this alive after the native call.
         /// </summary>
         public bool ExtractInnerFeatures
         {
@@ -248,6 +248,7 @@ namespace SolviZa
                     InterMAPhics.Interop.VectorMapSource.VectorMapSource_setExtractInnerFeatures(this.getNativeObject(), value);
 #pragma warning restore CA1416 // Validate platform compatibility
                 }
+                GC.KeepAlive(this);
             }
         }
         public bool MergeFeatures
@@ -272,6 +273,7 @@ namespace SolviZa
                     InterMAPhics.Interop.VectorMapSource.VectorMapSource_setMergeFeatures(this.getNativeObject(), value);
 #pragma warning restore CA1416 // Validate platform compatibility
                 }
+                GC.KeepAlive(this);
             }
         }
         public override TiledMapSource.MapType TypeOfMap { get { return TiledMapSource.MapType.VECTORMap; } }
