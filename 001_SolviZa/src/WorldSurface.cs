@@ -249,13 +249,31 @@ namespace SolviZa
 
 		internal WorldSurfaceType getManagedType(InterMAPhics.WorldSurface.WorldSurfaceType nativeType)
 		{
-			// Only the triangle and quad types are mapped here. Lines, line loop, line strip and
-			// polygon read back as Triangles, so a SurfaceType set to one of those does not read
-			// back the same.
+			// Triangles is the fallback for any value not listed.
 			WorldSurfaceType managed = WorldSurfaceType.WorldSurfaceTriangles;
 
 			switch (nativeType)
 			{
+				case InterMAPhics.WorldSurface.WorldSurfaceType.WorldSurfaceLines:
+					{
+						managed = WorldSurfaceType.WorldSurfaceLines;
+						break;
+					}
+				case InterMAPhics.WorldSurface.WorldSurfaceType.WorldSurfaceLineLoop:
+					{
+						managed = WorldSurfaceType.WorldSurfaceLineLoop;
+						break;
+					}
+				case InterMAPhics.WorldSurface.WorldSurfaceType.WorldSurfaceLineStrip:
+					{
+						managed = WorldSurfaceType.WorldSurfaceLineStrip;
+						break;
+					}
+				case InterMAPhics.WorldSurface.WorldSurfaceType.WorldSurfacePolygon:
+					{
+						managed = WorldSurfaceType.WorldSurfacePolygon;
+						break;
+					}
 				case InterMAPhics.WorldSurface.WorldSurfaceType.WorldSurfaceTriangles:
 					{
 						managed = WorldSurfaceType.WorldSurfaceTriangles;
