@@ -113,7 +113,7 @@ internal class ExposureBalance {
             var elapsed = stopWatch.ElapsedMilliseconds / 1000.0;
             Logger.LogInformation($"Elapsed Time: {elapsed}");
             ActivityMonitor.Done(taskDescription);
-            StepUpdate(token, "Done");
+            ProgressUpdate?.Invoke("Done");
             FinishedCreation?.Invoke();
         }
     }
