@@ -123,6 +123,15 @@ public class ColourAndGainMapsTests
         Assert.Equal(new ushort[] { 10, 20, 250, 1, 2, 3 }, flat.Data);
         Assert.Equal((6, 230), (flat.Stride, flat.SaturationLimit));
     }
+
+    [Fact]
+    public void LargeBitmapImage_StartsEachRowAtItsStride_WhenSourceRowsArePadded()
+    {
+        // One pixel per row; each row is padded to four bytes.
+        var flat = new LargeBitmapImage(new Bitmap(BitmapFormat.Bgr24, 1, 2, 4, new byte[] { 10, 20, 30, 0, 40, 50, 60, 0 }));
+
+        Assert.Equal(new ushort[] { 40, 50, 60 }, flat.Data[flat.Stride..(flat.Stride + 3)]);
+    }
 }
 
 public class ExposureAndTemplateTests

@@ -40,9 +40,9 @@ internal class LargeBitmapImage {
             SaturationLimit = 230;
         }
         
-        // Data is sized tightly at Width*3 per row, but readers index it with Stride, so the two
-        // must match for pixels past the first row to line up.
-        Data = new ushort[Width * Height * 3];
+        // Data is sized at Stride per row, matching readers that index it with Stride, so pixels
+        // past the first row line up.
+        Data = new ushort[Stride * Height];
 
         using var ixPtr = bitmapImageInterface.GetIntPtr();
         unsafe
@@ -52,6 +52,7 @@ internal class LargeBitmapImage {
             var index = 0;
             for (var y = 0; y < Height; y++)
             {
+                index = y * Stride;
                 for (var x = 0; x < Width; x++)
                 {
                     for (var c = 0; c < 3; c++)
@@ -62,8 +63,8 @@ internal class LargeBitmapImage {
                             ushort* pixel = (ushort*)ptr;
                             if (pixel != null)
                             {
-                                // Reads the source at the running index, so any row padding in the
-                                // source stride is not skipped.
+                                // Reads the source at the running index, which starts each row at
+                                // y * Stride so row padding in the source stride is skipped.
                                 Data[index] = *(pixel + index);
                             }
                         }
@@ -89,13 +90,13 @@ internal class LargeBitmapImage {
     {
         BitmapSource source;
         if (BitmapFormat == BitmapFormat.RGB48)
-            source = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Rgb48, null, Data, Width * 6);
+            source = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Rgb48, null, Data, Stride * 2);
         else
         {
             var bytes = new byte[Data.Length];
             for (var i = 0; i < Data.Length; i++)
                 bytes[i] = (byte)Data[i];
-            source = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Bgr24, null, bytes, Width * 3);
+            source = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Bgr24, null, bytes, Stride);
         }
 
         var extension = Path.GetExtension(path).ToLowerInvariant();
