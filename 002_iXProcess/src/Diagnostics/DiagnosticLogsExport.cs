@@ -122,10 +122,10 @@ namespace iXProcess.Diagnostics
         }
 
         /// <summary>
-        /// This is async void and is not awaited, so the copy can still be running when the archive
-        /// is closed. Its errors are only logged.
+        /// The copy runs synchronously, so it is complete before the archive is closed. Its errors
+        /// are only logged.
         /// </summary>
-        private static async void WriteFileToArchive(string file, ZipArchiveEntry entry)
+        private static void WriteFileToArchive(string file, ZipArchiveEntry entry)
         {
             try
             {
@@ -136,7 +136,7 @@ namespace iXProcess.Diagnostics
                 using (FileStream fs = new FileStream(file, FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite))
                 using (Stream outStream = entry.Open())
                 {
-                    await fs.CopyToAsync(outStream);
+                    fs.CopyTo(outStream);
                 }
             }
             catch (Exception ex)
