@@ -30,6 +30,7 @@ namespace iXProcess.DiskManagement
         private readonly IPreviewKeyboardHandler _keyboardHandler;
         private readonly System.Windows.Threading.Dispatcher _dispatcher;
         private CancellationTokenSource _cancellationTokenSource;
+        private readonly AsyncLocal<CancellationToken> _scanToken = new AsyncLocal<CancellationToken>();
 
         /// <summary>
         /// Bytes times 1e-9 gives decimal gigabytes, rounded to whole numbers; 512,110,190,592
@@ -81,7 +82,8 @@ namespace iXProcess.DiskManagement
             }
             catch (Exception) {}
 
-            _cancellationTokenSource = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            _cancellationTokenSource = cts;
 
             if (jobGroup == null)
             {
@@ -98,6 +100,7 @@ namespace iXProcess.DiskManagement
             Task.Run(() =>
             {
                 _maxLevel = scanDepth;
+                _scanToken.Value = cts.Token;
 
                 var dirs = _driveInfo.RootDirectory.GetDirectories();
 
@@ -112,6 +115,8 @@ namespace iXProcess.DiskManagement
                 // because the parallel search finds items in no set order.
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
+                    if (cts.Token.IsCancellationRequested)
+                        return;
                     foreach (var item in itemsFound.OrderBy(i => i.Title))
                     {
                         Children.Add(item);
@@ -122,11 +127,11 @@ namespace iXProcess.DiskManagement
 
                 progress.SetProgress(50);
                 progress.Close();
-            }, _cancellationTokenSource.Token).ContinueWith(_ =>
+            }, cts.Token).ContinueWith(_ =>
             {
-                // Disposes the field as it stands when the task ends; a newer scan may already
-                // have replaced it with its own source.
-                _cancellationTokenSource.Dispose();
+                // Disposes this scan's own source when the task ends; a newer scan may already
+                // have replaced the field with its own source.
+                cts.Dispose();
                 jobGroup.Done();
             });
         }
@@ -142,7 +147,7 @@ namespace iXProcess.DiskManagement
             // counts can reach the progress bar out of order.
             Parallel.ForEach(dirs, (dir) =>
             {
-                if (_cancellationTokenSource.IsCancellationRequested)
+                if (_scanToken.Value.IsCancellationRequested)
                     return;
 
                 if (!IsAccessible(dir))
