@@ -62,6 +62,9 @@ namespace iXProcess.Export
         public void NewJobEnded(bool isCompound)
         { 
 
+            bool valid;
+            TimeSpan estimate = TimeSpan.MaxValue;
+            string estimateText = null;
             lock (jobMutex)
             {
                 if (isCompound)
@@ -85,11 +88,18 @@ namespace iXProcess.Export
                     latestSingleJobEnded = DateTime.Now;
                     singleImagesLeft--;
                 }
+
+                valid = IsValid;
+                if (valid)
+                {
+                    estimate = EstimateTimeLeft();
+                    estimateText = HumanReadableEstimatedTimeLeft();
+                }
             }
 
-            if (IsValid && OnNewEstimate != null)
+            if (valid && OnNewEstimate != null)
             {
-                OnNewEstimate(EstimateTimeLeft(), HumanReadableEstimatedTimeLeft());
+                OnNewEstimate(estimate, estimateText);
             }
         }
 
