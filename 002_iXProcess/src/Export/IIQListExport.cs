@@ -181,9 +181,16 @@ namespace iXProcess.Export
                                             job.EndProcessingWithError(
                                                 "File not found",
                                                 $"Input IIQ file (right) could not be found: {cliImageInfo.FullPath}");
-                                            // Returning here ends the whole export without writing
-                                            // the list, and the job is not reported through
-                                            // OnImageEndProcessing.
+                                            // With ContinueOnError the job is reported as ended and
+                                            // skipped. Otherwise returning here ends the whole export
+                                            // without writing the list, and the job is not reported
+                                            // through OnImageEndProcessing.
+                                            if (ContinueOnError)
+                                            {
+                                                OnImageEndProcessing?.Invoke(job);
+                                                Estimator.NewJobEnded(job.IsCompound);
+                                                continue;
+                                            }
                                             return;
                                         }
 
@@ -304,6 +311,14 @@ namespace iXProcess.Export
                                                 job.EndProcessingWithError(
                                                     "File not found",
                                                     $"Input IIQ file (left) could not be found: {cliImageInfo.FullPath}");
+                                                if (ContinueOnError)
+                                                {
+                                                    newCapturepoint.IIQFiles.Remove(cliImageInfo);
+                                                    newCapturepoint.IIQFiles.Remove(cliImageInfoRight);
+                                                    OnImageEndProcessing?.Invoke(job);
+                                                    Estimator.NewJobEnded(job.IsCompound);
+                                                    continue;
+                                                }
                                                 return;
                                             }
                                             using (var rightImage = LoadIIQImage(cliImageInfoRight.FullPath))
@@ -313,6 +328,14 @@ namespace iXProcess.Export
                                                     job.EndProcessingWithError(
                                                         "File not found",
                                                         $"Input IIQ file (right) could not be found: {cliImageInfoRight.FullPath}");
+                                                    if (ContinueOnError)
+                                                    {
+                                                        newCapturepoint.IIQFiles.Remove(cliImageInfo);
+                                                        newCapturepoint.IIQFiles.Remove(cliImageInfoRight);
+                                                        OnImageEndProcessing?.Invoke(job);
+                                                        Estimator.NewJobEnded(job.IsCompound);
+                                                        continue;
+                                                    }
                                                     return;
                                                 }
                                                 convertConfigL = ImageEngine.RawImagePriorityExtensions.ConvertConfigPreprocessor.GetPreprocessedConvertConfig(
