@@ -331,6 +331,11 @@ internal class FlightPlanAnalyzer
                 point = new CapturePoint(CapturePoints.Count, position);
             }
 
+            if (point is null)
+            {
+                continue;
+            }
+
             // UtmZone is overwritten by each record whose markers agree, so it ends up as the zone
             // of the last such record.
             if (!hadError)
