@@ -23,6 +23,8 @@ public class Mat : IInputOutputArray, IDisposable
     public int Cols => _data.GetLength(1);
     public int NumberOfChannels => _data.GetLength(2);
     public DepthType Depth => DepthOf(_data.GetType().GetElementType()!);
+    /// <summary>The bytes of one row; rows here are packed, with no padding.</summary>
+    public int Step => Cols * NumberOfChannels * Marshal.SizeOf(_data.GetType().GetElementType()!);
     public IntPtr DataPointer => _handle.IsAllocated ? _handle.AddrOfPinnedObject() : IntPtr.Zero;
 
     internal void SetData(Array data)

@@ -64,8 +64,16 @@ namespace iXProcess.GainMap
                 {
                     await progress.UpdateProgress(1, $"{cameraName} {i++}/{noOfImages}");
                     var tempGrayImage = CreatePreview(config, imageFile);
-                    // The count goes up before the null check, so a failed preview still raises
-                    // the divisor and lowers the average.
+                    // A failed preview is skipped and not counted, so it does not lower the
+                    // average.
+                    if (tempGrayImage == null)
+                    {
+                        if (_cancel)
+                        {
+                            break;
+                        }
+                        continue;
+                    }
                     imageCount++;
 
                     if (imageSum == null)
@@ -450,7 +458,7 @@ namespace iXProcess.GainMap
             int width = bitmap.PixelWidth;
             int height = bitmap.PixelHeight;
             // This stride is valid because Gray8 rows are tightly packed in the buffer. The copy
-            // below assumes the Emgu rows have no padding either.
+            // below goes row by row, since Emgu rows may be padded.
             int stride = width * 1; // Gray8 = 1 byte per pixel
 
             byte[] pixels = new byte[height * stride];
@@ -458,7 +466,11 @@ namespace iXProcess.GainMap
 
             // Create an Emgu Image<Gray, byte>
             var byteImage = new Emgu.CV.Image<Gray, byte>(width, height);
-            System.Runtime.InteropServices.Marshal.Copy(pixels, 0, byteImage.Mat.DataPointer, pixels.Length);
+            int dstStep = byteImage.Mat.Step;
+            for (int y = 0; y < height; y++)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(pixels, y * stride, byteImage.Mat.DataPointer + y * dstStep, stride);
+            }
 
             // Convert to Image<Gray, float>
             return byteImage.Convert<Gray, float>();
