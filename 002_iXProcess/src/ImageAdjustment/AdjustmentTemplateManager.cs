@@ -68,7 +68,7 @@ namespace iXProcess.ImageAdjustment
 
         /// <summary>
         /// Compares by reference so that a template does not clash with itself. Names are compared
-        /// case-sensitively.
+        /// case-insensitively, since the name is also used as the file name.
         /// </summary>
         public bool IsRecipeNameUnique(AdjustmentTemplate recipe)
         {
@@ -76,7 +76,7 @@ namespace iXProcess.ImageAdjustment
             {
                 if (recipe != r)
                 {
-                    if (recipe.Name == r.Name)
+                    if (string.Equals(recipe.Name, r.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         return false;
                     }
@@ -104,7 +104,7 @@ namespace iXProcess.ImageAdjustment
             var name = recipe.Name;
             // This is a substring match, so "A" also counts names such as "AB". A name that only
             // contains the base name still forces a suffix to be added.
-            parts = names.Where(n => n.Contains(name)).ToList();
+            parts = names.Where(n => n.Contains(name, StringComparison.OrdinalIgnoreCase)).ToList();
             if (parts.Count > 0)
             {
                 var nos = parts.Where(n => n.Contains("(")).Select(n => n.Substring(n.LastIndexOf("(") + 1).Replace(")", "")).ToList();
