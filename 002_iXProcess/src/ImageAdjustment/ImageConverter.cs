@@ -91,6 +91,8 @@ namespace iXProcess.ImageAdjustment
             catch (Exception e)
             {
                 Logger.LogWarning("Unable to open IIQ file: " + path + " due to error. " + e.Message);
+                _rawImage?.Dispose();
+                _rawImage = null;
             }
         }
 
@@ -328,6 +330,10 @@ namespace iXProcess.ImageAdjustment
                                 bmp.Freeze();
                                 imageResult.Dispose();
                                 result.Image = bmp;
+                            }
+                            else
+                            {
+                                imageResult.Dispose();
                             }
 
                             if (flag == ConvertFlag.BitmapAndHistogram || flag == ConvertFlag.Histogram)
