@@ -71,7 +71,7 @@ namespace iXProcess.ImageAdjustment
             var absCrop = new Size<int>(Math.Min(rotatedImageWidth, (int)absView.Width), Math.Min(rotatedImageHeight, (int)absView.Height));
 
             // whole image at the current zoom, and how much of the view it leaves empty
-            var absTotal = new Size<double>(rotatedImageWidth / _zoom, rotatedImageHeight / _zoom);
+            var absTotal = new Size<double>(rotatedImageWidth * _zoom, rotatedImageHeight * _zoom);
             // Counts the view pixels left empty when the whole zoomed image is narrower or shorter
             // than the view; this is later subtracted from the output size.
             var viewVsImageDelta = new Size<int>(
