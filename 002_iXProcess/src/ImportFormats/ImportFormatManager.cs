@@ -186,7 +186,7 @@ internal class ImportFormatManager : IDataEventHandler
 
             // After a rename, the file with the old name is removed, and only once the new file
             // has been written.
-            if (format.FileName != fileName && !string.IsNullOrEmpty(format.FileName) && File.Exists(format.FileName))
+            if (!string.Equals(format.FileName, fileName, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(format.FileName) && File.Exists(format.FileName))
             {
                 try
                 {
@@ -231,7 +231,7 @@ internal class ImportFormatManager : IDataEventHandler
 
         // Matched by file path. A format that was never saved has an empty path and would match
         // any other unsaved entry.
-        var formatToDelete = EoFormats.FirstOrDefault(f => f.FileName == format.FileName);
+        var formatToDelete = EoFormats.FirstOrDefault(f => !f.IsFactory && f.FileName == format.FileName);
         if (formatToDelete != null)
         {
             EoFormats.Remove(formatToDelete);
@@ -251,6 +251,7 @@ internal class ImportFormatManager : IDataEventHandler
             if (format.Id == _selectedEoFormat.Id)
             {
                 SelectedEoFormat = EoFormats[0];
+                _selectedEoFormatName.Data = SelectedEoFormat.Name;
             }
             OnEoFormatListChanged?.Invoke(SelectedEoFormat);
         }
