@@ -108,7 +108,7 @@ namespace iXProcess.MapManagement.CapturePoints
 			// also change the caller's list.
 			_excludedAreas = excludedAreas;
 			// Runs last because span building sets IsIncludedInColorBalancing on each capture. The
-			// per-capture presentations above were made with the flags from before this pass.
+			// per-capture presentations above are then refreshed with the new flags.
 			CreateAggregatedCapturePointPolygons();
 		}
 
@@ -139,8 +139,8 @@ namespace iXProcess.MapManagement.CapturePoints
 			if (!_capturePointPresentations.ContainsKey(pass.Index))
 			{
 				CapturePointPresentation capPointPresentation = new CapturePointPresentation(pass, _footprintMode, false);
-				// Visibility follows the current SwitchPolygons filter at creation time only;
-				// SwitchPolygons later touches spans, not these.
+				// Visibility follows the current SwitchPolygons filter at creation time;
+				// SwitchPolygons later refreshes these along with the spans.
 				capPointPresentation.Visibility = IsVisible(pass.IsIncludedInColorBalancing);
 				capPointPresentation.IsIncluded = pass.IsIncludedInColorBalancing;
 				_capturePointPresentations.Add(pass.Index, capPointPresentation);
@@ -179,6 +179,7 @@ namespace iXProcess.MapManagement.CapturePoints
 				capturePoint.CreateAggregatedImageFootprintPoints(true);
 			}
 			RecreatePresentations();
+			CreateAggregatedCapturePointPolygons();
 		}
 
 		/// <summary>
@@ -271,8 +272,8 @@ namespace iXProcess.MapManagement.CapturePoints
 		}
 
 		/// <summary>
-		/// Only changes span visibility. An unknown filter value leaves visibility as it was,
-		/// unlike IsVisible, which shows everything.
+		/// Changes span visibility and refreshes per-capture footprints. An unknown filter value
+		/// leaves span visibility as it was, unlike IsVisible, which shows everything.
 		/// </summary>
 		private void SwitchPolygons()
 		{
@@ -296,6 +297,21 @@ namespace iXProcess.MapManagement.CapturePoints
 				foreach (var colorBalancingAggregatedPolygon in _capturePointSpanPresentations)
 				{
 					colorBalancingAggregatedPolygon.Visibility = !colorBalancingAggregatedPolygon.IsIncluded;
+				}
+			}
+			UpdateCapturePointPresentationStates();
+		}
+
+		private void UpdateCapturePointPresentationStates()
+		{
+			if (_capturePointPresentations == null) return;
+			foreach (PasPanaCapturePointPass pass in _capturePoints)
+			{
+				CapturePointPresentation presentation;
+				if (_capturePointPresentations.TryGetValue(pass.Index, out presentation))
+				{
+					presentation.IsIncluded = pass.IsIncludedInColorBalancing;
+					presentation.Visibility = IsVisible(pass.IsIncludedInColorBalancing);
 				}
 			}
 		}
@@ -557,13 +573,18 @@ namespace iXProcess.MapManagement.CapturePoints
 					lastCapturePoint = capturePoint;
 					lastFootprint = footprint;
 				}
-				// Only an open clear run is closed at the end of a line. A blocked run still
-				// pending at the end of the line gets no span.
+				// Any run still open at the end of a line, clear or blocked, is closed here.
 				if (startSection != null)
 				{
 					footprintSpans.Add(new PanaFootprintSpan(startSection, stopSection, true));
 					startSection = null;
 					stopSection = null;
+					startBlockedSection = null;
+					stopBlockedSection = null;
+				}
+				else if (startBlockedSection != null)
+				{
+					footprintSpans.Add(new PanaFootprintSpan(startBlockedSection, stopBlockedSection, false));
 					startBlockedSection = null;
 					stopBlockedSection = null;
 				}
