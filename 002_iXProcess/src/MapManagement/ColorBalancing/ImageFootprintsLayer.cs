@@ -164,14 +164,14 @@ internal class ImageFootprintsLayer : PresentationLayer2D, IMapLayer, IDataEvent
                 excludedImagesCopy = new List<ImageData>(excludedImages);
             }
 
+            cancellationToken.ThrowIfCancellationRequested();
+
             // Removal must run before addition: it drops lines and images that are no longer in
             // the input, so that the add step only reports images that are genuinely new.
             var newlyRemovedIncludedImages = RemoveImageLinesFromDictionary(includedImagesCopy, _lineImagesIncluded);
             var newlyRemovedExcludedImages = RemoveImageLinesFromDictionary(excludedImagesCopy, _lineImagesExcluded);
             var newlyAddedIncludedImages = AddImageLinesToDictionary(includedImagesCopy, _lineImagesIncluded);
             var newlyAddedExcludedImages = AddImageLinesToDictionary(excludedImagesCopy, _lineImagesExcluded);
-
-            cancellationToken.ThrowIfCancellationRequested();
 
             // These are read after both dictionaries were updated, so every image still on a
             // touched line is cleared. A line's merged polygons cover several images, so one added
@@ -180,9 +180,12 @@ internal class ImageFootprintsLayer : PresentationLayer2D, IMapLayer, IDataEvent
             var excludedImagesToClear = GetImagesToClear(newlyAddedExcludedImages, newlyRemovedExcludedImages, _lineImagesExcluded);
             // Clearing has to come before drawing; otherwise the new polygons would be replaced in
             // the id map and then removed as stale ones.
-            Clear(newlyRemovedIncludedImages, newlyRemovedExcludedImages, includedImagesToClear, excludedImagesToClear);
-            DrawNewPresentations(newlyAddedIncludedImages, newlyRemovedIncludedImages, _lineImagesIncluded,  _clrIncludedImageFootprintOutline, _clrIncludedImageFootprintFill, true);
-            DrawNewPresentations(newlyAddedExcludedImages, newlyRemovedExcludedImages, _lineImagesExcluded, _clrExcludedImageFootprintOutline, _clrExcludedImageFootprintFill, false);
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            {
+                Clear(newlyRemovedIncludedImages, newlyRemovedExcludedImages, includedImagesToClear, excludedImagesToClear);
+                DrawNewPresentations(newlyAddedIncludedImages, newlyRemovedIncludedImages, _lineImagesIncluded,  _clrIncludedImageFootprintOutline, _clrIncludedImageFootprintFill, true);
+                DrawNewPresentations(newlyAddedExcludedImages, newlyRemovedExcludedImages, _lineImagesExcluded, _clrExcludedImageFootprintOutline, _clrExcludedImageFootprintFill, false);
+            });
 
             Logger.LogDebug($"Presentations after draw {_imageFootprintPresentation.Count}");
             var imagesCount = includedImages.Count + excludedImages.Count;
