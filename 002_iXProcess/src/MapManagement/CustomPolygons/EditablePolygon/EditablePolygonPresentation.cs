@@ -25,6 +25,13 @@ internal class EditablePolygonPresentation : BasicPresentation
 
     public void AddPoint(GeoPoint geoPoint)
     {
+        // After every point was removed there is no polygon, so a new one is built from this point.
+        if (_polygon == null)
+        {
+            InitPolygon(new GeoPolygon(new List<GeoPoint> { geoPoint }));
+            return;
+        }
+
         // The point goes into both polygons so the outline and its inner line stay the same shape.
         _polygon.append(geoPoint);
         _polygonDefinition.append(geoPoint);
@@ -46,7 +53,7 @@ internal class EditablePolygonPresentation : BasicPresentation
 
     /// <summary>
     /// Edits a copy of the points and rebuilds both polygons; removing the last point leaves
-    /// Polygon null, so later AddPoint calls would fail.
+    /// Polygon null until AddPoint starts a new one.
     /// </summary>
     public void RemovePoint(int index)
     {
