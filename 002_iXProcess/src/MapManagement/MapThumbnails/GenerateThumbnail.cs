@@ -94,7 +94,7 @@ namespace iXProcess.MapManagement.MapThumbnails
         {
             int calculatedWidth;
             int calculatedHeight;
-            Bitmap BitmapResult;
+            Bitmap BitmapResult = null;
 
             Bitmap bmpOrig = GetBitmap(data);
             try
@@ -123,6 +123,11 @@ namespace iXProcess.MapManagement.MapThumbnails
             catch (Exception ex)
             {
                 Logger.LogError("GenerateThumbnail: Could not scale image. " + ex.Message);
+            }
+            finally
+            {
+                BitmapResult?.Dispose();
+                bmpOrig.Dispose();
             }
             return null;
         }
@@ -171,7 +176,7 @@ namespace iXProcess.MapManagement.MapThumbnails
             try
             {
                 IntPtr unmanagedPointer = unmanaged.AddrOfPinnedObject();
-                Bitmap bmpOrig = new(width, height, stride, PixelFormat.Format24bppRgb, unmanagedPointer);
+                using Bitmap bmpOrig = new(width, height, stride, PixelFormat.Format24bppRgb, unmanagedPointer);
 
                 // Get the 'image/jpeg' encoder.
                 ImageCodecInfo jpgEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
@@ -242,7 +247,10 @@ namespace iXProcess.MapManagement.MapThumbnails
             try
             {
                 IntPtr unmanagedPointer = unmanaged.AddrOfPinnedObject();
-                Bitmap bmpOrig = new(width, height, stride, PixelFormat.Format24bppRgb, unmanagedPointer);
+                Bitmap bmpOrig = new(width, height, PixelFormat.Format24bppRgb);
+                BitmapData bmpData = bmpOrig.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                Marshal.Copy(bytes, 0, bmpData.Scan0, bytes.Length);
+                bmpOrig.UnlockBits(bmpData);
 
                 return bmpOrig;
             }
