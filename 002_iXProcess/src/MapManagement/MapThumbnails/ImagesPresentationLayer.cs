@@ -162,6 +162,11 @@ namespace iXProcess.MapManagement.MapThumbnails
                                         add(imgPresentation);
                                         tempImagePresentation.Add(imgPresentation);
                                     }
+                                    else
+                                    {
+                                        imgPresentation.Dispose();
+                                        throw new OperationCanceledException();
+                                    }
                                 }
 
                                 // Applies any flip already recorded for this camera configuration
@@ -179,6 +184,10 @@ namespace iXProcess.MapManagement.MapThumbnails
                                 // message and event raised next.
                                 Interlocked.Increment(ref imageCount);
                                 OnPresentationCreated?.Invoke(imageCount, $"Images loaded: {imageCount} of {totalCount}");
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                throw;
                             }
                             catch (Exception e)
                             {
@@ -220,9 +229,16 @@ namespace iXProcess.MapManagement.MapThumbnails
                     // and rank ordering.
                     if (result)
                     {
-                        foreach(var p in tempImagePresentation.OrderBy(p => p.Image.LoggedImage.Time.ToDateTime(DateTimeKind.Utc)))
+                        lock (this)
                         {
-                            _imagePresentationDictionary.Add(p.ImageUniqueId, p);
+                            foreach(var p in tempImagePresentation.OrderBy(p => p.Image.LoggedImage.Time.ToDateTime(DateTimeKind.Utc)))
+                            {
+                                if (_imagePresentationDictionary.TryGetValue(p.ImageUniqueId, out var old) && old != p)
+                                {
+                                    old.Dispose();
+                                }
+                                _imagePresentationDictionary[p.ImageUniqueId] = p;
+                            }
                         }
                         OnPresentationCreated?.Invoke(images.Count, $"Finished Loading all {images.Count} images in {stopwatch.ElapsedMilliseconds / 1000}s");
                         OnAllImagesLoaded?.Invoke();
