@@ -60,18 +60,14 @@ namespace iXProcess.MapManagement.Overlaps
                 if (_disposed) return;
                  
                 int activityId = ActivityMonitor.Start("Creating overlap presentations...");
-                // Old presentations are removed only after a finished build; a build that is still
-                // running is just cancelled.
-                if (_overlapsReady)
-                {
-                    _overlapsReady = false;
-                    ClearPresentations();
-                }
-
                 // Cancels any earlier build, so only the newest call keeps adding presentations.
                 _cancelPresentationsCreation?.Cancel();
                 _cancelPresentationsCreation?.Dispose();
                 _cancelPresentationsCreation = new CancellationTokenSource();
+
+                // Old presentations are removed, whether their build finished or was just cancelled.
+                _overlapsReady = false;
+                ClearPresentations();
 
                 var options = new ParallelOptions { CancellationToken = _cancelPresentationsCreation.Token, MaxDegreeOfParallelism = Environment.ProcessorCount };
                 // Cancelling from the progress dialog signals the same token that the background
@@ -90,6 +86,7 @@ namespace iXProcess.MapManagement.Overlaps
                         _mapRendering.Increment();
                         foreach (var overlap in overlaps)
                         {
+                            options.CancellationToken.ThrowIfCancellationRequested();
                             // An overlap is kept when either image is RGB; others are skipped and
                             // never counted, so progress can stop below its maximum.
                             if ((overlap.ToImage != null && overlap.ToImage.Configuration.ColorType == CameraColor.RGB) || 
@@ -105,11 +102,16 @@ namespace iXProcess.MapManagement.Overlaps
                                 progress.IncrementProgress();
                             }
                         }
+                        _overlapsReady = true;
                     }
-                    catch (Exception)
+                    catch (OperationCanceledException)
                     {
-                        // Any exception ends the build here and is logged as a cancellation.
                         Logger.LogDebug("OverlapLayer: create overlap presentations canceled");
+                    }
+                    catch (Exception ex)
+                    {
+                        // Any other exception ends the build here; the partial set is not marked as ready.
+                        Logger.LogError($"OverlapLayer: create overlap presentations failed: {ex}");
                     }
                     finally
                     {
@@ -119,10 +121,7 @@ namespace iXProcess.MapManagement.Overlaps
                         _mapRendering.Decrement();
                     }
 
-                    // Reached after the finally block even when the loop stopped early, so a
-                    // partial set is still marked as ready.
-                    _overlapsReady = true;
-                }, _cancelPresentationsCreation.Token).ContinueWith(a => ActivityMonitor.Done(activityId));
+                }).ContinueWith(a => ActivityMonitor.Done(activityId));
             }
         }
 
@@ -202,7 +201,7 @@ namespace iXProcess.MapManagement.Overlaps
                     Application.Current.Dispatcher.Invoke(() => { uiBusyCursor?.Dispose(); });
                     ActivityMonitor.Done(activityId);
                 }
-            }, _cancelOverlapsPresentations.Token);
+            });
         }
 
         public void HideAll()
