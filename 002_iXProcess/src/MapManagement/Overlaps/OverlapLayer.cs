@@ -60,6 +60,14 @@ namespace iXProcess.MapManagement.Overlaps
                 _cancelPresentationsCreation?.Dispose();
                 _cancelPresentationsCreation = new CancellationTokenSource();
 
+                // Presentations of an earlier build are removed, so each overlap is presented once.
+                foreach (var p in _overlapPresentations)
+                {
+                    remove(p);
+                    p.Dispose();
+                }
+                _overlapPresentations.Clear();
+
                 ParallelOptions options = new ParallelOptions();
                 options.CancellationToken = _cancelPresentationsCreation.Token;
                 options.MaxDegreeOfParallelism = Environment.ProcessorCount;
@@ -75,17 +83,16 @@ namespace iXProcess.MapManagement.Overlaps
                 // so the cursor always covers the whole build.
                 Application.Current.Dispatcher.Invoke(() => uiBusyCursor = new UiBusyCursor());
 
-                // If the token is already cancelled before the task starts, the body never runs
-                // and the cursor and progress bar are never closed.
                 Task.Run(() =>
                 {
                     try
                     {
                         _mapRendering.Increment();
-                        // The loop does not check the token, so once it is running a cancel does
-                        // not stop it; it adds every overlap.
+                        // The loop checks the token before each overlap, so a cancel stops it
+                        // before the next one is added.
                         foreach (var overlap in overlaps)
                         {
+                            options.CancellationToken.ThrowIfCancellationRequested();
                             var presentation = new OverlapPresentation(overlap, _overlapEventGroup, _dispatcher);
                             // Each presentation starts hidden, and ShowOverlap or ShowOverlaps
                             // decides later which are visible.
@@ -109,7 +116,7 @@ namespace iXProcess.MapManagement.Overlaps
                     // Set even after an exception, so the Show methods then work on whatever
                     // presentations were added.
                     _overlapsReady = true;
-                }, _cancelPresentationsCreation.Token)
+                })
                 .ContinueWith((a) =>
                 {
                     ActivityMonitor.Done(activityId);
@@ -198,7 +205,7 @@ namespace iXProcess.MapManagement.Overlaps
                     Application.Current.Dispatcher.Invoke(() => uiBusyCursor?.Dispose());
                     ActivityMonitor.Done(activityId);
                 }
-            }, _cancelOverlapsPresentations.Token);
+            });
         }
 
         public void HideAll()
