@@ -125,6 +125,7 @@ namespace iXProcess.PreviewsManagement
                 {
                     // Cancels any show run still in progress before this one starts.
                     var options = CancelAndCreateCancellationToken();
+                    var source = _cancellationTokenSource;
 
                     Task.Run(() =>
                     {
@@ -162,7 +163,7 @@ namespace iXProcess.PreviewsManagement
                             // cancelled.
                             Logger.LogDebug($"PreviewsManager: Show {setId} previews canceled");
                         }
-                    }, _cancellationTokenSource.Token).ContinueWith(ClearCancellationToken).ContinueWith(_ => progress?.Close());
+                    }, source.Token).ContinueWith(t => ClearCancellationToken(t, source)).ContinueWith(_ => progress?.Close());
                 });
             }
         }
@@ -174,6 +175,7 @@ namespace iXProcess.PreviewsManagement
         public void ShowOriginalPreviews(List<ImageData> images, IProgressBar progress = null)
         {
             ParallelOptions options = CancelAndCreateCancellationToken();
+            var source = _cancellationTokenSource;
 
             Task.Run(() =>
             {
@@ -200,7 +202,7 @@ namespace iXProcess.PreviewsManagement
                     // Progress is closed inside the task here, while SetPreviewSet closes it in a
                     // continuation. Either way it closes whether the run finishes or is cancelled.
                     progress?.Close();
-            }, _cancellationTokenSource.Token).ContinueWith(ClearCancellationToken);
+            }, source.Token).ContinueWith(t => ClearCancellationToken(t, source));
 
         }
 
@@ -227,13 +229,13 @@ namespace iXProcess.PreviewsManagement
         }
 
         /// <summary>
-        /// Runs as a continuation when any run finishes. It clears whatever source is current at
-        /// that moment.
+        /// Runs as a continuation when a run finishes. The field is cleared only while it still
+        /// holds that run's source, and that run's source is disposed.
         /// </summary>
-        private void ClearCancellationToken(Task _)
+        private void ClearCancellationToken(Task _, CancellationTokenSource source)
         {
-            _cancellationTokenSource?.Dispose();
-            _cancellationTokenSource = null;
+            Interlocked.CompareExchange(ref _cancellationTokenSource, null, source);
+            source?.Dispose();
         }
 
         public List<ImagePreview> GetImagesOfSet(string setId)
@@ -347,7 +349,8 @@ namespace iXProcess.PreviewsManagement
         }
 
         /// <summary>
-        /// Set ids are numbered by count: with 2 registered sets the new id is "P3". The set folder
+        /// Set ids start from the count: with 2 registered sets the new id is "P3", or the next
+        /// free number when that id is already taken. The set folder
         /// is created here and stored relative to the project path.
         /// </summary>
         public string CreateNewPersistentSet(string name = null)
@@ -357,7 +360,10 @@ namespace iXProcess.PreviewsManagement
             {
                 try
                 {
-                    setId = $"P{db.PreviewSets.AsEnumerable().Count() + 1}";
+                    int setNumber = db.PreviewSets.AsEnumerable().Count() + 1;
+                    while (db.PreviewSets.Find($"P{setNumber}") != null)
+                        setNumber++;
+                    setId = $"P{setNumber}";
                     // More than 4 existing sets is only logged. The set is still created.
                     if(db.PreviewSets.AsEnumerable().Count()>4)
                         Logger.LogDebug($"Trying to create preview set {setId}, name: {name} - should never happen");
