@@ -390,8 +390,11 @@ namespace iXProcess.ProcessingEngine
                 {
                     job.EndProcessingWithError("Failed to start job", "Job initialization failed, some image states might be invalid.");
                     EventGroup.CurrentProcessStatus.Data = "Failed to start job";
-                    // This return skips the reset below, so IsJobRunning stays true and later
-                    // starts are refused.
+                    // This return skips the reset below, so the running state is cleared here.
+                    EventGroup.IsJobRunning.Data = false;
+                    EventGroup.CurrentJobId.Data = null;
+                    mCurrentJob = null;
+                    EventGroup.ResetStats();
                     return;
                 }
 
@@ -871,9 +874,8 @@ namespace iXProcess.ProcessingEngine
 
                 bool? result = null;
 
-                // Each head overwrites result, so when the left head fails but the right one
-                // passes, the right head's null hides the left failure; the left error state is
-                // still recorded on the image job.
+                // A failure of either head is kept in result; a later passing head does not
+                // clear it. The error state is recorded on the image job.
                 if (imageJob.LeftRGBCalibration == null)
                 {
                     (bool? resultLeft, GeometricCalibration geoCalLeft) = SingleCalibrationCheck(
@@ -903,7 +905,7 @@ namespace iXProcess.ProcessingEngine
                         imageJob.RightRGBCalibration = geoCalRight;
                         dualHeadTypeConfig.RightRGBAustralisCalibration = geoCalRight;
                     }
-                    result = resultRight;
+                    result = result ?? resultRight;
                 }
                 else
                 {
@@ -967,7 +969,7 @@ namespace iXProcess.ProcessingEngine
                             imageJob.RightRGBCalibration = geoCalRight;
                             tripleHeadTypeConfig.RightRGBAustralisCalibration = geoCalRight;
                         }
-                        result = resultRight;
+                        result = result ?? resultRight;
                     }
                     else
                     {
@@ -975,8 +977,8 @@ namespace iXProcess.ProcessingEngine
                     }
                 }
 
-                // The NIR head is always checked, and its result replaces whatever the RGB heads
-                // returned.
+                // The NIR head is always checked; its result is used only when the RGB heads
+                // passed.
                 if (imageJob.NirCalibration == null)
                 {
                     (bool? resultNir, GeometricCalibration geoCalNir) = SingleCalibrationCheck(
@@ -988,7 +990,7 @@ namespace iXProcess.ProcessingEngine
                         imageJob.NirCalibration = geoCalNir;
                         tripleHeadTypeConfig.NirAustralisCalibration = geoCalNir;
                     }
-                    result = resultNir;
+                    result = result ?? resultNir;
                 }
                 else
                 {
@@ -1060,7 +1062,7 @@ namespace iXProcess.ProcessingEngine
                             panaImage.RightNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                         }
 
-                        result = resultRight;
+                        result = result ?? resultRight;
                     }
                     else
                     {
@@ -1071,8 +1073,8 @@ namespace iXProcess.ProcessingEngine
                     }
                 }
 
-                // The RGB head is checked last, so its result decides the returned value for pana
-                // jobs.
+                // The RGB head is checked last; its result is used only when the NIR heads
+                // passed.
                 if (imageJob.SingleHeadCalibration == null)
                 {
                     (bool? resultRgb, GeometricCalibration geoCalRgb) = SingleCalibrationCheck(
@@ -1092,7 +1094,7 @@ namespace iXProcess.ProcessingEngine
                         panaImage.RgbImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                     }
 
-                    result = resultRgb;
+                    result = result ?? resultRgb;
                 }
                 else
                 {
