@@ -37,4 +37,13 @@ public class FileNameBuilderTests
 
         Assert.Equal("xNONE", service.GetResolvedString(null!));
     }
+
+    [Fact]
+    public void TextStartingWithCntIsRestoredAsText()
+    {
+        var service = new NameService();
+        service.DeserializeBlocks("CNTRY|[Camera]|");
+
+        Assert.Equal("CNTRYA", service.GetResolvedString("A"));
+    }
 }

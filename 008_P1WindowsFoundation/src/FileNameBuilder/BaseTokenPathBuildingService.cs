@@ -96,7 +96,7 @@ namespace P1WindowsFoundation.FileNameBuilder
             {
                 if (item is Segments.FreeTextSegment<T> asFreeText)
                 {
-                    // Free text is written raw; text that contains '|' or starts with '[' or CNT
+                    // Free text is written raw; text that contains '|' or starts with '[' or CNT_
                     // will read back as something else.
                     serialized += asFreeText.MutableContent;
                 }
@@ -152,7 +152,7 @@ namespace P1WindowsFoundation.FileNameBuilder
                 {
                     deserialized += DeserializeAnElementFromBlocksList(item);
                 }
-                else if (item.StartsWith("CNT"))
+                else if (item.StartsWith("CNT_"))
                 {
                     deserialized += DeserializeCounterSegment(item);
                 }

@@ -178,7 +178,7 @@ namespace iXProcess.ProcessingEngine.TokenPathBuildingService
                 {
                     aggregateString += DeserializeAnElementFromBlocksList(item);
                 }
-                else if (item.StartsWith("CNT"))
+                else if (item.StartsWith("CNT_"))
                 {
                     aggregateString += DeserializeCounterSegment(item);
                 }
