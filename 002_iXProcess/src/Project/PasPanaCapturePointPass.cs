@@ -280,11 +280,12 @@ namespace iXProcess.Project
 
             // Note: we do the sort separately, because then we can test the sorting without repeating the other math.
             _geoPointsRgbFootprint = GeoMappingUtils.SortPointsClockwise(_geoPointsRgbFootprint, ND.FootprintCenter, ND.Configuration.Yaw);
+            _geoPolygonRgbFootprint = null;
         }
 
         /// <summary>
-        /// The polygon is cached on first call. Later recreations of the point lists do not refresh
-        /// it, and a call made before the points exist caches an empty polygon.
+        /// The polygon is cached on first call. Rebuilding the point lists drops the cached polygon
+        /// so that the next call creates it again.
         /// </summary>
         public GeoPolygon GetPolygonFootprint(FootprintType footprintType)
         {
@@ -298,10 +299,10 @@ namespace iXProcess.Project
                     LatLongPoint lowerLeftLatLon = new LatLongPoint();
                     LatLongPoint lowerRightLatLon = new LatLongPoint();
                     LatLongPoint upperRightLatLon = new LatLongPoint();
-                    // The extent is reset from its own upper-left and upper-right corners.
-                    _geoPolygonRgbFootprint.Extent.extentToPoints(upperLeftLatLon, lowerLeftLatLon, lowerRightLatLon,
-                        upperRightLatLon);
-                    _geoPolygonRgbFootprint.Extent.setCorners(upperLeftLatLon, upperRightLatLon);
+                    // The extent is reset from its own upper-left and lower-right corners.
+                    _geoPolygonRgbFootprint.Extent.extentToPoints(upperLeftLatLon, upperRightLatLon, lowerLeftLatLon,
+                        lowerRightLatLon);
+                    _geoPolygonRgbFootprint.Extent.setCorners(upperLeftLatLon, lowerRightLatLon);
                 }
                 return _geoPolygonRgbFootprint;
                 
@@ -314,9 +315,9 @@ namespace iXProcess.Project
                 LatLongPoint lowerLeftLatLon = new LatLongPoint();
                 LatLongPoint lowerRightLatLon = new LatLongPoint();
                 LatLongPoint upperRightLatLon = new LatLongPoint();
-                _geoPolygonNirFootprint.Extent.extentToPoints(upperLeftLatLon, lowerLeftLatLon, lowerRightLatLon,
-                    upperRightLatLon);
-                _geoPolygonNirFootprint.Extent.setCorners(upperLeftLatLon, upperRightLatLon);
+                _geoPolygonNirFootprint.Extent.extentToPoints(upperLeftLatLon, upperRightLatLon, lowerLeftLatLon,
+                    lowerRightLatLon);
+                _geoPolygonNirFootprint.Extent.setCorners(upperLeftLatLon, lowerRightLatLon);
             }
             return _geoPolygonNirFootprint;
         }
@@ -429,6 +430,7 @@ namespace iXProcess.Project
 
             GeoPolygon union = GeoMappingUtils.UnionPolygons(nirFootprintIl, nirFootprintIr);
             _geoPointsNirFootprint = GeoMappingUtils.SortPointsClockwise(union.getPoints(), IL.FootprintCenter, IL.Configuration.Yaw);
+            _geoPolygonNirFootprint = null;
 
             // Takes only the first area returned by the intersection, so the two NIR footprints
             // must intersect.
