@@ -93,8 +93,9 @@ namespace iXProcess.Project
         /// </summary>
         public void StartAnalysis()
         {
-            // Only a Running task blocks a restart. A task that is still WaitingToRun is replaced.
-            if (_task != null && _task.Status == TaskStatus.Running)
+            // A task that has not completed, whether running or still waiting to run, blocks a
+            // restart; after a stop, the new job starts once the cancelled one has wound down.
+            if (_task != null && !_task.IsCompleted && !_tokenSource.IsCancellationRequested)
             {
                 Logger.LogInformation("Task is already running");
                 return;
@@ -105,7 +106,7 @@ namespace iXProcess.Project
             _tokenSource = new CancellationTokenSource();
             var token = _tokenSource.Token;
             Terminator.AddCancelJob(_tokenSource);
-            _task = Task.Run(() => { AnalyzeImages(token); }, token);
+            _task = (_task ?? Task.CompletedTask).ContinueWith(_ => { AnalyzeImages(token); }, token, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         public async Task StartAnalysisAsync()
@@ -123,9 +124,8 @@ namespace iXProcess.Project
             if (_tokenSource != null && !_tokenSource.IsCancellationRequested)
             {
                 _tokenSource.Cancel();
-                // Clearing _task lets the SetPathTo* methods accept edits right away, even while
-                // the cancelled job is still winding down.
-                _task = null;
+                // _task is kept, so the SetPathTo* methods and a new analysis wait until the
+                // cancelled job has wound down.
             }
         }
 
@@ -266,7 +266,7 @@ namespace iXProcess.Project
                         string folder = GetFolder(masterPath);
                         var option1List = fileNameToPath.Keys.Where(i => i.Contains(fileName)).ToList();
                         string newFolder = GetFolder(option1List.FirstOrDefault(i => i.Contains(folder)));
-                        fileName = Path.Combine(newFolder, fileName);
+                        fileName = newFolder == null ? fileName : Path.Combine(newFolder, fileName);
                     }
 
                     if (fileNameToPath.TryGetValue(fileName, out var path))
@@ -302,7 +302,7 @@ namespace iXProcess.Project
                             string folder = GetFolder(masterPath);
                             var option1List = fileNameToPath.Keys.Where(i => i.Contains(fileName)).ToList();
                             string option1 = GetFolder(option1List.FirstOrDefault(i => i.Contains(folder)));
-                            fileName = Path.Combine(option1, fileName);
+                            fileName = option1 == null ? fileName : Path.Combine(option1, fileName);
                         }
 
                         if (fileNameToPath.TryGetValue(fileName, out path))
@@ -340,8 +340,13 @@ namespace iXProcess.Project
                 {
                     // For each mission, only the capture point with the most images is opened,
                     // which limits how many raw files are read. A mission with no capture points
-                    // makes MaxBy return null.
-                    foreach (var image in mission.Lines.Values.SelectMany(i => i.CapturePoints.Values).ToList().MaxBy(i => i.Images.Count).Images.Values)
+                    // makes MaxBy return null and is skipped.
+                    var largestCapturePoint = mission.Lines.Values.SelectMany(i => i.CapturePoints.Values).ToList().MaxBy(i => i.Images.Count);
+                    if (largestCapturePoint == null)
+                    {
+                        continue;
+                    }
+                    foreach (var image in largestCapturePoint.Images.Values)
                     {
                         var rawPath = PathToLeftRawFile(image.UniqueID);
                         if (!string.IsNullOrEmpty(rawPath))
@@ -393,9 +398,9 @@ namespace iXProcess.Project
                 ActivityMonitor.Status($"Searched for {_noOfImages} files, {_noOfImagesOK} found");
 
                 // Completed is raised on the UI thread, and this blocks until the handlers return.
-                // IsAnalyzed becomes true only after that.
-                _uiDispatcher.Invoke(() => { Completed?.Invoke(); });
+                // IsAnalyzed becomes true before that.
                 _isPathAnalyzed.Data = true;
+                _uiDispatcher.Invoke(() => { Completed?.Invoke(); });
 
                 Logger.LogDebug($"Analyzed paths for {_noOfImages} in {sw.ElapsedMilliseconds}ms");
                 Logger.LogInformation($"Images: {NoOfImages}");
