@@ -2271,7 +2271,10 @@ internal class ProjectManager : IDataEventHandler
         if (camerasWithSameName.Count() > 1)
         {
             var camNo = camerasWithSameName.IndexOf(cameraConfiguration);
-            cameraConfiguration.Name += $"{camNo + 1}";
+            if (!cameraConfiguration.Name.EndsWith($"{camNo + 1}"))
+            {
+                cameraConfiguration.Name += $"{camNo + 1}";
+            }
         }
     }
 
