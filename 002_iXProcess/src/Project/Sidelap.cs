@@ -19,11 +19,12 @@ namespace iXProcess.Project
         }
 
         /// <summary>
-        /// The overlapEventGroup parameter is not stored. This constructor leaves OverlapEventGroup
-        /// null and UniqueId 0.
+        /// The overlapEventGroup parameter is stored in OverlapEventGroup. This constructor leaves
+        /// UniqueId 0.
         /// </summary>
         public Sidelap(OverlapEventGroup overlapEventGroup = null)
         {
+            OverlapEventGroup = overlapEventGroup;
             Overlaps = new List<Overlap>();
             IsSidelap = true;
             OverlapPolygons = new List<GeoPolygon>();
