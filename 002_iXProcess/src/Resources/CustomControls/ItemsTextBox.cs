@@ -300,6 +300,7 @@ public class ItemsTextBox : TextBox
                 }
             case NotifyCollectionChangedAction.Replace:
             case NotifyCollectionChangedAction.Move:
+                GenerateWrappers();
                 break;
             case NotifyCollectionChangedAction.Reset:
                 GenerateWrappers();
@@ -505,6 +506,8 @@ public class ItemsTextBox : TextBox
         while (i <= endIndex)
         {
             ItemWrapper itemWrapper = FindItemAtCursor(i);
+            if (itemWrapper == null)
+                break;
             list.Add(itemWrapper);
             int step = itemWrapper.Length;
             if (startIndex > itemWrapper.StartIndex)
@@ -656,7 +659,7 @@ public class ItemsTextBox : TextBox
         // can be seen.
         if (textChange.AddedLength > 1)
         {
-            SelectionStart = CaretIndex;
+            SelectionStart = textChange.Offset;
             SelectionLength = textChange.AddedLength;
         }
     }
