@@ -192,6 +192,8 @@ namespace iXProcess.Resources.UserControls.ColorPicker
     public void OnSelectColor()
     {
       var count = Colors.IndexOf(SelectColor);
+      if (count < 0)
+        return;
       Colors.Insert(count, new ColorItem() { SelectedColor = new SolidColorBrush(RGBColor.Color), IsSelected = true });
       Colors.RemoveAt(count + 1);
 
