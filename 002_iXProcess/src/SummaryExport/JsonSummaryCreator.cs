@@ -251,6 +251,8 @@ namespace iXProcess.SummaryExport
             }
             finally
             {
+                jsonWriter.Dispose();
+                fs.Dispose();
                 // Raised on success, error and cancellation alike, once the file was opened.
                 RaiseFinishedEvent();
                 Logger.LogDebug("JsonSummaryCreator: json creation task ended");
