@@ -22,7 +22,7 @@ namespace iXProcess.SunAngle
             // Integer division truncates toward zero, so this is -1 for January and February and 0
             // for other months, giving the leap-year shift of the Julian day number.
             long liAux1 = (month - 14) / 12;
-            long liAux2 = 1461L * (year + 4800 + liAux1) / 4L + 367L * (month - 2 - 12L * liAux1) / 12L - 3L * (year + 4900 + liAux1) / 100L / 4L + day - 32075L;
+            long liAux2 = 1461L * (year + 4800 + liAux1) / 4L + 367L * (month - 2 - 12L * liAux1) / 12L - 3L * ((year + 4900 + liAux1) / 100L) / 4L + day - 32075L;
             // Days from the J2000 epoch; subtracting 0.5 moves the day start from noon to
             // midnight.
             double julianDate = liAux2 - 0.5 + decimalHours / 24.0 - 2451545.0;
