@@ -204,12 +204,15 @@ namespace iXProcess.ThumbnailBatchEngine
         }
 
         /// <summary>
-        /// Clears the nesting count without signalling the event; a worker already waiting stays
-        /// blocked until a later Set.
+        /// Clears the nesting count and signals the event, so a worker already waiting continues.
         /// </summary>
         public void ResetBlock()
         {
-            _blockCount = 0;
+            lock (_blockingEvent)
+            {
+                _blockCount = 0;
+                _blockingEvent.Set();
+            }
         }
 
         /// <summary>
@@ -404,7 +407,7 @@ namespace iXProcess.ThumbnailBatchEngine
             BitmapSource? bitmap = null;
             try
             {
-                var compoundImage = EntryPoint.CreateImage(EntryPoint.CreateCompoundImagePath(leftPath, rightPath));
+                using var compoundImage = EntryPoint.CreateImage(EntryPoint.CreateCompoundImagePath(leftPath, rightPath));
 
                 if (compoundImage == null)
                 {
@@ -529,7 +532,7 @@ namespace iXProcess.ThumbnailBatchEngine
         /// </summary>
         private BitmapSource? ExtractOriginalPreview(string path, bool isCompound, ImageData imageData, ConvertConfig config, Rotation rotation = Rotation.Rotate0)
         {
-            var image = EntryPoint.CreateImage(path);
+            using var image = EntryPoint.CreateImage(path);
             if (image != null)
             {
                 IBitmapImage originalPreview = image.Thumbnail;
