@@ -69,7 +69,7 @@ namespace iXProcess.UiEoFormatEditor
                 var clickedElement = itemsControl.InputHitTest(e.GetPosition(itemsControl)) as DependencyObject;
                 // Walks up from the hit element to its item container so the dragged item can be
                 // resolved.
-                while (clickedElement != null && clickedElement != itemsControl && !(clickedElement is ListBoxItem) && !(clickedElement is ContentPresenter))
+                while (clickedElement != null && clickedElement != itemsControl && !(clickedElement is ListBoxItem) && !(clickedElement is ContentPresenter && itemsControl.ItemContainerGenerator.ItemFromContainer(clickedElement) != DependencyProperty.UnsetValue))
                     clickedElement = VisualTreeHelper.GetParent(clickedElement);
 
                 if (clickedElement == null || clickedElement == itemsControl) return;
