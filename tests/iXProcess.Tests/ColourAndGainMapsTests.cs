@@ -80,6 +80,23 @@ public class ColourAndGainMapsTests
     }
 
     [Fact]
+    public void BackupsOfACamera_LeaveOutTheBackupsOfACameraWhoseSerialStartsTheSame()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), $"ix12-gain-{Guid.NewGuid():N}");
+        Directory.CreateDirectory(Path.Combine(folder, "Backup", "AB1_2024.01.05"));
+        Directory.CreateDirectory(Path.Combine(folder, "Backup", "AB12_2024.01.05"));
+        try
+        {
+            var backup = Assert.Single(new iXProcess.UiGainMapGenerator.CameraViewModel(folder, "Cam", "AB1", true).BackupList);
+            Assert.Equal("Backup: AB1_2024.01.05", backup.Name);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
     public void RadialGainMap_NeverRisesAwayFromTheBrightestPixel()
     {
         var gray = Vignette(11, 7);

@@ -82,12 +82,12 @@ namespace iXProcess.UiGainMapGenerator
                 if (!Directory.Exists(_gainMapDirectory))
                     return;
 
-                // Matching is a case-insensitive prefix on SerialNo, so serial "AB1" would also
-                // pick up folders of "AB12".
+                // Matching is a case-insensitive prefix on SerialNo followed by the "_" that
+                // starts the date part of the folder name.
                 string[] directories
                     = Directory.GetDirectories(_backupDirectory)
                                .Where(d => Path.GetFileName(d)
-                                           .StartsWith(SerialNo, StringComparison.OrdinalIgnoreCase))
+                                           .StartsWith(SerialNo + "_", StringComparison.OrdinalIgnoreCase))
                                .ToArray();
 
                 foreach (string directory in directories)
