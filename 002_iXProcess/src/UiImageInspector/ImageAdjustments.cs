@@ -2593,15 +2593,16 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
 
         var metadata = image.Metadata;
 
-        // The crop for a 640x480 thumbnail is written into _config itself.
+        // The crop for a 640x480 thumbnail is written into a copy of _config.
+        ConvertConfig thumbnailConfig = _config.Clone();
         var calculator = new ImageCropCalculator(metadata.Width, metadata.Height, 640, 480);
         calculator.ZoomToFit();
-        calculator.CalculateCrop(ref _config, 640, 480);
+        calculator.CalculateCrop(ref thumbnailConfig, 640, 480);
 
         ImageEngine.Contract.IBitmapImage bitmap = null;
         try
         {
-            var cfg = image.CreateConvertConfigurator(_config);
+            var cfg = image.CreateConvertConfigurator(thumbnailConfig);
             bitmap = await image.ConvertAsync(cfg,
                 ImageEngine.ConversionPriority.MediumHigh,
                 _imageData.CorrectedGainLeft,
