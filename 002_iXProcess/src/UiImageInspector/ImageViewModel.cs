@@ -501,7 +501,7 @@ namespace iXProcess.UiImageInspector {
 
 
 
-            if (view != null) {
+            if (view != null && Image != null) {
                 var posInImageView = e.GetPosition(view);
 
                 MousePositionText = $"Pos: {posInImageView.X:0},{posInImageView.Y:0}";
