@@ -370,7 +370,7 @@ namespace iXProcess.UiImageInspector
             Adjustments.OpenNewImage(imageData, imageFilePath, rotation);
 
             // The new image gets the currently selected template, not the previous image's edits.
-            ConvertConfig config = ConvertConfig.Deserialize(SelectedRecipeItem.Adjustments);
+            ConvertConfig config = SelectedRecipeItem != null ? ConvertConfig.Deserialize(SelectedRecipeItem.Adjustments) : new ConvertConfig();
             Adjustments.SetConvertConfig(config, true);
 
             NotifyOfPropertyChange(() => Image);
@@ -577,12 +577,15 @@ namespace iXProcess.UiImageInspector
         public void OnDelete()
         {
             AdjustmentTemplateItem item = this.SelectedRecipeItem;
+            if (item == null)
+                return;
             // Factory templates are never deleted. The list is rebuilt only if deletion succeeds.
             if (!item.IsFactoryTemplate)
             {
                 if (_adjustmentTemplateManager.DeleteRecipe(item.Template))
                 {
                     Initialize();
+                    TemplatesIndex = _templateIndex;
                 }
             }
             else
