@@ -295,7 +295,7 @@ namespace iXProcess.UiImageInspector
                     // Bins are rescaled so the mean lands near a quarter of maxY; with maxY 400
                     // and mean 50, a bin of 100 becomes 100 * 100 / 50 = 200. Dividing maxY by 4
                     // first truncates, so maxY below 4 zeroes every bin.
-                    uint newVal = hist[i] * (maxY / 4) / mean;
+                    uint newVal = (uint)((ulong)hist[i] * (maxY / 4) / mean);
                     hist[i] = newVal;
                 }
             }
