@@ -174,6 +174,11 @@ namespace iXProcess.UiImageTree
             // Build list of flight items with back references
             FlightItemList = new List<FlightItem>();
 
+            // Lines are sorted before the indices are assigned, so Index follows the sorted
+            // display order.
+            if (_imageView != null)
+                SortLines();
+
             int index = 0;
             foreach (FlightItem item in FlightItems)
             {
@@ -188,10 +193,6 @@ namespace iXProcess.UiImageTree
             // the reset of the selection state are skipped.
             if (_imageView == null)
                 return;
-
-            // Lines are sorted after the indices are assigned, so Index follows the build order
-            // rather than the sorted display order.
-            SortLines();
 
             // Expand all items
             foreach (object item in _imageView.Tree.Items)
@@ -239,7 +240,7 @@ namespace iXProcess.UiImageTree
             {
                 item.ExecuteForAll((FlightItem flightItem) =>
                 {
-                    if (flightItem is CapturePointPass && flightItem.IsInFocus)
+                    if (flightItem is CapturePointPass pass && pass.Images.Values.Any(i => i.UniqueID == focusedImageId))
                     {
                         // Expand all parents
                         FlightItem? parent = flightItem.Parent;
