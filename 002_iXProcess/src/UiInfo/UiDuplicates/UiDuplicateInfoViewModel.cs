@@ -22,6 +22,7 @@ namespace iXProcess.UiInfo.UiDuplicates
 	internal class UiDuplicateInfoViewModel : PropertyChangedBase, IDataEventHandler, ITabViewModel
 	{
 		int _noOfCalls = 0;
+		int _duplicateListUpdates = 0;
 
 		private readonly IPreviewKeyboardHandler _keyboardHandler;
 		private readonly IWindowManager _windowManager;
@@ -248,6 +249,7 @@ namespace iXProcess.UiInfo.UiDuplicates
 
 			DuplicateList.Clear();
 			SelectedDuplicateLineIndex = -1;
+			int listUpdate = ++_duplicateListUpdates;
 
 			var includedDuplicateSets = new BindableCollection<DuplicateLineViewModel>();
 
@@ -292,6 +294,10 @@ namespace iXProcess.UiInfo.UiDuplicates
 				// Update UI delayed
 				Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
 				{
+					if (listUpdate != _duplicateListUpdates)
+					{
+						return;
+					}
 					using var activity2 = new ScopedActivity("Create duplicate representations...");
 					for (int i = 0; i < includedDuplicateSets.Count; ++i)
 					{
@@ -416,7 +422,7 @@ namespace iXProcess.UiInfo.UiDuplicates
 
 					UpdateDuplicates();
 
-					ShowIncludedImagesOnMap();
+					ShowIncludedImagesOnMapDelayed();
 				}));
 			});
 		}
@@ -852,10 +858,12 @@ namespace iXProcess.UiInfo.UiDuplicates
 					// otherwise focus moves to the first image.
 					if (_selectedImageIndex >= 0 && _selectedImageIndex < DuplicateList[value].Images.Count)
                     {
+						_selectedDuplicateNo = _selectedImageIndex;
 						OnDuplicateImageFocusChanged(value, _selectedImageIndex);
                     }
 					else
                     {
+						_selectedDuplicateNo = 0;
 						OnDuplicateImageFocusChanged(value, 0);
                     }
 				}
