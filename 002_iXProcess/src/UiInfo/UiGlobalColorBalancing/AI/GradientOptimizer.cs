@@ -65,6 +65,7 @@ internal class GradientOptimizer
         for(int i=0;i<4;i++)
         {
             _learningRate *= 2;
+            RestoreGains(gains);
             OptimizeGains(maxIterations);
             improvementRates.Add(_learningRate, ImprovementRate);
         }
@@ -73,6 +74,7 @@ internal class GradientOptimizer
         for(int i=0;i<4;i++)
         {
             _learningRate /= 2;
+            RestoreGains(gains);
             OptimizeGains(maxIterations);
             improvementRates.Add(_learningRate, ImprovementRate);
         }
@@ -121,6 +123,7 @@ internal class GradientOptimizer
         for(int i=0;i<4;i++)
         {
             _tolerance *= 2;
+            RestoreGains(gains);
             OptimizeGains(maxIterations);
             improvementRates.Add(_tolerance, ImprovementRate);
         }
@@ -129,6 +132,7 @@ internal class GradientOptimizer
         for(int i=0;i<4;i++)
         {
             _tolerance /= 2;
+            RestoreGains(gains);
             OptimizeGains(maxIterations);
             improvementRates.Add(_tolerance, ImprovementRate);
         }
@@ -177,6 +181,7 @@ internal class GradientOptimizer
         for(int i=0;i<4;i++)
         {
             _gradientLimit *= 2;
+            RestoreGains(gains);
             OptimizeGains(maxIterations);
             improvementRates.Add(_gradientLimit, ImprovementRate);
         }
@@ -185,6 +190,7 @@ internal class GradientOptimizer
         for(int i=0;i<4;i++)
         {
             _gradientLimit /= 2;
+            RestoreGains(gains);
             OptimizeGains(maxIterations);
             improvementRates.Add(_gradientLimit, ImprovementRate);
         }
@@ -213,6 +219,16 @@ internal class GradientOptimizer
         }
 
         return result;
+    }
+
+    // puts the saved gains back on the images so every candidate starts from the same data
+    private void RestoreGains(double[] gains)
+    {
+        var count = 0;
+        foreach (var img in _dataSet.Images)
+        {
+            img.Gain = gains[count++];
+        }
     }
 
     // this function is used to Adjust the actual gains on the images
