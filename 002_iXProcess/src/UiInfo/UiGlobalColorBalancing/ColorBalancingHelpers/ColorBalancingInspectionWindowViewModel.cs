@@ -250,8 +250,11 @@ class
                 {
                     // Shift+M focuses the selected image once without changing the highlight
                     // setting.
-                    string imageName = _imageList.ElementAt(_selectedImageIndex).Key;
-                    _imageSelection.SetFocusedImage(imageName);
+                    if (_selectedImageIndex >= 0 && _selectedImageIndex < _imageList.Count)
+                    {
+                        string imageName = _imageList.ElementAt(_selectedImageIndex).Key;
+                        _imageSelection.SetFocusedImage(imageName);
+                    }
                 }
                 else
                 {
@@ -342,6 +345,7 @@ class
         _previewList      = topologyInfo.PreviewList;
         _sidelapInfoList  = topologyInfo.SidelapInfoList;
         _connectionList   = topologyInfo.ConnectionList;
+        _overlapJob       = null;
         // This first rebuild still uses the previously selected line number. The rebuild after the
         // line list is recomputed uses the new first line.
         InitializeImageList();
@@ -397,8 +401,8 @@ class
     }
     public void RunOverlapJob()
     {
-        // The job is created once and reused, so later runs keep the topology and preview list
-        // from the first call.
+        // The job is created once per topology and reused until UpdateTopology drops it, so
+        // later runs use the topology and preview list currently shown.
         if (_overlapJob == null)
         {
             Dictionary<string, ImageData> imageDataList = new Dictionary<string, ImageData>();
@@ -450,6 +454,7 @@ class
     public void OnResetGain()
     {
         Gain = _originalGain;
+        OnLiveGain();
     }
     public void ResetPreview()
     {
@@ -618,9 +623,9 @@ class
         }
         try
         {
-            // CreateNew throws if the file exists, even though the dialog allows choosing an
-            // existing file. In that case only a warning is logged and null is returned.
-            FileStream fileStream = File.Open(fileName, FileMode.CreateNew);
+            // Create replaces an existing file, which the dialog allows choosing. If the file
+            // cannot be opened, only a warning is logged and null is returned.
+            FileStream fileStream = File.Open(fileName, FileMode.Create);
             fileStream.Write(Encoding.UTF8.GetBytes(csv));
             fileStream.Close();
             return fileName;
