@@ -147,6 +147,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 			Info = $"R:{dehazeParameters[0, 0]},{dehazeParameters[0, 1]} R:{dehazeParameters[1, 0]},{dehazeParameters[1, 1]} R:{dehazeParameters[2, 0]},{dehazeParameters[2, 1]}";
 
 			// Now we loop through all selected images
+			if (_imageList == null)
+			{
+				return;
+			}
+
 			foreach (var imageData in _imageList)
 			{
 				// We need to perform the following task in the UI thread
