@@ -718,8 +718,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 			Info = "No image selected";
 			_originalThumbnail = null;
 			_imageList = new();
-			ImageDataIndex = 0;
 			Images.Clear();
+			ImageDataIndex = 0;
 			OnHidePolygons();
 		}
 
@@ -1805,13 +1805,12 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 		{
 			// The column and row counts of the current thumbnail define the sampling grid for
 			// every image.
-			if (_originalThumbnail.OriginalImage == null)
+			if (_originalThumbnail?.OriginalImage == null)
 			{
 				Info = "There is no original thumbnail!!";
 				return;
 			}
 
-			ulong imageID = 0;
 			int cols = _originalThumbnail.OriginalImage!.Cols;
 			int rows = _originalThumbnail.OriginalImage!.Rows;
 			Parallel.ForEach(_imageList, imageData =>
@@ -1890,7 +1889,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 						trendCoefficientsY = Fit.Polynomial(yValues, accCoefficientsY, 2, MathNet.Numerics.LinearRegression.DirectRegressionMethod.NormalEquations);
 					}
 
-					imageData.ThumbnailAdjustments = new ThumbnailAdjustments(imageID, accGain, trendCoefficientsX, trendCoefficientsY, accLevels);
+					imageData.ThumbnailAdjustments = new ThumbnailAdjustments(imageData.ImageID, accGain, trendCoefficientsX, trendCoefficientsY, accLevels);
 				}
 			});
 
@@ -1991,7 +1990,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 			CalculateGradientToAlignOverlaps(sidelapInfo, out top, out mid, out bottom);
 
 			// get coefficients
-			var coefficients = CalculateCoefficients(top, mid, bottom);
+			var coefficients = CalculateCoefficientsY(top, mid, bottom);
 
 			var adjustment = new ThumbnailAdjustments(imageData.ImageID, gain, null, coefficients);
 
@@ -2036,6 +2035,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 				}
 
 				imageData.ThumbnailLineCorrectionGain = 1 - tuple.Item1 * x - tuple.Item2 * x * x;
+				x++;
 			}
 		}
 
@@ -2402,7 +2402,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 
 							if (foundImage != null)
 							{
-								if (foundImage.NoInLine > imageData.NoInLine)
+								if (foundImage.NoInLine < imageData.NoInLine)
 								{
 									Logger.LogDebug(
 										"This image: " + imageData.NiceName +
@@ -4052,6 +4052,17 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 		}
 
 		/// <summary>
+		/// calculate coefficients from top, mid and bottom values in y direction
+		/// </summary>
+		private double[] CalculateCoefficientsY(double top, double mid, double bottom)
+		{
+			int rows = _originalThumbnail.OriginalImage.Rows;
+			double[] xValues = { 0, (double) rows / 2, rows };
+			double[] yValues = { -top, -mid, -bottom };
+			return Fit.Polynomial(xValues, yValues, 2, MathNet.Numerics.LinearRegression.DirectRegressionMethod.QR);
+		}
+
+		/// <summary>
 		/// Used to display test value under thumb in x direction
 		/// </summary>
 		public void LiveSliderX(double left, double mid, double right)
@@ -4099,7 +4110,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 		/// </summary>
 		public void LiveSliderY(double top, double mid, double bottom)
 		{
-			double[] coefficientsOfTrendLine = CalculateCoefficients(top, mid, bottom);
+			double[] coefficientsOfTrendLine = CalculateCoefficientsY(top, mid, bottom);
 			int rows = _originalThumbnail.OriginalImage.Rows;
 			double l = coefficientsOfTrendLine[0];
 			double m = coefficientsOfTrendLine[0] + coefficientsOfTrendLine[1] * (rows / 2.0) + coefficientsOfTrendLine[2] * Math.Pow(rows / 2, 2);
