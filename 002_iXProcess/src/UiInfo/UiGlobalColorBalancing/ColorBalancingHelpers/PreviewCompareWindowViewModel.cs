@@ -38,6 +38,7 @@ class PreviewCompareWindowViewModel : UiWindow
     double _stepGain;
     float _correctedGain = 0;
     ScopedActivity? _testActivityId;
+    ImageData _testImageData;
 
     /// <summary>
     /// The gain analysis runs test numbers from kStartTestNo to kEndTestNo inclusive, which is 21
@@ -607,7 +608,7 @@ class PreviewCompareWindowViewModel : UiWindow
             {
                 _preview2 = LoadPreview(_imageData, _projectManager.ProofReadPreviewSetId);
                 LoadImagesFromPreview();
-                Info = $"l1={_preview1.Luminosity:F2} l2={_preview2.Luminosity:F2}";
+                Info = $"l1={_preview1?.Luminosity:F2} l2={_preview2?.Luminosity:F2}";
             });
         }
     }
@@ -637,6 +638,8 @@ class PreviewCompareWindowViewModel : UiWindow
     /// </summary>
     public void Test()
     {
+        if (_preview1 == null)
+            return;
         _preview1.Gain(this._testGain);
 
         LoadImagesFromPreview();
@@ -740,6 +743,7 @@ class PreviewCompareWindowViewModel : UiWindow
         if (_imageIndex < _imageDataList.Count)
         {
             _imageData = _imageDataList.ElementAt(_imageIndex).Value;
+            _testImageData = _imageData;
             _imageIndex++;
             _testNo = kStartTestNo;
 
@@ -772,6 +776,12 @@ class PreviewCompareWindowViewModel : UiWindow
 
             // load the old one and make a copy
             _preview1 = LoadPreview(_imageData, _projectManager.NewIIQPreviewSetId);
+            if (_preview1 == null)
+            {
+                _testNo = kEndTestNo + 1;
+                GoToNextStep();
+                return;
+            }
             // Gain is applied in memory to the IIQ preview. The luminosity that results drives the
             // config gain used for the new proof-read preview.
             _preview1.Gain(_stepGain);
@@ -795,11 +805,15 @@ class PreviewCompareWindowViewModel : UiWindow
     /// </summary>
     private void NextPreviewCreated(string setId, string imageUniqueId)
     {
-        bool related = imageUniqueId == _imageData.UniqueID;
+        bool related = imageUniqueId == _testImageData?.UniqueID;
         if (related)
         {
             _projectManager.PreviewsManager.PreviewCreated -= NextPreviewCreated;
-            System.Windows.Application.Current.Dispatcher.Invoke(AnalyzeGain);
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            {
+                _imageData = _testImageData;
+                AnalyzeGain();
+            });
         }
     }
 
@@ -849,6 +863,9 @@ class PreviewCompareWindowViewModel : UiWindow
             _preview1 = LoadPreview(imageData, _projectManager.PreviewAnalysisPreviewSetId);
             _preview2 = LoadPreview(imageData, _projectManager.ProofReadPreviewSetId);
 
+            if (_preview1 == null || _preview2 == null)
+                continue;
+
             ConvertConfig cc = imageData.GetConvertConfig();
             double lfactor = _preview2.Luminosity / _preview1.Luminosity;
             double mfactor = _preview2.MidToneLuminosity / _preview1.MidToneLuminosity;
@@ -894,9 +911,8 @@ class PreviewCompareWindowViewModel : UiWindow
 
             try
             {
-                // CreateNew throws if the file already exists. That case is logged and returns
-                // null.
-                FileStream fs = System.IO.File.Open(fileName, FileMode.CreateNew);
+                // Create replaces an existing file, which the dialog has already confirmed.
+                FileStream fs = System.IO.File.Open(fileName, FileMode.Create);
                 fs.Write(UTF8Encoding.UTF8.GetBytes(csv));
                 fs.Close();
                 return fileName;
