@@ -143,6 +143,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
                 // image, which is what gets stored.
                 var rgbImage = new Image<Rgb, byte>(tempPreview.Width, tempPreview.Height, tempPreview.Stride, intptr);
                 _originalImage = rgbImage.Convert<Bgr, byte>();
+                AverageIntensity = GetAverageImage(_originalImage);
             }
             catch (Exception ex)
             {
@@ -933,16 +934,16 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
             var resultData = results.GetData(true);
 
             // The check looks at a window of about 20 column means around the centre. It reads
-            // index middle - 10, so the image must be at least 40 pixels wide or GetValue throws.
+            // index middle - 10, so the image must be at least 20 pixels wide or GetValue throws.
             var index = 10;
-            var middle = resultData.Length / 2 - index;
+            var middle = resultData.Length / 2;
             double previous = Convert.ToDouble(resultData.GetValue(0, middle - index));
             double max = 0;
             for (int i = -index + 1; i < index; i++)
             {
                 // Only the largest jump between successive column means is kept. A sharp step near
                 // the centre shows up even when the overall brightness is even.
-                double current = Convert.ToDouble(resultData.GetValue(0, middle - i));
+                double current = Convert.ToDouble(resultData.GetValue(0, middle + i));
                 double diff = Math.Abs(current - previous);
                 max = Math.Max(max, diff);
 
@@ -954,7 +955,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
         public BitmapSource? GetNeighborOverlap(Overlap overlap, out double intensity, Image<Bgr, byte>? neighborImage = null)
         {
             intensity = 0;
-            var other = overlap.ToImage;
+            var other = overlap.FromImageId == ImageData.UniqueID ? overlap.ToImage : overlap.FromImage;
             if (other == null) { return null; }
 
             var path = other.OriginalPreviewFilePath;
@@ -1296,7 +1297,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
             {
                 var image_F = ReadImageFile(overlap.FromImage.OriginalPreviewFilePath);
 
-                var points = GetOverlapPoints(overlap, true);
+                var points = GetOverlapPoints(overlap, overlap.FromImageId == ImageData.UniqueID);
                 if (points == null) { Logger.LogDebug("No overlap points!"); return false; }
                 // Both masks use this preview's size and are applied to the From and To previews,
                 // which assumes all three previews are the same size.
@@ -1313,7 +1314,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 
                 var image_T = ReadImageFile(overlap.ToImage.OriginalPreviewFilePath);
 
-                points = GetOverlapPoints(overlap, false);
+                points = GetOverlapPoints(overlap, overlap.FromImageId != ImageData.UniqueID);
                 if (points == null) { Logger.LogDebug("No overlap points!"); return false; }
                 mask = new Image<Gray, byte>(_originalImage.Cols, _originalImage.Rows);
                 mask.FillConvexPoly(points, new Gray(1), Emgu.CV.CvEnum.LineType.EightConnected);
