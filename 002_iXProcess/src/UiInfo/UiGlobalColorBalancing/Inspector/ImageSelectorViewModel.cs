@@ -57,7 +57,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
            /// </summary>
            DataTable _imageTable = new DataTable("Images");
            /// <summary>
-           /// Last cell the user picked; SelectCellByIndex skips reselecting this same cell unless
+           /// Last cell selected in the grid; SelectCellByIndex skips reselecting this same cell unless
            /// focus is requested.
            /// </summary>
            int _rowIndex = -1;
@@ -327,6 +327,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
                 // The selection is cleared before range checks, so an out-of-range index leaves
                 // nothing selected.
                 _dataGrid.SelectedCells.Clear();
+                _rowIndex = -1;
+                _columnIndex = -1;
 
                 if (rowIndex < 0 || rowIndex > _dataGrid.Items.Count - 1)
                 {
@@ -360,6 +362,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
                     {
                         var cellInfo = new DataGridCellInfo(cell);
                         _dataGrid.SelectedCells.Add(cellInfo);
+                        _rowIndex = rowIndex;
+                        _columnIndex = columnIndex;
                         if (setFocus)
                         {
                             cell.Focus();
