@@ -911,7 +911,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
 			if (imageIndex >= ImageList.Count)
 			{
-				imageIndex = ImageList.Count;
+				imageIndex = Math.Max(ImageList.Count - 1, 0);
 			}
 
 			if (imageIndex != _imageListIndex)
