@@ -154,12 +154,10 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
     private void Redraw()
     {
-      if (_view is null)
+      if (_view is null || IntensityX.Count == 0 || IntensityY.Count == 0)
         return;
 
       _view.IntensityX.Children.Clear();
-      // Average() throws on an empty list, so this needs IntensityX and IntensityY filled by a
-      // prior build.
       var data = CanvasDrawing.SmoothArray(IntensityX.ToArray(), 4);
       var average = IntensityX.Average();
       var dataampl = IntensityX.ToArray();
@@ -315,7 +313,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
           }
         }
 
-        // Adds into the same AreaHistogram instance on every build.
+        // Starts a fresh AreaHistogram on every build.
+        _areaHistogram = new AreaHistogram();
         BuildAreaHistogram(progress, filteredList);
 
         // Only reached after a full build; an exception leaves the flag set so the next refresh
@@ -326,11 +325,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
       {
         Logger.LogWarning("Exception: " + ex.Message);
       }
-      // Cleanup runs after the catch, so progress and busy cursor are released on both success and
-      // exception; the early returns inside try skip it.
-      progress?.Close();
-      progressBar?.Done();
-      busyCursor?.Dispose();
+      finally
+      {
+        // Cleanup runs in finally, so progress and busy cursor are released on success, exception
+        // and the early returns inside try.
+        progress?.Close();
+        progressBar?.Done();
+        busyCursor?.Dispose();
+      }
     }
 
     private void BuildAreaHistogram(IProgressBar progress, IEnumerable<Preview> previews)
