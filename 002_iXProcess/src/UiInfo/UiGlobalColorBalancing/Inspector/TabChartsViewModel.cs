@@ -108,11 +108,12 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
       // Added on every show and removed on hide, so the subscription is held only while visible.
       Inspector.SelectedImageIndexChanged += OnSelectedImageChanged;
 
-      // Only a change of line triggers a reload on showing; toggles made while hidden already
-      // reloaded.
-      if (_lineIndex != Inspector.LineListIndex)
+      // Only a change of line or camera position triggers a reload on showing; toggles made while
+      // hidden already reloaded.
+      if (_lineIndex != Inspector.LineListIndex || _imagePosition != Inspector.ImagePositionName)
       {
         _lineIndex = Inspector.LineListIndex;
+        _imagePosition = Inspector.ImagePositionName;
         LoadChart();
       }
     }
