@@ -274,7 +274,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
             if(_drawTrendLineY) {
                 var values2 = new List<double>();
                 // Ordered by NoInLine so the trend segments line up with the step graph; the X
-                // trend below uses topology order instead.
+                // trend below uses the same order.
                 foreach (var node in Inspector.Topology.Values.Where(n => n.ImageData.LineNo == selectedLine).OrderBy(node => node.ImageData.NoInLine)) {
                     if (Inspector.PreviewList.TryGetValue(node.ImageData.UniqueID, out var preview)) {
                         preview.GetCoefficientsY(out var A0, out var Ax);
@@ -297,7 +297,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
             }
             if(_drawTrendLineX) {
                 var values2 = new List<double>();
-                foreach (var node in Inspector.Topology.Values.Where(n => n.ImageData.LineNo == selectedLine)) {
+                foreach (var node in Inspector.Topology.Values.Where(n => n.ImageData.LineNo == selectedLine).OrderBy(node => node.ImageData.NoInLine)) {
                     if (Inspector.PreviewList.TryGetValue(node.ImageData.UniqueID, out var preview)) {
                         preview.GetCoefficientsX(out var A0, out var Ax);
                         var valueH = A0 + Ax;
