@@ -450,8 +450,13 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
                 preview.GetOverlapImage(connection.Overlap, out double a, out double m);
                 IImageNode otherImage = connection.GetOtherImageNode(thisImageNode);
                 string name = otherImage.ImageData.NiceName;
-                // Indexer lookup: throws if the neighbour has no preview loaded.
-                otherPreview = Inspector.PreviewList[otherImage.ImageData.UniqueID];
+                // A neighbour with no preview loaded, or a stored null, is treated like no connection.
+                if (!Inspector.PreviewList.TryGetValue(otherImage.ImageData.UniqueID, out otherPreview) || otherPreview == null)
+                {
+                    otherPreview = null;
+                    gain = 1;
+                    return "";
+                }
                 otherPreview.GetOverlapImage(connection.Overlap, out double oa, out double om);
                 if (Inspector.ColorBalancingEventGroup.EnableMidTonesDataEvent.Data)
                 {
