@@ -211,6 +211,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
             // shows nothing rather than the previous image's strip.
             ImageL2 = null;
             ImageInfoL2 = null;
+            ImageND = null;
             ImageInfoND = null;
             ImageR2 = null;
             ImageInfoR2 = null;
@@ -696,14 +697,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
                 if (ImageND is not null)
                 {
-                    ImageHeight = Math.Max(ImageND.PixelHeight, width);
-                    ImageWidth = Math.Max(ImageND.PixelWidth, height);
+                    ImageHeight = Math.Max(ImageND.PixelHeight, height);
+                    ImageWidth = Math.Max(ImageND.PixelWidth, width);
                 }
             }
             else
             {
-                ImageHeight = width;
-                ImageWidth = height;
+                ImageHeight = height;
+                ImageWidth = width;
             }
 
             // preview here is the last value assigned above, the camera facing the next lines, so
@@ -831,24 +832,24 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
         public bool ShowImageOtherBack => ImageOtherBack is not null;
         public bool ShowImageInfoOtherBack => ImageInfoOtherBack is not null;
         public bool ShowImageOtherLeft0 => ImageOtherLeft0 is not null;
-        public bool ShowImageInfoOtherLeft0 => ImageInfoOtherLeft1 is not null;
-        public bool ShowImageOtherLeft1 => ImageOtherLeft0 is not null;
+        public bool ShowImageInfoOtherLeft0 => ImageInfoOtherLeft0 is not null;
+        public bool ShowImageOtherLeft1 => ImageOtherLeft1 is not null;
         public bool ShowImageInfoOtherLeft1 => ImageInfoOtherLeft1 is not null;
 
 
         public bool ShowImageThisLeft0 => ImageThisLeft0 is not null;
-        public bool ShowImageInfoThisLeft0 => ImageInfoThisLeft1 is not null;
-        public bool ShowImageThisLeft1 => ImageThisLeft0 is not null;
+        public bool ShowImageInfoThisLeft0 => ImageInfoThisLeft0 is not null;
+        public bool ShowImageThisLeft1 => ImageThisLeft1 is not null;
         public bool ShowImageInfoThisLeft1 => ImageInfoThisLeft1 is not null;
 
         public bool ShowImageOtherRight0 => ImageOtherRight0 is not null;
-        public bool ShowImageInfoOtherRight0 => ImageInfoOtherRight1 is not null;
-        public bool ShowImageOtherRight1 => ImageOtherRight0 is not null;
+        public bool ShowImageInfoOtherRight0 => ImageInfoOtherRight0 is not null;
+        public bool ShowImageOtherRight1 => ImageOtherRight1 is not null;
         public bool ShowImageInfoOtherRight1 => ImageInfoOtherRight1 is not null;
 
         public bool ShowImageThisRight0 => ImageThisRight0 is not null;
-        public bool ShowImageInfoThisRight0 => ImageInfoThisRight1 is not null;
-        public bool ShowImageThisRight1 => ImageThisRight0 is not null;
+        public bool ShowImageInfoThisRight0 => ImageInfoThisRight0 is not null;
+        public bool ShowImageThisRight1 => ImageThisRight1 is not null;
         public bool ShowImageInfoThisRight1 => ImageInfoThisRight1 is not null;
 
         /// <summary>
