@@ -239,6 +239,22 @@ public class ExposureAndTemplateTests
     }
 
     [Fact]
+    public void AreaHistogram_OverMoreThanTwoBillionPixels_StillFindsTheBlackPoint()
+    {
+        var histogram = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.AreaHistogram();
+        // The pixel total is taken from the first preview: 1000 x 1000 pixels, all at level 10.
+        histogram.AddToHistogram(new Image<Bgr, float>(1000, 1000, new Bgr(10, 10, 10)));
+        var small = new Image<Bgr, float>(1, 1, new Bgr(10, 10, 10));
+        for (int i = 1; i < 2200; i++)
+            histogram.AddToHistogram(small);
+
+        // 2,200 x 1,000,000 pixels; a threshold of 0.0001 is 440 pixels, first reached at level 10.
+        var levels = histogram.GetDeHazeParameters(0.0001, 0, 1, 1, 1, backoff: 0);
+
+        Assert.Equal(10, levels[0, 0]);
+    }
+
+    [Fact]
     public void DeHazeJob_FindsBlackAndWhitePointsPerChannelOverAllPreviews_AndStretchesEachPreview_WhitePointOnlyWhenEnabled()
     {
         // A hazy preview: red covers 60..200, green and blue 40..215.

@@ -193,7 +193,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
             // the histogram pixels includes a magic factor of 
             // #imagePixels * #imagesInHistogram
-            double totalPixelHistogramSum = _noOfPixelsInImages * _noOfImagesInPreviewHistogram;
+            double totalPixelHistogramSum = (double)_noOfPixelsInImages * _noOfImagesInPreviewHistogram;
 
             // Low/High threshold are stated in %
             // both thresholds include a magic factor 0.2/0.4 (20%/40%) which essentially lets a client assume
