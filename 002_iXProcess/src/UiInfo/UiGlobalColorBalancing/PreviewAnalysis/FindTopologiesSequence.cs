@@ -78,9 +78,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                     // Generate preview
                     case 0:
                         {
-                            // When neither flag is set, _jobNo is not advanced and no job is
-                            // queued, so the sequence only continues if the caller invokes
-                            // OnNextJob again.
+                            // When neither flag is set, preview generation is skipped and the
+                            // sequence moves straight on to computing overlaps.
                             if (_overwriteIIQPreviews || _automaticallyCreatePreviews)
                             {
                                 // _jobNo is incremented before the job is queued, so a job that
@@ -89,6 +88,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
                                 job = new GeneratePreviewJob(_projectManager, null, _imagesToAnalyzeDictionary, _overwriteIIQPreviews) { OnCompletion = OnNextJob };
                                 _jobManager.AddJob(job, _progressBarJobGroup);
+                            }
+                            else
+                            {
+                                _jobNo++;
+                                OnNextJob(job, true);
                             }
                         }
                         break;
