@@ -196,7 +196,6 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                         Logger.LogDebug($"{imageData.NiceName} Gain: {convertConfig.Gain:F2}");
                     }
                     
-                    previewsManager.RequestNewPreview(imageData, convertConfig, previewSetId);
                     // Completions arrive through OnPreviewCreated, which also locks this list, so
                     // adds and removes stay consistent.
                     lock (_imagesInProgress)
@@ -204,6 +203,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                         count++;
                         _imagesInProgress.Add(imageData);
                     }
+                    previewsManager.RequestNewPreview(imageData, convertConfig, previewSetId);
                 }
 
                 // Ticks on the 2nd, 102nd, 202nd … image, which matches the tmpCount/100+1 extra
@@ -224,6 +224,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             }
 
             bool needBlock = count > 0;
+            lock (_imagesInProgress)
+            {
+                _blockingEvent.Reset();
+                if (_imagesInProgress.Count == 0)
+                {
+                    needBlock = false;
+                }
+            }
             _totalNoOfImagesToProcess = count;
 
             // The max is rebuilt from the number actually requested, which can be lower than the
