@@ -188,14 +188,13 @@ internal class OverlapJob : AnalysisJob
                 // by its windowed average and the line's sidelap level is applied.
                 lowPassSideLapList.Add(overlapEntry.Key, sideGainAverage / overlapGainAverage);
                 maxCount++;
-                if (maxCount < sideGainList.Count)
+                if (maxCount <= sideGainList.Count)
                 {
                     sideGainQueue.Dequeue();//remove first entry
-                    // The window refills from the current entry rather than one further ahead; the
-                    // comment says second entry.
-                    sideGainQueue.Enqueue(overlapEntry.Value);//add new second entry
+                    // The window refills from the next entry ahead of it.
+                    sideGainQueue.Enqueue(sideGainArray[maxCount - 1]);//add new second entry
                     overlapGainQueue.Dequeue();//remove first entry
-                    overlapGainQueue.Enqueue(overlapList[overlapEntry.Key]);//add new second entry
+                    overlapGainQueue.Enqueue(overlapGainList[maxCount - 1]);//add new second entry
                 }
             }
 
