@@ -172,9 +172,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             }
             catch (Exception e)
             {
-                // An exception is only logged; abort stays as it was, so the sequence may be left
-                // unfinished.
+                // An exception is logged and the sequence is finished as failed.
                 Logger.LogWarning($"Exception in color balancing sequencer: {e.Message}");
+                abort = true;
             }
 
             if (abort)

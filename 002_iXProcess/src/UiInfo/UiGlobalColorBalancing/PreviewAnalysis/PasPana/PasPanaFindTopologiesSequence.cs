@@ -89,8 +89,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.PasPana
                 {
                     case 0:
 
-                        // When no preview generation is requested, _jobNo stays 0 and nothing is
-                        // queued, so the sequence does not advance past this step.
+                        // When no preview generation is requested, the step is advanced and the
+                        // overlap step runs directly.
                         if (_overwriteIIQPreviews == true || _automaticallyCreatePreviews == true)
                         {
                             // The step is advanced before the job is queued so that its completion
@@ -102,6 +102,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.PasPana
                             };
 
                             _jobManager.AddJob(job, _progressBarJobGroup);
+                        }
+                        else
+                        {
+                            _jobNo++;
+                            OnNextJob(job, true);
                         }
                         break;
 
@@ -182,9 +187,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.PasPana
             }
             catch (Exception ex)
             {
-                // Unlike TopologySequence, an exception is only logged here. FinishSequence is not
-                // called for it.
+                // An exception is logged and the sequence is finished as failed.
                 Logger.LogWarning("Exception in color balancing sequencer: " + ex.Message);
+                failed = true;
             }
 
             if (failed == true)
