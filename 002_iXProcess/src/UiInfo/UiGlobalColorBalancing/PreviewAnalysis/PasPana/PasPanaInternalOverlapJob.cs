@@ -33,16 +33,21 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.PasPana
             Progress?.SetMax(max);
             
             Progress?.SetTextAndProgress(Name + ": Leveling Capture Points", Progress.GetProgress());
-            // Runs once per node, in parallel. Each call levels the whole capture point of its
-            // node, and it can run alongside calls for other nodes of the same capture point that
-            // touch the same previews.
-            Parallel.ForEach(_imageNodeList.Values, imageNode =>
+            // Runs once per capture point and configuration kind, in parallel. Each call levels
+            // the whole capture point of its group, so no two calls touch the same previews.
+            Parallel.ForEach(_imageNodeList.Values.GroupBy(imageNode => new
             {
+                imageNode.ImageData.Parent,
                 // An IL or IR configuration name selects the two-camera NIR pairing. Any other
                 // name uses the five-camera ND/L/R chain.
-                bool configurationIsNir = imageNode.ImageData.Configuration.Name == "IL" || imageNode.ImageData.Configuration.Name == "IR";
-                LevelPasPanaInternally(imageNode, configurationIsNir);
-                Progress?.IncrementProgress();
+                IsNir = imageNode.ImageData.Configuration.Name == "IL" || imageNode.ImageData.Configuration.Name == "IR"
+            }), group =>
+            {
+                LevelPasPanaInternally(group.First(), group.Key.IsNir);
+                foreach (var node in group)
+                {
+                    Progress?.IncrementProgress();
+                }
             });
             Progress?.SetProgress(Progress.GetMax());
         }
