@@ -177,12 +177,12 @@ internal class PasPanaOverlapJob : AnalysisJob
                 maxCount++;
                 // For lines of at most 20 nodes maxCount already exceeds the count, so the window
                 // never slides.
-                if (maxCount < sideGainList.Count)
+                if (maxCount <= sideGainList.Count)
                 {
                     sideGainQueue.Dequeue(); //remove first entry
-                    sideGainQueue.Enqueue(overlapEntry.Value); //add new second entry
+                    sideGainQueue.Enqueue(sideGainArray[maxCount - 1]); //add new second entry
                     overlapGainQueue.Dequeue(); //remove first entry
-                    overlapGainQueue.Enqueue(overlapList[overlapEntry.Key]); //add new second entry
+                    overlapGainQueue.Enqueue(overlapGainList[maxCount - 1]); //add new second entry
                 }
             }
 
