@@ -141,11 +141,12 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
 
             Gain(gain);
 
-            // The relative gain just added is merged with the entry before it, so repeated
-            // absolute requests do not grow the list. The entry before may be a gain map or a
-            // level step; its Gain is 1, so the product is unchanged, but that entry is replaced
-            // by a plain gain entry.
-            if (_adjustmentList.Count >= 2)
+            // The relative gain just added is merged with the entry before it when that entry is
+            // a plain gain, so repeated absolute requests do not grow the list. A gain map or
+            // level step before it is kept as it is.
+            if (_adjustmentList.Count >= 2 &&
+                _adjustmentList[_adjustmentList.Count - 2].GainMapX == null &&
+                _adjustmentList[_adjustmentList.Count - 2].Levels == null)
             {
                 // The product keeps GetGain equal to the requested absolute gain.
                 var cur = _adjustmentList[_adjustmentList.Count - 1].Gain;
