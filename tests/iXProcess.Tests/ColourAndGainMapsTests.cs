@@ -239,6 +239,19 @@ public class ExposureAndTemplateTests
     }
 
     [Fact]
+    public void SidelapJob_ALineMeetingTwoEarlierLines_IsAppliedWithoutFailing()
+    {
+        static iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.LineSidelapInfo Pair(int thisLine, int otherLine, double factor)
+            => new(thisLine, otherLine) { SidelapDifferenceFactor = factor };
+        var pairs = new List<iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.LineSidelapInfo> { Pair(1, 2, 1.1), Pair(1, 3, 1.0), Pair(2, 3, 0.9) };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.SidelapJob(null!, new(), new(), new(), pairs, new()) { SaveImage = false };
+
+        job.Run();
+
+        Assert.Equal("", job.WarningMessage);
+    }
+
+    [Fact]
     public void AreaHistogram_OverMoreThanTwoBillionPixels_StillFindsTheBlackPoint()
     {
         var histogram = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.AreaHistogram();

@@ -54,8 +54,8 @@ internal class SidelapJob : AnalysisJob
         var lineFactors = new Dictionary<int, double>();
 
         // Factors chain in line order: pairs 1-2 at 1.1 and 2-3 at 0.9 give line 1 = 1, line 2 =
-        // 1.1, line 3 = 0.99. A second pair sharing the same OtherLineNo throws on the duplicate
-        // key.
+        // 1.1, line 3 = 0.99. A second pair sharing the same OtherLineNo keeps the factor already
+        // stored for that line.
         foreach (var sidelap in _sidelapInfoList.OrderBy(sidelap => sidelap.ThisLineNo))
         {
             if (lineFactors.Count == 0)
@@ -65,7 +65,7 @@ internal class SidelapJob : AnalysisJob
 
             sidelapFactor *= sidelap.SidelapDifferenceFactor;
             var lineNo = sidelap.OtherLineNo;
-            lineFactors.Add(lineNo, sidelapFactor);
+            lineFactors.TryAdd(lineNo, sidelapFactor);
         }
 
         if (CancellationToken.IsCancellationRequested) return;
