@@ -72,7 +72,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
           // once an image is more than deltaTime after the group's first image. For example, with
           // 15 minutes, images at 10:00, 10:14 and 10:16 give the groups {10:00, 10:14} and
           // {10:16}.
-          foreach (var image in _imageNodeList.Values.OrderBy(i => i.ImageData.LoggedImage.Time.ToDateTime()))
+          foreach (var image in _imageNodeList.Values.OrderBy(i => { try { return i.ImageData.LoggedImage.Time.ToDateTime(); } catch (Exception) { return DateTime.MinValue; } }))
           {
             try
             {
@@ -127,9 +127,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             // earlier kept group. An emptied list is skipped by the later loops.
             if (curList.Count < maxNoOfImagesPerCalculation)
             {
-                // curIndex is advanced here and again at the end of the loop, so the next list is
-                // looked up one position ahead of the current one.
-                curIndex++;
+                // curIndex is set to the position just after the current list, so the next list is
+                // looked up.
+                curIndex = listOfsubLists.IndexOf(curList) + 1;
                 Logger.LogDebug("Need to join lists for sun angle analysis");
 
                 fighter = listOfsubLists.ElementAtOrDefault(curIndex);
@@ -263,11 +263,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
           // An angle passes if it is within 10 degrees of the reference, or within 10 degrees once
           // turned by 180 degrees, which covers the line flown in the opposite direction. For
           // example, with a reference of 30, both 35 and 212 pass.
-          if (Math.Abs(curAngle - referenceAngle) < 10)
+          if (Math.Abs(Math.IEEERemainder(curAngle - referenceAngle, 360)) < 10)
           {
             noOfGoodAngles++;
           }
-          else if (Math.Abs(((curAngle + 180) % 360) - referenceAngle) < 10)
+          else if (Math.Abs(Math.IEEERemainder(curAngle + 180 - referenceAngle, 360)) < 10)
           {
             noOfGoodAngles++;
           }
