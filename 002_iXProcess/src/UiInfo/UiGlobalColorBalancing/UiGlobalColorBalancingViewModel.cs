@@ -1697,7 +1697,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         /// </summary>
         private void UpdateCurrentJob()
         {
-            CurrentColorBalanceJob = _projectManager.ColorBalanceJobs.FirstOrDefault(i => i.Name == OldJobsString).DeepCopy();
+            var job = _projectManager.ColorBalanceJobs.FirstOrDefault(i => i.Name == OldJobsString);
+            if (job == null) return;
+            CurrentColorBalanceJob = job.DeepCopy();
             UseDebug = CurrentColorBalanceJob.UseDebug;
             IgnoreBrightPixels = CurrentColorBalanceJob.IgnoreBrightPixels;
             UseLeftCameraForCompoundImages = CurrentColorBalanceJob.UseLeftCameraForCompoundImages;
