@@ -178,6 +178,14 @@ namespace iXProcess.UiInfo.UiImageAdjustments
                         // first created; reuse raises it from inside OpenNewImage.
                         OnShowMap?.Invoke(_uiConfigurationEventGroup.ShowImage.Data);
                     }
+                    else
+                    {
+                        PopupMessage.Show(PopupMessageStyle.kOk, "Adjust image",
+                            "The path to the image does not exist. \nPlease specify a path before trying to adjust the image",
+                            null, true);
+
+                        return;
+                    }
                 }
 
                 // AdjustmentsOpen must be true before ShowAdjustments is set, because the viewer's
