@@ -693,7 +693,8 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
 
         var options = new ParallelOptions { CancellationToken = _cancelViewModelsCreation.Token, MaxDegreeOfParallelism = Environment.ProcessorCount };
         // The token is passed to Task.Run, so a cancel before the task starts prevents it from
-        // running at all. The loop itself does not poll the token.
+        // running at all. The loop checks the token for each image, and results are added only
+        // when the creation was not cancelled.
         Task.Run(() =>
         {
             bool success;
@@ -702,6 +703,7 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
             {
                 foreach (var imageData in _projectManager.FullSet.Images.Values)
                 {
+                    options.CancellationToken.ThrowIfCancellationRequested();
                     // A failure for one image is logged and that image is left out. The remaining
                     // images are still built.
                     try
@@ -736,7 +738,7 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
 
             // Items are added in one batch only after the loop completes, ordered by line and then
             // by position in the line.
-            if (success)
+            if (success && !options.CancellationToken.IsCancellationRequested)
             {
                 ImageAdjustmentsViewModels.AddRange(createdVms.OrderBy(i => i.Image.LineNo).ThenBy(l => l.Image.NoInLine));
             }
@@ -1145,7 +1147,7 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
     private void ShowAdjustments()
     {
         var adjustmentsText = "";
-        if (Adjustments.CopiedAdjustments != "")
+        if (Adjustments.CopiedAdjustments != "" && MasterToolTip.Contains('\n'))
         {
             // Drops the last line of the tooltip, which is the "Click to highlight image" hint
             // added at copy time.
@@ -1179,6 +1181,11 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
 
     public void UpdateName()
     {
+        if (_selectedAdjustment == null)
+        {
+            return;
+        }
+
         if (_timeFilterDataObject.StringSetBy != "")
         {
             _timeFilterDataObject.StringSetBy = _selectedAdjustment.Image.GeographicNiceName;
@@ -1448,9 +1455,13 @@ internal class UiFilterAdjustmentsViewModel : PropertyChangedBase, IDataEventHan
             if (master == null)
             {
                 // When the master is not listed, filters are cleared and the whole selection
-                // re-applied before searching again.
+                // re-applied, and the master is focused so the rebuilt list selects it.
                 ClearFilters();
-                OnMasterClicked();
+                var listed = ImageAdjustmentsViewModels.FirstOrDefault(i => i.Name == MasterInfo);
+                if (listed != null)
+                {
+                    _imageSelection.SetFocusedImage(listed.Image.UniqueID);
+                }
                 Logger.LogWarning("Master image is not in selected list");
                 return;
             }
