@@ -261,9 +261,11 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
       // content.
       string previewPath = _image.GetPreviewPath(true);
 
-      // _uriSource and ImageSource are rebuilt only when the preview file exists. Otherwise the
-      // previous bitmap stays assigned.
+      // _uriSource and ImageSource are rebuilt only when the preview file exists. Otherwise both
+      // stay cleared.
       _uriSource = null;
+      ImageSource = null;
+      NotifyOfPropertyChange("ImageSource");
       if (File.Exists(previewPath))
       {
         try
@@ -319,9 +321,8 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
       try
       {
         imageSource.CopyPixels(data, stride, 0);
-        // The displayed text is the base-2 log of the deviation, with one decimal place. A
-        // returned value of 0 or below gives -Infinity or NaN here, not an exception.
-        double f = Math.Log2((double)GetExposureDeviation(data, imageSource.PixelWidth, imageSource.PixelHeight));
+        // The displayed text is the deviation in EV stops, with one decimal place.
+        double f = (double)GetExposureDeviation(data, imageSource.PixelWidth, imageSource.PixelHeight);
         ExposureDeviationText = f.ToString("0.#");
         NotifyOfPropertyChange("ExposureDeviationText");
       }
