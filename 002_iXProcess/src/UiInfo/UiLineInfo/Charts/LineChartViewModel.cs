@@ -186,6 +186,9 @@ internal class LineChartViewModel : Screen {
             _selectedPoints = new();
             _selectedPoints.AddRange(localSelPoins);
         }
+        else {
+            _selectedPoints = null;
+        }
 
         // Setup axis for Y values (dimensions)
         Axis? yAxis = AxisY.FirstOrDefault();
@@ -1228,8 +1231,10 @@ internal class LineChartViewModel : Screen {
     /// </summary>
     public void SetSelectedPoint(int index, bool isExclusiveSet = true) {
         // Reset last selection
-        if (isExclusiveSet && index != -1 && _lastSelectedIndex >= 0 && _lastSelectedIndex < _capturePoints.Count) {
-            _capturePoints[_lastSelectedIndex].IsSelected = false;
+        if (isExclusiveSet && index != -1) {
+            foreach (LineChartCapturePoint pt in _capturePoints) {
+                pt.IsSelected = false;
+            }
             _lastSelectedIndex = -1;
         }
 
@@ -1238,6 +1243,7 @@ internal class LineChartViewModel : Screen {
             // Only the first point whose index range holds the index is selected.
             if (index >= currentPoint.OriginalStartIndex && index <= currentPoint.OriginalEndIndex) {
                 currentPoint.IsSelected = true;
+                _lastSelectedIndex = _capturePoints.IndexOf(currentPoint);
                 break;
             }
         }
