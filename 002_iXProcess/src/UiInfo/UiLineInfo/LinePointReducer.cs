@@ -92,9 +92,9 @@ namespace iXProcess.UiInfo.UiLineInfo
 
             var group = _groupInfos[reducedIndex];
             // Group start and end are indexes into the list the groups were built from, which is
-            // the filtered list while a filter is active, so this range is taken from the
-            // unfiltered list at those offsets.
-            return _originalPoints?.GetRange(group.StartIndex, group.EndIndex - group.StartIndex + 1);
+            // the filtered list while a filter is active, so they are shifted by the filter start
+            // before the range is taken from the unfiltered list.
+            return _originalPoints?.GetRange(group.StartIndex + GetSourceOffset(), group.EndIndex - group.StartIndex + 1);
         }
 
         /// <summary>
@@ -191,6 +191,14 @@ namespace iXProcess.UiInfo.UiLineInfo
             }
 
             _originalPoints = originalPoints;
+            // An active filter keeps its range and takes its points from the new data.
+            if (_filteredPoints != null && _filteredPoints.Any())
+            {
+                _filteredPoints = _originalPoints
+                .Skip(FilterRangeStartIndex)
+                .Take(FilterRangeEndIndex - FilterRangeStartIndex + 1)
+                .ToList();
+            }
             // New lists replace the old ones, so lists handed out earlier keep their previous
             // contents, and point names are rebuilt for the new data.
             _groupedPoints = new();
@@ -219,11 +227,12 @@ namespace iXProcess.UiInfo.UiLineInfo
         /// </summary>
         public void UpdateSelectionStates()
         {
+            int offset = GetSourceOffset();
             foreach (var group in _groupInfos!)
             {
                 // Check if any original point in this group is selected
                 group.IsSelected = _originalPoints!
-                    .Skip(group.StartIndex)
+                    .Skip(group.StartIndex + offset)
                     .Take(group.EndIndex - group.StartIndex + 1)
                     .Any(img => img.IsSelected);
             }
@@ -306,6 +315,14 @@ namespace iXProcess.UiInfo.UiLineInfo
         #endregion
 
         #region Private Grouping Logic
+
+        /// <summary>
+        /// Gets the position of the active source list within the original data
+        /// </summary>
+        private int GetSourceOffset()
+        {
+            return _filteredPoints != null && _filteredPoints.Any() ? FilterRangeStartIndex : 0;
+        }
 
         /// <summary>
         /// Rebuilds point groups based on current plot width and original/filtered data
