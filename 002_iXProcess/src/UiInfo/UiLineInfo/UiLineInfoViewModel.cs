@@ -419,14 +419,13 @@ namespace iXProcess.UiInfo.UiLineInfo
                 NotifyOfPropertyChange(() => LineId);
                 NotifyOfPropertyChange(() => NumImages);
 
-                InitEventIds();
-
                 // Remove point range filter because as this is a new line
                 _projectEventGroup.LineChartPointRangeFilter.Data = (-1, -1);
 
                 // InitCharts fills _images. InitTimes reads the first and last image of that list,
                 // so it must run after InitCharts.
                 string retVal = InitCharts();
+                InitEventIds();
                 InitTimes();
 
                 // Focus is restored after the charts exist, so the focused image's point can be
@@ -494,11 +493,15 @@ namespace iXProcess.UiInfo.UiLineInfo
 
         private void CreateCharts()
         {
-            // The charts are created only once. Later rebuilds reuse them and only replace their
-            // data through UpdateData.
+            // The charts are created once and recreated when a unit changes. Other rebuilds reuse
+            // them and only replace their data through UpdateData.
             if (Charts.Any())
             {
-                return;
+                if (!_unitsChanged)
+                {
+                    return;
+                }
+                Charts.Clear();
             }
 
             // Pitch
@@ -846,6 +849,7 @@ namespace iXProcess.UiInfo.UiLineInfo
                 // updated. The next call therefore tries again instead of keeping stale charts.
                 if (filteredLine.Count == 0)
                 {
+                    Charts.Clear();
                     return "No images";
                 }
                 _images = filteredLine.ToList();
