@@ -103,8 +103,11 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
         public List<string> GetRelatedImagesList()
         {
             List<string> imageIds = new List<string>();
-            // FromImage is dereferenced here without a null check, unlike in CreateDescription.
-            imageIds.Add(Overlap.FromImage.UniqueID);
+            // FromImage may be null, as in CreateDescription, so it is only added when present.
+            if (Overlap.FromImage != null)
+            {
+                imageIds.Add(Overlap.FromImage.UniqueID);
+            }
             if (Overlap is Sidelap sidelap)
             {
                 foreach (Overlap o in sidelap.Overlaps)
@@ -133,11 +136,14 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
             List<string> imageIds = new List<string>();
             // Only Red images of each capture point (Parent) are listed, one ID per capture point
             // and camera combination.
-            foreach (ImageData imageData in Overlap.FromImage.Parent.Images.Values)
+            if (Overlap.FromImage != null)
             {
-                if (imageData.Configuration.ColorType == VelvaTo.CameraSystem.CameraColor.Red)
+                foreach (ImageData imageData in Overlap.FromImage.Parent.Images.Values)
                 {
-                    imageIds.Add(imageData.UniqueID);
+                    if (imageData.Configuration.ColorType == VelvaTo.CameraSystem.CameraColor.Red)
+                    {
+                        imageIds.Add(imageData.UniqueID);
+                    }
                 }
             }
             
