@@ -230,6 +230,7 @@ namespace iXProcess.UiInfo.UiPositionInfo
             optionsViewModel.AddGroup(gsdViewModel);
             _minFootprintGsdViewModel = new SettingsConvertedNumericViewModel<double, double>(_minGsdDataObject, DistanceUnitTextEventHandler.CreateUnitConverter(_uiConfigurationEventGroup.GsdUnitDataEvent), "{0:0.##}") { ShowSlider = true };
             new DistanceUnitTextEventHandler(_uiConfigurationEventGroup.GsdUnitDataEvent, (string unitString) => _minFootprintGsdViewModel.Unit = unitString);
+            gsdViewModel.AddSetting(_minFootprintGsdViewModel);
             _maxFootprintGsdViewModel = new SettingsConvertedNumericViewModel<double, double>(_maxGsdDataObject, DistanceUnitTextEventHandler.CreateUnitConverter(_uiConfigurationEventGroup.GsdUnitDataEvent), "{0:0.##}") { ShowSlider = true };
             new DistanceUnitTextEventHandler(_uiConfigurationEventGroup.GsdUnitDataEvent, (string unitString) => _maxFootprintGsdViewModel.Unit = unitString);
             gsdViewModel.AddSetting(_maxFootprintGsdViewModel);
