@@ -33,7 +33,12 @@ namespace iXProcess.UiInfo.UiPreviewsInfo
 		}
 		public void OnSelectActiveImages()
 		{
-			_imageSelection.SelectImages(_activeImages.ToList());
+			List<string> activeImages;
+			lock (_lock)
+			{
+				activeImages = _activeImages.ToList();
+			}
+			_imageSelection.SelectImages(activeImages);
 			_imageSelection.SetFocusedImage("");
 		}
 		public void OnSetPreviewSetToImages()
