@@ -528,6 +528,8 @@ internal class CalibrationEditorWindowViewModel : UiWindow
     {
         bool parse = false;
         parse = double.TryParse(pixelSize, out double dx);
+        if (!parse)
+            return false;
         if (parse) //If successful with parse, check that it is not 0
         {
             if (double.IsNaN(dx) || dx == 0.0)
