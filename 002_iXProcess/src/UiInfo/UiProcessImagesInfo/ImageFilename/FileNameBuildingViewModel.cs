@@ -276,9 +276,9 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename
         }
 
         /// <summary>
-        /// Removal and insertion both start from the original string, so when both happen the
-        /// inserted result replaces the removal, e.g. "abcd" with offset 1, remove 2, add "X"
-        /// becomes "aXbcd".
+        /// Removal is applied first and insertion then works on its result, so when both happen
+        /// the inserted text takes the removed text's place, e.g. "abcd" with offset 1, remove 2,
+        /// add "X" becomes "aXd".
         /// </summary>
         bool ApplyTextChange(IMutableSegment textSegment, ItemTextChange change)
         {
@@ -292,7 +292,8 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename
 
             if (change.RemovedLength > 0 && change.LocalOffset + change.RemovedLength <= currentString.Length)
             {
-                textSegment.MutableContent = currentString.Remove(change.LocalOffset, change.RemovedLength);
+                currentString = currentString.Remove(change.LocalOffset, change.RemovedLength);
+                textSegment.MutableContent = currentString;
                 textChanged = true;
             }
 
@@ -473,11 +474,11 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.ImageFilename
                 buildingList.Insert(EditingIndex, _editingSegment);
             }
 
+           _editingSegment = null;
+
             // The delay lets the view rebuild its items before the active index is reset, so focus
             // lands on the restored segment.
             await Task.Delay(50);
-
-           _editingSegment = null;
 
            int newIndex = EditingIndex;
 
