@@ -82,17 +82,16 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.JobHistory
         /// </summary>
         public string Created => "Created: " + ProcessJob.Created.ToString("dd/MM/yyyy HH:mm:ss") + " (UTC)";
         /// <summary>
-        /// Reads Ended.Value directly, so a job without an end time throws here, and ToString
-        /// throws with it.
+        /// A job without an end time shows an empty "Ended: " label.
         /// </summary>
-        public string Ended => "Ended: " + ProcessJob.Ended.Value.ToString("dd/MM/yyyy HH:mm:ss");
+        public string Ended => "Ended: " + ProcessJob.Ended?.ToString("dd/MM/yyyy HH:mm:ss");
         public string LongError => "Long error message: " + ProcessJob.ErrorStateMessageLong;
         public string ShortError => "Short error message: " + ProcessJob.ErrorStateMessageShort;
 
         /// <summary>
-        /// Same rule as Ended: a job that never started throws on Value.
+        /// Same rule as Ended: a job that never started shows an empty label.
         /// </summary>
-        public string Started => "Started: " + ProcessJob.Started.Value.ToString("dd/MM/yyyy HH:mm:ss");
+        public string Started => "Started: " + ProcessJob.Started?.ToString("dd/MM/yyyy HH:mm:ss");
 
         public string RecipeName => "Process name: " + ProcessJob.Recipe.Name;
 
