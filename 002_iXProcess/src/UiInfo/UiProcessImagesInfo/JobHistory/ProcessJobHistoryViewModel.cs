@@ -183,9 +183,9 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.JobHistory
             builder.AppendLine();
             foreach (var historyItem in JobHistory)
             {
-                // Started.Value throws for a job that has no start time.
+                // A job that has no start time shows an empty start time.
                 builder.AppendLine(
-                    $"Process job '{historyItem.Name}' ({historyItem.ProcessType}) started at {historyItem.ProcessJob.Started.Value.ToString("dd/MM/yyyy HH:mm:ss")} had {historyItem.ImageJobs.Count} image{historyItem.ImageJobs.Count.PluEnd("s")}");
+                    $"Process job '{historyItem.Name}' ({historyItem.ProcessType}) started at {historyItem.ProcessJob.Started?.ToString("dd/MM/yyyy HH:mm:ss")} had {historyItem.ImageJobs.Count} image{historyItem.ImageJobs.Count.PluEnd("s")}");
                 if (historyItem.ProcessIIQ)
                 {
                     builder.AppendLine(
