@@ -552,6 +552,13 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
             processJobTask.ContinueWith(
                      t =>
                      {
+                         if (t.IsFaulted || t.IsCanceled)
+                         {
+                             Utils.ActivityMonitor.Done(act);
+                             Logger.LogWarning("Could not create processing job. " + t.Exception?.GetBaseException().Message);
+                             Application.Current.Dispatcher.BeginInvoke(new Action(() => UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Could not create processing job")));
+                             return;
+                         }
                          var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrolEnabled)
                          {
                              Name = jobName
@@ -728,7 +735,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
             var imageList = GetSelectedImages();
             if (imageList != null)
             {
-                if (!SelectedRecipeItem.Recipe.TripleHeadConfig.ThreeBand && !SelectedRecipeItem.Recipe.TripleHeadConfig.FourBand && !SelectedRecipeItem.Recipe.TripleHeadConfig.NDVI && !SelectedRecipeItem.OutputRGB)
+                if (!SelectedRecipeItem.Recipe.TripleHeadConfig.ThreeBand && !SelectedRecipeItem.Recipe.TripleHeadConfig.FourBand && !SelectedRecipeItem.OutputRGB)
                 {
                     UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Please select one or more channels to output");
                 }
@@ -766,6 +773,13 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
                     processJobTask.ContinueWith(
                         t =>
                         {
+                            if (t.IsFaulted || t.IsCanceled)
+                            {
+                                Utils.ActivityMonitor.Done(act);
+                                Logger.LogWarning("Could not create processing job. " + t.Exception?.GetBaseException().Message);
+                                Application.Current.Dispatcher.BeginInvoke(new Action(() => UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Could not create processing job")));
+                                return;
+                            }
                             var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrolEnabled)
                             {
                                 Name = jobName
@@ -826,6 +840,13 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
             processJobTask.ContinueWith(
                 t =>
                 {
+                    if (t.IsFaulted || t.IsCanceled)
+                    {
+                        Utils.ActivityMonitor.Done(act);
+                        Logger.LogWarning("Could not create export job. " + t.Exception?.GetBaseException().Message);
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() => UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Could not create export job")));
+                        return;
+                    }
                     var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrolEnabled)
                     {
                         Name = jobName
