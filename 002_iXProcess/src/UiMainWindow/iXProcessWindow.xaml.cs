@@ -118,11 +118,11 @@ namespace iXProcess.UiMainWindow
       // already in FlightPlanFolder.
       _projectManager.CopyMapFiles(maps);
       _projectManager.MapSourceFiles.Clear();
-      // Only .tif and .shx files whose base name matches a requested map are kept. For example, a
-      // requested "roads.shp" picks up "roads.shx", and the Contains check stops duplicates.
+      // Only .tif and .shp files whose base name matches a requested map are kept. For example, a
+      // requested "roads.shp" picks up "roads.shp", and the Contains check stops duplicates.
       foreach (string file in Directory.GetFiles(_projectManager.FlightPlanFolder).ToList<string>())
       {
-        if (System.IO.Path.GetExtension(file) == ".tif" || System.IO.Path.GetExtension(file) == ".shx")
+        if (System.IO.Path.GetExtension(file) == ".tif" || System.IO.Path.GetExtension(file) == ".shp")
         {
           if (!_projectManager.MapSourceFiles.Contains(file) && maps.Any<string>((Func<string, bool>) (m => System.IO.Path.GetFileNameWithoutExtension(m) == System.IO.Path.GetFileNameWithoutExtension(file))))
             _projectManager.MapSourceFiles.Add(file);
