@@ -928,7 +928,8 @@ namespace iXProcess.UiMainWindow
                         // The camera configuration is matched by hardware serial number. When the
                         // new configuration has no hardware settings, the ones already logged for
                         // the image are kept.
-                        var cameraConfiguration = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(c => c.HwCameraSerial == image.CameraSerialNo);
+                        var cameraConfiguration = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(c => c.HwCameraSerial == image.CameraSerialNo)
+                            ?? image.LoggedImage.CameraConfiguration;
                         cameraConfiguration.HwCameraConfiguration ??= image.LoggedImage.CameraConfiguration.HwCameraConfiguration;
                         image.LoggedImage.CameraConfiguration = cameraConfiguration;
                         image.LoggedImage.UpdatePreviewPath(_projectManager.FlightPlanFolder);
