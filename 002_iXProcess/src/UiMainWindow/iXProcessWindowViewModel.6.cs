@@ -242,15 +242,14 @@ namespace iXProcess.UiMainWindow
             }
 
             int cameraOrientation = _projectEventGroup.SelectedCamera.Data;
-            // If no camera matches the selected id, camera is null and is passed on to GetImage as
-            // it is.
+            // If no camera matches the selected id, camera is null and no image is found.
             CameraConfiguration camera = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Id == cameraOrientation);
 
             if (flightItem is CapturePointPass pointPass)
             {
                 // The info window only receives a found image. On a miss only the view model is
                 // cleared, and the message shows the numeric camera id.
-                ImageData img = pointPass.GetImage(camera);
+                ImageData img = camera != null ? pointPass.GetImage(camera) : null;
                 if (img != null)
                 {
                     ImageInfoViewModel.Image = img;
@@ -388,13 +387,13 @@ namespace iXProcess.UiMainWindow
                                     {
                                         // In colour-balance mode, every included image of the
                                         // point is shown when its colour type matches the selected
-                                        // camera. This dereferences camera, so a selected camera
-                                        // id missing from the configuration fails here.
+                                        // camera. A selected camera id missing from the
+                                        // configuration matches no image here.
                                         if (colorBalanceSelection)
                                         {
                                             foreach (ImageData img in pointPass.Images.Values)
                                             {
-                                                if (img.Configuration.ColorType == camera.ColorType &&
+                                                if (camera != null && img.Configuration.ColorType == camera.ColorType &&
                                                     img.IncludedState == FlightItem.IncludedType.Included)
                                                 {
                                                     list.Add(img.UniqueID);
@@ -403,7 +402,7 @@ namespace iXProcess.UiMainWindow
                                         }
                                         else
                                         {
-                                            ImageData img = pointPass.GetImage(camera);
+                                            ImageData img = camera != null ? pointPass.GetImage(camera) : null;
                                             if (img != null)
                                             {
                                                 list.Add(img.UniqueID);
@@ -424,7 +423,7 @@ namespace iXProcess.UiMainWindow
                         {
                             if (flightItem is CapturePointPass pointPass)
                             {
-                                ImageData img = pointPass.GetImage(camera);
+                                ImageData img = camera != null ? pointPass.GetImage(camera) : null;
                                 // The included check here is on the point, not on each image, so
                                 // an excluded image of an included point is still shown. Highlight
                                 // and visibility are not checked in this mode.
