@@ -54,7 +54,7 @@ public class MessageBoxService : IMessageBoxService
   {
     MaxDegreeOfParallelism = 1,
     MaxMessagesPerTask = 1,
-    SingleProducerConstrained = true
+    SingleProducerConstrained = false
   });
   }
 

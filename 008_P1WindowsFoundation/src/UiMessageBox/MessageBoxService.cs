@@ -73,7 +73,7 @@ namespace P1WindowsFoundation.UiMessageBox
 				{
 					MaxDegreeOfParallelism     = 1,
 					MaxMessagesPerTask         = 1,
-					SingleProducerConstrained  = true,
+					SingleProducerConstrained  = false,
 				});
 		}
 
