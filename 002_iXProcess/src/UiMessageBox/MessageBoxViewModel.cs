@@ -86,22 +86,22 @@ internal class MessageBoxViewModel : Screen
         switch (e.Key)
         {
             // esc -> close message box, same as cancel
-            case Key.Escape when CancelCommand.CanExecute(null):
+            case Key.Escape when Buttons is MessageBoxButton.OKCancel or MessageBoxButton.YesNoCancel && CancelCommand.CanExecute(null):
                 CancelCommand.Execute(null);
                 break;
 
             // n -> No
-            case Key.N when NoCommand.CanExecute(null):
+            case Key.N when Buttons is MessageBoxButton.YesNo or MessageBoxButton.YesNoCancel && NoCommand.CanExecute(null):
                 NoCommand.Execute(null);
                 break;
                     
             // y -> Yes
-            case Key.Y when YesCommand.CanExecute(null):
+            case Key.Y when Buttons is MessageBoxButton.YesNo or MessageBoxButton.YesNoCancel && YesCommand.CanExecute(null):
                 YesCommand.Execute(null);
                 break;
 
             // o -> OK 
-            case Key.O when OkCommand.CanExecute(null):
+            case Key.O when Buttons is MessageBoxButton.OK or MessageBoxButton.OKCancel && OkCommand.CanExecute(null):
                 OkCommand.Execute(null);
                 break;
 

@@ -92,16 +92,15 @@ namespace P1WindowsFoundation.UiMessageBox
 			switch (e.Key)
 			{
 				case Key.Escape:
-					// CanExecute is checked first, although the key is handled even when that
-					// button is hidden for the current button set.
-					if (CancelCommand.CanExecute(null))
+					// A key acts only when its button is shown for the current button set.
+					if (Buttons is MessageBoxButton.OKCancel or MessageBoxButton.YesNoCancel && CancelCommand.CanExecute(null))
 					{
 						CancelCommand.Execute(null);
 					}
 					break;
 
 				case Key.O:
-					if (OkCommand.CanExecute(null))
+					if (Buttons is MessageBoxButton.OK or MessageBoxButton.OKCancel && OkCommand.CanExecute(null))
 					{
 						OkCommand.Execute(null);
 					}
@@ -109,7 +108,7 @@ namespace P1WindowsFoundation.UiMessageBox
 					break;
 
 				case Key.Y:
-					if (YesCommand.CanExecute(null))
+					if (Buttons is MessageBoxButton.YesNo or MessageBoxButton.YesNoCancel && YesCommand.CanExecute(null))
 					{
 						YesCommand.Execute(null);
 					}
@@ -117,7 +116,7 @@ namespace P1WindowsFoundation.UiMessageBox
 					break;
 
 				case Key.N:
-					if (NoCommand.CanExecute(null))
+					if (Buttons is MessageBoxButton.YesNo or MessageBoxButton.YesNoCancel && NoCommand.CanExecute(null))
 					{
 						NoCommand.Execute(null);
 					}
