@@ -537,6 +537,13 @@ namespace iXProcess.UiProgressBarDialog.Apartment
 
         private void CleanUpOnClose()
         {
+            foreach (var jobGroup in JobGroups)
+            {
+                jobGroup.JobGroupDone -= OnJobGroupDone;
+                jobGroup.Jobs.CollectionChanged -= JobGroupJobsCollectionChanged;
+                jobGroup.HasJobsInProgressChanged -= JobsInProgressHasChanged;
+            }
+
             JobGroups.Clear();
             _questionQueue.Clear();
             _currentQuestion = null;

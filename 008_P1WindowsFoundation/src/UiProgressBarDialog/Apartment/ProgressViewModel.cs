@@ -563,6 +563,13 @@ namespace P1WindowsFoundation.UiProgressBarDialog.Apartment
         /// </summary>
         private void CleanUpOnClose()
         {
+            foreach (var jobGroup in JobGroups)
+            {
+                jobGroup.JobGroupDone -= OnJobGroupDone;
+                jobGroup.Jobs.CollectionChanged -= JobGroupJobsCollectionChanged;
+                jobGroup.HasJobsInProgressChanged -= JobsInProgressHasChanged;
+            }
+
             JobGroups.Clear();
             _questionQueue.Clear();
             _currentQuestion = null;
