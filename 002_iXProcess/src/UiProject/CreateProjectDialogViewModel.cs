@@ -185,9 +185,8 @@ namespace iXProcess.UiProject
                             // CreateDirectory returns the existing directory without changing it,
                             // and only its Name is used here.
                             MissionExecution mission = new MissionExecution(Directory.CreateDirectory(missionDir).Name, new List<string> { missionDir });
-                            // Dispatcher.CurrentDispatcher on a pool thread returns that thread's
-                            // own dispatcher, not the UI dispatcher.
-                            Dispatcher.CurrentDispatcher.Invoke(() => missionItem.Mission = mission);
+                            // The injected UI dispatcher is used, because this runs on a pool thread.
+                            _dispatcher.Invoke(() => missionItem.Mission = mission);
                         }
                         catch (Exception e)
                         {
@@ -203,7 +202,7 @@ namespace iXProcess.UiProject
                 // Blocks until every mission task has finished, whether it succeeded or failed,
                 // before the list is marked loaded.
                 Task.WaitAll(missionLoaderTasks.ToArray());
-                Dispatcher.CurrentDispatcher.Invoke(() =>
+                _dispatcher.Invoke(() =>
                 {
                     MissionsLoaded = true;
                     UpdateMissionsWithoutImages();
@@ -220,7 +219,7 @@ namespace iXProcess.UiProject
             foreach (var missionItem in MissionItems)
             {
                 // Reads Mission on every item; an item whose load failed has no Mission set here.
-                if (missionItem.Mission.LoggedImages.Count == 0)
+                if (missionItem.Mission != null && missionItem.Mission.LoggedImages.Count == 0)
                 {
                     // Missions without logged images stay visible only while ShowMissions is on.
                     missionItem.HasImages = ShowMissions;
