@@ -108,6 +108,7 @@ internal class EditMapsWindowViewModel: UiWindow, IDataEventHandler
                 // as absolute files.
                 if (_projectEventGroup.IsMapsLoaded.Data)
                 {
+                    MapSourceList.Clear();
                     foreach (string mapFile in _projectManager.MapSourceFiles)
                     {
                         var fullPath = System.IO.Path.GetFullPath(mapFile);
