@@ -305,9 +305,9 @@ internal class EditProjectDialogViewModel : UiWindow, IDataEventHandler
     {
         foreach (var mission in MissionItems)
         {
-            // Every item needs a Mission here; only missions without logged images follow the
+            // Items without a Mission are skipped; only missions without logged images follow the
             // ShowMissions flag, and others keep their HasImages value.
-            if (mission.Mission.LoggedImages.Count == 0)
+            if (mission.Mission != null && mission.Mission.LoggedImages.Count == 0)
             {
                 mission.HasImages = ShowMissions;
             }
