@@ -857,7 +857,7 @@ internal class CreateImageProjectViewModel : CreateProjectTab, IDataEventHandler
         using System.Windows.Forms.OpenFileDialog dlg = new()
         {
             Title = "Select EO files",
-            Filter = "EO files (*.txt)|*.txt",
+            Filter = "EO files (*.txt;*.csv;*.json)|*.txt;*.csv;*.json|All files (*.*)|*.*",
             Multiselect = true
         };
         System.Windows.Forms.DialogResult result = dlg.ShowDialog();
