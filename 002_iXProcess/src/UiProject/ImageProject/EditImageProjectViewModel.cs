@@ -129,6 +129,8 @@ namespace iXProcess.UiProject.ImageProject
                     {
                         PathsMissing = false;
                     }
+                    NotifyOfPropertyChange(nameof(PathsMissing));
+                    NotifyOfPropertyChange(nameof(PathsMissingText));
                     break;
             }
         }
