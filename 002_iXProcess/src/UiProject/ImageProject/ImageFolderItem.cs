@@ -46,9 +46,13 @@ namespace iXProcess.UiProject.ImageProject
                     var noOfFiles = _findFiles.Files.Count;
                     HasImages = noOfFiles > 0;
                     StatusText = $"{noOfFiles} found - validating meta data...";
-                    ValidateMetaData().ContinueWith(task1 =>
+                    Task.Run(() => ValidateMetaData()).ContinueWith(task1 =>
                     {
-                        if (HasMetaData)
+                        if (task.Exception != null || task1.Exception != null)
+                        {
+                            StatusText = $"{noOfFiles} found - meta data check failed";
+                        }
+                        else if (HasMetaData)
                         {
                             StatusText = $"{noOfFiles} found - GPS data found";
                         }
@@ -102,13 +106,14 @@ namespace iXProcess.UiProject.ImageProject
             }
 
             //Now search the unique folders, only one file per folder
+            var allValid = true;
             foreach (var (dir, file) in uniqueFolders)
             {
                 var result = _validator.HasMetaData(file);
 
-                // Each pass overwrites the flag, so HasMetaData reports only the last folder
-                // checked, not all of them.
-                HasMetaData = result.IsValid;
+                // The flag stays set only while every folder checked so far has meta data.
+                allValid &= result.IsValid;
+                HasMetaData = allValid;
 
                 // TryAdd keeps the first result for a directory if this method runs again on the
                 // same item.
