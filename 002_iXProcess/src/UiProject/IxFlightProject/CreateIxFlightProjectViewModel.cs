@@ -261,8 +261,8 @@ namespace iXProcess.UiProject.IxFlightProject
         {
             foreach (MissionItem mItem in MissionItems)
             {
-                // A mission whose read failed keeps a null Mission and throws here.
-                if(mItem.Mission.LoggedImages.Count == 0)
+                // A mission whose read failed, or is not read yet, keeps a null Mission and is skipped.
+                if(mItem.Mission != null && mItem.Mission.LoggedImages.Count == 0)
                 {
                     // Hidden missions disappear from the list, because the view binds HasImages to
                     // item visibility. Missions with images are never changed.
