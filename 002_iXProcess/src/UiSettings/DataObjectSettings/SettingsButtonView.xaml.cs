@@ -9,6 +9,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
     {
         public SettingsButtonView()
         {
+            InitializeComponent();
         }
     }
 }
