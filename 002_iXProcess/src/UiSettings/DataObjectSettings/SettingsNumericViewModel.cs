@@ -50,6 +50,12 @@ namespace iXProcess.UiSettings.DataObjectSettings
                     round = 3;
                 }
             }
+            // Steps with more decimal digits, such as 0.25, get as many digits as they need.
+            decimal stepDigits = Convert.ToDecimal(StepValue);
+            while (round < 15 && Math.Round(stepDigits, round) != stepDigits)
+            {
+                round++;
+            }
             // A zero step would never advance the loop, so no ticks are generated then.
             if (checkMaxMin && tick != 0)
             {
