@@ -66,15 +66,27 @@ namespace iXProcess.UiSettings.DataObjectSettings
         public override void OnUndo()
         {
             // A null previous value means nothing to undo.
-            if (_previous1 == null)
+            if (_previous1 == null && _previous2 == null && _previous3 == null)
             {
                 return;
             }
 
-            // Undo restores only the first component, even when the last edit was to the second or
-            // third.
-            _dataObject1.ValueAsString = _previous1;
+            // Undo restores every component that holds a previous value.
+            if (_previous1 != null)
+            {
+                _dataObject1.ValueAsString = _previous1;
+            }
+            if (_previous2 != null)
+            {
+                _dataObject2.ValueAsString = _previous2;
+            }
+            if (_previous3 != null)
+            {
+                _dataObject3.ValueAsString = _previous3;
+            }
             _previous1 = null;
+            _previous2 = null;
+            _previous3 = null;
 
             IsUndoMenuItemEnabled = false;
 
