@@ -291,6 +291,12 @@ namespace iXProcess.UiSettings.ImportExport
                 }
 
                 var destinationPath = BuildPath(archiveFolderName, relativeSegments);
+                var fullRootPath = Path.GetFullPath(archiveFolderName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (!Path.GetFullPath(destinationPath).StartsWith(fullRootPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
                 var archiveEntry = new ImportArchiveEntry(entry.FullName, destinationPath);
 
                 if (relativeSegments.Length == 1)
