@@ -218,8 +218,8 @@ internal class UiShowInFolderViewModel : PropertyChangedBase, IViewAware
         set
         {
             Set(ref _path, value);
-            // Copy is enabled for any non-empty path, including null.
-            if (_path != "")
+            // Copy is enabled only for a non-empty path.
+            if (!string.IsNullOrEmpty(_path))
             {
                 EnableCopy = true;
             }
