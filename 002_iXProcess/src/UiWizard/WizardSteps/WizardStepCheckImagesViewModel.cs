@@ -96,9 +96,9 @@ internal class WizardStepCheckImagesViewModel : WizardStepViewModel, IViewAware
         // set are reset too.
         foreach (var OriginalImage in _projectManager.FullSet.Images)
         {
-            // Only a not-yet-excluded image with problem tags becomes excluded; every other image,
-            // including one that was already excluded, is set to included.
-            if (OriginalImage.Value.IsCheckImageExcluded == false && OriginalImage.Value.ProblemTags.Any())
+            // An image with problem tags becomes or stays excluded; every other image is set to
+            // included.
+            if (OriginalImage.Value.ProblemTags.Any())
             {
                 OriginalImage.Value.IsCheckImageExcluded = true;
             }
