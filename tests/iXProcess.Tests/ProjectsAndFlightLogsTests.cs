@@ -133,4 +133,21 @@ public class ProjectsAndFlightLogsTests
 
         Assert.Equal(2.0, gamma.Data);
     }
+
+    [Fact]
+    public void UndoFile_PlayingAgainAfterTheEnd_DoesNotReplayTheLastEntry()
+    {
+        var gamma = new DataEvent<double>("Issue30Gamma" + Guid.NewGuid().ToString("N"), 0);
+        var file = Path.Combine(TempFolder(), "undo.txt");
+        File.WriteAllLines(file, new[] { "1", "2" }.Select(v => JsonSerializer.Serialize(
+            new iXProcess.UndoRedo.LogEntry { Type = LogType.DataEvent, Name = gamma.Name, Data = v })));
+        var player = new DataEventPlayer(file);
+
+        player.Start();
+        player.Play();
+        gamma.Data = 5;
+        player.Play(1);
+
+        Assert.Equal(5.0, gamma.Data);
+    }
 }

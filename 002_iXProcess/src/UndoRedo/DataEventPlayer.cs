@@ -55,6 +55,7 @@ namespace iXProcess.UndoRedo
             if (_logEntry != null)
             {
                 Execute(_logEntry);
+                _logEntry = null;
             }
 
             do
@@ -68,6 +69,7 @@ namespace iXProcess.UndoRedo
                         break;
                 }
                 Execute(_logEntry);
+                _logEntry = null;
             } while (_noOfLinesToExecute != 0);
         }
 
@@ -111,13 +113,13 @@ namespace iXProcess.UndoRedo
 
         private void Execute(LogEntry logEntry)
         {
-            // Every logged name has to exist in the global DataEventList, or replay cannot find
-            // its event.
-            DataEventBase dataEvent = DataEventBase.DataEventList[logEntry.Name];
+            // A logged name missing from the global DataEventList is logged and skipped.
+            DataEventBase.DataEventList.TryGetValue(logEntry.Name, out DataEventBase dataEvent);
 
             if (dataEvent == null)
             {
                 Logger.LogInformation("Cannot find dataEvent");
+                return;
             }
             if (logEntry.Type == LogType.DataEvent)
             {
