@@ -35,7 +35,13 @@ namespace iXProcess.UndoRedo
         /// </summary>
         ~DataEventRecorder()
         {
-            Close();
+            try
+            {
+                Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public bool Open(string fileName)
@@ -68,10 +74,9 @@ namespace iXProcess.UndoRedo
                 Logger.LogInformation("DataEvent is null");
             }
             _dataEvents.Add(dataEvent);
-            // Subscription ids keep counting from _clientId, so they can overlap the 0..n ids that
-            // Start assigns.
+            // The subscription id is the list position, matching the ids that Start assigns.
             if (_isRunning)
-                dataEvent.Subscribe(_dispatcher, _clientId++);
+                dataEvent.Subscribe(_dispatcher, _dataEvents.Count - 1);
         }
 
         public void AddDataEvent(string name)
@@ -90,7 +95,11 @@ namespace iXProcess.UndoRedo
             {
                 Logger.LogInformation("DataEvent is null");
             }
+            bool wasRunning = _isRunning;
+            Stop();
             _dataEvents.Remove(dataEvent);
+            if (wasRunning)
+                Start();
         }
 
         public void RemoveDataEvent(string name)
