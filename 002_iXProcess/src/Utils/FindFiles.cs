@@ -18,6 +18,7 @@ namespace iXProcess.Utils
         private string _fileNamePattern;
         private CancellationTokenSource _tokenSource;
         private Task _task;
+        private readonly object _resultsLock = new object();
 
         public List<string> Files { get; private set; } = new List<string>();
         public Dictionary<string, int> Directories { get; private set; } = new Dictionary<string, int>();
@@ -78,20 +79,25 @@ namespace iXProcess.Utils
                 {
                     foreach (var path in GetFiles(_root, _fileNamePattern))
                     {
+                        cancellation.ThrowIfCancellationRequested();
+
                         var name = GetFileNameFromPath(path);
                         var directory = GetDirectoryNameFromPath(path);
 
                         if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(directory))
                         {
-                            Files.Add(path);
+                            lock (_resultsLock)
+                            {
+                                Files.Add(path);
 
-                            if (Directories.ContainsKey(directory))
-                            {
-                                Directories[directory] += 1;
-                            }
-                            else
-                            {
-                                Directories.Add(directory,1);
+                                if (Directories.ContainsKey(directory))
+                                {
+                                    Directories[directory] += 1;
+                                }
+                                else
+                                {
+                                    Directories.Add(directory,1);
+                                }
                             }
                         }
                     }
