@@ -210,6 +210,7 @@ public partial class TerraLensUserControl : UserControl
       // The GDI handle from GetHbitmap is not owned by the BitmapSource and must be deleted here
       // to avoid a handle leak.
       PlatformInvokeGDI32.DeleteObject(hbitmap);
+      bmp.Dispose();
 
       NoOfBitmapUpdates++;
       LastBitmapUpdateTime = DateTime.Now;
@@ -314,7 +315,7 @@ public partial class TerraLensUserControl : UserControl
 
   private void UpdateThreadMain()
   {
-    while (_keepUpdating)
+    while (_keepUpdating && _updateThread == Thread.CurrentThread)
     {
       DateTime start = DateTime.Now;
       // Skips a render when one already happened on the UI thread since the last cycle.
