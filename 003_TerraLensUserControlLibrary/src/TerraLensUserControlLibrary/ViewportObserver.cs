@@ -19,6 +19,7 @@ internal class ViewportObserver
     this._theViewport = theViewport;
     ThreadStart threadStart = new ThreadStart(this.waitForNotification);
     this._thread = new Thread(threadStart);
+    this._thread.IsBackground = true;
     this.start();
   }
 
@@ -39,8 +40,8 @@ internal class ViewportObserver
   public void start()
   {
     // Thread.Start throws on a thread that already ran, so this guard only prevents a second start
-    // while running.
-    if (this._thread.ThreadState != System.Threading.ThreadState.Running)
+    // while running; the Background flag is masked out, as a running background thread reports it.
+    if ((this._thread.ThreadState & ~System.Threading.ThreadState.Background) != System.Threading.ThreadState.Running)
       this._thread.Start();
   }
 
