@@ -85,9 +85,9 @@ namespace ImageEngine
 
       // Area of the images that is used for cross-fading, defined in pixels, even number.
       var crossFadePixels = (int)(pixelsOverlap * crossFadeAreaRatio);
-      // At least 2 pixels are faded so the gain step 1/crossFadePixels is finite; with ratio 0.02
+      // At least 2 pixels are faded, but never more than the overlap; with ratio 0.02
       // and overlap 100 this gives 2.
-      crossFadePixels = Math.Max(crossFadePixels - crossFadePixels % 2, 2);
+      crossFadePixels = Math.Min(Math.Max(crossFadePixels - crossFadePixels % 2, 2), pixelsOverlap);
 
       // Convert to bytes.
       var crossFadeBytes = crossFadePixels * bytesPerPixel;
