@@ -47,7 +47,7 @@ namespace ImageEngine
         IBitmapImage IRawImage.Convert(IConvertConfigurator canvasConfigurator)
         {
             // This call blocks on the queued async conversion and runs at low priority.
-            return ConvertAsync(canvasConfigurator, ConversionPriority.Low).Result;
+            return Task.Run(() => ConvertAsync(canvasConfigurator, ConversionPriority.Low)).Result;
         }
 
         public async Task<IBitmapImage> ConvertAsync(IConvertConfigurator canvasConfig, ConversionPriority priority, float gainLeft = 0, float gainRight = 0)
