@@ -202,12 +202,12 @@ namespace CaptureEngine.CameraManagement
             // Loops are stopped and disposed one at a time, before the property factory and the
             // native camera, so no notification callback reaches a disposed factory or a closed
             // camera.
-            foreach (var eventLoop in _eventLoops)
+            foreach (var eventLoop in _eventLoops ?? new List<INotifyLoop>())
             {
                 await eventLoop.Stop().ConfigureAwait(false);
                 eventLoop.Dispose();
             }
-            _eventLoops.Clear();
+            _eventLoops?.Clear();
             _eventLoops = null;
 
             _propertiesFactory?.Dispose();
