@@ -178,6 +178,7 @@ namespace CaptureEngine.CameraManagement
                 if (_cameras.Any(c => c.CameraId == camera.CameraId))
                 {
                     Logger.LogInformation($"Camera with IP {ipAddress} is opened already.");
+                    ((IDisposableCamera)camera).DisposeAsync();
                     return false;
                 }
                 
@@ -250,7 +251,12 @@ namespace CaptureEngine.CameraManagement
             var scannedCamerasWithFilter = cameraDescriptors
                 .Where((descriptor, idx) => _cameras.All(c => c.CameraId != nativeCameraIds[idx]))
                 .Select(descriptor => Camera.FromDescriptor(descriptor, new CapturePipeline(), new LiveViewPipeline()))
-                .Where(_camerasFilter)
+                .Where(camera =>
+                {
+                    if (_camerasFilter(camera)) return true;
+                    ((IDisposableCamera)camera).DisposeAsync();
+                    return false;
+                })
                 .ToList();
 
 
