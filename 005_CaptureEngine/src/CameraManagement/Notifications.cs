@@ -345,7 +345,8 @@ namespace CaptureEngine.CameraManagement
                         // This re-post is what keeps the loop running; Start posts only the first
                         // wait. A failure while waiting skips it, which ends receiving. The block
                         // itself completes only through Stop's cancellation.
-                        _loop.Post(Next(_listener));
+                        if (!_cancellationToken.IsCancellationRequested)
+                            _loop.Post(Next(_listener));
                     }
                     catch (SdkException e)
                     {
