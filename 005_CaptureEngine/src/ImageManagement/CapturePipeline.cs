@@ -72,6 +72,7 @@ namespace CaptureEngine.ImageManagement
 
 			var pipeline = new TransformBlock<Task<IIQImageFile>, (FastFileWriterWin.IBuffer input, DataOfPipelineEntry input2)>(async fileTask =>
 			{
+				var nextPosted = false;
 				try
 				{
 					this.DebugPipelineLog("_pipeline start");
@@ -82,6 +83,7 @@ namespace CaptureEngine.ImageManagement
 					// one wait on the image source outstanding, so the camera can deliver the next
 					// image while this one is copied, processed and saved.
 					_pipeline.Post(ReceiveImage(imageSource, this._debugPipelineIndex));
+					nextPosted = true;
 					// The native file data is copied into a writer-owned buffer before the using
 					// block disposes the file, so both branches read memory that outlives the SDK
 					// image.
@@ -95,6 +97,10 @@ namespace CaptureEngine.ImageManagement
 				catch (Exception ex)
 				{
 					Logger.LogError(ex, "Capture Pipeline: exception during image receiving.");
+					if (!nextPosted)
+					{
+						_pipeline?.Post(ReceiveImage(imageSource, this._debugPipelineIndex));
+					}
 					// A failed receive still yields an item, so that both branches and the join
 					// get an entry for every item and the join pairing stays in order.
 					return (null, null);
@@ -318,10 +324,10 @@ namespace CaptureEngine.ImageManagement
 				var tempPath = saverResult.TempFileName;
 				try
 				{
-					// If nothing can be moved, the delegate is still told of the temp path, and it
-					// counts as saved when that path is not empty.
-					var savedPath = tempPath;
-					if (tempPath is not null && path is not null)
+					// If nothing can be moved, the delegate is still told of the temp path of a
+					// completed write, and it counts as saved when that path is not empty.
+					var savedPath = saverResult.IsSaved ? tempPath : null;
+					if (saverResult.IsSaved && tempPath is not null && path is not null)
 					{
 						Logger.LogDebug($"Move {Path.GetFileName(tempPath)} => {Path.GetFileName(path)} ");
 						File.Move(tempPath, path);
