@@ -113,7 +113,7 @@ namespace CaptureEngine.ImageManagement
             var linkers = new IDisposable[]
             {
                 preparer.LinkTo(forwarder, new DataflowLinkOptions { PropagateCompletion = true }),
-                preparer.LinkTo(finalizer, new DataflowLinkOptions { PropagateCompletion = true }),
+                preparer.LinkTo(finalizer, new DataflowLinkOptions { PropagateCompletion = false }),
                 forwarder.LinkTo(finalizer, new DataflowLinkOptions { PropagateCompletion = true })
             };
 
@@ -128,7 +128,7 @@ namespace CaptureEngine.ImageManagement
                 Logger.LogDebug("LV: waiting for finalizer.Completion...");
                 try
                 {
-                    // Completion reaches the finalizer through both links, so awaiting it covers
+                    // Completion reaches the finalizer through the forwarder, so awaiting it covers
                     // every frame still in flight.
                     await finalizer.Completion.ConfigureAwait(false);
                 }
