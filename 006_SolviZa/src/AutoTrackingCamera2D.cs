@@ -26,6 +26,15 @@ namespace SolviZa
 			}
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				trackingTarget.removeModelListener(this, onUpdate, onDestruction);
+			}
+			base.Dispose(disposing);
+		}
+
 		public PositionedModel Target
 		{
 			get
