@@ -59,5 +59,23 @@ namespace SolviZa
 			base.FixedTarget = trackingTarget.Position3D;
 			base.update();
 		}
+
+		protected override void Dispose(bool disposing)
+		{
+			try
+			{
+				// Stops the tracked model from driving this camera once it is disposed.
+				if (disposing && trackingTarget != null)
+				{
+					Model.DestroyModelEventHandler p = onDestruction;
+					Model.UpdateModelEventHandler r = onUpdate;
+					trackingTarget.removeModelListener(this, r, p);
+				}
+			}
+			finally
+			{
+				base.Dispose(disposing);
+			}
+		}
 	}
 }

@@ -42,5 +42,14 @@ namespace SolviZa
 			base.FixedTargetOrientation = trackingTarget.Orientation;
 			base.update();
 		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && trackingTarget != null)
+			{
+				trackingTarget.removeModelListener(this, onUpdate, onDestruction);
+			}
+			base.Dispose(disposing);
+		}
 	}
 }
