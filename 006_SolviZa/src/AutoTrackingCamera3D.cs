@@ -8,8 +8,8 @@ namespace SolviZa
 		private PositionedModel trackingTarget;
 
 		/// <summary>
-		/// There is no constructor that sets the target, so the first set dereferences a null
-		/// trackingTarget unless one was assigned before.
+		/// There is no constructor that sets the target, so the first set has no previous
+		/// trackingTarget to detach from.
 		/// </summary>
 		public PositionedModel Target
 		{
@@ -22,7 +22,10 @@ namespace SolviZa
 				PositionedModel positionedModel = trackingTarget;
 				Model.DestroyModelEventHandler p = onDestruction;
 				Model.UpdateModelEventHandler r = onUpdate;
-				positionedModel.removeModelListener(this, r, p);
+				if (positionedModel != null)
+				{
+					positionedModel.removeModelListener(this, r, p);
+				}
 				trackingTarget = value;
 				Model.DestroyModelEventHandler p2 = onDestruction;
 				Model.UpdateModelEventHandler r2 = onUpdate;
