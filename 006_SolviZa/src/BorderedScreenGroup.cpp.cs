@@ -553,6 +553,7 @@ namespace SolviZa
 	        // The background is a solid fill with no edge, so only the polylines draw the border.
 	        background.Fill = new BasicFill(BasicFill.BasicFillType.Solid);
             backColor = new Color((byte)255, (byte)255, (byte)255);
+            background.FillColor = backColor;
             // Stays at its default until setBackgroundColor derives an alpha-0 version of the
             // background colour.
             transColor = new Color();
