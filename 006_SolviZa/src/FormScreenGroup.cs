@@ -473,7 +473,7 @@ namespace SolviZa
 				this._upperLeft.Y = new ScreenDistance(front.Position.Y.PixelValue - front.getHeight().PixelValue);
 				
 				this._lowerRight.X = new ScreenDistance(front.Position.X.PixelValue + this._width.PixelValue);
-				this._lowerRight.Y = new ScreenDistance(front.Position.Y.PixelValue + this._height.PixelValue);
+				this._lowerRight.Y = new ScreenDistance(this._upperLeft.Y.PixelValue + this._height.PixelValue);
 			}
 			else
 			{
