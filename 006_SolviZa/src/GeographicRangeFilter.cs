@@ -23,6 +23,7 @@ namespace SolviZa
 			this._impl = new Impl(this, viewport);
 			this._defaultValue = true;
 			this._valueMappings = mappings;
+			this.checkRange();
 		}
 
 		
