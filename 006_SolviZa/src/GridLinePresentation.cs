@@ -64,7 +64,7 @@ namespace SolviZa
 				List<GeoPoint> points = line.getPoints();
 				if (points.Count >= 2)
 				{
-					point = points[1];
+					point = points[points.Count - 1];
 				}
 				GC.KeepAlive(this);
 				return point;
@@ -146,6 +146,7 @@ namespace SolviZa
 			try
 			{
 				_labelVisibility = false;
+				m_longitudesAsSet = rhs.LongitudesAsSet;
 				line = new GeoPolyline();
 				add(line);
 				Color gridColor = rhs.GridColor;
