@@ -65,7 +65,7 @@ namespace SolviZa
 				List<GeoPoint> points = line.getPoints();
 				if (points.Count >= 2)
 				{
-					point = points[1];
+					point = points[points.Count - 1];
 				}
 				GC.KeepAlive(this);
 				return point;
@@ -161,6 +161,7 @@ namespace SolviZa
 				_labelVisibility = false;
 				line = new GeoPolyline();
 				add(line);
+				m_longitudesAsSet = rhs.LongitudesAsSet;
 				Color gridColor = rhs.GridColor;
 				// A source without a colour gives a white line rather than a null colour.
 				if (gridColor != null)
@@ -442,10 +443,12 @@ namespace SolviZa
 			while (enumerator2.MoveNext())
 			{
 				double current = enumerator2.Current;
-				// Each location takes the next child in order; only a child of exactly
-				// GridLabelString3D type is placed.
-				enumerator.MoveNext();
-				if (enumerator.Current.GetType().Equals(typeof(GridLabelString3D)))
+				// Each location takes the next child of exactly GridLabelString3D type, in order.
+				bool found;
+				while ((found = enumerator.MoveNext()) && !enumerator.Current.GetType().Equals(typeof(GridLabelString3D)))
+				{
+				}
+				if (found)
 				{
 					GridLabelString3D obj = (GridLabelString3D)(object)enumerator.Current;
 					double radians = latitude.Radians + current * num2;
