@@ -41,14 +41,13 @@ myFirstLongitude = secondCorner.Longitude;
      {
          Angle myFirst;
          Angle mySecond;
-         // Unlike the 2D layer, longitudes are always put in ascending order here, even in
-         // LongitudesAsSet mode. A wrapped span therefore becomes its complement, although the
-         // flag is still passed on to each line.
-         if (mySecondLongitude.Radians < myFirstLongitude.Radians)
+         // Longitudes are put in ascending order, except in LongitudesAsSet mode, where each line
+         // runs from the first corner's longitude to the second's so a wrapped span is kept.
+         if (m_longitudesAsSet || mySecondLongitude.Radians < myFirstLongitude.Radians)
              myFirst = mySecondLongitude;
          else
              myFirst = myFirstLongitude;
-         if (mySecondLongitude.Radians > myFirstLongitude.Radians)
+         if (!m_longitudesAsSet && mySecondLongitude.Radians > myFirstLongitude.Radians)
              mySecond = mySecondLongitude;
          else
              mySecond = myFirstLongitude;
@@ -181,7 +180,7 @@ if (numberOfLongitudeLines > 0)
     }
 }
 // The sorted lists go to the angle-list overload, which reorders the longitude ends of each
-// latitude line again.
+// latitude line again unless LongitudesAsSet is on.
 myLatitudePrecisionList.Sort();
 myLongitudePrecisionList.Sort();
 myLongitudeAngleList = new List<Angle>();
