@@ -97,7 +97,7 @@ namespace SolviZa
                 if (impl2 == null)
                 {
                     ScreenPolyline temp = new ScreenPolyline();
-                    temp.Style = new BasicLine();
+                    temp.Style = _leaderLineStyle;
                     temp.PrimitiveColor = _leaderLineColor;
                     this.add(temp);
                     impl2 = temp;
@@ -111,7 +111,7 @@ namespace SolviZa
             else
             {
                 if (impl2 != null)
-                    impl2 = null;
+                    impl2.Visibility = false;
             }
         
         }
