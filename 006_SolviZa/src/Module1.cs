@@ -636,7 +636,7 @@ internal partial class Module1
                 {
                     screenExtent = ((SolviZa.ScreenPrimitive)(object)current).Extent.getUnion(screenExtent);
                 }
-                else screenExtent = vr((SolviZa.ScreenGroup)(object)current);
+                else screenExtent = vr((SolviZa.ScreenGroup)(object)current).getUnion(screenExtent);
             }
             while (enumerator.MoveNext());
         }
