@@ -89,14 +89,20 @@ public class Navigation
         TravelPath travelPath)
     {
         long eta = 0;
-        // Equal positions give 0. A zero horizontal speed gives an infinite or NaN quotient whose
-        // conversion to int is undefined.
+        // Equal positions give 0. A zero horizontal speed never arrives and gives long.MaxValue.
         if (movingModel.Position3D != destinationPosition)
         {
             Speed sog = movingModel.HorizontalSpeed;
             // Range in metres divided by metres per second gives seconds, truncated toward zero.
-            eta = (int) (getRangeAndBearing(movingModel.Position3D, destinationPosition, travelPath).Range.MeterValue /
-                         sog.MetersPerSecondValue);
+            if (sog.MetersPerSecondValue <= Module1.os)
+            {
+                eta = long.MaxValue;
+            }
+            else
+            {
+                eta = (int) (getRangeAndBearing(movingModel.Position3D, destinationPosition, travelPath).Range.MeterValue /
+                             sog.MetersPerSecondValue);
+            }
         }
         return eta;
     }
@@ -123,8 +129,7 @@ public class Navigation
 
 
         // Rhumb lines are treated as straight lines on a flat plane: relative position and
-        // velocity in x/y, then the classic t = -(r·v)/(v·v). Equal velocities give a zero
-        // divisor.
+        // velocity in x/y, then the classic t = -(r·v)/(v·v). Equal velocities give time zero.
         if (travelPath == TravelPath.RhumbLine)
         {
             PolarPoint3D rangeAndBearing = getRangeAndBearing(firstPosition, secondPosition, TravelPath.RhumbLine);
@@ -142,8 +147,9 @@ public class Navigation
             double yv = (firstSpeed.MetersPerSecondValue * Sin(firstBearing.AngleValue.Radians));
             // 2nd object y-velocity
             double yvv = (secondSpeed.MetersPerSecondValue * Sin(secondBearing.AngleValue.Radians));
+            double relSpeedSq = (yvv - yv) * (yvv - yv) + (xvv - xv) * (xvv - xv);
             // Time of closest point of approach
-            timeOfCPA = -((yvv - yv) * yr + (xvv - xv) * xr) * 2 / (((yvv - yv) * (yvv - yv) + (xvv - xv) * (
+            timeOfCPA = relSpeedSq <= Module1.os ? 0 : -((yvv - yv) * yr + (xvv - xv) * xr) * 2 / (((yvv - yv) * (yvv - yv) + (xvv - xv) * (
                 xvv - xv)) * 2);
         }
         else
