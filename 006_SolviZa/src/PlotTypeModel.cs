@@ -74,11 +74,11 @@ namespace SolviZa
 		}
 
 		/// <summary>
-		/// The age is an offset from the current slot and wraps around the ring.
+		/// The age is an offset counted backward from the current slot and wraps around the ring.
 		/// </summary>
 		public PlotAgeModel getPlotAge(int age)
 		{
-			return m_ages[(m_currentAge + age) % m_numberOfAges];
+			return m_ages[((m_currentAge - age) % m_numberOfAges + m_numberOfAges) % m_numberOfAges];
 		}
 
 		/// <summary>
