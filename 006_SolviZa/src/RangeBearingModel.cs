@@ -97,11 +97,16 @@ namespace SolviZa
         }
 
         /// <summary>
-        /// Does not detach a previously tracked start model; calling this twice leaves the first
-        /// one still registered.
+        /// Detaches a previously tracked start model before tracking the new one.
         /// </summary>
         public void setStart(PositionedModel model)
         {
+            if (startModel != null)
+            {
+                startModel.removeModelListener(this,
+                    new UpdateModelEventHandler(onUpdate),
+                    new DestroyModelEventHandler(onDestruction));
+            }
             startModel = model;
             model.addModelListener(this,
                 new UpdateModelEventHandler(onUpdate),
@@ -125,6 +130,12 @@ namespace SolviZa
         }
         public void setEnd(PositionedModel model)
         {
+            if (endModel != null)
+            {
+                endModel.removeModelListener(this,
+                    new UpdateModelEventHandler(onUpdate),
+                    new DestroyModelEventHandler(onDestruction));
+            }
             endModel = model;
             model.addModelListener(this,
                 new UpdateModelEventHandler(onUpdate),
