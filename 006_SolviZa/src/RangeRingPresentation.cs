@@ -31,8 +31,14 @@ namespace SolviZa
 
         public void setPosition(PositionedModel model)
         {
-            // Does not unregister from a previously followed model; null clears tracking without
+            // Unregisters from a previously followed model; null clears tracking without
             // moving the rings.
+            if (modelObject != null)
+            {
+                modelObject.removeModelListener(this,
+                    new Model.UpdateModelEventHandler(onUpdate),
+                    new Model.DestroyModelEventHandler(onDestruction));
+            }
             modelObject = model;
             if (model != null)
             {
