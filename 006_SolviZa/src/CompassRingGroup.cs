@@ -81,9 +81,8 @@ namespace SolviZa
                 }
 
 
-                // This is the same list object as rhs's, so adding a label location to either
-                // group also changes the other's location list.
-                labelLocationSet = rhs.getLabelLocations();
+                // Copies the location list from rhs, so each group keeps its own label locations.
+                labelLocationSet = new List<Angle>(rhs.getLabelLocations());
                 LabelVisibility = rhs.LabelVisibility;
                 _minorInterval = rhs.MinorTickInterval;
                 _majorInterval = rhs.MajorTickInterval;

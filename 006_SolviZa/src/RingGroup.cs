@@ -52,9 +52,8 @@ namespace SolviZa
                     }
                     while (iter.MoveNext() == true);
                 }
-                // Shares the same angle list with rhs, so adding a label angle to either ring adds
-                // it to both.
-                labelLocationSet = rhs.getLabelLocations();
+                // Copies the angle list from rhs, so each ring keeps its own label angles.
+                labelLocationSet = new List<Angle>(rhs.getLabelLocations());
                 _labelVisibility = rhs.LabelVisibility;
                 // Ring is added after the labels, so the labels come first among the children.
                 this.add(ring);
