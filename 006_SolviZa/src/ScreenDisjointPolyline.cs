@@ -40,12 +40,13 @@ namespace SolviZa
         }
 
         /// <summary>
-        /// Adds or removes children until there is one per entry, then appends each pair of points.
+        /// Replaces the children with one per entry, then appends each pair of points.
         /// Each entry must hold at least two points.
         /// </summary>
         public void set(List<ScreenPoint[]> points)
         {
 
+            this.clear();
             uint c = (uint)points.Count;
             uint d = (uint)this.getNumberOfObjects();
             if (d < c)
@@ -90,8 +91,7 @@ namespace SolviZa
                         ScreenPoint[] doubles = i.Current;
                         iter.MoveNext();
                         ScreenPolyline polyline = (ScreenPolyline)iter.Current;
-                        // Points are appended without clearing first, so a reused child keeps any
-                        // points it held before.
+                        // Each child was created fresh above, so it holds only these points.
                         polyline.append(doubles[0]);
                         polyline.append(doubles[1]);
                     } while (i.MoveNext());
