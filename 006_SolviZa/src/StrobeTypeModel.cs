@@ -58,7 +58,7 @@ namespace SolviZa
 
 		public StrobeAgeModel getStrobeAge(int age)
 		{
-			return m_ages[(m_currentAge + age) % m_numberOfAges];
+			return m_ages[(m_currentAge - age % m_numberOfAges + m_numberOfAges) % m_numberOfAges];
 		}
 
 		public void addStrobeAge(StrobeAgeModel strobeAge, int age)
