@@ -20,6 +20,7 @@ namespace SolviZa
                 
             }
             GC.KeepAlive(this);
+            GC.KeepAlive(set);
             // Returns the native result; false means the set was not added.
             return retval;
         }
