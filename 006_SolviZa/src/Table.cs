@@ -533,7 +533,7 @@ namespace SolviZa
             {
                 // Setting text brings the text group back if it was hidden and no custom content
                 // is present. A hidden title bar will still not show it.
-                if (((Title)title).IsUserContentEmpty() && !titleGroup.Visibility)
+                if (((Title)title).IsUserContentEmpty() && !titleGroup.Visibility && TitleBarVisibility)
                 {
                     titleGroup.Visibility = true;
                 }
