@@ -203,7 +203,9 @@ public static class DateTimeExtensions
                     time = metadata.GpsTimeStampUTC;
                     break;
                 case TimestampSource.CaptureTimeStamp:
-                    time = DateTimeOffset.FromUnixTimeSeconds((long)metadata.CaptureTimeStamp).UtcDateTime;
+                    time = (long)metadata.CaptureTimeStamp == 0
+                        ? DateTime.MinValue
+                        : DateTimeOffset.FromUnixTimeSeconds((long)metadata.CaptureTimeStamp).UtcDateTime;
                     break;
                 case TimestampSource.DateTimeOriginal:
                     time = CreateDateTime(metadata.DateTimeOriginal);

@@ -62,6 +62,17 @@ public class ReaderTests
         Assert.Equal(new DateTime(2024, 5, 10, 10, 15, 59), capture.DateTime);
         Assert.Equal(59, capture.GPSSeconds);
     }
+
+    [Fact]
+    public void Image_without_gps_or_capture_timestamp_takes_its_time_from_date_time_original()
+    {
+        var metadata = new ImageEngine.Contract.ImageMetadata { DateTimeOriginal = "2024:05:10 10:15:59" };
+
+        var source = metadata.GetValidTimestampSource();
+
+        Assert.Equal(DateTimeExtensions.TimestampSource.DateTimeOriginal, source);
+        Assert.Equal(new DateTime(2024, 5, 10, 10, 15, 59), metadata.GetDateTimeFromTimestampSource(source));
+    }
 }
 
 public class IgiReaderTests
