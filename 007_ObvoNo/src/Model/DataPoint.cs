@@ -55,7 +55,7 @@ namespace ObvoNo.Model
             DistanceToNextPoint = other.DistanceToNextPoint;
             // The lists are copied, so the copy can change its sets without touching the source.
             // The GeoPoint objects themselves are shared.
-            OtherIDsInSet = other.OtherIDsInSet.ToList();
+            OtherIDsInSet = other.OtherIDsInSet?.ToList();
             MissingPointsCount = other.MissingPointsCount;
             MissingPoints = other.MissingPoints.ToList();
             Pass = other.Pass;
@@ -227,8 +227,8 @@ namespace ObvoNo.Model
                     // GeoIndex0.
                     if (index == 0)
                     {
-                        GeoPoint = geo; // Makes GeoPoint at index 0 what the DataPoint's Geopoint should refer to
-                        GeoIndex0 = geo.Index;
+                        GeoPoint = GeoPointSet[0]; // Makes GeoPoint at index 0 what the DataPoint's Geopoint should refer to
+                        GeoIndex0 = GeoPointSet[0].Index;
                     }
                 }
             }
