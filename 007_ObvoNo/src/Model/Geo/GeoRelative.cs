@@ -55,10 +55,11 @@ namespace ObvoNo.Model.Geo {
             var centroidLat = center != null ? center.CaptureInfo.Latitude : normalizedPoints.Average(p => p.CaptureInfo.Latitude);
             var centroidLon = center != null ? center.CaptureInfo.Longitude : normalizedPoints.Average(p => p.CaptureInfo.Longitude);
 
-            // The original list is ordered, not a shifted copy, so angles use each point's own
-            // longitude.
+            // The original list is ordered, but angles use the normalized longitude of each point.
             return points
-                .OrderByDescending(p => GetAngleDegrees(centroidLat, centroidLon, p.CaptureInfo.Latitude, p.CaptureInfo.Longitude))
+                .Select((p, i) => (p, n: normalizedPoints[i]))
+                .OrderByDescending(t => GetAngleDegrees(centroidLat, centroidLon, t.n.CaptureInfo.Latitude, t.n.CaptureInfo.Longitude))
+                .Select(t => t.p)
                 .ToList();
         }
 
@@ -87,6 +88,7 @@ namespace ObvoNo.Model.Geo {
                     }
                     
                 }
+                return points2;
             }
             return points;
         }
