@@ -50,6 +50,22 @@ public class LineTests
         Assert.Equal(Bearing.South, lines[1].Bearing);
         Assert.Equal([1, 2, 3, 4, 5], lines[1].Points.Select(p => p.NumberInLine));
     }
+
+    [Fact]
+    public void Reversed_slice_moved_onto_an_overlapping_place_lands_reversed_and_the_pushed_line_fills_the_gap()
+    {
+        var baseLines = Enumerable.Range(1, 4)
+            .Select(n => new BaseLine(new Point2D(0.1 * n, 0.1), new Point2D(0.1 * n, 0.9), (char)('A' + n - 1)) { Number = n })
+            .ToList();
+        var pattern = new LinePattern(baseLines, new Point2D(0, 0), new Point2D(1, 1));
+        pattern.CreateCaptureLinesFromBaseLines(3, 0, 1);
+
+        // Lines 1 and 2 move one place on, reversed; line 3 moves back into the first place.
+        pattern.ShuffleLineAssignments(0, 2, true, 1);
+
+        Assert.Equal([3, 2, 1, 4], pattern.CaptureLines.Select(l => l.BaseLine.Number));
+        Assert.Equal("CBAD", string.Concat(pattern.CaptureLines.Select(l => l.BaseLine.Marker)));
+    }
 }
 
 public class BearingTests

@@ -175,13 +175,15 @@ namespace ObvoNo.Model.Geo {
             }
 
             // Calculate the rotation offset
-            rotationOffset = reverseSliceAssignments ? destinationStartIndex - sliceStartIndex : sliceStartIndex - destinationStartIndex;
+            rotationOffset = sliceStartIndex - destinationStartIndex;
 
             // Shuffle the line assignments within the overlapping region
             for (var i = 0; i < totalRegionSize; i++) {
                 var targetIndex = minIndex + i;
 
                 var sourceIndex = (i + rotationOffset + totalRegionSize) % totalRegionSize;
+                if (reverseSliceAssignments && targetIndex >= destinationStartIndex && targetIndex < destinationStartIndex + sliceCount)
+                    sourceIndex = sliceStartIndex - minIndex + (sliceCount - 1 - (targetIndex - destinationStartIndex));
 
                 var (number, marker, points) = tempSliceData[sourceIndex];
                 CaptureLines[targetIndex].BaseLine.Number = number;
