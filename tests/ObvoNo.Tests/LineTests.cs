@@ -66,6 +66,20 @@ public class LineTests
         Assert.Equal([3, 2, 1, 4], pattern.CaptureLines.Select(l => l.BaseLine.Number));
         Assert.Equal("CBAD", string.Concat(pattern.CaptureLines.Select(l => l.BaseLine.Marker)));
     }
+
+    [Fact]
+    public void Generated_point_one_unit_from_the_site_is_placed_one_kilometre_away()
+    {
+        var generator = new LinePatternGenerator(1, 0, 0);
+        GeoPoint site = generator.CreateSite(55.0, 12.0);
+        var point = new GeoPoint(1, 1, 1, "S1", site.X + 0.6, site.Y + 0.8, 0) { CaptureInfo = new CaptureInfo("", 1, 0, 0) };
+
+        generator.AssignGeoCoordinates(site, 100, [point]);
+
+        // 1 km on a 6371 km earth radius, in degrees.
+        double offsetDegrees = Math.Sqrt(Math.Pow(point.CaptureInfo.Latitude - 55.0, 2) + Math.Pow(point.CaptureInfo.Longitude - 12.0, 2));
+        Assert.Equal(180 / (Math.PI * 6371), offsetDegrees, 9);
+    }
 }
 
 public class BearingTests

@@ -268,10 +268,10 @@ namespace ObvoNo.Model.Geo
                 // Angular distance from center to point
                 double angularDistance = distanceKm / kEarthRadiusKm;
 
-                // Converts twice by π/180 and then back by 180/π, so the degree offset equals
-                // angularDistance times the cosine or sine.
-                double latOffsetRad = angularDistance * Math.Cos(bearingRadians) * (Math.PI / 180.0);
-                double lonOffsetRad = angularDistance * Math.Sin(bearingRadians) * (Math.PI / 180.0);
+                // The angular distance is in radians, so the offsets are converted once by 180/π
+                // into degrees.
+                double latOffsetRad = angularDistance * Math.Cos(bearingRadians);
+                double lonOffsetRad = angularDistance * Math.Sin(bearingRadians);
 
                 double latOffsetDeg = latOffsetRad * (180.0 / Math.PI);
                 double lonOffsetDeg = lonOffsetRad * (180.0 / Math.PI);
