@@ -150,12 +150,12 @@ namespace ObvoNo.Model.Geo
             double zoneHeight = zoneMax.Y - zoneMin.Y;
             double maxPossibleDistance = Math.Sqrt(zoneWidth * zoneWidth + zoneHeight * zoneHeight);
 
-            // Caps the required spacing at the zone diagonal only when it is more than twice the
-            // diagonal. Below that, a spacing that can never be reached would loop forever.
-            if (minDistanceApart * 0.5 > maxPossibleDistance)
+            // Caps the required spacing at half the zone diagonal. The midpoints lie padding/2
+            // inside the zone, so they never reach the full diagonal and the loop would not end.
+            if (minDistanceApart > maxPossibleDistance * 0.5)
             {
-                System.Diagnostics.Trace.WriteLine($"minDistanceApart {minDistanceApart:N2} > maxPossibleDistance {maxPossibleDistance:N2} Auto-adjusting!");
-                minDistanceApart = maxPossibleDistance;
+                System.Diagnostics.Trace.WriteLine($"minDistanceApart {minDistanceApart:N2} > maxPossibleDistance {maxPossibleDistance:N2} / 2 Auto-adjusting!");
+                minDistanceApart = maxPossibleDistance * 0.5;
             }
 
             // Now repeatedly generate two BaseLines until they're at least minDistanceApart apart.
