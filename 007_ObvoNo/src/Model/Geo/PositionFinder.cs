@@ -38,7 +38,7 @@ namespace ObvoNo.Model.Geo
             var sortedPositions = positions.OrderBy(p => p.Quadrant).ThenBy(p => p.Distance).ToList();
 
             // Go through and pick the extreme points in each quadrant.
-            var quadrant = 1;
+            var quadrant = sortedPositions[0].Quadrant;
             var capturedPositions = new List<GeoPosition>();
             var previous = sortedPositions[0];
 
@@ -215,7 +215,7 @@ namespace ObvoNo.Model.Geo
             }
 
             // Get a center point by calculating an average of all the points.
-            center = FindCenterPoint(points);
+            center = FindCenterPoint(points.Where(p => p != null).ToList());
 
             double maxLat = double.MinValue;
             double minLat = double.MaxValue;
