@@ -111,9 +111,9 @@ public static class ImageLogEntryComparer
 
             if (originalEntry.FootprintCorners != null && outputEntry.FootprintCorners != null)
             {
-                // Loops up to the original list's count and indexes the output list at the same
+                // Loops up to the shorter list's count and indexes both lists at the same
                 // positions.
-                for (int m = 0; m < originalEntry.FootprintCorners.Count; m++)
+                for (int m = 0; m < Math.Min(originalEntry.FootprintCorners.Count, outputEntry.FootprintCorners.Count); m++)
                 {
                     CompareProperties(originalEntry.FootprintCorners[m], outputEntry.FootprintCorners[m], $"{nameof(ImageLogEntry.FootprintCorners)}[{m}]");
                 }
@@ -203,6 +203,13 @@ public static class ImageLogEntryComparer
             return;
         }
         else
-            CompareProperties(obj1, obj2, propertyPath, depth + 1);
+        {
+            string json1 = JsonSerializer.Serialize(obj1);
+            string json2 = JsonSerializer.Serialize(obj2);
+            if (!comparer.Equals(obj1, obj2) && json1 != json2)
+            {
+                differences.Add($"- {propertyPath}: {json1} => {json2}");
+            }
+        }
     }
 }
