@@ -34,7 +34,10 @@ public partial class LineDetector
     {
         _pointsList = inputPoints;
 
-        AngleCalculator.CalculateAnglesBetweenPoints(_pointsList);
+        if (_pointsList.Count > 1)
+        {
+            AngleCalculator.CalculateAnglesBetweenPoints(_pointsList);
+        }
 
         _normalizedRadius = normalizedPointRadius;
 
@@ -86,7 +89,7 @@ public partial class LineDetector
         _avgDistanceDeltaFactor = avgDistanceDeltaFactor;
         _avgTimeDeltaFactor = avgTimeDeltaFactor;
 
-        if (!_pointsList.Any())
+        if (_pointsList.Count < 2)
         {
             return _lines;
         }
@@ -162,7 +165,7 @@ public partial class LineDetector
             if (otherIDsInSet.Any())
             {
                 currentPoint.OtherIDsInSet = otherIDsInSet;
-                g = c_pos;
+                g = samePositionMulti ? c_pos : c_pos - 1;
             }
 
             nextPoint = nextP;
