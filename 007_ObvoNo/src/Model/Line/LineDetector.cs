@@ -173,7 +173,7 @@ public partial class LineDetector
 
             // Points of every line pick up the final line number and pass, including lines that
             // were not part of any group.
-            foreach (DataPoint p in line.Points)
+            foreach (DataPoint p in line.Points ?? Enumerable.Empty<DataPoint>())
             {
                 p.LineNumber = line.Number;
                 p.Pass = line.Pass;
