@@ -1,3 +1,5 @@
+using System.Reflection;
+
 using ObvoNo.Model;
 using ObvoNo.Model.Geo;
 using ObvoNo.Model.Line;
@@ -49,6 +51,27 @@ public class LineTests
         Assert.Equal(Bearing.North, lines[0].Bearing);
         Assert.Equal(Bearing.South, lines[1].Bearing);
         Assert.Equal([1, 2, 3, 4, 5], lines[1].Points.Select(p => p.NumberInLine));
+    }
+
+    [Fact]
+    public void Chain_of_overlapping_lines_is_gathered_on_the_first_primary()
+    {
+        // Four parallel lines 40 m apart with a 50 m duplicate distance: each overlaps only its
+        // neighbours, so lines 3 and 4 reach line 1 through line 2.
+        List<DetectedLine> lines = Enumerable.Range(0, 4).Select(n =>
+        {
+            var line = new DetectedLine(n + 1);
+            for (int i = 0; i < 5; i++)
+            {
+                line.AddPoint(new DataPoint(5 * n + i, 0.04 * n, 0.1 * i, 5 * n + i, 5 * n + i));
+            }
+            return line;
+        }).ToList();
+        MethodInfo analyze = typeof(LineDetector).GetMethod("AnalyzeLineOverlap", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+        var primaries = (List<DetectedLine>)analyze.Invoke(new LineDetector(lines.SelectMany(l => l.Points).ToList(), 0.01), [lines, 50.0, 1000.0, 1000.0, null])!;
+
+        Assert.Equal(lines.Skip(1), Assert.Single(primaries).OverlappingLines);
     }
 
     [Fact]

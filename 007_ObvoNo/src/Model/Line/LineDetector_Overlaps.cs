@@ -181,13 +181,13 @@ public partial class LineDetector
                     {
                         // if primary is labeled secondary already link to its primary
                         resolvedMap[primaryCandidate].OverlappingLines.Add(secondaryCandidate);
-                        resolvedMap.TryAdd(secondaryCandidate, primaryCandidate);
+                        resolvedMap.TryAdd(secondaryCandidate, resolvedMap[primaryCandidate]);
                     }
                     else if (resolvedMap.ContainsKey(secondaryCandidate))
                     {
                         // if secondary is labeled secondary already link to its primary
                         resolvedMap[secondaryCandidate].OverlappingLines.Add(primaryCandidate);
-                        resolvedMap.TryAdd(primaryCandidate, secondaryCandidate);
+                        resolvedMap.TryAdd(primaryCandidate, resolvedMap[secondaryCandidate]);
                     }
                     else
                     {
