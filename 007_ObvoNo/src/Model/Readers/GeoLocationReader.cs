@@ -13,7 +13,7 @@ public class GeoLocationReader
     public List<CaptureInfo> AllLocations { get; private set; }
 
     // Constructor that reads the file and outputs location data
-    public GeoLocationReader(string filePath, out List<(double LocationX, double LocationY)> locations)
+    public GeoLocationReader(string filePath, out List<(double LocationY, double LocationX)> locations)
     {
         if (filePath.Length == 0)
         {
