@@ -115,6 +115,18 @@ public class IgiReaderTests
     }
 
     [Fact]
+    public void Igi_eo_logs_naming_one_project_in_different_case_are_read_once()
+    {
+        string header = "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Latitude\" \"Longitude\"";
+        string first = Path.ChangeExtension(Path.GetTempFileName(), ".txt");
+        string second = Path.ChangeExtension(Path.GetTempFileName(), ".txt");
+        File.WriteAllLines(first, ["Project: Test", header, "IMG_0001.IIQ 12_34_F 1500.5 2300 123456.5 0.1 0.2 0.3 55.25 12.5"]);
+        File.WriteAllLines(second, ["Project: TEST", header, "IMG_0002.IIQ 12_35_F 1500.5 2300 123458.5 0.1 0.2 0.3 55.26 12.5"]);
+
+        Assert.Equal(2, new IgiImageLogReader(null).ReadLogFiles([first, second], new ObvoNo.Model.ImageLogFormat()).Count);
+    }
+
+    [Fact]
     public void Igi_eo_log_without_a_required_column_gives_no_captures()
     {
         string path = WriteFile(

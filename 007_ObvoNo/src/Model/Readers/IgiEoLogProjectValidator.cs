@@ -106,10 +106,9 @@ public static class IgiEoLogProjectValidator
 
                     if (!string.IsNullOrWhiteSpace(foundProject))
                     {
-                        // Keeps the spelling seen first; the case-insensitive dictionary still
-                        // groups other casings, but this list compares exactly and can gain a
-                        // second casing, whose files would then be added twice below.
-                        if (!uniqueProjects.Contains(foundProject))
+                        // Keeps the spelling seen first; this list ignores case as the
+                        // dictionary does, so other casings never add a second entry.
+                        if (!uniqueProjects.Contains(foundProject, StringComparer.OrdinalIgnoreCase))
                             uniqueProjects.Add(foundProject);
                     }
                 }
