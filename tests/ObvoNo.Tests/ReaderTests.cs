@@ -64,6 +64,17 @@ public class ReaderTests
     }
 
     [Fact]
+    public void Camera_after_the_second_dual_head_gets_an_id_of_its_own()
+    {
+        static List<CaptureInfo> Camera() => [new CaptureInfo { LogEntry = new ObvoNo.Model.ImageLog.TimestampedImageLogEntry { ImageLogEntry = new ObvoNo.Model.ImageLog.ImageLogEntry { CameraConfiguration = new VelvaTo.CameraSystem.CameraConfiguration(null) { HwCameraConfiguration = new VelvaTo.CameraSystem.HwCameraConfiguration() } } } }];
+        var cameras = new Dictionary<string, List<CaptureInfo>> { ["A"] = Camera(), ["X"] = Camera(), ["B"] = Camera(), ["Y"] = Camera() };
+
+        ImageMetadataReader.GenerateCameraIDs(cameras, new Dictionary<string, List<string>> { ["SYS"] = ["A", "B"] });
+
+        Assert.Equal([1, 2, 1, 3], cameras.Values.Select(c => c[0].CameraId));
+    }
+
+    [Fact]
     public void Image_without_gps_or_capture_timestamp_takes_its_time_from_date_time_original()
     {
         var metadata = new ImageEngine.Contract.ImageMetadata { DateTimeOriginal = "2024:05:10 10:15:59" };

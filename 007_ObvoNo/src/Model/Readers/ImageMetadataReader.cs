@@ -1159,6 +1159,7 @@ namespace ObvoNo.Model.Readers
 
             bool isCameraIdAssigned = false;
             int cameraId = 1;
+            int highestCameraId = 0;
             // enumerate each camera - note that if it is a dual headed
             // camera then is will be present twice, with same serial 
             // because we identify the camerawith serial and not the
@@ -1232,7 +1233,8 @@ namespace ObvoNo.Model.Readers
                 // captures was given the ID.
                 if (isCameraIdAssigned)
                 {
-                    cameraId++; // move on to the next id once this camera has been given one
+                    highestCameraId = Math.Max(highestCameraId, cameraId);
+                    cameraId = highestCameraId + 1; // move on to the next id once this camera has been given one
                     isCameraIdAssigned = false;
                 }
             }
@@ -1439,7 +1441,7 @@ namespace ObvoNo.Model.Readers
                 return CameraPlacement.Nadir;
             }
 
-            if (yaw < kYawThreshold && yaw >= 270)
+            if (yaw < 360 - kYawThreshold && yaw >= 270)
             {
                 return CameraPlacement.Left;
             }
