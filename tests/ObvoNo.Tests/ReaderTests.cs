@@ -64,6 +64,17 @@ public class ReaderTests
     }
 
     [Fact]
+    public void Image_log_list_with_a_one_character_line_still_loads()
+    {
+        string path = WriteFile("a");
+
+        var reader = new LoggedImageReader(path, out List<string> imageLogPaths);
+
+        Assert.Equal(["a"], imageLogPaths);
+        Assert.Empty(reader.AllCaptures);
+    }
+
+    [Fact]
     public void Camera_after_the_second_dual_head_gets_an_id_of_its_own()
     {
         static List<CaptureInfo> Camera() => [new CaptureInfo { LogEntry = new ObvoNo.Model.ImageLog.TimestampedImageLogEntry { ImageLogEntry = new ObvoNo.Model.ImageLog.ImageLogEntry { CameraConfiguration = new VelvaTo.CameraSystem.CameraConfiguration(null) { HwCameraConfiguration = new VelvaTo.CameraSystem.HwCameraConfiguration() } } } }];

@@ -35,11 +35,11 @@ namespace ObvoNo.Model.Readers
                 while ((line = reader.ReadLine()) != null)
                 {
                     // Blank lines and lines starting with 'x' are skipped. Any other line is
-                    // logged from its third character on, so a kept line shorter than two
-                    // characters throws here.
+                    // logged from its third character on, or as an empty message when it is
+                    // shorter than that.
                     if (line.Length > 0 && !line.StartsWith('x'))
                     {
-                        Logger.LogInformation(line[2..]);
+                        Logger.LogInformation(line[Math.Min(2, line.Length)..]);
                         // The whole line, including the first two characters left out of the log
                         // message, is used as the path to read.
                         imageLogFilePaths.Add(line);
