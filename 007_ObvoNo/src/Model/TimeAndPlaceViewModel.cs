@@ -693,6 +693,11 @@ namespace ObvoNo.Model
                 return;
 
             var geoPointList = await Task.Run(() => DoReadLocationsFile(filePath));
+            if (geoPointList.Count < 4)
+            {
+                Logger.LogInformation("At least four locations are required for a footprint");
+                return;
+            }
             foreach (var point in geoPointList)
             {
                 Logger.LogInformation($"Latitude: {point.LatitudeNorm}, Longitude: {point.LongitudeNorm}");
