@@ -594,6 +594,15 @@ public class TimeAndPlaceView : FrameworkElement
             }
             HeatmapBrushes = HeatMapColorGenerator.GenerateBrushes(min, max, new []{ Colors.Blue, Colors.Green, Colors.Yellow, Colors.Red });
         }
+
+        var revealedVisual = _revealPointId >= 0 ? FindPointVisual(_revealPointId, _pointRevealedBy) : null;
+        // Tiled points are always drawn in cluster colours, so only placed points are redrawn,
+        // hidden ones included.
+        foreach (var visual in _visualPoints.OfType<GeoPointVisual>().Concat(_visualPointsHidden.OfType<GeoPointVisual>())
+                     .Where(v => v != _pointHighlightVisual && v.Transform is TranslateTransform).ToList())
+        {
+            DrawSingleGeoPointVisual(visual, visual == revealedVisual);
+        }
         
         InvalidateVisual();
     }
@@ -685,8 +694,8 @@ public class TimeAndPlaceView : FrameworkElement
 
     /// <summary>
     /// Returns the first point visual whose GeoPointSet holds a capture with this Index or EventId,
-    /// depending on the mode. Returns null when none matches. Each visual must have a DataPoint
-    /// here.
+    /// depending on the mode. Returns null when none matches. Visuals without a DataPoint are
+    /// skipped.
     /// </summary>
     private GeoPointVisual FindPointVisual(int id, PointRevealMode revealMode)
     {
@@ -694,7 +703,7 @@ public class TimeAndPlaceView : FrameworkElement
         {
             if (visualChild != null)
             {
-                if (visualChild is GeoPointVisual geoPointVisual)
+                if (visualChild is GeoPointVisual geoPointVisual && geoPointVisual.GeoPoint.DataPoint != null)
                 {
                     switch (revealMode)
                     {
@@ -956,6 +965,9 @@ public class TimeAndPlaceView : FrameworkElement
         _visualPoints.Clear();
         _visualBoundaries.Clear();
         _visualLines.Clear();
+        _visualPointsHidden.Clear();
+        _visualBoundariesHidden.Clear();
+        _visualLinesHidden.Clear();
 
         _clusters.Clear();
         // The points are built into a new collection and then swapped in. GetVisualChild never
@@ -1643,7 +1655,10 @@ public class TimeAndPlaceView : FrameworkElement
 
                             if (bv == boundaryVisual)
                             {
-                                DoBoundarySelection(bv, ctrlKey, shiftKey);
+                                if (!ctrlKey)
+                                {
+                                    DoBoundarySelection(bv, ctrlKey, shiftKey);
+                                }
                             }
                             else
                             {
@@ -1876,9 +1891,9 @@ public class TimeAndPlaceView : FrameworkElement
                                    $"Timestamp:\t {time}\n" +
                                    $"Lat Norm:\t {geoPoint.LatitudeNorm}\n" +
                                    $"Lon Norm:\t {geoPoint.LongitudeNorm}\n" +
-                                   $"Latitude:\t {geoPoint.CaptureInfo.Latitude}\n" +
-                                   $"Longitude:\t {geoPoint.CaptureInfo.Longitude}\n" +
-                                   $"Location:\t {geoPoint.CaptureInfo.GeoLocation}";
+                                   $"Latitude:\t {(object)geoPoint.CaptureInfo?.Latitude ?? "No CaptureInfo"}\n" +
+                                   $"Longitude:\t {(object)geoPoint.CaptureInfo?.Longitude ?? "No CaptureInfo"}\n" +
+                                   $"Location:\t {(object)geoPoint.CaptureInfo?.GeoLocation ?? "No CaptureInfo"}";
             }
             _tooltip.Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint;
             _tooltip.HorizontalOffset = kTooltipHorizontalOffset;
