@@ -107,11 +107,14 @@ namespace iXProcess
         public static bool AppIsReady
         {
             get => IMessageBoxService.AppIsReady;
-            // Every set, including setting false, drains the queue. If the service is still null
-            // at that point, each queued action throws on the null service.
+            // Every set, including setting false, drains the queue once the service is set.
             set
             {
                 IMessageBoxService.AppIsReady = value;
+                if (_service == null)
+                {
+                    return;
+                }
                 // The loop runs over the live list, so a queued popup that itself calls Show would
                 // add to the list mid-iteration and throw.
                 foreach (var item in _queue)

@@ -146,12 +146,16 @@ namespace P1WindowsFoundation.UiMessageBox
 		public static bool AppIsReady
 		{
 			get => IMessageBoxService.AppIsReady;
-			// Every setting of this property replays the whole queue. The queue is never cleared,
+			// Every setting of this property replays the whole queue once the service is set. The queue is never cleared,
 			// so setting it twice shows the queued popups twice. Setting it to false also replays
 			// them, but the service then returns None without showing anything.
 			set
 			{
 				IMessageBoxService.AppIsReady = value;
+				if (_service == null)
+				{
+					return;
+				}
 				foreach (var action in _queue)
 				{
 					// The returned tasks are not awaited; the service's own queue orders the
