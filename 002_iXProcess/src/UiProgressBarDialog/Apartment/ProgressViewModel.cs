@@ -348,7 +348,7 @@ namespace iXProcess.UiProgressBarDialog.Apartment
                 JobGroups.Add(jobGroup);
                 RequireUserToClose(requireUserToClose);
                 CleanUpCachedStates();
-            });
+            }, System.Windows.Threading.DispatcherPriority.Normal);
 
             return jobGroup;
         }

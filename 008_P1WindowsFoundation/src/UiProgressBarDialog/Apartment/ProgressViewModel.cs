@@ -366,7 +366,7 @@ namespace P1WindowsFoundation.UiProgressBarDialog.Apartment
                                           JobGroups.Add(group);
                                           RequireUserToClose(requireUserToClose);
                                           CleanUpCachedStates();
-                                      });
+                                      }, System.Windows.Threading.DispatcherPriority.Normal);
 
             return group;
         }
