@@ -59,8 +59,8 @@ namespace P1WindowsFoundation.Utils {
 
 
         /// <summary>
-        /// A rendering exception is only logged, and the save still runs afterwards. Returns the
-        /// path that CreateDocument built.
+        /// A rendering exception is logged and passed on to the caller, and nothing is saved.
+        /// Returns the path that CreateDocument built.
         /// </summary>
         public string CloseDocument() {
             // Create a renderer.
@@ -71,7 +71,8 @@ namespace P1WindowsFoundation.Utils {
                 renderer.RenderDocument();
             }
             catch (Exception e) {
-                Logger.LogDebug(e.Message);
+                Logger.LogError(e.Message);
+                throw;
             }
 
             // Save the PDF document.
