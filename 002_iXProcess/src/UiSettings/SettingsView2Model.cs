@@ -86,8 +86,8 @@ internal class SettingsViewModel : SettingsViewBase
     // been loaded and rendered; any previous cursor is disposed first.
     _busyCursor = new UiBusyCursor();
 
-    // A synchronous Invoke at ApplicationIdle priority blocks until lower-priority work is done.
-    Application.Current?.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() =>
+    // BeginInvoke at ApplicationIdle priority queues the removal without blocking; it runs after activation.
+    Application.Current?.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() =>
     {
       _busyCursor?.Dispose();
       _busyCursor = null;

@@ -25,10 +25,11 @@ namespace P1WindowsFoundation.Window
         private string _onCloseText;
 
         /// <summary>
-        /// The onCloseText argument is not stored, so OnCloseText starts as null.
+        /// The onCloseText argument is stored as the initial OnCloseText.
         /// </summary>
         public ClosableViewModel(string onCloseText = "Close")
         {
+            _onCloseText = onCloseText;
         }
 
         public CloseDelegate OnCloseDelegate { get; set; }
@@ -83,9 +84,9 @@ namespace P1WindowsFoundation.Window
                 _busyCursor = new UiBusyCursor();
             }
 
-            // Invoke with ApplicationIdle blocks until the queue drains; when already on the UI
-            // thread it runs synchronously.
-            System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => {
+            // BeginInvoke with ApplicationIdle queues the removal without blocking; it runs once the
+            // queue drains, after activation.
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => {
                 if (_busyCursor != null)
                 {
                     _busyCursor.Close();
