@@ -24,9 +24,10 @@ namespace P1WindowsFoundation.Window
 				// Runs in Loaded so the dialog opens while the hidden host window is shown
 				// modally; the result is captured for the caller.
 				ret = ((CommonDialog)(object)fileDialog).ShowDialog(); // compiler would not allow set fileDialog.ShowDialog directly
+				window.Close();
 			});
 			window.ShowDialog();
-			// Closing the host after the dialog returns ends the nested modal loop started by
+			// Closing the host in Loaded after the dialog returns ends the nested modal loop started by
 			// ShowDialog.
 			window.Close();
 
