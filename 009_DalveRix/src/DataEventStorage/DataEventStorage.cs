@@ -446,13 +446,16 @@ namespace DalveRix.DataEventStorage
         {
             try
             {
-                if (_settings.ContainsKey(key))
+                lock (_settings)
                 {
-                    _settings[key] = value;
-                }
-                else
-                {
-                    _settings.Add(key, value);
+                    if (_settings.ContainsKey(key))
+                    {
+                        _settings[key] = value;
+                    }
+                    else
+                    {
+                        _settings.Add(key, value);
+                    }
                 }
                 StartTimer();
             }
@@ -482,7 +485,11 @@ namespace DalveRix.DataEventStorage
 
             try
             {
-                var settingsJson = JsonSerializer.Serialize(_settings, options);
+                string settingsJson;
+                lock (_settings)
+                {
+                    settingsJson = JsonSerializer.Serialize(_settings, options);
+                }
                 var md5 = CreateMD5(settingsJson);
 
                 WriteAndFlushToFile(_fileName, settingsJson);
