@@ -70,6 +70,19 @@ public sealed class SettingsFileTests : IDisposable
     }
 
     [Fact]
+    public void SettingsOfMinorVersionNineImportIntoMinorVersionTen()
+    {
+        var overlap = new DataEvent<int>(Unique("Overlap"), 60);
+        var storage = Storage(overlap, new DataEvent<string>(Unique("Folder"), "x"));
+        var file = Path.Combine(_dir, "older.set");
+        new DataEventStorageFile("App", 1, 9, 5).Export(storage, file, DataEventStorageFile.VersionEnforcement.Version, null);
+        overlap.Data = 80;
+
+        Assert.True(new DataEventStorageFile("App", 1, 10, 5).Import(storage, file, null));
+        Assert.Equal(60, overlap.Data);
+    }
+
+    [Fact]
     public void OnlyChosenGroupsAreExportedAndRestored()
     {
         var overlap = new DataEvent<int>(Unique("Overlap"), 60);

@@ -248,11 +248,11 @@ namespace DalveRix.DataEventStorage
                     if (validFile && !bypassVersionCheck)
                     {
                         var success = true;
-                        double storedVersion = -1;
-                        double ourVersion = -1;
+                        Version storedVersion = null;
+                        Version ourVersion = null;
 
-                        success &= double.TryParse(version, out storedVersion);
-                        success &= double.TryParse(_ourVersion, out ourVersion);
+                        success &= Version.TryParse(version, out storedVersion);
+                        success &= Version.TryParse(_ourVersion, out ourVersion);
 
                         if (enforceVersionCheck != "0")
                         {
