@@ -46,6 +46,7 @@ namespace DalveRix.DataEvents
                         // The lock is released before logging and Signal because subscribers may
                         // read Data, and a SpinLock is not reentrant.
                         _lock.Exit(false);
+                        haveLock = false;
                         if(EnableNotify)
                             Logger.LogInformation(string.Format("DataEvent: {0}={1}",Name, _data.ToString()));
                         Signal();
@@ -55,7 +56,8 @@ namespace DalveRix.DataEvents
                 }
                 catch
                 {
-                    _lock.Exit(false);
+                    if (haveLock)
+                        _lock.Exit(false);
                 }
             }
         }
@@ -77,6 +79,7 @@ namespace DalveRix.DataEvents
                 // signals, even with a step of 0.
                 _data += step;
                 _lock.Exit(false);
+                haveLock = false;
                 if (EnableNotify)
                     Logger.LogInformation(string.Format("DataEvent: {0}={1}", Name, _data.ToString()));
                 Signal();
@@ -84,7 +87,8 @@ namespace DalveRix.DataEvents
             }
             catch
             {
-                _lock.Exit(false);
+                if (haveLock)
+                    _lock.Exit(false);
             }
         }
 
