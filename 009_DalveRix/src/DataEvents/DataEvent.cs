@@ -531,6 +531,7 @@ namespace DalveRix.DataEvents
                         // The lock is released before Signal because subscribers read Data from
                         // inside the same lock.
                         _lock.Exit(false);
+                        haveLock = false;
                         if (EnableNotify)
                             Logger.LogInformation(string.Format("DataEvent: {0}={1}",Name, _data?.ToString()));
                         Signal();
@@ -542,7 +543,8 @@ namespace DalveRix.DataEvents
                 {
                     // An exception from compare, copy or validate leaves the data unchanged and is
                     // swallowed.
-                    _lock.Exit(false);
+                    if (haveLock)
+                        _lock.Exit(false);
                 }
             }
         }
