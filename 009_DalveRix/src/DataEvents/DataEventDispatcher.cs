@@ -42,7 +42,14 @@ namespace DalveRix.DataEvents
                  // The link is enabled again before the handlers run, so a change they make can
                  // signal this subscriber once more.
                  dataEvent.SetEnableLink(key, true);
-                 _owner?.HandleDataEvent(clientId, dataEvent);
+                 try
+                 {
+                     _owner?.HandleDataEvent(clientId, dataEvent);
+                 }
+                 catch (Exception e)
+                 {
+                     Logger.LogError(e, "DataEvent: handling {0} failed", dataEvent.Name);
+                 }
                  // The action must run, since it counts down the event's completion.
                  action?.Invoke(dataEvent);
              }));
