@@ -28,6 +28,7 @@ namespace DalveRix.Logging
         readonly bool _appendToFile;
         private ISink _sink;
         private SinkConverter? _sinkConverter;
+        private LogEventLevel _sinkMinLevel = LogEventLevel.Debug;
         private Func<Serilog.Core.Logger> _factory;
         /// <summary>
         /// One log per name. Creating a log with an existing name disposes the old one and replaces
@@ -41,6 +42,7 @@ namespace DalveRix.Logging
             _logToTrace = logToTrace;
             _withoutTimestamp = withoutTimestamp;
             _sink = sink;
+            _sinkMinLevel = sinkMinLevel;
             _shouldMoveToPlanFolder = shouldMoveToPlanFolder;
             _appendToFile = appendToFile;
 
@@ -128,7 +130,7 @@ namespace DalveRix.Logging
             if (_sink != null)
             {
                 _sinkConverter = new SinkConverter(_sink);
-                loggerConfiguration.WriteTo.Sink(_sinkConverter, Serilog.Events.LogEventLevel.Debug);
+                loggerConfiguration.WriteTo.Sink(_sinkConverter, (Serilog.Events.LogEventLevel)_sinkMinLevel);
             }
 
             _log = loggerConfiguration.CreateLogger();
