@@ -199,6 +199,22 @@ public class UtilsTests
         Assert.False(File.Exists(Path.Combine(dest, "skip.log")));
     }
 
+    [Fact]
+    public void MoveThatCannotCopyAFileKeepsTheSource()
+    {
+        var source = Directory.CreateTempSubdirectory("src").FullName;
+        var dest = Path.Combine(Directory.CreateTempSubdirectory("dst").FullName, "moved");
+        var image = Path.Combine(source, "a.iiq");
+        File.WriteAllText(image, "a");
+
+        // Relative paths take the copy path, as a move to another volume does.
+        using (File.Open(image, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.ThrowsAny<IOException>(() => FileUtil.MoveDirectory(
+                Path.GetRelativePath(Environment.CurrentDirectory, source), Path.GetRelativePath(Environment.CurrentDirectory, dest)));
+
+        Assert.Equal("a", File.ReadAllText(image));
+    }
+
     class Texts : ResourceManager
     {
         public override string GetString(string name) => name == "Settings.Name: Overlap" ? "Overlap (%)" : null;

@@ -52,7 +52,7 @@ namespace DalveRix.Utils
                 try
                 {
                     Directory.CreateDirectory(destFolder);
-                    CopyDirectoryContent(sourceFolder, destFolder);
+                    CopyDirectoryContentStrict(sourceFolder, destFolder);
                 }
                 catch (Exception)
                 {
@@ -73,6 +73,18 @@ namespace DalveRix.Utils
                     Logger.LogWarning("Unable to cleanup source directory: " + e.Message);
                 }
             }
+        }
+
+        /// <summary>
+        /// Recursive copy that overwrites existing files and lets any failure propagate.
+        /// </summary>
+        private static void CopyDirectoryContentStrict(string sourceFolder, string destFolder)
+        {
+            Directory.CreateDirectory(destFolder);
+            foreach (string file in Directory.GetFiles(sourceFolder))
+                File.Copy(file, Path.Combine(destFolder, Path.GetFileName(file)), true);
+            foreach (string folder in Directory.GetDirectories(sourceFolder))
+                CopyDirectoryContentStrict(folder, Path.Combine(destFolder, Path.GetFileName(folder)));
         }
 
         /// <summary>
