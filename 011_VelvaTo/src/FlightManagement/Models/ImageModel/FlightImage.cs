@@ -175,6 +175,7 @@ public class FlightImage
         )
     {
         // Leaves ImageID at zero and Configuration at null.
+        this.IsMissed = true;
         this.TriggerPosition = triggerPosition;
         this.LineNumber = lineNumber;
         this.NumberInLine = numberInLine;
