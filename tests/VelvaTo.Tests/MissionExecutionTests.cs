@@ -64,4 +64,24 @@ public class MissionExecutionTests
 
         Assert.Contains(execution.LogList, e => e.Type == "E" && e.Message.Contains("{\"NumInLine\":2"));
     }
+
+    [Fact]
+    public void UnlistedEventLineDoesNotRepeatThePreviousValue()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Mission 2026-05-04 10.20.00");
+        Directory.CreateDirectory(folder);
+        File.WriteAllLines(Path.Combine(folder, "ExecutionLog.txt"), new[]
+        {
+            "2026-05-04 10:20:31.000 +00:00 ;Start Line;3;2417:123613;\"10:20:13\"",
+            "2026-05-04 10:20:32.000 +00:00 ;Pitch;1.5",
+            "2026-05-04 10:20:33.000 +00:00 ;Heading Mode;Auto",
+            "2026-05-04 10:20:50.000 +00:00 ;End Mission;Plan A;2417:123632;\"10:20:32\"",
+        });
+        File.WriteAllLines(Path.Combine(folder, "ImageLog.txt"), new[] { ImageLine(1, 123635, "55.1") });
+
+        var execution = new MissionExecution("Plan A", new List<string> { folder });
+
+        Assert.Equal(new[] { 1.5 }, Assert.Single(execution.LoggedLines).Info.Pitch);
+    }
+
 }

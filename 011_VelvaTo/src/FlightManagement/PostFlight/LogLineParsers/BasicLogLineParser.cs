@@ -570,7 +570,7 @@ public abstract class BasicLogLineParser : IDisposable
         {
             GPSHours = byte.Parse(parts[0]),
             GPSMinutes = byte.Parse(parts[1]),
-            GPSSeconds = double.Parse(parts[2])
+            GPSSeconds = double.Parse(parts[2], CultureInfo.InvariantCulture)
         };
 
         // Without a manual date the date fields stay zero, so IsValid is false unless the GPS week

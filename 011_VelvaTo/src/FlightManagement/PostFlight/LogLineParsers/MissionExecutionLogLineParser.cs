@@ -1,6 +1,7 @@
 namespace VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
 using System;
+using System.Globalization;
 using System.Threading;
 using FlightManagement.Helpers;
 using DalveRix.Logging;
@@ -70,14 +71,14 @@ public class MissionExecutionLogLineParser : BasicLogLineParser
         string[] parts = line.Split(";");
         if (parts.Length == 1)
         {
-            // A line with no ';' at all is the only case reported as Unknown with false.
+            // A line with no ';' at all is reported as Unknown with false.
             this.Type = LineType.Unknown;
             return false;
         }
 
         this.ParseTime(parts[0]);
 
-        // Event names not listed here return true and keep the Type from the previous line.
+        // Event names not listed here are reported as Unknown with false.
         switch (parts[1])
         {
             case "Start Mission":
@@ -95,15 +96,13 @@ public class MissionExecutionLogLineParser : BasicLogLineParser
             case "Start Line":
                 this.Type = LineType.StartLine;
                 this.StringValue = parts[2];
-                // double.Parse uses the current culture, so a decimal point in the log must match
-                // the machine's culture.
-                this.DoubleValue = double.Parse(this.StringValue);
+                this.DoubleValue = double.Parse(this.StringValue, CultureInfo.InvariantCulture);
                 this.ParseGPSTimes(parts[3], parts[4]);
                 break;
             case "End Line":
                 this.Type = LineType.EndLine;
                 this.StringValue = parts[2];
-                this.DoubleValue = double.Parse(this.StringValue);
+                this.DoubleValue = double.Parse(this.StringValue, CultureInfo.InvariantCulture);
                 this.ParseGPSTimes(parts[3], parts[4]);
                 break;
             case "Target Heading":
@@ -154,6 +153,9 @@ public class MissionExecutionLogLineParser : BasicLogLineParser
             case "Missed":
                 this.Type = LineType.MissedImage;
                 return this.ParseLoggedCapture(parts[2], parts[3], parts[4], parts[5], parts[6]);
+            default:
+                this.Type = LineType.Unknown;
+                return false;
         }
 
         return true;
@@ -175,7 +177,7 @@ public class MissionExecutionLogLineParser : BasicLogLineParser
     private void ParseDoubleValue(string value)
     {
         this.StringValue = value;
-        this.DoubleValue = double.Parse(value);
+        this.DoubleValue = double.Parse(value, CultureInfo.InvariantCulture);
     }
 
     private bool ParseLoggedCapture(string lineID, string capIndex, string lat, string lon, string time)
@@ -226,8 +228,8 @@ public class MissionExecutionLogLineParser : BasicLogLineParser
             this.Capture.Time = this.ParseGPSTime(time);
             this.Capture.Position = new Position
             {
-                Latitude = double.Parse(lat),
-                Longitude = double.Parse(lon)
+                Latitude = double.Parse(lat, CultureInfo.InvariantCulture),
+                Longitude = double.Parse(lon, CultureInfo.InvariantCulture)
             };
 
             if (this.Capture.State == LoggedImageState.Missed)
@@ -255,10 +257,10 @@ public class MissionExecutionLogLineParser : BasicLogLineParser
         Time dt = new Time
         {
             GpsWeeks = ushort.Parse(weekParts[0]),
-            GPSWeekSeconds = double.Parse(weekParts[1]),
+            GPSWeekSeconds = double.Parse(weekParts[1], CultureInfo.InvariantCulture),
             GPSHours = byte.Parse(timeParts[0]),
             GPSMinutes = byte.Parse(timeParts[1]),
-            GPSSeconds = double.Parse(timeParts[2]),
+            GPSSeconds = double.Parse(timeParts[2], CultureInfo.InvariantCulture),
             Day = this.LogLineTime.Day,
             Month = this.LogLineTime.Month,
             Year = this.LogLineTime.Year,
