@@ -85,6 +85,7 @@ namespace VelvaTo.JsonConverters
                             break;
                         default:
                             // Ignorez les propriétés non reconnues
+                            reader.Skip();
                             break;
                     }
                 }
