@@ -52,6 +52,7 @@ namespace VelvaTo.JsonConverters
                             break;
                         default:
                             // Ignorez les propriétés non reconnues
+                            reader.Skip();
                             break;
                     }
                 }
