@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using VelvaTo.FlightManagement.PostFlight;
+using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
 namespace VelvaTo.Tests;
 
@@ -84,4 +86,13 @@ public class MissionExecutionTests
         Assert.Equal(new[] { 1.5 }, Assert.Single(execution.LoggedLines).Info.Pitch);
     }
 
+    [Fact]
+    public void EstimatedSpeedMarkersSurviveSaveAndReload()
+    {
+        var image = JsonSerializer.Deserialize<BasicLogLineParser.LoggedImage>("{\"GroundSpeed\":60,\"GsEst\":true,\"GroundTrack\":90,\"VerticalSpeed\":1,\"VsEst\":true,\"ShutterSpeed\":0.001,\"Aperture\":5.6}");
+
+        var read = JsonSerializer.Deserialize<BasicLogLineParser.LoggedImage>(JsonSerializer.Serialize(image));
+
+        Assert.Equal((true, true), (read.GsEst, read.VsEst));
+    }
 }

@@ -157,7 +157,7 @@ namespace VelvaTo.JsonConverters
         }
 
         /// <summary>
-        /// GsEst and VsEst are read but never written, so they do not survive a save and reload.
+        /// GsEst and VsEst are written next to the speeds they mark, so they survive a save and reload.
         /// </summary>
         public override void Write(Utf8JsonWriter writer, LoggedImage value, JsonSerializerOptions options)
         {
@@ -189,8 +189,10 @@ namespace VelvaTo.JsonConverters
             writer.WriteString("MissionFolder", value.MissionFolder);
 
             writer.WriteNumber("GroundSpeed", value.GroundSpeed);
+            writer.WriteBoolean("GsEst", value.GsEst);
             writer.WriteNumber("GroundTrack", value.GroundTrack);
             writer.WriteNumber("VerticalSpeed", value.VerticalSpeed);
+            writer.WriteBoolean("VsEst", value.VsEst);
             writer.WritePropertyName("FootprintCorners");
             writer.WriteStartArray();
 
