@@ -32,12 +32,11 @@ namespace VelvaTo.Utils.BoundingBoxFinderTest
                 return (null, null, null); // Tuple of null GeoPoints if no valid geopoints extremities found
             }
 
-            // The latitude indices are crossed on purpose: the top edge is read from minLatIndex
-            // and the bottom edge from maxLatIndex, and FindCenterPoint only averages, so the
-            // centre is unaffected.
-            double maxLat = geoPoints[minLatIndex].Latitude.Degrees; // minLatIndex return the latitude closest to the South pole. must be use the north
+            // The top edge is read from maxLatIndex and the bottom edge from minLatIndex, and
+            // FindCenterPoint only averages, so the centre does not depend on their order.
+            double maxLat = geoPoints[maxLatIndex].Latitude.Degrees; // maxLatIndex returns the latitude closest to the North pole.
             double minLon = geoPoints[minLonIndex].Longitude.Degrees;
-            double minLat = geoPoints[maxLatIndex].Latitude.Degrees;
+            double minLat = geoPoints[minLatIndex].Latitude.Degrees;
             double maxLon = geoPoints[maxLonIndex].Longitude.Degrees;
 
             // FindCenterPoint throws ArgumentException when both latitudes and both longitudes are
