@@ -192,8 +192,9 @@ public class MathExtended
 	public static double RelativeAngleBetweenGeoPoints(GeoPoint p1, GeoPoint p2)
 	{
 		double deltaLon = p2.Longitude.Degrees - p1.Longitude.Degrees;
-		double y = Math.Sin(deltaLon) * Math.Cos(p2.Latitude.Degrees);
-		double x = Math.Cos(p1.Latitude.Degrees) * Math.Sin(p2.Latitude.Degrees) - Math.Sin(p1.Latitude.Degrees) * Math.Cos(p2.Latitude.Degrees) * Math.Cos(deltaLon);
+		deltaLon = ConvertToRadians(deltaLon);
+		double y = Math.Sin(deltaLon) * Math.Cos(p2.Latitude.Radians);
+		double x = Math.Cos(p1.Latitude.Radians) * Math.Sin(p2.Latitude.Radians) - Math.Sin(p1.Latitude.Radians) * Math.Cos(p2.Latitude.Radians) * Math.Cos(deltaLon);
 		// Atan2 lies in [-180, 180] degrees, so after adding 360 the returned value lies in [180,
 		// 540].
 		double angle = Math.Atan2(y, x) * (180 / Math.PI);
@@ -348,6 +349,10 @@ public class MathExtended
 	public static Position GetClosestPointOnLine(Position A, Position B, Position P)
 	{
 		// Coordinates are treated as a flat plane, with latitude as x and longitude as y.
+		if (B.Latitude == A.Latitude)
+			return new Position { Latitude = A.Latitude, Longitude = P.Longitude };
+		if (B.Longitude == A.Longitude)
+			return new Position { Latitude = P.Latitude, Longitude = A.Longitude };
 		var slope = (B.Longitude - A.Longitude) / (B.Latitude - A.Latitude);
 		var intercept = -slope * A.Latitude + A.Longitude;
 
@@ -679,7 +684,7 @@ public class MathExtended
 	{
 		double delta = Math.Abs(AbsAngleDegrees(a) - AbsAngleDegrees(b));
 
-		int sign = AbsAngleDegrees(a) > AbsAngleDegrees(b) || delta >= 180.0 ? -1 : 1;
+		int sign = (AbsAngleDegrees(a) > AbsAngleDegrees(b)) ^ (delta >= 180.0) ? -1 : 1;
 
 		// The magnitude is the shorter arc. For example, a = 10 and b = 40 give delta 30, sign +1,
 		// and a result of 30.
