@@ -95,6 +95,22 @@ public class CollectionEventTests
     }
 
     [Fact]
+    public async Task UnsubscribingFirstThenSecondStopsBoth()
+    {
+        var collection = new NotifyCollection<string>();
+        using var dataEvent = new DataEventForCollection<string>("Cameras", collection, TaskScheduler.Default);
+        int first = 0, second = 0;
+        var firstKey = await dataEvent.Subscribe(_ => first++, TaskScheduler.Default);
+        var secondKey = await dataEvent.Subscribe(_ => second++, TaskScheduler.Default);
+
+        dataEvent.Unsubscribe(firstKey);
+        dataEvent.Unsubscribe(secondKey);
+        collection.Add("a");
+
+        Assert.Equal((1, 1), (first, second));
+    }
+
+    [Fact]
     public async Task DisposedEventRefusesSubscribers()
     {
         var dataEvent = new DataEventForCollection<int>("Empty", new NotifyCollection<int>(), TaskScheduler.Default);

@@ -76,7 +76,7 @@ namespace EngineUtils
                 if (subscriptionKey < 0 || subscriptionKey > list.Count - 1)
                     return;
 
-                list.RemoveAt(subscriptionKey);
+                list[subscriptionKey] = null;
             }).Wait();
         }
 
@@ -88,7 +88,7 @@ namespace EngineUtils
             var notificationContext = TaskScheduler.Current;
             // Blocks until every handler has finished; once disposed, the wait ends with
             // OperationCanceledException.
-            Task.WhenAll(_subscribers.PerformAsync(list => list.Select(subscriber => subscriber.NotifyAsync(args, notificationContext)))
+            Task.WhenAll(_subscribers.PerformAsync(list => list.Where(subscriber => subscriber != null).Select(subscriber => subscriber.NotifyAsync(args, notificationContext)))
                     .Result)
                 .Wait(_forceNotificationAbort.Token);
         }
@@ -99,7 +99,7 @@ namespace EngineUtils
                 return;
 
             var notificationContext = TaskScheduler.Current;
-            _subscribers.PerformAsync(list => list[subscriptionKey].NotifyAsync(args, _notifyContext))
+            _subscribers.PerformAsync(list => list[subscriptionKey]?.NotifyAsync(args, _notifyContext) ?? Task.CompletedTask)
                 .Result
                 .Wait(_forceNotificationAbort.Token);
         }
