@@ -90,9 +90,10 @@ namespace EngineUtils
                 fixed (byte* ptrToMemory = &span.Span.GetPinnableReference())
                 {
                     // NoBuffering requires sector-aligned address and length, so the whole aligned
-                    // length is written and the file ends up AlignedLength bytes long, padding
-                    // included.
+                    // length is written with zeroed padding; the file is cut back to the requested
+                    // size afterwards.
                     var nNumberOfBytesToWrite = alignedBuffer.AlignedLength;
+                    new Span<byte>(ptrToMemory + span.Length, nNumberOfBytesToWrite - span.Length).Clear();
                     // the use of the ALIGNED size - filesystem wants any multiple of 512 bytes( but can be configured up to 4096)
                     bool written = PInvokes.WriteFile(fileHandle.DangerousGetHandle(),
                         new IntPtr(ptrToMemory),
@@ -104,6 +105,8 @@ namespace EngineUtils
                         throw new IOException($"Failed to write data to {filename} (isWritten = {written}). Error {Marshal.GetLastWin32Error()}", Marshal.GetHRForLastWin32Error());
                 }
             }
+            using (var file = new FileStream(filename, FileMode.Open, FileAccess.Write, FileShare.None))
+                file.SetLength(alignedBuffer.Memory.Length);
         }
 
         /// <summary>
