@@ -81,7 +81,7 @@ public class MessageBoxService : IMessageBoxService
       // the same message.
       string messageId = title + message;
 
-      if (buttons == MessageBoxButton.OK)
+      if (buttons == MessageBoxButton.OK && contentView is null)
       {
         // only add to HashSet if the buttons are OK
         lock (_messageIdSet)
@@ -150,8 +150,8 @@ public class MessageBoxService : IMessageBoxService
 
             lock (_messageIdSet)
             {
-              // For non-OK dialogs the key was never added; Remove then just returns false.
-              _messageIdSet.Remove(messageId);
+              // For non-OK and content dialogs the key was never added, so only plain OK dialogs free it.
+              if (contentView is null) _messageIdSet.Remove(messageId);
             }
 
             if (viewModel.WindowParent is not null && !viewModel.WindowParent.IsActive)
@@ -231,8 +231,7 @@ public class MessageBoxService : IMessageBoxService
     /// <param name="contentView">a Caliburn viewmodel</param>
     public Task<MessageBoxResult> ShowWithContent(string title, INotifyPropertyChanged contentView, Window window)
     {
-        // The message is empty, so the duplicate key is the title alone. Two OK content dialogs
-        // with the same title collapse even when their content differs.
+        // The message is empty; content dialogs are not checked for duplicates, so each is shown.
         return Show(title, "", MessageBoxButton.OK, null, null, null, null, contentView, window);
     }
 

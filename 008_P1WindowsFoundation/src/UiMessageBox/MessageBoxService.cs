@@ -107,7 +107,7 @@ namespace P1WindowsFoundation.UiMessageBox
 			var messageId = title + message;
 
 			//Check for messages that is just information and that has already been shown
-			if (MessageBoxButton.OK == buttons)
+			if (MessageBoxButton.OK == buttons && contentView == null)
 			{
 				lock (_messageIdSet)
 				{
@@ -154,7 +154,7 @@ namespace P1WindowsFoundation.UiMessageBox
 					messageBoxResult = mbvm.MessageBoxResult;
 					taskCompletionSource.TrySetResult(messageBoxResult);
 					
-					lock (_messageIdSet) { _messageIdSet.Remove(messageId); }
+					if (contentView == null) { lock (_messageIdSet) { _messageIdSet.Remove(messageId); } }
 					if (mbvm.WindowParent != null)
 					{
 						// Gives focus back to the parent window once the dialog closes.
