@@ -860,7 +860,7 @@ namespace ObvoNo.Model
 
         private List<GeoPoint> DoReadLocationsFile(string filePath)
         {
-            List<(double Latitude, double Lonitude)>? allLocations = null;
+            List<(double Latitude, double Longitude)>? allLocations = null;
 
             var geoLocationReader = new GeoLocationReader(filePath, out allLocations);
 
