@@ -727,8 +727,8 @@ namespace ObvoNo.Model
             }
             // The points are reordered to start at the north-west-most point so that edges A to D
             // always start from the same corner.
-            var (newGeoPoints, seqShif) = GeoRelative.ResequencePointsFromNorthwestMostPoint(geoPointList);
-            if (seqShif > 0)
+            var (newGeoPoints, seqShift) = GeoRelative.ResequencePointsFromNorthwestMostPoint(geoPointList);
+            if (seqShift > 0)
             {
                 Logger.LogInformation($"Points resequenced");
                 footPrintText = footPrintText + " Resequenced";
@@ -2254,11 +2254,11 @@ namespace ObvoNo.Model
                 List<DataPoint> outlierPoints = new();
                 GeoPoint currSiteGeoPoint = null;
 
-                for ( int iSile=0; iSile < clusterCount; iSile++)
+                for ( int iSite=0; iSite < clusterCount; iSite++)
                 {
                     // Clusters are numbered from 1. This is why selecting cluster index 0 matches
                     // nothing and index 1 picks the first cluster.
-                    siteClusters[iSile] = new(iSile + 1, null, new List<DataPoint>());
+                    siteClusters[iSite] = new(iSite + 1, null, new List<DataPoint>());
                 }
 
                 for (int iPoint=0; iPoint < clusters.Length; iPoint++)

@@ -1831,7 +1831,7 @@ public class TimeAndPlaceView : FrameworkElement
                 var capts = geoPoint.DataPoint.GeoPointSet.Count;
                 var dataPointFrom = geoPoint.DataPoint.GeoPointSet[0];
                 // The "CaptIdxs" range runs from the first to the last capture in the point's set.
-                var dataPointtTo = geoPoint.DataPoint.GeoPointSet[capts - 1];
+                var dataPointTo = geoPoint.DataPoint.GeoPointSet[capts - 1];
                 var eventIds = geoPoint.DataPoint.GeoPointSet.Select(x => x.EventId).Distinct();
                 var ids = string.Join(",", eventIds.Select(eid => eid).OrderBy(eid => eid));
                 var cameras = geoPoint.DataPoint.GeoPointSet.Select(x => x.CameraSerialNo).Distinct();
@@ -1846,7 +1846,7 @@ public class TimeAndPlaceView : FrameworkElement
                                        $"Captures:\t {geoPoint.DataPoint.GeoPointSet.Count}\n" + 
                                        $"EventIDs:\t {ids}\n" +
                                        $"Cameras :\t {cams}\n" +
-                                       $"CaptIdxs:\t {dataPointFrom.Index} -> {dataPointtTo.Index}\n" +
+                                       $"CaptIdxs:\t {dataPointFrom.Index} -> {dataPointTo.Index}\n" +
                                        $"iCluster:\t {geoPoint.ClusterIndex}\n" +
                                        $"Site Tag:\t {siteTag}\n" +
                                        $"Timestamp:\t {time}\n" +
@@ -1868,7 +1868,7 @@ public class TimeAndPlaceView : FrameworkElement
                                        $"Captures:\t {geoPoint.DataPoint.GeoPointSet.Count}\n" + 
                                        $"EventIDs:\t {ids}\n" +
                                        $"Cameras :\t {cams}\n" +
-                                       $"CaptIdxs:\t {dataPointFrom.Index} -> {dataPointtTo.Index}\n" +
+                                       $"CaptIdxs:\t {dataPointFrom.Index} -> {dataPointTo.Index}\n" +
                                        $"iCluster:\t {geoPoint.ClusterIndex}\n" +
                                        $"Site Tag:\t {siteTag}\n" +
                                        $"Timestamp:\t {time}\n" +
@@ -1910,9 +1910,9 @@ public class TimeAndPlaceView : FrameworkElement
             // not only the points.
             var capts = line.Points.Sum(p => p.GeoPointSet.Count);
             var dataPointFrom = line.Points[0];
-            var dataPointtTo = line.Points[pointCount - 1];
+            var dataPointTo = line.Points[pointCount - 1];
             var gpFrom = dataPointFrom.GeoPoint.DataPoint.GeoPointSet[0];
-            var gpTo = dataPointtTo.GeoPoint.DataPoint.GeoPointSet[dataPointtTo.GeoPoint.DataPoint.GeoPointSet.Count - 1];
+            var gpTo = dataPointTo.GeoPoint.DataPoint.GeoPointSet[dataPointTo.GeoPoint.DataPoint.GeoPointSet.Count - 1];
             string connectivity = line.HasContiguousEventIds ? "EventIds OK" : "EventId sequence has gaps!";
             string siteTag = dataPointFrom.GeoPoint.Site != null ? dataPointFrom.GeoPoint.Site.Tag : kUnknownSiteText;
             var time1 = new DateTime(gpFrom.Timestamp);
@@ -1940,7 +1940,7 @@ public class TimeAndPlaceView : FrameworkElement
                                    $"Points:\t {pointCount}\n" +
                                    $"TotalCaps:\t {capts}\n" +
                                    $"PointCaps:\t {line.AverageCaptureCount}\n" +
-                                   $"PointIdxs:\t {dataPointFrom.GeoPoint.Index} -> {dataPointtTo.GeoPoint.Index}\n" +
+                                   $"PointIdxs:\t {dataPointFrom.GeoPoint.Index} -> {dataPointTo.GeoPoint.Index}\n" +
                                    $"CaptrIdxs:\t {gpFrom.Index} -> {gpTo.Index}\n" +
                                    $"Time from:\t {time1}\n" +
                                    $"Time to  :\t {time2}\n" +
@@ -1957,7 +1957,7 @@ public class TimeAndPlaceView : FrameworkElement
                                    $"Points:\t {pointCount}\n" +
                                    $"TotalCaps:\t {capts}\n" +
                                    $"PointCaps:\t {line.AverageCaptureCount}\n" +
-                                   $"PointIdxs:\t {dataPointFrom.GeoPoint.Index} -> {dataPointtTo.GeoPoint.Index}\n" +
+                                   $"PointIdxs:\t {dataPointFrom.GeoPoint.Index} -> {dataPointTo.GeoPoint.Index}\n" +
                                    $"CaptrIdxs:\t {gpFrom.Index} -> {gpTo.Index}\n" +
                                    $"Time from:\t {time1}\n" +
                                    $"Time to  :\t {time2}\n" +

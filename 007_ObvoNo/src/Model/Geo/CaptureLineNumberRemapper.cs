@@ -35,7 +35,7 @@ namespace ObvoNo.Model.Geo
                 // The sorted copy feeds only the contiguity check; the renumbering below uses the
                 // group in original input order.
                 var lineGroup = originalLinesInBearing.OrderBy(l => l.Number).ToList();
-                var countinguous = IsLineNumberingContiguous(lineGroup);
+                var contiguous = IsLineNumberingContiguous(lineGroup);
                 // Each group is numbered from its own minimum or maximum, so two groups can end up
                 // with overlapping numbers.
                 var reMapped = RemapLineNumbers(originalLinesInBearing);
@@ -201,15 +201,15 @@ namespace ObvoNo.Model.Geo
             var bearingFrequency = captureLineGroup
                 .GroupBy(l => l.Bearing)
                 .ToDictionary(g => g.Key, g => g.Count());
-            Bearing mostCommonLineDiriction;
+            Bearing mostCommonLineDirection;
             // This is only reached with at least one line, so this branch never runs.
             if (bearingFrequency.Count == 0)
             {
-                mostCommonLineDiriction = Bearing.None;
+                mostCommonLineDirection = Bearing.None;
             }
             else
             {
-                mostCommonLineDiriction = bearingFrequency
+                mostCommonLineDirection = bearingFrequency
                     .OrderByDescending(kv => kv.Value)
                     .ThenBy(kv => kv.Key) // resolves ties by lower enum order
                     .First().Key;
@@ -236,7 +236,7 @@ namespace ObvoNo.Model.Geo
             bool preferIncreasing = increasing >= decreasing;
             // The result is a heading across the flight direction, not along it. It is flipped
             // when the existing numbers mostly fall.
-            Bearing perpendicularBearing = BearingCalculator.Perpendicular(mostCommonLineDiriction);
+            Bearing perpendicularBearing = BearingCalculator.Perpendicular(mostCommonLineDirection);
             return preferIncreasing
                 ? perpendicularBearing
                 : BearingCalculator.PolarOpposite(perpendicularBearing);

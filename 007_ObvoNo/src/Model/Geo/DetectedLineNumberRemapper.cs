@@ -32,7 +32,7 @@ public static class DetectedLineNumberRemapper
             // Unlike the capture remapper, the sorted list is the one renumbered here, so old
             // numbering order decides the order within a group.
             var lineGroup = originalLinesInBearing.OrderBy(l => l.Number).ToList();
-            var countinguous = IsLineNumberingContiguous(lineGroup);
+            var contiguous = IsLineNumberingContiguous(lineGroup);
 
             // lineNo is passed by reference and carries on into the next group. For example,
             // groups of 3 and 2 lines get numbers 1 to 3 and 4 to 5.
@@ -307,15 +307,15 @@ public static class DetectedLineNumberRemapper
         var bearingFrequency = captureLineGroup
             .GroupBy(l => l.Bearing)
             .ToDictionary(g => g.Key, g => g.Count());
-        Bearing mostCommonLineDiriction;
+        Bearing mostCommonLineDirection;
         // At least one line exists here, so this branch never runs.
         if (bearingFrequency.Count == 0)
         {
-            mostCommonLineDiriction = Bearing.None;
+            mostCommonLineDirection = Bearing.None;
         }
         else
         {
-            mostCommonLineDiriction = bearingFrequency
+            mostCommonLineDirection = bearingFrequency
                 .OrderByDescending(kv => kv.Value)
                 .ThenBy(kv => kv.Key) // resolves ties by lower enum order
                 .First().Key;
@@ -336,12 +336,12 @@ public static class DetectedLineNumberRemapper
             }
         }
         bool preferIncreasing = increasing >= decreasing;
-        Bearing perpendicularBearing = BearingCalculator.Perpendicular(mostCommonLineDiriction);
+        Bearing perpendicularBearing = BearingCalculator.Perpendicular(mostCommonLineDirection);
         Bearing other = preferIncreasing
             ? perpendicularBearing
             : BearingCalculator.PolarOpposite(perpendicularBearing);
         // Returns the dominant line bearing together with a crossing heading that follows the old
         // numbering trend. A tie between up and down steps favours the increasing side.
-        return (mostCommonLineDiriction, other);
+        return (mostCommonLineDirection, other);
     }
 }

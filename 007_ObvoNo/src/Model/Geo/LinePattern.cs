@@ -159,8 +159,8 @@ namespace ObvoNo.Model.Geo {
         public void RotateOverlappingSlice(int sliceStartIndex, int sliceCount, bool reverseSliceAssignments, int destinationStartIndex) {
             // Calculate the region of overlap
             int minIndex = Math.Min(sliceStartIndex, destinationStartIndex);
-            int maxiIndex = Math.Max(sliceStartIndex + sliceCount, destinationStartIndex + sliceCount);
-            int totalRegionSize = maxiIndex - minIndex;
+            int maxIndex = Math.Max(sliceStartIndex + sliceCount, destinationStartIndex + sliceCount);
+            int totalRegionSize = maxIndex - minIndex;
 
             // Temporary storage for the current slice data
             var tempSliceData = new List<(int, char, List<CapturePoint>)>(totalRegionSize);
