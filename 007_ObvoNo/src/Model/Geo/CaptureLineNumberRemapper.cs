@@ -59,7 +59,7 @@ namespace ObvoNo.Model.Geo
             // Decides whether this group counts up from its lowest number or down from its
             // highest, using the heading derived from the dominant bearing and the existing
             // numbering trend.
-            bool increasingLineNumbers = BearingCalculator.IsIncreasingDirection(FindPredominamtMappingDirection(lineGroup));
+            bool increasingLineNumbers = BearingCalculator.IsIncreasingDirection(FindPredominantMappingDirection(lineGroup));
             // The new numbers reuse the old span's start. For example, old numbers 3, 7 and 5 give
             // a range of 3 to 7, and the lines become 3, 4, 5 counting up or 7, 6, 5 counting
             // down.
@@ -191,7 +191,7 @@ namespace ObvoNo.Model.Geo
             }
             return (minLineNo, maxLineNo);
         }
-        public static Bearing FindPredominamtMappingDirection(List<CaptureLine> captureLineGroup)
+        public static Bearing FindPredominantMappingDirection(List<CaptureLine> captureLineGroup)
         {
             if (captureLineGroup == null || captureLineGroup.Count == 0)
             {

@@ -53,7 +53,7 @@ public static class DetectedLineNumberRemapper
         {
             return new List<ObvoNo.Model.Line.DetectedLine>();
         }
-        var (smallerBearing, largerBearing) = FindPredominamtDirections(lineGroup);
+        var (smallerBearing, largerBearing) = FindPredominantDirections(lineGroup);
         List<DataPoint> dataPoints = new List<DataPoint>();
         foreach (var line in lineGroup) 
         {
@@ -297,7 +297,7 @@ public static class DetectedLineNumberRemapper
         }
         return (minLineNo, maxLineNo);
     }
-    public static (Bearing, Bearing) FindPredominamtDirections(List<ObvoNo.Model.Line.DetectedLine> captureLineGroup)
+    public static (Bearing, Bearing) FindPredominantDirections(List<ObvoNo.Model.Line.DetectedLine> captureLineGroup)
     {
         if (captureLineGroup == null || captureLineGroup.Count == 0)
         {
