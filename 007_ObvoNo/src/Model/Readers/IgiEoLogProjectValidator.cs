@@ -137,21 +137,21 @@ public static class IgiEoLogProjectValidator
 
         // Order the projects by their group size (descending), then by name,
         // and build the file paths in that project order
-        var orderedFilePaths = uniqueProjects
+        var orderedProjects = uniqueProjects
             .OrderByDescending(kvp => projectToPaths[kvp].Count)
             .ThenBy(kvp => kvp)
             .ToList();
 
-        var orderedFilePaths2 = new List<string>();
-        foreach (var orderedFilePath in orderedFilePaths)
+        var orderedFilePaths = new List<string>();
+        foreach (var project in orderedProjects)
         {
-            if (projectToPaths.TryGetValue(orderedFilePath, out var pathss))
+            if (projectToPaths.TryGetValue(project, out var paths))
             {
-                orderedFilePaths2.AddRange(pathss);
+                orderedFilePaths.AddRange(paths);
             }
         }
 
-        return (orderedFilePaths, orderedFilePaths2, filesWithoutProjects);
+        return (orderedProjects, orderedFilePaths, filesWithoutProjects);
     }
 
     

@@ -39,7 +39,7 @@ namespace ObvoNo.Model.Readers
         {
             var c = IgiEoLogProjectValidator.ClassifyFilesForMultipleProjects(paths);
             var labelledProjects = c.uniqueProjects;
-            var mismatchProjects = c.orderedFilePaths;
+            var orderedFilePaths = c.orderedFilePaths;
 
             if (labelledProjects.Count > 0)
             {
@@ -51,13 +51,13 @@ namespace ObvoNo.Model.Readers
 
             // When the classifier finds no file with a project name, every path is read.
             // Otherwise only the files with a project name are read, grouped by project.
-            if (mismatchProjects.Count == 0)
+            if (orderedFilePaths.Count == 0)
                 foreach (var l in paths)
-                    mismatchProjects.Add(l);
+                    orderedFilePaths.Add(l);
 
 
             var listAllCaptures = new List<CaptureInfo>();
-            foreach (var path in mismatchProjects)
+            foreach (var path in orderedFilePaths)
             {
                 try
                 {
