@@ -510,10 +510,10 @@ public class TimeAndPlaceView : FrameworkElement
 
     private static void OnIsTileModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        TimeAndPlaceView marker = (TimeAndPlaceView)d;
+        TimeAndPlaceView view = (TimeAndPlaceView)d;
         bool showTiles = (bool) e.NewValue;
 
-        marker.OnIsTileModeChanged(showTiles);
+        view.OnIsTileModeChanged(showTiles);
     }
 
     private void OnIsTileModeChanged(bool isActive)
@@ -549,10 +549,10 @@ public class TimeAndPlaceView : FrameworkElement
     
     private static void OnIsHeatModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        TimeAndPlaceView marker = (TimeAndPlaceView)d;
+        TimeAndPlaceView view = (TimeAndPlaceView)d;
         bool showHeat = (bool) e.NewValue;
 
-        marker.OnIsHeatModeChanged(showHeat);
+        view.OnIsHeatModeChanged(showHeat);
     }
 
     /// <summary>
@@ -615,10 +615,10 @@ public class TimeAndPlaceView : FrameworkElement
 
     private static void OnShowCompassClockChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        TimeAndPlaceView marker = (TimeAndPlaceView)d;
+        TimeAndPlaceView view = (TimeAndPlaceView)d;
         bool show = (bool)e.NewValue;
 
-        marker.OnShowCompassClockChanged(show);
+        view.OnShowCompassClockChanged(show);
     }
 
     private void OnShowCompassClockChanged(bool show)
@@ -636,8 +636,8 @@ public class TimeAndPlaceView : FrameworkElement
 
     private static void OnPointRevealModeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        TimeAndPlaceView marker = (TimeAndPlaceView)d;
-        marker.OnRevealPointModeChanged();
+        TimeAndPlaceView view = (TimeAndPlaceView)d;
+        view.OnRevealPointModeChanged();
     }
 
     public int RevealPointId
@@ -648,10 +648,10 @@ public class TimeAndPlaceView : FrameworkElement
 
     private static void OnRevealPointIdChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        TimeAndPlaceView marker = (TimeAndPlaceView)d;
+        TimeAndPlaceView view = (TimeAndPlaceView)d;
         int id = (int)e.NewValue;
 
-        marker.OnRevealPointIdChanged(id);
+        view.OnRevealPointIdChanged(id);
     }
 
     /// <summary>
@@ -1105,11 +1105,11 @@ public class TimeAndPlaceView : FrameworkElement
         
         foreach (var visual in _visualLines)
         {
-            if (visual is LineVisual pv)
+            if (visual is LineVisual lv)
             {
                 // Erase the previously drawn line
-                pv.RenderOpen().Close();
-                lvs.Add(pv);
+                lv.RenderOpen().Close();
+                lvs.Add(lv);
             }
         }
         foreach (var lineVisual in lvs)
