@@ -120,10 +120,10 @@ public partial class LineDetector
         // Site extent in meters: widths along the north and south edges and heights along the west
         // and east edges, averaged. Over the site's box in normalized units they give the meters
         // per normalized unit, which overlap analysis uses to turn normalized X/Y into meters.
-        double WN = dl(minWE, maxWE, maxSN, maxSN);
-        double WS = dl(minWE, maxWE, minSN, minSN);
-        double HW = dl(minWE, minWE, minSN, maxSN);
-        double HE = dl(maxWE, maxWE, minSN, maxSN);
+        double WN = GetDistanceMeters(minWE, maxWE, maxSN, maxSN);
+        double WS = GetDistanceMeters(minWE, maxWE, minSN, minSN);
+        double HW = GetDistanceMeters(minWE, minWE, minSN, maxSN);
+        double HE = GetDistanceMeters(maxWE, maxWE, minSN, maxSN);
         double avgW = (WN + WS) / 2.0;
         double avgH = (HW + HE) / 2.0;
         Logger.LogDebug($"Bounding area: WN={WN:F0} WS={WS:F0} W={avgW:F0}m HW={HW:F0} HE={HE:F0} H={avgH:F0}m");
@@ -423,18 +423,18 @@ public partial class LineDetector
         {
             // Of all captures at this position, the one with the highest IgiNumberInLine supplies
             // the exported numbering.
-            CaptureInfo zzz = p.GeoPointSet.Select(i => i.CaptureInfo).MaxBy(i => i.IgiNumberInLine);
+            CaptureInfo captureInfo = p.GeoPointSet.Select(i => i.CaptureInfo).MaxBy(i => i.IgiNumberInLine);
             // The counter restarts at 1 whenever the exported line changes or the exported
             // numbering restarts at 1.
-            if (zzz.IgiLineNumber != currLineNo || zzz.IgiNumberInLine == 1)
+            if (captureInfo.IgiLineNumber != currLineNo || captureInfo.IgiNumberInLine == 1)
             {
                 noInLine = 1;
             }
 
-            if (zzz.IgiLineNumber > 0 && zzz.IgiNumberInLine > 0)
+            if (captureInfo.IgiLineNumber > 0 && captureInfo.IgiNumberInLine > 0)
             {
-                int line = zzz.IgiLineNumber;
-                int noinline = zzz.IgiNumberInLine;
+                int line = captureInfo.IgiLineNumber;
+                int noinline = captureInfo.IgiNumberInLine;
 
                 if (!fixNoInLine)
                 {
@@ -455,7 +455,7 @@ public partial class LineDetector
                     dict[line].Add(noinline);
                 }
 
-                p.LineNumber = zzz.IgiLineNumber;
+                p.LineNumber = captureInfo.IgiLineNumber;
 
                 if (fixNoInLine)
                 {
@@ -723,7 +723,7 @@ public partial class LineDetector
     /// Distance between (longitude x0, latitude y0) and (longitude x1, latitude y1). The argument
     /// order is x0, x1, y0, y1.
     /// </summary>
-    internal static double dl(double x0, double x1, double y0, double y1)
+    internal static double GetDistanceMeters(double x0, double x1, double y0, double y1)
     {
         var pos1 = new Position
         {
