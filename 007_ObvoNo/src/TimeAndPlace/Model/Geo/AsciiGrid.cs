@@ -68,7 +68,7 @@ internal static class AsciiGrid
         var markers = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
         for(var ptIndex = 0; ptIndex < Math.Min(points.Count, markers.Length); ptIndex++)
         {
-            var (y, x) = points[ptIndex].ConvertToArrayIndices2();
+            var (y, x) = points[ptIndex].ConvertToArrayIndicesReversedY();
             grid[y, x] = markers[ptIndex];
         }
 
@@ -218,7 +218,7 @@ internal static class AsciiGrid
     /// <summary>
     /// convert unit interval to ascii indexes with reversed y-axis
     /// </summary>
-    internal static (int, int) ConvertToArrayIndices2(this Point2D p)
+    internal static (int, int) ConvertToArrayIndicesReversedY(this Point2D p)
     {
         var x = (int)Math.Round(p.X * (_size - 1));
         var y = (int)Math.Round((1.0 - p.Y) * (_size - 1));
