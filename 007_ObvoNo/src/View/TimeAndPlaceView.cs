@@ -2042,7 +2042,7 @@ public class TimeAndPlaceView : FrameworkElement
         {
             if (_lineHighlightVisual != null)
             {
-                _lineHighlightVisual.Render((Brush)kLineBrush);
+                _lineHighlightVisual.Render(kLineBrush);
                 _lineHighlightVisual = null;
             }
             return;
@@ -2054,7 +2054,7 @@ public class TimeAndPlaceView : FrameworkElement
         }
 
         _lineHighlightVisual = lineVisual;
-        _lineHighlightVisual.Render((Brush)kLineBrushSelected);
+        _lineHighlightVisual.Render(kLineBrushSelected);
     }
 
     private void ClearHoveredLineHighlight()
@@ -2064,14 +2064,14 @@ public class TimeAndPlaceView : FrameworkElement
         if (_lineHighlightVisual != null)
         {
             Logger.LogInformation($"   _lineHighlightVisual != null -> Render(kLineBrush)");
-            _lineHighlightVisual.Render((Brush)kLineBrush);
+            _lineHighlightVisual.Render(kLineBrush);
             _lineHighlightVisual.RenderOpen().Close();
         }
 
         if (_hoveredLineVisual != null)
         {
             Logger.LogInformation($"   _hoveredLineVisual != null -> Render(kLineBrush)");
-            _hoveredLineVisual.Render((Brush)kLineBrush);
+            _hoveredLineVisual.Render(kLineBrush);
             _hoveredLineVisual = null;
         }
     }
