@@ -134,7 +134,7 @@ public static class DateTimeExtensions
 
     public static DateTime AddMicroseconds(this DateTime self, long microseconds)
     {
-        return self.AddTicks(microseconds * 10);
+        return self.AddTicks(microseconds * TicksPerMicrosecond);
     }
 
     public static DateTime AddNanoseconds(this DateTime self, long nanoseconds)

@@ -181,7 +181,7 @@ public class TimeAndPlaceView : FrameworkElement
 
         // SelectedClusterIndex and MultiSelectedClusterIndeces bind two-way by default, so
         // selection clicks push their values back to the bound source.
-        SelectedClusterIndexProperty    = DependencyProperty.Register("SelectedClusterIndex", typeof(int),           typeof(TimeAndPlaceView), new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        SelectedClusterIndexProperty    = DependencyProperty.Register("SelectedClusterIndex", typeof(int),           typeof(TimeAndPlaceView), new FrameworkPropertyMetadata(kNoSelectedCluster, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         MultiSelectedClusterIndecesProperty= DependencyProperty.Register("MultiSelectedClusterIndeces",     typeof(List<int>),     typeof(TimeAndPlaceView), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         ObveTiaClustersProperty         = DependencyProperty.Register("ObveTiaClusters",      typeof(ObservableCollection<ObveTiaCluster>), typeof(TimeAndPlaceView), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender, OnObveTiaClustersChanged));
         DefaultStyleKeyProperty.OverrideMetadata(typeof(TimeAndPlaceView), new FrameworkPropertyMetadata(typeof(TimeAndPlaceView)));

@@ -638,7 +638,7 @@ public partial class LineDetector
     /// <summary>
     /// Strictly less than the radius, so a point exactly 15 m away does not count.
     /// </summary>
-    private bool IsWithinRadius(DataPoint p1, DataPoint p2, double radiusMeters = 15)
+    private bool IsWithinRadius(DataPoint p1, DataPoint p2, double radiusMeters = MaxRadiusMeters)
     {
         double distance = GetDistanceMeters(p1, p2);
         return distance < radiusMeters;
