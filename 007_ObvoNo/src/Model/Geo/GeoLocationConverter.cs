@@ -96,8 +96,7 @@ namespace ObvoNo.Model.Geo {
             }
 
             // Format the result
-            string result = $"{latDegrees:D2}{latMinutes:D2}{latSeconds:D2}{latDirection}/{lonDegrees:D3}{lonMinutes:D2}{lonSeconds:D2}{lonDirection}";
-            return result;
+            return $"{latDegrees:D2}{latMinutes:D2}{latSeconds:D2}{latDirection}/{lonDegrees:D3}{lonMinutes:D2}{lonSeconds:D2}{lonDirection}";
         }
     }
 }

@@ -141,8 +141,7 @@ namespace ObvoNo.Model.Geo
                 // Clamp the points to [0..1] and build BaseLine
                 var (clampedStart, clampedEnd) = UnitSquare.CoordinatesToClampedPoints(sx, sy, ex, ey, 1e-9);
 
-                var result = new BaseLine(clampedStart, clampedEnd, marker);
-                return result;
+                return new BaseLine(clampedStart, clampedEnd, marker);
             }
             // End of function CreateBaseLine()
 
