@@ -86,20 +86,18 @@ namespace ObvoNo.Model.Geo {
         public override string ToString() {
             // The two formats differ only in the trailing site tag, shown when a site is set.
             if (Site is null) {
-                var str2 = $"Point {Index.ToString("00")} (x,y): ({X}, {Y}) "
+                return $"Point {Index.ToString("00")} (x,y): ({X}, {Y}) "
                     + $"CameraSerialNo: {CameraSerialNo} "
                     + $"GeoRel: ({LatitudeNorm.ToString("0.000")}, {LongitudeNorm.ToString("0.000")}) "
                     + $"GeoAbs: ({LatitudeAbs.ToString("0.000")}, {LongitudeAbs.ToString("0.000")})"
                     + $" @ {Timestamp:D2}";
-                return str2;
             }
 
-            var str1 = $"Point {Index.ToString("00")} (x,y): ({X}, {Y}) "
+            return $"Point {Index.ToString("00")} (x,y): ({X}, {Y}) "
                     + $"CameraSerialNo: {CameraSerialNo} "
                     + $"GeoRel: ({LatitudeNorm.ToString("0.000")}, {LongitudeNorm.ToString("0.000")}) "
                     + $"GeoAbs: ({LatitudeAbs.ToString("0.000")}, {LongitudeAbs.ToString("0.000")})"
                     + $" @ {Timestamp:D2} {Site.Tag}";
-            return str1;
         }
 
         /// <summary>

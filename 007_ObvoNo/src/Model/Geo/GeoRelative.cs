@@ -100,10 +100,9 @@ namespace ObvoNo.Model.Geo {
             var avgLat = points.Average(p => p.CaptureInfo.Latitude);
             var avgLong = points.Average(p => p.CaptureInfo.Longitude);
 
-            var p = new GeoPoint(0, 0) {
+            return new GeoPoint(0, 0) {
                 CaptureInfo = new CaptureInfo("", 0, avgLat, avgLong)
             };
-            return p;
         }
 
         /// <summary>

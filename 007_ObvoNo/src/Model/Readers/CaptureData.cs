@@ -287,9 +287,7 @@ public class CaptureInfo
     /// </summary>
     public string GetCaptureInfoStatus()
     {
-        var s = BuildCaptureInfoStatus();
-
-        return s;
+        return BuildCaptureInfoStatus();
     }
 
     private string BuildCaptureInfoStatus()
