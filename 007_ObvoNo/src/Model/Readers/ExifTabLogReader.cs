@@ -88,9 +88,9 @@ public class ExifTabLogReader
             // Throws unless the GPS time is exactly "HH:mm:ss".
             var timestamp = GpsTime.ParseTime(dataRow.GpsTime);
 
-            var to1Line = "";
+            var cameraSerialNo = "";
 
-            allCaptures.Add(new CaptureInfo(dataRow.GpsTime, dataRow.GpsEvent, -1, -1, to1Line, weeksSeconds, timestamp, dataRow.Latitude, dataRow.Longitude, dataRow.Altitude, dataRow.Pitch, dataRow.Roll, dataRow.Yaw, ""));
+            allCaptures.Add(new CaptureInfo(dataRow.GpsTime, dataRow.GpsEvent, -1, -1, cameraSerialNo, weeksSeconds, timestamp, dataRow.Latitude, dataRow.Longitude, dataRow.Altitude, dataRow.Pitch, dataRow.Roll, dataRow.Yaw, ""));
 
         }
 
