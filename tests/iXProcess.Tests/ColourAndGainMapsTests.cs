@@ -26,7 +26,7 @@ public class ColourAndGainMapsTests
         GainMapManager.KernelSize1 = 0;
         GainMapManager.KernelSize2 = 0;
         var gray = Vignette(11, 7);
-        var path = Path.Combine(Path.GetTempPath(), $"ix12-{Guid.NewGuid():N}.map");
+        var path = Path.Combine(Path.GetTempPath(), $"colourmap-{Guid.NewGuid():N}.map");
         try
         {
             var map = GainMapManager.GetAverageAsFloat(gray, GainMapManager.SmoothOption.Adaptive)!;
@@ -48,7 +48,7 @@ public class ColourAndGainMapsTests
     [Fact]
     public void GainMapOfACamera_IsBackedUp_RestoredOverALaterMap_AndDeleted()
     {
-        var folder = Path.Combine(Path.GetTempPath(), $"ix12-gain-{Guid.NewGuid():N}");
+        var folder = Path.Combine(Path.GetTempPath(), $"gainmaps-{Guid.NewGuid():N}");
         Directory.CreateDirectory(folder);
         try
         {
@@ -82,7 +82,7 @@ public class ColourAndGainMapsTests
     [Fact]
     public void BackupsOfACamera_LeaveOutTheBackupsOfACameraWhoseSerialStartsTheSame()
     {
-        var folder = Path.Combine(Path.GetTempPath(), $"ix12-gain-{Guid.NewGuid():N}");
+        var folder = Path.Combine(Path.GetTempPath(), $"gainmaps-{Guid.NewGuid():N}");
         Directory.CreateDirectory(Path.Combine(folder, "Backup", "AB1_2024.01.05"));
         Directory.CreateDirectory(Path.Combine(folder, "Backup", "AB12_2024.01.05"));
         try

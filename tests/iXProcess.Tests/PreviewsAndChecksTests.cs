@@ -10,7 +10,7 @@ public class PreviewsAndChecksTests
     [Fact]
     public void PreviewSet_IsFoundByNameAfterReopening_AndRemoved()
     {
-        string folder = Path.Combine(Directory.CreateTempSubdirectory("ix11").FullName, "Previews");
+        string folder = Path.Combine(Directory.CreateTempSubdirectory("previews").FullName, "Previews");
         var factory = new PreviewSetsDbContextFactory();
         using (var db = factory.CreateDbContext(new[] { folder }))
         {
@@ -31,7 +31,7 @@ public class PreviewsAndChecksTests
     [Fact]
     public void ImagePreviews_MigrateOnThisEfCore_AndKeepTheirRecords()
     {
-        string folder = Path.Combine(Directory.CreateTempSubdirectory("ix11").FullName, "Previews");
+        string folder = Path.Combine(Directory.CreateTempSubdirectory("previews").FullName, "Previews");
         var factory = new ImagePreviewDbContextFactory();
         var time = new DateTime(2026, 1, 2, 3, 4, 5);
         using (var db = factory.CreateDbContext(new[] { folder }))

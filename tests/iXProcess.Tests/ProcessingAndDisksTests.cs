@@ -87,7 +87,7 @@ public class ProcessingAndDisksTests
         var mask = Path.Combine(folder, "1234.map");
         File.WriteAllText(iiq, "II*");
         File.WriteAllText(mask, "gain");
-        var useGainMap = new DataEvent<bool>("Issue13GainMap" + Guid.NewGuid().ToString("N"), true);
+        var useGainMap = new DataEvent<bool>("UseGainMap" + Guid.NewGuid().ToString("N"), true);
         var preprocessor = new ConvertConfigPreprocessor(folder, useGainMap);
         var config = new ConvertConfig { GainMaskFileName = mask };
 
@@ -252,7 +252,7 @@ public class ProcessingAndDisksTests
     [Fact]
     public void SettingsFile_ExportedWithItsHandlersEntriesOnly_IsImportedBack_AndRefusedByAnotherBuild()
     {
-        var name = "Issue13Setting" + Guid.NewGuid().ToString("N");
+        var name = "Setting" + Guid.NewGuid().ToString("N");
         var registered = new DataEvent<int>(name, 5);
         var unregistered = new DataEvent<int>(name, 9); // same name: the handler keeps the first
         var storage = new List<PersistentDataEventEntry>

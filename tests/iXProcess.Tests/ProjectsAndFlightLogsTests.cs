@@ -121,7 +121,7 @@ public class ProjectsAndFlightLogsTests
     [Fact]
     public void UndoFile_ReplayingOneRecordedEntry_RestoresThatValueOnly()
     {
-        var gamma = new DataEvent<double>("Issue9Gamma" + Guid.NewGuid().ToString("N"), 0);
+        var gamma = new DataEvent<double>("Gamma" + Guid.NewGuid().ToString("N"), 0);
         var file = Path.Combine(TempFolder(), "undo.txt");
         File.WriteAllLines(file, new[] { "1", "2", "3" }.Select(v => JsonSerializer.Serialize(
             new iXProcess.UndoRedo.LogEntry { Type = LogType.DataEvent, Name = gamma.Name, Data = v })));
@@ -137,7 +137,7 @@ public class ProjectsAndFlightLogsTests
     [Fact]
     public void UndoFile_PlayingAgainAfterTheEnd_DoesNotReplayTheLastEntry()
     {
-        var gamma = new DataEvent<double>("Issue30Gamma" + Guid.NewGuid().ToString("N"), 0);
+        var gamma = new DataEvent<double>("Gamma" + Guid.NewGuid().ToString("N"), 0);
         var file = Path.Combine(TempFolder(), "undo.txt");
         File.WriteAllLines(file, new[] { "1", "2" }.Select(v => JsonSerializer.Serialize(
             new iXProcess.UndoRedo.LogEntry { Type = LogType.DataEvent, Name = gamma.Name, Data = v })));
