@@ -187,25 +187,25 @@ namespace SolviZa
             {
                 unsafe
                 {
-                    VerticalAlignment hal = VerticalAlignment.Top;
+                    VerticalAlignment val = VerticalAlignment.Top;
                     InterMAPhics.WorldString3D.VerticalAlignment result = InterMAPhicsSharp.WorldString3D.imWorldString3DGetVAlignment(getNativeObject());
                     // A native value outside the three known cases falls through and is reported
                     // as Top.
                     switch (result)
                     {
                         case InterMAPhics.WorldString3D.VerticalAlignment.valTop:
-                            hal = VerticalAlignment.Top;
+                            val = VerticalAlignment.Top;
                             break;
                         case InterMAPhics.WorldString3D.VerticalAlignment.valMiddle:
-                            hal = VerticalAlignment.Middle;
+                            val = VerticalAlignment.Middle;
                             break;
                         case InterMAPhics.WorldString3D.VerticalAlignment.valBottom:
-                            hal = VerticalAlignment.Bottom;
+                            val = VerticalAlignment.Bottom;
                             break;
                     }
 
                     GC.KeepAlive(this);
-                    return hal;
+                    return val;
                 }
             }
             set
