@@ -80,9 +80,9 @@ namespace SolviZa
         {
             // Any arithmetic with a null operand gives null rather than throwing; the same rule
             // holds for -, * and /.
-            if ((object)(object)first != null)
+            if ((object)first != null)
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     // System.Double
                     double __arg0 = (first._radianValue + second._radianValue);
@@ -99,7 +99,7 @@ namespace SolviZa
         /// </summary>
         public static Angle operator -(Angle source)
         {
-            if ((object)(object)source == null)
+            if ((object)source == null)
             {
                 return null;
             };
@@ -115,9 +115,9 @@ namespace SolviZa
         /// </summary>
         public static Angle operator -(Angle first, Angle second)
         {
-            if ((object)(object)first != null)
+            if ((object)first != null)
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     // System.Double
                     double __arg0 = (first._radianValue - second._radianValue);
@@ -170,16 +170,16 @@ namespace SolviZa
         /// </summary>
         public static bool operator ==(Angle first, Angle second)
         {
-            if ((object)(object)first == null)
+            if ((object)first == null)
             {
-                if ((object)(object)second == null)
+                if ((object)second == null)
                 {
                     return true;
                 };
             }
             else
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     // This is an exact floating-point compare, so 2π and 0 are not equal, and a
                     // value that went through degrees may not match the original.
@@ -209,9 +209,9 @@ namespace SolviZa
         /// </summary>
         public static bool operator <(Angle first, Angle second)
         {
-            if ((object)(object)first != null)
+            if ((object)first != null)
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     // Every ordering operator returns false when either side is null.
                     return first._radianValue < second._radianValue;
@@ -229,9 +229,9 @@ namespace SolviZa
         /// </summary>
         public static bool operator >(Angle first, Angle second)
         {
-            if ((object)(object)first != null)
+            if ((object)first != null)
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     return first._radianValue > second._radianValue;
                 };
@@ -248,9 +248,9 @@ namespace SolviZa
         /// </summary>
         public static bool operator <=(Angle first, Angle second)
         {
-            if ((object)(object)first != null)
+            if ((object)first != null)
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     return first._radianValue <= second._radianValue;
                 };
@@ -267,9 +267,9 @@ namespace SolviZa
         /// </summary>
         public static bool operator >=(Angle first, Angle second)
         {
-            if ((object)(object)first != null)
+            if ((object)first != null)
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     return first._radianValue >= second._radianValue;
                 };

@@ -72,7 +72,7 @@ namespace SolviZa
 		{
 			internalPeer = new DynamicColorInternal();
 			// The value is interpreted in RGBA order.
-			setColor((uint)value, ColorFormat.RGBA);
+			setColor(value, ColorFormat.RGBA);
 		}
 
 		/// <summary>
@@ -109,7 +109,7 @@ namespace SolviZa
 			// The format cast assumes the managed and native ColorFormat enums share the same
 			// numbering.
 			uint value = nat_getPackedValue(internalPeer.getNativeObject(), (InterMAPhics.Color.ColorFormat)format);
-			base.setColor((uint)value, format);
+			base.setColor(value, format);
 			return value;
 
 		}

@@ -124,7 +124,7 @@ namespace SolviZa
 			set
 			{
 				// Zero means no outline.
-				setOutlineSize(getNativeObject(), (uint)value);
+				setOutlineSize(getNativeObject(), value);
 				GC.KeepAlive(this);
 			}
 		}

@@ -47,7 +47,7 @@ namespace SolviZa
             }
 
             //get the peer reference
-            if (InterMAPhics.Object.getPeerReference(pObject, (InterMAPhics.Object.PeerReference)InterMAPhics.Object.PeerReference.Cpp) == (void *)0)
+            if (InterMAPhics.Object.getPeerReference(pObject, InterMAPhics.Object.PeerReference.Cpp) == (void *)0)
             {
                 // must create one
                 pThis = CreateCLIObject(pObject);
@@ -55,7 +55,7 @@ namespace SolviZa
             else
             {
                 //peer already created
-                GCHandle handle = GCHandle.FromIntPtr((IntPtr)(InterMAPhics.Object.getPeerReference(pObject, (InterMAPhics.Object.PeerReference)InterMAPhics.Object.PeerReference.Cpp)));
+                GCHandle handle = GCHandle.FromIntPtr((IntPtr)(InterMAPhics.Object.getPeerReference(pObject, InterMAPhics.Object.PeerReference.Cpp)));
                 // Restores the existing wrapper from its handle without creating a new one.
                 pThis = (BaseObject)handle.Target;
             }

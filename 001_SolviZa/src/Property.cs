@@ -45,9 +45,9 @@ namespace SolviZa
         {
             // The casts to object force reference null checks, so the comparison does not call
             // back into this operator and recurse.
-            if ((object)(object)first == null)
+            if ((object)first == null)
             {
-                if ((object)(object)second == null)
+                if ((object)second == null)
                 {
                     return true;
                 };
@@ -56,7 +56,7 @@ namespace SolviZa
             {
                 // Two distinct wrappers compare equal when they hold the same native pointer;
                 // nothing in the file contents is compared.
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     return (nint)first.getNativeObject() == (nint)second.getNativeObject();
                 };

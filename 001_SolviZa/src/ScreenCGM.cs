@@ -12,7 +12,7 @@ namespace SolviZa
         {
             get
             {
-                bool result = InterMAPhics.ScreenCGM.isGraphicExtentSet(((ScreenCGM)this).getNativeObject());
+                bool result = InterMAPhics.ScreenCGM.isGraphicExtentSet(getNativeObject());
                 GC.KeepAlive(this);
                 return result;
             }
@@ -24,7 +24,7 @@ namespace SolviZa
             {
                 // Copies the native string into a managed string before the keep-alive, so the
                 // result does not depend on native memory afterwards.
-                string result = new string(InterMAPhics.ScreenCGM.getFileName(((ScreenCGM)this).getNativeObject()));
+                string result = new string(InterMAPhics.ScreenCGM.getFileName(getNativeObject()));
                 GC.KeepAlive(this);
                 return result;
             }

@@ -15,7 +15,7 @@ namespace SolviZa
         {
             get
             {
-                string resultantString = new string(InterMAPhics.ScreenImage.getFileName(((ScreenImage)this).getNativeObject()));
+                string resultantString = new string(InterMAPhics.ScreenImage.getFileName(getNativeObject()));
                 GC.KeepAlive(this);
                 return resultantString;
             }
@@ -110,7 +110,7 @@ namespace SolviZa
         public unsafe Color.ColorFormat getRawDataFormat()
         {
             Color.ColorFormat result;
-            switch (InterMAPhics.ScreenImage.getRawDataFormat(((ScreenImage)this).getNativeObject()))
+            switch (InterMAPhics.ScreenImage.getRawDataFormat(getNativeObject()))
             {
                 case InterMAPhics.Color.ColorFormat.RGBA:
                     result = Color.ColorFormat.RGBA;
@@ -133,7 +133,7 @@ namespace SolviZa
         }
         public unsafe void unloadImage()
         {
-            InterMAPhics.ScreenImage.unloadImage(((ScreenImage)this).getNativeObject());
+            InterMAPhics.ScreenImage.unloadImage(getNativeObject());
             GC.KeepAlive(this);
         }
         public unsafe Color TransparentColor
@@ -144,7 +144,7 @@ namespace SolviZa
 
                 // The native call takes the color packed as a single RGBA integer.
                 rGBA = value.RGBA;
-                InterMAPhics.ScreenImage.setColorAsTransparent(((ScreenImage)this).getNativeObject(), rGBA);
+                InterMAPhics.ScreenImage.setColorAsTransparent(getNativeObject(), rGBA);
                 GC.KeepAlive(this);
             }
         }
@@ -154,27 +154,27 @@ namespace SolviZa
             {
                 // The int is reinterpreted as unsigned, so a negative value becomes a large
                 // unsigned one.
-                InterMAPhics.ScreenImage.setPixelAsTransparent(((ScreenImage)this).getNativeObject(), (uint)value);
+                InterMAPhics.ScreenImage.setPixelAsTransparent(getNativeObject(), (uint)value);
                 GC.KeepAlive(this);
             }
         }
         public unsafe void resetTransparency()
         {
-            InterMAPhics.ScreenImage.resetTransparency(((ScreenImage)this).getNativeObject());
+            InterMAPhics.ScreenImage.resetTransparency(getNativeObject());
             GC.KeepAlive(this);
         }
         public unsafe byte Intensity
         {
             get
             {
-                byte result = InterMAPhics.ScreenImage.getIntensity(((ScreenImage)this).getNativeObject());
+                byte result = InterMAPhics.ScreenImage.getIntensity(getNativeObject());
                 GC.KeepAlive(this);
                 return result;
             }
 
             set
             {
-                InterMAPhics.ScreenImage.setIntensity(((ScreenImage)this).getNativeObject(), value);
+                InterMAPhics.ScreenImage.setIntensity(getNativeObject(), value);
                 GC.KeepAlive(this);
             }
         }
@@ -182,14 +182,14 @@ namespace SolviZa
         {
             get
             {
-                byte result = InterMAPhics.ScreenImage.getAlpha(((ScreenImage)this).getNativeObject());
+                byte result = InterMAPhics.ScreenImage.getAlpha(getNativeObject());
                 GC.KeepAlive(this);
                 return result;
             }
 
             set
             {
-                InterMAPhics.ScreenImage.setAlpha(((ScreenImage)this).getNativeObject(), value);
+                InterMAPhics.ScreenImage.setAlpha(getNativeObject(), value);
                 GC.KeepAlive(this);
             }
         }
@@ -197,21 +197,21 @@ namespace SolviZa
         {
             get
             {
-                bool result = InterMAPhics.ScreenImage.isPremultipliedAlpha(((ScreenImage)this).getNativeObject());
+                bool result = InterMAPhics.ScreenImage.isPremultipliedAlpha(getNativeObject());
                 GC.KeepAlive(this);
                 return result;
             }
 
             set
             {
-                InterMAPhics.ScreenImage.setPremultipliedAlpha(((ScreenImage)this).getNativeObject(), value);
+                InterMAPhics.ScreenImage.setPremultipliedAlpha(getNativeObject(), value);
                 GC.KeepAlive(this);
             }
         }
 
         public unsafe void restoreColor()
         {
-            InterMAPhics.ScreenImage.restoreColor(((ScreenImage)this).getNativeObject());
+            InterMAPhics.ScreenImage.restoreColor(getNativeObject());
             GC.KeepAlive(this);
         }
 

@@ -143,16 +143,16 @@ namespace SolviZa
         /// <returns>True if they are equal</returns>
         public static unsafe bool operator ==(MarkerFill first, MarkerFill second)
         {
-            if ((object)(object)first == null)
+            if ((object)first == null)
             {
-                if ((object)(object)second == null)
+                if ((object)second == null)
                 {
                     return true;
                 };
             }
             else
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     InterMAPhics.MarkerFill* __arg0 = (InterMAPhics.MarkerFill*)(first.getNativeObject());
                     InterMAPhics.MarkerFill* __arg1 = (InterMAPhics.MarkerFill*)(second.getNativeObject());
@@ -227,16 +227,16 @@ namespace SolviZa
         /// <returns>True if they are equal</returns>
         public static unsafe bool operator ==(MarkerLine first, MarkerLine second)
         {
-            if ((object)(object)first == null)
+            if ((object)first == null)
             {
-                if ((object)(object)second == null)
+                if ((object)second == null)
                 {
                     return true;
                 };
             }
             else
             {
-                if ((object)(object)second != null)
+                if ((object)second != null)
                 {
                     InterMAPhics.MarkerLine* __arg0 = (InterMAPhics.MarkerLine*)(first.getNativeObject());
                     InterMAPhics.MarkerLine* __arg1 = (InterMAPhics.MarkerLine*)(second.getNativeObject());

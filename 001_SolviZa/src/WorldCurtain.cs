@@ -41,7 +41,7 @@ namespace SolviZa
 				}
 				set 
 				{
-					Module1.ftc ((InterMAPhics.WorldCurtain*)getNativeObject (), (bool)value);
+					Module1.ftc ((InterMAPhics.WorldCurtain*)getNativeObject (), value);
 				}
 		} // End of Wireframe
 		
@@ -49,7 +49,7 @@ namespace SolviZa
 		{
 				set 
 				{
-					Module1.fte ((InterMAPhics.WorldCurtain*)getNativeObject (), (bool)value);
+					Module1.fte ((InterMAPhics.WorldCurtain*)getNativeObject (), value);
 				} // void fte(...)
 				// The native edge value is treated as on whenever it differs from its default, so
 				// any non-default edge mode reads back as true.
@@ -104,7 +104,7 @@ namespace SolviZa
 				}
 				set 
 				{
-					Module1.ftk ((InterMAPhics.WorldCurtain*)getNativeObject (), (bool)value);
+					Module1.ftk ((InterMAPhics.WorldCurtain*)getNativeObject (), value);
 				}
 		} // End of RenderWithQuads
 

@@ -69,7 +69,7 @@ namespace SolviZa
 							IntPtr ptrb = new System.IntPtr(imageBuf);
 							Marshal.Copy(imageData, 0, ptrb, size);
 							// BGRA matches the little-endian memory order of Format32bppArgb.
-							result = getNativeObject()->SetFromMemory(bmpTemp.Width, bmpTemp.Height, (sbyte*)imageBuf, (InterMAPhics.Color.ColorFormat)InterMAPhics.Color.ColorFormat.BGRA);
+							result = getNativeObject()->SetFromMemory(bmpTemp.Width, bmpTemp.Height, (sbyte*)imageBuf, InterMAPhics.Color.ColorFormat.BGRA);
 							EUTF_Tools.SPT.Memoryutil.InterMAPhics_Free(imageBuf);
 						}
 						// Unlock happens only after the copy, because Scan0 is valid only while
@@ -210,7 +210,7 @@ namespace SolviZa
 			{
 				unsafe
 				{
-					getNativeObject()->SetIntensity((byte)value);
+					getNativeObject()->SetIntensity(value);
 				}
 				GC.KeepAlive(this);
 			}
@@ -232,7 +232,7 @@ namespace SolviZa
 			{
 				unsafe
 				{
-					getNativeObject()->SetAlpha((byte)value);
+					getNativeObject()->SetAlpha(value);
 				}
 				GC.KeepAlive(this);
 			}

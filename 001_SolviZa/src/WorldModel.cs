@@ -63,7 +63,7 @@ namespace SolviZa
 				}
 				set 
 				{
-					Module1.fze ((InterMAPhics.WorldModel*)getNativeObject (), (bool)value);
+					Module1.fze ((InterMAPhics.WorldModel*)getNativeObject (), value);
 				}
 		} // End of DoubleSided
 

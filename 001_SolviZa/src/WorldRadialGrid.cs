@@ -64,7 +64,7 @@ namespace SolviZa
 				}
 				set 
 				{
-					Module1.gas ((InterMAPhics.WorldRadialGrid*)getNativeObject (), (byte)value);
+					Module1.gas ((InterMAPhics.WorldRadialGrid*)getNativeObject (), value);
 				}
 		} // End of Alpha
 		
@@ -166,7 +166,7 @@ public bool setAzimuthData (byte[] data, int nAzimuth)
 				set 
 				{
 					// Same notice call with index 0 and the given flag, applied to all azimuths.
-					Module1.gbe ((InterMAPhics.WorldRadialGrid*)getNativeObject (), 0, (bool)value);
+					Module1.gbe ((InterMAPhics.WorldRadialGrid*)getNativeObject (), 0, value);
 				}
 		} // End of PromoteAllAzimuths
 

@@ -214,7 +214,7 @@ namespace SolviZa
 				}
 				set 
 				{
-					Module1.gdc ((InterMAPhics.WorldString*)getNativeObject (), (bool)value);
+					Module1.gdc ((InterMAPhics.WorldString*)getNativeObject (), value);
 				}
 		} // End of AlwaysUpright
 

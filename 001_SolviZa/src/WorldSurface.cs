@@ -152,7 +152,7 @@ namespace SolviZa
 						// Asks for the colour in RGBA order, which is the form the managed Color
 						// is built from here.
 						Color result = new Color(colorEffect->PutByte(
-								(InterMAPhics.Color.ColorFormat)InterMAPhics.Color.ColorFormat.RGBA));
+								InterMAPhics.Color.ColorFormat.RGBA));
 						GC.KeepAlive(this);
 						return result;
 					}

@@ -43,7 +43,7 @@ namespace SolviZa
 				}
 				set 
 				{
-					Module1.gex ((InterMAPhics.WorldVolume*)getNativeObject (), (bool)value);
+					Module1.gex ((InterMAPhics.WorldVolume*)getNativeObject (), value);
 				}
 		} // End of Wireframe
 		
