@@ -49,8 +49,7 @@ namespace SolviZa
             get
             {
                 // System.Double
-                double __fwdresult = _radianValue;
-                return __fwdresult;
+                return _radianValue;
             }
         }
 
@@ -66,8 +65,7 @@ namespace SolviZa
             get
             {
                 // System.Double
-                double __fwdresult = this._radianValue * 180.0 / System.Math.PI;
-                return __fwdresult;
+                return this._radianValue * 180.0 / System.Math.PI;
             }
         }
         #endregion

@@ -35,8 +35,7 @@ namespace SolviZa
         /// </summary>
         public unsafe InterMAPhics.ScreenCGM* getNativeObject()
         {
-            InterMAPhics.ScreenCGM* result = (InterMAPhics.ScreenCGM*)((DisplayObject)this).getNativeObject();
-            return result;
+            return (InterMAPhics.ScreenCGM*)((DisplayObject)this).getNativeObject();
         }
     }
 }

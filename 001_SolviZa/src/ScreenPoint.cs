@@ -58,8 +58,7 @@ namespace SolviZa
             // A null operand gives null rather than throwing. The same holds for subtraction.
             if (first != null && second != null)
             {
-                ScreenPoint sd1 = new ScreenPoint((first._x + second._x), (first._y + second._y));
-                return sd1;
+                return new ScreenPoint((first._x + second._x), (first._y + second._y));
             }
             return null;
         }
@@ -68,8 +67,7 @@ namespace SolviZa
         {
             if (first != null && second != null)
             {
-                ScreenPoint sd1 = new ScreenPoint((first._x - second._x), (first._y - second._y));
-                return sd1;
+                return new ScreenPoint((first._x - second._x), (first._y - second._y));
             }
             return null;
         }

@@ -35,8 +35,7 @@ namespace SolviZa
 				get 		 
 				{
 					
-					bool r__ = (bool)(Module1.ftd ((InterMAPhics.WorldCurtain*)getNativeObject ()));
-					return r__;
+					return (bool)(Module1.ftd ((InterMAPhics.WorldCurtain*)getNativeObject ()));
 					
 				}
 				set 
@@ -55,8 +54,7 @@ namespace SolviZa
 				// any non-default edge mode reads back as true.
 				get 
 				{
-					bool r__ = (bool)(Module1.ftf ((InterMAPhics.WorldCurtain*)getNativeObject ()) != default(InterMAPhics.WorldCurtain.Edge));
-					return r__;
+					return (bool)(Module1.ftf ((InterMAPhics.WorldCurtain*)getNativeObject ()) != default(InterMAPhics.WorldCurtain.Edge));
 				}
 		} // End of EdgeLine
 		
@@ -81,8 +79,7 @@ namespace SolviZa
 		{
 				get 
 				{
-					ushort r__ = (ushort)(Module1.ftj ((InterMAPhics.WorldCurtain*)getNativeObject ()));
-					return r__;
+					return (ushort)(Module1.ftj ((InterMAPhics.WorldCurtain*)getNativeObject ()));
 				}
 				set 
 				{
@@ -98,8 +95,7 @@ namespace SolviZa
 				get 		 
 				{
 					
-					bool r__ = (bool)(Module1.ftl ((InterMAPhics.WorldCurtain*)getNativeObject ()));
-					return r__;
+					return (bool)(Module1.ftl ((InterMAPhics.WorldCurtain*)getNativeObject ()));
 					
 				}
 				set 

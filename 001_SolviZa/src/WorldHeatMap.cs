@@ -18,13 +18,11 @@ namespace SolviZa
 		} // End of setIntensityMultiplier
 		public float getIntensityMultiplier ()
 		{
-			float r__ = (float)(Module1.fvm ((InterMAPhics.WorldHeatMap*)getNativeObject ()));
-			return r__;
+			return (float)(Module1.fvm ((InterMAPhics.WorldHeatMap*)getNativeObject ()));
 		} // End of getIntensityMultiplier
 		public bool isScreenSearchDistance ()
 		{
-			bool r__ = (bool)(Module1.fvq ((InterMAPhics.WorldHeatMap*)getNativeObject ()));
-			return r__;
+			return (bool)(Module1.fvq ((InterMAPhics.WorldHeatMap*)getNativeObject ()));
 		} // End of isScreenSearchDistance
 
 		/// <summary>

@@ -21,16 +21,14 @@ namespace SolviZa
 				// process code page.
 				InterMAPhics.WorldModel* b = (InterMAPhics.WorldModel*)getNativeObject ();
 				sbyte* a = Module1.fyv (b);
-				string value = new string (a);
-				return value;
+				return new string (a);
 			}
 		}
 		public double Scale
 		{
 				get 		 
 				{	
-					double r__ = (double)(Module1.fyz ((InterMAPhics.WorldModel*)getNativeObject ()));
-					return r__;
+					return (double)(Module1.fyz ((InterMAPhics.WorldModel*)getNativeObject ()));
 				}
 				set 
 				{
@@ -58,8 +56,7 @@ namespace SolviZa
 		{
 				get 		
 				{
-					bool r__ = (bool)(Module1.fzf ((InterMAPhics.WorldModel*)getNativeObject ()));
-					return r__;
+					return (bool)(Module1.fzf ((InterMAPhics.WorldModel*)getNativeObject ()));
 				}
 				set 
 				{

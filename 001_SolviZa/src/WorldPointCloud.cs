@@ -147,8 +147,7 @@ namespace SolviZa
 		}
 		public float getParticleSize ()
 		{
-			float r__ = (float)(Module1.fzn ((InterMAPhics.WorldPointCloud*)getNativeObject ()));
-			return r__;
+			return (float)(Module1.fzn ((InterMAPhics.WorldPointCloud*)getNativeObject ()));
 		}
 
 		/// <summary>

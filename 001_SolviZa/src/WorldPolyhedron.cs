@@ -23,8 +23,7 @@ namespace SolviZa
 		{
 				get 
 				{
-					double r__ = (double)(Module1.fzv ((InterMAPhics.WorldPolyhedron*)getNativeObject ()));
-					return r__;
+					return (double)(Module1.fzv ((InterMAPhics.WorldPolyhedron*)getNativeObject ()));
 				}
 				set 
 				{

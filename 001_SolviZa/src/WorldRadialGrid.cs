@@ -17,8 +17,7 @@ namespace SolviZa
 		{
 				get 		
 				{
-					int r__ = (int)(Module1.gal ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
-					return r__;
+					return (int)(Module1.gal ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
 				}
 				set 
 				{
@@ -32,8 +31,7 @@ namespace SolviZa
 		{
 				get 		
 				{
-					int r__ = (int)(Module1.gam ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
-					return r__;
+					return (int)(Module1.gam ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
 				}
 				set 
 				{
@@ -59,8 +57,7 @@ namespace SolviZa
 		{
 				get 	
 				{
-					byte r__ = (byte)(Module1.gat ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
-					return r__;
+					return (byte)(Module1.gat ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
 				}
 				set 
 				{
@@ -72,8 +69,7 @@ namespace SolviZa
 		{
 				get 	
 				{
-					byte r__ = (byte)(Module1.gav ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
-					return r__;
+					return (byte)(Module1.gav ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
 				}
 				set 
 				{
@@ -87,8 +83,7 @@ namespace SolviZa
 		{
 				get 	
 				{
-					byte r__ = (byte)(Module1.gaw ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
-					return r__;
+					return (byte)(Module1.gaw ((InterMAPhics.WorldRadialGrid*)getNativeObject ()));
 				}
 				set 
 				{

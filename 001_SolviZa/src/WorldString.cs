@@ -43,8 +43,7 @@ namespace SolviZa
 		{
 				get 		
 				{
-					uint r__ = (uint)(Module1.gcs ((InterMAPhics.WorldString*)getNativeObject ()));
-					return r__;
+					return (uint)(Module1.gcs ((InterMAPhics.WorldString*)getNativeObject ()));
 				}
 				set 
 				{
@@ -87,8 +86,7 @@ namespace SolviZa
 		{
 				get 
 				{
-					uint r__ = (uint)(Module1.gcw ((InterMAPhics.WorldString*)getNativeObject ()));
-					return r__;
+					return (uint)(Module1.gcw ((InterMAPhics.WorldString*)getNativeObject ()));
 				}
 				set 
 				{
@@ -209,8 +207,7 @@ namespace SolviZa
 		{
 				get 		
 				{
-					bool r__ = (bool)(Module1.gdd ((InterMAPhics.WorldString*)getNativeObject ()));
-					return r__;
+					return (bool)(Module1.gdd ((InterMAPhics.WorldString*)getNativeObject ()));
 				}
 				set 
 				{
@@ -225,14 +222,12 @@ namespace SolviZa
 		} // End of setAlwaysUpright
 		public bool getAlwaysUpright()
 		{
-			bool r__ = (bool)(Module1.gdd ((InterMAPhics.WorldString*)getNativeObject ()));
-			return r__;
+			return (bool)(Module1.gdd ((InterMAPhics.WorldString*)getNativeObject ()));
 		} // End of getAlwaysUpright
 		//!***************************************************************
 		public bool isUnicodeString()
 		{
-			bool r__ = (bool)(Module1.gdb ((InterMAPhics.WorldString*)getNativeObject ()));
-			return r__;
+			return (bool)(Module1.gdb ((InterMAPhics.WorldString*)getNativeObject ()));
 		} // End of isUnicodeString
 
 		

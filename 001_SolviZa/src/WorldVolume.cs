@@ -37,8 +37,7 @@ namespace SolviZa
 				get 		 
 				{
 					
-					bool r__ = (bool)(Module1.gey ((InterMAPhics.WorldVolume*)getNativeObject ()));
-					return r__;
+					return (bool)(Module1.gey ((InterMAPhics.WorldVolume*)getNativeObject ()));
 					
 				}
 				set 
@@ -51,8 +50,7 @@ namespace SolviZa
 		{
 				get 	
 				{
-					bool r__ = (bool)(Module1.gcg (getNativeObject ()));
-					return r__;
+					return (bool)(Module1.gcg (getNativeObject ()));
 				}
 				set 
 				{
@@ -64,8 +62,7 @@ namespace SolviZa
 		{
 				get 
 				{
-					bool r__ = (bool)(Module1.gfc ((InterMAPhics.WorldVolume*)getNativeObject ()));
-					return r__;
+					return (bool)(Module1.gfc ((InterMAPhics.WorldVolume*)getNativeObject ()));
 				}
 				set 
 				{
@@ -93,8 +90,7 @@ namespace SolviZa
 		{
 				get 
 				{
-					ushort r__ = (ushort)(Module1.gfg ((InterMAPhics.WorldVolume*)getNativeObject ()));
-					return r__;
+					return (ushort)(Module1.gfg ((InterMAPhics.WorldVolume*)getNativeObject ()));
 				}
 				set 
 				{
