@@ -54,7 +54,7 @@ namespace SolviZa
 				// any non-default edge mode reads back as true.
 				get 
 				{
-					return (bool)(Module1.ftf ((InterMAPhics.WorldCurtain*)getNativeObject ()) != default(InterMAPhics.WorldCurtain.Edge));
+					return Module1.ftf ((InterMAPhics.WorldCurtain*)getNativeObject ()) != default(InterMAPhics.WorldCurtain.Edge);
 				}
 		} // End of EdgeLine
 		
