@@ -188,7 +188,7 @@ namespace SolviZa
             {
                 newLat = lat;
 
-                if (azimuth < 3.141592653589793)
+                if (azimuth < System.Math.PI)
                 {
                     newLon = angularDistance / System.Math.Cos(lat) + lon;
                 }
@@ -202,34 +202,34 @@ namespace SolviZa
                 newLat = cosAz * angularDistance + lat;
 
                 // Wraps latitude into (-pi, pi] before it is folded across the poles.
-                if (newLat > 3.141592653589793)
+                if (newLat > System.Math.PI)
                 {
                     do
                     {
-                        newLat = newLat - 6.283185307179586;
+                        newLat = newLat - System.Math.Tau;
                     }
-                    while (!(newLat <= 3.141592653589793));
+                    while (!(newLat <= System.Math.PI));
                 }
 
-                if (newLat <= -3.141592653589793)
+                if (newLat <= -System.Math.PI)
                 {
                     do
                     {
-                        newLat = newLat + 6.283185307179586;
+                        newLat = newLat + System.Math.Tau;
                     }
-                    while (!(newLat > -3.141592653589793));
+                    while (!(newLat > -System.Math.PI));
                 }
 
                 // Passing over a pole folds latitude back, for example 100 degrees becomes 80, and
                 // sign adds pi to the longitude afterwards.
                 if (newLat > 1.5707963267948966)
                 {
-                    newLat = 3.141592653589793 - newLat;
+                    newLat = System.Math.PI - newLat;
                     sign = true;
                 }
                 if (newLat < -1.5707963267948966)
                 {
-                    newLat = -3.141592653589793 - newLat;
+                    newLat = -System.Math.PI - newLat;
                     sign = true;
                 }
 
@@ -242,7 +242,7 @@ namespace SolviZa
                 newLon = (System.Math.Log(System.Math.Tan((newLat / 2.0 + 0.7853981633974483))) + System.Math.Log((1.0 - esin) / (esin + 1.0)) * (ecc / 2.0) - (System.Math.Log(System.Math.Tan((lat / 2.0 + 0.7853981633974483))) + System.Math.Log((1.0 - sinl) / (sinl + 1.0)) * (ecc / 2.0))) * System.Math.Tan(azimuth) + lon;
                 if (sign)
                 {
-                    newLon = newLon + 3.141592653589793;
+                    newLon = newLon + System.Math.PI;
                 }
             }
 

@@ -55,9 +55,9 @@ namespace SolviZa
                 if (this._latitude.Radians < -1.5707963267948966)
                 {
                     Angle latitude = this._latitude;
-                    Angle longitude = new Angle(-3.141592653589793);
+                    Angle longitude = new Angle(-System.Math.PI);
                     this._latitude = longitude - latitude;
-                    Angle value2 = new Angle(3.141592653589793);
+                    Angle value2 = new Angle(System.Math.PI);
                     longitude = this._longitude + value2;
                     this._longitude = longitude;
                     normalize(longitude);
@@ -65,9 +65,9 @@ namespace SolviZa
                 else if (this._latitude.Radians > 1.5707963267948966)
                 {
                     Angle latitude = this._latitude;
-                    Angle longitude = new Angle(3.141592653589793);
+                    Angle longitude = new Angle(System.Math.PI);
                     this._latitude = longitude - latitude;
-                    Angle value2 = new Angle(3.141592653589793);
+                    Angle value2 = new Angle(System.Math.PI);
                     longitude = this._longitude + value2;
                     this._longitude = longitude;
                     normalize(longitude);
@@ -181,13 +181,13 @@ namespace SolviZa
                                 double num3 = LatLongPoint.convertStrFormatToRadians(text);
                                 // The longitude is clamped to ±180° before the sign is applied.
                                 // West is negative.
-                                if (num3 > 3.141592653589793)
+                                if (num3 > System.Math.PI)
                                 {
-                                    num3 = 3.141592653589793;
+                                    num3 = System.Math.PI;
                                 }
-                                else if (num3 < -3.141592653589793)
+                                else if (num3 < -System.Math.PI)
                                 {
-                                    num3 = -3.141592653589793;
+                                    num3 = -System.Math.PI;
                                 }
                                 if (isWest)
                                 {
@@ -326,22 +326,22 @@ namespace SolviZa
         /// </summary>
         internal static void normalize(Angle angleValue)
         {
-            double num = angleValue.Radians % 6.283185307179586;
+            double num = angleValue.Radians % System.Math.Tau;
             if (num < -3.141592653589794)
             {
-                num += 6.283185307179586;
+                num += System.Math.Tau;
             }
             else if (num > 3.141592653589794)
             {
-                num -= 6.283185307179586;
+                num -= System.Math.Tau;
             }
-            else if (num < -3.141592653589793)
+            else if (num < -System.Math.PI)
             {
-                num = -3.141592653589793;
+                num = -System.Math.PI;
             }
-            else if (num > 3.141592653589793)
+            else if (num > System.Math.PI)
             {
-                num = 3.141592653589793;
+                num = System.Math.PI;
             }
             angleValue.Radians = num;
         }
@@ -361,7 +361,7 @@ namespace SolviZa
                 int num2 = num - num / 100 * 100;
                 num = (num - num2) / 100;
                 int num3 = num - num / 100 * 100;
-                result = ((num - num3) / 100 + num3 / 60.0 + num2 / 3600.0) * 3.141592653589793 / 180.0;
+                result = ((num - num3) / 100 + num3 / 60.0 + num2 / 3600.0) * System.Math.PI / 180.0;
             }
             return result;
         }
