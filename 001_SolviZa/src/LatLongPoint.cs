@@ -102,10 +102,10 @@ namespace SolviZa
             set
             {
                 value = value.Replace(" ", "");
-                int num = value.IndexOf("/");
-                if (num != -1)
+                int slashIndex = value.IndexOf("/");
+                if (slashIndex != -1)
                 {
-                    string text = value.Substring(0, num);
+                    string text = value.Substring(0, slashIndex);
                     if (!string.IsNullOrEmpty(text))
                     {
                         bool isNorth;
@@ -124,7 +124,7 @@ namespace SolviZa
                         }
                         // The index of '/' is the length of the latitude text, so this drops only
                         // the hemisphere letter.
-                        text = text.Substring(0, num - 1);
+                        text = text.Substring(0, slashIndex - 1);
                         if (!string.IsNullOrEmpty(text))
                         {
                             if (text.Length == 1)
@@ -134,22 +134,22 @@ namespace SolviZa
                             // Short latitude text is padded on the right with zeros, so "45" reads
                             // as 450000, which is 45°00'00".
                             text = text.PadRight(6, '0');
-                            double num2 = LatLongPoint.convertStrFormatToRadians(text);
+                            double latitudeRadians = LatLongPoint.convertStrFormatToRadians(text);
                             // The latitude is clamped to ±90° in radians before the hemisphere
                             // sign is applied.
-                            if (num2 > 1.5707963267948966)
+                            if (latitudeRadians > 1.5707963267948966)
                             {
-                                num2 = 1.5707963267948966;
+                                latitudeRadians = 1.5707963267948966;
                             }
-                            else if (num2 < -1.5707963267948966)
+                            else if (latitudeRadians < -1.5707963267948966)
                             {
-                                num2 = -1.5707963267948966;
+                                latitudeRadians = -1.5707963267948966;
                             }
                             if (!isNorth)
                             {
-                                num2 *= -1.0;
+                                latitudeRadians *= -1.0;
                             }
-                            text = value.Substring(num + 1);
+                            text = value.Substring(slashIndex + 1);
                             bool isWest;
                             if (text.EndsWith("W") || text.EndsWith("w"))
                             {
@@ -178,23 +178,23 @@ namespace SolviZa
                                 {
                                     text = text.PadRight(6, '0');
                                 }
-                                double num3 = LatLongPoint.convertStrFormatToRadians(text);
+                                double longitudeRadians = LatLongPoint.convertStrFormatToRadians(text);
                                 // The longitude is clamped to ±180° before the sign is applied.
                                 // West is negative.
-                                if (num3 > System.Math.PI)
+                                if (longitudeRadians > System.Math.PI)
                                 {
-                                    num3 = System.Math.PI;
+                                    longitudeRadians = System.Math.PI;
                                 }
-                                else if (num3 < -System.Math.PI)
+                                else if (longitudeRadians < -System.Math.PI)
                                 {
-                                    num3 = -System.Math.PI;
+                                    longitudeRadians = -System.Math.PI;
                                 }
                                 if (isWest)
                                 {
-                                    num3 *= -1.0;
+                                    longitudeRadians *= -1.0;
                                 }
-                                this._longitude = new Angle(num3);
-                                this._latitude = new Angle(num2);
+                                this._longitude = new Angle(longitudeRadians);
+                                this._latitude = new Angle(latitudeRadians);
                                 normalize(this._longitude);
                                 normalize(this._latitude);
                             }
@@ -230,12 +230,12 @@ namespace SolviZa
                 {
                     longitudeHemisphere = "E";
                 }
-                int num = (int)System.Math.Floor(degrees);
+                int latDegrees = (int)System.Math.Floor(degrees);
                 // Fractional degrees are converted to minutes, and the remaining fraction is
                 // converted to seconds. The intermediate values are held at float precision.
-                degrees = (float)((degrees - num) * 60.0);
-                int num2 = (int)System.Math.Floor(degrees);
-                degrees = (float)((degrees - num2) * 60.0);
+                degrees = (float)((degrees - latDegrees) * 60.0);
+                int latMinutes = (int)System.Math.Floor(degrees);
+                degrees = (float)((degrees - latMinutes) * 60.0);
                 // Adds half a second so that the integer cast rounds to the nearest value instead
                 // of truncating.
                 if (degrees < 0.0)
@@ -246,26 +246,26 @@ namespace SolviZa
                 {
                     degrees += 0.5;
                 }
-                int num3 = (int)degrees;
+                int latSeconds = (int)degrees;
                 // A rounded value of 60 seconds becomes 0 and adds one minute. A value of 60
                 // minutes then adds one degree in the same way.
-                if (num3 > 59)
+                if (latSeconds > 59)
                 {
-                    num3 = 0;
-                    num2++;
+                    latSeconds = 0;
+                    latMinutes++;
                 }
-                if (num2 > 59)
+                if (latMinutes > 59)
                 {
-                    num2 = 0;
-                    num++;
+                    latMinutes = 0;
+                    latDegrees++;
                 }
                 // The carry can push the degrees one past the limit, so they are capped at 90 here
                 // and at 180 for longitude.
-                num = ((num > 90) ? 90 : num);
-                int num4 = (int)System.Math.Floor(longitudeDegrees);
-                longitudeDegrees = (float)((longitudeDegrees - num4) * 60.0);
-                int num5 = (int)System.Math.Floor(longitudeDegrees);
-                longitudeDegrees = (float)((longitudeDegrees - num5) * 60.0);
+                latDegrees = ((latDegrees > 90) ? 90 : latDegrees);
+                int lonDegrees = (int)System.Math.Floor(longitudeDegrees);
+                longitudeDegrees = (float)((longitudeDegrees - lonDegrees) * 60.0);
+                int lonMinutes = (int)System.Math.Floor(longitudeDegrees);
+                longitudeDegrees = (float)((longitudeDegrees - lonMinutes) * 60.0);
                 if (longitudeDegrees < 0.0)
                 {
                     longitudeDegrees -= 0.5;
@@ -274,41 +274,41 @@ namespace SolviZa
                 {
                     longitudeDegrees += 0.5;
                 }
-                int num6 = (int)longitudeDegrees;
-                if (num6 > 59)
+                int lonSeconds = (int)longitudeDegrees;
+                if (lonSeconds > 59)
                 {
-                    num6 = 0;
-                    num5++;
+                    lonSeconds = 0;
+                    lonMinutes++;
                 }
-                if (num5 > 59)
+                if (lonMinutes > 59)
                 {
-                    num5 = 0;
-                    num4++;
+                    lonMinutes = 0;
+                    lonDegrees++;
                 }
-                num4 = ((num4 > 180) ? 180 : num4);
-                string text2 = String.Format("{0:G}", num2);
-                text2 = text2.PadLeft(2, '0');
-                string text3 = String.Format("{0:G}", num3);
-                text3 = text3.PadLeft(2, '0');
-                string text4 = String.Format("{0:G}", num);
-                text4 = text4.PadLeft(2, '0');
-                string text5 = String.Format("{0:G}", num5);
-                text5 = text5.PadLeft(2, '0');
-                string text6 = String.Format("{0:G}", num6);
-                text6 = text6.PadLeft(2, '0');
-                string text7 = String.Format("{0:G}", num4);
+                lonDegrees = ((lonDegrees > 180) ? 180 : lonDegrees);
+                string latMinutesText = String.Format("{0:G}", latMinutes);
+                latMinutesText = latMinutesText.PadLeft(2, '0');
+                string latSecondsText = String.Format("{0:G}", latSeconds);
+                latSecondsText = latSecondsText.PadLeft(2, '0');
+                string latDegreesText = String.Format("{0:G}", latDegrees);
+                latDegreesText = latDegreesText.PadLeft(2, '0');
+                string lonMinutesText = String.Format("{0:G}", lonMinutes);
+                lonMinutesText = lonMinutesText.PadLeft(2, '0');
+                string lonSecondsText = String.Format("{0:G}", lonSeconds);
+                lonSecondsText = lonSecondsText.PadLeft(2, '0');
+                string lonDegreesText = String.Format("{0:G}", lonDegrees);
                 // Longitude degrees are padded to three digits and latitude degrees to two, which
                 // matches the width the parser expects.
-                text7 = text7.PadLeft(3, '0');
+                lonDegreesText = lonDegreesText.PadLeft(3, '0');
                 this._latLongString = string.Format("{0,2:G}{1:2}{2:2}{3:1}/{4:3}{5:2}{6:2}{7:1}", new object[]
                 {
-            text4,
-            text2,
-            text3,
+            latDegreesText,
+            latMinutesText,
+            latSecondsText,
             latitudeHemisphere,
-            text7,
-            text5,
-            text6,
+            lonDegreesText,
+            lonMinutesText,
+            lonSecondsText,
             longitudeHemisphere
                 });
                 GC.KeepAlive(this);
@@ -326,24 +326,24 @@ namespace SolviZa
         /// </summary>
         internal static void normalize(Angle angleValue)
         {
-            double num = angleValue.Radians % System.Math.Tau;
-            if (num < -3.141592653589794)
+            double radians = angleValue.Radians % System.Math.Tau;
+            if (radians < -3.141592653589794)
             {
-                num += System.Math.Tau;
+                radians += System.Math.Tau;
             }
-            else if (num > 3.141592653589794)
+            else if (radians > 3.141592653589794)
             {
-                num -= System.Math.Tau;
+                radians -= System.Math.Tau;
             }
-            else if (num < -System.Math.PI)
+            else if (radians < -System.Math.PI)
             {
-                num = -System.Math.PI;
+                radians = -System.Math.PI;
             }
-            else if (num > System.Math.PI)
+            else if (radians > System.Math.PI)
             {
-                num = System.Math.PI;
+                radians = System.Math.PI;
             }
-            angleValue.Radians = num;
+            angleValue.Radians = radians;
         }
         /// <summary>
         /// Converts an integer in DDDMMSS form to radians. For example, "451230" gives 45 + 12/60 +
@@ -355,13 +355,13 @@ namespace SolviZa
             double result = 0.0;
             if (@string != null)
             {
-                int num = int.Parse(@string);
+                int digits = int.Parse(@string);
                 // The last two digits are the seconds, the next two are the minutes, and the
                 // remaining digits are the degrees.
-                int num2 = num - num / 100 * 100;
-                num = (num - num2) / 100;
-                int num3 = num - num / 100 * 100;
-                result = ((num - num3) / 100 + num3 / 60.0 + num2 / 3600.0) * System.Math.PI / 180.0;
+                int seconds = digits - digits / 100 * 100;
+                digits = (digits - seconds) / 100;
+                int minutes = digits - digits / 100 * 100;
+                result = ((digits - minutes) / 100 + minutes / 60.0 + seconds / 3600.0) * System.Math.PI / 180.0;
             }
             return result;
         }
