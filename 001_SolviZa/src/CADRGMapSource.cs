@@ -10,20 +10,20 @@ namespace SolviZa
         /// </summary>
         internal unsafe CADRGMapSource(InterMAPhics.CADRGMapSource* nativeMapSource)
         {
-            bool disposeOnException = false;
+            bool attached = false;
             try
             {
                 unsafe
                 {
                     this.setNativeObject((InterMAPhics.Object*)nativeMapSource);
                     // Set only after a successful attach, so the finally block treats reaching
-                    // here as success despite the flag's name.
-                    disposeOnException = true;
+                    // here as success.
+                    attached = true;
                 }
             }
             finally
             {
-                if (!disposeOnException)
+                if (!attached)
                 {
                     Dispose(true);
                 }

@@ -10,18 +10,18 @@ namespace SolviZa
         /// </summary>
         internal unsafe CIBMapSource(InterMAPhics.CIBMapSource* nativeMapSource)
         {
-            bool disposeOnException = false;
+            bool attached = false;
             try
             {
                 unsafe
                 {
                     this.setNativeObject((InterMAPhics.Object*)nativeMapSource);
-                    disposeOnException = true;
+                    attached = true;
                 }
             }
             finally
             {
-                if (!disposeOnException)
+                if (!attached)
                 {
                     Dispose(true);
                 }
