@@ -65,13 +65,13 @@ public abstract partial class BaseObject : IDisposable
             // which keeps this managed wrapper from being kept alive by the native side.
             if (!Module1.dhb(obj, true))
             {
-                InterMAPhics.Object* obj2 = getNativeObject();
+                InterMAPhics.Object* nativeObject = getNativeObject();
                 // The handle is weak so the native peer does not keep this wrapper alive. Nothing
                 // shown frees this handle.
                 IntPtr intPtr = GCHandle.ToIntPtr(GCHandle.Alloc(this,GCHandleType.Weak));
                 void* ptr = (void*)intPtr;
                 GC.KeepAlive(this);
-                Module1.evp(obj2, ptr, InterMAPhics.Object.PeerReference.PeerRefInternal);
+                Module1.evp(nativeObject, ptr, InterMAPhics.Object.PeerReference.PeerRefInternal);
             }
             GC.KeepAlive(this);
         }

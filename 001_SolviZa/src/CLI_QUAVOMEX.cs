@@ -553,14 +553,14 @@ namespace f
 		[SecuritySafeCritical]
 		internal void AddHandler(EventHandler handler)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
 				// Every push and every unload walk take this same lock, so a handler cannot be
 				// added while the stack is being run.
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				// The delegate is prepared when it is registered, so it can be called during
 				// unload without further preparation.
 				RuntimeHelpers.PrepareDelegate(handler);
@@ -568,7 +568,7 @@ namespace f
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}
@@ -592,12 +592,12 @@ namespace f
 		[SecurityCritical, PrePrepareMethod]
 		private void SingletonDomainUnload(object source, EventArgs arguments)
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 				RuntimeHelpers.PrepareConstrainedRegions();
-				Monitor.Enter(@lock, ref flag);
+				Monitor.Enter(@lock, ref lockTaken);
 				// Stack enumerates last-pushed first, so handlers run in reverse order of
 				// registration.
 				IEnumerator enumerator = this.GetEnumerator();
@@ -619,7 +619,7 @@ namespace f
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(@lock);
 				}

@@ -82,17 +82,17 @@ public partial class DisplayObject : BaseObject
 
     internal unsafe DisplayObject(InterMAPhics.DisplayObject* @object)
     {
-        bool flag = false;
+        bool attached = false;
         try
         {
             setNativeObject((InterMAPhics.Object*)@object);
-            flag = true;
+            attached = true;
         }
         finally
         {
             // If setNativeObject throws, the partly built wrapper is disposed at once, so no
             // half-attached native link is left behind.
-            if (!flag)
+            if (!attached)
             {
                 Dispose(true);
             }

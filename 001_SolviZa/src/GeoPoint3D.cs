@@ -97,10 +97,10 @@ namespace SolviZa
         public GeoPoint3D move(WorldPoint3D offset)
         {
             double meterValue = this._altitude._meterValue;
-            double num = offset.Y._meterValue;
+            double offsetMeters = offset.Y._meterValue;
             LatLongPoint latLongPoint = new LatLongPoint(this._latitude, this._longitude);
             CartesianPoint point = new CartesianPoint(offset);
-            GeoPoint3D result = new GeoPoint3D(latLongPoint.move(point), new WorldDistance(num + meterValue));
+            GeoPoint3D result = new GeoPoint3D(latLongPoint.move(point), new WorldDistance(offsetMeters + meterValue));
             GC.KeepAlive(this);
             return result;
         }

@@ -275,8 +275,8 @@ namespace SolviZa
                 return false;
             }
             bool result;
-            bool u3;
-            bool u4;
+            bool overlapsX;
+            bool overlapsY;
             ScreenDistance y = source.lowerLeft.X;
             ScreenDistance y1;
             // X overlap: whichever extent starts further left must reach at least the other's left
@@ -284,12 +284,12 @@ namespace SolviZa
             if (lowerLeft.X <= y)
             {
                 y1 = source.lowerLeft.X;
-                u3 = upperRight.X >= y1;
+                overlapsX = upperRight.X >= y1;
             }
             else
             {
                 y = lowerLeft.X;
-                u3 = source.upperRight.X >= y;
+                overlapsX = source.upperRight.X >= y;
             }
             y1 = source.upperRight.Y;
             ScreenDistance y2;
@@ -297,15 +297,15 @@ namespace SolviZa
             if (upperRight.Y <= y1)
             {
                 y2 = source.upperRight.Y;
-                u4 = lowerLeft.Y >= y2;
+                overlapsY = lowerLeft.Y >= y2;
             }
             else
             {
                 y1 = upperRight.Y;
-                u4 = source.lowerLeft.Y >= y1;
+                overlapsY = source.lowerLeft.Y >= y1;
             }
             GC.KeepAlive(this);
-            if (u3 && u4)
+            if (overlapsX && overlapsY)
                 result = true;
             else
                 result = false;

@@ -52,18 +52,18 @@ namespace SolviZa
                     IntPtr scan = bitmapData.Scan0;
                     // Buffer size is |stride| times height. Example: 100 px wide at 4 bytes each
                     // gives stride 400, so 50 rows need 20000 bytes.
-                    int num = Math.Abs(bitmapData.Stride) * bitmap.Height;
-                    byte[] array = new byte[num];
-                    Marshal.Copy(scan, array, 0, num);
+                    int byteCount = Math.Abs(bitmapData.Stride) * bitmap.Height;
+                    byte[] array = new byte[byteCount];
+                    Marshal.Copy(scan, array, 0, byteCount);
                     // The pixels are staged in memory from the engine's own allocator before the
                     // native call and released with mphDeleteMemory right after it.
-                    byte* ptr = (byte*)InterMAPhics.NativeMethods.mphAllocateMemory((ulong)num);
+                    byte* ptr = (byte*)InterMAPhics.NativeMethods.mphAllocateMemory((ulong)byteCount);
                     // If the allocation fails, the load is skipped and the error stays
                     // NO_ERROR_IMAGE, so nothing is thrown.
                     if (ptr != null)
                     {
                         IntPtr destination = new IntPtr(ptr);
-                        Marshal.Copy(array, 0, destination, num);
+                        Marshal.Copy(array, 0, destination, byteCount);
                         InterMAPhics.ScreenImage* nativeObject = getNativeObject();
                         height = bitmap.Height;
                         width = bitmap.Width;

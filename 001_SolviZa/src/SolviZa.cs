@@ -87,10 +87,10 @@ namespace SolviZa
         {
             checked
             {
-                uint num = transformColor.RGBA;
+                uint rgba = transformColor.RGBA;
                 if ((uint)rgbCubeEntry <= 215u)
                 {
-                    this.rgbTransformColor[rgbCubeEntry] = num;
+                    this.rgbTransformColor[rgbCubeEntry] = rgba;
                 }
             }
         }
@@ -710,15 +710,15 @@ namespace SolviZa
         /// </summary>
         internal unsafe MapDataRecord(InterMAPhics.MapDataRecord* native)
         {
-            bool flag = false;
+            bool attached = false;
             try
             {
                 this.setNativeObject((InterMAPhics.Object*)native);
-                flag = true;
+                attached = true;
             }
             finally
             {
-                if (!flag)
+                if (!attached)
                 {
                     base.Dispose(true);
                 }

@@ -223,9 +223,9 @@ namespace SolviZa
 			{
 				unsafe
 				{
-					bool flag = InterMAPhics.Viewport3D.getWaterVisibility((InterMAPhics.Viewport3D*)this.getNativeObject());
+					bool visible = InterMAPhics.Viewport3D.getWaterVisibility((InterMAPhics.Viewport3D*)this.getNativeObject());
 					GC.KeepAlive(this);
-					return flag;
+					return visible;
 				}
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
