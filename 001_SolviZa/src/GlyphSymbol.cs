@@ -21,8 +21,8 @@ namespace SolviZa
 		/// Special constructor to create a glyph symbol from a native object.  Only available for internal
 		/// CLI library usage
 		/// </summary>
-		/// <param name="glyphymbolNative">Native object to use as symbol style</param>
-		unsafe internal GlyphSymbol(InterMAPhics.GlyphSymbol* glyphymbolNative)
+		/// <param name="glyphSymbolNative">Native object to use as symbol style</param>
+		unsafe internal GlyphSymbol(InterMAPhics.GlyphSymbol* glyphSymbolNative)
 			: base(Symbol.SymbolType.Glyph)
 		{
 			
@@ -30,7 +30,7 @@ namespace SolviZa
 			bool success = false;
 			try
 			{
-				setNativeObject(glyphymbolNative);
+				setNativeObject(glyphSymbolNative);
 				success = true;
 			}
 			catch

@@ -8,7 +8,7 @@ namespace SolviZa
 
 	public partial class UserLine
 	{
-		private static unsafe int getNumberEntires(InterMAPhics.UserLine* line)
+		private static unsafe int getNumberEntries(InterMAPhics.UserLine* line)
 		{
 			return InterMAPhics.Native.Get<int>(line, "NumberEntries");
 		}

@@ -71,7 +71,7 @@ namespace SolviZa
 			get
 			{
 				// The count comes from the native object and is read fresh on every call.
-				int retVal = getNumberEntires(getNativeObject());
+				int retVal = getNumberEntries(getNativeObject());
 				GC.KeepAlive(this);
 				return retVal;
 			}
