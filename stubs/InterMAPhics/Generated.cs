@@ -4615,7 +4615,7 @@ namespace InterMAPhics
     public unsafe partial struct WorldImage
     {
         public global::InterMAPhics.Object _base;
-        // Images.2.cs:32
+        // Images.RawPixels.cs:32
         public global::InterMAPhics.ImageStruct.Error SetFromMemory(int a0, int a1, sbyte* a2, global::InterMAPhics.Color.ColorFormat a3)
         {
             Native.Set(global::System.Runtime.CompilerServices.Unsafe.AsPointer(ref this), "ByteArrayFromMemory", new object[] { a0, a1, Native.Text((sbyte*)a2), a3 });
