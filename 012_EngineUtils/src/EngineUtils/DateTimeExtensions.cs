@@ -120,8 +120,8 @@ namespace EngineUtils
         public static void GpsWeeksAndSeconds(this DateTime time, out UInt32 weeks, out double seconds)
         {
             // Move to the GPS scale first so weeks roll over at GPS midnight, not UTC midnight.
-            var leapseconds = time.AddSeconds(GpsLeapSeconds);
-            var tspan = leapseconds - GpsEpoch;
+            var gpsTime = time.AddSeconds(GpsLeapSeconds);
+            var tspan = gpsTime - GpsEpoch;
             // Whole days, then whole weeks: 10.9 days gives 10, then week 1; the remaining 3.9
             // days stay in seconds.
             weeks = (UInt32)tspan.TotalDays / 7; // do not round in this calculation

@@ -85,15 +85,15 @@ namespace EngineUtils
                 if (fileHandle.IsInvalid)
                     throw new IOException($"Failed to create {filename}. Error {Marshal.GetLastWin32Error()}", Marshal.GetHRForLastWin32Error());
 
-                Memory<byte> span = alignedBuffer.Memory;
+                Memory<byte> memory = alignedBuffer.Memory;
                 // The memory is native and does not move; fixed only yields its address.
-                fixed (byte* ptrToMemory = &span.Span.GetPinnableReference())
+                fixed (byte* ptrToMemory = &memory.Span.GetPinnableReference())
                 {
                     // NoBuffering requires sector-aligned address and length, so the whole aligned
                     // length is written with zeroed padding; the file is cut back to the requested
                     // size afterwards.
                     var nNumberOfBytesToWrite = alignedBuffer.AlignedLength;
-                    new Span<byte>(ptrToMemory + span.Length, nNumberOfBytesToWrite - span.Length).Clear();
+                    new Span<byte>(ptrToMemory + memory.Length, nNumberOfBytesToWrite - memory.Length).Clear();
                     // the use of the ALIGNED size - filesystem wants any multiple of 512 bytes( but can be configured up to 4096)
                     bool written = PInvokes.WriteFile(fileHandle.DangerousGetHandle(),
                         new IntPtr(ptrToMemory),
@@ -352,8 +352,8 @@ namespace EngineUtils
             // Same rounding on an address: 0x1234 with 0x1000 gives 0x2000, at most powOf2 - 1
             // bytes past the allocation.
             var numVal = (ulong)allocated.ToPointer();
-            var poowOf2 = (ulong)powOf2 - 1;
-            return new IntPtr((void*)((numVal + poowOf2) & ~poowOf2));
+            var powOf2Mask = (ulong)powOf2 - 1;
+            return new IntPtr((void*)((numVal + powOf2Mask) & ~powOf2Mask));
         }
     }
 }
