@@ -89,7 +89,7 @@ namespace EngineUtils
         {
             // 1E+7 ticks per second; adding 0.5 before the cast rounds non-negative values to the
             // nearest tick.
-            var secondsAdjusted = seconds * 1E+7;
+            var secondsAdjusted = seconds * TimeSpan.TicksPerSecond;
             // No leap-second correction is applied here; the result stays on the GPS scale.
             return GpsEpoch.AddDays(weeks * 7)
                 .AddTicks((long)(secondsAdjusted + 0.5)); // Rounded
