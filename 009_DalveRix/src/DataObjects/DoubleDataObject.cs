@@ -13,10 +13,10 @@ namespace DalveRix.DataObjects
         {
             DataEvent = dataEvent;
 
-            if (dataEvent.Validator is DataEventValidatorMinMax<double> dataEventValidatopr)
+            if (dataEvent.Validator is DataEventValidatorMinMax<double> dataEventValidator)
             {
-                MinValue = dataEventValidatopr.Min;
-                MaxValue = dataEventValidatopr.Max;
+                MinValue = dataEventValidator.Min;
+                MaxValue = dataEventValidator.Max;
             }
             else
             {
@@ -69,9 +69,9 @@ namespace DalveRix.DataObjects
             {
                 // Parsing uses the current culture; unparsable text is logged and leaves the value
                 // unchanged.
-                if (double.TryParse(value, out var l))
+                if (double.TryParse(value, out var parsedValue))
                 {
-                    DataEvent.Data = RoundValueAccordingToStep(l);
+                    DataEvent.Data = RoundValueAccordingToStep(parsedValue);
                 }
                 else
                 {

@@ -24,7 +24,7 @@ namespace DalveRix.DataObjects
 
             Dictionary<T, string> valueDictionary = new();
 
-            DataEventValidatorList<T> val = dataEvent.Validator as DataEventValidatorList<T>;
+            DataEventValidatorList<T> validator = dataEvent.Validator as DataEventValidatorList<T>;
 
             // This reads the generic argument of the event type, so T itself must be an enum for
             // the list to be filled.
@@ -39,7 +39,7 @@ namespace DalveRix.DataObjects
                     foreach (var item in _enumValues)
                     {
                         // With a list validator only the values it allows are offered.
-                        if (val == null || (val.List.Contains((T)item)))
+                        if (validator == null || (validator.List.Contains((T)item)))
                         {
                             // Underscores in enum names become spaces before translation, e.g.
                             // Very_High becomes "Very High".
@@ -70,12 +70,12 @@ namespace DalveRix.DataObjects
             {
                 _valueDictionary = value;
 
-                List<T> _valueIntList = new();
+                List<T> valueList = new();
                 ValueAsStringList.Clear();
                 foreach (T item in new List<T>(_valueDictionary.Keys))
                 {
                     _valueDictionary[item] = Lookup(kValueGroup, _valueDictionary[item]);
-                    _valueIntList.Add(item);
+                    valueList.Add(item);
                     ValueAsStringList.Add(_valueDictionary[item]);
                 }
             }
@@ -85,10 +85,10 @@ namespace DalveRix.DataObjects
         { 
             get 
             {
-                var _currentValue = DataEvent.Data;
-                if (_valueDictionary.ContainsKey(_currentValue))
+                var currentValue = DataEvent.Data;
+                if (_valueDictionary.ContainsKey(currentValue))
                 {
-                    return _valueDictionary[_currentValue];
+                    return _valueDictionary[currentValue];
                 }
                 return string.Empty;
             }

@@ -12,10 +12,10 @@ namespace DalveRix.DataObjects
         {
             DataEvent = dataEvent;
 
-            if (dataEvent.Validator is DataEventValidatorMinMax<int> dataEventValidatopr)
+            if (dataEvent.Validator is DataEventValidatorMinMax<int> dataEventValidator)
             {
-                MinValue = dataEventValidatopr.Min;
-                MaxValue = dataEventValidatopr.Max;
+                MinValue = dataEventValidator.Min;
+                MaxValue = dataEventValidator.Max;
             }
             else
             {
@@ -61,9 +61,9 @@ namespace DalveRix.DataObjects
             set
             {
                 // Only whole numbers parse; other text is logged and ignored.
-                if (int.TryParse(value, out var l))
+                if (int.TryParse(value, out var parsedValue))
                 {
-                    DataEvent.Data = RoundValueAccordingToStep(l);
+                    DataEvent.Data = RoundValueAccordingToStep(parsedValue);
                 }
                 else
                 {
