@@ -293,8 +293,8 @@ namespace DalveRix.DataEventStorage
                     // Check camera system config
                     if (validFile && checkCameraSystemConfig != null)
                     {
-                        data.TryGetValue(_activeCameraSystemConfig, out var version2);
-                        var (result, activeSystem) = checkCameraSystemConfig(version2); // a 'crosspoint file' can contain both 'standard and steoro' so just check that the active is part of the imported
+                        data.TryGetValue(_activeCameraSystemConfig, out var cameraSystemConfig);
+                        var (result, activeSystem) = checkCameraSystemConfig(cameraSystemConfig); // a 'crosspoint file' can contain both 'standard and steoro' so just check that the active is part of the imported
                         if (result == false)
                         {
                             var message = "Camera system configuration in file did not match the active system. You can import everything but the camera settings by unchecking 'Camera Settings'.\n" +
@@ -339,9 +339,9 @@ namespace DalveRix.DataEventStorage
 
                             if (okToImport && data.ContainsKey(key))
                             {
-                                var value1 = entry.DataEvent.Serialize();
-                                var value2 = data[key];
-                                if (value1 != value2)
+                                var currentValue = entry.DataEvent.Serialize();
+                                var importedValue = data[key];
+                                if (currentValue != importedValue)
                                 {
                                     if (shouldImportBeDone != null)
                                     {
@@ -350,8 +350,8 @@ namespace DalveRix.DataEventStorage
 
                                     if (okToImport)
                                     {
-                                        entry.DataEvent.Deserialize(value2);
-                                        messageBuilder.AppendLine($"{entry.DataEvent.Name,-40}  {value1} -> {value2}");
+                                        entry.DataEvent.Deserialize(importedValue);
+                                        messageBuilder.AppendLine($"{entry.DataEvent.Name,-40}  {currentValue} -> {importedValue}");
                                     }
                                 }
                             }
@@ -430,14 +430,14 @@ namespace DalveRix.DataEventStorage
 
                 foreach (var entry in settings)
                 {
-                    var hash2 = sha.ComputeHash(Encoding.UTF8.GetBytes(entry.Key + entry.Value));
+                    var entryHash = sha.ComputeHash(Encoding.UTF8.GetBytes(entry.Key + entry.Value));
                     if (hash == null)
                     {
-                        hash = hash2;
+                        hash = entryHash;
                     }
                     else
                     {
-                        ExclusiveOR(ref hash, hash2);
+                        ExclusiveOR(ref hash, entryHash);
                     }
                 }
 

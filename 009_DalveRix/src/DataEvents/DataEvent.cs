@@ -154,8 +154,8 @@ namespace DalveRix.DataEvents
                 System.Windows.Application.Current.Dispatcher : 
                 System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            var d = new DataEventDispatcher(null, dispatcher, System.Windows.Threading.DispatcherPriority.Normal);
-            return Subscribe(action, d);
+            var dataEventDispatcher = new DataEventDispatcher(null, dispatcher, System.Windows.Threading.DispatcherPriority.Normal);
+            return Subscribe(action, dataEventDispatcher);
         }
         public void Unsubscribe(DataEventDispatcher eventHandler, int id)
         {

@@ -23,10 +23,10 @@ namespace DalveRix.Localization
                         return "";
 
                     string compoundKey = group + ": " + key;
-                    string? maybe = _strings.GetString(compoundKey);
+                    string? translation = _strings.GetString(compoundKey);
 
-                    if (!string.IsNullOrEmpty(maybe))
-                        return maybe;
+                    if (!string.IsNullOrEmpty(translation))
+                        return translation;
 
                     // Each absent compound key is recorded once so the list can be reported; a
                     // missing translation falls back to the untranslated key.
