@@ -21,7 +21,7 @@ namespace iXProcess.Utils
                     return cachedVersion; // don't need to calculate this more than once.
                 }
 
-                cachedVersion = PrunedNonSematicVersion(ThisAssembly.GetName().Version ?? new Version("0.0.0"));
+                cachedVersion = PrunedNonSemanticVersion(ThisAssembly.GetName().Version ?? new Version("0.0.0"));
                 return cachedVersion;
             }
         }
@@ -54,7 +54,7 @@ namespace iXProcess.Utils
         }
 
         // filter out all non-sematic information from the version string.
-        private static Version PrunedNonSematicVersion(Version version)
+        private static Version PrunedNonSemanticVersion(Version version)
         {
             return new Version(version.Major, version.Minor, version.Build);
         }

@@ -9,7 +9,7 @@ namespace DalveRix.Utils
         private static Version cachedVersion; //To avoid unnessary calculations
         private static Version cachedFileVersion; //To avoid unnessary calculations
 
-        public static void InitVersion(Version version) { cachedVersion = PrunedNonSematicVersion(version ?? new Version("0.0.0")); }
+        public static void InitVersion(Version version) { cachedVersion = PrunedNonSemanticVersion(version ?? new Version("0.0.0")); }
 
         public static Version Version
         {
@@ -17,7 +17,7 @@ namespace DalveRix.Utils
             {
                 if (cachedVersion != null) return cachedVersion;
 
-                cachedVersion = PrunedNonSematicVersion(ThisAssembly.GetName().Version ?? new Version("0.0.0"));
+                cachedVersion = PrunedNonSemanticVersion(ThisAssembly.GetName().Version ?? new Version("0.0.0"));
                 return cachedVersion;
             }
         }
@@ -37,7 +37,7 @@ namespace DalveRix.Utils
         }
 
         private static Assembly ThisAssembly => typeof(SemanticVersion).Assembly;
-        private static Version PrunedNonSematicVersion(Version version)
+        private static Version PrunedNonSemanticVersion(Version version)
         {
             return new Version(version.Major, version.Minor, version.Build);
         }
