@@ -642,7 +642,7 @@ namespace DalveRix.DataEvents
             {
                 // The same options are used as in Serialize, so the text round-trips.
                 T? val = JsonSerializer.Deserialize<T>(text,_jsonOptions);
-                Data = (T)val;
+                Data = val;
             }
             catch
             {

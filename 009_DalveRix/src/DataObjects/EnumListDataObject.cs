@@ -100,7 +100,7 @@ namespace DalveRix.DataObjects
                 {
                     if (item.Value == value)
                     {
-                        DataEvent.Data = (T)item.Key;
+                        DataEvent.Data = item.Key;
                         break;
                     }
                 }
