@@ -96,8 +96,7 @@ namespace DalveRix.DataEvents
         {
             try
             {
-                string jsonString = JsonSerializer.Serialize(_data);
-                return jsonString;
+                return JsonSerializer.Serialize(_data);
             }
             catch
             {

@@ -348,8 +348,7 @@ namespace DalveRix.DataEvents
             {
                 string s1 = JsonSerializer.Serialize<T>(oldValue, _jsonOptions);
                 string s2 = JsonSerializer.Serialize<T>(newValue, _jsonOptions);
-                bool equal = s1.Equals(s2);
-                return equal;
+                return s1.Equals(s2);
             });
 
             _copy = new Copy( (T value) =>
@@ -435,14 +434,12 @@ namespace DalveRix.DataEvents
                 {
                     string s1 = JsonSerializer.Serialize<T>(oldValue,_jsonOptions);
                     string s2 = JsonSerializer.Serialize<T>(newValue,_jsonOptions);
-                    bool equal = s1.Equals(s2);
-                    return equal;
+                    return s1.Equals(s2);
                 });
 
                 _copy = new Copy((T value) =>
                 {
-                    T? copy = JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value, _jsonOptions), _jsonOptions);
-                    return copy;
+                    return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value, _jsonOptions), _jsonOptions);
                 });
             }
             else if (initialValue is ICollection<T>)
@@ -472,14 +469,12 @@ namespace DalveRix.DataEvents
                 {
                     string s1 = JsonSerializer.Serialize<T>(oldValue, _jsonOptions);
                     string s2 = JsonSerializer.Serialize<T>(newValue, _jsonOptions);
-                    bool equal = s1.Equals(s2);
-                    return equal;
+                    return s1.Equals(s2);
                 });
 
                 _copy = new Copy( (T value) =>
                 {
-                    T? copy = JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value, _jsonOptions), _jsonOptions);
-                    return copy;
+                    return JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value, _jsonOptions), _jsonOptions);
                 });
             }
 
@@ -627,8 +622,7 @@ namespace DalveRix.DataEvents
         {
             try
             {
-                string jsonString = JsonSerializer.Serialize(_data, _jsonOptions);
-                return jsonString;
+                return JsonSerializer.Serialize(_data, _jsonOptions);
             }
             catch 
             {

@@ -34,8 +34,7 @@ namespace DalveRix.Logging
             // logger from the stored directories.
             var logger = new ApplicationLog("Main", () =>
             {
-                Serilog.Core.Logger logger = Logger.Create(Path.Combine(_mainLogDirectory, mainLogFilename), _secondaryLogDirectory != "" ? MainLogAppExeFilename : "");
-                return logger;
+                return Logger.Create(Path.Combine(_mainLogDirectory, mainLogFilename), _secondaryLogDirectory != "" ? MainLogAppExeFilename : "");
             });
         }
 
@@ -99,8 +98,7 @@ namespace DalveRix.Logging
             // Routes Serilog's internal diagnostics to a handler that drops them.
             Serilog.Debugging.SelfLog.Enable(msg => { });
 
-            var newLogger = logconfiguration.CreateLogger();
-            return newLogger;
+            return logconfiguration.CreateLogger();
 
         }
 
