@@ -236,7 +236,7 @@ namespace DalveRix.DataEventStorage
 
                     // Check settings format
 
-                    if (validFile && format != "1")
+                    if (validFile && format != _format)
                     {
                         var message = "Trying to import settings with invalid format (" + format + ")";
                         messageBuilder.AppendLine(message);

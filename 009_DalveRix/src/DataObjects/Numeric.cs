@@ -229,14 +229,13 @@ namespace DalveRix.DataObjects
                 // The display list is rebuilt in the dictionary's key order, so it lines up with
                 // the choices offered to the editor.
                 ValueAsStringList.Clear();
-                var pattern = "Settings.Value";
                 // The keys are copied first because the loop writes back into the same dictionary
                 // it walks.
                 foreach (var key in new List<T>(_valueDictionary.Keys))
                 {
                     // The stored string is overwritten with its lookup, so the dictionary passed
                     // in is changed in place.
-                    _valueDictionary[key] = Lookup(pattern, _valueDictionary[key]);
+                    _valueDictionary[key] = Lookup(kValueGroup, _valueDictionary[key]);
                     list.Add(key);
                     ValueAsStringList.Add(_valueDictionary[key]);
                 }
