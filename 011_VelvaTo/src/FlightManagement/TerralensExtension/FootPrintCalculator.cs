@@ -212,13 +212,13 @@ public class FootPrintCalculator
         var sensorCameraHeight = (int)Math.Round(cameraConfiguration.Sensor.HeightMm);
         // One pixel is added so that screen points at x = width and y = height still fall inside
         // the viewport.
-        var h = sensorCameraWidth + 1;
-        var w = sensorCameraHeight + 1;
+        var viewportWidth = sensorCameraWidth + 1;
+        var viewportHeight = sensorCameraHeight + 1;
 
         // Only update viewport size if it's required
-        if (Viewport.getWidth() != h || Viewport.getHeight() != w)
+        if (Viewport.getWidth() != viewportWidth || Viewport.getHeight() != viewportHeight)
         {
-            Viewport.onSize(h, w);
+            Viewport.onSize(viewportWidth, viewportHeight);
         }
 
         Viewport.update();
@@ -307,28 +307,28 @@ public class FootPrintCalculator
         // remaining rotation.
         if (mat.r31 != 1 && mat.r31 != -1)
         {
-            var pitch1 = -Math.Asin(mat.r31);
-            var cosPitch1 = Math.Cos(pitch1);
-            roll = new Angle(Math.Atan2(mat.r32 / cosPitch1, mat.r33 / cosPitch1));
-            pitch = new Angle(pitch1);
-            yaw = new Angle(Math.Atan2(mat.r21 / cosPitch1, mat.r11 / cosPitch1));
+            var pitchRadians = -Math.Asin(mat.r31);
+            var cosPitch = Math.Cos(pitchRadians);
+            roll = new Angle(Math.Atan2(mat.r32 / cosPitch, mat.r33 / cosPitch));
+            pitch = new Angle(pitchRadians);
+            yaw = new Angle(Math.Atan2(mat.r21 / cosPitch, mat.r11 / cosPitch));
         }
         else if (mat.r31 == -1)
         {
-            var yaw1 = new DegreeAngle(imagePosition.Yaw).Radians;
+            var yawRadians = new DegreeAngle(imagePosition.Yaw).Radians;
 
-            yaw = new Angle(yaw1);
+            yaw = new Angle(yawRadians);
             pitch = new Angle(Math.PI / 2);
-            roll = new Angle(yaw1 + Math.Atan2(mat.r12, mat.r13));
+            roll = new Angle(yawRadians + Math.Atan2(mat.r12, mat.r13));
 
         }
         else
         {
-            var yaw1 = new DegreeAngle(imagePosition.Yaw).Radians;
+            var yawRadians = new DegreeAngle(imagePosition.Yaw).Radians;
 
-            yaw = new Angle(yaw1);
+            yaw = new Angle(yawRadians);
             pitch = new Angle(-Math.PI / 2);
-            roll = new Angle(-yaw1 + Math.Atan2(-mat.r12, -mat.r13));
+            roll = new Angle(-yawRadians + Math.Atan2(-mat.r12, -mat.r13));
 
         }
 
@@ -337,11 +337,11 @@ public class FootPrintCalculator
 
     private (Angle Yaw, Angle Pitch, Angle Roll) GetCameraInstallationAngles(CameraSystem.CameraConfiguration cameraConfiguration)
     {
-        var rollInstallationAngle = new DegreeAngle(cameraConfiguration.Pitch);
-        var pitchInstallationAngle = new DegreeAngle(cameraConfiguration.Roll);
+        var pitchInstallationAngle = new DegreeAngle(cameraConfiguration.Pitch);
+        var rollInstallationAngle = new DegreeAngle(cameraConfiguration.Roll);
         var yawInstallationAngle = new DegreeAngle(cameraConfiguration.Yaw);
 
-        return(yawInstallationAngle, rollInstallationAngle, pitchInstallationAngle);
+        return(yawInstallationAngle, pitchInstallationAngle, rollInstallationAngle);
     }
 
     /// <summary>
