@@ -18,7 +18,7 @@ namespace VelvaTo.JsonConverters
             }
 
             // Properties that are missing from the JSON keep the defaults set by this constructor.
-            var CameraConfiguration = new HwCameraConfiguration();
+            var hwCameraConfiguration = new HwCameraConfiguration();
 
             while (reader.Read())
             {
@@ -34,19 +34,19 @@ namespace VelvaTo.JsonConverters
                     switch (propertyName)
                     {
                         case "CameraId":
-                            CameraConfiguration.CameraId = reader.GetString();
+                            hwCameraConfiguration.CameraId = reader.GetString();
                             break;
                         case "CameraModel":
-                            CameraConfiguration.CameraModel = reader.GetString();
+                            hwCameraConfiguration.CameraModel = reader.GetString();
                             break;
                         case "Fov":
-                            CameraConfiguration.Fov = JsonSerializer.Deserialize<FieldOfView>(ref reader, options);
+                            hwCameraConfiguration.Fov = JsonSerializer.Deserialize<FieldOfView>(ref reader, options);
                             break;
                         case "Sensor":
-                            CameraConfiguration.Sensor = JsonSerializer.Deserialize<Sensor>(ref reader, options);
+                            hwCameraConfiguration.Sensor = JsonSerializer.Deserialize<Sensor>(ref reader, options);
                             break;
                         case "FocalLength":
-                            CameraConfiguration.FocalLength = reader.GetDouble();
+                            hwCameraConfiguration.FocalLength = reader.GetDouble();
                             break;
                         default:
                             // Ignorez les propriétés non reconnues
@@ -55,7 +55,7 @@ namespace VelvaTo.JsonConverters
                 }
             }
 
-            return CameraConfiguration;
+            return hwCameraConfiguration;
         }
 
         public override void Write(Utf8JsonWriter writer, HwCameraConfiguration value, JsonSerializerOptions options)

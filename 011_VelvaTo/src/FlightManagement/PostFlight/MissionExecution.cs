@@ -87,7 +87,7 @@ namespace VelvaTo.FlightManagement.PostFlight
             AddExecutions(executionsFoldersToAdd);
             // Additions are processed before removals. Both lists are computed first from the old
             // _logFolders, so neither step affects the other.
-            RemoveExecustions(executionsFoldersToRemove);
+            RemoveExecutions(executionsFoldersToRemove);
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace VelvaTo.FlightManagement.PostFlight
         /// remove logLinedImages that are from the removed executions
         /// </summary>
         /// <param name="logFolders">log folders that will be removed from the mission execution object, which means: it's not in the project configuration</param>
-        private void RemoveExecustions(List<string> logFolders)
+        private void RemoveExecutions(List<string> logFolders)
         {
             foreach (var folder in logFolders)
             {
@@ -563,20 +563,20 @@ namespace VelvaTo.FlightManagement.PostFlight
                 var cameraSysConfigFile = Path.Combine(folder, "CameraSystem.json");
                 if (File.Exists(cameraSysConfigFile))
                 {
-                    var cameras = JsonSerializer.Deserialize<CameraSystemConfiguration>(File.ReadAllText(cameraSysConfigFile));
+                    var cameraSystem = JsonSerializer.Deserialize<CameraSystemConfiguration>(File.ReadAllText(cameraSysConfigFile));
                     // The first CameraSystem.json that is found wins. A later file with a
                     // different name throws, and the catch replaces the system with a generic one
                     // that keeps the cameras already loaded.
                     if (CameraSystemConfiguration == null)
                     {
-                        CameraSystemConfiguration = cameras;
+                        CameraSystemConfiguration = cameraSystem;
                         Logger.LogDebug("MissionExecution: parsed camera system: " + CameraSystemConfiguration.Name);
                     }
                     else // make sure we found only 1 camera system
                     {
-                        if (cameras != null && CameraSystemConfiguration.Name != cameras.Name)
+                        if (cameraSystem != null && CameraSystemConfiguration.Name != cameraSystem.Name)
                         {
-                            Logger.LogWarning("MissionExecution: found 2 different camera system for the same mission execution. " + CameraSystemConfiguration.Name + " and " + cameras.Name);
+                            Logger.LogWarning("MissionExecution: found 2 different camera system for the same mission execution. " + CameraSystemConfiguration.Name + " and " + cameraSystem.Name);
                             throw new Exception("found more than one camera system");
                         }
                     }

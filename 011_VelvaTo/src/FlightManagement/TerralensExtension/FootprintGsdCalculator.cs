@@ -213,16 +213,16 @@ public class FootprintGsdCalculator
         // returned edges.
         if (traceInfo) 
         {
-            var edges2 = new FootprintEdges();
-            edges2.A = MathExtended.CalculateHaversineDistance(corners[0], corners[1]);
-            edges2.B = MathExtended.CalculateHaversineDistance(corners[1], corners[2]);
-            edges2.C = MathExtended.CalculateHaversineDistance(corners[2], corners[3]);
-            edges2.D = MathExtended.CalculateHaversineDistance(corners[3], corners[0]);
-            edges2.Calculate();
+            var haversineEdges = new FootprintEdges();
+            haversineEdges.A = MathExtended.CalculateHaversineDistance(corners[0], corners[1]);
+            haversineEdges.B = MathExtended.CalculateHaversineDistance(corners[1], corners[2]);
+            haversineEdges.C = MathExtended.CalculateHaversineDistance(corners[2], corners[3]);
+            haversineEdges.D = MathExtended.CalculateHaversineDistance(corners[3], corners[0]);
+            haversineEdges.Calculate();
 
             Logger.LogDebug($"\n" +
                             $"edgesE: (a:{edges.A.ToString("0.0000")} b:{edges.B.ToString("0.0000")} c:{edges.C.ToString("0.0000")} d:{edges.D.ToString("0.0000")})\n" +
-                            $"edgesH: (a:{edges2.A.ToString("0.0000")} b:{edges2.B.ToString("0.0000")} c:{edges2.C.ToString("0.0000")} d:{edges2.D.ToString("0.0000")})\n");
+                            $"edgesH: (a:{haversineEdges.A.ToString("0.0000")} b:{haversineEdges.B.ToString("0.0000")} c:{haversineEdges.C.ToString("0.0000")} d:{haversineEdges.D.ToString("0.0000")})\n");
         }
 
         return edges;

@@ -21,19 +21,19 @@ public static class BackwardsLineReading
             // Moves to the last byte. A file shorter than one byte makes Seek throw, and the catch
             // leaves the position wherever it was.
             fileStream.Seek(-1, SeekOrigin.End);
-            byte[] newb = new byte[1];
-            fileStream.Read(newb, 0, 1);
+            byte[] newByte = new byte[1];
+            fileStream.Read(newByte, 0, 1);
             // The stream is left after the last byte when that byte is not a line feed, so the
             // caller starts scanning from the end of the file.
-            if (Encoding.Default.GetString(newb) != "\n") // must read the first /n before we can exit
+            if (Encoding.Default.GetString(newByte) != "\n") // must read the first /n before we can exit
             {
                 return;
             }
             // Reading moved one byte forward, so stepping back two bytes lands on the byte before
             // the final line feed.
             fileStream.Seek(-2, SeekOrigin.Current);
-            fileStream.Read(newb, 0, 1);
-            if (Encoding.Default.GetString(newb) != "\r") // must read the first /r before we can exit
+            fileStream.Read(newByte, 0, 1);
+            if (Encoding.Default.GetString(newByte) != "\r") // must read the first /r before we can exit
             {
                 return;
             }
