@@ -97,7 +97,7 @@ public class MathExtended
 		double lat2 = point2.Latitude.Radians;
 		double lon2 = point2.Longitude.Radians;
 
-		double r = 6371 * 1000; // Radius of the Earth in meters
+		double r = cEarthRadius; // Radius of the Earth in meters
 		double lat = lat2 - lat1;
 		double lon = lon2 - lon1;
 		double d = Math.Pow((Math.Sin(lat / 2)), 2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Pow((Math.Sin(lon / 2)), 2);
