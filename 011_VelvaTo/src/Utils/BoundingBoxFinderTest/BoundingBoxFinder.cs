@@ -158,7 +158,7 @@ namespace VelvaTo.Utils.BoundingBoxFinderTest
 
         private static GeoPoint PositionToGeoPoint(double latitude, double longitude)
         {
-            return new LatLongPoint((Angle)new DegreeAngle(latitude), (Angle)new DegreeAngle(longitude));
+            return new LatLongPoint(new DegreeAngle(latitude), new DegreeAngle(longitude));
         }
     }
 }
