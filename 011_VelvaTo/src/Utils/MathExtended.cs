@@ -667,8 +667,7 @@ public class MathExtended
 	{
 		LatLongPoint FromPoint = new(new DegreeAngle(startPos.Latitude), new DegreeAngle(startPos.Longitude));
 		LatLongPoint ToPoint = new(new DegreeAngle(endPos.Latitude), new DegreeAngle(endPos.Longitude));
-		var ata = new PolarPoint(FromPoint.getRangeAndBearing(ToPoint)).Azimuth.Degrees;
-		return ata;
+		return new PolarPoint(FromPoint.getRangeAndBearing(ToPoint)).Azimuth.Degrees;
 	}
 
 	//Normalizes the angle a to the range [0, 360[
@@ -694,8 +693,7 @@ public class MathExtended
 	public static double NormalizeAngleTo180Degrees(double angle)
 	{
 		// Maps any angle into [-180, 180). For example, 190 gives -170 and 180 gives -180.
-		var ret = (((angle + 180) % 360) + 360) % 360 - 180;
-		return ret;
+		return (((angle + 180) % 360) + 360) % 360 - 180;
 	}
 
 	/// <summary>
