@@ -90,7 +90,7 @@ namespace P1WindowsFoundation.FileNameBuilder
         public string SerializeUsedBlocks()
         {
             var serialized = "";
-            const string serializationDelimeter = "|";
+            const string serializationDelimiter = "|";
 
             foreach (var item in BuildingList)
             {
@@ -109,7 +109,7 @@ namespace P1WindowsFoundation.FileNameBuilder
                     serialized += item.DisplayName;
                 }              
 
-                serialized += serializationDelimeter;
+                serialized += serializationDelimiter;
             }
 
             LogDebugMessage(_name + ": serialized list: " + serialized);

@@ -81,7 +81,7 @@ namespace P1WindowsFoundation.Utils {
             return _filename;
         }
 
-        public void AddImage(string path, string title, List<string> legened = null) {
+        public void AddImage(string path, string title, List<string> legend = null) {
             // The bookmark name is the title itself, and the table of contents page reference
             // looks it up by that name. Two entries with equal titles would therefore share one
             // target.
@@ -90,9 +90,9 @@ namespace P1WindowsFoundation.Utils {
             // The table of contents entry is a hyperlink to the bookmark. The tab before the page
             // number lines up with the right tab stop of the TOC style, which fills the gap with
             // dots.
-            var para2 = _document.Sections[_tocSection].AddParagraph();
-            para2.Style = "TOC";
-            Hyperlink link = para2.AddHyperlink(title);
+            var tocParagraph = _document.Sections[_tocSection].AddParagraph();
+            tocParagraph.Style = "TOC";
+            Hyperlink link = tocParagraph.AddHyperlink(title);
             link.AddText(title + "\t");
             link.AddPageRefField(title);
 
@@ -105,9 +105,9 @@ namespace P1WindowsFoundation.Utils {
 
             // Each legend item is rendered as " - item" on a line of its own inside one paragraph.
             // A null list adds no paragraph.
-            if (legened != null) {
+            if (legend != null) {
                 var para = _document.LastSection.AddParagraph();
-                foreach (var l in legened) {
+                foreach (var l in legend) {
                     para.AddText(" - " + l);
                     para.AddLineBreak();
                 }
@@ -118,12 +118,12 @@ namespace P1WindowsFoundation.Utils {
         /// <summary>
         /// Same as AddImage, but it uses a Heading2 title with no page break and a 10 cm image.
         /// </summary>
-        public void AddSmallImage(string path, string title, List<string> legened = null) {
+        public void AddSmallImage(string path, string title, List<string> legend = null) {
             _document.LastSection.AddParagraph(title, "Heading2").AddBookmark(title);
 
-            var para2 = _document.Sections[_tocSection].AddParagraph();
-            para2.Style = "TOC";
-            Hyperlink link = para2.AddHyperlink(title);
+            var tocParagraph = _document.Sections[_tocSection].AddParagraph();
+            tocParagraph.Style = "TOC";
+            Hyperlink link = tocParagraph.AddHyperlink(title);
             link.AddText(title + "\t");
             link.AddPageRefField(title);
 
@@ -132,9 +132,9 @@ namespace P1WindowsFoundation.Utils {
             image.LockAspectRatio = true;
             image.Width = "10cm";
 
-            if (legened != null) {
+            if (legend != null) {
                 var para = _document.LastSection.AddParagraph();
-                foreach (var l in legened) {
+                foreach (var l in legend) {
                     para.AddText(" - " + l);
                     para.AddLineBreak();
                 }
@@ -156,9 +156,9 @@ namespace P1WindowsFoundation.Utils {
             var style = isFirst ? "Heading1NoBreak" : "Heading1";
             _document.LastSection.AddParagraph(title, style).AddBookmark(title);
 
-            var para2 = _document.Sections[_tocSection].AddParagraph();
-            para2.Style = "TOC";
-            Hyperlink link = para2.AddHyperlink(title);
+            var tocParagraph = _document.Sections[_tocSection].AddParagraph();
+            tocParagraph.Style = "TOC";
+            Hyperlink link = tocParagraph.AddHyperlink(title);
             link.AddText(title + "\t");
             link.AddPageRefField(title);
         }
@@ -433,7 +433,7 @@ namespace P1WindowsFoundation.Utils {
 
         public void AddTable(string tableTitle, string[] rowTitles, string[] colTitles, List<string[]> data, List<double> colWidths= null) {
             var colCount = colTitles.Length;
-            var rowscCount = rowTitles.Length;
+            var rowCount = rowTitles.Length;
             var checkDataColNum = data.Count();
             // Each element of data is one column of values, indexed by row. Because of First(), an
             // empty list throws here before any of the checks run.
@@ -453,7 +453,7 @@ namespace P1WindowsFoundation.Utils {
 
             // The first column holds the row titles, so data must have one column fewer than
             // colTitles. Its inner length must equal the number of row titles.
-            if (colCount - 1 != checkDataColNum || rowscCount != checkDataRowNum) {
+            if (colCount - 1 != checkDataColNum || rowCount != checkDataRowNum) {
                 Logger.LogError("PDFReportCreator: mismatch in columns number or rows number vs data");
                 return;
             }
@@ -482,7 +482,7 @@ namespace P1WindowsFoundation.Utils {
                 cell.AddParagraph(colTitles[c]);
                 cell.Shading.Color = new Color(185, 185, 185);
             }
-            for (int r = 0; r < rowscCount; ++r) {
+            for (int r = 0; r < rowCount; ++r) {
                 var row = table.AddRow();
                 row.BottomPadding = 2;
                 row.TopPadding = 2;
@@ -567,12 +567,12 @@ namespace P1WindowsFoundation.Utils {
             style.ParagraphFormat.SpaceAfter = 3;
 
             // "List" is used for any bigger text in LIST
-            var srs = _document.Styles.AddStyle("List", "Big");
-            srs.Font.Size = 15;
+            var derivedStyle = _document.Styles.AddStyle("List", "Big");
+            derivedStyle.Font.Size = 15;
 
             // "BigBlue" is used for any bigger text in blue
-            srs = _document.Styles.AddStyle("BigBlue", "Big");
-            srs.Font.Color = Colors.DarkBlue;
+            derivedStyle = _document.Styles.AddStyle("BigBlue", "Big");
+            derivedStyle.Font.Color = Colors.DarkBlue;
 
             // Define Tab position
             var tmpStyle = _document.Styles["Header"];
