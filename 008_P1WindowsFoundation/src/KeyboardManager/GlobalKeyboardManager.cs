@@ -48,9 +48,9 @@ public class GlobalKeyboardManager : IPreviewKeyboardHandler, P1WindowsFoundatio
 
         // Matching compares display strings, so two shortcuts producing the same string resolve to
         // whichever is found first.
-        foreach (List<KeyList> k in _globalKeyList.Values)
+        foreach (List<KeyList> listKeys in _globalKeyList.Values)
         {
-            foreach (KeyList keyList in k)
+            foreach (KeyList keyList in listKeys)
             {
                 if (utility.ConvertKeysToString(keyList.Key, keyList.ModifierKeys) == key)
                 {
@@ -67,9 +67,9 @@ public class GlobalKeyboardManager : IPreviewKeyboardHandler, P1WindowsFoundatio
             }
         }
 
-        foreach (IKeyboardHandler k in _clientList)
+        foreach (IKeyboardHandler client in _clientList)
         {
-            k.OnKeyDown(args);
+            client.OnKeyDown(args);
         }
     }
 
@@ -82,9 +82,9 @@ public class GlobalKeyboardManager : IPreviewKeyboardHandler, P1WindowsFoundatio
         if (utility.InputControlHasKeyFocus(args))
             return;
 
-        foreach (IKeyboardHandler k in _clientList)
+        foreach (IKeyboardHandler client in _clientList)
         {
-            k.OnKeyUp(args);
+            client.OnKeyUp(args);
         }
 
     }
@@ -106,7 +106,7 @@ public class GlobalKeyboardManager : IPreviewKeyboardHandler, P1WindowsFoundatio
     /// </summary>
     public void AddGlobalShortcut(string title, Key key, Action action, string helpText = "", ModifierKeys modifiers = ModifierKeys.None)
     {
-        var k = new KeyList
+        var shortcut = new KeyList
         {
             Key = key,
             HelpText = DalveRix.Localization.Strings.Lookup("Shortcut.HelpText", helpText),
@@ -120,12 +120,12 @@ public class GlobalKeyboardManager : IPreviewKeyboardHandler, P1WindowsFoundatio
         if (!_globalKeyList.TryGetValue(title, out keyList))
         {
             keyList = new List<KeyList>();
-            keyList.Add(k);
+            keyList.Add(shortcut);
             _globalKeyList.Add(title, keyList);
         }
         else
         {
-            keyList.Add(k);
+            keyList.Add(shortcut);
             _globalKeyList[title] = keyList;
         }
     }

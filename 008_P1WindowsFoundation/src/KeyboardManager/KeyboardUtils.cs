@@ -42,17 +42,17 @@ public class KeyboardUtils
             if (isInputControl == true && args.Key == Key.Escape)
             {
                 // Starts from the logical parent, then walks the visual tree.
-                System.Windows.DependencyObject tmp = focusFrame.Parent;
+                System.Windows.DependencyObject ancestor = focusFrame.Parent;
 
-                while (tmp != null)
+                while (ancestor != null)
                 {
-                    if (tmp is System.Windows.UIElement element && element.Focusable)
+                    if (ancestor is System.Windows.UIElement element && element.Focusable)
                     {
                         element.Focus();
                         break;
                     }
 
-                    tmp = System.Windows.Media.VisualTreeHelper.GetParent(tmp);
+                    ancestor = System.Windows.Media.VisualTreeHelper.GetParent(ancestor);
                 }
             }
         }
@@ -68,31 +68,31 @@ public class KeyboardUtils
         if (key == Key.None)
             return "";
 
-        var modifierString = new ModifierKeysConverter();
-        var modifierText = modifierString.ConvertToInvariantString(modifier);
+        var modifierConverter = new ModifierKeysConverter();
+        var modifierText = modifierConverter.ConvertToInvariantString(modifier);
 
 
         var keysConverter = new System.Windows.Forms.KeysConverter();
         var winFormsKey = (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(key);
-        var k = keysConverter.ConvertToInvariantString(winFormsKey);
+        var keyText = keysConverter.ConvertToInvariantString(winFormsKey);
 
         // OEM keys become the typed character for the current layout, so results depend on
         // keyboard layout and current key state.
-        if (k.Contains("Oem"))
+        if (keyText.Contains("Oem"))
         {
             // Need to handle the special characters
-            k = GetCharsFromKeys(winFormsKey, modifier == ModifierKeys.Shift, modifier == ModifierKeys.Alt);
+            keyText = GetCharsFromKeys(winFormsKey, modifier == ModifierKeys.Shift, modifier == ModifierKeys.Alt);
         }
 
         string fullKey = "";
 
         if (modifierText == "")
         {
-            fullKey = k;
+            fullKey = keyText;
         }
         else
         {
-            fullKey = $"{modifierText}+{k}";
+            fullKey = $"{modifierText}+{keyText}";
         }
 
         return fullKey;

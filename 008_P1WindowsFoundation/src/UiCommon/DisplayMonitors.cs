@@ -68,9 +68,9 @@ namespace P1WindowsFoundation.UiCommon
             Screens = new List<Screen>();
             // The delegate is held in a local for the call. EnumDisplayMonitors invokes it
             // synchronously, so it only has to outlive that call.
-            var mp = new NativeMethods.DisplayDevicesMethods.EnumMonitorsDelegate(MonitorEnumProc);
+            var monitorEnumProc = new NativeMethods.DisplayDevicesMethods.EnumMonitorsDelegate(MonitorEnumProc);
 
-            NativeMethods.DisplayDevicesMethods.EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, mp, IntPtr.Zero);
+            NativeMethods.DisplayDevicesMethods.EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, monitorEnumProc, IntPtr.Zero);
             return Screens;
         }
 

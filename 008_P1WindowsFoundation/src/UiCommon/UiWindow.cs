@@ -274,9 +274,9 @@ namespace P1WindowsFoundation.UiCommon
         {
             if (keyList != null)
             {
-                foreach (KeyList keyTuple in keyList)
+                foreach (KeyList shortcut in keyList)
                 {
-                    AddLocalShortcut(title, keyTuple.Key, keyTuple.Action, keyTuple.HelpText, keyTuple.ModifierKeys);
+                    AddLocalShortcut(title, shortcut.Key, shortcut.Action, shortcut.HelpText, shortcut.ModifierKeys);
                 }
             }
         }
@@ -287,7 +287,7 @@ namespace P1WindowsFoundation.UiCommon
         /// </summary>
         public void AddLocalShortcut(string title, Key key, Action action, string helpText = "", ModifierKeys modifiers = ModifierKeys.None)
         {
-            KeyList keyTuple = new KeyList()
+            KeyList shortcut = new KeyList()
             {
                 Key = key,
                 HelpText = Strings.Lookup("Shortcut.HelpText", helpText),
@@ -298,13 +298,13 @@ namespace P1WindowsFoundation.UiCommon
             var existingShortcuts = new List<KeyList>();
             if (LocalKeyList.TryGetValue(title, out existingShortcuts))
             {
-                existingShortcuts.Add(keyTuple);
+                existingShortcuts.Add(shortcut);
                 LocalKeyList[title] = existingShortcuts;
             }
             else
             {
                 existingShortcuts = new List<KeyList>();
-                existingShortcuts.Add(keyTuple);
+                existingShortcuts.Add(shortcut);
                 LocalKeyList.Add(title, existingShortcuts);
             }
         }

@@ -135,12 +135,12 @@ namespace P1WindowsFoundation.UiMessageBox
 			
 			// A deferred popup always reports None to its caller; its real result is lost when it
 			// is later replayed.
-			var tcs = Task.FromResult(MessageBoxResult.None); //Since this message box is returned, we cannot indicate a result.
+			var noneResult = Task.FromResult(MessageBoxResult.None); //Since this message box is returned, we cannot indicate a result.
 			// Not locked, so it is only used from threads that do not race with AppIsReady being
 			// set.
 			_queue.Add(action);
 			
-			return tcs;
+			return noneResult;
 		}
 
 		public static bool AppIsReady

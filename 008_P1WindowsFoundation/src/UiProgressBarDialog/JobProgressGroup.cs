@@ -239,13 +239,13 @@ namespace P1WindowsFoundation.UiProgressBarDialog
 
 		private void JobDoneHandler(object? sender, EventArgs e)
 		{
-			JobProgress? d = sender as JobProgress;
-			if (d == null) return;     // Impossible to occur
+			JobProgress? job = sender as JobProgress;
+			if (job == null) return;     // Impossible to occur
 
 			// Counts feed HasJobsInProgress: added minus completed minus cancelled. For example, 3
 			// added, 1 completed and 1 cancelled leaves 1 in progress.
-			if (d.WasCancelled) ++_jobsCancelledCount;    // Never gets to progress bar close animation
-			else if (d.WasCompleted) ++_jobsCompletedCount; // Need to animate to the end, which happens slightly later.
+			if (job.WasCancelled) ++_jobsCancelledCount;    // Never gets to progress bar close animation
+			else if (job.WasCompleted) ++_jobsCompletedCount; // Need to animate to the end, which happens slightly later.
 
 			UpdateProgressStatus();
 
@@ -253,7 +253,7 @@ namespace P1WindowsFoundation.UiProgressBarDialog
 			{
 				lock (_jobsLock)
 				{
-					_jobsToRemove.Add(d);
+					_jobsToRemove.Add(job);
 				}
 				// Each finished job restarts the timer, so a burst of completions is removed
 				// together 1.5 s after the last one.
@@ -265,8 +265,8 @@ namespace P1WindowsFoundation.UiProgressBarDialog
 			}
 			else
 			{
-				d.JobDone -= JobDoneHandler;
-				d.PropertyChanged -= Job_PropertyChanged;
+				job.JobDone -= JobDoneHandler;
+				job.PropertyChanged -= Job_PropertyChanged;
 				// Accumulate never removes jobs from Jobs, so this count stays above zero once any
 				// job was added.
 				if (Jobs.Count == 0)
@@ -304,12 +304,12 @@ namespace P1WindowsFoundation.UiProgressBarDialog
 
 		private void Job_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
-			JobProgress? d = sender as JobProgress;
+			JobProgress? job = sender as JobProgress;
 			if (e.PropertyName == "StepProgressText")
 			{
 				// Shows the step text of whichever job reported most recently, across all jobs in
 				// the group.
-				LatestJobProgressText = d!.StepProgressText;
+				LatestJobProgressText = job!.StepProgressText;
 			}
 		}
 

@@ -205,17 +205,17 @@ namespace P1WindowsFoundation.Window
             {
                 bool currentValue = (bool)menu.GetValue(MenuItem.IsCheckedProperty);
 
-                var b = System.Windows.Data.BindingOperations.GetBindingExpression(menu, MenuItem.IsCheckedProperty);
-                if (b != null)
+                var bindingExpression = System.Windows.Data.BindingOperations.GetBindingExpression(menu, MenuItem.IsCheckedProperty);
+                if (bindingExpression != null)
                 {
-                    var o = b.DataItem;
-                    var type = o.GetType();
+                    var dataItem = bindingExpression.DataItem;
+                    var type = dataItem.GetType();
                     // Only a simple one-level path is found by GetProperty; a nested path yields
                     // null and nothing changes.
-                    var prop = type.GetProperty(b.ParentBinding.Path.Path);
+                    var prop = type.GetProperty(bindingExpression.ParentBinding.Path.Path);
                     if (prop != null)
                     {
-                        prop.SetValue(o, !currentValue);
+                        prop.SetValue(dataItem, !currentValue);
                     }
                 }
             }

@@ -16,9 +16,9 @@ namespace P1WindowsFoundation.FileNameBuilder.Segments
             DisplayName = displayName;
             Counter = CounterConstants.CounterStartValue;            
             // Holds the subscription weakly, so the service does not keep the segment alive.
-            WeakEventHandler.PropertyChanged<IFileNameBuildingService, CounterSegment<T>>(producer, this, (service, segment, d) =>
+            WeakEventHandler.PropertyChanged<IFileNameBuildingService, CounterSegment<T>>(producer, this, (service, segment, args) =>
             {
-                if (d.PropertyName == nameof(service.ProducedName))
+                if (args.PropertyName == nameof(service.ProducedName))
                 {
                     UpdateCounter();
                 }
