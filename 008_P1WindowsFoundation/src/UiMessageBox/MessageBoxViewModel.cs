@@ -18,7 +18,7 @@ namespace P1WindowsFoundation.UiMessageBox
 	/// </summary>
 	public class MessageBoxViewModel : Screen
 	{
-		private string _messageNo = (-1).ToString();
+		private string _messageNo = IMessageBoxService.NoMessageNumber.ToString();
 		private string _message;
 		private string _title;
 		private MessageBoxResult _messageBoxResult;
@@ -66,7 +66,7 @@ namespace P1WindowsFoundation.UiMessageBox
 		                           Action?          noAction = null)
 		{
 			// -1 means no number: the label is empty instead of "Id:-1"; 42 is shown as "Id:42".
-			MessageNo                 =  messageNo == -1 ? "" : $"Id:{messageNo}";
+			MessageNo                 =  messageNo == IMessageBoxService.NoMessageNumber ? "" : $"Id:{messageNo}";
 			Title                 =  title;
 			Message               =  message;
 			Buttons               =  button;

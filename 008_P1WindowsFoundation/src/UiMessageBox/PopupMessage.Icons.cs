@@ -25,32 +25,32 @@ namespace P1WindowsFoundation.UiMessageBox
 
         public static Task<MessageBoxResult> Show(Enum icon, string title, string message, Window? window = null, bool localize = true)
         {
-            return Show(-1, title, message, window, localize);
+            return Show(IMessageBoxService.NoMessageNumber, title, message, window, localize);
         }
 
         public static Task<MessageBoxResult> ShowOK(Enum icon, string title, string message, Action? okAction = null,
                                                     Window? window = null, bool localize = true)
         {
-            return ShowOK(-1, title, message, okAction!, window, localize);
+            return ShowOK(IMessageBoxService.NoMessageNumber, title, message, okAction!, window, localize);
         }
 
         public static Task<MessageBoxResult> ShowOKCancel(Enum icon, string title, string message, Action? okAction = null,
                                                           Action? cancelAction = null, Window? window = null, bool localize = true)
         {
-            return ShowOKCancel(-1, title, message, okAction, cancelAction, window, localize);
+            return ShowOKCancel(IMessageBoxService.NoMessageNumber, title, message, okAction, cancelAction, window, localize);
         }
 
         public static Task<MessageBoxResult> ShowYesNo(Enum icon, string title, string message, Action? yesAction = null,
                                                        Action? noAction = null, Window? window = null, bool localize = true)
         {
-            return ShowYesNo(-1, title, message, yesAction!, noAction, window, localize);
+            return ShowYesNo(IMessageBoxService.NoMessageNumber, title, message, yesAction!, noAction, window, localize);
         }
 
         public static Task<MessageBoxResult> ShowYesNoCancel(Enum icon, string title, string message, Action? yesAction = null,
                                                              Action? noAction = null, Action? cancelAction = null,
                                                              Window? window = null, bool localize = true)
         {
-            return ShowYesNoCancel(-1, title, message, yesAction, noAction, cancelAction, window, localize);
+            return ShowYesNoCancel(IMessageBoxService.NoMessageNumber, title, message, yesAction, noAction, cancelAction, window, localize);
         }
     }
 }
