@@ -23,7 +23,7 @@ namespace P1WindowsFoundation.Window
 			{
 				// Runs in Loaded so the dialog opens while the hidden host window is shown
 				// modally; the result is captured for the caller.
-				ret = ((CommonDialog)(object)fileDialog).ShowDialog(); // compiler would not allow set fileDialog.ShowDialog directly
+				ret = ((CommonDialog)fileDialog).ShowDialog(); // compiler would not allow set fileDialog.ShowDialog directly
 				window.Close();
 			});
 			window.ShowDialog();
