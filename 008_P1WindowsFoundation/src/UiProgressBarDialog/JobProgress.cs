@@ -57,8 +57,7 @@ namespace P1WindowsFoundation.UiProgressBarDialog
 			}
 			else
 			{
-				Dispatcher? d = System.Windows.Application.Current.Dispatcher;
-				d.BeginInvoke(action);
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(action);
 			}
 		}
 
