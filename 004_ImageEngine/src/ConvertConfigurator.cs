@@ -87,8 +87,7 @@ namespace ImageEngine
         /// </summary>
         private Rectangle CanvasToRaw(Rectangle rect)
         {
-            rect = ClipToCanvas(rect);
-            return rect;
+            return ClipToCanvas(rect);
         }
 
         private Rectangle MissingImageSdkConversionToRawMethod(Rectangle rect)
