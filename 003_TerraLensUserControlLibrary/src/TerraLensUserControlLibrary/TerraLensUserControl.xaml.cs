@@ -226,7 +226,7 @@ public partial class TerraLensUserControl : UserControl
         return;
       }
 
-      DateTime start2 = DateTime.Now;
+      DateTime uiStart = DateTime.Now;
 
       try
       {
@@ -245,7 +245,7 @@ public partial class TerraLensUserControl : UserControl
       }
 
       double spanBitmapTime = (DateTime.Now - start).TotalMilliseconds;
-      double spanUiTime = (DateTime.Now - start2).TotalMilliseconds;
+      double spanUiTime = (DateTime.Now - uiStart).TotalMilliseconds;
 
       if (spanUiTime > _longestUiTime)
         _longestUiTime = spanUiTime;
@@ -326,7 +326,7 @@ public partial class TerraLensUserControl : UserControl
 
       _wasUpdated = false;
 
-      double seepAfter;
+      double sleepAfter;
       lock (_lockData)
       {
         // Reduce frequency after a few cycles
@@ -341,14 +341,14 @@ public partial class TerraLensUserControl : UserControl
           }
         }
         double spent = (DateTime.Now - start).TotalMilliseconds;
-        seepAfter = _updateIntervalMs - spent;
+        sleepAfter = _updateIntervalMs - spent;
       }
 
       // Waits shorter than 5 ms are skipped and the loop runs again at once.
-      if (seepAfter > 5)
+      if (sleepAfter > 5)
       {
         // Sleep for remaining time (but wake up if new requests are made)
-        _requestUpdate.WaitOne((int)seepAfter);
+        _requestUpdate.WaitOne((int)sleepAfter);
       }
     }
   }

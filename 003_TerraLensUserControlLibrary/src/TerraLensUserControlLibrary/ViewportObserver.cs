@@ -27,13 +27,13 @@ internal class ViewportObserver
   {
     while (true)
     {
-      int num = (int) this._theViewport.waitForRender();
-      bool flag = true;
-      if (num == 1)
-        flag = false;
+      int renderStatus = (int) this._theViewport.waitForRender();
+      bool hasMoreTiles = true;
+      if (renderStatus == 1)
+        hasMoreTiles = false;
       // Invoked on the observer thread, so handlers that touch WPF objects must marshal to the
       // dispatcher.
-      this._observers(this._theViewport, flag);
+      this._observers(this._theViewport, hasMoreTiles);
     }
   }
 
