@@ -27,7 +27,7 @@ internal class ViewportObserver
   {
     while (true)
     {
-      int renderStatus = (int) this._theViewport.waitForRender();
+      int renderStatus = this._theViewport.waitForRender();
       bool hasMoreTiles = true;
       if (renderStatus == 1)
         hasMoreTiles = false;
