@@ -295,7 +295,7 @@ namespace iXProcess.UiInfo.UiCheckImagesInfo
             int cnt = 0;
             foreach (var item in IssueList)
             {
-                CheckImageItem issueTableRow = (CheckImageItem)item;
+                CheckImageItem issueTableRow = item;
                 // Only rows with ShowExcluded set are changed and counted. For example, if 3 of 5
                 // rows qualify, the message reads "3 out of 5 images excluded".
                 if (issueTableRow.ShowExcluded)

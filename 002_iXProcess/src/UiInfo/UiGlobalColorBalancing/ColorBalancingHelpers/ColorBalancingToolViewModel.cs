@@ -211,9 +211,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 			}
 
 			// Get histogram
-			double maxR = (double)_colorBalancingTool.PreviewHistogramR.Max();
-			double maxG = (double)_colorBalancingTool.PreviewHistogramG.Max();
-			double maxB = (double)_colorBalancingTool.PreviewHistogramB.Max();
+			double maxR = _colorBalancingTool.PreviewHistogramR.Max();
+			double maxG = _colorBalancingTool.PreviewHistogramG.Max();
+			double maxB = _colorBalancingTool.PreviewHistogramB.Max();
 			// All three channels share one scale so their heights stay comparable; if every bin is
 			// zero this is 0 and the divisions give NaN or infinity.
 			double maxRGB = Math.Max(maxR, Math.Max(maxG, maxB));
@@ -260,10 +260,10 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 			}
 
 			// Get histogram
-			double maxArea = (double)_colorBalancingTool.AreaHistogram.Max();
-			double maxR = (double)_colorBalancingTool.AreaHistogramR.Max();
-			double maxG = (double)_colorBalancingTool.AreaHistogramG.Max();
-			double maxB = (double)_colorBalancingTool.AreaHistogramB.Max();
+			double maxArea = _colorBalancingTool.AreaHistogram.Max();
+			double maxR = _colorBalancingTool.AreaHistogramR.Max();
+			double maxG = _colorBalancingTool.AreaHistogramG.Max();
+			double maxB = _colorBalancingTool.AreaHistogramB.Max();
 			// The grey overall histogram is included in the shared scale so no line is clipped at
 			// the top.
 			double maxRGB = Math.Max(maxR, Math.Max(maxG, Math.Max(maxB, maxArea)));

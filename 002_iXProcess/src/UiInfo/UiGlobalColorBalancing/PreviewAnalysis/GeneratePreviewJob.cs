@@ -404,7 +404,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                         // Remaining steps should equal the images still to come; if they don't,
                         // the max is moved so that the bar ends exactly when the last preview
                         // arrives.
-                        int should = (int)_totalNoOfImagesToProcess - _imageNo;
+                        int should = _totalNoOfImagesToProcess - _imageNo;
                         if (should != max - progress)
                         {
                             Logger.LogDebug($"Progress is out of sync - fixed: {max - progress}->{should} ");

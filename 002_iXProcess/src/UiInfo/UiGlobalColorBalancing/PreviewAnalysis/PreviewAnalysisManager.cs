@@ -1691,14 +1691,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             {
                number = DeHazeLimitScale;
             }
-            _colorBalancingEventGroup.BlackPointIndividualBalanceDataEvent.Data = (double)number;
+            _colorBalancingEventGroup.BlackPointIndividualBalanceDataEvent.Data = number;
          }
       }
 
       public Double DeHazeHighBalance
       {
          get => (int)Math.Round( _colorBalancingEventGroup.WhitePointIndividualBalanceDataEvent.Data );
-         set => _colorBalancingEventGroup.WhitePointIndividualBalanceDataEvent.Data = (double)value;
+         set => _colorBalancingEventGroup.WhitePointIndividualBalanceDataEvent.Data = value;
       }
 
       public int DeHazeLimitLow

@@ -540,10 +540,10 @@ internal class LineChartViewModel : Screen {
                 // Small shapes have their anchor moved up by half their height in data units so
                 // they are centred on the value. Tall shapes are anchored at ValueMax.
                 var yValAdj = pixelHeight > kDataPointRectSize
-                    ? (double)data.ValueMax
+                    ? data.ValueMax
                     : data.ValueMax + yDataPerPixel;
 
-                double pixelX = DataXToPixel((double)data.X);
+                double pixelX = DataXToPixel(data.X);
                 // PixelBounds X is stored relative to the draw margin; hover and closest-point
                 // code add _drawMarginHotRect.Left back.
                 double normPixelX = _xRangeValueMapper.MapValue(pixelX);

@@ -61,7 +61,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo.ProcessReport
         /// <summary>
         /// Non-client left double-click, i.e. a double-click on the title bar area.
         /// </summary>
-        private int WM_NCLBUTTONDBLCLK { get { return (int)0xA3; } }
+        private int WM_NCLBUTTONDBLCLK { get { return 0xA3; } }
 
         /// <summary>
         /// Marking the double-click handled stops the window from maximizing or restoring when the
