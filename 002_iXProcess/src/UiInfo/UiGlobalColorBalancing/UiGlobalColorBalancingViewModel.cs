@@ -1780,8 +1780,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         {
             get
             {
-                var jobs = _projectManager.ColorBalanceJobs.Select(c => c.Name).ToList();
-                return jobs;
+                return _projectManager.ColorBalanceJobs.Select(c => c.Name).ToList();
             }
         }
 

@@ -43,9 +43,7 @@ namespace iXProcess.UiInfo.UiImageAdjustments
             }
 
             var config = ConvertConfig.Deserialize(imageData.GetSerializedConvertConfig());
-            var finalValue = Return(config, setup);
-
-            return finalValue;
+            return Return(config, setup);
         }
 
         /// <summary>

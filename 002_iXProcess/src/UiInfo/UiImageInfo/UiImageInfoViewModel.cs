@@ -656,8 +656,7 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
         if (_loggedImage?.Position != null)
         {
           double altitude = Math.Round(_loggedImage.Position.Altitude);
-          var result = $"{Math.Round(StandardToUiUnitConverter.GetDistance(altitude, _altitudeUnit))} {StandardToUiUnitConverter.GetDistanceUnitText(_altitudeUnit)}";
-          return result;
+          return $"{Math.Round(StandardToUiUnitConverter.GetDistance(altitude, _altitudeUnit))} {StandardToUiUnitConverter.GetDistanceUnitText(_altitudeUnit)}";
         }
 
         return "";
@@ -922,8 +921,7 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
           // image ground speed is in knots by default
           double kmSpeed = StandardToUiUnitConverter.GetSpeedInMeterPerSecond(_loggedImage.GroundSpeed, SpeedUnit.Knots);
           var estSpeed = _loggedImage.GsEst ? "(estimated)" : "";
-          string result = $"{StandardToUiUnitConverter.GetSpeedInUnit(kmSpeed, _speedUnit):F0} {StandardToUiUnitConverter.GetSpeedUnitText(_speedUnit)} {estSpeed}";
-          return result;
+          return $"{StandardToUiUnitConverter.GetSpeedInUnit(kmSpeed, _speedUnit):F0} {StandardToUiUnitConverter.GetSpeedUnitText(_speedUnit)} {estSpeed}";
         }
 
         return "N/A";

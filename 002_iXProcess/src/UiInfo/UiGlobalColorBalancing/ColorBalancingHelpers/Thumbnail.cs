@@ -163,8 +163,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 
             try
             {
-                var image = new Image<Bgr, byte>(path);
-                return image;
+                return new Image<Bgr, byte>(path);
             }
             catch (Exception ex)
             {
@@ -1102,8 +1101,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
             // Inside it the default thisImage=true selects the neighbour's own side of the
             // overlap.
             Thumbnail thumb = new Thumbnail(_projectManager, thumbData, PreviewSource);
-            var image = thumb.GetOverlapImage(overlap, out average, out averageMid, out ImageData? _);
-            return image;
+            return thumb.GetOverlapImage(overlap, out average, out averageMid, out ImageData? _);
         }
 
         public void DrawOverlap(Overlap? overlap)
