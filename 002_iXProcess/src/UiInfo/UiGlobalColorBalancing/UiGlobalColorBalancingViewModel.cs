@@ -769,8 +769,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
                 {
                     if (ExcludedImages.Count > 0)
                     {
-                        string uniqeId = ExcludedImages[0].UniqueID;
-                        ImageData refImage = _projectManager.WorkingSet.Images[uniqeId];
+                        string uniqueId = ExcludedImages[0].UniqueID;
+                        ImageData refImage = _projectManager.WorkingSet.Images[uniqueId];
                         cameraId = refImage.Configuration.Id;
                     }
                 }
@@ -789,8 +789,8 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
                 var colorType = _previewAnalysisManager.CurrentCameraColor;
                 if (ExcludedImages.Count > 0)
                 {
-                    string uniqeId = ExcludedImages[0].UniqueID;
-                    ImageData refImage = _projectManager.WorkingSet.Images[uniqeId];
+                    string uniqueId = ExcludedImages[0].UniqueID;
+                    ImageData refImage = _projectManager.WorkingSet.Images[uniqueId];
                     colorType = refImage.Configuration.ColorType;
                 }
                 if (images.FirstOrDefault(i => i.Configuration.ColorType != colorType) != null)

@@ -455,13 +455,13 @@ namespace iXProcess.UiInfo.UiLineInfo
                         // Move one capture point earlier
                         if (Charts.Count > 0)
                         {
-                            var selectedChartIndicies = GetSelectedImageIndices();
+                            var selectedChartIndices = GetSelectedImageIndices();
                             // With several points selected, the arrow keys step from the lowest
                             // selected index. The new selection is exclusive, so a range collapses
                             // to one point.
-                            if (selectedChartIndicies != null && selectedChartIndicies.Any() && selectedChartIndicies[0] > 0)
+                            if (selectedChartIndices != null && selectedChartIndices.Any() && selectedChartIndices[0] > 0)
                             {
-                                SetIndex(selectedChartIndicies[0] - 1, true);
+                                SetIndex(selectedChartIndices[0] - 1, true);
                             }
                             e.Handled = true;
                         }
@@ -471,12 +471,12 @@ namespace iXProcess.UiInfo.UiLineInfo
                         // Move one capture point later
                         if (Charts.Count > 0)
                         {
-                            var selectedChartIndicies = GetSelectedImageIndices();
+                            var selectedChartIndices = GetSelectedImageIndices();
                             // The step stops at the last image, so Right on the final point leaves
                             // the selection unchanged.
-                            if (selectedChartIndicies != null && selectedChartIndicies.Any() && selectedChartIndicies[0] < _images.Count - 1)
+                            if (selectedChartIndices != null && selectedChartIndices.Any() && selectedChartIndices[0] < _images.Count - 1)
                             {
-                                SetIndex(selectedChartIndicies[0] + 1, true);
+                                SetIndex(selectedChartIndices[0] + 1, true);
                             }
                             e.Handled = true;
                         }

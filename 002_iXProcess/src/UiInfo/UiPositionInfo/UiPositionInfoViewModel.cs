@@ -1099,7 +1099,7 @@ namespace iXProcess.UiInfo.UiPositionInfo
         /// limit is also broken. It stops at the first required breach, since nothing later can
         /// change either result. Images of other cameras return false unless all cameras are shown.
         /// </summary>
-        private bool CheckIsOutside(ImageData image, LinePass linepath, ref bool showApproved, ref Filter filter, ref double projectMaxPitch,
+        private bool CheckIsOutside(ImageData image, LinePass linePass, ref bool showApproved, ref Filter filter, ref double projectMaxPitch,
             ref double projectMaxRoll, ref double projectMaxYaw, ref double projectMaxAltitude, ref double projectMinAltitude,
             ref double projectMinSunAngle, ref double projectMaxSpeed, ref double projectMaxGsdMeters, ref double projectMinGsdMeters, 
             ref bool isProjectMaxPitch, ref bool isProjectMaxRoll, ref bool isProjectMaxYaw, ref bool isProjectMaxAltitude,
@@ -1142,7 +1142,7 @@ namespace iXProcess.UiInfo.UiPositionInfo
                 }
             }
             // yaw
-            string uniqueKey = linepath.UniqueKey;
+            string uniqueKey = linePass.UniqueKey;
             if (linesYaw.ContainsKey(uniqueKey))
             {
                 double optimalYaw = linesYaw[uniqueKey];

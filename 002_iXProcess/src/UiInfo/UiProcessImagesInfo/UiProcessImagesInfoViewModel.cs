@@ -526,7 +526,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
             return "";
         }
 
-        private bool IsAutoscrolEnabled()
+        private bool IsAutoscrollEnabled()
         {
             return _autoScroll;
         }
@@ -559,7 +559,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
                              Application.Current.Dispatcher.BeginInvoke(new Action(() => UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Could not create processing job")));
                              return;
                          }
-                         var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrolEnabled)
+                         var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrollEnabled)
                          {
                              Name = jobName
                          };
@@ -780,7 +780,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
                                 Application.Current.Dispatcher.BeginInvoke(new Action(() => UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Could not create processing job")));
                                 return;
                             }
-                            var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrolEnabled)
+                            var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrollEnabled)
                             {
                                 Name = jobName
                             };
@@ -847,7 +847,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
                         Application.Current.Dispatcher.BeginInvoke(new Action(() => UiMessageBox.PopupMessage.Show(UiMessageBox.PopupMessageLevel.Warning, "Create Job", "Could not create export job")));
                         return;
                     }
-                    var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrolEnabled)
+                    var job = new JobItem(_projectManager, processJobTask.Result, IsAutoscrollEnabled)
                     {
                         Name = jobName
                     };
@@ -1670,7 +1670,7 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
             return await processJobManager.CreateJob(jobName, SelectedRecipeItem.Recipe, images, useExternalCal).
                 ContinueWith((t) =>
                 {
-                    job = new JobItem(_projectManager, t.Result, IsAutoscrolEnabled)
+                    job = new JobItem(_projectManager, t.Result, IsAutoscrollEnabled)
                     {
                         Name = jobName
                     };

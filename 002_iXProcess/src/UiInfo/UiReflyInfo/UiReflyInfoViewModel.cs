@@ -24,11 +24,11 @@ namespace iXProcess.UiInfo.UiReflyInfo;
 internal struct LineStatus{
     public LineStatus(string info = "", bool isProblematic = false)
     {
-        IsProblemetic= isProblematic;
+        IsProblematic= isProblematic;
         Info = info;
     }
 
-    public bool IsProblemetic { get; set; }
+    public bool IsProblematic { get; set; }
     public string Info { get; set; }
 
 }
@@ -250,7 +250,7 @@ internal class UiReflyInfoViewModel : PropertyChangedBase, IDataEventHandler, IT
     {
         int extraPoints = _projectEventGroup.ExtraPoints.Data;
         bool keepBad = _projectEventGroup.AddBadImages.Data;
-        bool keepExluded = _projectEventGroup.AddExcludedImages.Data;
+        bool keepExcluded = _projectEventGroup.AddExcludedImages.Data;
 
 
         // Only filled when excluded images are wanted; otherwise both dictionaries stay empty and
@@ -258,7 +258,7 @@ internal class UiReflyInfoViewModel : PropertyChangedBase, IDataEventHandler, IT
         var missions = _projectManager.FullSet.Missions;
         Dictionary<string, CapturePointPass> excludedCapturePoints = new Dictionary<string, CapturePointPass>();
         Dictionary<string, CapturePointPass> includedCapturePoints = new Dictionary<string, CapturePointPass>();
-        if (keepExluded)
+        if (keepExcluded)
         {
             foreach (var mission in missions)
             {
@@ -313,7 +313,7 @@ internal class UiReflyInfoViewModel : PropertyChangedBase, IDataEventHandler, IT
                     {
                         if (capturePoint.HasMissedImages || 
                             (keepBad && capturePoint.HasBadImages) || 
-                            (keepExluded && excludedCapturePoints.Values.Any(c=> c.ImageNo == capturePoint.Number && c.Parent.Number==line.Number)))
+                            (keepExcluded && excludedCapturePoints.Values.Any(c=> c.ImageNo == capturePoint.Number && c.Parent.Number==line.Number)))
                         {
                             SetMarkForRefly(capturePoint, true);
                             int index = line.Children.IndexOf(capturePoint);

@@ -104,7 +104,7 @@ internal class AreaHistogramWindowViewModel : UiWindow, IDataEventHandler
         var jobGroup = MultiProgressBar.Create("Area Histogram");
         var job = jobGroup.AddJob("Create Histogram");
         var cts = new CancellationTokenSource();
-        var canellationToken = cts.Token;
+        var cancellationToken = cts.Token;
 
         // A fresh histogram per run, so a refresh never adds the same previews twice.
         _areaHistogram = new AreaHistogram();
@@ -116,7 +116,7 @@ internal class AreaHistogramWindowViewModel : UiWindow, IDataEventHandler
         
         foreach (var preview in _previewList.Values)
         {
-            if (canellationToken.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
                 return;
 
             // Noise thresholds are read from the options snapshot taken just before this call.

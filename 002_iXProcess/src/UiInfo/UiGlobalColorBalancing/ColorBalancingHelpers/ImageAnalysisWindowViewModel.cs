@@ -1545,10 +1545,10 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 
 				// Averages of zero or below are written as empty cells.
 				string avgThumbnail = thumbnail.AverageIntensity > 0 ? thumbnail.AverageIntensity.ToString("F2") : "";
-				string avgThumbnailPrevew = thumbnailPreview.AverageIntensity > 0 ? thumbnailPreview.AverageIntensity.ToString("F2") : "";
+				string avgThumbnailPreview = thumbnailPreview.AverageIntensity > 0 ? thumbnailPreview.AverageIntensity.ToString("F2") : "";
 
 				csv.AppendLine(
-					$"\"{imageData.NiceName}\";{imageData.LineNo};{imageData.NoInLine};{imageData.ThumbnailAdjustments.Gain:F2};{avgThumbnail};{avgThumbnailPrevew};");
+					$"\"{imageData.NiceName}\";{imageData.LineNo};{imageData.NoInLine};{imageData.ThumbnailAdjustments.Gain:F2};{avgThumbnail};{avgThumbnailPreview};");
 			}
 
 			// Every '.' in the text becomes ',', image names included, to give decimal commas. The
@@ -1828,7 +1828,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 					float[,]? accLevels = null;
 
 					int numberOfInvolvedX = 0;
-					int numberOdInvolvedY = 0;
+					int numberOfInvolvedY = 0;
 					double[] coefficientsX = null;
 					double[] coefficientsY = null;
 					foreach (ThumbnailAdjustments? adjustment in thumbnailAdjustmentsList)
@@ -1849,7 +1849,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 
 						if (adjustment.HasCoefficientsY)
 						{
-							numberOdInvolvedY++;
+							numberOfInvolvedY++;
 							coefficientsY = adjustment.CoefficientsY;
 
 							for (int i = 0; i < rows; i++)
@@ -1880,7 +1880,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
 					}
 
 					double[] trendCoefficientsY;
-					if (numberOdInvolvedY < 2)
+					if (numberOfInvolvedY < 2)
 					{
 						trendCoefficientsY = coefficientsY!;
 					}

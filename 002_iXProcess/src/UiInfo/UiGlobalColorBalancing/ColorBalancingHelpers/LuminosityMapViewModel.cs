@@ -122,10 +122,10 @@ internal class LuminosityMapViewModel : UiWindow
         int maxImageWidth = 1000;
         // One square size fits both axes into 1000 pixels, e.g. 4 lines and 20 photos give
         // 50-pixel squares and a 200 x 1000 image.
-        int squarsize = maxImageWidth / Math.Max(numberOfLines, maxNumberOfImages);
-        int width = squarsize * numberOfLines;
-        int heigt = squarsize * maxNumberOfImages;
-        Emgu.CV.Image<Gray, byte> img = new Emgu.CV.Image<Gray, byte>(width, heigt);
+        int squareSize = maxImageWidth / Math.Max(numberOfLines, maxNumberOfImages);
+        int width = squareSize * numberOfLines;
+        int height = squareSize * maxNumberOfImages;
+        Emgu.CV.Image<Gray, byte> img = new Emgu.CV.Image<Gray, byte>(width, height);
         int xx = 0;
         int yy = 0;
         // Squares are placed by rank within a line, not by NoInLine, so gaps in the numbering
@@ -135,13 +135,13 @@ internal class LuminosityMapViewModel : UiWindow
             foreach (var imageInfo in LineInfo.Value.OrderBy(i => i.Key))
             {
                 ImageOverlapInfo foi = imageInfo.Value;
-                int posx = xx * squarsize;
-                int posy = yy * squarsize;
+                int posx = xx * squareSize;
+                int posy = yy * squareSize;
                 System.Drawing.Point[] pts1 = new System.Drawing.Point[4];
                 pts1[0] = new System.Drawing.Point(posx, posy);
-                pts1[1] = new System.Drawing.Point(posx + squarsize, posy);
-                pts1[2] = new System.Drawing.Point(posx + squarsize, posy + squarsize);
-                pts1[3] = new System.Drawing.Point(posx, posy + squarsize);
+                pts1[1] = new System.Drawing.Point(posx + squareSize, posy);
+                pts1[2] = new System.Drawing.Point(posx + squareSize, posy + squareSize);
+                pts1[3] = new System.Drawing.Point(posx, posy + squareSize);
                 const byte black = 0;
 
                 byte color = black;

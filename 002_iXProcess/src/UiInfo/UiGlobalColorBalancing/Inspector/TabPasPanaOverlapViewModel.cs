@@ -507,14 +507,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
                     if (imageNode.PreviousLine0 != null)
                     {
                         var overlap = imageNode.PreviousLine0.Overlap;
-                        var overlapImage = preview.GetOverlapImage(overlap, out var average, out var midterones);
+                        var overlapImage = preview.GetOverlapImage(overlap, out var average, out var midtones);
 
                         // Same side rule as for the "other" strips, so This and Other strips of
                         // one overlap land in matching Left or Right slots.
                         if (!imageNode.IsLineFlownBackwards)
                         {
                             ImageThisLeft0 = overlapImage.ToBitmapSource();
-                            ImageInfoThisLeft0 = GetImageInfo(preview.ImageData.NiceName, average, midterones, overlap.OverlapScore);
+                            ImageInfoThisLeft0 = GetImageInfo(preview.ImageData.NiceName, average, midtones, overlap.OverlapScore);
 
                             if (ShowHistogram)
                             {
@@ -524,7 +524,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
                         else
                         {
                             ImageThisRight0 = overlapImage.ToBitmapSource();
-                            ImageInfoThisRight0 = GetImageInfo(preview.ImageData.NiceName, average, midterones, overlap.OverlapScore);
+                            ImageInfoThisRight0 = GetImageInfo(preview.ImageData.NiceName, average, midtones, overlap.OverlapScore);
 
                             if (ShowHistogram)
                             {

@@ -580,7 +580,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
             imageList = images;
          }
 
-         int noIamgesAdded = 0;
+         int noImagesAdded = 0;
          int noImagesFailed = 0;
 
          if( _projectManager.IsPasPana )
@@ -601,7 +601,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                   // failed, so "Add 3/5" can mean two duplicates.
                   if( _imagesToAnalyzeDictionary.TryAdd( image.UniqueID, image ) )
                   {
-                     noIamgesAdded++;
+                     noImagesAdded++;
                   }
                }
             }
@@ -636,7 +636,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                {
                   if( _imagesToAnalyzeDictionary.TryAdd( image.UniqueID, image ) )
                   {
-                     noIamgesAdded++;
+                     noImagesAdded++;
                   }
                }
             }
@@ -646,12 +646,12 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
          // the nadir and same-camera rule.
          if( noImagesFailed > 0 )
          {
-            ImageForAnalysisInfo = $"Add {noIamgesAdded}/{imageList.Count} - {noImagesFailed} failed";
+            ImageForAnalysisInfo = $"Add {noImagesAdded}/{imageList.Count} - {noImagesFailed} failed";
             PopupMessage.Show( 15, _messageTitle, "Images must be nadir and have same position", null, true );
          }
          else
          {
-            ImageForAnalysisInfo = $"Add {noIamgesAdded}/{imageList.Count}";
+            ImageForAnalysisInfo = $"Add {noImagesAdded}/{imageList.Count}";
          }
 
          UpdateProperties();

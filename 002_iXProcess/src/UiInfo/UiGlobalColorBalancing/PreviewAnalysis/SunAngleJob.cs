@@ -298,7 +298,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
               double by = 0;
       double averageSlope = 0;
       List<double> angles = [];
-      List<double> azimutAngles = [];
+      List<double> azimuthAngles = [];
       List<double> axList = [];
       List<double> bxList = [];
       List<double> ayList = [];
@@ -348,7 +348,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                 byList.Add(by);
                 ayList.Add(ay);
                 angles.Add(preview.ImageData.SunAngleData);
-                azimutAngles.Add(preview.ImageData.SunAngleAzimuth);
+                azimuthAngles.Add(preview.ImageData.SunAngleAzimuth);
 
                 double sunAngle = GetSunAngleRelatedToSensor(preview.ImageData);
                 if (imageNode.IsLineFlownBackwards)
@@ -377,9 +377,9 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
         ay = ayList.Average();
         by = byList.Average();
         double luminance = angles.Average();
-        double luminanceAzimuth = azimutAngles.Average();
+        double luminanceAzimuth = azimuthAngles.Average();
         averageSlope = slopeList.Average();
-        Info = $"ax={ax:F2} b={bx:F2} ay={ay:F2} b={by:F2} SunAngle={luminance:F2} [{angles.Min():F2} {angles.Max():F2}] SunAzimut={luminanceAzimuth:F2} [{azimutAngles.Min():F2} {azimutAngles.Max():F2}] Slope:{averageSlope:F2}";
+        Info = $"ax={ax:F2} b={bx:F2} ay={ay:F2} b={by:F2} SunAngle={luminance:F2} [{angles.Min():F2} {angles.Max():F2}] SunAzimut={luminanceAzimuth:F2} [{azimuthAngles.Min():F2} {azimuthAngles.Max():F2}] Slope:{averageSlope:F2}";
       }
 
       double axAverage = ax;

@@ -181,10 +181,10 @@ internal class LineChartViewModel : Screen {
         _capturePoints = data;
 
         // Restore locally selected points
-        List<LineChartCapturePoint> localSelPoins = _capturePoints.Where(cp => cp.IsSelected).ToList();
-        if (localSelPoins.Any()) {
+        List<LineChartCapturePoint> localSelPoints = _capturePoints.Where(cp => cp.IsSelected).ToList();
+        if (localSelPoints.Any()) {
             _selectedPoints = new();
-            _selectedPoints.AddRange(localSelPoins);
+            _selectedPoints.AddRange(localSelPoints);
         }
         else {
             _selectedPoints = null;
@@ -1262,11 +1262,11 @@ internal class LineChartViewModel : Screen {
 
         // Highlighted point search can be further optimized (currently each input point is iterated)
         // In some cases the input point is not found (beyond scope)
-        var pointIndecesSearchOffset = 0;
+        var pointIndicesSearchOffset = 0;
         for (var i = 0; i < originalPointIndeces.Count; i++) {
             currentIndex = originalPointIndeces[i];
 
-            for (int x = pointIndecesSearchOffset; x < _capturePoints.Count; x++) {
+            for (int x = pointIndicesSearchOffset; x < _capturePoints.Count; x++) {
                 LineChartCapturePoint currentPoint = _capturePoints[x];
 
                 if (currentIndex >= currentPoint.OriginalStartIndex && currentIndex <= currentPoint.OriginalEndIndex) {
@@ -1274,7 +1274,7 @@ internal class LineChartViewModel : Screen {
                     _lastSelectedIndex = x;
                     // The offset stays at the match rather than the next point, because a grouped
                     // point can cover several input indexes.
-                    pointIndecesSearchOffset = x;
+                    pointIndicesSearchOffset = x;
 
                     break;
                 }
