@@ -26,23 +26,23 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
                 return;
             try
             {
-                double[] redHistogramData = new double[256];
-                double[] greenHistogramData = new double[256];
                 double[] blueHistogramData = new double[256];
-                float[] redhist = new float[256];
-                float[] greenHist = new float[256];
+                double[] greenHistogramData = new double[256];
+                double[] redHistogramData = new double[256];
                 float[] blueHist = new float[256];
+                float[] greenHist = new float[256];
+                float[] redHist = new float[256];
                 
                 // There are 256 bins over [0, 256), so each byte value gets its own bin. The upper
                 // bound is exclusive, which is why it is 256 and not 255.
                 DenseHistogram hist = new DenseHistogram(256, new RangeF(0.0f, 256.0f));
 
-                var redChannel = image[0];
+                var blueChannel = image[0];
                 var greenChannel = image[1];
-                var blueChannel = image[2];
+                var redChannel = image[2];
 
-                hist.Calculate(new Image<Gray, byte>[] { redChannel }, true, null);
-                hist.CopyTo(redhist);
+                hist.Calculate(new Image<Gray, byte>[] { blueChannel }, true, null);
+                hist.CopyTo(blueHist);
                 // The same histogram object is reused for each channel, so it is cleared between
                 // calculations. The accumulate flag is true, so skipping the clear would add the
                 // previous channel's counts.
@@ -52,24 +52,24 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.ColorBalancingHelpers
                 hist.CopyTo(greenHist);
                 hist.Clear();
 
-                hist.Calculate(new Image<Gray, byte>[] { blueChannel }, true, null);
-                hist.CopyTo(blueHist);
+                hist.Calculate(new Image<Gray, byte>[] { redChannel }, true, null);
+                hist.CopyTo(redHist);
 
                 for (int i = 0; i < 256; i++)
                 {
-                    redHistogramData[i] = redhist[i];
-                    greenHistogramData[i] = greenHist[i];
                     blueHistogramData[i] = blueHist[i];
+                    greenHistogramData[i] = greenHist[i];
+                    redHistogramData[i] = redHist[i];
                 }
 
                 // Bin 0 is zeroed in every channel. This keeps pure-zero pixels out of both the
                 // curve and the scaling maximum.
-                blueHistogramData[0] = 0;
-                greenHistogramData[0] = 0;
                 redHistogramData[0] = 0;
+                greenHistogramData[0] = 0;
+                blueHistogramData[0] = 0;
 
-                // The arrays are passed to the overload as blue, green, red, in that order.
-                DrawHistogram(canvas, blueHistogramData, greenHistogramData, redHistogramData, clear, drawColors, smooth);
+                // The arrays are passed to the overload as red, green, blue, in that order.
+                DrawHistogram(canvas, redHistogramData, greenHistogramData, blueHistogramData, clear, drawColors, smooth);
 
             }
             catch (Exception ex)

@@ -104,15 +104,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                 float[] vector_B = new float[256];
 
                 // Emgu images are in BGR order, so channel 0 is blue and channel 2 is red.
-                Image<Gray, float> imgR = image[0];
+                Image<Gray, float> imgB = image[0];
                 Image<Gray, float> imgG = image[1];
-                Image<Gray, float> imgB = image[2];
+                Image<Gray, float> imgR = image[2];
 
                 var denseHistogram = new DenseHistogram(256, new RangeF(0, 255));
 
-                // Channel 0 (blue) goes to vector_B and channel 2 (red) to vector_R, so the
-                // swapped names still land in the right channel.
-                denseHistogram.Calculate (new[] { imgR }, true, null);
+                // Channel 0 (blue) goes to vector_B and channel 2 (red) to vector_R.
+                denseHistogram.Calculate (new[] { imgB }, true, null);
                 ((Mat)denseHistogram).CopyTo (vector_B);
                 // The histogram is reused, so it must be cleared before the next channel or counts
                 // would accumulate across channels.
@@ -120,7 +119,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis
                 denseHistogram.Calculate (new[] { imgG }, true, null);
                 ((Mat)denseHistogram).CopyTo (vector_G);
                 denseHistogram.Clear();
-                denseHistogram.Calculate(new[] { imgB }, true, null);
+                denseHistogram.Calculate(new[] { imgR }, true, null);
                 ((Mat)denseHistogram).CopyTo (vector_R);
 
                 // Bin 0 is never added, so pure black pixels never count toward the black point.
