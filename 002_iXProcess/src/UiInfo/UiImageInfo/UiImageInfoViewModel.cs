@@ -919,9 +919,9 @@ namespace iXProcess.UiInfo.UiImageInfo   // namespace UiImageInfo
         if (_loggedImage?.GroundSpeed != null && _loggedImage.GroundSpeed != 0.0)
         {
           // image ground speed is in knots by default
-          double kmSpeed = StandardToUiUnitConverter.GetSpeedInMeterPerSecond(_loggedImage.GroundSpeed, SpeedUnit.Knots);
+          double speedInMeterPerSecond = StandardToUiUnitConverter.GetSpeedInMeterPerSecond(_loggedImage.GroundSpeed, SpeedUnit.Knots);
           var estSpeed = _loggedImage.GsEst ? "(estimated)" : "";
-          return $"{StandardToUiUnitConverter.GetSpeedInUnit(kmSpeed, _speedUnit):F0} {StandardToUiUnitConverter.GetSpeedUnitText(_speedUnit)} {estSpeed}";
+          return $"{StandardToUiUnitConverter.GetSpeedInUnit(speedInMeterPerSecond, _speedUnit):F0} {StandardToUiUnitConverter.GetSpeedUnitText(_speedUnit)} {estSpeed}";
         }
 
         return "N/A";

@@ -599,11 +599,11 @@ namespace iXProcess.UiInfo.UiProcessImagesInfo
         /// </summary>
         public void TextBoxEnterUpdate(ActionExecutionContext context)
         {
-            if (context.EventArgs is KeyEventArgs korder)
+            if (context.EventArgs is KeyEventArgs keyArgs)
             {
                 if (context.Source is TextBox tb)
                 {
-                    if (korder.Key == Key.Enter)
+                    if (keyArgs.Key == Key.Enter)
                     {
                         // Make sure text is ok
                         var be = tb.GetBindingExpression(TextBox.TextProperty);

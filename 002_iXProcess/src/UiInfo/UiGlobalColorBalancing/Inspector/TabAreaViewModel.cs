@@ -22,10 +22,10 @@ internal class TabAreaViewModel : Tab
 
   protected override void OnViewAvailable(object view)
   {
-    if (view is TabAreaView tabGraphsView)
+    if (view is TabAreaView tabAreaView)
     {
-      _view = tabGraphsView;
-      _canvas = tabGraphsView.Canvas;
+      _view = tabAreaView;
+      _canvas = tabAreaView.Canvas;
       LoadChart();
     }
   }

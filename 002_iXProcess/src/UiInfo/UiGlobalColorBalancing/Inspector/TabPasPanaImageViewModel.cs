@@ -140,14 +140,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
 
         protected override void OnViewAvailable(object view)
         {
-            if (view is TabPasPanaImageView tabOverlapView)
+            if (view is TabPasPanaImageView tabPasPanaImageView)
             {
-                _view = tabOverlapView;
-                _histogramCanvas[L2] = tabOverlapView.HistogramL2;
-                _histogramCanvas[L1] = tabOverlapView.HistogramL1;
-                _histogramCanvas[ND] = tabOverlapView.HistogramND;
-                _histogramCanvas[R1] = tabOverlapView.HistogramR1;
-                _histogramCanvas[R2] = tabOverlapView.HistogramR2;
+                _view = tabPasPanaImageView;
+                _histogramCanvas[L2] = tabPasPanaImageView.HistogramL2;
+                _histogramCanvas[L1] = tabPasPanaImageView.HistogramL1;
+                _histogramCanvas[ND] = tabPasPanaImageView.HistogramND;
+                _histogramCanvas[R1] = tabPasPanaImageView.HistogramR1;
+                _histogramCanvas[R2] = tabPasPanaImageView.HistogramR2;
                 LoadImage();
             }
         }

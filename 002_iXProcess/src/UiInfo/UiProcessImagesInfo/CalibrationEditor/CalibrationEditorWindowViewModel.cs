@@ -78,9 +78,9 @@ internal class CalibrationEditorWindowViewModel : UiWindow
     {
         base.OnViewAttached(view, context);
 
-        if (view is CalibrationEditorWindowView calibWavelenghtWindowView)
+        if (view is CalibrationEditorWindowView calibrationEditorWindowView)
         {
-            calibWavelenghtWindowView.SourceInitialized += SourceInitialized;
+            calibrationEditorWindowView.SourceInitialized += SourceInitialized;
         }
     }
 
