@@ -667,7 +667,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
         {
             _addedViewModels?.Clear();
 
-            List<ColorBalancingViewModel> images2 = new List<ColorBalancingViewModel>();
+            List<ColorBalancingViewModel> imageViewModels = new List<ColorBalancingViewModel>();
             if (images != null)            
             {                             
                 foreach (ImageData image in images)
@@ -679,14 +679,14 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing
                     // The flag marks entries whose position was set by hand, so the reset action
                     // can apply to them.
                     imageViewModel.IsManuallyMoved = _manuallyMovedImages.ContainsKey(image.UniqueID);
-                    images2.Add(imageViewModel);
+                    imageViewModels.Add(imageViewModel);
                 }
             }
 
-            if (images2.Count > 0)
+            if (imageViewModels.Count > 0)
             {
                 _addedViewModels.AddRange(
-                    images2
+                    imageViewModels
                     .OrderBy(i => i.Image.LineNo)
                     .ThenBy(l => l.Image.NoInLine)
                 );

@@ -703,7 +703,7 @@ class
                 // Returns the label for one neighbour connection and hands back the neighbour's
                 // preview and gain ratio, which the OnClicked* handlers later use. With no
                 // connection, the preview is null and the ratio is 1.0.
-                string agr(Connection? connection, IImageNode thisImageNode, out Preview? otherPreview, out double gain)
+                string GetLuminosityLabel(Connection? connection, IImageNode thisImageNode, out Preview? otherPreview, out double gain)
                 {
                     if (connection!=null)
                     {
@@ -731,12 +731,12 @@ class
                     gain            = 1.0;
                     return $"";
                 }
-                LuminosityFront  = agr(imageNode.Front,         imageNode, out _frontPreview, out _frontGain);
-                LuminosityBack   = agr(imageNode.Back,          imageNode, out _backPreview,  out _backGain);
-                LuminosityLeft0  = agr(imageNode.PreviousLine0, imageNode, out _left0Preview, out _left0Gain);
-                LuminosityLeft1  = agr(imageNode.PreviousLine1, imageNode, out _left1Preview, out _left1Gain);
-                LuminosityRight0 = agr(imageNode.NextLine0,     imageNode, out _right0Preview, out _right0Gain);
-                LuminosityRight1 = agr(imageNode.NextLine1,     imageNode, out _right1Preview, out _right1Gain);
+                LuminosityFront  = GetLuminosityLabel(imageNode.Front,         imageNode, out _frontPreview, out _frontGain);
+                LuminosityBack   = GetLuminosityLabel(imageNode.Back,          imageNode, out _backPreview,  out _backGain);
+                LuminosityLeft0  = GetLuminosityLabel(imageNode.PreviousLine0, imageNode, out _left0Preview, out _left0Gain);
+                LuminosityLeft1  = GetLuminosityLabel(imageNode.PreviousLine1, imageNode, out _left1Preview, out _left1Gain);
+                LuminosityRight0 = GetLuminosityLabel(imageNode.NextLine0,     imageNode, out _right0Preview, out _right0Gain);
+                LuminosityRight1 = GetLuminosityLabel(imageNode.NextLine1,     imageNode, out _right1Preview, out _right1Gain);
                 NotifyOfPropertyChange(nameof(LuminosityFront));
                 NotifyOfPropertyChange(nameof(LuminosityBack));
                 NotifyOfPropertyChange(nameof(Luminosity));

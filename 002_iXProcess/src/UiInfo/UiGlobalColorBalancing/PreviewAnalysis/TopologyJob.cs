@@ -362,12 +362,12 @@ internal class TopologyJob : AnalysisJob
                         visited.Add(item);
                         isolatedList.Add(item.ImageData.UniqueID, item);
 
-                        CheckConnection2(item.NextInLine, item, ref visited, ref stack);
-                        CheckConnection2(item.PreviousInLine, item, ref visited, ref stack);
-                        CheckConnection2(item.NextLine0, item, ref visited, ref stack);
-                        CheckConnection2(item.NextLine1, item, ref visited, ref stack);
-                        CheckConnection2(item.PreviousLine0, item, ref visited, ref stack);
-                        CheckConnection2(item.PreviousLine1, item, ref visited, ref stack);
+                        PushOtherImageNode(item.NextInLine, item, ref visited, ref stack);
+                        PushOtherImageNode(item.PreviousInLine, item, ref visited, ref stack);
+                        PushOtherImageNode(item.NextLine0, item, ref visited, ref stack);
+                        PushOtherImageNode(item.NextLine1, item, ref visited, ref stack);
+                        PushOtherImageNode(item.PreviousLine0, item, ref visited, ref stack);
+                        PushOtherImageNode(item.PreviousLine1, item, ref visited, ref stack);
                     }
                 }
 
@@ -619,7 +619,7 @@ internal class TopologyJob : AnalysisJob
         }
     }
 
-    private void CheckConnection2(Connection? connection, IImageNode imageNode, ref HashSet<IImageNode> visited,
+    private void PushOtherImageNode(Connection? connection, IImageNode imageNode, ref HashSet<IImageNode> visited,
         ref Stack<IImageNode> stack)
     {
         if (connection == null) return;
