@@ -369,7 +369,7 @@ namespace iXProcess.UiDiskManagement
                 return;
             TreeElements.Remove(drive);
             DrivesBlackList.Add(drive);
-            void crt(IList<DestinationViewModel> list)
+            void RemoveCopiesFromDrive(IList<DestinationViewModel> list)
             {
                 // Pending copies whose source path starts with the drive title are dropped, so a
                 // blacklisted drive is never copied from.
@@ -378,8 +378,8 @@ namespace iXProcess.UiDiskManagement
                     list.Remove(toRemove);
                 }
             }
-            crt(ImageFoldersToCopy);
-            crt(FlightPlansToCopy);
+            RemoveCopiesFromDrive(ImageFoldersToCopy);
+            RemoveCopiesFromDrive(FlightPlansToCopy);
             var blacklist = _diskManagementEventGroup.DrivesBlackList.Data;
             if (blacklist.All(title=>title != drive.Title))
             {
