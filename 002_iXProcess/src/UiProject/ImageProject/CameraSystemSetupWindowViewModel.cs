@@ -585,39 +585,39 @@ namespace iXProcess.UiProject.ImageProject
             {
                 CameraSystemConfiguration nadirSystem = new CameraSystemConfiguration();
                 nadirSystem.Name = "Nadir";
-                acc(nadirSystem, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
+                AddCameraConfig(nadirSystem, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
                 _cameraSystemList.Add(nadirSystem);
             }
             {
                 CameraSystemConfiguration nadirNirSystem = new CameraSystemConfiguration();
                 nadirNirSystem.Name = "Nadir Nir";
-                acc(nadirNirSystem, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
-                acc(nadirNirSystem, "I", CameraColor.NIR, CameraPosition.Center, 0, 90);
+                AddCameraConfig(nadirNirSystem, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
+                AddCameraConfig(nadirNirSystem, "I", CameraColor.NIR, CameraPosition.Center, 0, 90);
                 _cameraSystemList.Add(nadirNirSystem);
             }
             {
                 CameraSystemConfiguration pas880System = new CameraSystemConfiguration();
                 pas880System.Name = "Pas880i";
-                acc(pas880System, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
-                acc(pas880System, "I", CameraColor.NIR, CameraPosition.Center, 0, 90);
-                acc(pas880System, "F", CameraColor.RGB, CameraPosition.Front, 0, 45);
+                AddCameraConfig(pas880System, "ND", CameraColor.RGB, CameraPosition.Center, 0, 90);
+                AddCameraConfig(pas880System, "I", CameraColor.NIR, CameraPosition.Center, 0, 90);
+                AddCameraConfig(pas880System, "F", CameraColor.RGB, CameraPosition.Front, 0, 45);
                 // Arguments after the position are yaw, pitch, roll and orientation, following
-                // acc's parameter order.
-                acc(pas880System, "L", CameraColor.RGB, CameraPosition.Left, -90, 48, 90, CameraOrientation.Rotate90);
-                acc(pas880System, "B", CameraColor.RGB, CameraPosition.Back, 0, 135);
-                acc(pas880System, "R", CameraColor.RGB, CameraPosition.Right, 90, 48, 90);
+                // AddCameraConfig's parameter order.
+                AddCameraConfig(pas880System, "L", CameraColor.RGB, CameraPosition.Left, -90, 48, 90, CameraOrientation.Rotate90);
+                AddCameraConfig(pas880System, "B", CameraColor.RGB, CameraPosition.Back, 0, 135);
+                AddCameraConfig(pas880System, "R", CameraColor.RGB, CameraPosition.Right, 90, 48, 90);
                 _cameraSystemList.Add(pas880System);
             }
             {
                 CameraSystemConfiguration pasPanaSystem = new CameraSystemConfiguration();
                 pasPanaSystem.Name = "PasPana";
-                acc(pasPanaSystem, "ND", CameraColor.RGB, CameraPosition.Center, 90, 90,0, CameraOrientation.Rotate180);
-                acc(pasPanaSystem, "IL",  CameraColor.NIR,   CameraPosition.Left, -90, 75.9, 90, CameraOrientation.Rotate90);
-                acc(pasPanaSystem, "IR",  CameraColor.NIR,   CameraPosition.Right, 90, 75.9, 90);
-                acc(pasPanaSystem, "R1",  CameraColor.RGB, CameraPosition.Right, 90, 76.4, 0, CameraOrientation.Rotate180);
-                acc(pasPanaSystem, "R2",  CameraColor.RGB, CameraPosition.Right, 90, 62.8, 0, CameraOrientation.Rotate180);
-                acc(pasPanaSystem, "L2",  CameraColor.RGB, CameraPosition.Left, -90, 76.4, 0, CameraOrientation.Rotate270);
-                acc(pasPanaSystem, "L1",  CameraColor.RGB, CameraPosition.Left, -90, 62.8, 0, CameraOrientation.Rotate270);
+                AddCameraConfig(pasPanaSystem, "ND", CameraColor.RGB, CameraPosition.Center, 90, 90,0, CameraOrientation.Rotate180);
+                AddCameraConfig(pasPanaSystem, "IL",  CameraColor.NIR,   CameraPosition.Left, -90, 75.9, 90, CameraOrientation.Rotate90);
+                AddCameraConfig(pasPanaSystem, "IR",  CameraColor.NIR,   CameraPosition.Right, 90, 75.9, 90);
+                AddCameraConfig(pasPanaSystem, "R1",  CameraColor.RGB, CameraPosition.Right, 90, 76.4, 0, CameraOrientation.Rotate180);
+                AddCameraConfig(pasPanaSystem, "R2",  CameraColor.RGB, CameraPosition.Right, 90, 62.8, 0, CameraOrientation.Rotate180);
+                AddCameraConfig(pasPanaSystem, "L2",  CameraColor.RGB, CameraPosition.Left, -90, 76.4, 0, CameraOrientation.Rotate270);
+                AddCameraConfig(pasPanaSystem, "L1",  CameraColor.RGB, CameraPosition.Left, -90, 62.8, 0, CameraOrientation.Rotate270);
                 _cameraSystemList.Add(pasPanaSystem);
             }
         }
@@ -626,7 +626,7 @@ namespace iXProcess.UiProject.ImageProject
         /// Adds one camera to the system. The defaults describe a middle-mounted camera with yaw 0,
         /// pitch 90, roll 0 in landscape orientation.
         /// </summary>
-        internal static void acc(CameraSystemConfiguration system, string name, CameraColor cameraColor,
+        internal static void AddCameraConfig(CameraSystemConfiguration system, string name, CameraColor cameraColor,
                              CameraPosition position = CameraPosition.Center, double yaw = 0, double pitch = 90, double roll = 0,
                              CameraOrientation orientation = CameraOrientation.Rotate0)
         {
