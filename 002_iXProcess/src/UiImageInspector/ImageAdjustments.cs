@@ -330,7 +330,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
             ShowSlider = true,
             IsAdvancedSetting = false
         };
-        exposureSetting.DragInProgess += DragStarted;
+        exposureSetting.DragInProgress += DragStarted;
         exposureSetting.DragStopped += DragStopped;
         exposureGroup.AddSetting(exposureSetting);
 
@@ -340,7 +340,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
             ShowSlider = true,
             IsAdvancedSetting = false
         };
-        contrastSetting.DragInProgess += DragStarted;
+        contrastSetting.DragInProgress += DragStarted;
         contrastSetting.DragStopped += DragStopped;
         exposureGroup.AddSetting(contrastSetting);
 
@@ -350,7 +350,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
             ShowSlider = true,
             IsAdvancedSetting = false
         };
-        brightnessSetting.DragInProgess += DragStarted;
+        brightnessSetting.DragInProgress += DragStarted;
         brightnessSetting.DragStopped += DragStopped;
         exposureGroup.AddSetting(brightnessSetting);
 
@@ -360,7 +360,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
             ShowSlider = true,
             IsAdvancedSetting = false
         };
-        saturationSetting.DragInProgess += DragStarted;
+        saturationSetting.DragInProgress += DragStarted;
         saturationSetting.DragStopped += DragStopped;
         exposureGroup.AddSetting(saturationSetting);
 
@@ -423,7 +423,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
             ShowSlider = true,
             IsAdvancedSetting = false
         };
-        highlightSetting.DragInProgess += DragStarted;
+        highlightSetting.DragInProgress += DragStarted;
         highlightSetting.DragStopped += DragStopped;
         recoveryGroup.AddSetting(highlightSetting);
 
@@ -433,7 +433,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
             ShowSlider = true,
             IsAdvancedSetting = false
         };
-        shadowSetting.DragInProgess += DragStarted;
+        shadowSetting.DragInProgress += DragStarted;
         shadowSetting.DragStopped += DragStopped;
         recoveryGroup.AddSetting(shadowSetting);
 

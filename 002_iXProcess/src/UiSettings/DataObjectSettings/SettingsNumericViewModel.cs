@@ -368,7 +368,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
             _previous = _dataObject.ValueAsString;
             IsUndoMenuItemEnabled = true;
 
-            DragInProgess?.Invoke();
+            DragInProgress?.Invoke();
         }
 
         public void OnSliderDragCompleted()
@@ -457,7 +457,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
             }
         }
 
-        public event Action? DragInProgess;
+        public event Action? DragInProgress;
         public event Action? DragStopped;
     }
 }

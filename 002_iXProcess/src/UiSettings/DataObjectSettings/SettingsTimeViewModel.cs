@@ -33,7 +33,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
         #endregion
 
         #region Properties
-		public event Action DragInProgess;
+		public event Action DragInProgress;
 		public event Action DragStopped;
         public new string SettingsName
         {
@@ -164,8 +164,8 @@ namespace iXProcess.UiSettings.DataObjectSettings
 
 			_previousNum = _numDataObject.ValueAsString;
 			IsUndoMenuItemEnabled = true;
-			if (DragInProgess != null)
-				DragInProgess.Invoke();
+			if (DragInProgress != null)
+				DragInProgress.Invoke();
 		}        
 		public void OnSliderDragCompleted()
 		{
