@@ -60,43 +60,43 @@ namespace iXProcess.UiImageInspector
             NotifyOfPropertyChange("PointsBlue");
         }
 
-        public void Update(int[] red2, int[] green2, int[] blue2)
+        public void Update(int[] red, int[] green, int[] blue)
         {
             // Arrays are sized to the shortest channel; CopyTo still throws if any channel is
             // longer than that.
-            int noOfBins = Math.Min(Math.Min(red2.Length, green2.Length), blue2.Length);
-            int[] greyHisto = CreateGrey(red2, green2, blue2);
+            int noOfBins = Math.Min(Math.Min(red.Length, green.Length), blue.Length);
+            int[] greyHisto = CreateGrey(red, green, blue);
             uint[] histogram = new uint[noOfBins];
-            uint[] redhistgo = new uint[noOfBins];
+            uint[] redHist = new uint[noOfBins];
             uint[] greenHist = new uint[noOfBins];
             uint[] blueHist = new uint[noOfBins];
 
-            red2.CopyTo(redhistgo, 0);
-            green2.CopyTo(greenHist, 0);
-            blue2.CopyTo(blueHist, 0);
+            red.CopyTo(redHist, 0);
+            green.CopyTo(greenHist, 0);
+            blue.CopyTo(blueHist, 0);
 
             greyHisto.CopyTo(histogram, 0);
 
             // One shared maximum keeps all four curves on the same vertical scale so channels can
             // be compared.
-            var maxY = new uint[] { histogram.Max(), redhistgo.Max(), greenHist.Max(), blueHist.Max() }.Max();
+            var maxY = new uint[] { histogram.Max(), redHist.Max(), greenHist.Max(), blueHist.Max() }.Max();
 
             // normalize histogram values and limit overflows
             histogram = NormalizeHistogram(histogram, (uint)histogram.Length, maxY);
-            redhistgo = NormalizeHistogram(redhistgo, (uint)redhistgo.Length, maxY);
+            redHist = NormalizeHistogram(redHist, (uint)redHist.Length, maxY);
             greenHist = NormalizeHistogram(greenHist, (uint)greenHist.Length, maxY);
             blueHist = NormalizeHistogram(blueHist, (uint)blueHist.Length, maxY);
 
             // refresh maxY
-            maxY = new uint[] { histogram.Max(), redhistgo.Max(), greenHist.Max(), blueHist.Max() }.Max();
+            maxY = new uint[] { histogram.Max(), redHist.Max(), greenHist.Max(), blueHist.Max() }.Max();
 
             histogram = Smooth(histogram, maxY);
-            redhistgo = Smooth(redhistgo, maxY);
+            redHist = Smooth(redHist, maxY);
             greenHist = Smooth(greenHist, maxY);
             blueHist = Smooth(blueHist, maxY);
 
             // refresh maxY
-            maxY = new uint[] { histogram.Max(), redhistgo.Max(), greenHist.Max(), blueHist.Max() }.Max();
+            maxY = new uint[] { histogram.Max(), redHist.Max(), greenHist.Max(), blueHist.Max() }.Max();
 
             // draw the curves
             Points.Clear();
@@ -107,7 +107,7 @@ namespace iXProcess.UiImageInspector
             // Collections are replaced, not refilled, so the views only see them after the
             // notifications below.
             Points = Update(histogram, (int)maxY);
-            PointsRed = Update(redhistgo, (int)maxY);
+            PointsRed = Update(redHist, (int)maxY);
             PointsGreen = Update(greenHist, (int)maxY);
             PointsBlue = Update(blueHist, (int)maxY);
 
@@ -145,50 +145,50 @@ namespace iXProcess.UiImageInspector
         /// Like the other per-channel updates, this curve is scaled to its own maximum, so heights
         /// are not comparable across separately updated channels.
         /// </summary>
-        public void UpdateRed(int[] red2)
+        public void UpdateRed(int[] red)
         {
-            uint[] histotgramRed = new uint[red2.Length];
-            red2.CopyTo(histotgramRed, 0);
+            uint[] histogramRed = new uint[red.Length];
+            red.CopyTo(histogramRed, 0);
             // normalize histogram values and limit overflows
-            histotgramRed = NormalizeHistogram(histotgramRed, (uint)histotgramRed.Length, histotgramRed.Max());
+            histogramRed = NormalizeHistogram(histogramRed, (uint)histogramRed.Length, histogramRed.Max());
 
-            histotgramRed = Smooth(histotgramRed, histotgramRed.Max());
+            histogramRed = Smooth(histogramRed, histogramRed.Max());
 
             PointsRed?.Clear();
 
-            PointsRed = Update(histotgramRed, (int)histotgramRed.Max());
+            PointsRed = Update(histogramRed, (int)histogramRed.Max());
 
             NotifyOfPropertyChange("PointsRed");
         }
 
-        public void UpdateGreen(int[] green2)
+        public void UpdateGreen(int[] green)
         {
-            uint[] histotgramGreen = new uint[green2.Length];
-            green2.CopyTo(histotgramGreen, 0);
+            uint[] histogramGreen = new uint[green.Length];
+            green.CopyTo(histogramGreen, 0);
             // normalize histogram values and limit overflows
-            histotgramGreen = NormalizeHistogram(histotgramGreen, (uint)histotgramGreen.Length, histotgramGreen.Max());
+            histogramGreen = NormalizeHistogram(histogramGreen, (uint)histogramGreen.Length, histogramGreen.Max());
 
-            histotgramGreen = Smooth(histotgramGreen, histotgramGreen.Max());
+            histogramGreen = Smooth(histogramGreen, histogramGreen.Max());
 
             PointsGreen?.Clear();
 
-            PointsGreen = Update(histotgramGreen, (int)histotgramGreen.Max());
+            PointsGreen = Update(histogramGreen, (int)histogramGreen.Max());
 
             NotifyOfPropertyChange("PointsGreen");
         }
 
-        public void UpdateBlue(int[] blue2)
+        public void UpdateBlue(int[] blue)
         {
-            uint[] histotgramBlue = new uint[blue2.Length];
-            blue2.CopyTo(histotgramBlue, 0);
+            uint[] histogramBlue = new uint[blue.Length];
+            blue.CopyTo(histogramBlue, 0);
             // normalize histogram values and limit overflows
-            histotgramBlue = NormalizeHistogram(histotgramBlue, (uint)histotgramBlue.Length, histotgramBlue.Max());
+            histogramBlue = NormalizeHistogram(histogramBlue, (uint)histogramBlue.Length, histogramBlue.Max());
 
-            histotgramBlue = Smooth(histotgramBlue, histotgramBlue.Max());
+            histogramBlue = Smooth(histogramBlue, histogramBlue.Max());
 
             PointsBlue?.Clear();
 
-            PointsBlue = Update(histotgramBlue, (int)histotgramBlue.Max());
+            PointsBlue = Update(histogramBlue, (int)histogramBlue.Max());
 
             NotifyOfPropertyChange("PointsBlue");
         }
