@@ -838,7 +838,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
                         };
 
                         // The value 4 is passed to PickWhiteBalanceGain unchanged.
-                        int unclippedHeadPoints = 4;
+                        int radius = 4;
 
                         // The pick works on a clone with crop, output scaling and orientation
                         // reset, so the picked point refers to the whole unrotated frame and
@@ -851,7 +851,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
 
                         // Gains from earlier picks are cleared above, so only the current points
                         // make up the average.
-                        _wbGain.Add(_imageConverter.RawImage.PickWhiteBalanceGain(cfg, point, unclippedHeadPoints));
+                        _wbGain.Add(_imageConverter.RawImage.PickWhiteBalanceGain(cfg, point, radius));
                     }
 
                     float tempR = 0;
