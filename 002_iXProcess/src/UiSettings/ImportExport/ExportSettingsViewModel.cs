@@ -222,11 +222,11 @@ namespace iXProcess.UiSettings.ImportExport
                 if (!groupList.Any(group => group.Value == true))
                     return false;
 
-                bool useOveriddenValues = true;
+                bool doNotAppendToFile = true;
 
                 // Export only the groups selected from the settings tree to the data event storage .set file
                 bool state = _storageFile.Export(_storage.DataEventList, fileName, DataEventStorageFile.VersionEnforcement.Version,
-                    groupList, null, useOveriddenValues);
+                    groupList, null, doNotAppendToFile);
 
                 if (!state)
                 {
