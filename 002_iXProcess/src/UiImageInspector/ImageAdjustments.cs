@@ -1265,8 +1265,8 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
                 data.Deserialize(jsonDualExposure);
                 break;
             case "ChromaticAberration":
-                var jsonChromaticAbberation = JsonSerializer.Serialize(_originalConfig.ChromaticAberrationCorrectionEnabled);
-                data.Deserialize(jsonChromaticAbberation);
+                var jsonChromaticAberration = JsonSerializer.Serialize(_originalConfig.ChromaticAberrationCorrectionEnabled);
+                data.Deserialize(jsonChromaticAberration);
                 break;
             case "LinearPath":
                 var jsonLinearPath = JsonSerializer.Serialize(_originalConfig.EnableLinearPath);
