@@ -333,16 +333,16 @@ namespace iXProcess.UiGainMapGenerator
                 {
                     var fileL = _projectManager.PathAnalyzer.PathToLeftRawFile(image.UniqueID);
                     var fileR = _projectManager.PathAnalyzer.PathToRightRawFile(image.UniqueID);
-                    var slno = GetSerialNo(fileL);
-                    var serno = GetSerialNo(fileR);
+                    var leftSerialNo = GetSerialNo(fileL);
+                    var rightSerialNo = GetSerialNo(fileR);
                     var name = image.Configuration!.Name; // NB: Also unique with two images per "camera"
                     // Counts as having a gain map only when both halves have a .map file. If only
                     // one half has one, this is false.
-                    var hasGainMap = gainMapFiles.ContainsKey(slno) && gainMapFiles.ContainsKey(serno);
+                    var hasGainMap = gainMapFiles.ContainsKey(leftSerialNo) && gainMapFiles.ContainsKey(rightSerialNo);
 
                     if (model == null)
                     {
-                        model = new CameraViewModel(_gainMapFolder, name, serialNumber, hasGainMap, slno, serno);
+                        model = new CameraViewModel(_gainMapFolder, name, serialNumber, hasGainMap, leftSerialNo, rightSerialNo);
                         model.OnCameraGainMapDeleted += OnCameraGainMapDeleted;
                         model.OnCameraCheckedChanged += OnCameraCheckedChange;
                         model.OnCameraSelectedChanged += OnCameraSelectedChange;
