@@ -1325,7 +1325,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
                 // For a drag, the entry just before the Stop marker holds the last value the drag
                 // set. Its name tells which setting has to go back to its earlier value.
                 previousLine = JsonSerializer.Deserialize<LogEntry>(lines[start.Value - 1]);
-                var tempSize = start;
+                var tempStart = start;
                 LogEntry tempLog = JsonSerializer.Deserialize<LogEntry>(lines[start.Value]);
                 timesToUndoAtLastStop = 0;
                 // Walks backwards from the closing marker and counts every entry down to and
@@ -1333,9 +1333,9 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
                 // needs a matching opener earlier in the file.
                 do
                 {
-                    tempLog = JsonSerializer.Deserialize<LogEntry>(lines[tempSize.Value]);
+                    tempLog = JsonSerializer.Deserialize<LogEntry>(lines[tempStart.Value]);
                     timesToUndoAtLastStop++;
-                    tempSize--;
+                    tempStart--;
                 } while (
                     tempLog.Name != "CurveDragged" &&
                     tempLog.Name != "SliderDragged" &&
@@ -1482,8 +1482,8 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
                     // is reset through SetToDefault by its name.
                     for (int i = start.Value; i < start.Value + timesToUndoAtLastStop; i++)
                     {
-                        LogEntry tempList = JsonSerializer.Deserialize<LogEntry>(lines[i]);
-                        SetToDefault(tempList.Name); //We need to do this if there is no changes in the first LogEntry of undoStack to know which is the first LogEntry                                                                            
+                        LogEntry logEntry = JsonSerializer.Deserialize<LogEntry>(lines[i]);
+                        SetToDefault(logEntry.Name); //We need to do this if there is no changes in the first LogEntry of undoStack to know which is the first LogEntry                                                                            
                     }
                 }
             }
