@@ -34,9 +34,9 @@ namespace iXProcess.UiSettings.GlobalSettings
         BindableCollection<RecentProjectItem> _recentProjects = new BindableCollection<RecentProjectItem>();
 
 
-        public RecentProjectsViewModel(MainMenuViewModel uiMainViewModel, ProjectEventGroup projectEventGroup) : base("Close")
+        public RecentProjectsViewModel(MainMenuViewModel menu, ProjectEventGroup projectEventGroup) : base("Close")
         {
-            _menu = uiMainViewModel;
+            _menu = menu;
             _projectEventGroup = projectEventGroup;
 
             // Events are marshalled to the dispatcher of the thread that builds this view model,
