@@ -73,7 +73,7 @@ class SettingsConvertedNumericViewModel<TP, TU> : SettingsDataObjectBase<Setting
     {
         if (e is not null)
         {
-            var ev = e as MouseWheelEventArgs;
+            var ev = e;
             ev.Handled = true;
 
             if (ev.Delta > 0 && IsIncreaseEnabled == true)

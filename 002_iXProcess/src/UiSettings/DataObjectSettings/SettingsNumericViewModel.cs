@@ -130,7 +130,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
         {
             if (e != null)
             {
-                MouseWheelEventArgs me = e as MouseWheelEventArgs;
+                MouseWheelEventArgs me = e;
                 // The wheel event is always marked handled so that a surrounding scroll viewer
                 // does not also scroll.
                 me.Handled = true;
@@ -156,7 +156,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
                             // value already captured above.
                             if (localValue >= (dynamic)MaxValue)
                             {
-                                SliderValue = (T)MaxValue;
+                                SliderValue = MaxValue;
                             }
                             else
                             { _dataObject.ValueAsString = localValue.ToString(); }
@@ -172,7 +172,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
 
                             if (localValue >= (dynamic)MaxValue)
                             {
-                                SliderValue = (T)MaxValue;
+                                SliderValue = MaxValue;
                             }
                             else
                             {
@@ -197,7 +197,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
 
                             if (localValue <= (dynamic)MinValue)
                             {
-                                SliderValue = (T)MinValue;
+                                SliderValue = MinValue;
                             }
                             else
                             { _dataObject.ValueAsString = localValue.ToString(); }
@@ -211,7 +211,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
 
                             if (localValue <= (dynamic)MinValue)
                             {
-                                SliderValue = (T)MinValue;
+                                SliderValue = MinValue;
                             }
                             else
                             {

@@ -84,8 +84,8 @@ class SettingsStringViewModel : SettingsDataObjectBase<SettingsStringView>
         {
             // Joins the tooltip and unit with a newline, e.g. "Width" and "px" give "Width\nUnit:
             // px"; null when both are missing.
-            var text = ToolTip as string;
-            var u = Unit as string;
+            var text = ToolTip;
+            var u = Unit;
             if (u != null)
             {
                 if (text != null)

@@ -26,7 +26,7 @@ namespace iXProcess.UiSettings.GlobalSettings
         /// </summary>
         private CameraOrientation _valueDrop;
 
-        public List<string> Rotations => ((System.Collections.IEnumerable)Enum.GetValues(typeof(CameraOrientation))).Cast<CameraOrientation>().Select((CameraOrientation v) => v.ToString()).ToList();
+        public List<string> Rotations => Enum.GetValues(typeof(CameraOrientation)).Cast<CameraOrientation>().Select((CameraOrientation v) => v.ToString()).ToList();
 
         public string OnRotationDrop
         {

@@ -235,7 +235,7 @@ namespace iXProcess.UiSettings.GlobalSettings
                 // Lists every DistanceUnit name, then removes the units not offered for altitude.
                 // Rebuilding the list on each read means a new enum member appears here unless it
                 // is also removed.
-                List<string> result = ((System.Collections.IEnumerable)Enum.GetValues(typeof(DistanceUnit))).Cast<DistanceUnit>().Select((DistanceUnit v) => v.ToString()).ToList();
+                List<string> result = Enum.GetValues(typeof(DistanceUnit)).Cast<DistanceUnit>().Select((DistanceUnit v) => v.ToString()).ToList();
                 result.Remove(DistanceUnit.Km.ToString());
                 result.Remove(DistanceUnit.NauticalMile.ToString());
                 result.Remove(DistanceUnit.Mile.ToString());
@@ -272,7 +272,7 @@ namespace iXProcess.UiSettings.GlobalSettings
             NotifyOfPropertyChange("AltitudeUnit");
         }
 
-        public List<string> SpeedUnitList => ((System.Collections.IEnumerable)Enum.GetValues(typeof(SpeedUnit))).Cast<SpeedUnit>().Select((SpeedUnit v) => v.ToString()).ToList();
+        public List<string> SpeedUnitList => Enum.GetValues(typeof(SpeedUnit)).Cast<SpeedUnit>().Select((SpeedUnit v) => v.ToString()).ToList();
 
         public string OnSpeedUnitDrop
         {
