@@ -59,7 +59,7 @@ namespace iXProcess.UiMainWindow
       List<string> directories = new List<string>();
       // Selected missions and their directories are added in step, so usedMissions[i] belongs to
       // directories[i].
-      foreach (MissionItem missionItem in (Collection<MissionItem>) missionItems)
+      foreach (MissionItem missionItem in missionItems)
       {
         if (missionItem.IsSelected)
         {
@@ -71,7 +71,7 @@ namespace iXProcess.UiMainWindow
       }
       ObservableCollection<iXProcess.UiShowInFolder.UiShowInFolderViewModel> paths1 = model.Paths;
       List<string> paths = new List<string>();
-      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in (Collection<iXProcess.UiShowInFolder.UiShowInFolderViewModel>) paths1)
+      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in paths1)
         paths.Add(folderViewModel.Path);
       // Unused missions are handed over before CreateNewProject runs, so project creation can
       // already see them.
@@ -85,7 +85,7 @@ namespace iXProcess.UiMainWindow
       List<MissionExecution> usedMissions = new List<MissionExecution>();
       List<string> directories = new List<string>();
       ObservableCollection<MissionItem> missionItems = model.MissionItems;
-      foreach (MissionItem missionItem in (Collection<MissionItem>) missionItems)
+      foreach (MissionItem missionItem in missionItems)
       {
         if (missionItem.IsSelected)
         {
@@ -95,7 +95,7 @@ namespace iXProcess.UiMainWindow
       }
       ObservableCollection<iXProcess.UiShowInFolder.UiShowInFolderViewModel> paths1 = model.Paths;
       List<string> paths = new List<string>();
-      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in (Collection<iXProcess.UiShowInFolder.UiShowInFolderViewModel>) paths1)
+      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in paths1)
         paths.Add(folderViewModel.Path);
       _projectManager.UpdateProject(paths);
       ImageInfoViewModel.OnUpdatePaths();
@@ -107,7 +107,7 @@ namespace iXProcess.UiMainWindow
       Logger.LogDebug("Update maps", new object[0]);
       // List.Equals compares references, so this returns early only when the caller passes the
       // same list object that MapSourceFiles holds; an equal copy still reloads every layer.
-      if (maps.Equals((object) _projectManager.MapSourceFiles))
+      if (maps.Equals(_projectManager.MapSourceFiles))
         return;
       // The map view is unloaded before the layer lists are cleared, so no layer is still drawn
       // from an entry that has been removed.
@@ -124,7 +124,7 @@ namespace iXProcess.UiMainWindow
       {
         if (System.IO.Path.GetExtension(file) == ".tif" || System.IO.Path.GetExtension(file) == ".shp")
         {
-          if (!_projectManager.MapSourceFiles.Contains(file) && maps.Any<string>((Func<string, bool>) (m => System.IO.Path.GetFileNameWithoutExtension(m) == System.IO.Path.GetFileNameWithoutExtension(file))))
+          if (!_projectManager.MapSourceFiles.Contains(file) && maps.Any<string>(m => System.IO.Path.GetFileNameWithoutExtension(m) == System.IO.Path.GetFileNameWithoutExtension(file)))
             _projectManager.MapSourceFiles.Add(file);
         }
       }
@@ -202,13 +202,13 @@ namespace iXProcess.UiMainWindow
       int activeOrientation = _projectEventGroup.SelectedCamera.Data;
       // Stepping only walks images whose corrected orientation matches the selected camera. Their
       // order is the order of the WorkingSet dictionary's values.
-      List<ImageData> list = _projectManager.WorkingSet.Images.Values.Where<ImageData>((Func<ImageData, bool>) (i => i.GetCorrectedCameraOrientation() == activeOrientation)).ToList<ImageData>();
+      List<ImageData> list = _projectManager.WorkingSet.Images.Values.Where<ImageData>(i => i.GetCorrectedCameraOrientation() == activeOrientation).ToList<ImageData>();
       // The result is -1 when the current image is not in the filtered list, for example after the
       // selected camera changed; nothing happens then.
       int num = list.IndexOf(image);
       if (num == -1)
         return;
-      ImageData image1 = (ImageData) null;
+      ImageData image1 = null;
       if (next)
       {
         // There is no wrap-around at either end. Stepping past the last or before the first image
@@ -271,7 +271,7 @@ namespace iXProcess.UiMainWindow
       else
       {
         List<ImageData> missing = new List<ImageData>();
-        foreach (ImageData image in _projectManager.FullSet.Images.Values.Where<ImageData>((Func<ImageData, bool>) (i => !System.IO.File.Exists(i.OriginalPreviewFilePath))))
+        foreach (ImageData image in _projectManager.FullSet.Images.Values.Where<ImageData>(i => !System.IO.File.Exists(i.OriginalPreviewFilePath)))
           missing.Add(image);
         CreateMissingThumbnails(missing);
       }
@@ -281,9 +281,9 @@ namespace iXProcess.UiMainWindow
     {
       // Empty strings count as no path. A list like { "" } gets the "specify a path" message, not
       // the "does not exist" one.
-      if (!_projectManager.ImageSearchPathPC.Any<string>((Func<string, bool>) (p => p != "")))
+      if (!_projectManager.ImageSearchPathPC.Any<string>(p => p != ""))
         P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "Create previews", "Please specify a path to the IIQ files before creating previews.\nTo do so go to Project -> Properties", null, true);
-      else if (!_projectManager.ImageSearchPathPC.Any<string>((Func<string, bool>) (p => Directory.Exists(p))))
+      else if (!_projectManager.ImageSearchPathPC.Any<string>(p => Directory.Exists(p)))
         P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "Create previews", "The specified path" + _projectManager.ImageSearchPathPC.Count.PluEnd("s") + " to the IIQ files does not exist.\nYou can check the path by going to Project -> Properties", null, true);
       else
         _previewsManager.RequestPreviewsForImagesWithoutPreviews(missing);
@@ -330,9 +330,9 @@ namespace iXProcess.UiMainWindow
       // At 96 DPI one device-independent unit is one pixel, so the bitmap matches the on-screen
       // size. Fractional sizes are truncated, e.g. 300.6 becomes 300.
       RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap((int) view.ActualWidth, (int) view.ActualHeight, 96.0, 96.0, PixelFormats.Pbgra32);
-      renderTargetBitmap.Render((Visual) view);
+      renderTargetBitmap.Render(view);
       PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-      pngBitmapEncoder.Frames.Add(BitmapFrame.Create((BitmapSource) renderTargetBitmap));
+      pngBitmapEncoder.Frames.Add(BitmapFrame.Create(renderTargetBitmap));
       // Only writing the file is guarded; a failure while rendering is not caught here.
       try
       {
