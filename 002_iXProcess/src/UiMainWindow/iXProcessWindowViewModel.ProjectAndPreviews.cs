@@ -69,9 +69,9 @@ namespace iXProcess.UiMainWindow
         else
           unusedMissions.Add(missionItem.Mission);
       }
-      ObservableCollection<iXProcess.UiShowInFolder.UiShowInFolderViewModel> paths1 = model.Paths;
+      ObservableCollection<iXProcess.UiShowInFolder.UiShowInFolderViewModel> folderViewModels = model.Paths;
       List<string> paths = new List<string>();
-      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in paths1)
+      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in folderViewModels)
         paths.Add(folderViewModel.Path);
       // Unused missions are handed over before CreateNewProject runs, so project creation can
       // already see them.
@@ -93,9 +93,9 @@ namespace iXProcess.UiMainWindow
           directories.Add(missionItem.Directory);
         }
       }
-      ObservableCollection<iXProcess.UiShowInFolder.UiShowInFolderViewModel> paths1 = model.Paths;
+      ObservableCollection<iXProcess.UiShowInFolder.UiShowInFolderViewModel> folderViewModels = model.Paths;
       List<string> paths = new List<string>();
-      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in paths1)
+      foreach (iXProcess.UiShowInFolder.UiShowInFolderViewModel folderViewModel in folderViewModels)
         paths.Add(folderViewModel.Path);
       _projectManager.UpdateProject(paths);
       ImageInfoViewModel.OnUpdatePaths();
@@ -205,47 +205,47 @@ namespace iXProcess.UiMainWindow
       List<ImageData> list = _projectManager.WorkingSet.Images.Values.Where<ImageData>(i => i.GetCorrectedCameraOrientation() == activeOrientation).ToList<ImageData>();
       // The result is -1 when the current image is not in the filtered list, for example after the
       // selected camera changed; nothing happens then.
-      int num = list.IndexOf(image);
-      if (num == -1)
+      int index = list.IndexOf(image);
+      if (index == -1)
         return;
-      ImageData image1 = null;
+      ImageData newImage = null;
       if (next)
       {
         // There is no wrap-around at either end. Stepping past the last or before the first image
         // does nothing.
-        if (num + 1 >= list.Count)
+        if (index + 1 >= list.Count)
           return;
-        image1 = list[num + 1];
+        newImage = list[index + 1];
       }
       else
       {
-        if (num == 0)
+        if (index == 0)
           return;
-        image1 = list[num - 1];
+        newImage = list[index - 1];
       }
-      bool isCompound = _projectManager.PathAnalyzer.IsCompoundImage(image1.UniqueID);
-      string leftPath = _projectManager.PathAnalyzer.PathToLeftRawFile(image1.UniqueID);
+      bool isCompound = _projectManager.PathAnalyzer.IsCompoundImage(newImage.UniqueID);
+      string leftPath = _projectManager.PathAnalyzer.PathToLeftRawFile(newImage.UniqueID);
       // The viewer rotation is the image yaw plus the current map rotation, so the image shows in
       // the same orientation as on the map.
-      Rotation rotation = _projectManager.AddAngleToRotation(Rotation.Rotate0, image1.LoggedImage.Position.Yaw + _mapEventGroup.MapRotationAngle.Data);
+      Rotation rotation = _projectManager.AddAngleToRotation(Rotation.Rotate0, newImage.LoggedImage.Position.Yaw + _mapEventGroup.MapRotationAngle.Data);
       if (!isCompound)
       {
-        OnOpenImage(image1, leftPath, rotation, window);
+        OnOpenImage(newImage, leftPath, rotation, window);
       }
       else
       {
         string currentLeftPath = _projectManager.PathAnalyzer.PathToLeftRawFile(image.UniqueID);
-        string rightPath = _projectManager.PathAnalyzer.PathToRightRawFile(image1.UniqueID);
+        string rightPath = _projectManager.PathAnalyzer.PathToRightRawFile(newImage.UniqueID);
         // For paired captures, the viewer stays on the same side as the current image. If the left
         // file was shown, the next left file opens; otherwise the right one does.
         if (currentLeftPath == pathToCurrent)
-          OnOpenImage(image1, leftPath, rotation, window);
+          OnOpenImage(newImage, leftPath, rotation, window);
         else
-          OnOpenImage(image1, rightPath, rotation, window);
+          OnOpenImage(newImage, rightPath, rotation, window);
       }
       // The map and tree selection moves to the new image even when OnOpenImage returned early
       // because a file was missing.
-      string uniqueId = image1.UniqueID;
+      string uniqueId = newImage.UniqueID;
       _imageSelection.SetFocusedImage(uniqueId);
       List<string> selectedIds = new List<string>() { uniqueId };
       _imageSelection.SelectImages(selectedIds);
