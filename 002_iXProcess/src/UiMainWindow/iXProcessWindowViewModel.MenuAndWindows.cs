@@ -489,25 +489,25 @@ namespace iXProcess.UiMainWindow
                     {
                         // The parameter is "True" or "False" and sets ascending order.
                         // Convert.ToBoolean returns false for null and throws on other text.
-                        var stringValue = Convert.ToBoolean(parameter);
+                        var ascending = Convert.ToBoolean(parameter);
 
-                        OrderLine(stringValue, ThumbnailOrder.Order.Front);
+                        OrderLine(ascending, ThumbnailOrder.Order.Front);
                     }
 
                     break;
                 case MainMenuViewModel.MenuId.kOrderLineBack:
                     {
-                        var stringValue = Convert.ToBoolean(parameter);
+                        var ascending = Convert.ToBoolean(parameter);
 
-                        OrderLine(stringValue, ThumbnailOrder.Order.Back);
+                        OrderLine(ascending, ThumbnailOrder.Order.Back);
                     }
 
                     break;
                 case MainMenuViewModel.MenuId.kOrderAllLines:
                     {
-                        var stringValue = Convert.ToBoolean(parameter);
+                        var ascending = Convert.ToBoolean(parameter);
 
-                        OrderAllLines(stringValue);
+                        OrderAllLines(ascending);
                     }
 
                     break;
