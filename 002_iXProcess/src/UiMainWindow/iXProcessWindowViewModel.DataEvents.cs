@@ -121,23 +121,23 @@ namespace iXProcess.UiMainWindow
 					_showFrame = _projectEventGroup.EnableShowFocusedImageFrame.Data;
 					break;
 				case EventId.kImageInFocusEvent:
-					var workingSet = _projectEventGroup.FocusedImageId.Data;
+					var focusedImageId = _projectEventGroup.FocusedImageId.Data;
 					// Both items are looked up before anything changes, so the image losing focus
 					// and the one gaining it can each redraw at the end.
 					var imageTreeItemFrom = ImageTreeViewModel.GetFlightItem(_imageIdInFocus);
-					var imageTreeItemTo = ImageTreeViewModel.GetFlightItem(workingSet);
+					var imageTreeItemTo = ImageTreeViewModel.GetFlightItem(focusedImageId);
 
 					// In the Adjustments step the frame of the focused image is always drawn,
 					// whatever the frame toggle says.
 					if (_showFrame || _projectEventGroup.WorkflowStep.Data == WorkflowStepType.Adjustments)
 					{
-						OnSomeoneWantsToDisplayImageFrameOnMap(workingSet);
+						OnSomeoneWantsToDisplayImageFrameOnMap(focusedImageId);
 					}
 					UpdateImageOnInfoView(imageTreeItemTo);
 					// An empty id means no image has focus, so line info is left as it is.
-					if (workingSet != "")
+					if (focusedImageId != "")
 					{
-						var lineItem = ImageTreeViewModel.GetLineItem(workingSet);
+						var lineItem = ImageTreeViewModel.GetLineItem(focusedImageId);
 						// LinePass is replaced only when focus moves to a different line. Within
 						// the same line, only the selection state is synced.
 						if (lineItem != null && lineItem != LineInfoViewModel.LinePass)
@@ -367,11 +367,11 @@ namespace iXProcess.UiMainWindow
 			}
 			if (ProcessImagesViewModel.IsVisible)
 			{
-				foreach (var item1 in ProcessImagesViewModel.JobList)
+				foreach (var jobItem in ProcessImagesViewModel.JobList)
 				{
-					foreach (var item2 in item1.Children)
+					foreach (var child in jobItem.Children)
 					{
-						item2.UpdateName();
+						child.UpdateName();
 					}
 				}
 			}
@@ -501,19 +501,19 @@ namespace iXProcess.UiMainWindow
 				// the name.
 				var current_date = now.ToString("dd-MM_HH-mm-ss");
 
-				var path2 = path + "\\ImageList_" + current_date + ".txt";
-				if (path2 != null)
+				var filePath = path + "\\ImageList_" + current_date + ".txt";
+				if (filePath != null)
 				{
 					try
 					{
-						File.WriteAllLines(path2, imageList);
+						File.WriteAllLines(filePath, imageList);
 					}
 					catch (Exception e)
 					{
-						P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "IIQ Files", "Save to " + path2 + " failed.\n" + e.Message);
+						P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "IIQ Files", "Save to " + filePath + " failed.\n" + e.Message);
 					}
 					// Explorer is opened with the file selected even if the write above failed.
-					var argument = "/select, \"" + path2 + "\"";
+					var argument = "/select, \"" + filePath + "\"";
 					Process.Start("explorer.exe", argument);
 				}
 			}
@@ -665,18 +665,18 @@ namespace iXProcess.UiMainWindow
 			{
 				if (saveFileDialog.ShowFileDialog() == System.Windows.Forms.DialogResult.OK)
 				{
-					var path2 = saveFileDialog.FileName;
-					if (path2 != null && path2 != "")
+					var filePath = saveFileDialog.FileName;
+					if (filePath != null && filePath != "")
 					{
 						try
 						{
 							// Any name already containing ".csv" anywhere is left unchanged.
-							if (!path2.Contains(".csv"))
+							if (!filePath.Contains(".csv"))
 							{
-								path2 = path2 + ".csv";
+								filePath = filePath + ".csv";
 							}
 
-							using (var file = File.CreateText(path2))
+							using (var file = File.CreateText(filePath))
 							{
 								{
 									foreach (var line in imageList)
@@ -691,12 +691,12 @@ namespace iXProcess.UiMainWindow
 							sb.AppendLine($"{noOfImagesExpected} Images Expected");
 							sb.AppendLine($"{noOfImagesFound} Images found");
 							sb.AppendLine($"{noOfProcessedImagesFound} Processed Images found");
-							sb.AppendLine($"Export to {path2} completed");
+							sb.AppendLine($"Export to {filePath} completed");
 							P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "IIQ Files:", sb.ToString());
 						}
 						catch (Exception e)
 						{
-							P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "IIQ Files", "Save to " + path2 + " failed.\nHave you remembered to provide a filename?\n" + e.Message);
+							P1WindowsFoundation.UiMessageBox.PopupMessage.Show(-1, "IIQ Files", "Save to " + filePath + " failed.\nHave you remembered to provide a filename?\n" + e.Message);
 						}
 					}
 				}
