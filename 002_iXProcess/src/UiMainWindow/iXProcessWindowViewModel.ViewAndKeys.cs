@@ -167,10 +167,10 @@ namespace iXProcess.UiMainWindow
         {
             // The timestamp of a finished message is its end time. For example, startMs 1000 with
             // durationMs 250 gives 1250.
-            var temp = new ActivityMessage(id, startMs + durationMs, message, true, durationMs);
+            var activityMessage = new ActivityMessage(id, startMs + durationMs, message, true, durationMs);
             lock (_projectEventGroup.ActivityMonitorQueue)
             {
-                _projectEventGroup.ActivityMonitorQueue.Enqueue(temp);
+                _projectEventGroup.ActivityMonitorQueue.Enqueue(activityMessage);
             }
             _projectEventGroup.ActivityMonitorQueueUpdated.Signal();
             _uiDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
