@@ -451,7 +451,7 @@ namespace iXProcess.UiMainWindow
         {
             // A busy cursor is shown for the whole step switch because switching to the overlap
             // step can recompute overlaps.
-            using var w = new UiBusyCursor();
+            using var busyCursor = new UiBusyCursor();
 
             Logger.LogInformation("Workflow changed to " + _projectEventGroup.WorkflowStep.Data);
 
@@ -1120,21 +1120,21 @@ namespace iXProcess.UiMainWindow
         public void OnSelectTag(string tag)
         {
             // Images found by tag are added to the current highlight, never replacing it.
-            List<string> ides = _projectManager.WorkingSet.Images.Values.Where(i => i.Tags.Contains(tag)).Select(i => i.UniqueID).ToList();
-            AddImagesToSelection(ides);
+            List<string> ids = _projectManager.WorkingSet.Images.Values.Where(i => i.Tags.Contains(tag)).Select(i => i.UniqueID).ToList();
+            AddImagesToSelection(ids);
         }
 
         public void OnSelectNotTag(string tag)
         {
             // Every image without the tag is selected, including images that have no tags at all.
-            List<string> ides = _projectManager.WorkingSet.Images.Values.Where(i => !i.Tags.Contains(tag)).Select(i => i.UniqueID).ToList();
-            AddImagesToSelection(ides);
+            List<string> ids = _projectManager.WorkingSet.Images.Values.Where(i => !i.Tags.Contains(tag)).Select(i => i.UniqueID).ToList();
+            AddImagesToSelection(ids);
         }
 
         public void OnSelectBad()
         {
-            List<string> ides = _projectManager.WorkingSet.Images.Values.Where(i => i.LoggedImage.State == BasicLogLineParser.LoggedImageState.Bad).Select(i => i.UniqueID).ToList();
-            AddImagesToSelection(ides);
+            List<string> ids = _projectManager.WorkingSet.Images.Values.Where(i => i.LoggedImage.State == BasicLogLineParser.LoggedImageState.Bad).Select(i => i.UniqueID).ToList();
+            AddImagesToSelection(ids);
         }
 
         private void AddImagesToSelection(List<string> list)
