@@ -559,11 +559,11 @@ class WorkflowToolbarViewModel : PropertyChangedBase, IDataEventHandler
             }
         }
 
-        // -1 is passed as the popup width.
-        int width = -1;
+        // -1 is passed as the message number.
+        int messageNo = -1;
         string title = "Overlaps";
         string message = $"{(approve ? "Approved" : "Unapproved")} {count} overlaps";
-        PopupMessage.ShowOK(width, title, message, null);
+        PopupMessage.ShowOK(messageNo, title, message, null);
 
         // Handles the four overlap slots of each image; a null slot is skipped. Example: an image
         // with forward and right overlaps unapproved gives 2 when approving.
