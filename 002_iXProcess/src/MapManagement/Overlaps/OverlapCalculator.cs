@@ -521,7 +521,7 @@ namespace iXProcess.MapManagement.Overlaps
                 var image = sidelap.FromImage;
                 sidelap.SetOverlapScore(0);
                 var imgPoly = new GeoPolygon(image.FootPrintCorners);
-                double areaPloy = GetArea(imgPoly);                
+                double areaPoly = GetArea(imgPoly);                
                 #region Unit as much possible
 
                 if (sidelap.Overlaps.Count > 1)
@@ -532,7 +532,7 @@ namespace iXProcess.MapManagement.Overlaps
                     foreach (GeoPolygon overlapPolygon in sidelap.OverlapPolygons)
                     {
                         var intersection = FindIntersection(imgPoly, overlapPolygon);
-                        double intersectionPart = intersection.Item2 / areaPloy * 100;
+                        double intersectionPart = intersection.Item2 / areaPoly * 100;
                         sidelap.SetOverlapScore(sidelap.OverlapScore + intersectionPart);
                     }
 
@@ -551,7 +551,7 @@ namespace iXProcess.MapManagement.Overlaps
                     ImageData otherImage = GetOtherImage(sidelap.FromImageId, sidelap.Overlaps[0]);
                     var intersection = FindIntersection(image, otherImage);
                     double intersectionPart = intersection.Item2;
-                    sidelap.SetOverlapScore(intersectionPart / areaPloy * 100);
+                    sidelap.SetOverlapScore(intersectionPart / areaPoly * 100);
                 }
             }
 
@@ -819,10 +819,10 @@ namespace iXProcess.MapManagement.Overlaps
                 {
                     List<LinePass> consecutiveLines = GetConsecutiveLines(line,sortedLines);
                     int firstIndex = line.CapturePoints.Count;
-                    int minIbdex = line.CapturePoints.Values.Min((cap)=>cap.ImageNo);
-                    int maxIbdex = line.CapturePoints.Values.Max((cap) => cap.ImageNo);
+                    int minIndex = line.CapturePoints.Values.Min((cap)=>cap.ImageNo);
+                    int maxIndex = line.CapturePoints.Values.Max((cap) => cap.ImageNo);
 
-                    for (int j = minIbdex; j <= maxIbdex; j++)
+                    for (int j = minIndex; j <= maxIndex; j++)
                     {
                         var capPoints = line.CapturePoints.Values.Where((cap) => cap.ImageNo == j).ToList();
 
@@ -842,7 +842,7 @@ namespace iXProcess.MapManagement.Overlaps
 
                                 if (image != null)
                                 {
-                                    CalculateOverlapsForPasPanaRgbImage(image, line, consecutiveLines, pasPanaCapPoint, j + 1, maxIbdex, overlapInfoDestination, usePhysicalCameraOrientation);
+                                    CalculateOverlapsForPasPanaRgbImage(image, line, consecutiveLines, pasPanaCapPoint, j + 1, maxIndex, overlapInfoDestination, usePhysicalCameraOrientation);
                                 }
                             }
 
@@ -858,7 +858,7 @@ namespace iXProcess.MapManagement.Overlaps
 
                                 if (image != null)
                                 {
-                                    CalculateOverlapsForPasPanaNirImage(image, line, consecutiveLines, pasPanaCapPoint, j + 1, maxIbdex, overlapInfoDestination, usePhysicalCameraOrientation);
+                                    CalculateOverlapsForPasPanaNirImage(image, line, consecutiveLines, pasPanaCapPoint, j + 1, maxIndex, overlapInfoDestination, usePhysicalCameraOrientation);
                                 }
                             }
                         }
@@ -894,10 +894,10 @@ namespace iXProcess.MapManagement.Overlaps
             foreach(LinePass line in MergedLines)
             {
                 List<LinePass> consecutiveLines = GetConsecutiveLines(line, sortedLines);
-                int minIbdex = line.CapturePoints.Values.Min((cap) => cap.ImageNo);
-                int maxIbdex = line.CapturePoints.Values.Max((cap) => cap.ImageNo);
+                int minIndex = line.CapturePoints.Values.Min((cap) => cap.ImageNo);
+                int maxIndex = line.CapturePoints.Values.Max((cap) => cap.ImageNo);
 
-                for (int j = minIbdex; j <= maxIbdex; j++)
+                for (int j = minIndex; j <= maxIndex; j++)
                 {
                     var capPoints = line.CapturePoints.Values.Where((cap) => cap.ImageNo == j).ToList();
 
@@ -1479,20 +1479,20 @@ namespace iXProcess.MapManagement.Overlaps
                 destination = image;
             }
 
-            foreach (var colsetImage in closeImages)
+            foreach (var closeImage in closeImages)
             {
-                double diffBetweenYaw = Math.Max(image.TriggerPosition.Yaw, colsetImage.TriggerPosition.Yaw) - Math.Min(image.TriggerPosition.Yaw, colsetImage.TriggerPosition.Yaw);
+                double diffBetweenYaw = Math.Max(image.TriggerPosition.Yaw, closeImage.TriggerPosition.Yaw) - Math.Min(image.TriggerPosition.Yaw, closeImage.TriggerPosition.Yaw);
                 var sameHeading = diffBetweenYaw < 30 || diffBetweenYaw > 330;
-                double relativeBearingAngle = image.TriggerPosition.Yaw - new PolarPoint(image.FootprintCenter.getRangeAndBearing(colsetImage.FootprintCenter)).Azimuth.Degrees;
+                double relativeBearingAngle = image.TriggerPosition.Yaw - new PolarPoint(image.FootprintCenter.getRangeAndBearing(closeImage.FootprintCenter)).Azimuth.Degrees;
                 bool relativeBearingOppositeHeading = relativeBearingAngle < 0 ? (relativeBearingAngle > -180) : relativeBearingAngle > 180;
 
-                var (intersection, area) = FindIntersection(image, colsetImage);
+                var (intersection, area) = FindIntersection(image, closeImage);
 
                 if (intersection != null)
                 {
                     var imgArea = GetArea(new GeoPolygon(image.FootPrintCorners));
                     var percentIntersection = area / imgArea * 100;
-                    var overlap = new Overlap(image, colsetImage, percentIntersection, true, OverlapEventGroup);
+                    var overlap = new Overlap(image, closeImage, percentIntersection, true, OverlapEventGroup);
                     overlap.OverlapPolygon = intersection;
 
                     if (relativeBearingOppositeHeading)
@@ -1882,7 +1882,7 @@ namespace iXProcess.MapManagement.Overlaps
             GeoPolygon imagePoly = new GeoPolygon(image.FootPrintCorners);
             WorldDistance distance = new Kilometer(1000);
             WorldDistance distanceToNextCloseImage = new Kilometer(1000);
-            PasPanaCapturePointPass closesrCapPoint = null;
+            PasPanaCapturePointPass closestCapPoint = null;
             PasPanaCapturePointPass anotherCloseCapPoint = null;
             PasPanaCapturePointPass panaCapPoint = image.Parent as PasPanaCapturePointPass;
 
@@ -1899,9 +1899,9 @@ namespace iXProcess.MapManagement.Overlaps
 
                 if (thisDistance < distance)
                 {
-                    anotherCloseCapPoint = closesrCapPoint;
+                    anotherCloseCapPoint = closestCapPoint;
                     distanceToNextCloseImage = distance;
-                    closesrCapPoint = pasCapPoint;
+                    closestCapPoint = pasCapPoint;
                     distance = thisDistance;
                 }
                 else if (thisDistance < distanceToNextCloseImage && thisDistance != distance)
@@ -1914,9 +1914,9 @@ namespace iXProcess.MapManagement.Overlaps
             distance = new Kilometer(1000);
             distanceToNextCloseImage = new Kilometer(1000);
 
-            if (closesrCapPoint != null)
+            if (closestCapPoint != null)
             {
-                ImageData closestImage = FindClosestImageInCapturePointToCurrentImage(closesrCapPoint, panaCapPoint, image.Configuration.ColorType);
+                ImageData closestImage = FindClosestImageInCapturePointToCurrentImage(closestCapPoint, panaCapPoint, image.Configuration.ColorType);
 
                 if (closestImage != null)
                 {
@@ -2007,33 +2007,33 @@ namespace iXProcess.MapManagement.Overlaps
         /// </summary>
         public double GetArea(GeoPolygon polygon)
         {
-            var pc = polygon.getPoints();
+            var points = polygon.getPoints();
 
-            if (pc.Count < 3)
+            if (points.Count < 3)
             {
                 return 0;
             }
 
-            List<WorldPoint> pc2 = new List<WorldPoint>
+            List<WorldPoint> offsets = new List<WorldPoint>
             {
                 new WorldPoint()
             };
 
-            for (int i = 1; i < pc.Count; i++)
+            for (int i = 1; i < points.Count; i++)
             {
-                var p = pc[0].getRangeAndBearing(pc[i]);
-                pc2.Add(p);
+                var p = points[0].getRangeAndBearing(points[i]);
+                offsets.Add(p);
             }
 
             double area = 0;
             int j;
-            for (j = 0; j < pc2.Count - 1; j++)
+            for (j = 0; j < offsets.Count - 1; j++)
             {
-                area += (pc2[j].X.MeterValue * pc2[j + 1].Y.MeterValue) - (pc2[j + 1].X.MeterValue * pc2[j].Y.MeterValue);
+                area += (offsets[j].X.MeterValue * offsets[j + 1].Y.MeterValue) - (offsets[j + 1].X.MeterValue * offsets[j].Y.MeterValue);
             }
             // Closes the ring by pairing the last vertex with the first; the loop above stops one
             // short of that pair.
-            area += (pc2[j].X.MeterValue * pc2[0].Y.MeterValue) - (pc2[0].X.MeterValue * pc2[j].Y.MeterValue);
+            area += (offsets[j].X.MeterValue * offsets[0].Y.MeterValue) - (offsets[0].X.MeterValue * offsets[j].Y.MeterValue);
             area /= 2.0;
             // The sign depends on winding order, so the absolute value makes clockwise and
             // counter-clockwise footprints give the same area.
