@@ -537,14 +537,14 @@ namespace iXProcess.MapManagement.MapThumbnails
                         {
                             // For "rank" only the first matching presentation, in dictionary
                             // order, is tracked; the list must not be empty or indexing throws.
-                            var currentImagePresenations = _imagePresentationDictionary.Values.Where(img => imageIdList.Contains(img.ImageUniqueId)).ToList();
-                            var item1 = getFront();
-                            if (item1 == currentImagePresenations[0])
+                            var currentImagePresentations = _imagePresentationDictionary.Values.Where(img => imageIdList.Contains(img.ImageUniqueId)).ToList();
+                            var originalFront = getFront();
+                            if (originalFront == currentImagePresentations[0])
                             {
-                                Logger.LogDebug($"{currentImagePresenations[0].Image.NiceName} is no 1");
+                                Logger.LogDebug($"{currentImagePresentations[0].Image.NiceName} is no 1");
                                 return;
                             }
-                            var item = item1;
+                            var item = originalFront;
                             int count = 1;
                             // Cycles the front object to the back until the original front
                             // returns, logging the rank when the tracked image reaches the front;
@@ -556,12 +556,12 @@ namespace iXProcess.MapManagement.MapThumbnails
 
                                 count++;
                                 item = getFront();
-                                if (item == currentImagePresenations[0])
+                                if (item == currentImagePresentations[0])
                                 {
-                                    Logger.LogDebug($"{currentImagePresenations[0].Image.NiceName} is no {count}/{getNumberOfObjects()}");
+                                    Logger.LogDebug($"{currentImagePresentations[0].Image.NiceName} is no {count}/{getNumberOfObjects()}");
                                 }
                             }
-                            while (item != item1 && item != null);
+                            while (item != originalFront && item != null);
 
                         }
                     }
