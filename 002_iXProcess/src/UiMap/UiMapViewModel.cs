@@ -467,7 +467,7 @@ internal class UiMapViewModel
         var cameraConfig = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => cam.Id == cameraOrientation);
         var start = line.CapturePoints.First().Value.GetImage(cameraConfig)?.UniqueID;
         var end = line.CapturePoints.Last().Value.GetImage(cameraConfig)?.UniqueID;
-        var mm = line.CapturePoints.ElementAt(line.CapturePoints.Count / 2).Value.GetImage(cameraConfig)?.UniqueID;
+        var middle = line.CapturePoints.ElementAt(line.CapturePoints.Count / 2).Value.GetImage(cameraConfig)?.UniqueID;
 
         int startIndex = 0, endIndex = line.CapturePoints.Count - 1;
         // find start and end 
@@ -497,29 +497,29 @@ internal class UiMapViewModel
         // point that has an image for the selected camera.
         for (var i = (endIndex - startIndex) / 2 + startIndex; i < endIndex; i++)
         {
-            mm = line.CapturePoints.ElementAt(i).Value.GetImage(cameraConfig)?.UniqueID;
-            if (mm != null)
+            middle = line.CapturePoints.ElementAt(i).Value.GetImage(cameraConfig)?.UniqueID;
+            if (middle != null)
                 break;
         }
 
-        if (string.IsNullOrEmpty(start) || string.IsNullOrEmpty(end) || string.IsNullOrEmpty(mm))
+        if (string.IsNullOrEmpty(start) || string.IsNullOrEmpty(end) || string.IsNullOrEmpty(middle))
         {
             Logger.LogError(
                 $"MapViewModel: Requested zoom to null image of line {line.Number}:{_projectEventGroup.SelectedCamera.Data}");
             return;
         }
 
-        var imagePres1 = _mapLayersManager.GetImagePresentation(start);
-        var imagePres2 = _mapLayersManager.GetImagePresentation(end);
-        var imagePres3 = _mapLayersManager.GetImagePresentation(mm);
-        if (imagePres1 != null && imagePres2 != null
-                               && imagePres1.FootprintPolygon != null && imagePres2.FootprintPolygon != null)
+        var startImagePres = _mapLayersManager.GetImagePresentation(start);
+        var endImagePres = _mapLayersManager.GetImagePresentation(end);
+        var middleImagePres = _mapLayersManager.GetImagePresentation(middle);
+        if (startImagePres != null && endImagePres != null
+                               && startImagePres.FootprintPolygon != null && endImagePres.FootprintPolygon != null)
         {
-            var first = imagePres1.FootprintPolygon.Extent.FirstCorner;
-            var second = imagePres2.FootprintPolygon.Extent.FirstCorner;
+            var first = startImagePres.FootprintPolygon.Extent.FirstCorner;
+            var second = endImagePres.FootprintPolygon.Extent.FirstCorner;
             var distance = new PolarPoint(first.getRangeAndBearing(second));
 
-            Zoom(imagePres3.FootprintCenter, distance.Range * 1.5);
+            Zoom(middleImagePres.FootprintCenter, distance.Range * 1.5);
         }
     }
 
@@ -1135,21 +1135,21 @@ internal class UiMapViewModel
     private void UpdateThumbnailsResolutionDataEvent()
     {
         var range = _viewport.Camera.Range;
-        var trashold = new Meter(6000);
-        var extraTrashold = new Meter(3000);
+        var threshold = new Meter(6000);
+        var extraThreshold = new Meter(3000);
         // Two thresholds give hysteresis: high resolution is switched off only above 6000 m and
         // back on only below 3000 m, so a range between them (e.g. 4500 m) keeps the current
         // setting and does not toggle on small zooms.
         if (_mapEventGroup.ShowHighResolutionThumbnails.Data)
         {
-            if (range > trashold)
+            if (range > threshold)
             {
                 _mapEventGroup.ShowHighResolutionThumbnails.Data = false;
             }
         }
         else
         {
-            if (range < extraTrashold)
+            if (range < extraThreshold)
             {
                 _mapEventGroup.ShowHighResolutionThumbnails.Data = true;
             }
@@ -1516,10 +1516,10 @@ internal class UiMapViewModel
                 break;
             case PolygonToolViewModel.Result.AddTags:
                 var tags = new List<string>();
-                foreach (var tt in Tags)
+                foreach (var tagItem in Tags)
                 {
-                    if (tt.IsChecked)
-                        tags.Add(tt.Name);
+                    if (tagItem.IsChecked)
+                        tags.Add(tagItem.Name);
                 }
 
                 if (tags.Count == 0)
