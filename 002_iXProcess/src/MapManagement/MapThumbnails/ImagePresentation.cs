@@ -482,8 +482,8 @@ namespace iXProcess.MapManagement.MapThumbnails
             double pitch = config.Pitch;
             double roll = config.Roll;
             double yaw = config.Yaw;
-            // The ground track from the image data is passed to the GSD calculator as overlapT.
-            double overlapT = _imageData.GetGroundTrack();
+            // The ground track from the image data is passed to the GSD calculator as groundTrack.
+            double groundTrack = _imageData.GetGroundTrack();
 
             var (rotatedYaw, _,_) = FootPrintCalculator.Instance.GetRotatedYawPitchRoll(_imageData.TriggerPosition, config);
             double captureDirection = rotatedYaw.Degrees;
@@ -500,7 +500,7 @@ namespace iXProcess.MapManagement.MapThumbnails
 
             return FootprintGsdCalculator.Instance.CalculateGsd(
                                        pixelsW, pixelsH, corners, center, pitch, roll, captureDirection,
-                                       overlapT, adjustPitch, traceInfo);
+                                       groundTrack, adjustPitch, traceInfo);
 
         }
 
