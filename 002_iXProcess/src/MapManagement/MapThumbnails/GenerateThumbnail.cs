@@ -146,7 +146,7 @@ namespace iXProcess.MapManagement.MapThumbnails
             // This is the length of one source row, not of a pixel. The input rows are tightly
             // packed, with 3 bytes per pixel and no padding, so data must hold at least width *
             // height * 3 bytes.
-            int bytesPerPixel = (width * 3);
+            int bytesPerRow = (width * 3);
             const int pixelFormatBytesPerPixels = 3;
             // Each row is padded up to a multiple of 4 bytes, as GDI+ requires. For example, width
             // 5 gives 15 bytes per row, rounded up to a stride of 16.
@@ -156,7 +156,7 @@ namespace iXProcess.MapManagement.MapThumbnails
 
             for (int y = 0; y < height; y++)
             {
-                int dataIndex = y * bytesPerPixel;
+                int dataIndex = y * bytesPerRow;
                 int bytesIndex = y * stride;
 
                 for (int x = 0; x < width; x++)
@@ -221,7 +221,7 @@ namespace iXProcess.MapManagement.MapThumbnails
 
         public static Bitmap SwapRgb(byte[] data, int width, int height)
         {
-            int bytesPerPixel = (width * 3);
+            int bytesPerRow = (width * 3);
             const int pixelFormatBytesPerPixels = 3;
             int stride = (((width * 3) + 3) & ~3);
 
@@ -229,7 +229,7 @@ namespace iXProcess.MapManagement.MapThumbnails
 
             for (int y = 0; y < height; y++)
             {
-                int dataIndex = y * bytesPerPixel;
+                int dataIndex = y * bytesPerRow;
                 int bytesIndex = y * stride;
 
                 for (int x = 0; x < width; x++)
