@@ -1696,10 +1696,10 @@ namespace iXProcess.UiMap.Managers
 							}
 						}
 
-						var tmp = BoundingBoxFinder.FindBoundingBoxCoordinates(gpList);
-						_planCenter = tmp.Item3;
-						var topLeft = tmp.Item1;
-						var botRight = tmp.Item2;
+						var boundingBox = BoundingBoxFinder.FindBoundingBoxCoordinates(gpList);
+						_planCenter = boundingBox.Item3;
+						var topLeft = boundingBox.Item1;
+						var botRight = boundingBox.Item2;
 						var topLeftToBotRight = new SolviZa.PolarPoint(topLeft.getRangeAndBearing(botRight));
 
 						//Scalable factor -> Range +1/3
