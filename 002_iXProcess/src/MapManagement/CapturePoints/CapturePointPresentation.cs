@@ -156,9 +156,9 @@ namespace iXProcess.MapManagement.CapturePoints
         /// The polygons are disposed after the base dispose, and the capture point reference is
         /// cleared without being disposed because it belongs to the caller.
         /// </summary>
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            base.Dispose(A_0);
+            base.Dispose(disposing);
 
             if (_panaCapturePoint != null)
                 _panaCapturePoint = null;

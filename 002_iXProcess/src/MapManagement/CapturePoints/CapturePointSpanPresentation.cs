@@ -101,9 +101,9 @@ namespace iXProcess.MapManagement.CapturePoints
         /// The capture points belong to the caller and are only released here; the span polygons
         /// are disposed even though they came in from outside.
         /// </summary>
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            base.Dispose(A_0);
+            base.Dispose(disposing);
 
             if (_panaCapturePoint1 != null)
                 _panaCapturePoint1 = null;

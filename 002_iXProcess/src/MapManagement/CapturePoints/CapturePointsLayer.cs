@@ -320,12 +320,12 @@ namespace iXProcess.MapManagement.CapturePoints
 		/// Unsubscribes first so a late filter event does not reach a layer that is being torn
 		/// down.
 		/// </summary>
-		protected override void Dispose(bool A_0)
+		protected override void Dispose(bool disposing)
 		{
 			_colorBalancingEventGroup.SwitchPolygons.Unsubscribe(kEventSubscriptionKey);
 			ClearPresentations();
 			_capturePointPresentations = null;
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
 
 		private void ClearPresentations()

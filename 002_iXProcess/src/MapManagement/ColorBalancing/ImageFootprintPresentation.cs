@@ -64,9 +64,9 @@ internal class ImageFootprintPresentation : BasicPresentation
         return Polygon.Extent.Center.GetHashCode();
     }
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
-        base.Dispose(A_0);
+        base.Dispose(disposing);
     }
 
     public GeoPolygon Polygon => _polygon;

@@ -250,7 +250,7 @@ internal class FlightLinePresentation : BasicPresentation, IDataEventHandler
     }
   }
 
-  protected override void Dispose(bool A_0)
+  protected override void Dispose(bool disposing)
   {
     UnsubscribeToDataEvents();
     if (this._linePass != null)
@@ -260,7 +260,7 @@ internal class FlightLinePresentation : BasicPresentation, IDataEventHandler
       this._linePass.PropertyChanged -= LinePassPropertyChanged;
       this._linePass = null;
     }
-    base.Dispose(A_0);
+    base.Dispose(disposing);
   }
 
   public LinePass LinePass => _linePass;// no set

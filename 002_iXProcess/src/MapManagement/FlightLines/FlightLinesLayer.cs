@@ -53,7 +53,7 @@ internal class FlightLinesLayer : PresentationLayer2D, IMapLayer
       }
     }
   }
-  protected override void Dispose(bool A_0)
+  protected override void Dispose(bool disposing)
   {
     if (_flightLinePresentations != null)
     {
@@ -69,7 +69,7 @@ internal class FlightLinesLayer : PresentationLayer2D, IMapLayer
     // adds to that list.
     this._flightLinePresentations = null;
 
-    base.Dispose(A_0);
+    base.Dispose(disposing);
   }
 
   public string Title { get; private set; }

@@ -172,11 +172,11 @@ internal class FocusLayer : PresentationLayer2D, IMapLayer, IDataEventHandler
     }
   }
 
-  protected override void Dispose(bool A_0)
+  protected override void Dispose(bool disposing)
   {
     RemoveFocusObjects();
     this._projectEventGroup.FlipCameras.Unsubscribe(this._dataEventDispatcher, (int)EventId.kFlip);
-    base.Dispose(A_0);
+    base.Dispose(disposing);
   }
 
   public string Title => "Focus Layer";

@@ -722,7 +722,7 @@ namespace iXProcess.MapManagement.MapThumbnails
             }
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             lock (this)
             {
@@ -753,7 +753,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                 }
                 catch (Exception) {}
             }
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 
         public string ImageUniqueId

@@ -771,7 +771,7 @@ namespace iXProcess.MapManagement.MapThumbnails
         /// Detaches project and flip event handlers and clears subscribers before disposing
         /// presentations, so late callbacks do not reach a layer whose dictionary is null.
         /// </summary>
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             if (_cancelImagePresentationsShow != null)
             {
@@ -789,7 +789,7 @@ namespace iXProcess.MapManagement.MapThumbnails
                 img.Dispose();
             }
             _imagePresentationDictionary = null;
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 
 

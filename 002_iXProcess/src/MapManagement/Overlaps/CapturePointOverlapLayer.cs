@@ -270,14 +270,14 @@ namespace iXProcess.MapManagement.Overlaps
             }
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             // ClearPresentations already empties the set; afterwards the field is null, so the
             // layer is not reusable.
             ClearPresentations();
             _overlapPresentations.Clear();
             _overlapPresentations = null;
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 
         public string Title => "Overlap Layer";

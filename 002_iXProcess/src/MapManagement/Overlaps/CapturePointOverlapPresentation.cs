@@ -148,11 +148,11 @@ namespace iXProcess.MapManagement.Overlaps
             _polygonFrom.Visibility = !showOverlapPolygon;
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             _overlapEventGroup.ShowOnlyOverlapPolygon.Unsubscribe(kEventSubscriptionKey);
 
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 
         /// <summary>

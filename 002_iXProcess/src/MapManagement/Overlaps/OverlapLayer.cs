@@ -238,14 +238,14 @@ namespace iXProcess.MapManagement.Overlaps
             }
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             // Marks the layer first so a later CreatePresentations returns early instead of using
             // the cleared bag.
             _disposed = true;
             _overlapPresentations.Clear();
             _overlapPresentations = null;
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 
 

@@ -146,11 +146,11 @@ namespace iXProcess.MapManagement.Overlaps
         /// <summary>
         /// Dispose function
         /// </summary>
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             // Unsubscribes before the base dispose so no event reaches a disposed presentation.
             _overlapEventGroup.ShowOnlyOverlapPolygon.Unsubscribe(kEventSubscriptionKey);
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
 
         private OverlapEventGroup _overlapEventGroup;

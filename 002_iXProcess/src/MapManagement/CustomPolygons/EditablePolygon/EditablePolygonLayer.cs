@@ -97,10 +97,10 @@ internal class EditablePolygonLayer : PresentationLayer2D
         }
     }
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
         _inEditSelection?.Dispose();
         _inEditSelection = null;
-        base.Dispose(A_0);
+        base.Dispose(disposing);
     }
 }

@@ -127,7 +127,7 @@ internal class ExcludedAreaColorBalancingPolygonLayer : PresentationLayer2D, IMa
         }
     }
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
         lock (this)
         {
@@ -150,7 +150,7 @@ internal class ExcludedAreaColorBalancingPolygonLayer : PresentationLayer2D, IMa
             }
         }
 
-        base.Dispose(A_0);
+        base.Dispose(disposing);
     }
 
     public string Title { get; }

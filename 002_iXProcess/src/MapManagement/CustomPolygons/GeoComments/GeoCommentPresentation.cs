@@ -63,7 +63,7 @@ internal class GeoCommentPresentation : BasicPresentation
 
     }
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
         // Unhooks the colour handler so the GeoComment no longer refers to this presentation after
         // disposal.
@@ -71,6 +71,6 @@ internal class GeoCommentPresentation : BasicPresentation
         {
             _geoComment.OnColorChanged -= OnColorChanged;
         }
-        base.Dispose(A_0);
+        base.Dispose(disposing);
     }
 }

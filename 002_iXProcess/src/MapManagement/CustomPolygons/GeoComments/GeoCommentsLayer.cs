@@ -106,7 +106,7 @@ internal class GeoCommentsLayer : PresentationLayer2D, IMapLayer
 
     public DisplayObject DisplayObject => this;
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
         foreach (var geoComment in _geoComments)
         {
@@ -114,7 +114,7 @@ internal class GeoCommentsLayer : PresentationLayer2D, IMapLayer
         }
 
         _geoComments = null;
-        base.Dispose(A_0);
+        base.Dispose(disposing);
     }
 
     bool IMapLayer.Visibility

@@ -132,7 +132,7 @@ internal class ROIPolygonLayer : PresentationLayer2D, IMapLayer
         return presentation != null;
     }
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
         lock (this)
         {
@@ -156,7 +156,7 @@ internal class ROIPolygonLayer : PresentationLayer2D, IMapLayer
             }
         }
 
-        base.Dispose(A_0);
+        base.Dispose(disposing);
     }
 
     public string Title { get; }

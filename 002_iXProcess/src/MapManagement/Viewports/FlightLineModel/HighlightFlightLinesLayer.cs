@@ -56,10 +56,10 @@ namespace iXProcess.MapManagement.Viewports.FlightLineModel
             }
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             _highlightFlightLines = null;
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
     }
 }

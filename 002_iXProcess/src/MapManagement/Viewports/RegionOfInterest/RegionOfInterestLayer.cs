@@ -17,10 +17,10 @@ namespace iXProcess.MapManagement.Viewports.RegionOfInterest
             bringToFront(_presentation);
         }
 
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
             _presentation = null;
-            base.Dispose(A_0);
+            base.Dispose(disposing);
         }
     }
 }
