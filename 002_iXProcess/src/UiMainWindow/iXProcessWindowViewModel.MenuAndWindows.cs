@@ -872,8 +872,7 @@ namespace iXProcess.UiMainWindow
                 ProjectCreated?.Invoke();
             }
 
-            var projectManager = _projectManager;
-            var result = projectManager.CreateNewImageProject(projectInput, _importFormatManager.SelectedEoFormat);
+            var result = _projectManager.CreateNewImageProject(projectInput, _importFormatManager.SelectedEoFormat);
 
             // On failure the files left behind by the partly created project are removed.
             CheckCreateProjectState(result, projectInput.ProjectFile);

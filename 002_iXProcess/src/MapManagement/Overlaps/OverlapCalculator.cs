@@ -2100,8 +2100,7 @@ namespace iXProcess.MapManagement.Overlaps
                 if (intersection != null)
                 {
                     var newPoly = UnionPolygons(list[0], list[1]);
-                    var newlistRight = new List<GeoPolygon> { newPoly };
-                    return newlistRight;
+                    return new List<GeoPolygon> { newPoly };
                 }
                 else
                     return list;

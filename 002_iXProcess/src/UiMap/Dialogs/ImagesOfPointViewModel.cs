@@ -471,8 +471,7 @@ namespace iXProcess.UiMap.Dialogs
                 }
             }
                 
-            var availableLines = lines.Distinct().ToList();
-            return availableLines;
+            return lines.Distinct().ToList();
         }
 
         private void UpdateLineFilter()
