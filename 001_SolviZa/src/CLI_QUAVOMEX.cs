@@ -151,9 +151,9 @@ namespace SolviZa
 				this.native = null;
 			}
 		}
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				DestroyNative();
 			}
