@@ -85,8 +85,8 @@ public partial class App : Application {
     UiWindow.RegisterWindow = new Action<Window, string>(RegisterWindowPlace);
 
     // Main logfile
-    var logianameX = $"MainLog {System.DateTime.Now:yyyy-MM-dd HH.mm.ss}.txt";
-    Logger.MainLogSetup(DebugLogFolder, "", logianameX);
+    var mainLogFilename = $"MainLog {System.DateTime.Now:yyyy-MM-dd HH.mm.ss}.txt";
+    Logger.MainLogSetup(DebugLogFolder, "", mainLogFilename);
   }
 
   /// <summary>
