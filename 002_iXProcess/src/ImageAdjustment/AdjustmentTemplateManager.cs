@@ -32,7 +32,7 @@ namespace iXProcess.ImageAdjustment
         {
             string[] recipeFiles = Directory.GetFiles(((App)Application.Current).RecipeFolder);
 
-            List<AdjustmentTemplate> tempRecipies = new List<AdjustmentTemplate>();
+            List<AdjustmentTemplate> tempRecipes = new List<AdjustmentTemplate>();
             foreach (var file in recipeFiles)
             {
                 try
@@ -41,7 +41,7 @@ namespace iXProcess.ImageAdjustment
                     string filename = Path.GetFileNameWithoutExtension(file);
                     AdjustmentTemplate recipe = JsonSerializer.Deserialize<AdjustmentTemplate>(text);
 
-                    tempRecipies.Add(recipe);
+                    tempRecipes.Add(recipe);
                 }
                 catch (Exception e)
                 {
@@ -51,7 +51,7 @@ namespace iXProcess.ImageAdjustment
 
             _uiConfigurationEventGroup.AdjustmentTemplateList.Clear();
 
-            foreach (var item in tempRecipies)
+            foreach (var item in tempRecipes)
             {
                 _uiConfigurationEventGroup.AdjustmentTemplateList.Add(item);
             }

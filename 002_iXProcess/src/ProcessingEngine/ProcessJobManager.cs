@@ -1463,7 +1463,7 @@ namespace iXProcess.ProcessingEngine
             return true;
         }
 
-        private void Converter_OnImageEndProcessing(IProcessItem processsItem)
+        private void Converter_OnImageEndProcessing(IProcessItem processItem)
         {
             mFinishedCount += 1;
 

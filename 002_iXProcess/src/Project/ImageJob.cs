@@ -431,7 +431,7 @@ namespace iXProcess.Project
         /// </summary>
         internal void ResolveImageJobPaths(PathAnalyzer pathAnalyzer)
         {
-            string desinationRootDirectory = ParentProcessJob.Recipe.DestinationRootDirectory;
+            string destinationRootDirectory = ParentProcessJob.Recipe.DestinationRootDirectory;
             string outputFolder = ParentProcessJob.Recipe.FolderNameService.GetResolvedString(this);
             string outputFilename = ParentProcessJob.Recipe.FileNameService.GetResolvedString(this);
             string extension = ParentProcessJob.Recipe.FileTypeToExtension();
@@ -446,7 +446,7 @@ namespace iXProcess.Project
                 singleHeadConfig.OutputCalibrated = ParentProcessJob.Recipe.SingleHeadConfig.CorrectedRGB;
                 singleHeadConfig.OutputGeneric = ParentProcessJob.Recipe.SingleHeadConfig.GenericRGB;
 
-                ImageDestinationPath = Path.Combine(desinationRootDirectory, outputFolder,
+                ImageDestinationPath = Path.Combine(destinationRootDirectory, outputFolder,
                     outputFilename + "." + extension);
                 PathsToIIQs.Add("Single", singleHeadConfig.InputImagePath);
             }
@@ -456,7 +456,7 @@ namespace iXProcess.Project
 
                 dualHeadConfig.LeftInputImagePath = pathAnalyzer.PathToLeftRawFile(ImageUniqueId);
                 dualHeadConfig.RightInputImagePath = pathAnalyzer.PathToRightRawFile(ImageUniqueId);
-                ImageDestinationPath = Path.Combine(desinationRootDirectory, outputFolder,
+                ImageDestinationPath = Path.Combine(destinationRootDirectory, outputFolder,
                     outputFilename + "." + extension);
                 PathsToIIQs.Add("Left", dualHeadConfig.LeftInputImagePath);
                 PathsToIIQs.Add("Right", dualHeadConfig.RightInputImagePath);
@@ -469,7 +469,7 @@ namespace iXProcess.Project
                 tripleHeadConfig.RightInputImagePath = pathAnalyzer.PathToRightRawFile(ImageUniqueId);
                 // The NIR frame has its own unique id and is looked up as a left raw file.
                 tripleHeadConfig.NirInputImagePath = pathAnalyzer.PathToLeftRawFile(tripleHeadConfig.NirImageUniqueId);
-                ImageDestinationPath = Path.Combine(desinationRootDirectory, outputFolder,
+                ImageDestinationPath = Path.Combine(destinationRootDirectory, outputFolder,
                     outputFilename + "." + extension);
                 PathsToIIQs.Add("Left", tripleHeadConfig.LeftInputImagePath);
                 PathsToIIQs.Add("Right", tripleHeadConfig.RightInputImagePath);
@@ -487,7 +487,7 @@ namespace iXProcess.Project
                     pathAnalyzer.PathToLeftRawFile(tripleHeadPanaConfig.RightNirImageUniqueId);
                 tripleHeadPanaConfig.RgbInputImagePath =
                     pathAnalyzer.PathToLeftRawFile(tripleHeadPanaConfig.RgbImageUniqueId);
-                ImageDestinationPath = Path.Combine(desinationRootDirectory, outputFolder,
+                ImageDestinationPath = Path.Combine(destinationRootDirectory, outputFolder,
                     outputFilename + "." + extension);
                 PathsToIIQs.Add("LeftNir", tripleHeadPanaConfig.LeftNirInputImagePath);
                 PathsToIIQs.Add("RightNir", tripleHeadPanaConfig.RightNirInputImagePath);

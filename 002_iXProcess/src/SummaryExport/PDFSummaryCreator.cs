@@ -382,7 +382,7 @@ class PDFSummaryCreator : BaseSummaryCreator
             var yaws = new List<string>();
             var rolls = new List<string>();
             var colors = new List<string>();
-            var postions = new List<string>();
+            var positions = new List<string>();
             var orientation = new List<string>();
             var cameraHeaders = new[] { "Names", "Picth", "Yaw", "Roll", "Color", "Position", "Orientation" };
 
@@ -393,12 +393,12 @@ class PDFSummaryCreator : BaseSummaryCreator
                 yaws.Add(string.Format(numPad3, camera.Yaw));
                 rolls.Add(string.Format(numPad3, camera.Roll));
                 colors.Add(string.Format(numPad3, camera.ColorType));
-                postions.Add(string.Format(numPad3, camera.Position));
+                positions.Add(string.Format(numPad3, camera.Position));
                 orientation.Add(string.Format(numPad3, camera.Orientation));
             }
             // The row names come from the camera names, so data2 holds only the six value columns
             // while the header holds seven titles.
-            var data2 = new List<string[]>() { pitches.ToArray(), yaws.ToArray(), rolls.ToArray(), colors.ToArray(), postions.ToArray(), orientation.ToArray() };
+            var data2 = new List<string[]>() { pitches.ToArray(), yaws.ToArray(), rolls.ToArray(), colors.ToArray(), positions.ToArray(), orientation.ToArray() };
 
             // add camera system page
             pdf.AddParagraphTitle("Camera configuration", false);

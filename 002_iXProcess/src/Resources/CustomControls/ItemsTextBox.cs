@@ -400,14 +400,14 @@ public class ItemsTextBox : TextBox
 
         // Start offsets are recalculated from zero after every rebuild, so they always tile the
         // text without gaps.
-        CorrectIdices();
+        CorrectIndices();
         if (activeIndex >= 0 && activeIndex < _itemWrappers.Count)
             newActiveIndex = activeIndex;
         ActiveIndex = newActiveIndex;
         GenerateText();
     }
 
-    void CorrectIdices()
+    void CorrectIndices()
     {
         var startIndex = 0;
         foreach (var item in _itemWrappers)
