@@ -69,7 +69,7 @@ namespace iXProcess
 			Terminator.AddJob(progressViewModel.Exit);
 			keyboardManager.AddClient(progressViewModel);
 			((App)Application.Current).RegisterWindowPlace(progressViewModel.ProgressWindow, "ProgressBar");
-			((App)Application.Current).Activated += ActivateProgess;
+			((App)Application.Current).Activated += ActivateProgress;
 
 			var pArgs = new ProgramArguments(args);
 
@@ -601,7 +601,7 @@ namespace iXProcess
 		/// <summary>
 		/// This handles application activation by bringing the multi progress bar to the front.
 		/// </summary>
-		private void ActivateProgess(object sender, EventArgs e)
+		private void ActivateProgress(object sender, EventArgs e)
 		{
 			MultiProgressBar.Activate();
 		}
