@@ -53,7 +53,7 @@ namespace iXProcess.Export
                 const double mb = 1024 * 1024;
                 // For example, 209715200 bytes read in 10 s gives 20.0 MB/sec. A zero time gives
                 // 0, not infinity.
-                return CombinedImageReadTime.IsZero() ? 0 : (TotalInputBytes * 1.0) / (double)CombinedImageReadTime.TotalSeconds / mb;
+                return CombinedImageReadTime.IsZero() ? 0 : (TotalInputBytes * 1.0) / CombinedImageReadTime.TotalSeconds / mb;
             }
         }
 
@@ -62,7 +62,7 @@ namespace iXProcess.Export
             get
             {
                 const double mb = 1024 * 1024;
-                return CombinedImageConvertTime.IsZero() ? 0 : (TotalInputBytes * 1.0) / (double)CombinedImageConvertTime.TotalSeconds / mb;
+                return CombinedImageConvertTime.IsZero() ? 0 : (TotalInputBytes * 1.0) / CombinedImageConvertTime.TotalSeconds / mb;
             }
         }
 
@@ -71,7 +71,7 @@ namespace iXProcess.Export
             get
             {
                 const double mb = 1024 * 1024;
-                return CombinedImageWriteTime.IsZero() ? 0 : (TotalOutputBytes * 1.0) / (double)CombinedImageWriteTime.TotalSeconds / mb;
+                return CombinedImageWriteTime.IsZero() ? 0 : (TotalOutputBytes * 1.0) / CombinedImageWriteTime.TotalSeconds / mb;
             }
         }
 
@@ -80,7 +80,7 @@ namespace iXProcess.Export
             get
             {
                 const double mb = 1024 * 1024;
-                return CombinedImageStitchingTime.IsZero() ? 0 : (TotalStitchingInputBytes * 1.0) / (double)CombinedImageStitchingTime.TotalSeconds / mb;
+                return CombinedImageStitchingTime.IsZero() ? 0 : (TotalStitchingInputBytes * 1.0) / CombinedImageStitchingTime.TotalSeconds / mb;
             }
         }
 
@@ -89,7 +89,7 @@ namespace iXProcess.Export
             get
             {
                 const double mb = 1024 * 1024;
-                return TotalTime.IsZero() ? 0 : (TotalProcessedBytes * 1.0) / (double)TotalTime.TotalSeconds / mb;
+                return TotalTime.IsZero() ? 0 : (TotalProcessedBytes * 1.0) / TotalTime.TotalSeconds / mb;
             }
         }
 

@@ -37,7 +37,7 @@ namespace iXProcess.ImageAdjustment
         {
             get
             {
-                return (string)Template.AdjustmentTemplateFormat;
+                return Template.AdjustmentTemplateFormat;
             }
             set
             {
@@ -49,7 +49,7 @@ namespace iXProcess.ImageAdjustment
         {
             get
             {
-                return (string)Template.Name;
+                return Template.Name;
             }
             set
             {
@@ -72,19 +72,19 @@ namespace iXProcess.ImageAdjustment
         {
             get
             {
-                return (string)Template.ConvertConfigSerialized;
+                return Template.ConvertConfigSerialized;
             }
             set
             {
                 try
                 {
-                    Template.ConvertConfigSerialized = (string)value;
+                    Template.ConvertConfigSerialized = value;
                     NotifyOfPropertyChange("Adjustments");
                     OnChanged?.Invoke(Template);
                 }
                 catch (Exception)
                 {
-                    Logger.LogWarning("AdjustmentsTable is not complete. Missing " + (string)value);
+                    Logger.LogWarning("AdjustmentsTable is not complete. Missing " + value);
                 }
             }
         }

@@ -818,17 +818,17 @@ namespace iXProcess.ProcessingEngine
                     if (panaconfig.LeftNirImageUniqueId != null)
                     {
                         var leftComp = panaconfig.LeftNirImageConvertConfig;
-                        leftComp.GeometricCompensationPressure = (float)parentJob.Recipe.PressureValue;
+                        leftComp.GeometricCompensationPressure = parentJob.Recipe.PressureValue;
                     }
 
                     if (panaconfig.RightNirImageUniqueId != null)
                     { 
                         var rightComp = panaconfig.RightNirImageConvertConfig;
-                        rightComp.GeometricCompensationPressure = (float)parentJob.Recipe.PressureValue;
+                        rightComp.GeometricCompensationPressure = parentJob.Recipe.PressureValue;
                     }
 
                     var rgbconfig = panaconfig.RgbImageConvertConfig;
-                    rgbconfig.GeometricCompensationPressure = (float)parentJob.Recipe.PressureValue;
+                    rgbconfig.GeometricCompensationPressure = parentJob.Recipe.PressureValue;
                 }
                 else
                 {
