@@ -97,8 +97,7 @@ internal class ColorBalancingUtils {
                 // if none are left, the division gives NaN or infinity.
                 length -= 3;
             });
-        var result = sum / (double)length;
-        return result;
+        return sum / (double)length;
     }
 
     /// <summary>

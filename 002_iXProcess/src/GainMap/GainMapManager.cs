@@ -268,8 +268,7 @@ namespace iXProcess.GainMap
 
         public static Emgu.CV.Image<Gray, float>? GenerateSmoothAverage(Emgu.CV.Image<Gray, float> grayImage)
         {
-            var smoothImage = grayImage.SmoothGaussian(KernelSize);
-            return smoothImage;
+            return grayImage.SmoothGaussian(KernelSize);
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace iXProcess.ImageChecks
             try
             {
                 IsRunning = true;
-                var result = Test(imagePath, cancellation.Token);
-                return result;
+                return Test(imagePath, cancellation.Token);
             }
             catch (Exception e)
             {

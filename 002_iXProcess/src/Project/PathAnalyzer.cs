@@ -530,8 +530,7 @@ namespace iXProcess.Project
 
         private string GetFolder(string path)
         {
-            string parentFolder = Path.GetFileName(Path.GetDirectoryName(path));
-            return parentFolder;
+            return Path.GetFileName(Path.GetDirectoryName(path));
         }
         private string GetFileNameAndLastFolderFromPath(string path)
         {
@@ -605,8 +604,7 @@ namespace iXProcess.Project
             if (_compoundImageList == null) return false;
             if (_compoundImageList.Count == 0)
             {
-                bool isCompoundImage = EntryPoint.IsCompoundImagePath(_projectManager.FullSet.Images[uniqueId].LoggedImage.RawFilePath, out string _, out string _);
-                return isCompoundImage;
+                return EntryPoint.IsCompoundImagePath(_projectManager.FullSet.Images[uniqueId].LoggedImage.RawFilePath, out string _, out string _);
             }
             else
             {
