@@ -6,7 +6,7 @@ using P1.ImageSdk;
 namespace iXProcess.ColorBalancing;
 
 /// <summary>
-/// P1.ImageSDK IBitmapImage has performance issues when getting values even if it is just one value, see the Jira tickets NOR-2117, NOR-2217. Also it's not supporting 48-bit images.
+/// P1.ImageSDK IBitmapImage has performance issues when getting values even if it is just one value. Also it's not supporting 48-bit images.
 /// </summary>
 internal class LargeBitmapImage {
     /// <summary>
