@@ -696,9 +696,9 @@ internal class FlightPlanAnalyzer
 
             var point1 = line.LinePoints[0];
             var point2 = line.LinePoints[1];
-            var linelengthindegrees = MathExtended.FindDistanceBetweenPositions(point2, point1);
+            var lineLengthInMeters = MathExtended.FindDistanceBetweenPositions(point2, point1);
 
-            sb.AppendLine(  $"Line {line.ID.ToString()} Length: {linelengthindegrees:0.0}m Points: {line.ExpectedCaptures}");
+            sb.AppendLine(  $"Line {line.ID.ToString()} Length: {lineLengthInMeters:0.0}m Points: {line.ExpectedCaptures}");
 
             // Points are matched to a line by UniqueID, so this listing follows any remapping done
             // by CorrectFlightPlan.
