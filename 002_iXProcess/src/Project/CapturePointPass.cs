@@ -325,16 +325,16 @@ namespace iXProcess.Project
         {
             // The lookup is keyed by the corrected Id, so with swapped obliques this may return
             // another camera's image.
-            Images.TryGetValue(GetCorrectedCameraOrientation(orientation), out var vAval);
-            return vAval;
+            Images.TryGetValue(GetCorrectedCameraOrientation(orientation), out var image);
+            return image;
         }
 
         public ImageData GetGeographicalImage(CameraConfiguration orientation)
         {
             // This always applies the logical swap when IsObliqueSwapped is set, regardless of
             // UsePhysicalCameraOrientation.
-            Images.TryGetValue(GetLogicalCameraOrientation(orientation).Id, out var vAval);
-            return vAval;
+            Images.TryGetValue(GetLogicalCameraOrientation(orientation).Id, out var image);
+            return image;
         }
 
         
