@@ -163,9 +163,8 @@ namespace iXProcess.DiskManagement
         /// </summary>
         private string GetFlightPlan(string flightPlanPath)
         {
-            string pt = flightPlanPath;
-            if (pt != "")
-                return Path.GetFileName(pt);
+            if (flightPlanPath != "")
+                return Path.GetFileName(flightPlanPath);
 
             _noFlightPlanCounter++;
             return "NoPlanName";
@@ -242,14 +241,13 @@ namespace iXProcess.DiskManagement
             var missionFolders = FlightPlanReader.FindMissionFoldersForFlightPlan(path);
             foreach (string missionFolder in missionFolders)
             {
-                string mff = missionFolder;
                 try
                 {
-                    if (Directory.Exists(mff))
+                    if (Directory.Exists(missionFolder))
                     {
                         // CreateDirectory on an existing path is used here only to obtain the
                         // DirectoryInfo name of the mission folder.
-                        var me = new MissionExecution(Directory.CreateDirectory(mff).Name, new List<string>() { mff });
+                        var me = new MissionExecution(Directory.CreateDirectory(missionFolder).Name, new List<string>() { missionFolder });
                         TempLoggedImages.Add(me.LoggedImages.Values.ToList());
                     }
                 }
