@@ -660,7 +660,7 @@ internal class FlightPlanAnalyzer
             if (!found)
             {
                 // An unmatched line is mapped to -1, which excludes it from FindMissingImages.
-                changed.TryAdd(fl.UniqueID, -1);
+                changed.TryAdd(fl.UniqueID, Constants.cUnknown);
             }
         }
 
