@@ -440,7 +440,7 @@ internal class FlightPlanAnalyzer
 
                 // This is the image with the lowest NumInLine over all logged passes of this line.
                 // It throws if the line has no logged images while expected captures exist.
-                var maxImage = linesWithImages.SelectMany(l => l.Images.Values).ToList().MinBy(l => l.NumInLine);
+                var lowestImage = linesWithImages.SelectMany(l => l.Images.Values).ToList().MinBy(l => l.NumInLine);
 
                 foreach (var logLine in linesWithImages)
                 {
@@ -449,16 +449,16 @@ internal class FlightPlanAnalyzer
                     {
                         var pp = plannedLine.Children[noInLine - 1];
 
-                        var noInLineMax = maxImage!.NumInLine - 1;
+                        var noInLineOffset = lowestImage!.NumInLine - 1;
                         // Bounds for adjustment to extend to match NoInLine numbering with images, for some cases
                         var adjustNoInLine = 0;
 
                         // When the lowest logged number minus one is above 5000, logged numbers
                         // are treated as offset by that amount. For example, a lowest number of
                         // 6001 maps planned point 1 to image 6001.
-                        if (noInLineMax > 5000)
+                        if (noInLineOffset > 5000)
                         {
-                            adjustNoInLine = noInLineMax;
+                            adjustNoInLine = noInLineOffset;
                         }
 
                         var images = logLine.Images.Values.Where(img => img.NumInLine == noInLine + adjustNoInLine);
