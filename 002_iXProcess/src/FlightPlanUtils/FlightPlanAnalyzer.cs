@@ -307,24 +307,24 @@ internal class FlightPlanAnalyzer
             {
                 // Only the first location of a marker is used. Any further locations are just
                 // reported.
-                var point2 = ((GeoMarker)displayObject).getPoints();
-                if (point2.Count > 1)
+                var points = ((GeoMarker)displayObject).getPoints();
+                if (points.Count > 1)
                 {
                     Logger.LogInformation("Dont know how to handle point with two locations");
                 }
 
-                var inDegrees = new UTMPoint(point2[0]);
+                var utmPoint = new UTMPoint(points[0]);
 
-                if (uzone != "" && uzone != inDegrees.UTMZone)
+                if (uzone != "" && uzone != utmPoint.UTMZone)
                 {
                     Logger.LogWarning("This is a problem : The UTM Zone is not constant!");
                     hadError = true;
                 }
-                uzone = inDegrees.UTMZone;
+                uzone = utmPoint.UTMZone;
 
                 var position       = new Position();
-                position.Latitude  = point2[0].Latitude.Degrees;
-                position.Longitude = point2[0].Longitude.Degrees;
+                position.Latitude  = points[0].Latitude.Degrees;
+                position.Longitude = points[0].Longitude.Degrees;
 
                 // When a record has several markers, only the last one becomes the capture point.
                 // When it has none, point stays null.
