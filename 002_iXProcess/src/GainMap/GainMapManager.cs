@@ -420,7 +420,7 @@ namespace iXProcess.GainMap
             var maxValue = (float)maxVal;
 
             // Create a weighted average of row and column sum grids
-            var image3 = grayImage.CopyBlank();
+            var averageImage = grayImage.CopyBlank();
             for (int y = 0; y < floatColSums.Length; y++)
             {
                 for (int x = 0; x < floatRowSums.Length; x++)
@@ -429,12 +429,12 @@ namespace iXProcess.GainMap
                     {
                         // For example, with a row factor of 0.9, a column factor of 0.8 and a peak
                         // of 250, the pixel gets 180.
-                        image3.Data[y, x, 0] = floatRowSums[x] * floatColSums[y] * maxValue;
+                        averageImage.Data[y, x, 0] = floatRowSums[x] * floatColSums[y] * maxValue;
                     }
                     else
                     {
                         // Without normalization this gives the mean of the two raw profile values.
-                        image3.Data[y, x, 0] = (floatRowSums[x] + floatColSums[y]) / 2;
+                        averageImage.Data[y, x, 0] = (floatRowSums[x] + floatColSums[y]) / 2;
                     }
                 }
             }
@@ -442,11 +442,11 @@ namespace iXProcess.GainMap
             Emgu.CV.Image<Gray, float>? retVal;
             if (KernelSize2 == 0)
             {
-                retVal = image3;
+                retVal = averageImage;
             }
             else
             {
-                retVal = image3.SmoothGaussian(KernelSize2);
+                retVal = averageImage.SmoothGaussian(KernelSize2);
             }
             return retVal;
         }
