@@ -227,7 +227,7 @@ namespace iXProcess.Project
         {
             int includedImages = 0;
             int indicatedImages = 0;
-            int hiddenPercentage = 0;
+            int hiddenItems = 0;
 
             foreach (UiImageTree.FlightItem item in Children)
             {
@@ -253,14 +253,14 @@ namespace iXProcess.Project
 
                 if (!item.IsVisible)
                 {
-                    hiddenPercentage++;
+                    hiddenItems++;
                 }
             }
 
             // For example, 4 included out of 10 children gives "4 of 10".
             Info = $"{includedImages} of {Children.Count}";
             InfoToolTip = $"Included: {includedImages}, Total: {Children.Count}, " +
-                          $"Selected: {indicatedImages}, Hidden: {hiddenPercentage}";
+                          $"Selected: {indicatedImages}, Hidden: {hiddenItems}";
 
             if (indicatedImages == 0)
             {
@@ -272,19 +272,18 @@ namespace iXProcess.Project
                 NoOfSelections = indicatedImages.ToString();
             }
 
-            // This is the count of visible children, even though hiddenPercentage counts the
-            // hidden ones.
-            var hiddenItems = Children.Count - hiddenPercentage;
+            // This is the count of visible children.
+            var visibleItems = Children.Count - hiddenItems;
 
             // Nothing is shown when no child is hidden or when every child is hidden.
-            if (hiddenPercentage == 0 || hiddenItems == 0)
+            if (hiddenItems == 0 || visibleItems == 0)
             {
                 NoOfHidden = string.Empty;
             }
             else
             {
                 // Shows visible over hidden, e.g. 10 children with 3 hidden gives "7/3".
-                NoOfHidden = $"{hiddenItems}/{hiddenPercentage}";
+                NoOfHidden = $"{visibleItems}/{hiddenItems}";
             }
         }
 
