@@ -1001,22 +1001,22 @@ namespace iXProcess.ProcessingEngine
             }
             else if (imageJob.Type == IProcessItem.ConversionType.TripleHeadPana)
             {
-                var panaImage = imageJob.TypeConfig.Get<IProcessItem.TripleHeadPanaConfig>();
+                var tripleHeadPanaTypeConfig = imageJob.TypeConfig.Get<IProcessItem.TripleHeadPanaConfig>();
 
                 bool? result = null;
 
-                if (panaImage.LeftNirImageUniqueId != null)
+                if (tripleHeadPanaTypeConfig.LeftNirImageUniqueId != null)
                 {
                     if (imageJob.NirCalibration == null)
                     {
                         (bool? resultLeft, GeometricCalibration geoCalLeft) = SingleCalibrationCheck(
-                            panaImage.LeftNirInputImagePath, panaImage.LeftNirCameraSerialNo, parentJob.OverwriteCalibration,
+                            tripleHeadPanaTypeConfig.LeftNirInputImagePath, tripleHeadPanaTypeConfig.LeftNirCameraSerialNo, parentJob.OverwriteCalibration,
                             ref imageJob, parentJob);
 
                         if (resultLeft == null && geoCalLeft != null)
                         {
                             imageJob.NirCalibration = geoCalLeft;
-                            panaImage.LeftNirImageConvertConfig.GeometricCorrection = geoCalLeft;
+                            tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.GeometricCorrection = geoCalLeft;
                         }
 
                         // Geometric correction with undistort is switched on whenever the check
@@ -1024,52 +1024,52 @@ namespace iXProcess.ProcessingEngine
                         // assigned.
                         if(resultLeft == null)
                         {
-                            panaImage.LeftNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
-                            panaImage.LeftNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
-                            panaImage.LeftNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
+                            tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
+                            tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
+                            tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                         }
 
                         result = resultLeft;
                     }
                     else
                     {
-                        panaImage.LeftNirImageConvertConfig.GeometricCorrection = imageJob.NirCalibration;
-                        panaImage.LeftNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
-                        panaImage.LeftNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
-                        panaImage.LeftNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
+                        tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.GeometricCorrection = imageJob.NirCalibration;
+                        tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
+                        tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
+                        tripleHeadPanaTypeConfig.LeftNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                     }
                 }
 
 
-                if (panaImage.RightNirImageUniqueId != null)
+                if (tripleHeadPanaTypeConfig.RightNirImageUniqueId != null)
                 {
                     if (imageJob.NirRightCalibration == null)
                     {
                         (bool? resultRight, GeometricCalibration geoCalRight) = SingleCalibrationCheck(
-                            panaImage.RightNirInputImagePath, panaImage.RightNirCameraSerialNo, parentJob.OverwriteCalibration,
+                            tripleHeadPanaTypeConfig.RightNirInputImagePath, tripleHeadPanaTypeConfig.RightNirCameraSerialNo, parentJob.OverwriteCalibration,
                             ref imageJob, parentJob);
 
                         if (resultRight == null && geoCalRight != null)
                         {
                             imageJob.NirRightCalibration = geoCalRight;
-                            panaImage.RightNirImageConvertConfig.GeometricCorrection = geoCalRight;
+                            tripleHeadPanaTypeConfig.RightNirImageConvertConfig.GeometricCorrection = geoCalRight;
                         }
 
                         if (resultRight == null)
                         {
-                            panaImage.RightNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
-                            panaImage.RightNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
-                            panaImage.RightNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
+                            tripleHeadPanaTypeConfig.RightNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
+                            tripleHeadPanaTypeConfig.RightNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
+                            tripleHeadPanaTypeConfig.RightNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                         }
 
                         result = result ?? resultRight;
                     }
                     else
                     {
-                        panaImage.RightNirImageConvertConfig.GeometricCorrection = imageJob.NirRightCalibration;
-                        panaImage.RightNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
-                        panaImage.RightNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
-                        panaImage.RightNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
+                        tripleHeadPanaTypeConfig.RightNirImageConvertConfig.GeometricCorrection = imageJob.NirRightCalibration;
+                        tripleHeadPanaTypeConfig.RightNirImageConvertConfig.SetGeometricCorrectionEnabled(true);
+                        tripleHeadPanaTypeConfig.RightNirImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
+                        tripleHeadPanaTypeConfig.RightNirImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                     }
                 }
 
@@ -1078,30 +1078,30 @@ namespace iXProcess.ProcessingEngine
                 if (imageJob.SingleHeadCalibration == null)
                 {
                     (bool? resultRgb, GeometricCalibration geoCalRgb) = SingleCalibrationCheck(
-                        panaImage.RgbInputImagePath, panaImage.RgbCameraSerialNo, parentJob.OverwriteCalibration,
+                        tripleHeadPanaTypeConfig.RgbInputImagePath, tripleHeadPanaTypeConfig.RgbCameraSerialNo, parentJob.OverwriteCalibration,
                         ref imageJob, parentJob);
 
                     if (resultRgb == null && geoCalRgb != null)
                     {
                         imageJob.SingleHeadCalibration = geoCalRgb;
-                        panaImage.RgbImageConvertConfig.GeometricCorrection = geoCalRgb;
+                        tripleHeadPanaTypeConfig.RgbImageConvertConfig.GeometricCorrection = geoCalRgb;
                     }
 
                     if (resultRgb == null)
                     {
-                        panaImage.RgbImageConvertConfig.SetGeometricCorrectionEnabled(true);
-                        panaImage.RgbImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
-                        panaImage.RgbImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
+                        tripleHeadPanaTypeConfig.RgbImageConvertConfig.SetGeometricCorrectionEnabled(true);
+                        tripleHeadPanaTypeConfig.RgbImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
+                        tripleHeadPanaTypeConfig.RgbImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                     }
 
                     result = result ?? resultRgb;
                 }
                 else
                 {
-                    panaImage.RgbImageConvertConfig.GeometricCorrection = imageJob.SingleHeadCalibration;
-                    panaImage.RgbImageConvertConfig.SetGeometricCorrectionEnabled(true);
-                    panaImage.RgbImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
-                    panaImage.RgbImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
+                    tripleHeadPanaTypeConfig.RgbImageConvertConfig.GeometricCorrection = imageJob.SingleHeadCalibration;
+                    tripleHeadPanaTypeConfig.RgbImageConvertConfig.SetGeometricCorrectionEnabled(true);
+                    tripleHeadPanaTypeConfig.RgbImageConvertConfig.GeometricCorrectionCompensationEnabled = true;
+                    tripleHeadPanaTypeConfig.RgbImageConvertConfig.GeometricCorrectionMethod = P1.ImageSdk.GeometricCorrectionMethod.Undistort;
                 }
 
                 return result;
