@@ -225,18 +225,18 @@ namespace iXProcess.Project
 
             // The bar's maximum is the number of flight lines, and each line analyzed adds one
             // step. The image-project branch never advances the bar.
-            int cameraSystemConfigurationFrameCount = _flightPlanAnalyzer.FlightLines.Count;
+            int flightLineCount = _flightPlanAnalyzer.FlightLines.Count;
 
             _jobGroup = MultiProgressBar.Create("Find Duplicates", false);
             _progress = _jobGroup.AddJob("Analyzing");
-            _progress.SetMax(cameraSystemConfigurationFrameCount);
+            _progress.SetMax(flightLineCount);
 
             Dictionary<string, List<string>> duplicateImages = new Dictionary<string, List<string>>();
             // A duplicate list kept by the project manager takes priority and is reused without
             // recomputing. The bar is filled in one step.
             if (_projectManager.DuplicateList.Count > 0)
             {
-                _progress.UpdateProgress(cameraSystemConfigurationFrameCount, "Reading saved duplicates");
+                _progress.UpdateProgress(flightLineCount, "Reading saved duplicates");
                 _duplicateImages = _projectManager.DuplicateList;
             }
             else
