@@ -2730,8 +2730,8 @@ internal class ProjectManager : IDataEventHandler
         {
             // These maps hold the lowest and highest image number per camera id in the line. They
             // identify the first and last image of each camera.
-            var imagesForCameraItemNo = new Dictionary<int, int>(); //minImageNoForCameraItemNo
-            var imagesForCameraItemNo2 = new Dictionary<int, int>(); //maxImageNoForCameraItemNo
+            var minImageNoForCameraItemNo = new Dictionary<int, int>();
+            var maxImageNoForCameraItemNo = new Dictionary<int, int>();
             
             //This can be optimised so it only runs once per camera
             foreach (var cameraConfiguration in ActiveCameraSystemConfiguration.Cameras)
@@ -2740,8 +2740,8 @@ internal class ProjectManager : IDataEventHandler
                     .Where(c => c.GetImage(cameraConfiguration) != null);
                 if (imagesInCamera.Count() > 0)
                 {
-                    imagesForCameraItemNo.Add(cameraConfiguration.Id, imagesInCamera.Min(c => c.ImageNo));
-                    imagesForCameraItemNo2.Add(cameraConfiguration.Id, imagesInCamera.Max(c => c.ImageNo));
+                    minImageNoForCameraItemNo.Add(cameraConfiguration.Id, imagesInCamera.Min(c => c.ImageNo));
+                    maxImageNoForCameraItemNo.Add(cameraConfiguration.Id, imagesInCamera.Max(c => c.ImageNo));
                 }
             }
 
@@ -2756,13 +2756,13 @@ internal class ProjectManager : IDataEventHandler
                         {
                             var isFirstInLine = false;
                             var isLastInLine = false;
-                            if (imagesForCameraItemNo.TryGetValue(
+                            if (minImageNoForCameraItemNo.TryGetValue(
                                     imageData.GetCorrectedCameraOrientation(), out var imageNoForCameraItem))
                             {
                                 isFirstInLine = capturePoint.ImageNo == imageNoForCameraItem;
                             }
 
-                            if (imagesForCameraItemNo2.TryGetValue(imageData.GetCorrectedCameraOrientation(),
+                            if (maxImageNoForCameraItemNo.TryGetValue(imageData.GetCorrectedCameraOrientation(),
                                     out var value))
                             {
                                 isLastInLine = capturePoint.ImageNo == value;
@@ -2829,13 +2829,13 @@ internal class ProjectManager : IDataEventHandler
                         {
                             var isFirstInLine = false;
                             var isLastInLine = false;
-                            if (imagesForCameraItemNo.TryGetValue(
+                            if (minImageNoForCameraItemNo.TryGetValue(
                                     imageData.GetCorrectedCameraOrientation(), out var imageNoForCameraItem))
                             {
                                 isFirstInLine = capturePoint.ImageNo == imageNoForCameraItem;
                             }
 
-                            if (imagesForCameraItemNo2.TryGetValue(imageData.GetCorrectedCameraOrientation(),
+                            if (maxImageNoForCameraItemNo.TryGetValue(imageData.GetCorrectedCameraOrientation(),
                                     out var value))
                             {
                                 isLastInLine = capturePoint.ImageNo == value;
