@@ -901,9 +901,9 @@ internal class ProjectManager : IDataEventHandler
         // Unsaved changes are found by comparing hashes of the working copy and the last saved
         // data. The fields copied in above are taken from the live state first, so that only real
         // differences count.
-        var json1 = _changedProjectData.GetHashString();
-        var json2 = _projectData.GetHashString();
-        if (json1 != json2 || DirtyFlag)
+        var changedHash = _changedProjectData.GetHashString();
+        var savedHash = _projectData.GetHashString();
+        if (changedHash != savedHash || DirtyFlag)
         {
             return true;
         }
