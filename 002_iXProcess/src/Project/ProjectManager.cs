@@ -1217,15 +1217,15 @@ internal class ProjectManager : IDataEventHandler
             {
                 // On Save As, the sibling data folder of the old project file is copied next to
                 // the new file. This happens only after a successful save to a different path.
-                string destinationPath = System.IO.Path.Combine(
+                string sourceFolder = System.IO.Path.Combine(
                     System.IO.Path.GetDirectoryName(oldProjectPath),
                     System.IO.Path.GetFileNameWithoutExtension(oldProjectPath));
-                string destinationPath2 = System.IO.Path.Combine(
+                string destFolder = System.IO.Path.Combine(
                     System.IO.Path.GetDirectoryName(path),
                     System.IO.Path.GetFileNameWithoutExtension(path));
-                if (Directory.Exists(destinationPath))
+                if (Directory.Exists(sourceFolder))
                 {
-                    FileUtil.CopyDirectoryContent(destinationPath, destinationPath2);
+                    FileUtil.CopyDirectoryContent(sourceFolder, destFolder);
                 }
             }
         }
