@@ -440,9 +440,9 @@ namespace iXProcess.ThumbnailBatchEngine
                 config.GeometricCorrectionEnabled = false;
 
                 // Make sure that we aren't in cache
-                bool test = config.ChromaticAberrationCorrectionEnabled;
+                bool chromaticAberrationCorrectionEnabled = config.ChromaticAberrationCorrectionEnabled;
                 config.ChromaticAberrationCorrectionEnabled = false;
-                config.ChromaticAberrationCorrectionEnabled = test;
+                config.ChromaticAberrationCorrectionEnabled = chromaticAberrationCorrectionEnabled;
 
                 var convertConfigurator = compoundImage.CreateConvertConfigurator(config);
                 var convertTask = compoundImage.ConvertAsync(convertConfigurator, ConversionPriority.HighestAvailable, imageData.CorrectedGainLeft, imageData.CorrectedGainRight);
