@@ -67,9 +67,9 @@ namespace iXProcess.Utils
                     pt2 = firstLast[0].FootprintCenter;
                 }
 
-                var pt1Pt2Distance = new PolarPoint(pt1.getRangeAndBearing(pt2));
+                var rangeAndBearing = new PolarPoint(pt1.getRangeAndBearing(pt2));
 
-                var flightDir = pt1Pt2Distance.Azimuth.Degrees;
+                var flightDir = rangeAndBearing.Azimuth.Degrees;
 
                 lineToHeading[line.Key] = flightDir;
             }
