@@ -566,16 +566,16 @@ class PDFSummaryCreator : BaseSummaryCreator
                 _mapViewModel.ShowOverlaps(approvedOverlap.Value);
                 // Coverage maps get 10 refreshes 200 ms apart, about 2 s, before the snapshot so
                 // that the polygons finish drawing.
-                var unOverlapsPath = SaveViewportPng("overlapsCoverageOverview" + approvedOverlap.Key, 10, 200);
-                pdf.AddImage(unOverlapsPath, "Approved " + approvedOverlap.Key + " Overlaps Coverage");
+                var coveragePath = SaveViewportPng("overlapsCoverageOverview" + approvedOverlap.Key, 10, 200);
+                pdf.AddImage(coveragePath, "Approved " + approvedOverlap.Key + " Overlaps Coverage");
             }
 
             foreach (var approvedSideLap in approvedSidelaps)
             {
                 StepUpdate(token, $"adding {approvedSideLap.Key} overlaps coverage..");
                 _mapViewModel.ShowOverlaps(approvedSideLap.Value);
-                var unOverlapsPath = SaveViewportPng("sidelapsCoverageOverview" + approvedSideLap.Key, 10, 200);
-                pdf.AddImage(unOverlapsPath, "Approved " + approvedSideLap.Key + " Sidelaps Coverage");
+                var coveragePath = SaveViewportPng("sidelapsCoverageOverview" + approvedSideLap.Key, 10, 200);
+                pdf.AddImage(coveragePath, "Approved " + approvedSideLap.Key + " Sidelaps Coverage");
             }
 
             _overlapEventGroup.ShowOnlyOverlapPolygon.Data = onlyOverlap;
