@@ -250,8 +250,8 @@ namespace iXProcess.Resources.UserControls.ColorPicker
 
           ColorItem previousColor = (ColorItem)previousItem;
 
-          var test = Colors.Where(c => c.SelectedColor == previousColor.SelectedColor).FirstOrDefault();
-          var index = Colors.IndexOf(test);
+          var matchingColor = Colors.Where(c => c.SelectedColor == previousColor.SelectedColor).FirstOrDefault();
+          var index = Colors.IndexOf(matchingColor);
 
           Colors[index].IsSelected = true;
         }
