@@ -595,7 +595,7 @@ namespace iXProcess.PreviewsManagement
                     return;
 
                 if(updateLowRes)
-                    GenerateThumbnail.SaveLowResPreview(bitmap, lowResImagePath, 0.25);
+                    GenerateThumbnail.SaveLowResPreview(bitmap, lowResImagePath, GenerateThumbnail.LowResScale);
                 
                 AddOrUpdateImagePreview(set, previewJobDescriptor, imagePath, updateLowRes? lowResImagePath : "", notifyImage);
             }
