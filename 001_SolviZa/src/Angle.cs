@@ -83,8 +83,7 @@ namespace SolviZa
                 if ((object)second != null)
                 {
                     // System.Double
-                    double __arg0 = (first._radianValue + second._radianValue);
-                    return new Angle(__arg0);
+                    return new Angle(first._radianValue + second._radianValue);
                 };
             };
             return null;
@@ -102,8 +101,7 @@ namespace SolviZa
                 return null;
             };
             // System.Double
-            double __arg0 = (-source._radianValue);
-            return new Angle(__arg0);
+            return new Angle(-source._radianValue);
         }
         #endregion
 
@@ -118,8 +116,7 @@ namespace SolviZa
                 if ((object)second != null)
                 {
                     // System.Double
-                    double __arg0 = (first._radianValue - second._radianValue);
-                    return new Angle(__arg0);
+                    return new Angle(first._radianValue - second._radianValue);
                 };
             };
             return null;
@@ -138,8 +135,7 @@ namespace SolviZa
                 return null;
             };
             // System.Double
-            double __arg0 = (source._radianValue * x);
-            return new Angle(__arg0);
+            return new Angle(source._radianValue * x);
         }
         #endregion
 
@@ -155,8 +151,7 @@ namespace SolviZa
                 return null;
             };
             // System.Double
-            double __arg0 = (source._radianValue / x);
-            return new Angle(__arg0);
+            return new Angle(source._radianValue / x);
         }
         #endregion
 
