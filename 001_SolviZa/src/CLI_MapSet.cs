@@ -511,9 +511,9 @@ public enum CopyDirective {
                 case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_INPROG: retVal = AdvancedMappingReturnCode.ServerAccessInProgress; break;
                 case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_FAIL: retVal = AdvancedMappingReturnCode.ServerAccessFailed; break;
                 case (int)InterMAPhics.MappingErrorCode.MM_SERVERCOPY_SUCCESS: retVal = AdvancedMappingReturnCode.ServerAccessSuccessful; break;
-                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_INPROG: retVal = AdvancedMappingReturnCode.NativeDataAccessSuccessful; break;
-                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_FAIL: retVal = AdvancedMappingReturnCode.NativeDataAccessInProgress; break;
-                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_SUCCESS: retVal = AdvancedMappingReturnCode.NativeDataAccessFailed; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_INPROG: retVal = AdvancedMappingReturnCode.NativeDataAccessInProgress; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_FAIL: retVal = AdvancedMappingReturnCode.NativeDataAccessFailed; break;
+                case (int)InterMAPhics.MappingErrorCode.MM_NATIVECOPY_SUCCESS: retVal = AdvancedMappingReturnCode.NativeDataAccessSuccessful; break;
                 case (int)InterMAPhics.MappingErrorCode.MM_COPY_NOINIT: retVal = AdvancedMappingReturnCode.NoCopyInitiated; break;
                 case (int)InterMAPhics.MappingErrorCode.MM_COPY_SUCCESSFUL: retVal = AdvancedMappingReturnCode.CopySuccessful; break;
                 case (int)InterMAPhics.MappingErrorCode.MM_COPY_FAIL: retVal = AdvancedMappingReturnCode.CopyFailed; break;

@@ -159,3 +159,14 @@ public class MapViewTests
         Assert.Equal(8.0, camera.Center.Longitude.Degrees, 7);
     }
 }
+
+public class MapSourceTests
+{
+    [Fact]
+    public void NativeDataCopyStatusesKeepTheirMeaning()
+    {
+        Assert.Equal(AdvancedMappingReturnCode.NativeDataAccessInProgress, MapSet.getReturnCode(InterMAPhics.MappingErrorCode.MM_NATIVECOPY_INPROG));
+        Assert.Equal(AdvancedMappingReturnCode.NativeDataAccessFailed, MapSet.getReturnCode(InterMAPhics.MappingErrorCode.MM_NATIVECOPY_FAIL));
+        Assert.Equal(AdvancedMappingReturnCode.NativeDataAccessSuccessful, MapSet.getReturnCode(InterMAPhics.MappingErrorCode.MM_NATIVECOPY_SUCCESS));
+    }
+}
