@@ -100,6 +100,8 @@ namespace SolviZa
 
 		internal SolviZa.MapSource m_featureParent;
 		internal System.Collections.Generic.List<SolviZa.MapSource> m_features;
+		// Holds the monitor passed to the engine so it stays referenced while the engine uses it.
+		private SolviZa.MapSourceMonitor m_Monitor;
 
 		/// <summary>
 		/// Wraps an existing native map source; if attaching the pointer throws, the finally block
@@ -440,6 +442,7 @@ namespace SolviZa
 					tmp0 = null;
 				}
 				InterMAPhics.NativeMethods.MapSource_setMonitor(getNativeObject(), tmp0);
+				m_Monitor = value;
 				System.GC.KeepAlive(this);
 			}
 		}

@@ -11,6 +11,11 @@ namespace SolviZa
         }
 
         /// <summary>
+        /// Holds the registered monitor so it stays referenced while the engine uses it.
+        /// </summary>
+        private MapSourceMonitor m_Monitor;
+
+        /// <summary>
         /// Webrequest monitor class. See
         /// <!--xref MapSourceMonitor-->
         /// </summary>
@@ -29,10 +34,10 @@ namespace SolviZa
                     else
                         _monitor = null;
 
-                    // The engine receives only the raw native pointer, so the caller must keep the
-                    // managed monitor alive while it is registered; otherwise it could be
-                    // collected.
+                    // The engine receives only the raw native pointer, so the field keeps the
+                    // managed monitor alive while it is registered.
                     Module1.eeh((InterMAPhics.MapSourceConfig*)_this, _monitor);
+                    m_Monitor = value;
                     GC.KeepAlive(this);
                 }
             }

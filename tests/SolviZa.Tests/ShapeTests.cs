@@ -169,4 +169,45 @@ public class MapSourceTests
         Assert.Equal(AdvancedMappingReturnCode.NativeDataAccessFailed, MapSet.getReturnCode(InterMAPhics.MappingErrorCode.MM_NATIVECOPY_FAIL));
         Assert.Equal(AdvancedMappingReturnCode.NativeDataAccessSuccessful, MapSet.getReturnCode(InterMAPhics.MappingErrorCode.MM_NATIVECOPY_SUCCESS));
     }
+
+    private sealed class Monitor : MapSourceMonitor
+    {
+        public unsafe Monitor() => setNativeObject((InterMAPhics.Object*)InterMAPhics.Native.Create());
+    }
+
+    private sealed class Config : MapSourceConfig
+    {
+        public unsafe Config() => setNativeObject((InterMAPhics.Object*)InterMAPhics.Native.Create());
+    }
+
+    private sealed class Source : MapSource
+    {
+        public unsafe Source() => setNativeObject((InterMAPhics.Object*)InterMAPhics.Native.Create());
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static WeakReference Register(Action<MapSourceMonitor> register)
+    {
+        var monitor = new Monitor();
+        register(monitor);
+        return new WeakReference(monitor);
+    }
+
+    [Fact]
+    public void RegisteredMonitorStaysAliveWhileItsOwnerIs()
+    {
+        var config = new Config();
+        var source = new Source();
+        var viaConfig = Register(m => config.Monitor = m);
+        var viaSource = Register(m => source.Monitor = m);
+
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        Assert.True(viaConfig.IsAlive);
+        Assert.True(viaSource.IsAlive);
+        GC.KeepAlive(config);
+        GC.KeepAlive(source);
+    }
 }
