@@ -120,15 +120,22 @@ namespace iXProcess.DiskManagement
             IList<DestinationViewModel> planFoldersToCopy)
         {
             Logger.LogDebug("FilesCopyManager: set up copying...");
+            // The task keeps this job, its file lists, token source and log, so a copy set up
+            // while it still runs or finishes is not touched by it.
+            var copyJob = currentCopyJob;
+            var planJobs = _planJobs;
+            var imageJobs = _imageJobs;
+            var cancellationTokenSource = _cancellationTokenSource;
+            var log = _log;
             Task.Run(() =>
             {
                 var stopwatch = new Stopwatch();
-                currentCopyJob.StartTime = DateTime.Now;
+                copyJob.StartTime = DateTime.Now;
                 stopwatch.Start();
                 // Plan and image files copy in parallel, and each writes only its own list of
                 // jobs.
-                var planTask = Task.Run(() => { CopyFiles(_planJobs); }, _cancellationTokenSource.Token);
-                var imageTask = Task.Run(() => { CopyFiles(_imageJobs); }, _cancellationTokenSource.Token);
+                var planTask = Task.Run(() => { CopyFiles(planJobs); }, cancellationTokenSource.Token);
+                var imageTask = Task.Run(() => { CopyFiles(imageJobs); }, cancellationTokenSource.Token);
                 try
                 {
                     Task.WaitAll(imageTask, planTask);
@@ -174,16 +181,16 @@ namespace iXProcess.DiskManagement
                 }
 
                 Logger.LogDebug($"FilesCopyManager: finished copying after {stopwatch.ElapsedMilliseconds / 1000.0:F3}s");
-                currentCopyJob.EndTime = DateTime.Now;
+                copyJob.EndTime = DateTime.Now;
                 // The final state depends only on cancellation: failed copies still give Done.
-                currentCopyJob.CurrentState = _cancellationTokenSource.IsCancellationRequested
+                copyJob.CurrentState = cancellationTokenSource.IsCancellationRequested
                     ? CopyJob.State.Cancelled
                     : CopyJob.State.Done;
 
-                _log.LogInformation("----------------------- Summary -----------------------");
-                foreach (var summaryLine in currentCopyJob.GetSummary())
-                    _log.LogInformation(summaryLine);
-            }, _cancellationTokenSource.Token).ContinueWith(_ => { _cancellationTokenSource.Dispose(); });
+                log.LogInformation("----------------------- Summary -----------------------");
+                foreach (var summaryLine in copyJob.GetSummary())
+                    log.LogInformation(summaryLine);
+            }, cancellationTokenSource.Token).ContinueWith(_ => { cancellationTokenSource.Dispose(); });
         }
 
         public void CancelCurrentJob()
