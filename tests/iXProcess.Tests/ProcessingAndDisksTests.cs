@@ -398,4 +398,19 @@ public class ProcessingAndDisksTests
         manager.StartCopying(none, none);
         Assert.True(SpinWait.SpinUntil(() => second.CurrentState == CopyJob.State.Done, TimeSpan.FromSeconds(10)));
     }
+
+    [Fact]
+    public void CopyCancelledBeforeItsTaskStarts_EndsAsCancelled()
+    {
+        var events = new DiskManagementEventGroup();
+        events.DestinationRoot.Data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var manager = new FilesCopyManager(events);
+        var none = new List<DestinationViewModel>();
+        var job = manager.SetupCopy(none, none, null, new List<string>(), new NoProgress());
+
+        manager.CancelCurrentJob();
+        manager.StartCopying(none, none);
+
+        Assert.True(SpinWait.SpinUntil(() => job.CurrentState == CopyJob.State.Cancelled, TimeSpan.FromSeconds(10)));
+    }
 }

@@ -127,6 +127,8 @@ namespace iXProcess.DiskManagement
             var imageJobs = _imageJobs;
             var cancellationTokenSource = _cancellationTokenSource;
             var log = _log;
+            // Started without the token, so a job cancelled before its task runs still gets its
+            // end time, its Cancelled state and its summary.
             Task.Run(() =>
             {
                 var stopwatch = new Stopwatch();
@@ -190,7 +192,7 @@ namespace iXProcess.DiskManagement
                 log.LogInformation("----------------------- Summary -----------------------");
                 foreach (var summaryLine in copyJob.GetSummary())
                     log.LogInformation(summaryLine);
-            }, cancellationTokenSource.Token).ContinueWith(_ => { cancellationTokenSource.Dispose(); });
+            }).ContinueWith(_ => { cancellationTokenSource.Dispose(); });
         }
 
         public void CancelCurrentJob()
