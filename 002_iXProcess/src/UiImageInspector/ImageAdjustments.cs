@@ -2513,7 +2513,7 @@ internal class ImageAdjustments : PropertyChangedBase, IDataEventHandler
                     System.Drawing.Bitmap resultBitmap =
                             GenerateThumbnail.SwapRgb(resultBuffer, resultWidth, resultHeight);
 
-                    Dispatcher.CurrentDispatcher.Invoke(() =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         _imageData.PreviewBitmap = resultBitmap;
                     });
