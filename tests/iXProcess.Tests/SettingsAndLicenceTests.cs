@@ -4,6 +4,7 @@ using DalveRix.DataEventStorage;
 using iXProcess.EventGroups;
 using iXProcess.EventHandlers.Settings;
 using iXProcess.UiLicense;
+using iXProcess.UiSettings.ImportExport;
 using iXProcess.Utils;
 
 namespace iXProcess.Tests;
@@ -73,6 +74,22 @@ public class SettingsAndLicenceTests
         // the two DistanceThreshold properties are kept apart by their keys
         Assert.Equal(20, nextProject.DistanceThreshold.Data);
         Assert.Equal(70, nextImagesOfPoint.DistanceThreshold.Data);
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void SettingsImport_FromAMissingOrBrokenFile_FailsAndKeepsTheCurrentSettings()
+    {
+        var folder = Directory.CreateTempSubdirectory("iximport").FullName;
+        var broken = Path.Combine(folder, "broken.json");
+        File.WriteAllText(broken, "not settings");
+        var importExport = new ImportExportSettings();
+        var current = new Dictionary<string, string> { ["Exposure"] = "0.5", ["Contrast"] = "10" };
+
+        Assert.False(importExport.Read(ref current, Path.Combine(folder, "missing.json")));
+        Assert.False(importExport.Read(ref current, broken));
+
+        Assert.Equal(new Dictionary<string, string> { ["Exposure"] = "0.5", ["Contrast"] = "10" }, current);
         Directory.Delete(folder, true);
     }
 }

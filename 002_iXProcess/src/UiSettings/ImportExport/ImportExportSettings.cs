@@ -92,10 +92,6 @@ namespace iXProcess.UiSettings.ImportExport
             {
                 return false;
             }
-            // The caller's dictionary is cleared before reading, so a failed read leaves it empty,
-            // not unchanged.
-            data.Clear();
-
             try
             {
                 var jsonString = File.ReadAllText(path);
@@ -109,6 +105,9 @@ namespace iXProcess.UiSettings.ImportExport
                 return false;
             }
 
+            // The caller's dictionary is cleared only after a successful read, so a failed read
+            // leaves it unchanged.
+            data.Clear();
             foreach (var e in _settings)
             {
                 data.Add(e.Key, e.Value);
