@@ -19,10 +19,9 @@ namespace iXProcess.UiSettings.DataObjectSettings
         private IStringDataObject _string1DataObject;
         private IBoolDataObject _boolDataObject;
         /// <summary>
-        /// Static, so every instance shares one range object, and each constructor call replaces it
-        /// for all existing instances.
+        /// The range object of this instance, built in the constructor.
         /// </summary>
-        private static INumericDataObject<int> _numDataObject;
+        private INumericDataObject<int> _numDataObject;
         private string _previousNum;
         private string _previousString;
         private bool _previousBool;
