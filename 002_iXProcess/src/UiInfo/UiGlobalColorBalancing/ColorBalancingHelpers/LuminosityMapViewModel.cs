@@ -111,9 +111,6 @@ internal class LuminosityMapViewModel : UiWindow
             minNumberOfImages = Math.Min(minNumberOfImages, lineInfo.Value.Keys.Min());
             maxNumberOfImagesIndex = Math.Max(maxNumberOfImagesIndex, lineInfo.Value.Keys.Max());
         }
-        // Converts the largest per-line count into a column length measured from the lowest
-        // position number, e.g. 5 photos per line with lowest number 1 gives 5.
-        maxNumberOfImages = maxNumberOfImages - minNumberOfImages + 1;
 
         int numberOfLines = sortedIndexList.Count();
 
