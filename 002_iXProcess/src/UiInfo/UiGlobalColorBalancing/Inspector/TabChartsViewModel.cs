@@ -29,6 +29,11 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
     int _lineIndex;
 
     /// <summary>
+    /// The charted previews in chart order, so a clicked point maps back to its image.
+    /// </summary>
+    List<Preview> _chartPreviews = new List<Preview>();
+
+    /// <summary>
     /// Starts empty, so the first image change with a named position always reloads.
     /// </summary>
     string _imagePosition = "";
@@ -173,6 +178,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
         var luminosityPrevDataSet2 = new List<double>();
         var luminosityNext = new List<(string Id, double value)>();
         var luminosityNextDataSet2 = new List<double>();
+        var chartPreviews = new List<Preview>();
         // Throws if _lineIndex is outside LineList; the catch below then logs it and keeps the old
         // charts.
         var selectedLineNo = Inspector.LineList[_lineIndex];
@@ -181,6 +187,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
                                           .OrderBy(preview => preview.ImageData.NoInLine).ToList())
 
         {
+          chartPreviews.Add(preview);
           // Log2 turns the gain into stops; e.g. gain 2 plots as 1, gain 0.5 as -1.
           gains.Add((preview.ImageData.NiceName, Math.Log2(preview.GetGain())));
           deviation.Add((preview.ImageData.NiceName, preview.ExposureDeviation));
@@ -214,6 +221,7 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
         // Cleared only after all data is collected, so an exception above leaves the previous
         // charts in place.
         Charts.Clear();
+        _chartPreviews = chartPreviews;
         // With no matching previews the panel stays empty instead of showing blank axes.
         if (gains.Count > 0)
         {
@@ -330,11 +338,13 @@ namespace iXProcess.UiInfo.UiGlobalColorBalancing.Inspector
     }
 
     /// <summary>
-    /// The chart index is taken as the image index within the current line.
+    /// The chart index counts only the charted camera position's images, so it is turned back
+    /// into that image's line and position number before selecting.
     /// </summary>
     private void OnImageClick(int index)
     {
-      Inspector.SetSelectedImageIndex(_lineIndex, index);
+      var imageData = _chartPreviews[index].ImageData;
+      Inspector.SetSelectedImage(imageData.LineNo, imageData.NoInLine);
     }
 
   }
