@@ -252,6 +252,35 @@ public class ExposureAndTemplateTests
     }
 
     [Fact]
+    public void SidelapJob_GainsEachLaterLinesPreviewsByItsChainedFactor_AndLeavesTheFirstLine()
+    {
+        static iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview OnLine(int lineNo)
+        {
+            var preview = PreviewOf(Scene(0.5f));
+            // ImageData's constructor needs a whole project; the job reads only its line number.
+            var image = (iXProcess.Project.ImageData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(iXProcess.Project.ImageData));
+            typeof(VelvaTo.FlightManagement.Models.ImageModel.FlightImage).GetProperty("LoggedImage")!.SetValue(image, new VelvaTo.FlightManagement.PostFlight.LogLineParsers.BasicLogLineParser.LoggedImage { LineNum = lineNo });
+            typeof(iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview).GetField("<ImageData>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(preview, image);
+            return preview;
+        }
+        var previews = new Dictionary<string, iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.Preview> { ["a"] = OnLine(1), ["b"] = OnLine(2), ["c"] = OnLine(3) };
+        var pairs = new List<iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.LineSidelapInfo>
+        {
+            new(1, 2) { SidelapDifferenceFactor = 1.5 },
+            new(1, 3) { SidelapDifferenceFactor = 0.8 },
+            new(2, 3) { SidelapDifferenceFactor = 0.9 }, // line 3 keeps the factor of its first pair, and is gained once
+        };
+        var job = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.SidelapJob(null!, new(), previews, new(), pairs, new()) { SaveImage = false, FixBias = false };
+
+        job.Run();
+
+        Assert.Equal(1.0, previews["a"].GetGain(), 6);
+        Assert.Equal(1.5, previews["b"].GetGain(), 6);
+        Assert.Equal(1.2, previews["c"].GetGain(), 6);
+        Assert.Equal(98 * 1.5, previews["b"].GetMaxValue(), 3);
+    }
+
+    [Fact]
     public void AreaHistogram_OverMoreThanTwoBillionPixels_StillFindsTheBlackPoint()
     {
         var histogram = new iXProcess.UiInfo.UiGlobalColorBalancing.PreviewAnalysis.AreaHistogram();

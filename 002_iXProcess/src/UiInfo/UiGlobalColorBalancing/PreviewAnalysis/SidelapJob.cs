@@ -111,18 +111,18 @@ internal class SidelapJob : AnalysisJob
             }
         }
 
-        // Only the OtherLineNo lines are visited, so previews on the first reference line are
-        // never saved or counted in progress.
-        foreach (var sidelap in _sidelapInfoList.OrderBy(sidelap => sidelap.ThisLineNo))
+        // Only the OtherLineNo lines are visited, each once, so previews on the first reference
+        // line are never gained, saved or counted in progress.
+        foreach (var lineNo in _sidelapInfoList.OrderBy(sidelap => sidelap.ThisLineNo).Select(sidelap => sidelap.OtherLineNo).Distinct())
         {
             if (CancellationToken.IsCancellationRequested) return;
 
-            var lineNo = sidelap.OtherLineNo;
             sidelapFactor = lineFactors[lineNo];
 
             foreach (var preview in _previewList.Values.Where(preview => preview.ImageData.LineNo == lineNo))
             {
                 if (CancellationToken.IsCancellationRequested) return;
+                preview.Gain(sidelapFactor);
                 if (SaveImage) preview.SaveImage(_projectManager.PreviewAnalysisPreviewSetId, false);
                 Progress?.IncrementProgress();
             }
