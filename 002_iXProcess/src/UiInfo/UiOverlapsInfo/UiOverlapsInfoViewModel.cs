@@ -365,16 +365,17 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
             // _lastFilter must be stored before the background task starts, because IsConform
             // reads _lastFilter rather than curFilter.
             _lastFilter = curFilter;
-            _selectionToolImageList.Clear();
             _forceUpdateFilters = false;
 
             // Filtering runs on the thread pool under _filterListLock. ApplyOverlaps takes the
             // same lock, so Apply waits for a running filter pass to finish before it copies
-            // _selectionToolImageList.
+            // _selectionToolImageList. The list is cleared under the lock too, so a new pass
+            // never clears it while an earlier pass is still adding.
             Task.Run(() =>
             {
                 lock (_filterListLock)
                 {
+                    _selectionToolImageList.Clear();
                     var a = ActivityMonitor.Start("Filtering overlaps list...");
                     foreach (var vm in _overlapViewModels)
                     {
