@@ -268,6 +268,9 @@ namespace iXProcess.UiProject.ImageProject
                 var index = CustomCameraSystemOptions.IndexOf(_originalConfig.Name);
                 _customCameraSystemOptions[index] = CopySystem(_originalConfig);
             }
+            // Without a snapshot the reselect below writes no edited layout back over the
+            // restored or rebuilt one.
+            _originalConfig = null;
             // Rebuilding the built-in layouts drops any edits that were written back into them
             // while switching.
             Setup();
