@@ -184,7 +184,7 @@ namespace iXProcess.UiWizard
         }
 
         /// <summary>
-        /// Throws if the current WorkflowStep has no guide text, as with CheckingExposure.
+        /// Throws if the current WorkflowStep has no guide text.
         /// </summary>
         private void OnProjectLoaded()
         {
@@ -217,6 +217,7 @@ namespace iXProcess.UiWizard
             _workflowGuide.Add(WorkflowStepType.EliminatingOutsideROI, "Select images to work with, e.g. eliminate images outside area of interest (AOI). More images can be eliminated by user. Go to Refly for more information about images");
             _workflowGuide.Add(WorkflowStepType.EliminatingDuplicates, "Eliminate duplicates, so there is only one image in every location. Choose which of the duplicates should be used (included/excluded). Only one can be included.");
             _workflowGuide.Add(WorkflowStepType.CheckingOverlap, "Checking for overlap and sidelap.\r\n- Use the different filters and the camera selector in order to iterate over the list of missing or below tolerance overlaps.\r\n- Make sure to approve the overlaps that you find fit.\r\n- Check the overlaps coverage to make sure that the mission is fulfilled.");
+            _workflowGuide.Add(WorkflowStepType.CheckingExposure, "Check the exposure of the images.");
             _workflowGuide.Add(WorkflowStepType.CheckingRollPitch, "Check for unusual roll, pitch and yaw. Deviations can be manually approved.");
             _workflowGuide.Add(WorkflowStepType.ReportAndExport, "Generate PDF report with the project summary.");
             _workflowGuide.Add(WorkflowStepType.CheckingImages, "Run checks to find problems with image files.");
