@@ -91,12 +91,12 @@ namespace SolviZa
                         else if (angle <= 270)
                         {
                             HAlignment = HorizontalAlignment.Right;
-                            VAlignment = VerticalAlignment.Bottom;
+                            VAlignment = VerticalAlignment.Top;
                         }
                         else
                         {
                             HAlignment = HorizontalAlignment.Right;
-                            VAlignment = VerticalAlignment.Top;
+                            VAlignment = VerticalAlignment.Bottom;
                         }
                         break;
                     }
