@@ -564,6 +564,10 @@ internal class TableColumn : ScreenGroup {
 				TableCell after = cells[newIndex];
 				moveBehind(item,after);
 				cells.RemoveAt(index);
+				// The removal shifts the later cells back one slot; the item goes just before 'after'.
+				if (newIndex > index) {
+					newIndex--;
+				}
 				cells.Insert(newIndex,item);
 				result = newIndex;
 			}
@@ -801,6 +805,10 @@ internal class TabularDataPeer : ScreenGroup {
 				TableColumn after = columns[newIndex];
 				moveBehind(column,after);
 				columns.RemoveAt(index);
+				// The removal shifts the later columns back one slot; the column goes just before 'after'.
+				if (newIndex > index) {
+					newIndex--;
+				}
 				columns.Insert(newIndex,column);
 			}
 			 else {
