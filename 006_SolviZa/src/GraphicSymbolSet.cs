@@ -31,8 +31,8 @@ namespace SolviZa
             uint result = 0;
             unsafe
             {
-                // Reads the same native value as getCacheSize.
-                result = NativeMethods.cli_GraphicSymbolSet_GetCacheSize( getNativeObject() );
+                // Reads how much of the cache is in use, not its configured size.
+                result = NativeMethods.cli_GraphicSymbolSet_GetUsedCacheSize( getNativeObject() );
             }
             GC.KeepAlive(this);
             return result;
