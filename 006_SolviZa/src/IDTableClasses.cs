@@ -369,8 +369,8 @@ internal class TableCell : ScreenGroup {
 					DisplayObject current = iter.Current;
 					if (current.isPrimitive()) {
 						ScreenPrimitive primitive = (ScreenPrimitive)current;
-						ScreenPoint pos = anchorPoint;
-						pos.X = new ScreenDistance(pos.X.PixelValue - prevAnchorPoint.X.PixelValue);
+						ScreenPoint pos = new ScreenPoint();
+						pos.X = new ScreenDistance(anchorPoint.X.PixelValue - prevAnchorPoint.X.PixelValue);
 						pos.Y = new ScreenDistance(anchorPoint.Y.PixelValue - prevAnchorPoint.Y.PixelValue);
 						primitive.move(pos);
 					}
