@@ -117,4 +117,16 @@ public class BearingTests
         Assert.Equal(Bearing.NorthNorthWest, BearingCalculator.Perpendicular(Bearing.WestSouthWest));
         Assert.Equal(Bearing.North, Bearing.NorthNorthWest.Rotate(1));
     }
+
+    [Fact]
+    public void Line_centres_are_ordered_along_the_mapping_direction_with_y_growing_south()
+    {
+        // Point 0 is furthest west and north, point 1 furthest east and south.
+        List<DataPoint> points = [new(-1, 0.1, 0.2, -1, -1), new(-1, 0.3, 0.6, -1, -1), new(-1, 0.2, 0.4, -1, -1)];
+
+        Assert.Equal([0, 2, 1], DetectedLineNumberRemapper.GetIndicesSortedByBearing(points, Bearing.East));
+        Assert.Equal([0, 2, 1], DetectedLineNumberRemapper.GetIndicesSortedByBearing(points, Bearing.South));
+        Assert.Equal([1, 2, 0], DetectedLineNumberRemapper.GetIndicesSortedByBearing(points, Bearing.West));
+        Assert.Equal([1, 2, 0], DetectedLineNumberRemapper.GetIndicesSortedByBearing(points, Bearing.North));
+    }
 }

@@ -110,18 +110,18 @@ public static class DetectedLineNumberRemapper
     {
         double angle = BearingCalculator.ToAngle(mappingDirection);
         // The angle is split into four 90-degree sectors. Angles of 360 or more, or below 0, fall
-        // into the last branch.
+        // into the last branch. Y grows to the south, as in the map's normalised square.
         if (angle >= 45f && angle < 135f) // East
         {
             return GetIndicesByX(points, true); // increasing 
         }
         else if (angle >= 135f && angle < 225f) // South
         {
-            return GetIndicesByX(points, false); // decreasing
+            return GetIndicesByY(points, true); // increasing
         }
         else if (angle >= 225f && angle < 315f) // West
         {
-            return GetIndicesByY(points, true); // increasing
+            return GetIndicesByX(points, false); // decreasing
         }
         else // North (315–360 or 0–45)
         {
