@@ -103,6 +103,18 @@ public class LineTests
         double offsetDegrees = Math.Sqrt(Math.Pow(point.CaptureInfo.Latitude - 55.0, 2) + Math.Pow(point.CaptureInfo.Longitude - 12.0, 2));
         Assert.Equal(180 / (Math.PI * 6371), offsetDegrees, 9);
     }
+
+    [Fact]
+    public void Site_normalised_for_the_view_lands_on_its_generated_start_point()
+    {
+        var site = new GeoPosition(55.676098, 12.568337, "Copenhagen");
+
+        new GeoPointGenerator(1).Generate([site], out GeoPoint[] sitePoints);
+        (double normalizedLat, double normalizedLon) = site.NormalizeForUI();
+
+        Assert.Equal(sitePoints[0].Y, normalizedLat, 9);
+        Assert.Equal(sitePoints[0].X, normalizedLon, 9);
+    }
 }
 
 public class BearingTests

@@ -15,9 +15,9 @@ namespace ObvoNo.Model.Geo {
         }
 
         public (double normalizedLat, double normalizedLon) NormalizeForUI() {
-            // Latitude is divided by 90, not 180, so the result spans 0 to 2: -90 gives 0, 0 gives
-            // 1, 90 gives 2. Longitude maps -180..180 onto 0..1.
-            var normalizedLat = (Latitude + 90.0) / 90.0;
+            // Latitude maps 90..-90 onto 0..1, north at the top as in the map's normalised square:
+            // 90 gives 0, 0 gives 0.5, -90 gives 1. Longitude maps -180..180 onto 0..1.
+            var normalizedLat = (90.0 - Latitude) / 180.0;
             var normalizedLon = (Longitude + 180.0) / 360.0;
             return (normalizedLat, normalizedLon);
         }
