@@ -157,4 +157,23 @@ public class IgiReaderTests
 
         Assert.Empty(new IgiImageLogReader(null).ReadLogFiles([path], new ObvoNo.Model.ImageLogFormat()));
     }
+
+    [Fact]
+    public void Igi_eo_log_after_one_with_its_own_header_is_read_with_the_given_format()
+    {
+        var format = new ObvoNo.Model.ImageLogFormat(new Dictionary<string, int>
+        {
+            ["FileName"] = 0, ["LineNo_PhotoId"] = 1, ["Altitude"] = 2, ["WeekNo"] = 3, ["WeekSeconds"] = 4,
+            ["Roll"] = 5, ["Pitch"] = 6, ["Yaw"] = 7, ["Latitude"] = 8, ["Longitude"] = 9,
+        });
+        string withHeader = WriteFile(
+            "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Longitude\" \"Latitude\"",
+            "IMG_0001.IIQ 12_34_F 1500.5 2300 123456.5 0.1 0.2 0.3 12.5 55.25");
+        string withoutHeader = WriteFile("IMG_0002.IIQ 12_35_F 1500.5 2300 123458.5 0.1 0.2 0.3 55.26 12.5");
+
+        List<CaptureInfo> captures = new IgiImageLogReader(null).ReadLogFiles([withHeader, withoutHeader], format);
+
+        Assert.Equal([55.25, 55.26], captures.Select(c => c.Latitude));
+        Assert.Equal([12.5, 12.5], captures.Select(c => c.Longitude));
+    }
 }

@@ -156,10 +156,9 @@ namespace ObvoNo.Model.Readers
 
             if ((format != null) && (format.Columns != null) && (format.Columns.Count > 0))
             {
-                // This shares the format's dictionary rather than copying it, so the header
-                // remapping and WeekNo shift below also change format.Columns for later files read
-                // with the same format.
-                _columnNo = format.Columns;
+                // A copy, so the header remapping and WeekNo shift below hold for this file only
+                // and later files read with the same format start from its columns again.
+                _columnNo = new Dictionary<string, int>(format.Columns);
                 _projectLog?.Add(LogEntry.Information(_projectSrc, "Using provided format"));
             }
             else
