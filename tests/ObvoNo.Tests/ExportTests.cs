@@ -1,8 +1,6 @@
 using ObvoNo.Model.ImageLog;
 using ObvoNo.Model.Readers;
 using ObvoNo.Model.Validators;
-using P1WindowsFoundation.UiProgressBar;
-using P1WindowsFoundation.UiProgressBarDialog;
 using VelvaTo.FlightManagement.Helpers;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
@@ -10,25 +8,6 @@ namespace ObvoNo.Tests;
 
 public class ExportTests
 {
-    /// <summary>Progress that goes nowhere; the serializer asks for one.</summary>
-    private sealed class NoProgress : IProgressBarJobGroup, IProgressBar
-    {
-        public string Name { get; set; }
-        public bool WasCancelled => false;
-        public event EventHandler<JobProgressGroup.JobProgressGroupEventArgs> JobGroupDone { add { } remove { } }
-        public IProgressBar AddJob(string jobName) => this;
-        public void Cancel() { }
-        public void Done(bool removeUnconditionally = false) { }
-        public Task SetTextAndProgress(string stepText, int step) => Task.CompletedTask;
-        public Task UpdateProgress(int deltaStep, string stepText = null) => Task.CompletedTask;
-        public Task SetProgress(int step) => Task.CompletedTask;
-        public Task IncrementProgress() => Task.CompletedTask;
-        public Task SetMax(int max) => Task.CompletedTask;
-        public int GetMax() => 0;
-        public int GetProgress() => 0;
-        public void Close() { }
-    }
-
     [Fact]
     public void Exported_image_log_reads_back_and_passes_the_image_log_validator()
     {

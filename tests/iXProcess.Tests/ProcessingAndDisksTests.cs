@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 using DalveRix.DataEvents;
 using DalveRix.DataEventStorage;
 using iXProcess.DiskManagement;
@@ -17,8 +16,6 @@ using iXProcess.UiDiskManagement.TokenBuildingService;
 using iXProcess.UiSettings.ImportExport;
 using iXProcess.Utils;
 using P1.ImageSdk;
-using P1WindowsFoundation.UiProgressBar;
-using P1WindowsFoundation.UiProgressBarDialog;
 using VelvaTo.FlightManagement.PostFlight.LogLineParsers;
 
 namespace iXProcess.Tests;
@@ -354,24 +351,6 @@ public class ProcessingAndDisksTests
             "Copy job ran to completion", "Run time: 00:01:05", "Files found:          4", "Files copied:         2",
             "Images copied:        1", "Files already exists: 1", "Files failed copy:    1", "Files failed tests:", "a.IIQ failed Check File Hash",
         }, copyJob.GetSummary());
-    }
-
-    /// <summary>Progress that goes nowhere; setting up a copy asks for one.</summary>
-    private sealed class NoProgress : IProgressBarJobGroup, IProgressBar
-    {
-        public string Name { get; set; }
-        public event EventHandler<JobProgressGroup.JobProgressGroupEventArgs> JobGroupDone { add { } remove { } }
-        public IProgressBar AddJob(string jobName) => this;
-        public void Cancel() { }
-        public void Done(bool removeUnconditionally = false) { }
-        public Task SetTextAndProgress(string stepText, int step) => Task.CompletedTask;
-        public Task UpdateProgress(int deltaStep, string stepText = null) => Task.CompletedTask;
-        public Task SetProgress(int step) => Task.CompletedTask;
-        public Task IncrementProgress() => Task.CompletedTask;
-        public Task SetMax(int max) => Task.CompletedTask;
-        public int GetMax() => 0;
-        public int GetProgress() => 0;
-        public void Close() { }
     }
 
     [Fact]
