@@ -385,9 +385,9 @@ public enum CopyDirective {
         ///     
         public virtual int copyProgressCallback(double percentage, string mapName)
         {
-            // The default returns 1, which under the contract above stops the copy. Subclasses
-            // must override it and return 0 to let a copy continue.
-            return 1;
+            // The default returns 0, which under the contract above lets the copy continue.
+            // Subclasses override it to show the percentage or to stop a copy.
+            return 0;
         }
 
         /// <summary>

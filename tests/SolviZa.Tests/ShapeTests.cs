@@ -170,6 +170,12 @@ public class MapSourceTests
         Assert.Equal(AdvancedMappingReturnCode.NativeDataAccessSuccessful, MapSet.getReturnCode(InterMAPhics.MappingErrorCode.MM_NATIVECOPY_SUCCESS));
     }
 
+    [Fact]
+    public void PlainMapSetLetsACopyGoOnAtEachProgressReport()
+    {
+        Assert.Equal(0, new BasicMapSet().copyProgressCallback(50.0, "chart"));
+    }
+
     private sealed class Monitor : MapSourceMonitor
     {
         public unsafe Monitor() => setNativeObject((InterMAPhics.Object*)InterMAPhics.Native.Create());
