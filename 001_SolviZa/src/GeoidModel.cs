@@ -27,12 +27,14 @@ namespace SolviZa
 		}
 
 		/// <summary>
-		/// A null operand throws when its native object is read, so compare with ReferenceEquals
-		/// before using == against null.
+		/// Two nulls are equal and a null never equals a model; other pairs are compared by the
+		/// engine.
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool operator ==(GeoidModel first, GeoidModel second)
 		{
+			if (first is null || second is null)
+				return first is null && second is null;
 			unsafe
 			{
 				var firstObject = first.getNativeObject();
@@ -45,6 +47,8 @@ namespace SolviZa
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool operator !=(GeoidModel first, GeoidModel second)
 		{
+			if (first is null || second is null)
+				return !(first is null && second is null);
 			unsafe
 			{
 				var firstObject = first.getNativeObject();

@@ -92,4 +92,13 @@ public class GeodesyTests
         Assert.Equal("19H", At(-33.4, -70.6).UTMZone);
         Assert.True(At(48.1, 11.6) == At(48.1, 11.6));
     }
+
+    [Fact]
+    public void NoGeoidModelComparesEqualToNull()
+    {
+        GeoidModel none = null;
+
+        Assert.True(none == null);
+        Assert.False(none != null);
+    }
 }
