@@ -46,7 +46,7 @@ namespace SolviZa
 				{
 					// Reading Status calls into the native utility rather than returning a stored
 					// field, so each read goes back to the native side.
-					StatusCode result = getDTEDAltitudeUtilityStatusCode(Module1.ResetDtedUtility(getNativeObject()));
+					StatusCode result = getDTEDAltitudeUtilityStatusCode(Module1.GetDtedStatus(getNativeObject()));
 					GC.KeepAlive(this);
 					return result;
 				}
