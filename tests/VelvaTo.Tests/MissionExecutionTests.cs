@@ -87,6 +87,23 @@ public class MissionExecutionTests
     }
 
     [Fact]
+    public void RemovingOneFolderKeepsTheCameraTheOtherFolderStillUses()
+    {
+        var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var first = Path.Combine(root, "Mission 2026-05-04 10.20.00");
+        var second = Path.Combine(root, "Mission 2026-05-04 11.20.00");
+        Directory.CreateDirectory(first);
+        Directory.CreateDirectory(second);
+        File.WriteAllLines(Path.Combine(first, "ImageLog.txt"), new[] { ImageLine(1, 123635, "55.1") });
+        File.WriteAllLines(Path.Combine(second, "ImageLog.txt"), new[] { ImageLine(2, 127235, "55.2") });
+        var execution = new MissionExecution("Plan A", new List<string> { first, second });
+
+        execution.UpdateExecutionsList(new List<string> { first });
+
+        Assert.Equal("ND", Assert.Single(execution.CameraSystemConfiguration.Cameras).Name);
+    }
+
+    [Fact]
     public void EstimatedSpeedMarkersSurviveSaveAndReload()
     {
         var image = JsonSerializer.Deserialize<BasicLogLineParser.LoggedImage>("{\"GroundSpeed\":60,\"GsEst\":true,\"GroundTrack\":90,\"VerticalSpeed\":1,\"VsEst\":true,\"ShutterSpeed\":0.001,\"Aperture\":5.6}");

@@ -338,8 +338,9 @@ namespace VelvaTo.FlightManagement.PostFlight
             RemoveImagesFromDictionary(LoggedImages, img => logFolders.Contains(img.MissionFolder), ref camerasToRemove);
             LoggedLines.ForEach(line => RemoveImagesFromDictionary(line.Images, img => logFolders.Contains(img.MissionFolder), ref camerasToRemove));
             RemoveImagesFromDictionary(MissedCaptures, img => logFolders.Contains(img.MissionFolder), ref camerasToRemove);
-            // Each camera used by a removed image is taken out of the system, even if images from
-            // folders that remain still use it.
+            // A camera used by a removed image is taken out of the system only when no image
+            // from the folders that remain still uses it.
+            camerasToRemove.RemoveAll(cam => LoggedImages.Values.Any(img => img.CameraConfiguration == cam));
             RemoveCamerasFromCameraSystem(camerasToRemove);
         }
 
