@@ -426,7 +426,7 @@ public class FootPrintCalculator
     /// </summary>
     public void CheckIfIsInRoi(List<GeoPoint> points, out bool isInROI)
     {
-        lock (_lock)
+        lock (_lockRoi)
         {
             isInROI = false;
             
