@@ -251,6 +251,23 @@ public class ProcessingAndDisksTests
     }
 
     [Fact]
+    public void ProcessJob_ATiffThatCannotBeWritten_FailsTheJob()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var iiq = Path.Combine(folder, "a.IIQ");
+        var destination = Path.Combine(folder, "a.tif");
+        Directory.CreateDirectory(destination); // a folder holds the output name, so the file cannot be written
+        File.WriteAllText(iiq, "II*");
+        var item = new Item("a", iiq, destination);
+        var converter = new TiffConversionSequential(new IProcessItem[] { item }, CancellationToken.None, false);
+
+        converter.Start();
+        Assert.True(converter.Ended.Wait(TimeSpan.FromSeconds(30)));
+
+        Assert.Equal("Failed", item.State);
+    }
+
+    [Fact]
     public void SettingsFile_ExportedWithItsHandlersEntriesOnly_IsImportedBack_AndRefusedByAnotherBuild()
     {
         var name = "Setting" + Guid.NewGuid().ToString("N");

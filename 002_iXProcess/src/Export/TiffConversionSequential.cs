@@ -467,7 +467,7 @@ namespace iXProcess.Export
                         {
                             throw new IOException($"Not enough available disk space left on {Path.GetDirectoryName(outputPath)}", ex);
                         }
-                        break;
+                        throw;
                     }
 
                 case IProcessItem.ExportType.ExportJpeg:
@@ -486,7 +486,7 @@ namespace iXProcess.Export
                         {
                             throw new IOException($"Not enough available disk space left on {Path.GetDirectoryName(outputPath)}", ex);
                         }
-                        break;
+                        throw;
                     }
                 // Thumbnails bypass the disk and are handed to OnCreateThumbnail. Any failure is
                 // rethrown, so it becomes a job error in the caller.
