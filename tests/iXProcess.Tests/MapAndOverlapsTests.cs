@@ -69,6 +69,32 @@ public class MapAndOverlapsTests
         Assert.Equal(0, noArea);
     }
 
+    [Fact]
+    public void ForwardOverlap_ALaterCandidateThatMissesKeepsTheBestOverlap()
+    {
+        // ImageData's constructor needs a whole project; the routine reads only the footprint.
+        iXProcess.Project.ImageData Image(double longitude)
+        {
+            var image = (iXProcess.Project.ImageData)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(iXProcess.Project.ImageData));
+            typeof(iXProcess.Project.ImageData).GetField("_data", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .SetValue(image, new iXProcess.Project.StoredImageData { FootPrintCorners = new List<GeoPoint>
+                    { At(55, longitude), At(55, longitude + 0.01), At(55.01, longitude + 0.01), At(55.01, longitude) } });
+            return image;
+        }
+        var image = Image(9);
+        var overlapping = Image(9.004);
+        var missing = Image(9.02);
+        var routine = typeof(OverlapCalculator).GetMethod("ForwardOverlapRoutine", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        // Two capture points share the next ImageNo; the first overlaps by 60 %, the second not at all.
+        routine.Invoke(OverlapCalculator.Instance, new object[] { image, overlapping, null, null });
+        routine.Invoke(OverlapCalculator.Instance, new object[] { image, missing, null, null });
+
+        Assert.Same(overlapping, image.ForwardOverlap.ToImage);
+        Assert.InRange(image.ForwardOverlap.OverlapScore, 59.5, 60.5);
+        Assert.Same(image.ForwardOverlap, overlapping.BackwardOverlap);
+    }
+
     // ImagePresentation.CalculateFootprint hands the image's camera to 011's calculator; a nadir camera
     // of the given sensor (mm, pixels) and lens.
     private static CameraConfiguration Nadir(double widthMm, double heightMm, int focalLength)

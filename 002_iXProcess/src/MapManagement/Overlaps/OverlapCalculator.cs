@@ -1049,11 +1049,11 @@ namespace iXProcess.MapManagement.Overlaps
                 Overlap overlap = new Overlap(panaCapPoint.ND, false, OverlapEventGroup, forwardPanaCapPoint.ND) { Direction = "Forward" };
                 overlap.IsPanaOverlap = true;
                 overlap.PanaAssignment = Overlap.PanaAssignments.ForwardOverlap.ToString();
-                panaCapPoint.ForwardOverlap = overlap;
+                panaCapPoint.ForwardOverlap ??= overlap;
 
                 if (forwardPanaCapPoint != null)
                 {
-                    forwardPanaCapPoint.BackwardOverlap = overlap;
+                    forwardPanaCapPoint.BackwardOverlap ??= overlap;
                 }
             }
 
@@ -1062,11 +1062,11 @@ namespace iXProcess.MapManagement.Overlaps
                 Overlap overlap = new Overlap(panaCapPoint.ND, false, OverlapEventGroup, forwardPanaCapPoint.ND) { Direction = "Forward" };
                 overlap.IsPanaOverlap = true;
                 overlap.PanaAssignment = Overlap.PanaAssignments.ForwardOverlap.ToString();
-                panaCapPoint.ForwardOverlap = overlap;
+                panaCapPoint.ForwardOverlap ??= overlap;
 
                 if (forwardPanaCapPoint != null)
                 {
-                    forwardPanaCapPoint.BackwardOverlap = overlap;
+                    forwardPanaCapPoint.BackwardOverlap ??= overlap;
                 }
             }
             else
@@ -1513,8 +1513,9 @@ namespace iXProcess.MapManagement.Overlaps
 
         /// <summary>
         /// Links an image to the next one along the line. A non-overlapping or unscorable pair
-        /// still gets a placeholder overlap, so both ends are populated. When several forward
-        /// candidates exist, each end keeps only the highest-scoring overlap.
+        /// still gets a placeholder overlap at each end that has none yet, so both ends are
+        /// populated. When several forward candidates exist, each end keeps only the
+        /// highest-scoring overlap.
         /// </summary>
         private void ForwardOverlapRoutine(ImageData image, ImageData forwardImage, IOverlapInfo destination = null, IOverlapInfo forwardDestination = null)
         {
@@ -1547,16 +1548,16 @@ namespace iXProcess.MapManagement.Overlaps
             if (!CalcOverlap(image.FootPrintCorners, forwardImage.FootPrintCorners, out double score, out GeoPolygon intersection))
             {
                 var missing = new Overlap(image, false, OverlapEventGroup, forwardImage) { Direction = "Forward" };
-                destination.ForwardOverlap = missing;
-                forwardDestination.BackwardOverlap = missing;
+                destination.ForwardOverlap ??= missing;
+                forwardDestination.BackwardOverlap ??= missing;
                 return;
             }
 
             if (double.IsNaN(score))
             {
                 var missing = new Overlap(image, false, OverlapEventGroup, forwardImage) { Direction = "Forward" };
-                destination.ForwardOverlap = missing;
-                forwardDestination.BackwardOverlap = missing;
+                destination.ForwardOverlap ??= missing;
+                forwardDestination.BackwardOverlap ??= missing;
                 return;
             }
             #endregion
