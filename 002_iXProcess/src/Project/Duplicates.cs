@@ -254,15 +254,16 @@ namespace iXProcess.Project
                             var id = flightLine.ID;
                             // Add throws on an id that is already present. That exception is
                             // counted as a duplicate line number instead of stopping the loop.
-                            // Note that the index counter still advances before Add throws, so the
-                            // indices of later lines shift.
                             if (id.Id != -1)
-                                flightLineIdMap.Add(flightLine.ID, number++);
+                                flightLineIdMap.Add(flightLine.ID, number);
                         }
                         catch (Exception)
                         {
                             duplicateCount = duplicateCount + 1;
                         }
+                        // The index counter advances for every line, including lines with id -1
+                        // and repeated ids, so each stored value is the line's index in FlightLines.
+                        number++;
                     }
 
                     if (duplicateCount > 0)
