@@ -398,9 +398,8 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
 
         public void ApplyOverlaps(bool updateMap = true)
         {
-            // Overlaps is cleared on the calling thread before the task starts. The refill below
-            // then runs on the UI dispatcher after the lock is held.
-            Overlaps.Clear();
+            // Overlaps is cleared and refilled in one UI dispatcher call while the lock is held,
+            // so two queued passes cannot both clear before either refills.
             Task.Run(() =>
             {
 
@@ -411,6 +410,7 @@ namespace iXProcess.UiInfo.UiOverlapsInfo
                     // Invoke blocks this task until the add is done, so the count used for the
                     // approve title is already updated.
                     _uiDispatcher.Invoke( () => {
+                        Overlaps.Clear();
                         Overlaps.AddRange( _selectionToolImageList );
                     }, System.Windows.Threading.DispatcherPriority.Background );
                     ActivityMonitor.Done(a);
