@@ -1117,9 +1117,9 @@ internal class UiMapViewModel
     {
         var gp = new GeoPolygon(points);
 
-        // First and last points are opposite corners (top-left and bottom-left is not used),
-        // giving the rectangle's diagonal as the zoom range.
-        var distance = new PolarPoint(points.First().getRangeAndBearing(points.Last()));
+        // The first and third points are opposite corners (top-left and bottom-right), giving
+        // the rectangle's diagonal as the zoom range.
+        var distance = new PolarPoint(points.First().getRangeAndBearing(points[2]));
 
         SaveCurrentZoom();
         Zoom(gp.Extent.Center, distance.Range);
