@@ -837,8 +837,9 @@ namespace iXProcess.UiMap.Managers
 		{
 			_projectLoaded = true;
 
-			// Loading runs off the calling thread. Only the flight plan step runs on the task
-			// itself; that method moves its viewport work onto the dispatcher.
+			// Loading runs off the calling thread. Only the flight plan step and the presenting of
+			// overlaps already loaded run on the task itself; the flight plan step moves its
+			// viewport work onto the dispatcher.
 			Task.Run(() =>
 			{
 				var activity = new ScopedActivity("Loading flight plan...");
@@ -929,6 +930,13 @@ namespace iXProcess.UiMap.Managers
 						return;
 					KeepLoading(InitializeViewport, "Finalize Map");
 				});
+
+				// Overlaps loaded before the overlap layer step were presented on a layer that the step
+				// has replaced, so they are presented again on the layer now shown. This runs off the
+				// dispatcher, as the overlap event does, as the build holds the layer's lock while it
+				// waits on the dispatcher.
+				if (_projectEventGroup.IsOverlapsLoaded.Data)
+					CreateOverlapPresentations();
 
 				// This signal is sent even when a step stopped the chain early, because the return
 				// statements only leave the dispatcher lambda.
