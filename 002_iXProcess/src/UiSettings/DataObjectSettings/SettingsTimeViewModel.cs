@@ -96,6 +96,8 @@ namespace iXProcess.UiSettings.DataObjectSettings
 				if (!_draggingInProgress)
 				{                    
 					_previousNum = _numDataObject.ValueAsString;
+					_previousString = _stringDataObject.ValueAsString;
+					_previousBool = _boolDataObject.Value;
 					IsUndoMenuItemEnabled = true;
 				}
 
@@ -146,6 +148,8 @@ namespace iXProcess.UiSettings.DataObjectSettings
 				if (!_draggingInProgress)
 				{					
 					_previousNum = _numDataObject.ValueAsString;
+					_previousString = _stringDataObject.ValueAsString;
+					_previousBool = _boolDataObject.Value;
 					IsUndoMenuItemEnabled = true;
 				}
 				
@@ -162,6 +166,8 @@ namespace iXProcess.UiSettings.DataObjectSettings
 			_draggingInProgress = true;
 
 			_previousNum = _numDataObject.ValueAsString;
+			_previousString = _stringDataObject.ValueAsString;
+			_previousBool = _boolDataObject.Value;
 			IsUndoMenuItemEnabled = true;
 			if (DragInProgress != null)
 				DragInProgress.Invoke();
@@ -443,6 +449,8 @@ namespace iXProcess.UiSettings.DataObjectSettings
                 if (mouseEvent.Delta > 0 && IsIncreaseEnabled)
                 {
                     _previousNum = _numDataObject.ValueAsString;
+                    _previousString = _stringDataObject.ValueAsString;
+                    _previousBool = _boolDataObject.Value;
                     IsUndoMenuItemEnabled = true;
                     // This check is always true, because the value is typed as int.
                     if(_numDataObject.Value.GetType() == typeof(int))
@@ -456,6 +464,8 @@ namespace iXProcess.UiSettings.DataObjectSettings
                 if (mouseEvent.Delta < 0 && IsDecreaseEnabled)
                 {
                     _previousNum = _numDataObject.ValueAsString;
+                    _previousString = _stringDataObject.ValueAsString;
+                    _previousBool = _boolDataObject.Value;
                     IsUndoMenuItemEnabled = true;
                     if (_numDataObject.Value.GetType() == typeof(int))
                     {
