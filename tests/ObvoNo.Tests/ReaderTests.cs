@@ -137,6 +137,19 @@ public class IgiReaderTests
     }
 
     [Fact]
+    public void Igi_eo_log_with_a_date_based_photo_id_keeps_its_captures()
+    {
+        // The photo id's digits joined, 20240510123456, exceed the unsigned 32-bit range.
+        string path = WriteFile(
+            "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Latitude\" \"Longitude\"",
+            "IMG_0001.IIQ 20240510_123456_F 1500.5 2300 123456.5 0.1 0.2 0.3 55.25 12.5");
+
+        CaptureInfo capture = Assert.Single(new IgiImageLogReader(null).ReadLogFiles([path], new ObvoNo.Model.ImageLogFormat()));
+        Assert.Equal(20240510, capture.IgiLineNumber);
+        Assert.Equal(123456, capture.IgiNumberInLine);
+    }
+
+    [Fact]
     public void Igi_eo_logs_naming_one_project_in_different_case_are_read_once()
     {
         string header = "\"FileName\" \"LineNo_PhotoId\" \"Altitude\" \"WeekNo\" \"WeekSeconds\" \"Roll\" \"Pitch\" \"Yaw\" \"Latitude\" \"Longitude\"";

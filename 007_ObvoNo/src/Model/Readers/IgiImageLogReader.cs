@@ -612,11 +612,11 @@ namespace ObvoNo.Model.Readers
         private static uint ParseEventId(string text)
         {
 
-            // All digits are joined together, so "12_34" gives 1234. uint.Parse throws when the
-            // result exceeds uint.MaxValue.
+            // All digits are joined together, so "12_34" gives 1234. A result above uint.MaxValue
+            // gives 0, as no digits do.
             var digitsOnly = new string(Array.FindAll(text.ToCharArray(), char.IsDigit));
-            if (!string.IsNullOrWhiteSpace(digitsOnly))
-                return uint.Parse(digitsOnly);
+            if (!string.IsNullOrWhiteSpace(digitsOnly) && uint.TryParse(digitsOnly, out uint eventId))
+                return eventId;
 
             return 0;
         }
