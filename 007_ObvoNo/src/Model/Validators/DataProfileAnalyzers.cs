@@ -15,8 +15,8 @@ namespace ObvoNo.Model.Validators
         public string Property { get; set; }
 
         /// <summary>
-        /// Normalized anomaly score in [0,1].
-        /// Low = normal, high = suspicious.
+        /// Normalized match score in [0,1].
+        /// High = close to the learned profile, low = far from it; an outlier scores 0.
         /// </summary>
         public double Score { get; set; }
 

@@ -200,14 +200,13 @@ public class UnimodalDataProfileAnalyzer
             return (0, true, _isMultimodal);
         }
 
-        // The score averages z, the tail value and the distance from the nearer end, clamped to
-        // [0, 1]. Because z is included, values further from the mean can score higher until they
-        // pass the threshold.
+        // The score averages 1 / (1 + z), the tail value and the distance from the nearer end,
+        // clamped to [0, 1]. The z part is 1 at the mean and falls as values move away from it.
         double tailProb = 1.0 - 0.5 * Erf( zScore / Math.Sqrt( 2.0 ) );
         double distFromEnds = 1.0 - ( Math.Min( Math.Abs( average - _min ), Math.Abs( average - _max ) )
             / ( _max - _min + 0.0001 ) );
 
-        return (Math.Min( 1.0, Math.Max( 0.0, ( zScore + tailProb + distFromEnds ) / 3.0 ) ), isOutlier, _isMultimodal);
+        return (Math.Min( 1.0, Math.Max( 0.0, ( 1.0 / ( 1.0 + zScore ) + tailProb + distFromEnds ) / 3.0 ) ), isOutlier, _isMultimodal);
     }
 
     /// <summary>
