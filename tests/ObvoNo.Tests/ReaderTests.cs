@@ -64,6 +64,14 @@ public class ReaderTests
     }
 
     [Fact]
+    public void Copied_capture_keeps_its_raw_file_path()
+    {
+        var capture = new CaptureInfo("10:15:30.000", 1, 1, null, "S1", 0, DateTime.Now, 55.25, 12.5, 1500, 0, 0, 0, @"C:\Mission\IMG_0001.IIQ");
+
+        Assert.Equal(@"C:\Mission\IMG_0001.IIQ", new CaptureInfo(capture).RawFilePath);
+    }
+
+    [Fact]
     public void Image_log_list_with_a_one_character_line_still_loads()
     {
         string path = WriteFile("a");

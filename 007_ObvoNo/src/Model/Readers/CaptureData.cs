@@ -87,6 +87,7 @@ public class CaptureInfo
     public CaptureInfo( CaptureInfo other )
     {
         LogEntry = other.LogEntry;
+        RawFilePath = other.RawFilePath;
         LogEntryTime = other.LogEntryTime;
         EventId = other.EventId;
         ImageID = other.ImageID;
