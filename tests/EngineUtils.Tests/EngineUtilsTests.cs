@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -117,6 +118,32 @@ public class CollectionEventTests
         dataEvent.Dispose();
 
         Assert.Equal(-1, await dataEvent.Subscribe(_ => { }, TaskScheduler.Default));
+    }
+
+    class QueueContext : SynchronizationContext
+    {
+        public readonly BlockingCollection<Action> Queue = new();
+        public override void Post(SendOrPostCallback d, object state) => Queue.Add(() => d(state));
+    }
+
+    [Fact]
+    public void ChangeOnSubscribersContextThreadRunsHandlerThere()
+    {
+        var collection = new NotifyCollection<string>();
+        using var dataEvent = new DataEventForCollection<string>("Cameras", collection, TaskScheduler.Default);
+        var seen = 0;
+
+        var work = Task.Factory.StartNew(() =>
+        {
+            var context = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            var subscribed = dataEvent.Subscribe(_ => seen++);
+            while (!subscribed.IsCompleted) context.Queue.Take()();
+            collection.Add("a");
+        }, TaskCreationOptions.LongRunning);
+
+        Assert.True(work.Wait(5000));
+        Assert.Equal(2, seen);
     }
 }
 

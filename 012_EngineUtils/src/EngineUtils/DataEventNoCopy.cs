@@ -45,6 +45,7 @@ namespace EngineUtils
             // Captured before the hop to _notifyContext so the handler runs in the caller's
             // context. Throws InvalidOperationException on a thread with no synchronization
             // context.
+            var contextThread = scheduler == null ? Thread.CurrentThread : null;
             if (scheduler == null)
                 scheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
@@ -55,7 +56,7 @@ namespace EngineUtils
                     {
                         // The key is the index the new subscriber takes in the list.
                         var subscriptionKey = list.Count;
-                        list.Add(new Subscriber(handler, scheduler));
+                        list.Add(new Subscriber(handler, scheduler, contextThread));
                         return subscriptionKey;
                     });
 
@@ -121,18 +122,21 @@ namespace EngineUtils
         {
             private readonly Action<T> _handler;
             private readonly TaskFactory _contextTaskFactory;
+            private readonly Thread _contextThread;
 
-            public Subscriber(Action<T> handler, TaskScheduler context)
+            public Subscriber(Action<T> handler, TaskScheduler context, Thread contextThread)
             {
                 _handler = handler;
                 _contextTaskFactory = new TaskFactory(context);
+                _contextThread = contextThread;
             }
 
             public Task NotifyAsync(T args, TaskScheduler notificationContext)
             {
-                // Runs the handler inline when the caller is already on its scheduler; otherwise
-                // the returned task completes when the handler does.
-                if (_contextTaskFactory.Scheduler != notificationContext)
+                // Runs the handler inline when the caller is already on its scheduler or on the
+                // thread whose synchronization context it was captured from; otherwise the
+                // returned task completes when the handler does.
+                if (_contextTaskFactory.Scheduler != notificationContext && Thread.CurrentThread != _contextThread)
                     return _contextTaskFactory.StartNew(() => _handler(args));
                 else
                 {
