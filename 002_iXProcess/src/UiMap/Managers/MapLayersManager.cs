@@ -188,7 +188,7 @@ namespace iXProcess.UiMap.Managers
 			{
 				var cameraConfigId = _projectEventGroup.SelectedCamera.Data;
 				var camera = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => (cam.Id == cameraConfigId));
-				_focusLayer.ShowFocusObjects(image, _projectManager.IsPasPana, camera.ColorType == CameraColor.RGB, _showFocusImageLabel, _dispatcher);
+				_focusLayer.ShowFocusObjects(image, _projectManager.IsPasPana, camera?.ColorType == CameraColor.RGB, _showFocusImageLabel, _dispatcher);
 			}
 			else
 			{
@@ -1322,7 +1322,7 @@ namespace iXProcess.UiMap.Managers
 			var camera = _projectManager.ActiveCameraSystemConfiguration.Cameras.FirstOrDefault(cam => (cam.Id == activeOrientation));
 			_capturePointsLayer.CreatePresentations(includedCpps, excludedCpps,
 				configurations, 
-				camera.ColorType == CameraColor.RGB, isThresholdUpdate);
+				camera?.ColorType == CameraColor.RGB, isThresholdUpdate);
 		}
 
 		private void Cancel()
