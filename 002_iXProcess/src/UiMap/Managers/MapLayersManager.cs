@@ -1391,9 +1391,13 @@ namespace iXProcess.UiMap.Managers
 			_mapLayers = null;
 			_selectionsImagesMap = null;
 
-			_imagePresentationLayer.OnPresentationCreated -= StatusUpdate;
-			_imagePresentationLayer.OnAllImagesLoaded -= AllImagesLoaded;
-			_imagePresentationLayer.OnCancelled -= Cancel;
+			// The image layer is missing when the project was closed before the loader created it.
+			if (_imagePresentationLayer != null)
+			{
+				_imagePresentationLayer.OnPresentationCreated -= StatusUpdate;
+				_imagePresentationLayer.OnAllImagesLoaded -= AllImagesLoaded;
+				_imagePresentationLayer.OnCancelled -= Cancel;
+			}
 
 			// The layers are copied to locals before the fields are cleared, so disposal on the
 			// worker task does not race with the fields being set to null.
