@@ -1849,14 +1849,18 @@ namespace iXProcess.UiMap.Managers
 
 		private bool SetupRoiMapLayerAndLoadIfAny()
 		{
-			_regionOfInterestLayer = new iXProcess.MapManagement.CustomPolygons.ROIPolygon.ROIPolygonLayer();
-			_regionOfInterestLayer.Visibility = true;
-			// The ROI layer is rebuilt on every load but added only once by title. On a reload the
-			// new instance does not go into the viewport, while the field now refers to it.
-			if (!_mapLayers.Any(m => m.Title == _regionOfInterestLayer.Title))
+			// The ROI layer is created and added once. On a reload the layer already shown is kept,
+			// so ROIs added or removed later reach it; its areas are cleared and added again below.
+			if (_regionOfInterestLayer == null)
 			{
+				_regionOfInterestLayer = new iXProcess.MapManagement.CustomPolygons.ROIPolygon.ROIPolygonLayer();
+				_regionOfInterestLayer.Visibility = true;
 				_viewport.add(_regionOfInterestLayer);
 				_mapLayers.Add(_regionOfInterestLayer);
+			}
+			else
+			{
+				_regionOfInterestLayer.RemoveRois(_regionOfInterestLayer.GetRois());
 			}
 
 			// add persistent rois
