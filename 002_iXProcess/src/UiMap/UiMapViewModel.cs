@@ -1640,7 +1640,7 @@ internal class UiMapViewModel
             if (_showFocusImageLabel != value)
             {
                 Set(ref _showFocusImageLabel, value);
-                _mapLayersManager.ShowFocusImageLabel(_showFocusImageLabel);
+                _mapLayersManager?.ShowFocusImageLabel(_showFocusImageLabel);
             }
 
             NotifyOfPropertyChange(nameof(ShowFocusImageLabel));
