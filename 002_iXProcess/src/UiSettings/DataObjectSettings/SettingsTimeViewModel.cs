@@ -398,6 +398,7 @@ namespace iXProcess.UiSettings.DataObjectSettings
 			_numDataObject.ValueAsString = _previousNum;
 			_stringDataObject.ValueAsString = _previousString;
 			_boolDataObject.Value = _previousBool;
+			ConvertIntervalToTime();
 
 			_previousNum = null;
 			_previousString = null;
