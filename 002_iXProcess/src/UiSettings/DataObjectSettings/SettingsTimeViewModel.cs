@@ -383,10 +383,11 @@ namespace iXProcess.UiSettings.DataObjectSettings
 			_previousBool = _boolDataObject.Value;
 			IsUndoMenuItemEnabled = true;
 			
-            // The boundary strings are not reset here.
+            // The boundary strings are then recomputed from the default center and range.
             _stringDataObject.DataEventBase.SetToDefault();
 			_numDataObject.DataEventBase.SetToDefault();
 			_boolDataObject.DataEventBase.SetToDefault();
+			ConvertIntervalToTime();
 		}
 		public override void OnUndo()
 		{
