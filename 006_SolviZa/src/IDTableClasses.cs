@@ -386,6 +386,11 @@ internal class TableCell : ScreenGroup {
 	public new ScreenPoint getAnchorPoint() {
 		return anchorPoint;
 	}
+	public DisplayObject getContent() {
+		// A never-filled cell holds only its background, which is no content.
+		DisplayObject front = getFront();
+		return (front != backGround) ? front : null;
+	}
 	public new void setContent(ScreenPrimitive primitive) {
 		clear();
 		// New content is placed at the current anchor, so the cell anchor must be set before the
@@ -504,7 +509,7 @@ internal class TableColumn : ScreenGroup {
 	}
 	public DisplayObject getCellContent(int index) {
 		if (index >= 0&& index < cells.Count) {
-			DisplayObject value = cells[index].getFront();
+			DisplayObject value = cells[index].getContent();
 			GC.KeepAlive(this);
 			return value;
 		}
