@@ -8,7 +8,7 @@ namespace SolviZa{
 /// peer's range checks.
 /// </summary>
 public class TabularScreenGroup : ScreenGroup {
-	private ScreenGroup tableImpl;
+	internal ScreenGroup tableImpl;
 	public TabularScreenGroup(uint numRows,uint numColumns) {
 		try {
 			TabularDataPeer owner = new TabularDataPeer(this,numRows,numColumns);
@@ -707,6 +707,8 @@ internal class TabularDataPeer : ScreenGroup {
 			columns = new List<TableColumn>();
 			columnMargin = 1;
 			owner = @object;
+			// The wrapper's peer is set here, since the onSize hook below can read table properties.
+			owner.tableImpl = this;
 			TableGrid grid = new TableGrid(this);
 			this.grid = grid;
 			add(grid);
