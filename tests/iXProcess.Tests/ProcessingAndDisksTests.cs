@@ -409,4 +409,20 @@ public class ProcessingAndDisksTests
 
         Assert.True(SpinWait.SpinUntil(() => job.CurrentState == CopyJob.State.Cancelled, TimeSpan.FromSeconds(10)));
     }
+
+    [Fact]
+    public void CancelAfterTheCopyEnded_DoesNotThrow()
+    {
+        var events = new DiskManagementEventGroup();
+        events.DestinationRoot.Data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var manager = new FilesCopyManager(events);
+        var none = new List<DestinationViewModel>();
+        var job = manager.SetupCopy(none, none, null, new List<string>(), new NoProgress());
+        manager.StartCopying(none, none);
+        Assert.True(SpinWait.SpinUntil(() => job.CurrentState == CopyJob.State.Done, TimeSpan.FromSeconds(10)));
+
+        // The job's token source is disposed right after its Done state is set.
+        Thread.Sleep(200);
+        manager.CancelCurrentJob();
+    }
 }

@@ -198,7 +198,10 @@ namespace iXProcess.DiskManagement
         public void CancelCurrentJob()
         {
             Logger.LogDebug("FilesCopyManager: cancelling current job...");
-            _cancellationTokenSource?.Cancel();
+            // A job that has ended has its token source disposed, so only one not yet ended is
+            // cancelled.
+            if (currentCopyJob?.CurrentState is CopyJob.State.Created or CopyJob.State.Running)
+                _cancellationTokenSource?.Cancel();
         }
 
         private void DeleteFolder(string path)
