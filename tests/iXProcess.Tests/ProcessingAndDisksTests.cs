@@ -425,4 +425,20 @@ public class ProcessingAndDisksTests
         Thread.Sleep(200);
         manager.CancelCurrentJob();
     }
+
+    [Fact]
+    public void ByteCompare_OfASourceHeldOpenForReading_PassesForAnEqualCopy()
+    {
+        var source = Path.GetTempFileName();
+        var copy = Path.GetTempFileName();
+        File.WriteAllBytes(source, new byte[] { 1, 2, 3 });
+        File.Copy(source, copy, true);
+        var compare = typeof(FilesCopyManager).GetMethod("CheckFilesBytes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        using (File.OpenRead(source))
+        {
+            var arguments = new object[] { source, copy, null };
+            Assert.Equal((true, ""), ((bool)compare.Invoke(new FilesCopyManager(new DiskManagementEventGroup()), arguments), (string)arguments[2]));
+        }
+    }
 }

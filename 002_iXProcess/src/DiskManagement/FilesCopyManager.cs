@@ -404,8 +404,8 @@ namespace iXProcess.DiskManagement
             error = "";
             try
             {
-                using (FileStream fs1 = File.Open(file1, FileMode.Open))
-                using (FileStream fs2 = File.Open(file2, FileMode.Open))
+                using (FileStream fs1 = File.Open(file1, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream fs2 = File.Open(file2, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     var data1 = new byte[10 * 1024];
                     var data2 = new byte[10 * 1024];
