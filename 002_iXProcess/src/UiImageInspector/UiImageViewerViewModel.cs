@@ -305,6 +305,7 @@ namespace iXProcess.UiImageInspector
         public void Close()
         {
             Adjustments.Close();
+            _uiConfigurationEventGroup.SelectedAdjustmentTemplate.Unsubscribe(_dispatcher, (int)EventId.kTemplateListChanged);
             _projectEventGroup.ImageViewerOpen.Data = false;
             TryCloseAsync();
         }
