@@ -370,14 +370,21 @@ public class ProcessingAndDisksTests
         }, copyJob.GetSummary());
     }
 
-    [Fact]
-    public void CopySetUpWhileTheLastCopyRuns_IsLeftAlone_AndTheLastCopyEndsItsOwnJob()
+    static readonly List<DestinationViewModel> none = new();
+
+    // A manager over a fresh destination root, with one copy job of no files set up.
+    static (FilesCopyManager, CopyJob) ManagerWithAnEmptyCopy()
     {
         var events = new DiskManagementEventGroup();
         events.DestinationRoot.Data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         var manager = new FilesCopyManager(events);
-        var none = new List<DestinationViewModel>();
-        var first = manager.SetupCopy(none, none, null, new List<string>(), new NoProgress());
+        return (manager, manager.SetupCopy(none, none, null, new List<string>(), new NoProgress()));
+    }
+
+    [Fact]
+    public void CopySetUpWhileTheLastCopyRuns_IsLeftAlone_AndTheLastCopyEndsItsOwnJob()
+    {
+        var (manager, first) = ManagerWithAnEmptyCopy();
         CopyJob second = null;
         first.PropertyChanged += (_, e) =>
         {
@@ -398,11 +405,7 @@ public class ProcessingAndDisksTests
     [Fact]
     public void CopyCancelledBeforeItsTaskStarts_EndsAsCancelled()
     {
-        var events = new DiskManagementEventGroup();
-        events.DestinationRoot.Data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        var manager = new FilesCopyManager(events);
-        var none = new List<DestinationViewModel>();
-        var job = manager.SetupCopy(none, none, null, new List<string>(), new NoProgress());
+        var (manager, job) = ManagerWithAnEmptyCopy();
 
         manager.CancelCurrentJob();
         manager.StartCopying(none, none);
@@ -413,11 +416,7 @@ public class ProcessingAndDisksTests
     [Fact]
     public void CancelAfterTheCopyEnded_DoesNotThrow()
     {
-        var events = new DiskManagementEventGroup();
-        events.DestinationRoot.Data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        var manager = new FilesCopyManager(events);
-        var none = new List<DestinationViewModel>();
-        var job = manager.SetupCopy(none, none, null, new List<string>(), new NoProgress());
+        var (manager, job) = ManagerWithAnEmptyCopy();
         manager.StartCopying(none, none);
         Assert.True(SpinWait.SpinUntil(() => job.CurrentState == CopyJob.State.Done, TimeSpan.FromSeconds(10)));
 
